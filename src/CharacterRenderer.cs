@@ -1,0 +1,962 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using GLib;
+using Solrelix;
+using UnityEngine;
+
+public partial class CharacterRenderer
+{
+	public const float CHARACTER_SCALE = 2f;
+
+	private readonly Dictionary<Entity, RendererObject> m_characterRendererObjects;
+
+	private readonly Dictionary<Entity, RendererObject> m_characterBackRendererObjects;
+
+	private readonly Dictionary<Entity, RendererObject> m_characterSpeechBubbles;
+
+	private readonly Dictionary<Entity, RendererObject> m_characterSpeechBubbleIcons;
+
+	private readonly Dictionary<Entity, GameObject> m_DEBUG_connectionHighlights = new Dictionary<Entity, GameObject>();
+
+	private readonly Dictionary<LabProcedure, PortraitBubble> m_labProcedureBubbles;
+
+	private readonly Dictionary<Entity, PortraitBubble> m_reservationBubbles;
+
+	private readonly CachedCharacterFilters m_cachedCharacterFilters = new CachedCharacterFilters();
+
+	public int m_renderedCharacters;
+
+	private readonly GameObject m_sceneCharactersFolder;
+
+	private readonly List<Entity> m_abandonedCharacters = new List<Entity>();
+
+	private readonly List<LabProcedure> m_abandonedLabProcedures = new List<LabProcedure>();
+
+	private static readonly Vector3 sm_procedureHighlightColor = new Vector3(0f, 1f, 1f);
+
+	private static readonly Vector3 sm_validationHighlightColor = new Vector3(1f, 0.5f, 0.5f);
+
+	private class CachedCharacterFilters
+	{
+		public bool m_hazard;
+
+		public bool m_profit;
+
+		public bool m_satisfaction;
+
+		public bool m_critical;
+
+		public bool m_trt;
+
+		public bool m_exm;
+
+		public bool m_noDiagnosis;
+
+		public bool m_controlled;
+	}
+
+	public CharacterRenderer(GameObject sceneCharactersFolder)
+	{
+		m_characterRendererObjects = new Dictionary<Entity, RendererObject>();
+		m_characterBackRendererObjects = new Dictionary<Entity, RendererObject>();
+		m_characterSpeechBubbles = new Dictionary<Entity, RendererObject>();
+		m_characterSpeechBubbleIcons = new Dictionary<Entity, RendererObject>();
+		m_labProcedureBubbles = new Dictionary<LabProcedure, PortraitBubble>();
+		m_reservationBubbles = new Dictionary<Entity, PortraitBubble>();
+		m_sceneCharactersFolder = sceneCharactersFolder;
+	}
+
+	public void Destroy()
+	{
+		foreach (RendererObject value in m_characterRendererObjects.Values)
+		{
+			if (value != null)
+			{
+				value.Destroy();
+			}
+		}
+		m_characterRendererObjects.Clear();
+		foreach (RendererObject value2 in m_characterBackRendererObjects.Values)
+		{
+			if (value2 != null)
+			{
+				value2.Destroy();
+			}
+		}
+		m_characterBackRendererObjects.Clear();
+		foreach (PortraitBubble value3 in m_labProcedureBubbles.Values)
+		{
+			if (value3.m_bubble != null)
+			{
+				value3.m_bubble.Destroy();
+			}
+			if (value3.m_portrait != null)
+			{
+				value3.m_portrait.Destroy();
+			}
+		}
+		m_labProcedureBubbles.Clear();
+		foreach (PortraitBubble value4 in m_reservationBubbles.Values)
+		{
+			if (value4.m_bubble != null)
+			{
+				value4.m_bubble.Destroy();
+			}
+			if (value4.m_portrait != null)
+			{
+				value4.m_portrait.Destroy();
+			}
+		}
+		m_reservationBubbles.Clear();
+		foreach (GameObject value5 in m_DEBUG_connectionHighlights.Values)
+		{
+			UnityEngine.Object.DestroyImmediate(value5);
+		}
+		m_DEBUG_connectionHighlights.Clear();
+	}
+
+	public void RenderCharacters(FloorRenderData floorRenderData, Floor floor, LightMap2DUnity lightMap)
+	{
+		// Drop renderer objects and bubbles for characters that left this floor first, so the loop
+		// below never draws a character twice or keeps a stale one.
+		ClearAbandonedCharacters(floor);
+		m_renderedCharacters = 0;
+		// The filter states are read from the database once per frame here, rather than once per
+		// character, and only when this entry exists.
+		bool flag = Database.Instance.GetEntry<GameDBTweakableInt>("DLC_DOC_MODE_MODE_ENABLED") != null;
+		if (flag)
+		{
+			CacheCharacterFilters();
+		}
+		foreach (Entity character in floor.GetCharacters())
+		{
+			// A failure while drawing one character is logged and the loop goes on, so the rest of
+			// the floor is still drawn and the reservation bubble step below still runs.
+			try
+			{
+				RenderCharacter(character, floorRenderData, floor, lightMap, flag);
+			}
+			catch (Exception exception)
+			{
+				Debug.LogError(exception);
+			}
+			if (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL && SettingsManager.Instance.m_viewSettings.m_showObjectReservation.m_value)
+			{
+				UpdateReservationBubble(character);
+			}
+			else
+			{
+				HideReservationBubble(character);
+			}
+		}
+		// The character being hired follows the mouse tile on the current floor. It is drawn with
+		// force so it shows even when it is hidden or not dirty, and it is lifted by the floor's
+		// height.
+		if (HiringManager.Instance.HiredCharacter != null && (object)floor == Hospital.Instance.GetCurrentFloor())
+		{
+			HiringManager.Instance.HiredCharacter.GetComponent<WalkComponent>().ForceWorldPosition(MapEditorUIController.Instance.m_mouseTilePosition.m_x, MapEditorUIController.Instance.m_mouseTilePosition.m_y);
+			HiringManager.Instance.HiredCharacter.GetComponent<AnimModelComponent>().SetDirection(Direction.SW);
+			// The animation is advanced by hand here, since force makes RenderCharacter skip the
+			// dirty check.
+			HiringManager.Instance.HiredCharacter.GetComponent<AnimModelComponent>().Update(Time.deltaTime);
+			RenderCharacter(HiringManager.Instance.HiredCharacter, floorRenderData, floor, lightMap, enableHighlighting: false, force: true, floor.m_floorIndex * IsometricUtils.FLOOR_HEIGHT);
+		}
+		// In NORMAL mode, lab bubbles are created or refreshed when they should show and torn down
+		// when they should not. Both the bubble and its portrait must be destroyed before the
+		// entry is removed, or their objects stay in the scene.
+		if (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL)
+		{
+			foreach (LabProcedure labProcedure in LabProcedureManager.Instance.m_labProcedures)
+			{
+				if (labProcedure.ShouldShowBubble(floorRenderData.m_floorIndex))
+				{
+					CreateLabProcedurePortraitBubble(labProcedure);
+				}
+				else if (m_labProcedureBubbles.ContainsKey(labProcedure))
+				{
+					if (m_labProcedureBubbles[labProcedure].m_bubble != null)
+					{
+						m_labProcedureBubbles[labProcedure].m_bubble.Destroy();
+					}
+					if (m_labProcedureBubbles[labProcedure].m_portrait != null)
+					{
+						m_labProcedureBubbles[labProcedure].m_portrait.Destroy();
+					}
+					m_labProcedureBubbles.Remove(labProcedure);
+				}
+			}
+			return;
+		}
+		// In the other modes, any bubble that would show on this floor is torn down.
+		foreach (LabProcedure labProcedure2 in LabProcedureManager.Instance.m_labProcedures)
+		{
+			if (labProcedure2.ShouldShowBubble(floorRenderData.m_floorIndex) && m_labProcedureBubbles.ContainsKey(labProcedure2))
+			{
+				if (m_labProcedureBubbles[labProcedure2].m_bubble != null)
+				{
+					m_labProcedureBubbles[labProcedure2].m_bubble.Destroy();
+				}
+				if (m_labProcedureBubbles[labProcedure2].m_portrait != null)
+				{
+					m_labProcedureBubbles[labProcedure2].m_portrait.Destroy();
+				}
+				m_labProcedureBubbles.Remove(labProcedure2);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Filter states are indexed by their database entry. A key missing from m_filterStates throws,
+	/// which the try/catch in RenderCharacters does not cover.
+	/// </summary>
+	private void CacheCharacterFilters()
+	{
+		m_cachedCharacterFilters.m_hazard = CharacterFilterManager.sm_instance.m_filterStates[Database.Instance.GetEntry<GameDBCharacterFilter>("CHAR_FILTER_HAZARD")];
+		m_cachedCharacterFilters.m_profit = CharacterFilterManager.sm_instance.m_filterStates[Database.Instance.GetEntry<GameDBCharacterFilter>("CHAR_FILTER_PROFIT")];
+		m_cachedCharacterFilters.m_satisfaction = CharacterFilterManager.sm_instance.m_filterStates[Database.Instance.GetEntry<GameDBCharacterFilter>("CHAR_FILTER_SATISFACTION")];
+		m_cachedCharacterFilters.m_critical = CharacterFilterManager.sm_instance.m_filterStates[Database.Instance.GetEntry<GameDBCharacterFilter>("CHAR_FILTER_CRITICAL")];
+		m_cachedCharacterFilters.m_trt = CharacterFilterManager.sm_instance.m_filterStates[Database.Instance.GetEntry<GameDBCharacterFilter>("CHAR_FILTER_WAITING_FOR_TRT")];
+		m_cachedCharacterFilters.m_exm = CharacterFilterManager.sm_instance.m_filterStates[Database.Instance.GetEntry<GameDBCharacterFilter>("CHAR_FILTER_WAITING_FOR_EXM")];
+		m_cachedCharacterFilters.m_noDiagnosis = CharacterFilterManager.sm_instance.m_filterStates[Database.Instance.GetEntry<GameDBCharacterFilter>("CHAR_FILTER_NO_DIAGNOSIS")];
+		m_cachedCharacterFilters.m_controlled = CharacterFilterManager.sm_instance.m_filterStates[Database.Instance.GetEntry<GameDBCharacterFilter>("CHAR_FILTER_CONTROLLED")];
+	}
+
+	/// <summary>
+	/// Only dirty characters, or forced ones, get new geometry and a new position. The dirty flag
+	/// is cleared only at the end of the block, so the early return below leaves it set and the
+	/// character is tried again next frame.
+	/// </summary>
+	private void RenderCharacter(Entity character, FloorRenderData floorRenderData, Floor floor, LightMap2DUnity lightMap, bool enableHighlighting, bool force = false, float yOffset = 0f)
+	{
+		// Hidden characters still get their objects in the editor. There they are drawn at the
+		// minimum opacity num instead of their fade opacity.
+		bool flag = !force && character.GetComponent<Behavior>().IsHidden();
+		bool flag2 = IsInViewForFloor(character, floorRenderData, floor);
+		if (character.IsDirty() || force)
+		{
+			Vector3 vector = new Vector3(1f, 1f, 1f);
+			bool flag3 = false;
+			WalkComponent component = character.GetComponent<WalkComponent>();
+			RendererObject objectForCharacter = GetObjectForCharacter(character, lightMap);
+			objectForCharacter.m_gameObject.SetActive((!flag || Application.isEditor) && flag2);
+			RendererObject legsObjectForCharacter = GetLegsObjectForCharacter(character, lightMap);
+			// The legs object is only active while lying, because only then are the body and legs
+			// drawn as two meshes with their own depth.
+			legsObjectForCharacter.m_gameObject.SetActive((!flag || Application.isEditor) && flag2 && component.m_state.m_lying);
+			if ((flag && !Application.isEditor) || !flag2)
+			{
+				return;
+			}
+			// This is the minimum opacity: 0.1 in the editor so hidden characters stay faintly
+			// visible, and 0 in builds.
+			float num = ((!Application.isEditor) ? 0f : 0.1f);
+			int num2 = ((character == HiringManager.Instance.HiredCharacter) ? 1 : 0);
+			if (num2 != 0)
+			{
+				// The hired character is taken out of the characters folder so it can follow the
+				// mouse across floors. Every other character is put back under the folder.
+				objectForCharacter.m_gameObject.transform.SetParent(null);
+			}
+			else
+			{
+				objectForCharacter.m_gameObject.transform.SetParent(m_sceneCharactersFolder.transform);
+			}
+			UpdateSpeechBubble(character, lightMap);
+			AnimModelComponent component2 = character.GetComponent<AnimModelComponent>();
+			UseComponent component3 = character.GetComponent<UseComponent>();
+			// The animation and mesh are rebuilt only when the character is on screen, but the
+			// position below is set either way.
+			if (IsInView(objectForCharacter.m_gameObject, character) || force)
+			{
+				m_renderedCharacters++;
+				if (!flag)
+				{
+					component2.UpdateAnim();
+				}
+				bool flag4 = false;
+				bool flag5 = false;
+				if (SettingsManager.Instance.m_debugSettings.m_highlightCharactersUnderProcedures.m_value)
+				{
+					BehaviorNurse component4 = character.GetComponent<BehaviorNurse>();
+					BehaviorPatient component5 = character.GetComponent<BehaviorPatient>();
+					if (component4 != null && component4.m_state.m_nurseState == NurseState.OverridenByProcedureScript)
+					{
+						flag4 = true;
+					}
+					else if (component5 != null && character.GetComponent<ProcedureComponent>().IsBusy())
+					{
+						flag4 = true;
+					}
+				}
+				// The forced, hired character is tinted red when the mouse tile is blocked,
+				// outdoors, or in a room whose equipment check fails. Negative tiles, which are
+				// off the map, are skipped before the m_roomTiles lookup.
+				if (force)
+				{
+					Vector2i currentTile = character.GetComponent<WalkComponent>().GetCurrentTile();
+					if (currentTile.m_x >= 0 && currentTile.m_y >= 0)
+					{
+						if (floor.IsAnyBlockingObjectAt(currentTile) || floor.IsOutdoors(currentTile) || (floor.m_roomTiles[currentTile.m_x, currentTile.m_y] != null && !floor.m_roomTiles[currentTile.m_x, currentTile.m_y].GetEquipmentOk()))
+						{
+							flag5 = true;
+						}
+					}
+				}
+				// The position is normalised to 0..1 across the floor. For example, (32, 16) on a
+				// 64x64 floor gives (0.5, 0.25).
+				Vector2 lightmapTexCoord = new Vector2(component.m_state.m_currentPosition.m_x / (float)floor.Size.m_x, component.m_state.m_currentPosition.m_y / (float)floor.Size.m_y);
+				// Lying SE or SW needs double-sided geometry.
+				bool doubleSided = component2.GetRotatedDirection() == Direction.LyingSE || component2.GetRotatedDirection() == Direction.LyingSW;
+				if (enableHighlighting)
+				{
+					UpdateHighlighting(character, out vector, out flag3);
+				}
+				if (MapEditorUIController.Instance != null && MapEditorUIController.Instance.m_hoverOverObject == character)
+				{
+					// The hovered character is brightened by 25% on each channel. For example, a
+					// colour of 1 becomes 1.25.
+					vector = new Vector3(vector.x * 1.25f, vector.y * 1.25f, vector.z * 1.25f);
+				}
+				// Leg-wound animations are detected by the "_wound_leg" substring in the animation
+				// ID.
+				bool isWoundLeg = !string.IsNullOrEmpty(component2.m_state.m_currentAnimationID) && component2.m_state.m_currentAnimationID.Contains("_wound_leg");
+				// The procedure highlight takes priority over the validation highlight, and both
+				// replace the normal highlight colour.
+				if (flag4)
+				{
+					AnimatedModelRenderer.Instance.CreateGeometry(billboard: false, component2, objectForCharacter, 2f, sm_procedureHighlightColor, flag ? num : Math.Max(num, component2.m_state.m_fadeOpacity), component2.IsMirrored(), lightMap.m_texture, lightmapTexCoord, component.m_state.m_lying ? (doubleSided ? AnimatedModelRendererFilter.LyingDoubleSided : AnimatedModelRendererFilter.Lying) : AnimatedModelRendererFilter.None, flag3, isWoundLeg);
+				}
+				else if (flag5)
+				{
+					AnimatedModelRenderer.Instance.CreateGeometry(billboard: false, component2, objectForCharacter, 2f, sm_validationHighlightColor, flag ? num : Math.Max(num, component2.m_state.m_fadeOpacity), component2.IsMirrored(), lightMap.m_texture, lightmapTexCoord, component.m_state.m_lying ? (doubleSided ? AnimatedModelRendererFilter.LyingDoubleSided : AnimatedModelRendererFilter.Lying) : AnimatedModelRendererFilter.None, flag3, isWoundLeg);
+				}
+				else
+				{
+					AnimatedModelRenderer.Instance.CreateGeometry(billboard: false, component2, objectForCharacter, 2f, vector, flag ? num : Math.Max(num, component2.m_state.m_fadeOpacity), component2.IsMirrored(), lightMap.m_texture, lightmapTexCoord, component.m_state.m_lying ? (doubleSided ? AnimatedModelRendererFilter.LyingDoubleSided : AnimatedModelRendererFilter.Lying) : AnimatedModelRendererFilter.None, flag3, isWoundLeg);
+				}
+			}
+			// Sitting, sitting down, and lying characters are placed relative to what they sit on
+			// rather than by their walk position alone.
+			if (component.m_state.m_objectSittingOn != null || (component.m_state.m_objectToSitOn != null && component.m_state.m_walkState == WalkState.SittingDown) || component.m_state.m_lying)
+			{
+				if (!component.m_state.m_lying)
+				{
+					// A seated character takes its x and y from its own position and its depth
+					// from the seat.
+					objectForCharacter.m_gameObject.transform.localPosition = GetAttachedPositionFixedZ(component, floor);
+				}
+				else
+				{
+					Vector2 lightmapTexCoord2 = new Vector2(component.m_state.m_currentPosition.m_x / (float)floor.Size.m_x, component.m_state.m_currentPosition.m_y / (float)floor.Size.m_y);
+					bool doubleSided2 = component2.GetRotatedDirection() == Direction.LyingSE || component2.GetRotatedDirection() == Direction.LyingSW;
+					bool flag6 = component2.m_state.m_currentAnimationID.Contains("_wound_leg");
+					// When lying, the legs are drawn as a separate mesh so they can be given a
+					// different depth from the body.
+					AnimatedModelRenderer.Instance.CreateGeometry(billboard: false, component2, legsObjectForCharacter, 2f, vector, flag ? num : Math.Max(num, component2.m_state.m_fadeOpacity), component2.IsMirrored(), lightMap.m_texture, lightmapTexCoord2, doubleSided2 ? AnimatedModelRendererFilter.DoubleSidedLegs : AnimatedModelRendererFilter.Legs, flag3, flag6);
+					if (component.m_state.m_objectSittingOn != null)
+					{
+						legsObjectForCharacter.m_gameObject.transform.localPosition = GetAttachedPositionFixedZ(component, floor);
+					}
+					else
+					{
+						GLib.Vector2f rotatedPositionInverse = IsometricCameraUtils.GetRotatedPositionInverse(component.m_state.m_worldPosition.x, component.m_state.m_worldPosition.y);
+						legsObjectForCharacter.m_gameObject.transform.localPosition = IsometricUtils.WorldToIsometric(new Vector3(rotatedPositionInverse.m_x, rotatedPositionInverse.m_y, 0f));
+					}
+					// The legs' depth offset depends on whether the bed is attached to a character
+					// or sliding, and on whether the body lies SE or SW. The body offset at 346
+					// uses the opposite signs for the same cases.
+					float num3 = ((component.m_state.m_objectSittingOn != null && (component.m_state.m_objectSittingOn.GetEntity().m_state.m_attachedToCharacter || component.m_state.m_objectSittingOn.GetEntity().m_state.m_gameDBObject.Entry.Sliding)) ? ((component2.GetRotatedDirection() == Direction.LyingSE || component2.GetRotatedDirection() == Direction.LyingSW) ? 0.25f : (-0.25f)) : ((component2.GetRotatedDirection() == Direction.LyingSE || component2.GetRotatedDirection() == Direction.LyingSW) ? 0.5f : (-0.01f)));
+					if (component.m_state.m_objectSittingOn != null)
+					{
+						GameDBObject gameDBObject = component.m_state.m_objectSittingOn.GetEntity().m_state.m_gameDBObject;
+						// Sliding beds push both parts further back. For a LyingSE patient on a
+						// sliding bed, the legs get 0.25 - 0.135 - 0.3 = -0.185 and the body gets
+						// -0.25 - 0.3 = -0.55.
+						if (gameDBObject.Entry.Sliding)
+						{
+							if (doubleSided2)
+							{
+								num3 -= 0.135f;
+							}
+							num3 -= 0.3f;
+						}
+					}
+					// On a stretcher that is waiting to be covered or moving to a bed, both parts
+					// are pulled back a further 0.1.
+					StretcherComponent component6 = character.GetComponent<StretcherComponent>();
+					if (component6 != null && (component6.m_state.m_stretcherState == StretcherComponentState.WaitingOnStretcherToBeCovered || component6.m_state.m_stretcherState == StretcherComponentState.MovingToBed))
+					{
+						num3 -= 0.1f;
+					}
+					legsObjectForCharacter.m_gameObject.transform.localPosition = legsObjectForCharacter.m_gameObject.transform.localPosition + new Vector3(0f, 0f, num3);
+					if (component.m_state.m_objectSittingOn != null)
+					{
+						objectForCharacter.m_gameObject.transform.localPosition = GetAttachedPositionFixedZ(component, floor);
+					}
+					else
+					{
+						GLib.Vector2f rotatedPositionInverse2 = IsometricCameraUtils.GetRotatedPositionInverse(component.m_state.m_worldPosition.x, component.m_state.m_worldPosition.y);
+						objectForCharacter.m_gameObject.transform.localPosition = IsometricUtils.WorldToIsometric(rotatedPositionInverse2);
+					}
+					float age = ((component.m_state.m_objectSittingOn == null) ? 0f : ((component.m_state.m_objectSittingOn.GetEntity().m_state.m_attachedToCharacter || component.m_state.m_objectSittingOn.GetEntity().m_state.m_gameDBObject.Entry.Sliding) ? ((component2.GetRotatedDirection() == Direction.LyingSE || component2.GetRotatedDirection() == Direction.LyingSW) ? (-0.25f) : 0.25f) : ((component2.GetRotatedDirection() == Direction.LyingSE || component2.GetRotatedDirection() == Direction.LyingSW) ? 0f : 0.5f)));
+					if (component.m_state.m_objectSittingOn != null)
+					{
+						GameDBObject gameDBObject2 = component.m_state.m_objectSittingOn.GetEntity().m_state.m_gameDBObject;
+						if (gameDBObject2.Entry.Sliding)
+						{
+							if (!doubleSided2)
+							{
+								age -= 0.135f;
+							}
+							age -= 0.3f;
+						}
+					}
+					if (component6 != null && (component6.m_state.m_stretcherState == StretcherComponentState.WaitingOnStretcherToBeCovered || component6.m_state.m_stretcherState == StretcherComponentState.MovingToBed))
+					{
+						age -= 0.1f;
+					}
+					// On angio beds, when the hospital is rotated SE or NE, the body is pulled
+					// back another 0.34.
+					if (component.m_state.m_objectSittingOn != null && component.m_state.m_objectSittingOn.GetEntity().m_state.m_gameDBObject.Entry.HasTag("angio_bed") && (Hospital.Instance.m_state.m_rotation == Direction.SE || Hospital.Instance.m_state.m_rotation == Direction.NE))
+					{
+						age -= 0.34f;
+					}
+					objectForCharacter.m_gameObject.transform.localPosition = objectForCharacter.m_gameObject.transform.localPosition + new Vector3(0f, 0f, age);
+				}
+			}
+			else if (component3 != null && (component3.m_state.m_useComponentState == UseComponentState.USING || component3.m_state.m_useComponentState == UseComponentState.STARTING || component3.m_state.m_useComponentState == UseComponentState.FINISHING))
+			{
+				// A character using equipment takes x and y from its own position and depth from
+				// the object. It sits 0.26 in front when the use side faces NW or NE, and 0.24 in
+				// front otherwise.
+				Vector2i position = component3.m_state.m_object.GetEntity().m_state.m_position;
+				GLib.Vector2f rotatedPositionInverse3 = IsometricCameraUtils.GetRotatedPositionInverse(position.m_x, position.m_y);
+				Vector3 vector2 = IsometricUtils.WorldToIsometric(new Vector3(rotatedPositionInverse3.m_x, rotatedPositionInverse3.m_y, 0f));
+				GLib.Vector2f rotatedPositionInverse4 = IsometricCameraUtils.GetRotatedPositionInverse(component.m_state.m_worldPosition.x, component.m_state.m_worldPosition.y);
+				Vector3 vector3 = IsometricUtils.WorldToIsometric(new Vector3(rotatedPositionInverse4.m_x, rotatedPositionInverse4.m_y, -0.15f));
+				GLib.Direction rotatedDirection = IsometricCameraUtils.GetRotatedDirection(component3.m_state.m_object.GetEntity().GetUseOrientation());
+				vector3.z = ((rotatedDirection == GLib.Direction.NW || rotatedDirection == GLib.Direction.NE) ? (vector2.z - 0.26f) : (vector2.z - 0.24f));
+				objectForCharacter.m_gameObject.transform.localPosition = vector3;
+			}
+			else
+			{
+				GLib.Vector2f rotatedPositionInverse5 = IsometricCameraUtils.GetRotatedPositionInverse(component.m_state.m_worldPosition.x, component.m_state.m_worldPosition.y);
+				// yOffset is non-zero only for the hired character, to lift it to its floor.
+				objectForCharacter.m_gameObject.transform.localPosition = IsometricUtils.WorldToIsometric(new Vector3(rotatedPositionInverse5.m_x, rotatedPositionInverse5.m_y, component.m_state.m_worldPosition.z)) + new Vector3(0f, yOffset, 0f);
+			}
+			character.SetDirty(false);
+		}
+		// In the debug mode, staff with a current patient get a line drawn to that patient. All
+		// other characters have their line hidden.
+		if (SettingsManager.Instance.m_debugSettings.m_debugCharactersReserved.m_value && ((character.GetComponent<BehaviorNurse>() != null && character.GetComponent<BehaviorNurse>().CurrentPatient != null) || (character.GetComponent<BehaviorDoctor>() != null && character.GetComponent<BehaviorDoctor>().CurrentPatient != null) || (character.GetComponent<BehaviorLabSpecialist>() != null && character.GetComponent<BehaviorLabSpecialist>().CurrentPatient != null)))
+		{
+			DEBUG_HighlightUser(character);
+		}
+		else
+		{
+			DEBUG_UnhighlightUser(character);
+		}
+	}
+
+	/// <summary>
+	/// This returns the character's own x and y, with a depth derived from the seat or bed. A
+	/// moving object uses m_movePosition, and falls back to its tile position when that is zero.
+	/// Lying characters are pushed back by a further 0.47 on attached beds and 0.37 on others.
+	/// Sitting characters go 0.24 in front of the object.
+	/// </summary>
+	private Vector3 GetAttachedPositionFixedZ(WalkComponent walkComponent, Floor floor)
+	{
+		// While sitting down, the seat is still held in m_objectToSitOn.
+		TileObject tileObject = ((walkComponent.m_state.m_walkState == WalkState.SittingDown) ? walkComponent.m_state.m_objectToSitOn : walkComponent.m_state.m_objectSittingOn).GetEntity();
+		GLib.Vector2f vector2f = ((tileObject.m_state.m_movePosition.lengthSquared() > 0f) ? tileObject.m_state.m_movePosition : new GLib.Vector2f(tileObject.m_state.m_position.m_x, tileObject.m_state.m_position.m_y));
+		GLib.Vector2f rotatedPositionInverse = IsometricCameraUtils.GetRotatedPositionInverse(vector2f.m_x, vector2f.m_y);
+		Vector3 vector = IsometricUtils.WorldToIsometric(new Vector3(rotatedPositionInverse.m_x, rotatedPositionInverse.m_y, walkComponent.m_state.m_lying ? (-0.15f) : 0f));
+		GLib.Vector2f rotatedPositionInverse2 = IsometricCameraUtils.GetRotatedPositionInverse(walkComponent.m_state.m_worldPosition.x, walkComponent.m_state.m_worldPosition.y);
+		Vector3 vector2 = IsometricUtils.WorldToIsometric(rotatedPositionInverse2);
+		vector2.z += -0.15f;
+		if (walkComponent.m_state.m_lying)
+		{
+			if (tileObject.m_state.m_gameDBObject.Entry.AttachedToObject)
+			{
+				vector2.z -= 0.47f;
+			}
+			else
+			{
+				vector2.z -= 0.37f;
+			}
+		}
+		else
+		{
+			vector2.z = vector.z - 0.25f + 0.01f;
+		}
+		return vector2;
+	}
+
+	/// <summary>
+	/// The body object is created lazily, once per character. Its collider covers 0.8 x 1.9 units
+	/// from the feet up, and it is registered with GameObjectManager so clicks can map back to the
+	/// entity.
+	/// </summary>
+	private RendererObject GetObjectForCharacter(Entity character, LightMap2DUnity lightMap)
+	{
+		if (!m_characterRendererObjects.ContainsKey(character))
+		{
+			RendererObject rendererObject = AnimatedModelRenderer.CreateRendererObject(AnimatedModelType.CHARACTER, character.Name, null, m_sceneCharactersFolder, lightMap.m_texture);
+			BoxCollider2D boxCollider2D = (BoxCollider2D)rendererObject.m_gameObject.AddComponent(typeof(BoxCollider2D));
+			boxCollider2D.offset = new Vector2(0f, 0.95f);
+			boxCollider2D.size = new Vector2(0.8f, 1.9f);
+			m_characterRendererObjects[character] = rendererObject;
+			GameObjectManager.Instance.RegisterObject(rendererObject.m_gameObject, character);
+			return rendererObject;
+		}
+		return m_characterRendererObjects[character];
+	}
+
+	/// <summary>
+	/// The legs object is created lazily, with no collider, so picking only hits the body.
+	/// </summary>
+	private RendererObject GetLegsObjectForCharacter(Entity character, LightMap2DUnity lightMap)
+	{
+		if (!m_characterBackRendererObjects.ContainsKey(character))
+		{
+			return m_characterBackRendererObjects[character] = AnimatedModelRenderer.CreateRendererObject(AnimatedModelType.CHARACTER, character.Name, null, m_sceneCharactersFolder, lightMap.m_texture);
+		}
+		return m_characterBackRendererObjects[character];
+	}
+
+	/// <summary>
+	/// The test box runs 1 unit left and 2 units up to 1 unit right and 1 unit down of the pivot.
+	/// The character counts as in view if that box overlaps the 0..1 viewport.
+	/// </summary>
+	private static bool IsInView(GameObject characterObject, Entity character)
+	{
+		Vector2 vector = Camera.main.WorldToViewportPoint(characterObject.transform.position + Vector3.left + 2f * Vector3.up);
+		Vector2 vector2 = Camera.main.WorldToViewportPoint(characterObject.transform.position + Vector3.right + 1f * Vector3.down);
+		if (vector2.x > 0f && vector.y > 0f && vector.x < 1f && vector2.y < 1f)
+		{
+			return true;
+		}
+		return false;
+	}
+
+	private static bool IsInViewForFloor(Entity character, FloorRenderData floorRenderData, Floor floor)
+	{
+		switch (floorRenderData.m_floorRenderMode)
+		{
+		case FloorRenderMode.NORMAL:
+			return floor.IsOutdoors(character.GetComponent<WalkComponent>().GetCurrentTile());
+		// With the floor above hidden, none of its characters are shown. Every other mode that is
+		// not NORMAL shows all of them.
+		case FloorRenderMode.ABOVE_HIDDEN:
+			return false;
+		default:
+			return true;
+		}
+	}
+
+	private void ClearAbandonedCharacters(Floor floor)
+	{
+		floor.GetCharacters();
+		m_abandonedCharacters.Clear();
+		// Keys are collected first and removed afterwards, because removing from a Dictionary
+		// while enumerating it throws.
+		foreach (Entity key in m_characterRendererObjects.Keys)
+		{
+			if (!floor.m_characters.Contains(key))
+			{
+				m_abandonedCharacters.Add(key);
+			}
+		}
+		foreach (Entity abandonedCharacter in m_abandonedCharacters)
+		{
+			m_characterRendererObjects[abandonedCharacter].Destroy();
+			m_characterRendererObjects.Remove(abandonedCharacter);
+			if (m_characterBackRendererObjects.ContainsKey(abandonedCharacter))
+			{
+				m_characterBackRendererObjects[abandonedCharacter].Destroy();
+				m_characterBackRendererObjects.Remove(abandonedCharacter);
+			}
+			if (m_characterSpeechBubbles.ContainsKey(abandonedCharacter))
+			{
+				m_characterSpeechBubbles[abandonedCharacter].Destroy();
+				m_characterSpeechBubbles.Remove(abandonedCharacter);
+			}
+			if (m_characterSpeechBubbleIcons.ContainsKey(abandonedCharacter))
+			{
+				m_characterSpeechBubbleIcons[abandonedCharacter].Destroy();
+				m_characterSpeechBubbleIcons.Remove(abandonedCharacter);
+			}
+		}
+		// Lab bubbles are dropped once the manager no longer lists their procedure.
+		m_abandonedLabProcedures.Clear();
+		foreach (LabProcedure key2 in m_labProcedureBubbles.Keys)
+		{
+			if (!LabProcedureManager.Instance.m_labProcedures.Contains(key2))
+			{
+				m_abandonedLabProcedures.Add(key2);
+			}
+		}
+		foreach (LabProcedure abandonedLabProcedure in m_abandonedLabProcedures)
+		{
+			if (m_labProcedureBubbles[abandonedLabProcedure].m_bubble != null)
+			{
+				m_labProcedureBubbles[abandonedLabProcedure].m_bubble.Destroy();
+			}
+			if (m_labProcedureBubbles[abandonedLabProcedure].m_portrait != null)
+			{
+				m_labProcedureBubbles[abandonedLabProcedure].m_portrait.Destroy();
+			}
+			m_labProcedureBubbles.Remove(abandonedLabProcedure);
+		}
+	}
+
+	/// <summary>
+	/// The bubble is set 0.45 above the head bone, and its x is flipped when the model is mirrored.
+	/// If the bone is invalid, (0, 2) is used. An icon asset ID takes precedence over an icon
+	/// index, and a texture index below 0 hides both quads.
+	/// </summary>
+	private void UpdateSpeechBubble(Entity character, LightMap2DUnity lightMap)
+	{
+		int iconIndex = -1;
+		int iconIndex2 = -1;
+		string iconID = null;
+		AnimModelComponent component = character.GetComponent<AnimModelComponent>();
+		GLib.Vector2f bonePosition = component.GetBonePosition("head");
+		bonePosition = ((!component.IsMirrored()) ? new GLib.Vector2f(bonePosition.m_x, bonePosition.m_y + 0.45f) : new GLib.Vector2f(0f - bonePosition.m_x, bonePosition.m_y + 0.45f));
+		if (character.GetComponent<SpeechComponent>() != null)
+		{
+			iconIndex = character.GetComponent<SpeechComponent>().GetBubbleTextureIndex();
+			iconIndex2 = character.GetComponent<SpeechComponent>().GetBubbleIconIndex();
+			iconID = character.GetComponent<SpeechComponent>().GetBubbleIconAssetID();
+		}
+		RendererObject value;
+		if (!m_characterSpeechBubbles.ContainsKey(character))
+		{
+			// The bubble and icon are parented to the body object, so they move with it and are
+			// destroyed along with it.
+			value = new RendererObject(character.Name + "bubble", "Materials/walls", "ASSET_TEX_SPEECHBUBBLES", 1, GetObjectForCharacter(character, lightMap).m_gameObject);
+			m_characterSpeechBubbles[character] = value;
+		}
+		else
+		{
+			value = m_characterSpeechBubbles[character];
+		}
+		RendererObject value2;
+		if (!m_characterSpeechBubbleIcons.ContainsKey(character))
+		{
+			value2 = new RendererObject(character.Name + "bubble", "Materials/walls", "ASSET_TEX_UI_ICONS", 1, GetObjectForCharacter(character, lightMap).m_gameObject);
+			m_characterSpeechBubbleIcons[character] = value2;
+		}
+		else
+		{
+			value2 = m_characterSpeechBubbleIcons[character];
+		}
+		if (iconIndex >= 0)
+		{
+			if (!bonePosition.isValid())
+			{
+				bonePosition = new GLib.Vector2f(0f, 2f);
+			}
+			if (!string.IsNullOrEmpty(iconID))
+			{
+				UpdateSpeechBubble(GLib.Vector2f.ZERO_VECTOR, iconIndex, iconID, bonePosition, -5f, value, value2);
+			}
+			else
+			{
+				UpdateSpeechBubble(GLib.Vector2f.ZERO_VECTOR, iconIndex, iconIndex2, bonePosition, -5f, value, value2);
+			}
+			value.m_gameObject.SetActive(true);
+			value2.m_gameObject.SetActive(iconIndex2 > -1 || !string.IsNullOrEmpty(iconID));
+		}
+		else
+		{
+			value.m_gameObject.SetActive(false);
+			value2.m_gameObject.SetActive(false);
+		}
+	}
+
+	/// <summary>
+	/// This builds a quad from four vertices and two triangles, (0,1,2) and (2,1,3). The offset is
+	/// doubled to match CHARACTER_SCALE. The icon is 0.66 of the bubble's size, sits 0.05 nearer
+	/// the camera, and is raised by 0.07.
+	/// </summary>
+	private void UpdateSpeechBubble(GLib.Vector2f worldPosition, int textureID, int iconID, GLib.Vector2f offset, float zOffset, RendererObject rendererObject, RendererObject rendererIconObject, float scale = 0.333f)
+	{
+		Vector2[] objectTextureCooridnates16x = TileTextureHelper.GetObjectTextureCooridnates16x16(textureID);
+		Vector3 vector = IsometricUtils.WorldToIsometric(new Vector3(worldPosition.m_x, worldPosition.m_y, zOffset));
+		vector.x += offset.m_x * 2f;
+		vector.y += offset.m_y * 2f;
+		rendererObject.m_meshData.m_vertices[0] = (-Vector3.right + Vector3.up) * scale;
+		rendererObject.m_meshData.m_vertices[1] = (Vector3.right + Vector3.up) * scale;
+		rendererObject.m_meshData.m_vertices[2] = (-Vector3.right - Vector3.up) * scale;
+		rendererObject.m_meshData.m_vertices[3] = (Vector3.right - Vector3.up) * scale;
+		rendererObject.m_meshData.m_texCoords[0] = objectTextureCooridnates16x[0];
+		rendererObject.m_meshData.m_texCoords[1] = objectTextureCooridnates16x[1];
+		rendererObject.m_meshData.m_texCoords[2] = objectTextureCooridnates16x[2];
+		rendererObject.m_meshData.m_texCoords[3] = objectTextureCooridnates16x[3];
+		rendererObject.m_meshData.m_indices[0] = 0;
+		rendererObject.m_meshData.m_indices[1] = 1;
+		rendererObject.m_meshData.m_indices[2] = 2;
+		rendererObject.m_meshData.m_indices[3] = 2;
+		rendererObject.m_meshData.m_indices[4] = 1;
+		rendererObject.m_meshData.m_indices[5] = 3;
+		rendererObject.m_gameObject.transform.localPosition = vector;
+		rendererObject.UpdateMesh();
+		if (rendererIconObject != null && iconID > -1)
+		{
+			// The icon is a cell of the shared UI icon atlas chosen by iconID.
+			Vector2[] iconTextureCooridnates32x = TileTextureHelper.GetIconTextureCooridnates32x96(iconID);
+			Vector3 vector2 = IsometricUtils.WorldToIsometric(new Vector3(worldPosition.m_x, worldPosition.m_y, zOffset - 0.05f));
+			vector2.x += offset.m_x * 2f;
+			vector2.y += offset.m_y * 2f + 0.07f;
+			rendererIconObject.m_meshData.m_vertices[0] = (-Vector3.right + Vector3.up) * scale * 0.66f;
+			rendererIconObject.m_meshData.m_vertices[1] = (Vector3.right + Vector3.up) * scale * 0.66f;
+			rendererIconObject.m_meshData.m_vertices[2] = (-Vector3.right - Vector3.up) * scale * 0.66f;
+			rendererIconObject.m_meshData.m_vertices[3] = (Vector3.right - Vector3.up) * scale * 0.66f;
+			rendererIconObject.m_meshData.m_texCoords[0] = iconTextureCooridnates32x[0];
+			rendererIconObject.m_meshData.m_texCoords[1] = iconTextureCooridnates32x[1];
+			rendererIconObject.m_meshData.m_texCoords[2] = iconTextureCooridnates32x[2];
+			rendererIconObject.m_meshData.m_texCoords[3] = iconTextureCooridnates32x[3];
+			rendererIconObject.m_meshData.m_indices[0] = 0;
+			rendererIconObject.m_meshData.m_indices[1] = 1;
+			rendererIconObject.m_meshData.m_indices[2] = 2;
+			rendererIconObject.m_meshData.m_indices[3] = 2;
+			rendererIconObject.m_meshData.m_indices[4] = 1;
+			rendererIconObject.m_meshData.m_indices[5] = 3;
+			rendererIconObject.m_gameObject.GetComponent<Renderer>().material.SetColor("_TintColor", UISettings.Instance.SYMPTOM_COLOR_DARK_GRAY);
+			rendererIconObject.m_gameObject.transform.localPosition = vector2;
+			rendererIconObject.UpdateMesh();
+		}
+	}
+
+	/// <summary>
+	/// Same as above, but the icon quad shows the whole sprite texture from IconManager at 0.55 of
+	/// the bubble's size.
+	/// </summary>
+	private void UpdateSpeechBubble(GLib.Vector2f worldPosition, int textureID, string iconAssetID, GLib.Vector2f offset, float zOffset, RendererObject rendererObject, RendererObject rendererIconObject, float scale = 0.333f)
+	{
+		Vector2[] objectTextureCooridnates16x = TileTextureHelper.GetObjectTextureCooridnates16x16(textureID);
+		Vector3 vector = IsometricUtils.WorldToIsometric(new Vector3(worldPosition.m_x, worldPosition.m_y, zOffset));
+		vector.x += offset.m_x * 2f;
+		vector.y += offset.m_y * 2f;
+		rendererObject.m_meshData.m_vertices[0] = (-Vector3.right + Vector3.up) * scale;
+		rendererObject.m_meshData.m_vertices[1] = (Vector3.right + Vector3.up) * scale;
+		rendererObject.m_meshData.m_vertices[2] = (-Vector3.right - Vector3.up) * scale;
+		rendererObject.m_meshData.m_vertices[3] = (Vector3.right - Vector3.up) * scale;
+		rendererObject.m_meshData.m_texCoords[0] = objectTextureCooridnates16x[0];
+		rendererObject.m_meshData.m_texCoords[1] = objectTextureCooridnates16x[1];
+		rendererObject.m_meshData.m_texCoords[2] = objectTextureCooridnates16x[2];
+		rendererObject.m_meshData.m_texCoords[3] = objectTextureCooridnates16x[3];
+		rendererObject.m_meshData.m_indices[0] = 0;
+		rendererObject.m_meshData.m_indices[1] = 1;
+		rendererObject.m_meshData.m_indices[2] = 2;
+		rendererObject.m_meshData.m_indices[3] = 2;
+		rendererObject.m_meshData.m_indices[4] = 1;
+		rendererObject.m_meshData.m_indices[5] = 3;
+		rendererObject.m_gameObject.transform.localPosition = vector;
+		rendererObject.UpdateMesh();
+		if (rendererIconObject != null && iconAssetID != null)
+		{
+			Vector3 vector2 = IsometricUtils.WorldToIsometric(new Vector3(worldPosition.m_x, worldPosition.m_y, zOffset - 0.05f));
+			vector2.x += offset.m_x * 2f;
+			vector2.y += offset.m_y * 2f + 0.07f;
+			rendererIconObject.m_meshData.m_vertices[0] = (-Vector3.right + Vector3.up) * scale * 0.55f;
+			rendererIconObject.m_meshData.m_vertices[1] = (Vector3.right + Vector3.up) * scale * 0.55f;
+			rendererIconObject.m_meshData.m_vertices[2] = (-Vector3.right - Vector3.up) * scale * 0.55f;
+			rendererIconObject.m_meshData.m_vertices[3] = (Vector3.right - Vector3.up) * scale * 0.55f;
+			rendererIconObject.m_meshData.m_texCoords[0] = new Vector2(0f, 1f);
+			rendererIconObject.m_meshData.m_texCoords[1] = new Vector2(1f, 1f);
+			rendererIconObject.m_meshData.m_texCoords[2] = new Vector2(0f, 0f);
+			rendererIconObject.m_meshData.m_texCoords[3] = new Vector2(1f, 0f);
+			rendererIconObject.m_meshData.m_indices[0] = 0;
+			rendererIconObject.m_meshData.m_indices[1] = 1;
+			rendererIconObject.m_meshData.m_indices[2] = 2;
+			rendererIconObject.m_meshData.m_indices[3] = 2;
+			rendererIconObject.m_meshData.m_indices[4] = 1;
+			rendererIconObject.m_meshData.m_indices[5] = 3;
+			rendererIconObject.m_gameObject.GetComponent<Renderer>().material.SetColor("_TintColor", UISettings.Instance.SYMPTOM_COLOR_DARK_GRAY);
+			Sprite icon = IconManager.Instance.GetIcon(iconAssetID);
+			// The sprite's full texture is used with 0..1 coordinates, so this assumes the sprite
+			// fills its texture.
+			rendererIconObject.m_gameObject.GetComponent<Renderer>().material.mainTexture = icon.texture;
+			rendererIconObject.m_gameObject.transform.localPosition = vector2;
+			rendererIconObject.UpdateMesh();
+		}
+	}
+
+	/// <summary>
+	/// The line colour marks the role: cyan for doctors, magenta for nurses, and yellow otherwise.
+	/// </summary>
+	private void DEBUG_HighlightUser(Entity character)
+	{
+		if (!m_DEBUG_connectionHighlights.ContainsKey(character))
+		{
+			GameObject gameObject = new GameObject("DEBUG_TileObjectUserHighlight");
+			gameObject.AddComponent<LineRenderer>();
+			LineRenderer component = gameObject.GetComponent<LineRenderer>();
+			component.material = new Material(Shader.Find("Particles/Alpha Blended Premultiply"));
+			Color color = ((character.GetComponent<BehaviorDoctor>() != null) ? Color.cyan : ((character.GetComponent<BehaviorNurse>() != null) ? Color.magenta : Color.yellow));
+			component.startColor = color;
+			component.endColor = color;
+			component.startWidth = 0.05f;
+			component.endWidth = 0.05f;
+			m_DEBUG_connectionHighlights[character] = gameObject;
+		}
+		GameObject gameObject2 = m_DEBUG_connectionHighlights[character];
+		gameObject2.transform.position = IsometricUtils.WorldToIsometric(character.GetComponent<WalkComponent>().m_state.m_currentPosition);
+		GLib.Vector2f vector2f = GLib.Vector2f.ZERO_VECTOR;
+		if (character.GetComponent<BehaviorDoctor>() != null && character.GetComponent<BehaviorDoctor>().CurrentPatient != null)
+		{
+			gameObject2.SetActive(!(character.GetComponent<BehaviorDoctor>().CurrentPatient == null));
+			vector2f = character.GetComponent<BehaviorDoctor>().CurrentPatient.GetComponent<WalkComponent>().m_state.m_currentPosition;
+		}
+		if (character.GetComponent<BehaviorNurse>() != null && character.GetComponent<BehaviorNurse>().CurrentPatient != null)
+		{
+			gameObject2.SetActive(!(character.GetComponent<BehaviorNurse>().CurrentPatient == null));
+			vector2f = character.GetComponent<BehaviorNurse>().CurrentPatient.GetComponent<WalkComponent>().m_state.m_currentPosition;
+		}
+		if (character.GetComponent<BehaviorLabSpecialist>() != null && character.GetComponent<BehaviorLabSpecialist>().CurrentPatient != null)
+		{
+			gameObject2.SetActive(!(character.GetComponent<BehaviorLabSpecialist>().CurrentPatient == null));
+			vector2f = character.GetComponent<BehaviorLabSpecialist>().CurrentPatient.GetComponent<WalkComponent>().m_state.m_currentPosition;
+		}
+		LineRenderer component2 = gameObject2.GetComponent<LineRenderer>();
+		component2.SetPosition(0, IsometricUtils.WorldToIsometric(character.GetComponent<WalkComponent>().m_state.m_currentPosition));
+		component2.SetPosition(1, IsometricUtils.WorldToIsometric(vector2f));
+	}
+
+	private void DEBUG_UnhighlightUser(Entity character)
+	{
+		if (m_DEBUG_connectionHighlights.ContainsKey(character))
+		{
+			m_DEBUG_connectionHighlights[character].SetActive(false);
+		}
+	}
+
+	/// <summary>
+	/// A reserved object takes precedence over a seat being walked to. Only objects on the
+	/// character's own floor with one of these tags get a bubble.
+	/// </summary>
+	private void UpdateReservationBubble(Entity character)
+	{
+		TileObject tileObject = null;
+		if (character.GetComponent<WalkComponent>().m_state.m_objectToSitOn != null)
+		{
+			tileObject = character.GetComponent<WalkComponent>().m_state.m_objectToSitOn.GetEntity();
+		}
+		if (character.GetComponent<UseComponent>().m_state.m_reservedObject != null)
+		{
+			tileObject = character.GetComponent<UseComponent>().m_state.m_reservedObject.GetEntity();
+		}
+		if (tileObject != null && tileObject.GetFloorIndex() == character.GetComponent<WalkComponent>().GetFloorIndex() && (tileObject.m_state.m_gameDBObject.Entry.HasAnyTag("wc", "fridge", "food", "ui_visitor_seat")))
+		{
+			PortraitBubble value;
+			if (!m_reservationBubbles.ContainsKey(character))
+			{
+				value = new PortraitBubble();
+				m_reservationBubbles[character] = value;
+			}
+			else
+			{
+				value = m_reservationBubbles[character];
+			}
+			if (value.m_bubble == null)
+			{
+				value.m_bubble = new RendererObject(character.Name + "_reservation_bubble", "Materials/bubbles", "ASSET_TEX_SPEECHBUBBLES", 1, m_sceneCharactersFolder);
+			}
+			value.m_bubble.m_gameObject.SetActive(true);
+			CreatePortraitBubble(character, tileObject, value, 1.05f, -0.24f, 253);
+		}
+		else if (m_reservationBubbles.ContainsKey(character))
+		{
+			// An entry is only ever added together with its bubble at 752, so m_bubble is set
+			// here.
+			m_reservationBubbles[character].m_bubble.m_gameObject.SetActive(false);
+		}
+	}
+
+	private void HideReservationBubble(Entity character)
+	{
+		if (m_reservationBubbles.ContainsKey(character))
+		{
+			m_reservationBubbles[character].m_bubble.m_gameObject.SetActive(false);
+		}
+	}
+
+	/// <summary>
+	/// Nothing is drawn until the character has a portrait slot with a texture. The bubble scale is
+	/// the tweakable value x 3.25, and the portrait is parented to the bubble.
+	/// </summary>
+	public void CreatePortraitBubble(Entity character, TileObject tileObject, PortraitBubble portraitBubble, float yOffset, float zOffset, int bubbleIndex)
+	{
+		if (PortraitManager.Instance.GetSlot(character) == null)
+		{
+			return;
+		}
+		Texture portraitTexture = PortraitManager.Instance.GetSlot(character).m_portraitTexture;
+		if (portraitTexture == null)
+		{
+			return;
+		}
+		float value = Database.Instance.GetEntry<GameDBTweakableFloat>("TWEAKABLE_RESERVATION_BUBBLE_SCALE").Value;
+		GLib.Vector2f rotatedPositionInverse = IsometricCameraUtils.GetRotatedPositionInverse(tileObject.m_state.m_position.m_x, tileObject.m_state.m_position.m_y);
+		GLib.Vector2f vector2f = new GLib.Vector2f(rotatedPositionInverse.m_x, rotatedPositionInverse.m_y);
+		UpdateSpeechBubble(vector2f, bubbleIndex, -1, new GLib.Vector2f(0f, yOffset + tileObject.m_state.m_gameDBObject.Entry.BubbleHeightOffset), zOffset, portraitBubble.m_bubble, null, value * 3.25f);
+		// The portrait mesh is built only once. After that, it follows the bubble through its
+		// parent.
+		if (portraitBubble.m_portrait == null)
+		{
+			portraitBubble.m_portrait = new RendererObject(character.Name + "portrait", "Materials/bubbles", "ASSET_TEX_SPEECHBUBBLES", 1, portraitBubble.m_bubble.m_gameObject);
+			Vector3[] vertices = portraitBubble.m_portrait.m_meshData.m_vertices;
+			Vector2[] texCoords = portraitBubble.m_portrait.m_meshData.m_texCoords;
+			Vector2[] texCoordsLightmap = portraitBubble.m_portrait.m_meshData.m_texCoordsLightmap;
+			int[] indices = portraitBubble.m_portrait.m_meshData.m_indices;
+			texCoords[0] = Vector2.up;
+			texCoords[1] = Vector2.one;
+			texCoords[2] = Vector2.zero;
+			texCoords[3] = Vector2.right;
+			vertices[0] = (-Vector3.right + Vector3.up * 1.25f) * value;
+			vertices[1] = (Vector3.right + Vector3.up * 1.25f) * value;
+			vertices[2] = (-Vector3.right - Vector3.up * 1.25f) * value;
+			vertices[3] = (Vector3.right - Vector3.up * 1.25f) * value;
+			for (int i = 0; i < 4; i++)
+			{
+				// Lightmap coordinates are sampled at the object position divided by 64.
+				texCoordsLightmap[i] = new Vector2(vector2f.m_x / 64f, vector2f.m_y / 64f);
+			}
+			indices[0] = 0;
+			indices[1] = 1;
+			indices[2] = 2;
+			indices[3] = 2;
+			indices[4] = 1;
+			indices[5] = 3;
+			portraitBubble.m_portrait.UpdateMesh();
+			portraitBubble.m_portrait.m_gameObject.GetComponent<Renderer>().material.SetTexture("_MainTex", portraitTexture);
+			portraitBubble.m_portrait.m_gameObject.transform.localPosition = new Vector3(0f, 0.15f, -0.01f);
+		}
+	}
+
+	public void CreateLabProcedurePortraitBubble(LabProcedure labProcedure)
+	{
+		Entity entity = labProcedure.m_state.m_patient.GetEntity();
+		TileObject entity2 = labProcedure.m_state.m_usedEquipment.GetEntity();
+		PortraitBubble value;
+		if (!m_labProcedureBubbles.ContainsKey(labProcedure))
+		{
+			value = new PortraitBubble();
+			m_labProcedureBubbles[labProcedure] = value;
+		}
+		else
+		{
+			value = m_labProcedureBubbles[labProcedure];
+		}
+		if (value.m_bubble == null)
+		{
+			value.m_bubble = new RendererObject(entity.Name + "bubble", "Materials/bubbles", "ASSET_TEX_SPEECHBUBBLES", 1, m_sceneCharactersFolder);
+		}
+		// Lab bubbles use texture 254 and sit lower and further back than reservation bubbles,
+		// which use 253.
+		CreatePortraitBubble(entity, entity2, value, 0.9f, -0.5f, 254);
+	}
+}

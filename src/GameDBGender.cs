@@ -1,0 +1,22 @@
+using System;
+using System.Xml.Serialization;
+
+[XmlRoot]
+[Serializable]
+public class GameDBGender : DatabaseEntry
+{
+	[XmlElement]
+	public DatabaseEntryRef<GameDBAnimatedModel8DirController> GameDBAnimatedModel8DirControllerRef { get; private set; }
+
+	[XmlElement]
+	public DatabaseEntryRef<GameDBFacialFeatures> GameDBFacialFeaturesRef { get; private set; }
+
+	[XmlElement]
+	public string NameLocID { get; private set; }
+
+	/// <summary>
+	/// Appended to sound event names to select gender specific sounds.
+	/// </summary>
+	[XmlElement]
+	public string SoundEventSuffix { get; private set; }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Xml.Serialization;
+
+[XmlRoot]
+[Serializable]
+public class GameDBInsuranceCompanyObjective : DatabaseItem
+{
+	[XmlElement]
+	public GameDBInsuranceCompanyRequirement Requirement { get; private set; }
+
+	[XmlElement]
+	public GameDBInsuranceCompanyReward Reward { get; private set; }
+}

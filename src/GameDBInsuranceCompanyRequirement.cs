@@ -1,0 +1,22 @@
+using System;
+using System.Xml.Serialization;
+
+[XmlRoot]
+[Serializable]
+public class GameDBInsuranceCompanyRequirement : DatabaseItem
+{
+	[XmlElement]
+	public InsuranceCompanyConditionType ConditionType { get; private set; }
+
+	[XmlElement]
+	public string ConditionDatabaseID { get; private set; }
+
+	[XmlElement]
+	public int ConditionValue { get; private set; }
+
+	/// <summary>
+	/// Hidden requirements still exist but are not shown to the player.
+	/// </summary>
+	[XmlElement]
+	public bool Hidden { get; private set; }
+}

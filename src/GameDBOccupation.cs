@@ -1,0 +1,51 @@
+using UnityEngine;
+using System.Xml.Serialization;
+using System.Xml;
+
+/// <summary>
+/// Staff occupation read from XML: which body types, ages and clothing may be generated for it, and
+/// its salary figures.
+/// </summary>
+[XmlRootAttribute]
+public class GameDBOccupation : DatabaseEntry
+{
+	[XmlArray( "IncompatibleBodyTypes" )]
+	[XmlArrayItem( "BodyTypeRef" )]
+	public DatabaseEntryRef<GameDBBodyType>[] IncompatibleBodyTypes { get; private set; }
+
+	[XmlArray( "IncompatibleAgeCategories" )]
+	[XmlArrayItem( "AgeCategoryRef" )]
+	public DatabaseEntryRef<GameDBAgeCategory>[] IncompatibleAgeCategories { get; private set; }
+
+	[XmlArray( "CompatibleClothingStyles" )]
+	[XmlArrayItem( "ClothingStyleRef" )]
+	public DatabaseEntryRef<GameDBClothingStyle>[] CompatibleClothingStyles { get; private set; }
+
+	[XmlArray( "IncompatibleClothingStyles" )]
+	[XmlArrayItem( "ClothingStyleRef" )]
+	public DatabaseEntryRef<GameDBClothingStyle>[] IncompatibleClothingStyles { get; private set; }
+
+	[XmlElement]
+	public bool CanBeGenerated { get; private set; }
+
+	[XmlElement]
+	public DatabaseEntryRef<GameDBGender> PreferredGender { get; private set; }
+	/// <summary>
+	/// Paired with PreferredGender; the unit is not fixed here, but the name implies a percentage.
+	/// </summary>
+	[XmlElement]
+	public int PreferredGenderProbability { get; private set; }
+
+	[XmlElement]
+	public int SalaryBase { get; private set; }             // the salary that the unhired doc does cost
+	[XmlElement]
+	public int SalaryPerLevel { get; private set; }        // the salary progressively increases with each level of expertise that the doctor has
+	/// <summary>
+	/// Min and max bound an extra amount per level once hired; nothing here checks that min is not
+	/// above max.
+	/// </summary>
+	[XmlElement]
+	public int SalaryHiredExtraPerLevelMin { get; private set; }
+	[XmlElement]
+	public int SalaryHiredExtraPerLevelMax { get; private set; }
+}

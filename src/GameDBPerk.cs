@@ -1,0 +1,35 @@
+using UnityEngine;
+using System.Xml.Serialization;
+using System.Xml;
+using Solrelix;
+
+/// <summary>
+/// Staff perk read from XML; it can shift one skill by ModifiedSkillValue.
+/// </summary>
+[XmlRootAttribute]
+public class GameDBPerk : DatabaseEntry
+{
+	[XmlElement]
+	public DatabaseEntryRef<GameDBSkill> ModifiedSkill { get; private set; }
+	/// <summary>
+	/// Applied to the skill named by ModifiedSkill; a negative value is not rejected here.
+	/// </summary>
+	[XmlElement]
+	public int ModifiedSkillValue { get; private set; }
+
+	[XmlElement]
+	public string AbbreviationLocID { get; private set; }
+	[XmlElement]
+	public bool HiddenByDefault { get; private set; }
+	[XmlElement]
+	public int IconIndex { get; private set; }
+
+	[XmlElement]
+	public PerkType PerkType { get; private set; }
+
+	[XmlElement]
+	public bool NotRemovable { get; private set; }
+
+	[XmlElement]
+	public string LosingPerkLocID { get; private set; }
+}

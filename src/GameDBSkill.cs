@@ -1,0 +1,40 @@
+using System;
+
+using System.Xml.Serialization;
+using UnityEngine;
+
+/// <summary>
+/// Skill definition; custom icon assets can replace the icon index.
+/// </summary>
+[Serializable]
+[XmlRoot]
+public class GameDBSkill : DatabaseEntry {
+	[XmlElement]
+	public string AbbreviationLocID { get; private set; }
+
+	[XmlElement]
+	public int IconIndex { get; private set; }
+
+	[XmlElement]
+	public DatabaseEntryRef<GameDBAsset> CustomIconAssetRef { get; private set; }
+
+	[XmlElement]
+	public DatabaseEntryRef<GameDBAsset> CustomIconLightBackgroundAssetRef { get; private set; }
+
+	/// <summary>
+	/// Reference to another skill entry; can form a hierarchy.
+	/// </summary>
+	[XmlElement]
+	public DatabaseEntryRef<GameDBSkill> ParentSkill { get; private set; }
+
+	/// <summary>
+	/// Extra leveling as an integer percentage.
+	/// </summary>
+	[XmlElement]
+	public int ExtraLevelingPercent { get; private set; }
+
+	public GameDBSkill() : base() {
+
+	}
+
+}

@@ -1,0 +1,49 @@
+using System.Xml.Serialization;
+using UnityEngine;
+
+/// <summary>
+/// A wall type that can be bought and placed; Hidden keeps it out of the UI list but still
+/// purchasable.
+/// </summary>
+[XmlRoot]
+public class GameDBWall : DatabaseEntry
+{
+    [XmlElement]
+    public string AbbreviationLocID { get; private set; }
+
+    [XmlElement]
+    public int TextureID { get; private set; }
+
+    [XmlElement]
+    public int TextureIDPattern { get; private set; }
+
+    [XmlElement]
+    public bool AlwaysVisible { get; private set; }
+
+	[XmlElement]
+    public bool Invisible { get; private set; }
+
+    [XmlElement]
+    public int Cost { get; private set; }
+
+    [XmlElement]
+    public int IconIndex { get; private set; }
+
+    /// <summary>
+    /// UI won't list this item, but player can buy it
+    /// </summary>
+    [XmlElement]
+    public bool Hidden { get; private set; }
+
+    /// <summary>
+    /// Held as a plain string here, unlike the typed asset references on treatments.
+    /// </summary>
+    [XmlElement]
+    public string CustomIconAssetRef { get; private set; }
+
+    [XmlElement]
+    public bool BothSidesSimilar { get; private set; }
+
+    [XmlElement]
+    public bool Colored { get; private set; }
+}

@@ -1,0 +1,8 @@
+namespace Solrelix
+{
+    public enum AddExperienceResult
+    {
+        NONE,
+        LEVEL_UP,
+    }
+}

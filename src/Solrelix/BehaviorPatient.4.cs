@@ -1,0 +1,612 @@
+using GLib;
+using System.Collections.Generic;
+namespace Solrelix
+{
+  public partial class BehaviorPatient : Behavior
+  {
+
+    public void TryToStartScheduledExamination()
+    {
+      ProcedureComponent component = this.GetComponent<ProcedureComponent>();
+      // Only the head of the planned examination queue is considered. Callers must ensure the
+      // queue is non-empty, or indexing [0] throws.
+      GameDBExamination entry = component.m_state.m_procedureQueue.m_plannedExaminationStates[0].m_examination.Entry;
+      // flag1 means the examination needs a lab qualification, so it is run by a lab specialist
+      // instead of the assigned doctor.
+      bool flag1 = (GameDBPointer) entry.Procedure.RequiredStatLabQualificationRef != (GameDBPointer) null;
+      bool flag2 = this.m_state.m_doctor != GLib.EntityIDPointer<Entity>.Null && this.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().IsFree(this.m_entity);
+      // A doctor-run exam needs the doctor to be serving this patient. If the doctor is serving
+      // someone else, the link is dropped and the patient goes back to waiting. A doctor the
+      // player assigned is kept.
+      if (!flag1 && this.m_state.m_doctor != GLib.EntityIDPointer<Entity>.Null && (object) this.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().CurrentPatient != (object) this.m_entity)
+      {
+        this.m_entity.LogError("NOT MY DOCTOR? " + this.m_state.m_doctor.GetEntity().Name + " " + (object) this.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().m_state.m_doctorState);
+        if (!this.m_state.m_doctorAssignedByPlayer)
+          this.SetDoctor((GLib.EntityIDPointer<Entity>) null);
+        this.GoToWaitingRoom(false);
+      }
+      else
+      {
+        // This availability is computed with the doctor even on the lab path. A null doctor entity
+        // is passed through as is.
+        ProcedureSceneAvailability procedureAvailabilty = component.GetProcedureAvailabilty(entry.Procedure, this.m_entity, this.m_state.m_doctor.GetEntity(), (Entity) null, (Entity) null, AccessRights.PATIENT_PROCEDURE, (Room) null, EquipmentListRules.ONLY_FREE);
+        if (!flag1 && flag2)
+        {
+          if (procedureAvailabilty == ProcedureSceneAvailability.AVAILABLE)
+          {
+            this.m_entity.GetComponent<SpeechComponent>().HideBubble();
+            component.StartExamination(entry, this.m_entity, this.m_state.m_doctor.GetEntity(), (Entity) null, (Entity) null, AccessRights.PATIENT_PROCEDURE, EquipmentListRules.ONLY_FREE);
+            this.m_state.m_doctor.GetEntity().GetComponent<EmployeeComponent>().SetReserved(entry.DatabaseID.ToString() ?? "", this.m_entity);
+            this.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().CurrentPatient = this.m_entity;
+            if (!this.GetComponent<WalkComponent>().IsSitting())
+              this.GetComponent<AnimModelComponent>().PlayAnimation("stand_idle", true);
+            component.m_state.m_procedureQueue.m_plannedExaminationStates.RemoveAt(0);
+            this.m_state.m_waitingForPlayer = false;
+            if (!this.GetComponent<HospitalizationComponent>().IsHospitalized())
+              this.SwitchState(PatientState.BeingExamined);
+          }
+          else if ((procedureAvailabilty & ProcedureSceneAvailability.PROCEDURE_FINISHED) > ProcedureSceneAvailability.AVAILABLE)
+            component.m_state.m_procedureQueue.m_plannedExaminationStates.RemoveAt(0);
+        }
+        else if (flag1)
+        {
+          if (entry.Procedure.RequiredRoomTypes == null && entry.Procedure.RequiredRoomTags == null)
+          {
+            this.m_entity.LogWarning("Missing RequiredRoomTypes and RequiredRoomTags in " + entry.DatabaseID.ToString());
+          }
+          else
+          {
+            // A specialist that is already linked is reused. A new search only happens when there
+            // is no link, or the link no longer resolves to an entity.
+            Entity specialist = this.m_state.m_labSpecialist != GLib.EntityIDPointer<Entity>.Null ? this.m_state.m_labSpecialist.GetEntity() : (Entity) null;
+            
+            if (specialist == null)
+            {
+              specialist = this.FindLabSpecialist(entry, DayTime.Instance.GetShift());
+              // At night, an emergency night clinic lets the search fall back to day-shift
+              // specialists. This only happens when no specialist was linked beforehand. The day
+              // result replaces the night result even when it is null.
+              if (this.m_state.m_labSpecialist == GLib.EntityIDPointer<Entity>.Null && DayTime.Instance.GetShift() == Shift.NIGHT && Hospital.Instance.HasEmergencyNightClinic())
+                  specialist = this.FindLabSpecialist(entry, Shift.DAY);
+            }
+            
+            if (specialist == null)
+            {
+              // A patient who is not hospitalized and has no lab specialist leaves with the
+              // condition marked ambiguous. A hospitalized patient stays and is retried later.
+              if (!this.GetComponent<HospitalizationComponent>().IsHospitalized())
+              {
+                this.m_state.m_medicalCondition.m_ambiguous = true;
+                this.Leave(true, false, false);
+              }
+            }
+            else
+            {
+              // The doctor is released before the lab procedure starts, because the lab path runs
+              // without a doctor.
+              this.FreeDoctor();
+              // This uses m_labSpecialist, which FindLabSpecialist set to the specialist it found,
+              // so it agrees with the local variable here.
+              if (component.GetProcedureAvailabilty(component.m_state.m_procedureQueue.m_plannedExaminationStates[0].m_examination.Entry.Procedure, this.m_entity, this.m_state.m_doctor.GetEntity(), (Entity) null, this.m_state.m_labSpecialist.GetEntity(), AccessRights.PATIENT_PROCEDURE, (Room) null, EquipmentListRules.ONLY_FREE) == ProcedureSceneAvailability.AVAILABLE && specialist.GetComponent<BehaviorLabSpecialist>().IsFree(this.m_entity))
+              {
+                this.m_state.m_labSpecialist.GetEntity().GetComponent<BehaviorLabSpecialist>().CurrentPatient = this.m_entity;
+                this.m_state.m_labSpecialist.GetEntity().GetComponent<EmployeeComponent>().SetReserved(component.m_state.m_procedureQueue.m_plannedExaminationStates[0].m_examination.Entry.DatabaseID.ToString() ?? "", this.m_entity);
+                component.StartExamination(component.m_state.m_procedureQueue.m_plannedExaminationStates[0].m_examination.Entry, this.m_entity, (Entity) null, (Entity) null, this.m_state.m_labSpecialist.GetEntity(), AccessRights.PATIENT_PROCEDURE, EquipmentListRules.ONLY_FREE);
+                // The examination is dequeued only after it has started, matching the doctor path.
+                component.m_state.m_procedureQueue.m_plannedExaminationStates.RemoveAt(0);
+                this.m_entity.GetComponent<SpeechComponent>().HideBubble();
+                this.m_state.m_waitingForPlayer = false;
+                if (!this.GetComponent<HospitalizationComponent>().IsHospitalized())
+                  this.SwitchState(PatientState.BeingExamined);
+              }
+              else
+                this.GoToWaitingRoom(false);
+            }
+          }
+        }
+      }
+    }
+
+    /// <summary>
+    /// Tries each required room tag in order, first in the detached department or the patient's own
+    /// department, then in the fallback lab department. The first hit replaces any previously
+    /// linked specialist. It returns null if no tag yields a specialist, and throws if
+    /// RequiredRoomTags is null. The caller checks for that null case before calling.
+    /// </summary>
+    private Entity FindLabSpecialist(GameDBExamination examination, Shift shift)
+    {
+      Entity entity = (Entity) null;
+      foreach (string current in examination.Procedure.RequiredRoomTags)
+      {
+        GameDBSkill entry = examination.Procedure.RequiredStatLabQualificationRef.Entry;
+        GameDBPointer<GameDBDepartment> departmentRef = examination.Procedure.DetachedDepartmentRef;
+        Department department = departmentRef == (GameDBPointer) null ? this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity() : MapScriptInterface.Instance.GetDepartmentOfType(departmentRef.Entry);
+        GameDBEmployeeRole labRole = Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_LAB");
+        entity = MapScriptInterface.Instance.FindLabSpecialistAssingedToARoomTag(this.m_entity, department, current, entry, labRole, false, shift);
+        if (entity == null && examination.Procedure.FallbackLabDepartmentRef != null)
+        {
+          Department departmentOfType = MapScriptInterface.Instance.GetDepartmentOfType(examination.Procedure.FallbackLabDepartmentRef.Entry);
+          entity = MapScriptInterface.Instance.FindLabSpecialistAssingedToARoomTag(this.m_entity, departmentOfType, current, entry, labRole, false, shift);
+        }
+        if (entity != null)
+        {
+          // The old specialist is freed before the pointer is overwritten, so that specialist is
+          // not left reserved.
+          this.FreeLabSpecialist();
+          this.m_state.m_labSpecialist = (GLib.EntityIDPointer<Entity>) entity;
+          break;
+        }
+      }
+      return entity;
+    }
+
+
+    /// <summary>
+    /// The doctor is released first, so the search for a recipient can pick a different doctor or a
+    /// lab specialist.
+    /// </summary>
+    public void TryToDeliverSample()
+    {
+      this.FreeDoctor();
+      this.FindDoctorOrLabSpecialist(true);
+      this.GoToWaitingRoom(false);
+    }
+
+    private Room GetExaminationRoom(GameDBExamination examination)
+    {
+      Room room;
+      if (this.GetComponent<HospitalizationComponent>().IsHospitalized())
+      {
+        room = MapScriptInterface.Instance.GetRoomAt(this.GetComponent<WalkComponent>());
+        // A hospitalized patient is examined in the current room when that room qualifies.
+        // Otherwise the search passes true, unlike the search for outpatients.
+        return MapScriptInterface.Instance.IsRoomValidForExamination(room, examination) ? room : MapScriptInterface.Instance.FindRoomForExamination(examination, this.GetDepartment(), true);
+      }
+      else
+      {
+        room = MapScriptInterface.Instance.FindRoomForExamination(examination, this.GetDepartment(), false);
+        return room;
+      }
+    }
+
+    /// <summary>
+    /// Decides whether to plan ER observation. Trauma hospitalization always blocks it. Unless
+    /// forced, it only applies in the emergency department to patients whose worst possible hazard
+    /// is above Low.
+    /// </summary>
+    private bool ObservationCheck(bool forceIfPossible = false)
+    {
+      GameDBDepartment entry = Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY");
+      if ((object) this.GetComponent<HospitalizationComponent>().GetHospitalizationTreatment() == (object) Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA"))
+        return false;
+      if (!forceIfPossible)
+      {
+        if ((object) this.GetDepartment().GetDepartmentType() != (object) entry)
+          return false;
+        if (this.m_state.m_medicalCondition.GetWorstPossibleHazard() == SymptomHazard.Low)
+          return false;
+      }
+
+      
+      // Medium hazard passes the earlier check, but it needs a symptom that requires
+      // hospitalization before it qualifies here.
+      if (this.m_state.m_medicalCondition.GetWorstPossibleHazard() == SymptomHazard.High || this.m_state.m_medicalCondition.AnySymptomNeedsHospitalization() || forceIfPossible)
+      {
+        GameDBTreatment entry1 = Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_OBSERVATION");
+        // Skips if the department cannot host observation, or if observation is already planned or
+        // active, so repeated checks do not queue it twice.
+        if (ProcedureScene.IsProcedureAvailable(this.GetDepartment().CanHospitalize(entry1.Procedure)) && !this.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.HasPlannedTreatment(entry1) && !this.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.HasActiveTreatment(entry1))
+        {
+          if (this.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationTreatment == GameDBPointer<GameDBTreatment>.Null || (object) this.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationTreatment.Entry != (object) entry1)
+          {
+            this.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.AddPlannedTreatment(entry1);
+            this.RequestHospitalization(entry1, Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_ER_OBSERVATION_ROOM"));
+            this.GetComponent<HospitalizationComponent>().m_state.m_visitedEmergency = true;
+            // Counted once per observation request, because the guards above prevent a second
+            // request while one is pending or active.
+            this.m_state.m_department.GetEntity().m_departmentPersistentData.m_todaysStatistics.m_clinicHospitalized++;
+            return true;
+          }
+        }
+      }
+      return false;
+    }
+
+    public void TryToScheduleTreatments(bool canFail)
+    {
+      ProcedureComponent component = this.GetComponent<ProcedureComponent>();
+      // Outpatients who were already treated, or who are not controlled by their bed doctor, are
+      // skipped. Hospitalized patients are always replanned.
+      if ((this.HasBeenTreated() || this.GetControlMode() != PatientControlMode.BY_DOCTOR_ASSIGNED_TO_BEDS) && !this.GetComponent<HospitalizationComponent>().IsHospitalized())
+        return;
+      
+      TreatmentPlanningResult planningResult = component.PlanAllTreatments(this.m_state.m_medicalCondition, canFail, false);
+      // ICU patients keep their current plan; moving department or blocking is skipped for them.
+      if (planningResult == TreatmentPlanningResult.NOT_PLANNED || this.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationTreatment == (GameDBPointer<GameDBTreatment>) Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_ICU"))
+        return;
+      
+      // A diagnosis belonging to another department moves the patient to the least busy department
+      // of that type. If no such department exists, the patient is blocked.
+      if (this.m_state.m_medicalCondition.m_diagnosedMedicalCondition != (GameDBPointer) null && (object) this.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DepartmentRef.Entry != (object) this.GetDepartment().GetDepartmentType())
+      {
+        Department leastBusyDepartmentOfType = MapScriptInterface.Instance.GetLeastBusyDepartmentOfType(this.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DepartmentRef.Entry);
+        if (leastBusyDepartmentOfType != null)
+        {
+          this.m_entity.Log("Department changed to " + leastBusyDepartmentOfType.GetDepartmentType().DatabaseID.ToString());
+          this.ChangeDepartment(leastBusyDepartmentOfType, false, false, HospitalizationLevel.NONE);
+          if (this.GetComponent<HospitalizationComponent>().IsHospitalized())
+            this.GetComponent<HospitalizationComponent>().HospitalizationChange();
+        }
+        else
+        {
+          GameDBSymptom gameDbSymptom = this.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.GetMainSymptom();
+          // Assumes the main symptom lists at least one treatment; the first one names the missing
+          // treatment in the notification.
+          GameDBTreatment entry = (GameDBTreatment) gameDbSymptom.Treatments[0];
+          NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_NO_TREATMENT", StringTable.GetInstance().GetLocalizedText(entry.DatabaseID.ToString(), new string[0]), string.Empty, string.Empty, 0, 0, 0, 0, (UnityEngine.Texture) null, (Entity) null);
+          this.SwitchState(PatientState.BlockedByNoTreatment);
+        }
+      }
+      else if (!this.GetComponent<HospitalizationComponent>().IsHospitalized())
+      {
+        this.GetComponent<SpeechComponent>().SetBubble("BUBBLE_UNHAPPY", 5f);
+        if (!this.GetComponent<WalkComponent>().IsSitting())
+          this.GetComponent<AnimModelComponent>().PlayAnimation("stand_idle", true);
+        this.m_state.m_medicalCondition.m_ambiguous = true;
+        // Assumes a diagnosed condition exists here; the Entry dereference would fail without one.
+        GameDBSymptom gameDbSymptom = this.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.GetMainSymptom();
+        GameDBTreatment entry = (GameDBTreatment) gameDbSymptom.Treatments[0];
+        // No notification is sent when planning failed only for lack of hospitalization.
+        if (planningResult != TreatmentPlanningResult.NOT_PLANNED_NO_HOSPITALIZATION)
+          NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_NO_TREATMENT", StringTable.GetInstance().GetLocalizedText(entry.DatabaseID.ToString(), new string[0]), string.Empty, string.Empty, 0, 0, 0, 0, (UnityEngine.Texture) null, (Entity) null);
+        this.SwitchState(PatientState.BlockedByNoTreatment);
+      }
+    }
+
+
+    public bool TryToStartScheduledTreatment(EquipmentListRules equipmentListRules, int treatmentIndex)
+    {
+      if (!this.GetComponent<WalkComponent>().IsSitting())
+        this.GetComponent<AnimModelComponent>().PlayAnimation("stand_idle", true);
+      Room roomAt = MapScriptInterface.Instance.GetRoomAt(this.GetComponent<WalkComponent>());
+      ProcedureComponent component = this.GetComponent<ProcedureComponent>();
+      // An index past the end is logged and falls through to the untreated or already-treated exit
+      // below, so the patient leaves.
+      if (component.m_state.m_procedureQueue.m_plannedTreatmentStates.Count <= treatmentIndex)
+      {
+        this.m_entity.LogError("Treatment index out of range " + treatmentIndex.ToString());
+      }
+      else
+      {
+        GameDBTreatment entry = component.m_state.m_procedureQueue.m_plannedTreatmentStates[treatmentIndex].m_treatment.Entry;
+        if (entry.TreatmentType == TreatmentType.RECEIPT || entry.TreatmentType == TreatmentType.PRESCRIPTION)
+        {
+          // An outpatient who is standing in a lab workspace is sent to wait instead of getting a
+          // prescription there.
+          if (!this.GetComponent<HospitalizationComponent>().IsHospitalized() && roomAt != null && roomAt.m_roomPersistentData.m_roomType.Entry.HasTag("lab_specialist_workspace"))
+          {
+            this.GoToWaitingRoom(false);
+            return false;
+          }
+        }
+        // The && binds tighter than ||, so surgery is always blocked here. Other treatments are
+        // blocked only if they need hospitalization and the patient is not hospitalized.
+        if (entry.TreatmentType == TreatmentType.SURGERY || (GameDBPointer) entry.HospitalizationTreatmentRef != (GameDBPointer) null && !this.GetComponent<HospitalizationComponent>().IsHospitalized())
+        {
+          NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_SURGERY_ONLY_HOSPITALIZED", string.Empty, string.Empty, string.Empty, 0, 0, 0, 0, (UnityEngine.Texture) null, (Entity) null);
+          this.SwitchState(PatientState.BlockedByNoTreatment);
+          return false;
+        }
+        if (entry.Procedure.StaffSelectionRules == StaffSelectionRules.REQUIRED_CHARACTER || entry.Procedure.StaffSelectionRules == StaffSelectionRules.REQUIRED_ROOM_OR_DEFAULT_ROOM)
+        {
+          if (this.GetComponent<ProcedureComponent>().GetProcedureAvailabilty(entry.Procedure, this.m_entity, this.m_state.m_doctor.GetEntity(), AccessRights.PATIENT_PROCEDURE, roomAt, EquipmentListRules.ONLY_FREE) == ProcedureSceneAvailability.AVAILABLE)
+          {
+            if (SettingsManager.Instance.m_debugSettings.m_printStateChangesInBehaviors.m_value)
+              this.m_entity.Log("Can be treated with: " + entry.DatabaseID.ToString());
+            // A hospitalization treatment is only moved to the front of the queue. Nothing starts
+            // here, but the method still returns true.
+            component.SwitchToNextTreatment(treatmentIndex);
+            if (entry.TreatmentType != TreatmentType.HOSPITALIZATION)
+            {
+              component.StartTreatment(entry, this.m_entity, this.m_state.m_doctor.GetEntity(), this.m_state.m_department.GetEntity(), roomAt, AccessRights.PATIENT_PROCEDURE, EquipmentListRules.ONLY_FREE);
+              if (!this.GetComponent<HospitalizationComponent>().IsHospitalized())
+              {
+                this.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().CurrentPatient = this.m_entity;
+                this.SwitchState(PatientState.BeingTreated);
+              }
+              // The doctor is reserved after StartTreatment. For hospitalized patients
+              // CurrentPatient is left unchanged.
+              this.m_state.m_doctor.GetEntity().GetComponent<EmployeeComponent>().SetReserved(entry.DatabaseID.ToString() ?? "", this.m_entity);
+            }
+            return true;
+          }
+        }
+        if (entry.Procedure.StaffSelectionRules == StaffSelectionRules.DEFAULT_ROOMS || entry.Procedure.StaffSelectionRules == StaffSelectionRules.REQUIRED_ROOM_OR_DEFAULT_ROOM)
+        {
+          if (!this.GetComponent<HospitalizationComponent>().IsHospitalized())
+          {
+            // Default-room treatments are reserved only for outpatients, who then walk to the
+            // reserved scene's first equipment.
+            ProcedureSceneAvailability sceneAvailability = this.GetComponent<ProcedureComponent>().ReserveTreatment(entry, this.m_entity, this.GetDepartment(), (Entity) null, AccessRights.PATIENT_PROCEDURE);
+            if (sceneAvailability == ProcedureSceneAvailability.AVAILABLE)
+            {
+              this.GetComponent<WalkComponent>().GoSit(this.GetComponent<ProcedureComponent>().m_state.m_reservedProcedureScript.GetEntity().m_stateData.m_procedureScene.m_equipment[0].GetEntity(), MovementType.WALKING);
+              this.FreeDoctor();
+              this.GetComponent<ProcedureComponent>().StartReservedTreatment(entry);
+              // The queue is advanced after StartReservedTreatment, the reverse of the order used
+              // on the paths above.
+              this.m_entity.GetComponent<ProcedureComponent>().SwitchToNextTreatment(treatmentIndex);
+              this.SwitchState(PatientState.GoingToTreatment);
+              return true;
+            }
+          }
+        }
+        if (entry.TreatmentType == TreatmentType.RECEIPT)
+        {
+          if (this.GetComponent<ProcedureComponent>().GetProcedureAvailabilty(entry.Procedure, this.m_entity, this.m_state.m_department.GetEntity(), roomAt, AccessRights.PATIENT_PROCEDURE, equipmentListRules) == ProcedureSceneAvailability.AVAILABLE)
+          {
+            component.SwitchToNextTreatment(treatmentIndex);
+            if (entry.TreatmentType != TreatmentType.HOSPITALIZATION)
+            {
+              component.StartTreatment(entry, this.m_entity, this.m_state.m_department.GetEntity(), roomAt, AccessRights.PATIENT_PROCEDURE, equipmentListRules);
+              if (this.GetComponent<HospitalizationComponent>().IsHospitalized())
+                return true;
+            }
+          }
+          else if ((object) roomAt != (object) this.m_state.m_doctor.GetEntity().GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity() && this.GetComponent<ProcedureComponent>().GetProcedureAvailabilty(entry.Procedure, this.m_entity, this.m_state.m_department.GetEntity(), this.m_state.m_doctor.GetEntity().GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity(), AccessRights.PATIENT_PROCEDURE, equipmentListRules) == ProcedureSceneAvailability.AVAILABLE)
+          {
+            component.SwitchToNextTreatment(treatmentIndex);
+            if (entry.TreatmentType != TreatmentType.HOSPITALIZATION)
+            {
+              component.StartTreatment(entry, this.m_entity, this.m_state.m_department.GetEntity(), this.m_state.m_doctor.GetEntity().GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity(), AccessRights.PATIENT_PROCEDURE, equipmentListRules);
+              if (this.GetComponent<HospitalizationComponent>().IsHospitalized())
+                return true;
+            }
+          }
+          // An outpatient keeps the doctor as CurrentPatient and reports success even when neither
+          // room was available.
+          if (!this.GetComponent<HospitalizationComponent>().IsHospitalized())
+          {
+            this.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().CurrentPatient = this.m_entity;
+            return true;
+          }
+          return false;
+        }
+      }
+    if (!this.HasBeenTreated() && !this.GetComponent<HospitalizationComponent>().IsHospitalized())
+    {
+      if (this.m_state.m_medicalCondition.m_diagnosedMedicalCondition != (GameDBPointer) null)
+        this.m_entity.LogWarning("No treatment for: " + this.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
+      else if (component.m_state.m_procedureQueue.m_plannedExaminationStates.Count > 0)
+        return false;
+      this.m_state.m_department.GetEntity().m_departmentPersistentData.m_todaysStatistics.m_untreatedPatients++;
+      this.m_state.m_department.GetEntity().m_departmentPersistentData.m_todaysStatistics.m_clinicUntreated++;
+      Entity entity = this.m_state.m_doctor.GetEntity();
+      BehaviorDoctor behaviorDoctor;
+      if (entity == null)
+        behaviorDoctor = (BehaviorDoctor) null;
+      else
+        behaviorDoctor = entity.GetComponent<BehaviorDoctor>();
+
+      if (behaviorDoctor != null)
+      {
+        ++behaviorDoctor.m_state.m_todaysStatistics.m_untreated;
+        ++behaviorDoctor.m_state.m_allTimeStatisics.m_untreated;
+      }
+      this.m_state.m_untreated = true;
+      this.Leave(true, false, false);
+      return false;
+    }
+    this.m_entity.LogWarning("Already treated!");
+    this.Leave(true, false, false);
+    return false;
+  }
+
+  private void LeaveAfterClosingHours()
+  {
+    // The chair and the waiting queue are cleared first, so the chair and the queue slot are freed
+    // for other patients.
+    this.m_state.m_chair = EntityIDPointer<TileObject>.Null;
+    if (this.m_state.m_waitingRoom != EntityIDPointer<Room>.Null && this.m_state.m_waitingRoom.GetEntity() != null)
+      this.m_state.m_waitingRoom.GetEntity().DequeueCharacter(this.m_entity);
+    this.GetComponent<MoodComponent>().AddSatisfactionModifier("SAT_MOD_UNTREATED");
+    this.Leave(true, true, false);
+    // Patients sent home are not counted again. Leave counts them on its own path.
+    if (!this.m_state.m_sentHome)
+    {
+      if (this.m_state.m_department.GetEntity() != null)
+      {
+        this.m_state.m_department.GetEntity().m_departmentPersistentData.m_todaysStatistics.m_untreatedPatients++;
+        this.m_state.m_department.GetEntity().m_departmentPersistentData.m_todaysStatistics.m_clinicUntreated++;
+      }
+      if (this.m_state.m_doctor.GetEntity() != null)
+      {
+        BehaviorDoctor component = this.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>();
+        ++component.m_state.m_todaysStatistics.m_untreated;
+        ++component.m_state.m_allTimeStatisics.m_untreated;
+      }
+    }
+    this.m_state.m_untreated = true;
+  }
+
+  /// <summary>
+  /// Clears doctor, specialist, department and visitor links, scores past doctors, updates
+  /// statistics and pays. It ends in Leaving unless CheckPharmacy takes over.
+  /// </summary>
+  public void Leave(bool pay = true, bool leaveAfterHours = false, bool leavingHospitalizationPatient = false)
+  {
+    this.m_state.m_continuousWaitingTime = 0.0f;
+    this.CheckDoctorValid(leavingHospitalizationPatient);
+    if (this.GetComponent<HospitalizationComponent>().IsHospitalized())
+      this.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationTreatment = GameDBPointer<GameDBTreatment>.Null;
+    Entity entity = this.m_state.m_doctor.GetEntity();
+    BehaviorDoctor behaviorDoctor;
+    if (entity == null)
+      behaviorDoctor = (BehaviorDoctor) null;
+    else
+      behaviorDoctor = entity.GetComponent<BehaviorDoctor>();
+    BehaviorDoctor m_scriptData = behaviorDoctor;
+    if (m_scriptData != null && m_scriptData.CurrentPatient == this.m_entity)
+      m_scriptData.CurrentPatient = null;
+    foreach (EntityIDPointer<Entity> pastDoctor in this.m_state.m_pastDoctors)
+    {
+      // Satisfaction and discomfort are capped at 100 before scoring, for example 130 is passed as
+      // 100.
+      if (pastDoctor.GetEntity() != null)
+        pastDoctor.GetEntity().GetComponent<BehaviorDoctor>().AddPatientScore(System.Math.Min(100, this.GetComponent<MoodComponent>().GetTotalSatisfaction()), System.Math.Min(100, this.GetComponent<MoodComponent>().GetTotalDiscomfort()), this.m_state.m_collapseCount, this.m_state.m_medicalCondition.m_wrongDiagnoses == null ? 0 : this.m_state.m_medicalCondition.m_wrongDiagnoses.Count, false);
+    }
+    if (this.m_state.m_labSpecialist != EntityIDPointer<Entity>.Null && this.m_state.m_labSpecialist.GetEntity() != null)
+      this.FreeLabSpecialist();
+    if (this.m_state.m_department != (EntityIDPointer<Department>) null)
+    {
+      this.m_state.m_department.GetEntity().RemovePatient(this.m_entity);
+    }
+
+    if (this.m_state.m_sentHome)
+    {
+      this.m_entity.GetComponent<SpeechComponent>().SetBubble("BUBBLE_HOME", 10f);
+      // m_treatedCounted and m_untreated guard against double counting when Leave runs more than
+      // once.
+      if (this.HasBeenTreated())
+      {
+        if (!this.m_state.m_treatedCounted)
+          this.CountTreatedPatient();
+        else
+          this.m_entity.LogWarning("Treated patient already counted in statistics!");
+      }
+      else if (!this.m_state.m_untreated)
+      {
+        this.m_state.m_department.GetEntity().m_departmentPersistentData.m_todaysStatistics.m_untreatedPatients++;
+        this.m_state.m_department.GetEntity().m_departmentPersistentData.m_todaysStatistics.m_clinicUntreated++;
+        if (this.m_state.m_doctor.GetEntity() != null)
+        {
+          BehaviorDoctor component = this.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>();
+          ++component.m_state.m_todaysStatistics.m_untreated;
+          ++component.m_state.m_allTimeStatisics.m_untreated;
+        }
+        this.m_state.m_untreated = true;
+      }
+    }
+    else if (!leaveAfterHours)
+    {
+      // Maps satisfaction to a bubble index: each 20 points is one step, capped at 4, so 0-19
+      // gives 20, 40-59 gives 18, and 80 or more gives 16. The index counts down from 20, so the
+      // bubble id falls as satisfaction rises.
+      int num = this.m_entity.GetComponent<MoodComponent>().GetTotalSatisfaction() / 20;
+      if (num > 4)
+        num = 4;
+      // The int overload of SetBubble takes an index, not a bubble name; only values 16 to 20 can
+      // reach it from here.
+      this.m_entity.GetComponent<SpeechComponent>().SetBubble(20 - num, 10f);
+    }
+    else
+      this.m_entity.GetComponent<SpeechComponent>().SetBubble("BUBBLE_UNHAPPY", 10f);
+    this.GetComponent<WalkComponent>().SetDestination(MapScriptInterface.Instance.GetRandomSpawnPosition(), 0, MovementType.WALKING);
+
+    // Only treated patients leaving in normal hours with pay set can pay; leaving after hours
+    // forfeits payment.
+    if (this.HasBeenTreated() && pay && !leaveAfterHours)
+    {
+      if (this.ShouldPatientPay())
+      {
+        this.m_state.m_department.GetEntity().Pay(this.GetInsurancePayment(true), PaymentCategory.INSURANCE_CLINIC, this.m_entity);
+        this.GetComponent<SoundSourceComponent>().PlaySoundEvent("SFX_ENV_PATIENT_PAYS", SoundEventCategory.SFX, 1f, 0.0f, true, false);
+        if (SettingsManager.Instance.m_gameSettings.m_showPaymentsInGame.m_value)
+          NotificationManager.GetInstance().AddFloatingIngameNotification(this.m_entity, "$" + (object) this.GetInsurancePayment(false), new UnityEngine.Color(0.5f, 1f, 0.5f));
+      }
+      PlayerStatistics.Instance.IncrementStatistic("STAT_TREATED", 1);
+    }
+    InsuranceManager.Instance.UpdateInsuranceCompanyRequirementsAndObjectives(InsuranceCheckMode.IMMEDIATE);
+
+    if (this.m_entity.GetComponent<BehaviorPatient>().m_state.m_visitor != EntityIDPointer<Entity>.Null && this.m_entity.GetComponent<BehaviorPatient>().m_state.m_visitor.GetEntity() != null)
+    {
+      this.m_entity.GetComponent<BehaviorPatient>().m_state.m_visitor.GetEntity().GetComponent<BehaviorVisitor>().Finish();
+      this.m_entity.GetComponent<BehaviorPatient>().m_state.m_visitor = EntityIDPointer<Entity>.Null;
+    }
+    this.m_state.m_bookmarked = false;
+    BookmarkedCharacterManager.Instance.RemoveCharacter(this.m_entity);
+    // A pharmacy visit takes over the exit, so the Leaving state is not entered here.
+    if (this.CheckPharmacy())
+      return;
+    this.SwitchState(PatientState.Leaving);
+  }
+
+    public void Die()
+    {
+    // Leave runs first, and Dead is set last so it overrides any state Leave set. Untreated is
+    // counted here directly, even though Leave may already have counted the patient if they were
+    // sent home.
+    this.Leave(true, false, false);
+    this.m_state.m_medicalCondition.GetLastCollapseSymptom().m_killedPatient = true;
+    this.ReleaseWatchingNurse();
+    NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_PATIENT_DIED", string.Empty, string.Empty, string.Empty, 0, 0, 0, 0, (UnityEngine.Texture) null, (Entity) null);
+    this.m_entity.GetComponent<SpeechComponent>().HideBubble();
+    this.m_state.m_department.GetEntity().m_departmentPersistentData.m_todaysStatistics.m_untreatedPatients++;
+    this.CountDeadPatient();
+    this.m_state.m_untreated = true;
+    this.SwitchState(PatientState.Dead);
+  }
+    
+    private void ReleaseWatchingNurse()
+    {
+      if (this.m_state.m_watchingNurse != EntityIDPointer<Entity>.Null)
+      {
+        this.m_state.m_watchingNurse.GetEntity().GetComponent<BehaviorNurse>().ReceiveMessage(new Message(Messages.NURSE_FINISHED_PROCEDURE));
+        this.m_state.m_watchingNurse = EntityIDPointer<Entity>.Null;
+      }
+    }
+
+    public bool CheckNeeds(AccessRights accessRights)
+    {
+      if (this.GetComponent<MoodComponent>() == null)
+        return false;
+      List<Need> sortedFromMostCritical = this.GetComponent<MoodComponent>().GetNeedsSortedFromMostCritical();
+      foreach (Need need in sortedFromMostCritical)
+      {
+        // Needs above 50 are served in order of how critical they are, and the first procedure
+        // that can start ends the loop.
+        if ((double) need.m_currentValue > 50.0)
+        {
+          GameDBNeed entry = Database.Instance.GetEntry<GameDBNeed>("NEED_BOREDOM");
+
+          // Boredom is only handled while the patient is not busy walking.
+          if ((object) need.m_gameDBNeed.Entry != (object) entry || !this.GetComponent<WalkComponent>().IsBusy())
+          {
+            if (this.GetComponent<ProcedureComponent>().GetProcedureAvailabilty(need.m_gameDBNeed.Entry.Procedure, this.m_entity, this.m_state.m_department.GetEntity(), accessRights, EquipmentListRules.ONLY_FREE_SAME_FLOOR) == ProcedureSceneAvailability.AVAILABLE)
+            {
+              this.m_state.m_chair = (EntityIDPointer<TileObject>) null;
+              this.GetComponent<ProcedureComponent>().StartProcedure(need.m_gameDBNeed.Entry.Procedure, this.m_entity, this.m_state.m_department.GetEntity(), accessRights, EquipmentListRules.ONLY_FREE_SAME_FLOOR);
+              return true;
+            }
+          }
+          if (need.m_gameDBNeed == (GameDBPointer<GameDBNeed>) Database.Instance.GetEntry<GameDBNeed>("NEED_HUNGER_PATIENT"))
+            this.m_entity.GetComponent<MoodComponent>().AddSatisfactionModifier("SAT_MOD_WAITED_FOR_FOOD");
+          else if (need.m_gameDBNeed == (GameDBPointer<GameDBNeed>) entry && !this.m_entity.GetComponent<MoodComponent>().HasSatisfactionModifier("SAT_MOD_BORED"))
+          {
+            this.m_entity.GetComponent<SpeechComponent>().SetBubble("BUBBLE_BORED", 5f);
+            this.m_entity.GetComponent<MoodComponent>().AddSatisfactionModifier("SAT_MOD_BORED");
+          }
+        }
+      }
+      return false;
+    }
+
+    public void SendHome()
+    {
+      this.m_entity.GetComponent<SpeechComponent>().SetBubble("BUBBLE_HOME", 5f);
+      this.m_state.m_sentHome = true;
+      // Planned procedures are cleared, so later scheduling finds nothing and the patient heads
+      // out.
+      this.GetComponent<ProcedureComponent>().ClearPlannedProcedures();
+    }
+
+    public void RequestHospitalization(
+      GameDBTreatment hospitalizationTreatment,
+      GameDBRoomType roomType)
+    {
+      // Only records the request; nothing is moved or planned here.
+      this.m_state.m_requestedHospitalizationTreatment = (GameDBPointer<GameDBTreatment>) hospitalizationTreatment;
+      this.m_state.m_hopspitalizationRoomType = (GameDBPointer<GameDBRoomType>) roomType;
+    }
+  }
+}

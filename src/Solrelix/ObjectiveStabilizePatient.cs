@@ -1,0 +1,38 @@
+namespace Solrelix
+{
+    using GLib;
+
+    public class ObjectiveStabilizePatient : GlobalScriptObjective
+    {
+        public EntityIDPointer<Entity> m_patient;
+
+        public ObjectiveStabilizePatient()
+        {
+        }
+
+        public ObjectiveStabilizePatient(Entity patient)
+        {
+            m_patient = patient;
+        }
+
+        /// <summary>
+        /// Stable means the worst current hazard is below the high visual-cue threshold. Unlike
+        /// GetText, this does not guard against a despawned patient.
+        /// </summary>
+        public override bool IsCompleted()
+        {
+            MedicalCondition med = m_patient.GetEntity().GetComponent<BehaviorPatient>().m_state.m_medicalCondition;
+            return (med.GetWorstCurrentHazard() < MedicalCondition.VISUAL_CUES_HAZARD_HIGH);
+        }
+
+        public override int GetProgressPercent()
+        {
+            return IsCompleted() ? 100 : 0;
+        }
+
+        public override string GetText()
+        {
+            return StringTable.GetInstance().GetLocalizedText("OBJECTIVE_STABILIZE_PATIENT") + " " + ((m_patient.GetEntity() == null) ? string.Empty : m_patient.GetEntity().GetComponent<CharacterPersonalInfoComponent>().m_personalInfo.GetFullName());
+        }
+    }
+}

@@ -145,7 +145,7 @@ public class AnimTestSceneController : MonoBehaviour
         AnimModelTest animModelTest = new AnimModelTest();
 
         AnimModel animModel = new AnimModel(animModelFilename, null);
-        Animation animation = new Animation(animationFilename);
+        GLib.Animation animation = new GLib.Animation(animationFilename);
 
         Solrelix.AnimModelInstanceData animModelInstanceData = new Solrelix.AnimModelInstanceData(animModel, null, false);
 

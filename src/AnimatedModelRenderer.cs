@@ -3,15 +3,6 @@ using GLib;
 using Solrelix;
 using System;
 
-public enum AnimatedModelRendererFilter
-{
-	NONE = 0,
-	NO_LEGS,
-    LEGS_ONLY,
-    LEGS_ONLY_HEAD_TO_CAMERA,
-    NO_LEGS_HEAD_TO_CAMERA
-};
-	
 public class AnimatedModelRenderer
 {
 	public static AnimatedModelRenderer sm_instance;
@@ -52,7 +43,7 @@ public class AnimatedModelRenderer
 	/// Portrait and character types get their own materials, and every other type falls back to the
 	/// objects material. Only OBJECT passes true for the sixth constructor argument.
 	/// </summary>
-	public static RendererObject CreateRendererObject(AnimatedModelType type, string name, Texture texture, GameObject parent, Texture2D lightMap2D)
+	public static RendererObject CreateRendererObject(AnimatedModelType type, string name, Texture texture, GameObject parent = null, Texture2D lightMap2D = null)
 	{
 		return new RendererObject(name, type == AnimatedModelType.PORTRAIT ? sm_instance.m_materialPortrait : (type == AnimatedModelType.CHARACTER ? sm_instance.m_material : sm_instance.m_materialObjects), texture, MAX_SLICES, false, type == AnimatedModelType.OBJECT, parent, lightMap2D);
 	}

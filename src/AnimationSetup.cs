@@ -11,13 +11,13 @@ using UnityEngine;
 public class AnimationSetup : DatabaseEntry {
 
 	[XmlElement]
-	public string AnimationNameIn { get; private set; }
+	public string AnimationNameIn { get; set; }
 
 	[XmlElement]
-	public string AnimationNameIdle { get; private set; }
+	public string AnimationNameIdle { get; set; }
 
 	[XmlElement]
-	public string AnimationNameOut { get; private set; }
+	public string AnimationNameOut { get; set; }
 
 	public AnimationSetup() : base() {
 

@@ -11,19 +11,19 @@ using UnityEngine;
 public class BedPositionsStaff : DatabaseEntry {
 
 	[XmlElement]
-	public BedPositions MainSurgeonPosition { get; private set; }
+	public BedPositions MainSurgeonPosition { get; set; }
 
 	[XmlElement]
-	public BedPositions SurgeonAsistantPosition { get; private set; }
+	public BedPositions SurgeonAsistantPosition { get; set; }
 
 	[XmlElement]
-	public BedPositions AnesthesiologistPosition { get; private set; }
+	public BedPositions AnesthesiologistPosition { get; set; }
 
 	[XmlElement]
-	public BedPositions SurgeryNursePosition { get; private set; }
+	public BedPositions SurgeryNursePosition { get; set; }
 
 	[XmlElement]
-	public BedPositions AssistantNursePosition { get; private set; }
+	public BedPositions AssistantNursePosition { get; set; }
 
 
 	public BedPositionsStaff() : base() {

@@ -1007,7 +1007,7 @@ public class BuildingPanelController : MonoBehaviour, UnityEngine.EventSystems.I
 		// The Delete key opens bulldoze only when no menu dialog is open, no object is being
 		// moved, and the doors category is not active.
 		if( Input.GetKeyDown(KeyCode.Delete) && 
-			InGameMenuController.Instance.m_activeDialogType == InGameMenuController.DialogType.NONE &&
+			InGameMenuController.Instance.m_activeDialogType == DialogType.None &&
 			(MapEditorController.sm_instance.m_mapEditorState != MapEditorState.MovingObject) &&
 			(MapEditorController.sm_instance.m_mapEditorState != MapEditorState.MovingCompositeObject) &&
 			m_mainCategory != BuildingModeCategories.DOORS_WINDOWS)

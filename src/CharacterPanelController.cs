@@ -893,7 +893,7 @@ public class CharacterPanelController : MonoBehaviour, SelectDepartmentListener
                 }
                 else
                 {
-                    m_status.GetComponent<Text>().text = StringTable.GetInstance().GetLocalizedText("VISITOR_STATE_" + VisitorState.Visiting.ToString()) + " " +
+                    m_status.GetComponent<Text>().text = StringTable.GetInstance().GetLocalizedText("VISITOR_STATE_" + BehaviorVisitorState.Visiting.ToString()) + " " +
                         behaviorVisitor.m_state.m_patient.GetEntity().GetComponent<CharacterPersonalInfoComponent>().m_personalInfo.GetFullName() + ": " + 
                         StringTable.GetInstance().GetLocalizedText("VISITOR_STATE_" + behaviorVisitor.m_state.m_visitorState.ToString());
                 }
@@ -963,15 +963,15 @@ public class CharacterPanelController : MonoBehaviour, SelectDepartmentListener
 
                             // While loitering, status priority is: no workspace, then surgery
                             // preparation, then critical standby, then a patient being called.
-                            if (behaviorDoctor.m_state.m_doctorState == DoctorState.Loitering && employeeComponent.m_state.m_workDesk == null)
+                            if (behaviorDoctor.m_state.m_doctorState == DoctorState.Idle && employeeComponent.m_state.m_workDesk == null)
                             {
                                 m_status.GetComponent<Text>().text = StringTable.GetInstance().GetLocalizedText("EMPLOYEE_WITHOUT_WORKSPACE");
                             }
-                            else if (behaviorDoctor.m_state.m_doctorState == DoctorState.Loitering && preparingForSurgery)
+                            else if (behaviorDoctor.m_state.m_doctorState == DoctorState.Idle && preparingForSurgery)
                             {
                                 m_status.GetComponent<Text>().text = StringTable.GetInstance().GetLocalizedText("PREPARING_FOR_SURGERY");
                             }
-                            else if (behaviorDoctor.m_state.m_doctorState == DoctorState.Loitering && onStanbyForCriticalPatients)
+                            else if (behaviorDoctor.m_state.m_doctorState == DoctorState.Idle && onStanbyForCriticalPatients)
                             {
                                 m_status.GetComponent<Text>().text = StringTable.GetInstance().GetLocalizedText("ON_STANDBY_FOR_CRITICAL_PATIENTS");
                             }
@@ -979,7 +979,7 @@ public class CharacterPanelController : MonoBehaviour, SelectDepartmentListener
                             {
                                 // A loitering doctor whose current patient is waiting to be
                                 // called, or still walking over, is shown as calling that patient.
-                                if (behaviorDoctor.m_state.m_doctorState == DoctorState.Loitering && behaviorDoctor.m_state.m_currentPatient != null && 
+                                if (behaviorDoctor.m_state.m_doctorState == DoctorState.Idle && behaviorDoctor.m_state.m_currentPatient != null && 
                                     behaviorDoctor.m_state.m_currentPatient.GetEntity() != null &&
                                     (behaviorDoctor.m_state.m_currentPatient.GetEntity().GetComponent<BehaviorPatient>().m_state.m_patientState == PatientState.WaitingBeingCalled ||
                                      (behaviorDoctor.m_state.m_currentPatient.GetEntity().GetComponent<BehaviorPatient>().m_state.m_patientState == PatientState.GoingToDoctor &&
@@ -1013,11 +1013,11 @@ public class CharacterPanelController : MonoBehaviour, SelectDepartmentListener
                                 && (character.GetComponent<Behavior>().GetDepartment().HasWaitingSurgery() ||
                                 character.GetComponent<Behavior>().GetDepartment().HasAnyCriticalSurgeryScheduled());
 
-                            if (behaviorNurse.m_state.m_nurseState == NurseState.Loitering && employeeComponent.m_state.m_workDesk == null)
+                            if (behaviorNurse.m_state.m_nurseState == NurseState.Idle && employeeComponent.m_state.m_workDesk == null)
                             {
                                 m_status.GetComponent<Text>().text = StringTable.GetInstance().GetLocalizedText("EMPLOYEE_WITHOUT_WORKSPACE");
                             }
-                            else if (behaviorNurse.m_state.m_nurseState == NurseState.Loitering && preparingForSurgery)
+                            else if (behaviorNurse.m_state.m_nurseState == NurseState.Idle && preparingForSurgery)
                             {
                                 m_status.GetComponent<Text>().text = StringTable.GetInstance().GetLocalizedText("PREPARING_FOR_SURGERY");
                             }
@@ -1059,7 +1059,7 @@ public class CharacterPanelController : MonoBehaviour, SelectDepartmentListener
                         {
                             m_status.GetComponent<Text>().text = StringTable.GetInstance().GetLocalizedText("TECHNOLOGIST_STATE_Idle");
                         }
-                        else if (behaviorLabSpecialist.m_state.m_labSpecialistState == LabSpecialistState.Loitering && employeeComponent.m_state.m_workDesk == null)
+                        else if (behaviorLabSpecialist.m_state.m_labSpecialistState == LabSpecialistState.Idle && employeeComponent.m_state.m_workDesk == null)
                         {
                             m_status.GetComponent<Text>().text = StringTable.GetInstance().GetLocalizedText("EMPLOYEE_WITHOUT_WORKSPACE");
                         }

@@ -523,7 +523,7 @@ public class CharacterPanelSkillPanelController : MonoBehaviour
 	private bool IsTrainingRoomAvailable()
 	{
 		// Looks for a valid room tagged "classroom" in the administrative department.
-		FC.Base.IAreaScriptInterface roomScript = MapScriptInterface.Instance.FindValidRoomWithTags( new string[] {"classroom"}, MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DLC_DPT_ADMINISTRATIVE")));
+		Room roomScript = MapScriptInterface.Instance.FindValidRoomWithTags( new string[] {"classroom"}, MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DLC_DPT_ADMINISTRATIVE")));
 		return roomScript != null;
 	}
 

@@ -28,7 +28,7 @@ public class CharacterPanelWorkPanelController : MonoBehaviour
     public void UpdateWorkData(EmployeeComponent employeeComponent)
     {
         bool hasSupervisor = employeeComponent.m_state.m_supervisor.GetEntity() != null;
-        SegmentItemType segmentItemType = employeeComponent.m_entity.GetComponent<BehaviorDoctor>() != null ? SegmentItemType.CHARACTER_LEVEL_DOCTOR : SegmentItemType.CHARACTER_LEVEL;
+        SegmentItemType segmentItemType = employeeComponent.m_entity.GetComponent<BehaviorDoctor>() != null ? SegmentItemType.CHARACTER_LEVEL_DOCTOR : SegmentItemType.CHARACTER_LEVEL_NURSE;
 
         // The segment is rebuilt only when having a supervisor or the doctor/non-doctor gauge type
         // changes.

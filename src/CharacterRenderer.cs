@@ -223,6 +223,60 @@ public partial class CharacterRenderer
 	}
 
 	/// <summary>
+	/// Doctor-mode character filters (cached by CacheCharacterFilters): a patient matching an
+	/// active filter is tinted with that filter's colour; the spectrum filters tint from red (bad)
+	/// to green (good) by hazard or satisfaction. While any filter is on, every other character is
+	/// drawn with desaturated clothes.
+	/// </summary>
+	private void UpdateHighlighting(Entity character, out Vector3 color, out bool desaturated)
+	{
+		color = new Vector3(1f, 1f, 1f);
+		desaturated = false;
+		CachedCharacterFilters filters = m_cachedCharacterFilters;
+		if (!filters.m_hazard && !filters.m_profit && !filters.m_satisfaction && !filters.m_critical && !filters.m_trt && !filters.m_exm && !filters.m_noDiagnosis && !filters.m_controlled)
+		{
+			return;
+		}
+		BehaviorPatient patient = character.GetComponent<BehaviorPatient>();
+		ProcedureComponent procedureComponent = character.GetComponent<ProcedureComponent>();
+		string filterID = null;
+		float spectrum = -1f;
+		if (patient != null && procedureComponent != null)
+		{
+			ProcedureQueue queue = procedureComponent.m_state.m_procedureQueue;
+			if (filters.m_critical && ControlledPatientPortraitSegmentController.ShowAsCritical(character))
+				filterID = "CHAR_FILTER_CRITICAL";
+			else if (filters.m_trt && queue.m_plannedTreatmentStates.Count > 0)
+				filterID = "CHAR_FILTER_WAITING_FOR_TRT";
+			else if (filters.m_exm && (queue.m_plannedExaminationStates.Count > 0 || queue.m_labProcedures.Count > 0))
+				filterID = "CHAR_FILTER_WAITING_FOR_EXM";
+			else if (filters.m_noDiagnosis && patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition == null)
+				filterID = "CHAR_FILTER_NO_DIAGNOSIS";
+			else if (filters.m_controlled && patient.GetControlMode() == PatientControlMode.PlayerControl)
+				filterID = "CHAR_FILTER_CONTROLLED";
+			else if (filters.m_profit && patient.m_state.m_moneySpent > 0)
+				filterID = "CHAR_FILTER_PROFIT";
+			else if (filters.m_hazard)
+				spectrum = 1f - Mathf.Clamp(((int)patient.GetWorstKnownHazard() - (int)SymptomHazard.None) / (float)(SymptomHazard.High - SymptomHazard.None), 0f, 1f);
+			else if (filters.m_satisfaction && character.GetComponent<MoodComponent>() != null)
+				spectrum = Mathf.Clamp(character.GetComponent<MoodComponent>().GetTotalSatisfaction() / 100f, 0f, 1f);
+		}
+		if (spectrum >= 0f)
+		{
+			color = new Vector3(1f - spectrum, spectrum, 0f);
+			return;
+		}
+		GameDBCharacterFilter filter = filterID != null ? Database.Instance.GetEntry<GameDBCharacterFilter>(filterID) : null;
+		if (filter == null || filter.Color == null)
+		{
+			desaturated = true;
+			return;
+		}
+		Color filterColor = MapEditorController.GetUnityColor(filter.Color);
+		color = new Vector3(filterColor.r, filterColor.g, filterColor.b);
+	}
+
+	/// <summary>
 	/// Only dirty characters, or forced ones, get new geometry and a new position. The dirty flag
 	/// is cleared only at the end of the block, so the early return below leaves it set and the
 	/// character is tried again next frame.
@@ -325,15 +379,15 @@ public partial class CharacterRenderer
 				// replace the normal highlight colour.
 				if (flag4)
 				{
-					AnimatedModelRenderer.Instance.CreateGeometry(billboard: false, component2, objectForCharacter, 2f, sm_procedureHighlightColor, flag ? num : Math.Max(num, component2.m_state.m_fadeOpacity), component2.IsMirrored(), lightMap.m_texture, lightmapTexCoord, component.m_state.m_lying ? (doubleSided ? AnimatedModelRendererFilter.LyingDoubleSided : AnimatedModelRendererFilter.Lying) : AnimatedModelRendererFilter.None, flag3, isWoundLeg);
+					AnimatedModelRenderer.Instance.CreateGeometry(portrait: false, component2, objectForCharacter, 2f, sm_procedureHighlightColor, flag ? num : Math.Max(num, component2.m_state.m_fadeOpacity), component2.IsMirrored(), lightMap.m_texture, lightmapTexCoord, component.m_state.m_lying ? (doubleSided ? AnimatedModelRendererFilter.NO_LEGS_HEAD_TO_CAMERA : AnimatedModelRendererFilter.NO_LEGS) : AnimatedModelRendererFilter.ALL, flag3, isWoundLeg);
 				}
 				else if (flag5)
 				{
-					AnimatedModelRenderer.Instance.CreateGeometry(billboard: false, component2, objectForCharacter, 2f, sm_validationHighlightColor, flag ? num : Math.Max(num, component2.m_state.m_fadeOpacity), component2.IsMirrored(), lightMap.m_texture, lightmapTexCoord, component.m_state.m_lying ? (doubleSided ? AnimatedModelRendererFilter.LyingDoubleSided : AnimatedModelRendererFilter.Lying) : AnimatedModelRendererFilter.None, flag3, isWoundLeg);
+					AnimatedModelRenderer.Instance.CreateGeometry(portrait: false, component2, objectForCharacter, 2f, sm_validationHighlightColor, flag ? num : Math.Max(num, component2.m_state.m_fadeOpacity), component2.IsMirrored(), lightMap.m_texture, lightmapTexCoord, component.m_state.m_lying ? (doubleSided ? AnimatedModelRendererFilter.NO_LEGS_HEAD_TO_CAMERA : AnimatedModelRendererFilter.NO_LEGS) : AnimatedModelRendererFilter.ALL, flag3, isWoundLeg);
 				}
 				else
 				{
-					AnimatedModelRenderer.Instance.CreateGeometry(billboard: false, component2, objectForCharacter, 2f, vector, flag ? num : Math.Max(num, component2.m_state.m_fadeOpacity), component2.IsMirrored(), lightMap.m_texture, lightmapTexCoord, component.m_state.m_lying ? (doubleSided ? AnimatedModelRendererFilter.LyingDoubleSided : AnimatedModelRendererFilter.Lying) : AnimatedModelRendererFilter.None, flag3, isWoundLeg);
+					AnimatedModelRenderer.Instance.CreateGeometry(portrait: false, component2, objectForCharacter, 2f, vector, flag ? num : Math.Max(num, component2.m_state.m_fadeOpacity), component2.IsMirrored(), lightMap.m_texture, lightmapTexCoord, component.m_state.m_lying ? (doubleSided ? AnimatedModelRendererFilter.NO_LEGS_HEAD_TO_CAMERA : AnimatedModelRendererFilter.NO_LEGS) : AnimatedModelRendererFilter.ALL, flag3, isWoundLeg);
 				}
 			}
 			// Sitting, sitting down, and lying characters are placed relative to what they sit on
@@ -353,7 +407,7 @@ public partial class CharacterRenderer
 					bool flag6 = component2.m_state.m_currentAnimationID.Contains("_wound_leg");
 					// When lying, the legs are drawn as a separate mesh so they can be given a
 					// different depth from the body.
-					AnimatedModelRenderer.Instance.CreateGeometry(billboard: false, component2, legsObjectForCharacter, 2f, vector, flag ? num : Math.Max(num, component2.m_state.m_fadeOpacity), component2.IsMirrored(), lightMap.m_texture, lightmapTexCoord2, doubleSided2 ? AnimatedModelRendererFilter.DoubleSidedLegs : AnimatedModelRendererFilter.Legs, flag3, flag6);
+					AnimatedModelRenderer.Instance.CreateGeometry(portrait: false, component2, legsObjectForCharacter, 2f, vector, flag ? num : Math.Max(num, component2.m_state.m_fadeOpacity), component2.IsMirrored(), lightMap.m_texture, lightmapTexCoord2, doubleSided2 ? AnimatedModelRendererFilter.LEGS_ONLY_HEAD_TO_CAMERA : AnimatedModelRendererFilter.LEGS_ONLY, flag3, flag6);
 					if (component.m_state.m_objectSittingOn != null)
 					{
 						legsObjectForCharacter.m_gameObject.transform.localPosition = GetAttachedPositionFixedZ(component, floor);
@@ -369,7 +423,7 @@ public partial class CharacterRenderer
 					float num3 = ((component.m_state.m_objectSittingOn != null && (component.m_state.m_objectSittingOn.GetEntity().m_state.m_attachedToCharacter || component.m_state.m_objectSittingOn.GetEntity().m_state.m_gameDBObject.Entry.Sliding)) ? ((component2.GetRotatedDirection() == Direction.LyingSE || component2.GetRotatedDirection() == Direction.LyingSW) ? 0.25f : (-0.25f)) : ((component2.GetRotatedDirection() == Direction.LyingSE || component2.GetRotatedDirection() == Direction.LyingSW) ? 0.5f : (-0.01f)));
 					if (component.m_state.m_objectSittingOn != null)
 					{
-						GameDBObject gameDBObject = component.m_state.m_objectSittingOn.GetEntity().m_state.m_gameDBObject;
+						GameDBPointer<GameDBObject> gameDBObject = component.m_state.m_objectSittingOn.GetEntity().m_state.m_gameDBObject;
 						// Sliding beds push both parts further back. For a LyingSE patient on a
 						// sliding bed, the legs get 0.25 - 0.135 - 0.3 = -0.185 and the body gets
 						// -0.25 - 0.3 = -0.55.
@@ -402,7 +456,7 @@ public partial class CharacterRenderer
 					float age = ((component.m_state.m_objectSittingOn == null) ? 0f : ((component.m_state.m_objectSittingOn.GetEntity().m_state.m_attachedToCharacter || component.m_state.m_objectSittingOn.GetEntity().m_state.m_gameDBObject.Entry.Sliding) ? ((component2.GetRotatedDirection() == Direction.LyingSE || component2.GetRotatedDirection() == Direction.LyingSW) ? (-0.25f) : 0.25f) : ((component2.GetRotatedDirection() == Direction.LyingSE || component2.GetRotatedDirection() == Direction.LyingSW) ? 0f : 0.5f)));
 					if (component.m_state.m_objectSittingOn != null)
 					{
-						GameDBObject gameDBObject2 = component.m_state.m_objectSittingOn.GetEntity().m_state.m_gameDBObject;
+						GameDBPointer<GameDBObject> gameDBObject2 = component.m_state.m_objectSittingOn.GetEntity().m_state.m_gameDBObject;
 						if (gameDBObject2.Entry.Sliding)
 						{
 							if (!doubleSided2)

@@ -4,7 +4,7 @@ public static class ConfigurableKeyExtension
     {
         switch (configurableKey)
         {
-            case ConfigurableKey.CloneButton:
+            case ConfigurableKey.CLONE:
                 return "Clone";
         }
 

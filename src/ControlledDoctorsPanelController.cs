@@ -80,7 +80,7 @@ public class ControlledDoctorsPanelController : MonoBehaviour
         m_blinkingCounter = 2;
         // Nothing in the slots is refreshed until the database and streaming assets are ready,
         // because portraits, names and colours read from both.
-        if (GLib.Database.Instance.Loaded && StreamingAssetManager.GetInstance().IsReady())
+        if (Database.Instance.Loaded && StreamingAssetManager.GetInstance().IsReady())
         {
             for (int i = 0; i < m_segmentDoctors.Length; i++)
             {
@@ -222,7 +222,7 @@ public class ControlledDoctorsPanelController : MonoBehaviour
 
                 // When the reserved procedure ID resolves to an examination entry the examination
                 // filter colour is used; any other ID is treated as a treatment.
-                GameDBExamination examination = GLib.Database.Instance.GetEntry<GameDBExamination>(doctor.GetComponent<EmployeeComponent>().m_state.m_reservedForProcedureLocID);
+                GameDBExamination examination = Database.Instance.GetEntry<GameDBExamination>(doctor.GetComponent<EmployeeComponent>().m_state.m_reservedForProcedureLocID);
                 if(examination != null)
                 {
                     GameDBCharacterFilter filterData = Database.Instance.GetEntry<GameDBCharacterFilter>("CHAR_FILTER_WAITING_FOR_EXM");

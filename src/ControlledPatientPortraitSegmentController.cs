@@ -205,7 +205,7 @@ public class ControlledPatientPortraitSegmentController : MonoBehaviour
 	/// </summary>
 	public static bool ShowAsCritical(GLib.Entity patient)
 	{
-		if (patient.GetComponent<BehaviorPatient>().m_state.m_patientState == PatientState.Created || patient.GetComponent<BehaviorPatient>().m_state.m_patientState == PatientState.SpawnedFromDisabledInsurance)
+		if (patient.GetComponent<BehaviorPatient>().m_state.m_patientState == PatientState.Spawned || patient.GetComponent<BehaviorPatient>().m_state.m_patientState == PatientState.SpawnedFromDisabledInsurance)
 		{
 			return false;
 		}

@@ -7,7 +7,7 @@ using UnityEngine;
 using GLib;
 
 /// <summary>
-/// Achievement definition loaded from XML. Properties have private setters that only the serializer
+/// Achievement definition loaded from XML. Properties have setters that only the serializer
 /// fills.
 /// </summary>
 [XmlRoot]
@@ -15,19 +15,19 @@ public class GameDBAchievement : DatabaseEntry {
     public GameDBAchievement() { }
 
     [XmlElement]
-    public DatabaseEntryRef<GameDBStatistic> StatisticRef { get; private set; }
+    public DatabaseEntryRef<GameDBStatistic> StatisticRef { get; set; }
 
     [XmlElement]
-    public int StatisticValue { get; private set; }
+    public int StatisticValue { get; set; }
 
     [XmlElement]
-    public string PlatformValue { get; private set; }
+    public string PlatformValue { get; set; }
 
     [XmlElement]
-    public int IconIndex { get; private set; }
+    public int IconIndex { get; set; }
 
     [XmlElement]
-    public bool Hidden { get; private set; }
+    public bool Hidden { get; set; }
 }
 [XmlRoot]
 public class GameDBAddon : DatabaseEntry
@@ -38,10 +38,10 @@ public class GameDBAddon : DatabaseEntry
     public GameDBAddon() { }
 
     [XmlElement]
-    public string Author { get; private set; }
+    public string Author { get; set; }
 
     [XmlElement]
-    public int MinRequiredGameVersion { get; private set; }
+    public int MinRequiredGameVersion { get; set; }
 
     /// <summary>
     /// Rejects an addon that needs a newer game than the running one. A value of 0 or less means no
@@ -66,37 +66,37 @@ public class GameDBAgeCategory : DatabaseEntry {
     [XmlElement]
     public int MinAge {
         get;
-        private set;
+        set;
     }
     [XmlElement]
     public int MaxAge {
         get;
-        private set;
+        set;
     }
     [XmlElement]
     public float HairSaturationMin {
         get;
-        private set;
+        set;
     }
     [XmlElement]
     public float HairSaturationMax {
         get;
-        private set;
+        set;
     }
     [XmlElement]
     public float HairValueMin {
         get;
-        private set;
+        set;
     }
     [XmlElement]
     public float HairValueMax {
         get;
-        private set;
+        set;
     }
     [XmlElement]
     public int GlassesProbablility {
         get;
-        private set;
+        set;
     }
 }
 /// <summary>
@@ -112,49 +112,49 @@ public class GameDBAnimationSet : DatabaseItem {
     }
 
     [XmlElement]
-    public string Name { get; private set; }
+    public string Name { get; set; }
 
     [XmlElement]
-    public AnimationSetConfiguration Configuration { get; private set; }
+    public AnimationSetConfiguration Configuration { get; set; }
 
     [XmlElement]
-    public string Folder { get; private set; }
+    public string Folder { get; set; }
 
     [XmlElement]
-    public string AnimS { get; private set; }
+    public string AnimS { get; set; }
 
     [XmlElement]
-    public string AnimSW { get; private set; }
+    public string AnimSW { get; set; }
 
     [XmlElement]
-    public string AnimW { get; private set; }
+    public string AnimW { get; set; }
 
     [XmlElement]
-    public string AnimNW { get; private set; }
+    public string AnimNW { get; set; }
 
     [XmlElement]
-    public string AnimN { get; private set; }
+    public string AnimN { get; set; }
 
     [XmlElement]
-    public string AnimNE { get; private set; }
+    public string AnimNE { get; set; }
 
     [XmlElement]
-    public string AnimE { get; private set; }
+    public string AnimE { get; set; }
 
     [XmlElement]
-    public string AnimSE { get; private set; }
+    public string AnimSE { get; set; }
 
     [XmlElement]
-    public string AnimLyingSW { get; private set; }
+    public string AnimLyingSW { get; set; }
 
     [XmlElement]
-    public string AnimLyingNW { get; private set; }
+    public string AnimLyingNW { get; set; }
 
     [XmlElement]
-    public string AnimLyingNE { get; private set; }
+    public string AnimLyingNE { get; set; }
 
     [XmlElement]
-    public string AnimLyingSE { get; private set; }
+    public string AnimLyingSE { get; set; }
 
     /// <summary>
     /// Runs only once per set, because m_namesFilled is set afterwards. A second call would
@@ -244,86 +244,86 @@ public class GameDBAnimatedModel8DirController : DatabaseEntry {
     public GameDBAnimatedModel8DirController() { }
 
     [XmlElement]
-    public float Scale { get; private set; }
+    public float Scale { get; set; }
 
     [XmlElement]
-    public string AnimationFilenamePrefix { get; private set; }
+    public string AnimationFilenamePrefix { get; set; }
 
     [XmlElement]
-    public string ModelS { get; private set; }
+    public string ModelS { get; set; }
 
     [XmlElement]
-    public string ModelSW { get; private set; }
+    public string ModelSW { get; set; }
 
     [XmlElement]
-    public string ModelW { get; private set; }
+    public string ModelW { get; set; }
 
     [XmlElement]
-    public string ModelNW { get; private set; }
+    public string ModelNW { get; set; }
 
     [XmlElement]
-    public string ModelN { get; private set; }
+    public string ModelN { get; set; }
 
     [XmlElement]
-    public string ModelNE { get; private set; }
+    public string ModelNE { get; set; }
 
     [XmlElement]
-    public string ModelE { get; private set; }
+    public string ModelE { get; set; }
 
     [XmlElement]
-    public string ModelSE { get; private set; }
+    public string ModelSE { get; set; }
 
     [XmlElement]
-    public string ModelLyingSW { get; private set; }
+    public string ModelLyingSW { get; set; }
 
     [XmlElement]
-    public string ModelLyingNW { get; private set; }
+    public string ModelLyingNW { get; set; }
 
     [XmlElement]
-    public string ModelLyingNE { get; private set; }
+    public string ModelLyingNE { get; set; }
 
     [XmlElement]
-    public string ModelLyingSE { get; private set; }
+    public string ModelLyingSE { get; set; }
 
     [XmlElement]
-    public bool MirrorS { get; private set; }
+    public bool MirrorS { get; set; }
 
     [XmlElement]
-    public bool MirrorSW { get; private set; }
+    public bool MirrorSW { get; set; }
 
     [XmlElement]
-    public bool MirrorW { get; private set; }
+    public bool MirrorW { get; set; }
 
     [XmlElement]
-    public bool MirrorNW { get; private set; }
+    public bool MirrorNW { get; set; }
 
     [XmlElement]
-    public bool MirrorN { get; private set; }
+    public bool MirrorN { get; set; }
 
     [XmlElement]
-    public bool MirrorNE { get; private set; }
+    public bool MirrorNE { get; set; }
 
     [XmlElement]
-    public bool MirrorE { get; private set; }
+    public bool MirrorE { get; set; }
 
     [XmlElement]
-    public bool MirrorSE { get; private set; }
+    public bool MirrorSE { get; set; }
 
     [XmlElement]
-    public bool MirrorLyingSW { get; private set; }
+    public bool MirrorLyingSW { get; set; }
 
     [XmlElement]
-    public bool MirrorLyingNW { get; private set; }
+    public bool MirrorLyingNW { get; set; }
 
     [XmlElement]
-    public bool MirrorLyingNE { get; private set; }
+    public bool MirrorLyingNE { get; set; }
 
     [XmlElement]
-    public bool MirrorLyingSE { get; private set; }
+    public bool MirrorLyingSE { get; set; }
 
     [XmlArray("AnimationSets")]
     [XmlArrayItem("AnimationSet")]
-    public GameDBAnimationSet[] AnimationSets { get; private set; }
+    public GameDBAnimationSet[] AnimationSets { get; set; }
 
     /// <summary>
     /// Linear search by Name. Returns null when no set matches, and the first match when names
@@ -358,7 +358,7 @@ public class GameDBAsset : DatabaseEntry {
     public GameDBAsset() { }
 
     [XmlElement]
-    public string File { get; private set; }
+    public string File { get; set; }
 
     /// <summary>
     /// Records the directory that was being loaded when this asset was read. The path is set only
@@ -378,17 +378,17 @@ public class GameDBAnimatedModelTextureOverride : DatabaseEntry {
     public GameDBAnimatedModelTextureOverride() { }
 
     [XmlElement]
-    public string TextureFile { get; private set; }
+    public string TextureFile { get; set; }
 
     [XmlElement]
-    public DatabaseEntryRef<GameDBAsset> TextureAssetRef { get; private set; }
+    public DatabaseEntryRef<GameDBAsset> TextureAssetRef { get; set; }
 }
 [XmlRoot]
 public class GameDBBodyType : DatabaseEntry {
     public GameDBBodyType() { }
 
     [XmlElement]
-    public string Name { get; private set; }
+    public string Name { get; set; }
 }
 [XmlRoot]
 public class GameDBCampaignLevel : DatabaseEntry {
@@ -397,60 +397,60 @@ public class GameDBCampaignLevel : DatabaseEntry {
     public GameDBCampaignLevel() { }
 
     [XmlElement]
-    public string DescriptionLocID { get; private set; }
+    public string DescriptionLocID { get; set; }
 
     [XmlElement]
-    public string MapFile { get; private set; }
+    public string MapFile { get; set; }
 
     [XmlElement]
-    public string AddonFolder { get; private set; }
+    public string AddonFolder { get; set; }
 
     [XmlElement]
-    public string LevelScript { get; private set; }
+    public string LevelScript { get; set; }
 
     [XmlElement]
-    public string AchievementToUnlock { get; private set; }
+    public string AchievementToUnlock { get; set; }
 
     [XmlElement]
-    public string DepartmentType { get; private set; }
+    public string DepartmentType { get; set; }
 
     [XmlElement]
-    public bool UnlockedByDefault { get; private set; }
+    public bool UnlockedByDefault { get; set; }
 
     [XmlElement]
-    public int PatientCount { get; private set; }
+    public int PatientCount { get; set; }
 
     [XmlElement]
-    public int PercentageToKeep { get; private set; }
+    public int PercentageToKeep { get; set; }
 
     [XmlArray("MedicalConditions")]
     [XmlArrayItem("MedicalConditionRef")]
-    public DatabaseEntryRef<GameDBMedicalCondition>[] MedicalConditions { get; private set; }
+    public DatabaseEntryRef<GameDBMedicalCondition>[] MedicalConditions { get; set; }
 
     [XmlElement]
-    public LevelCategory LevelCategory { get; private set; }
+    public LevelCategory LevelCategory { get; set; }
 
     [XmlElement]
-    public string DisplayedSize { get; private set; }
+    public string DisplayedSize { get; set; }
 
     [XmlElement]
-    public string PreviewTexture { get; private set; }
+    public string PreviewTexture { get; set; }
 
     [XmlElement]
-    public bool Dlc { get; private set; }
+    public bool Dlc { get; set; }
 }
 [XmlRoot]
 public class GameDBCharacterFilter : DatabaseEntry {
     public GameDBCharacterFilter() { }
 
     [XmlElement]
-    public GameDBColor Color { get; private set; }
+    public GameDBColor Color { get; set; }
 
     [XmlElement]
-    public bool ColorSpectrum { get; private set; }
+    public bool ColorSpectrum { get; set; }
 
     [XmlElement]
-    public bool Exclusive { get; private set; }
+    public bool Exclusive { get; set; }
 }
 [XmlRoot]
 public class GameDBClothes : DatabaseEntry {
@@ -458,20 +458,20 @@ public class GameDBClothes : DatabaseEntry {
 
     [XmlArray("TextureOffsets")]
     [XmlArrayItem("GameDBTextureOffset")]
-    public GameDBTextureOffset[] TextureOffsets { get; private set; }
+    public GameDBTextureOffset[] TextureOffsets { get; set; }
 
     [XmlElement]
-    public bool SingleColor { get; private set; }
+    public bool SingleColor { get; set; }
 }
 [XmlRoot]
 public sealed class GameDBTextureOffset : DatabaseItem {
     public GameDBTextureOffset() { }
 
     [XmlElement]
-    public string SliceID { get; private set; }
+    public string SliceID { get; set; }
 
     [XmlElement]
-    public int TextureID { get; private set; }
+    public int TextureID { get; set; }
 }
 [XmlRoot]
 public class GameDBClothingStyle : DatabaseEntry {
@@ -479,47 +479,47 @@ public class GameDBClothingStyle : DatabaseEntry {
 
     [XmlArray("AllowedTops")]
     [XmlArrayItem("GameDBClothesRef")]
-    public DatabaseEntryRef<GameDBClothes>[] AllowedTops { get; private set; }
+    public DatabaseEntryRef<GameDBClothes>[] AllowedTops { get; set; }
 
     [XmlArray("AllowedBottoms")]
     [XmlArrayItem("GameDBClothesRef")]
-    public DatabaseEntryRef<GameDBClothes>[] AllowedBottoms { get; private set; }
+    public DatabaseEntryRef<GameDBClothes>[] AllowedBottoms { get; set; }
 
     [XmlArray("AllowedShoes")]
     [XmlArrayItem("GameDBClothesRef")]
-    public DatabaseEntryRef<GameDBClothes>[] AllowedShoes { get; private set; }
+    public DatabaseEntryRef<GameDBClothes>[] AllowedShoes { get; set; }
 
     [XmlArray("CompatibleGenders")]
     [XmlArrayItem("GameDBGenderRef")]
-    public DatabaseEntryRef<GameDBGender>[] CompatibleGenders { get; private set; }
+    public DatabaseEntryRef<GameDBGender>[] CompatibleGenders { get; set; }
 
     [XmlElement]
-    public DatabaseEntryRef<GameDBColorRangeSettings> ColorRangeSettingsA { get; private set; }
+    public DatabaseEntryRef<GameDBColorRangeSettings> ColorRangeSettingsA { get; set; }
 
     [XmlElement]
-    public DatabaseEntryRef<GameDBColorRangeSettings> ColorRangeSettingsB { get; private set; }
+    public DatabaseEntryRef<GameDBColorRangeSettings> ColorRangeSettingsB { get; set; }
 }
 [XmlRoot]
 public class GameDBColorRangeSettings : DatabaseEntry {
     public GameDBColorRangeSettings() { }
 
     [XmlElement]
-    public float HueMin { get; private set; }
+    public float HueMin { get; set; }
 
     [XmlElement]
-    public float HueMax { get; private set; }
+    public float HueMax { get; set; }
 
     [XmlElement]
-    public float SaturationMin { get; private set; }
+    public float SaturationMin { get; set; }
 
     [XmlElement]
-    public float SaturationMax { get; private set; }
+    public float SaturationMax { get; set; }
 
     [XmlElement]
-    public float ValueMin { get; private set; }
+    public float ValueMin { get; set; }
 
     [XmlElement]
-    public float ValueMax { get; private set; }
+    public float ValueMax { get; set; }
 }
 /// <summary>
 /// Plain colour value with public setters; it is used inside other entries and is not a database
@@ -543,7 +543,7 @@ public class GameDBColorSet : DatabaseEntry {
 
     [XmlArray("Colors")]
     [XmlArrayItem("GameDBColor")]
-    public GameDBColor[] Colors { get; private set; }
+    public GameDBColor[] Colors { get; set; }
 }
 /// <summary>
 /// One object placed at a tile offset and rotation relative to the origin of its composite object.
@@ -553,43 +553,43 @@ public class GameDBCompositeObjectPart : DatabaseItem {
     public GameDBCompositeObjectPart() { }
 
     [XmlElement]
-    public Vector2i TileOffset { get; private set; }
+    public Vector2i TileOffset { get; set; }
 
     [XmlElement]
-    public float ZOffset { get; private set; }
+    public float ZOffset { get; set; }
 
     [XmlElement]
-    public Direction Orientation { get; private set; }
+    public Direction Orientation { get; set; }
 
     [XmlElement]
-    public DatabaseEntryRef<GameDBObject> ObjectRef { get; private set; }
+    public DatabaseEntryRef<GameDBObject> ObjectRef { get; set; }
 }
 [XmlRoot]
 public class GameDBCompositeObject : DatabaseEntry {
     public GameDBCompositeObject() { }
 
     [XmlElement]
-    public string AbbreviationLocID { get; private set; }
+    public string AbbreviationLocID { get; set; }
 
     [XmlArray("Parts")]
     [XmlArrayItem("GameDBCompositeObjectPart")]
-    public GameDBCompositeObjectPart[] CompositeObjectParts { get; private set; }
+    public GameDBCompositeObjectPart[] CompositeObjectParts { get; set; }
 
     [XmlElement]
-    public int Cost { get; private set; }
+    public int Cost { get; set; }
 
     [XmlElement]
-    public int IconIndex { get; private set; }
+    public int IconIndex { get; set; }
 
     [XmlElement]
-    public DatabaseEntryRef<GameDBAsset> CustomIconAssetRef { get; private set; }
+    public DatabaseEntryRef<GameDBAsset> CustomIconAssetRef { get; set; }
 
     [XmlArray("Tags")]
     [XmlArrayItem("Tag")]
-    public string[] Tags { get; private set; }
+    public string[] Tags { get; set; }
 
     [XmlElement]
-    public int ForceRefundPercent { get; private set; }
+    public int ForceRefundPercent { get; set; }
 
     /// <summary>
     /// An entry without tags matches no tag instead of failing on a null array.

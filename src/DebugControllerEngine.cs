@@ -90,7 +90,7 @@ public class DebugControllerEngine : MonoBehaviour
         // from the actual setting on the first frame.
         m_buttonTransparentWalls1.GetComponent<IconButtonController>().SetInactive(true,false);
         m_buttonTime20x.GetComponent<Button>().onClick.AddListener(() => {
-            GameTimeController.Instance.TimeMultiplier = 20f;
+            GameTimeController.Instance.TimeMultiplier = 20;
             UISoundManager.sm_instance.Beep(3.0f);
             SoundEngine.Instance.SetPaused(false);
         });
@@ -98,7 +98,7 @@ public class DebugControllerEngine : MonoBehaviour
         {
             // A negative multiplier is the value this panel uses for single stepping. Sound is
             // paused with it, while the 20x button unpauses sound.
-            GameTimeController.Instance.TimeMultiplier = -1.0f;
+            GameTimeController.Instance.TimeMultiplier = -1;
             UISoundManager.sm_instance.Beep(1.0f);
             SoundEngine.Instance.SetPaused(true);
         });

@@ -208,7 +208,7 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
 
     private GameObject CreateSegment(GameObject panel, float x, float y)
     {
-        GameObject segment = UnityEngine.Object.Instantiate<GameObject>(StreamingAssetManager.GetInstance().m_segmentItemSmallIconTextTextPrefab, new Vector3(0f, 0f, 0f), Quaternion.identity);
+        GameObject segment = UnityEngine.Object.Instantiate<GameObject>((GameObject)StreamingAssetManager.GetInstance().m_segmentItemSmallIconTextTextPrefab, new Vector3(0f, 0f, 0f), Quaternion.identity);
         segment.transform.SetParent(panel.transform, false);
         SetPosition(segment, x, y);
         return segment;
@@ -1650,7 +1650,7 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
     /// </summary>
     private GameObject CreateRoomButton(int index, string typeID, GameObject roomPanel, int rows)
     {
-        GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(StreamingAssetManager.GetInstance().m_segmentItemSmallIconTextTextPrefab, new Vector3(0f, 0f, 0f), Quaternion.identity);
+        GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>((GameObject)StreamingAssetManager.GetInstance().m_segmentItemSmallIconTextTextPrefab, new Vector3(0f, 0f, 0f), Quaternion.identity);
         int column = index / rows;
         int row = index % rows;
         gameObject.transform.SetParent(roomPanel.transform, false);

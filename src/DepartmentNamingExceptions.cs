@@ -9,14 +9,14 @@ using UnityEngine;
 public class DepartmentNamingExceptions {
 
 	[XmlElement]
-	public string DepartmentID { get; private set; }
+	public string DepartmentID { get; set; }
 
 	[XmlElement]
-	public string NameLocID { get; private set; }
+	public string NameLocID { get; set; }
 
 	[XmlElement]
-	public string AbbreviationLocID { get; private set; }
+	public string AbbreviationLocID { get; set; }
 
 	[XmlElement]
-	public int IconID { get; private set; }
+	public int IconID { get; set; }
 }

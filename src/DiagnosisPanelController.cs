@@ -1,8 +1,6 @@
 using UnityEngine;
-using SocialPointExtensions;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using GameCreator.Core;
 using Solrelix;
 
 // Only used inside a patient card, even if a npc card has all the features implemented
@@ -154,7 +152,7 @@ public class DiagnosisPanelController : MonoBehaviour
                 {
                     m_selectDoctorPanel.GetComponent<SelectCharacterFloatingController>().m_table = m_tableDoctors;
                     m_selectDoctorPanel.GetComponent<SelectCharacterFloatingController>().m_department = m_patient.GetEntity().GetComponent<BehaviorPatient>().GetDepartment();
-                    m_selectDoctorPanel.GetComponent<SelectCharacterFloatingController>().m_characterType = m_patient.GetEntity().GetComponent<HospitalizationComponent>().IsHospitalized() ? DisplayedCharacterType.Hospitalized : DisplayedCharacterType.Patient;
+                    m_selectDoctorPanel.GetComponent<SelectCharacterFloatingController>().m_characterType = m_patient.GetEntity().GetComponent<HospitalizationComponent>().IsHospitalized() ? DisplayedCharacterType.DOCTOR_HOSPITALIZATION : DisplayedCharacterType.DOCTOR_CLINIC;
                     m_selectDoctorPanel.SetActive(true);
 
                     // The chosen row index is passed to SelectDoctor, which indexes the
@@ -206,7 +204,7 @@ public class DiagnosisPanelController : MonoBehaviour
             if (m_possibleDiagnosesSegmentStatic.GetComponent<SegmentController>().IsInRange(index))
             {
                 string name = StringTable.GetInstance().GetLocalizedText(condition.m_possibleDiagnoses[index].m_diagnosis.Entry);
-                Solrelix.GameDBMedicalCondition diagnosis = condition.m_possibleDiagnoses[index].m_diagnosis.Entry;
+                GameDBMedicalCondition diagnosis = condition.m_possibleDiagnoses[index].m_diagnosis.Entry;
                 Color colorSymptom = Color.white;
                 // This reads the value stored by the previous call, not this frame's
                 // hasFinalDiagnosis. On the frame a final diagnosis appears or is cleared, the
@@ -278,7 +276,7 @@ public class DiagnosisPanelController : MonoBehaviour
 
         if (hasFinalDiagnosis)
         {
-            Solrelix.GameDBMedicalCondition finalDiagnosis = condition.m_diagnosedMedicalCondition.Entry;
+            GameDBMedicalCondition finalDiagnosis = condition.m_diagnosedMedicalCondition.Entry;
 
             if (finalDiagnosis.CustomIconBigAssetRef != null && finalDiagnosis.CustomIconSmallAssetRef != null)
             {

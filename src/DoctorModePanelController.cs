@@ -307,9 +307,9 @@ public class DoctorModePanelController : MonoBehaviour
 		foreach (GLib.Entity character in Hospital.Instance.m_characters)
 		{
 			BehaviorPatient component = character.GetComponent<BehaviorPatient>();
-			// Only player-controlled patients past the created or insurance-spawn states are
+			// Only player-controlled patients past the spawned or insurance-spawn states are
 			// listed, in the order of the hospital character list.
-			if (component != null && component.m_state.m_controlMode == PatientControlMode.PlayerControl && component.m_state.m_patientState != PatientState.Created && component.m_state.m_patientState != PatientState.SpawnedFromDisabledInsurance)
+			if (component != null && component.m_state.m_controlMode == PatientControlMode.PlayerControl && component.m_state.m_patientState != PatientState.Spawned && component.m_state.m_patientState != PatientState.SpawnedFromDisabledInsurance)
 			{
 				component.m_state.m_shownInControlledUITime += Time.deltaTime;
 				// Unlike the doctor's list, pending lab procedures also suppress the warning here.

@@ -68,7 +68,7 @@ public class DraggablePanelController : MonoBehaviour, IPointerDownHandler, IPoi
 			LimitPanelPositionToScreen(position);
 		}
 		// Delete closes only in the default editor state; neither key closes while a dialog is up.
-		if (!m_pinned && !m_ignoresEscape && ((Input.GetKeyDown(KeyCode.Delete) && MapEditorController.sm_instance.m_mapEditorState == MapEditorState.Default) || Input.GetKeyDown(KeyCode.Escape)) && UIStateManager.GetInstance().GetState() != UIState.Dialog)
+		if (!m_pinned && !m_ignoresEscape && ((Input.GetKeyDown(KeyCode.Delete) && MapEditorController.sm_instance.m_mapEditorState == MapEditorState.None) || Input.GetKeyDown(KeyCode.Escape)) && UIStateManager.GetInstance().GetState() != UIState.Dialog)
 		{
 			base.gameObject.SetActive(false);
 		}

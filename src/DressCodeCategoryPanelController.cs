@@ -10,7 +10,7 @@ using GLib;
 /// </summary>
 public class DressCodeCategoryPanelController : MonoBehaviour {
 
-	public DressCodeCategories m_dressCodeCategory = DressCodeCategories.DRESS_CODE_DOCTORS;
+	public DressCodeCategories m_dressCodeCategory = DressCodeCategories.DRESS_CODE_DOCTORS_CLINIC;
 	
 	public EntityIDPointer<Department> m_department;	
 
@@ -45,7 +45,7 @@ public class DressCodeCategoryPanelController : MonoBehaviour {
 				// Dress codes are stored as HSV packed into R, G, B; UpdateColor converts them
 				// back to RGB for display.
 				activeDepartment.m_departmentPersistentData.m_dressCodes.Put(m_dressCodeCategory, new GameDBColor{R = hsv.r, G = hsv.g, B = hsv.b});
-				if(m_dressCodeCategory == DressCodeCategories.DRESS_CODE_DOCTORS)
+				if(m_dressCodeCategory == DressCodeCategories.DRESS_CODE_DOCTORS_CLINIC)
 				{
 					foreach(EntityIDPointer<Entity> docPointer in activeDepartment.m_departmentPersistentData.m_doctors)
 					{

@@ -427,7 +427,7 @@ public class EmployeesTable : MonoBehaviour, TableSelectionListener
 
 		// The icon depends on the shift only when the employee has a work desk. Without one, both
 		// shifts show the same icon.
-		if (employeeComponent.m_state.m_shift == DayTime.TimeOfDay.DAY_SHIFT)
+		if (employeeComponent.m_state.m_shift == Shift.DAY)
 		{
 			tableController.GetItem(actualRowIndex, 6).m_gameObject.GetComponentInChildren<Image>().sprite = IconManager.Instance.GetIcon(employeeComponent.m_state.m_workDesk != null ? 103 : 213);
 		}

@@ -49,25 +49,6 @@ public enum BedPositions {
     HEAD_LEFT
 }
 
-public enum BuildingModeCategories {
-    FOUNDATIONS,
-    FOUNDATIONS_DELETE_WALLS,
-    FLOORS,
-    FLOORS_OUTDOORS,
-    WALLS,
-    WALLS_RECTANGLE,
-    DOORS_WINDOWS,
-    PILLARS,
-    ELEVATORS,
-    AMBULANCES,
-    OBJECTS,
-    SAVED_USER_PREFABS,
-    SAVED_DEV_PREFABS,
-    PREFAB_CATEGORY,
-    LOCKING_AREA,
-    UNLOCKING_AREA
-}
-
 public enum BuildingModeItemType {
     OBJECT,
     FLOOR,
@@ -131,12 +112,6 @@ public enum FloorRenderMode {
     BELOW,
     NORMAL,
     ABOVE_HIDDEN
-}
-
-public enum FullscreenImageEffectMode {
-    NORMAL,
-    GRAYSCALE,
-    RED_GREEN_COLORBLIND_TEST
 }
 
 /// <summary>

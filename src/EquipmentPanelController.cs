@@ -38,7 +38,7 @@ public class EquipmentPanelController
 		int row = index % SHOWN_OBJECTS_X;
 		int column = index / SHOWN_OBJECTS_X;
 		
-		GameObject objectButton = GameObject.Instantiate(StreamingAssetManager.GetInstance().m_segmentItemObjectButtonNoText, new Vector3(0,0,0), Quaternion.identity);
+		GameObject objectButton = (GameObject)GameObject.Instantiate(StreamingAssetManager.GetInstance().m_segmentItemObjectButtonNoText, new Vector3(0,0,0), Quaternion.identity);
 		// The size is read before reparenting so the half-width offset places a centred pivot
 		// flush with the left edge.
 		Vector2 originalButtonSize = objectButton.GetComponent<RectTransform>().sizeDelta; //remember the original sizeDelta in order to calculate the correct anchoredPosition, if pivot is at the center of the object

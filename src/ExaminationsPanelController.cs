@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using Solrelix;
 using System;
+using GLib;
 
 public class ExaminationsPanelController : MonoBehaviour
 {
@@ -130,8 +131,8 @@ public class ExaminationsPanelController : MonoBehaviour
             if (dirty)
             {
                 m_availableExaminationsStaticSegment.GetComponent<SegmentController>().SetLayout(recommendedExaminationsCount, 
-                    SegmentSize.BIG);
-                m_activeExaminationsStaticSegment.GetComponent<SegmentController>().SetLayout(plannedExaminationsCount + activeExaminationsCount + finishedExaminationsCount, SegmentSize.BIG);
+                    (int)SegmentSize.BIG);
+                m_activeExaminationsStaticSegment.GetComponent<SegmentController>().SetLayout(plannedExaminationsCount + activeExaminationsCount + finishedExaminationsCount, (int)SegmentSize.BIG);
                 GetComponent<SegmentedPanelController>().UpdateSegments();
             }
 

@@ -21,7 +21,7 @@ public class FilterButtonController : MonoBehaviour {
                 case BuildingModeItemType.OBJECT:
                     // Any pending room validation is reset before the filter changes.
                     MapEditorUIController.Instance.ResetRoomToValidate();
-                    MapEditorUIController.Instance.SetObjectFilter(m_filter);
+                    MapEditorUIController.Instance.SetObjectFilter(new string[] { m_filter });
                     break;
                 case BuildingModeItemType.PREFAB:
                     MapEditorUIController.Instance.ResetRoomToValidate();

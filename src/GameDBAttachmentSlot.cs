@@ -6,15 +6,15 @@ using System.Xml.Serialization;
 public class GameDBAttachmentSlot : DatabaseItem
 {
 	[XmlElement]
-	public float HeightOffset { get; private set; }
+	public float HeightOffset { get; set; }
 
 	[XmlElement]
-	public float DepthOffset { get; private set; }
+	public float DepthOffset { get; set; }
 
 	[XmlArray("AllowedTags")]
 	[XmlArrayItem("Tag")]
-	public string[] AllowedTags { get; private set; }
+	public string[] AllowedTags { get; set; }
 
 	[XmlElement]
-	public bool ForcesAttachmentOrientation { get; private set; }
+	public bool ForcesAttachmentOrientation { get; set; }
 }

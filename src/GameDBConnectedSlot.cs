@@ -6,27 +6,27 @@ using System.Xml.Serialization;
 public class GameDBConnectedSlot : DatabaseItem
 {
 	[XmlElement]
-	public int PositionX { get; private set; }
+	public int PositionX { get; set; }
 
 	[XmlElement]
-	public int PositionY { get; private set; }
+	public int PositionY { get; set; }
 
 	[XmlArray("AllowedTags")]
 	[XmlArrayItem("Tag")]
-	public string[] AllowedTags { get; private set; }
+	public string[] AllowedTags { get; set; }
 
 	[XmlElement]
-	public string ForcedDirection { get; private set; }
+	public string ForcedDirection { get; set; }
 
 	[XmlElement]
-	public string RoomTag { get; private set; }
+	public string RoomTag { get; set; }
 
 	/// <summary>
 	/// A required slot must be filled for placement to count as valid.
 	/// </summary>
 	[XmlElement]
-	public bool Required { get; private set; }
+	public bool Required { get; set; }
 
 	[XmlElement]
-	public bool CheckFreeCenterObject { get; private set; }
+	public bool CheckFreeCenterObject { get; set; }
 }

@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 using GLib;
 using Solrelix;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 /// <summary>
 /// Department prototype data
@@ -29,65 +28,65 @@ public class GameDBDepartmentRoomRequirement : DatabaseItem
 public class GameDBDepartment : DatabaseEntry
 {
     // Lock info
-    [XmlElement] public bool LockedByDefault { get; private set; }
-    [XmlElement] public bool HospitalizationLockedByDefault { get; private set; }
+    [XmlElement] public bool LockedByDefault { get; set; }
+    [XmlElement] public bool HospitalizationLockedByDefault { get; set; }
 
     // Room requirements
-    [XmlArray("RequiredRoomsClinic")] public GameDBDepartmentRoomRequirement[] RequiredRoomsClinic { get; private set; }
-    [XmlArray("SharedRoomsClinic")] public GameDBDepartmentRoomRequirement[] SharedRoomsClinic { get; private set; }
-    [XmlArray("RequiredRoomsHospitalization")] public GameDBDepartmentRoomRequirement[] RequiredRoomsHospitalization { get; private set; }
-    [XmlArray("SharedRoomsHospitalization")] public GameDBDepartmentRoomRequirement[] SharedRoomsHospitalization { get; private set; }
+    [XmlArray("RequiredRoomsClinic")] public GameDBDepartmentRoomRequirement[] RequiredRoomsClinic { get; set; }
+    [XmlArray("SharedRoomsClinic")] public GameDBDepartmentRoomRequirement[] SharedRoomsClinic { get; set; }
+    [XmlArray("RequiredRoomsHospitalization")] public GameDBDepartmentRoomRequirement[] RequiredRoomsHospitalization { get; set; }
+    [XmlArray("SharedRoomsHospitalization")] public GameDBDepartmentRoomRequirement[] SharedRoomsHospitalization { get; set; }
 
     // Workforce requirements
-    [XmlElement] public int MinClinicnDoctorsDay { get; private set; }
-    [XmlElement] public int MinClinicnTechnologistDay { get; private set; }
-    [XmlElement] public int MinHospitalizationDoctorsDay { get; private set; }
-    [XmlElement] public int MinHospitalizationDoctorNight { get; private set; }
-    [XmlElement] public int MinHospitalizationNursesDay { get; private set; }
-    [XmlElement] public int MinHospitalizationNursesNight { get; private set; }
-    [XmlElement] public int MinSurgeonsDay { get; private set; }
-    [XmlElement] public int MinAnestezilogistDay { get; private set; }
-    [XmlElement] public int MinSurgeryNurseDay { get; private set; }
-    [XmlElement] public int MinStretchers { get; private set; }
+    [XmlElement] public int MinClinicnDoctorsDay { get; set; }
+    [XmlElement] public int MinClinicnTechnologistDay { get; set; }
+    [XmlElement] public int MinHospitalizationDoctorsDay { get; set; }
+    [XmlElement] public int MinHospitalizationDoctorNight { get; set; }
+    [XmlElement] public int MinHospitalizationNursesDay { get; set; }
+    [XmlElement] public int MinHospitalizationNursesNight { get; set; }
+    [XmlElement] public int MinSurgeonsDay { get; set; }
+    [XmlElement] public int MinAnestezilogistDay { get; set; }
+    [XmlElement] public int MinSurgeryNurseDay { get; set; }
+    [XmlElement] public int MinStretchers { get; set; }
 
-    [XmlElement] public bool RecommendedUSGTechnlogist { get; private set; }
-    [XmlElement] public bool RecommendedCardiologist { get; private set; }
-    [XmlElement] public bool RecommendedNeurologist { get; private set; }
+    [XmlElement] public bool RecommendedUSGTechnlogist { get; set; }
+    [XmlElement] public bool RecommendedCardiologist { get; set; }
+    [XmlElement] public bool RecommendedNeurologist { get; set; }
 
     // Icons
-    [XmlElement] public int IconID { get; private set; }
+    [XmlElement] public int IconID { get; set; }
 
     // custom icons
-    [XmlElement] public DatabaseEntryRef<GameDBAsset>      CustomIcon_0_BigAssetRef { get; private set; }
-    [XmlElement] public DatabaseEntryRef<GameDBAsset>      CustomIcon_1_DarkBackgroundAssetRef { get; private set; }
-    [XmlElement] public DatabaseEntryRef<GameDBAsset>      CustomIcon_2_LightBackgroundAssetRef { get; private set; }
-    [XmlElement] public DatabaseEntryRef<GameDBAsset>      CustomIcon_3_GrayedOutAssetRef { get; private set; }
-    [XmlElement] public DatabaseEntryRef<GameDBAsset>      CustomIcon_4_SmallDarkBackgroundAssetRef { get; private set; }
-    [XmlElement] public DatabaseEntryRef<GameDBAsset>      CustomIcon_5_SmallGrayedOutAssetRef { get; private set; }
-    [XmlElement] public DatabaseEntryRef<GameDBAsset>      CustomIcon_6_SmallLightBackgroundAssetRef { get; private set; }
+    [XmlElement] public DatabaseEntryRef<GameDBAsset>      CustomIcon_0_BigAssetRef { get; set; }
+    [XmlElement] public DatabaseEntryRef<GameDBAsset>      CustomIcon_1_DarkBackgroundAssetRef { get; set; }
+    [XmlElement] public DatabaseEntryRef<GameDBAsset>      CustomIcon_2_LightBackgroundAssetRef { get; set; }
+    [XmlElement] public DatabaseEntryRef<GameDBAsset>      CustomIcon_3_GrayedOutAssetRef { get; set; }
+    [XmlElement] public DatabaseEntryRef<GameDBAsset>      CustomIcon_4_SmallDarkBackgroundAssetRef { get; set; }
+    [XmlElement] public DatabaseEntryRef<GameDBAsset>      CustomIcon_5_SmallGrayedOutAssetRef { get; set; }
+    [XmlElement] public DatabaseEntryRef<GameDBAsset>      CustomIcon_6_SmallLightBackgroundAssetRef { get; set; }
 
-    [XmlElement] public DatabaseEntryRef<GameDBAsset>      CustomSpecializationIconAssetRef { get; private set; }
+    [XmlElement] public DatabaseEntryRef<GameDBAsset>      CustomSpecializationIconAssetRef { get; set; }
 
 
     [XmlArray("PatientRounds")]
     [XmlArrayItem("ExaminationRef")]
-    public DatabaseEntryRef<GameDBExamination>[] PatientRoundsExaminations { get; private set; }
+    public DatabaseEntryRef<GameDBExamination>[] PatientRoundsExaminations { get; set; }
 
     // Staff qualification requirements
-    [XmlElement] public bool Hidden { get; private set; }
+    [XmlElement] public bool Hidden { get; set; }
 
-    [XmlElement] public int MinDoctorLevel { get; private set; }
-    [XmlElement] public DatabaseEntryRef<GameDBSkill> FirstDoctorSpecialization { get; private set; }
-    [XmlElement] public DatabaseEntryRef<GameDBSkill> LabQualification { get; private set; }
+    [XmlElement] public int MinDoctorLevel { get; set; }
+    [XmlElement] public DatabaseEntryRef<GameDBSkill> FirstDoctorSpecialization { get; set; }
+    [XmlElement] public DatabaseEntryRef<GameDBSkill> LabQualification { get; set; }
 
     [XmlArray("SecondDoctorSpecializations")]
     [XmlArrayItem("SkillRef")]
-    public DatabaseEntryRef<GameDBSkill>[] SecondDoctorSpecializations { get; private set; }
+    public DatabaseEntryRef<GameDBSkill>[] SecondDoctorSpecializations { get; set; }
 
-    [XmlElement] public DatabaseEntryRef<GameDBSkill> SurgerySpecialization { get; private set; }
+    [XmlElement] public DatabaseEntryRef<GameDBSkill> SurgerySpecialization { get; set; }
 
     // Patient diagnoses
-    [XmlElement] public bool NoDiagnoses { get; private set; }
+    [XmlElement] public bool NoDiagnoses { get; set; }
     /// <summary>
     /// Built only by UpdateDiagnoses, so it stays null until post-load runs.
     /// </summary>
@@ -105,41 +104,41 @@ public class GameDBDepartment : DatabaseEntry
     /// </summary>
     [XmlIgnore] private WeightedRandomizer<GameDBMedicalCondition> m_diagnosisRandomizerHelicopter;
 
-    [XmlElement] public bool NoClinic { get; private set; }
-    [XmlElement] public bool NoSpecificStaffRequired { get; private set; }
+    [XmlElement] public bool NoClinic { get; set; }
+    [XmlElement] public bool NoSpecificStaffRequired { get; set; }
 
-    [XmlElement] public bool NoHospitalization { get; private set; }
-    [XmlElement] public bool HospitalizationWithoutSurgeons { get; private set; }
+    [XmlElement] public bool NoHospitalization { get; set; }
+    [XmlElement] public bool HospitalizationWithoutSurgeons { get; set; }
 
     [XmlArray("EmergencyTreatments")]
     [XmlArrayItem("TreatmentRef")]
-    public DatabaseEntryRef<GameDBTreatment>[] EmergencyTreatments { get; private set; }
+    public DatabaseEntryRef<GameDBTreatment>[] EmergencyTreatments { get; set; }
 
-    [XmlElement] public int PatientGenerationWeight { get; private set; }
+    [XmlElement] public int PatientGenerationWeight { get; set; }
 
-    [XmlElement] public string TechnologistNameOverride { get; private set; }
-    [XmlElement] public int TechnologistIconOverride { get; private set; }
+    [XmlElement] public string TechnologistNameOverride { get; set; }
+    [XmlElement] public int TechnologistIconOverride { get; set; }
 
-    [XmlElement] public float PrestigeModifierStaff { get; private set; }
-    [XmlElement] public float PrestigeModifierPatients { get; private set; }
-    [XmlElement] public float PrestigeModifierTreated { get; private set; }
-    [XmlElement] public float PrestigeModifierDead { get; private set; }
+    [XmlElement] public float PrestigeModifierStaff { get; set; }
+    [XmlElement] public float PrestigeModifierPatients { get; set; }
+    [XmlElement] public float PrestigeModifierTreated { get; set; }
+    [XmlElement] public float PrestigeModifierDead { get; set; }
 
-    [XmlElement] public int DisplayIndex { get; private set; }
-    [XmlElement] public int DiagnosisRoleIcon { get; private set; }
+    [XmlElement] public int DisplayIndex { get; set; }
+    [XmlElement] public int DiagnosisRoleIcon { get; set; }
 
-    [XmlElement] public PatientMobility ForcedMobilityNormal { get; private set; }
-    [XmlElement] public PatientMobility ForcedMobilityHDU { get; private set; }
+    [XmlElement] public PatientMobility ForcedMobilityNormal { get; set; }
+    [XmlElement] public PatientMobility ForcedMobilityHDU { get; set; }
 
-    [XmlElement] public bool NoVisitors { get; private set; }
-    [XmlElement] public bool VisitorsToBed { get; private set; }
+    [XmlElement] public bool NoVisitors { get; set; }
+    [XmlElement] public bool VisitorsToBed { get; set; }
 
-    [XmlElement] public bool ShowInPrefabs { get; private set; }
-    [XmlElement] public string PrefabsTooltipId { get; private set; }
-    [XmlElement] public string PrefabsTag { get; private set; }
+    [XmlElement] public bool ShowInPrefabs { get; set; }
+    [XmlElement] public string PrefabsTooltipId { get; set; }
+    [XmlElement] public string PrefabsTag { get; set; }
 
     // Code exceptions
-    [XmlElement] public bool BiohazardStretchersAtHDU { get; private set; }
+    [XmlElement] public bool BiohazardStretchersAtHDU { get; set; }
 
     /// <summary>
     /// Whether only a department of this type allows the room type given.
@@ -153,7 +152,7 @@ public class GameDBDepartment : DatabaseEntry
             foreach (GameDBDepartmentRoomRequirement room in RequiredRoomsClinic)
             {
                 if (room.RoomDatabaseEntryRef.Entry == roomType)
-                    return departmentUnlocked ? PlacementValidationResult.OK : PlacementValidationResult.ERROR_DEPARTMENT_LOCKED;
+                    return departmentUnlocked ? PlacementValidationResult.ALLOWED : PlacementValidationResult.NOT_ALLOWED_LOCKED_INSURANCE;
             }
         }
 
@@ -162,7 +161,7 @@ public class GameDBDepartment : DatabaseEntry
             foreach (GameDBDepartmentRoomRequirement room in SharedRoomsClinic)
             {
                 if (room.RoomDatabaseEntryRef.Entry == roomType)
-                    return departmentUnlocked ? PlacementValidationResult.OK : PlacementValidationResult.ERROR_DEPARTMENT_LOCKED;
+                    return departmentUnlocked ? PlacementValidationResult.ALLOWED : PlacementValidationResult.NOT_ALLOWED_LOCKED_INSURANCE;
             }
         }
 
@@ -173,7 +172,7 @@ public class GameDBDepartment : DatabaseEntry
             foreach (GameDBDepartmentRoomRequirement room in RequiredRoomsHospitalization)
             {
                 if (room.RoomDatabaseEntryRef.Entry == roomType)
-                    return departmentUnlocked && hospitalizationUnlocked ? PlacementValidationResult.OK : PlacementValidationResult.ERROR_DEPARTMENT_LOCKED;
+                    return departmentUnlocked && hospitalizationUnlocked ? PlacementValidationResult.ALLOWED : PlacementValidationResult.NOT_ALLOWED_LOCKED_INSURANCE;
             }
         }
 
@@ -182,7 +181,7 @@ public class GameDBDepartment : DatabaseEntry
             foreach (GameDBDepartmentRoomRequirement room in SharedRoomsHospitalization)
             {
                 if (room.RoomDatabaseEntryRef.Entry == roomType)
-                    return departmentUnlocked && hospitalizationUnlocked ? PlacementValidationResult.OK : PlacementValidationResult.ERROR_DEPARTMENT_LOCKED;
+                    return departmentUnlocked && hospitalizationUnlocked ? PlacementValidationResult.ALLOWED : PlacementValidationResult.NOT_ALLOWED_LOCKED_INSURANCE;
             }
         }
 

@@ -9,27 +9,27 @@ using System.Xml.Serialization;
 [XmlRoot("GameDBDoor")]
 public class GameDBDoor : DatabaseEntry
 {
-    [XmlElement] public string AbbreviationLocID { get; private set; }
-    [XmlElement] public int TextureIDSW { get; private set; }
-    [XmlElement] public int TextureIDBackSW { get; private set; }
-    [XmlElement] public int TextureIDSE { get; private set; }
-    [XmlElement] public int TextureIDBackSE { get; private set; }
-    [XmlElement] public int FrameTextureID { get; private set; }
-    [XmlElement] public int FrameCrossSectionTextureID { get; private set; }
-    [XmlElement] public bool Passable { get; private set; }
-    [XmlElement] public int AnimationFrames { get; private set; }
-    [XmlElement] public int SlideDirection { get; private set; }
-    [XmlElement] public float OpeningZOffsetSW { get; private set; }
-    [XmlElement] public float OpeningZOffsetSE { get; private set; }
-    [XmlElement] public int Cost { get; private set; }
-    [XmlElement] public DatabaseEntryRef<GameDBSoundEvent> SoundEventOpen { get; private set; }
-    [XmlElement] public DatabaseEntryRef<GameDBSoundEvent> SoundEventClose { get; private set; }
-    [XmlElement] public int IconIndex { get; private set; }
-    [XmlElement] public bool HiddenInUI { get; private set; }
-    [XmlElement] public DatabaseEntryRef<GameDBDoor> InverseDoorType { get; private set; }
-    [XmlElement] public DatabaseEntryRef<GameDBColorSet> ColorSetRef { get; private set; }
-    [XmlElement] public DatabaseEntryRef<GameDBAsset> CustomIconAssetRef { get; private set; }
-    [XmlElement] public DatabaseEntryRef<GameDBPrefabObject> PrefabParentRef { get; private set; }
+    [XmlElement] public string AbbreviationLocID { get; set; }
+    [XmlElement] public int TextureIDSW { get; set; }
+    [XmlElement] public int TextureIDBackSW { get; set; }
+    [XmlElement] public int TextureIDSE { get; set; }
+    [XmlElement] public int TextureIDBackSE { get; set; }
+    [XmlElement] public int FrameTextureID { get; set; }
+    [XmlElement] public int FrameCrossSectionTextureID { get; set; }
+    [XmlElement] public bool Passable { get; set; }
+    [XmlElement] public int AnimationFrames { get; set; }
+    [XmlElement] public int SlideDirection { get; set; }
+    [XmlElement] public float OpeningZOffsetSW { get; set; }
+    [XmlElement] public float OpeningZOffsetSE { get; set; }
+    [XmlElement] public int Cost { get; set; }
+    [XmlElement] public DatabaseEntryRef<GameDBSoundEvent> SoundEventOpen { get; set; }
+    [XmlElement] public DatabaseEntryRef<GameDBSoundEvent> SoundEventClose { get; set; }
+    [XmlElement] public int IconIndex { get; set; }
+    [XmlElement] public bool HiddenInUI { get; set; }
+    [XmlElement] public DatabaseEntryRef<GameDBDoor> InverseDoorType { get; set; }
+    [XmlElement] public DatabaseEntryRef<GameDBColorSet> ColorSetRef { get; set; }
+    [XmlElement] public DatabaseEntryRef<GameDBAsset> CustomIconAssetRef { get; set; }
+    [XmlElement] public DatabaseEntryRef<GameDBPrefabObject> PrefabParentRef { get; set; }
 
     protected override void OnPostLoad()
     {

@@ -12,42 +12,42 @@ using System.Xml.Serialization;
 [XmlRoot("GameDBEvent")]
 public class GameDBEvent : DatabaseEntry
 {
-    [XmlElement] public string EventScriptName { get; private set; }
+    [XmlElement] public string EventScriptName { get; set; }
     /// <summary>
     /// Not read from XML; filled by GameDBEventVariation.OnPostLoad, with each variation
     /// registering itself on its event.
     /// </summary>
     [XmlIgnore]   public List<GameDBEventVariation> m_variations = new List<GameDBEventVariation>();
-    [XmlElement] public int IconIndex { get; private set; }
-    [XmlElement] public bool OnlyDay { get; private set; }
-    [XmlElement] public DatabaseEntryRef<GameDBSoundEvent> SoundEventRef { get; private set; }
+    [XmlElement] public int IconIndex { get; set; }
+    [XmlElement] public bool OnlyDay { get; set; }
+    [XmlElement] public DatabaseEntryRef<GameDBSoundEvent> SoundEventRef { get; set; }
 }
 
 public class GameDBEventVariation : DatabaseEntry
 {
-    [XmlElement] public string DescriptionLocID { get; private set; }
-    [XmlElement] public DatabaseEntryRef<GameDBEvent> EventRef { get; private set; }
-    [XmlElement] public int PatientCount { get; private set; }
-    [XmlElement] public int PatientCountDisaster { get; private set; }
-    [XmlElement] public float DurationHours { get; private set; }
-    [XmlElement] public int PatientPercentage { get; private set; }
-    [XmlElement] public int PatientDisasterPercentage { get; private set; }
-    [XmlElement] public string PatientOccupation { get; private set; }
-    [XmlElement] public string PatientDisasterOccupation { get; private set; }
-    [XmlElement] public bool LaunchWorldEvent { get; private set; }
-    [XmlElement] public string WorldEventType { get; private set; }
+    [XmlElement] public string DescriptionLocID { get; set; }
+    [XmlElement] public DatabaseEntryRef<GameDBEvent> EventRef { get; set; }
+    [XmlElement] public int PatientCount { get; set; }
+    [XmlElement] public int PatientCountDisaster { get; set; }
+    [XmlElement] public float DurationHours { get; set; }
+    [XmlElement] public int PatientPercentage { get; set; }
+    [XmlElement] public int PatientDisasterPercentage { get; set; }
+    [XmlElement] public string PatientOccupation { get; set; }
+    [XmlElement] public string PatientDisasterOccupation { get; set; }
+    [XmlElement] public bool LaunchWorldEvent { get; set; }
+    [XmlElement] public string WorldEventType { get; set; }
 
     [XmlArray("MedicalConditions")]
     [XmlArrayItem("MedicalConditionRef")]
-    public DatabaseEntryRef<GameDBMedicalCondition>[] MedicalConditions { get; private set; }
+    public DatabaseEntryRef<GameDBMedicalCondition>[] MedicalConditions { get; set; }
 
     [XmlArray("MedicalConditionsDisaster")]
     [XmlArrayItem("MedicalConditionRef")]
-    public DatabaseEntryRef<GameDBMedicalCondition>[] MedicalConditionsDisaster { get; private set; }
+    public DatabaseEntryRef<GameDBMedicalCondition>[] MedicalConditionsDisaster { get; set; }
 
     [XmlArray("RequiredDepartmentTypeList")]
     [XmlArrayItem("RequiredDepartmentTypeRef")]
-    public DatabaseEntryRef<GameDBDepartment>[] RequiredDepartmentTypeList { get; private set; }
+    public DatabaseEntryRef<GameDBDepartment>[] RequiredDepartmentTypeList { get; set; }
 
     /// <summary>
     /// Does not call base.OnPostLoad, unlike the other entries shown.

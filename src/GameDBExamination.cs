@@ -9,21 +9,21 @@ using Solrelix;
 [XmlRoot("GameDBExamination")]
 public class GameDBExamination : DatabaseEntry
 {
-    [XmlElement] public string AbbreviationLocID { get; private set; }
-    [XmlElement] public GameDBProcedure Procedure { get; private set; }
-    [XmlElement] public int Cost { get; private set; }
-    [XmlElement] public int IconIndex { get; private set; }
-    [XmlElement] public DatabaseEntryRef<GameDBAsset> CustomIconBigAssetRef { get; private set; }
-    [XmlElement] public DatabaseEntryRef<GameDBAsset> CustomIconSmallAssetRef { get; private set; }
-    [XmlElement] public float DurationHours { get; private set; }
-    [XmlElement] public SymptomHazard DiscomfortLevel { get; private set; }
-    [XmlElement] public ExaminationType ExaminationType { get; private set; }
-    [XmlElement] public bool PatientNeedsToBeAbleToTalk { get; private set; }
+    [XmlElement] public string AbbreviationLocID { get; set; }
+    [XmlElement] public GameDBProcedure Procedure { get; set; }
+    [XmlElement] public int Cost { get; set; }
+    [XmlElement] public int IconIndex { get; set; }
+    [XmlElement] public DatabaseEntryRef<GameDBAsset> CustomIconBigAssetRef { get; set; }
+    [XmlElement] public DatabaseEntryRef<GameDBAsset> CustomIconSmallAssetRef { get; set; }
+    [XmlElement] public float DurationHours { get; set; }
+    [XmlElement] public SymptomHazard DiscomfortLevel { get; set; }
+    [XmlElement] public ExaminationType ExaminationType { get; set; }
+    [XmlElement] public bool PatientNeedsToBeAbleToTalk { get; set; }
 
-    [XmlElement] public DatabaseEntryRef<GameDBExamination> LabTestingExaminationRef { get; private set; }
-    [XmlElement] public DatabaseEntryRef<GameDBExamination> AlternativeExaminationRef { get; private set; }
+    [XmlElement] public DatabaseEntryRef<GameDBExamination> LabTestingExaminationRef { get; set; }
+    [XmlElement] public DatabaseEntryRef<GameDBExamination> AlternativeExaminationRef { get; set; }
 
-    [XmlElement] public bool CancelWhenTransportedToICUOrTrauma { get; private set; }
+    [XmlElement] public bool CancelWhenTransportedToICUOrTrauma { get; set; }
 
     /// <summary>
     /// Set by another examination's post-load when this one is its lab test, so it is only final

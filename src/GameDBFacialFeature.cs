@@ -11,20 +11,20 @@ public class GameDBFacialFeature : DatabaseEntry
 {
     [XmlArray("TextureOffsets")]
     [XmlArrayItem("GameDBTextureOffset")]
-    public GameDBTextureOffset[] TextureOffsets { get; private set; }
+    public GameDBTextureOffset[] TextureOffsets { get; set; }
 
     /// <summary>
     /// Each exclusion list uses its own item tag, unlike the pools that reference this type.
     /// </summary>
     [XmlArray("IncompatibleBodyTypes")]
     [XmlArrayItem("IncompatibleBodyType")]
-    public DatabaseEntryRef<GameDBBodyType>[] IncompatibleBodyTypes { get; private set; }
+    public DatabaseEntryRef<GameDBBodyType>[] IncompatibleBodyTypes { get; set; }
 
     [XmlArray("IncompatibleAgeCategories")]
     [XmlArrayItem("IncompatibleAgeCategory")]
-    public DatabaseEntryRef<GameDBAgeCategory>[] IncompatibleAgeCategories { get; private set; }
+    public DatabaseEntryRef<GameDBAgeCategory>[] IncompatibleAgeCategories { get; set; }
 
     [XmlArray("IncompatibleRaces")]
     [XmlArrayItem("IncompatibleRace")]
-    public DatabaseEntryRef<GameDBRace>[] IncompatibleRaces { get; private set; }
+    public DatabaseEntryRef<GameDBRace>[] IncompatibleRaces { get; set; }
 }

@@ -9,27 +9,27 @@ public class GameDBFacialFeatures : DatabaseEntry
     /// </summary>
     [XmlArray("HeadShapes")]
     [XmlArrayItem("GameDBFacialFeatureRef")]
-    public DatabaseEntryRef<GameDBFacialFeature>[] HeadShapes { get; private set; }
+    public DatabaseEntryRef<GameDBFacialFeature>[] HeadShapes { get; set; }
 
     [XmlArray("HairStyles")]
     [XmlArrayItem("GameDBFacialFeatureRef")]
-    public DatabaseEntryRef<GameDBFacialFeature>[] HairStyles { get; private set; }
+    public DatabaseEntryRef<GameDBFacialFeature>[] HairStyles { get; set; }
 
     [XmlArray("BeardStyles")]
     [XmlArrayItem("GameDBFacialFeatureRef")]
-    public DatabaseEntryRef<GameDBFacialFeature>[] BeardStyles { get; private set; }
+    public DatabaseEntryRef<GameDBFacialFeature>[] BeardStyles { get; set; }
 
     [XmlArray("EyeShapes")]
     [XmlArrayItem("GameDBFacialFeatureRef")]
-    public DatabaseEntryRef<GameDBFacialFeature>[] EyeShapes { get; private set; }
+    public DatabaseEntryRef<GameDBFacialFeature>[] EyeShapes { get; set; }
 
     [XmlArray("NoseTypes")]
     [XmlArrayItem("GameDBFacialFeatureRef")]
-    public DatabaseEntryRef<GameDBFacialFeature>[] NoseTypes { get; private set; }
+    public DatabaseEntryRef<GameDBFacialFeature>[] NoseTypes { get; set; }
 
     [XmlArray("MouthTypes")]
     [XmlArrayItem("GameDBFacialFeatureRef")]
-    public DatabaseEntryRef<GameDBFacialFeature>[] MouthTypes { get; private set; }
+    public DatabaseEntryRef<GameDBFacialFeature>[] MouthTypes { get; set; }
 
     /// <summary>
     /// Glasses and wrinkles are stored as pools like the other parts; whether a face may go without
@@ -37,9 +37,9 @@ public class GameDBFacialFeatures : DatabaseEntry
     /// </summary>
     [XmlArray("Glasses")]
     [XmlArrayItem("GameDBFacialFeatureRef")]
-    public DatabaseEntryRef<GameDBFacialFeature>[] Glasses { get; private set; }
+    public DatabaseEntryRef<GameDBFacialFeature>[] Glasses { get; set; }
 
     [XmlArray("WrinkleTypes")]
     [XmlArrayItem("GameDBFacialFeatureRef")]
-    public DatabaseEntryRef<GameDBFacialFeature>[] WrinkleTypes { get; private set; }
+    public DatabaseEntryRef<GameDBFacialFeature>[] WrinkleTypes { get; set; }
 }

@@ -6,71 +6,71 @@ using System.Xml.Serialization;
 public class GameDBFloorType : DatabaseEntry
 {
 	[XmlElement]
-	public string AbbreviationLocID { get; private set; }
+	public string AbbreviationLocID { get; set; }
 
 	[XmlElement]
-	public int TextureID { get; private set; }
+	public int TextureID { get; set; }
 
 	[XmlElement]
-	public int TextureIDSW { get; private set; }
+	public int TextureIDSW { get; set; }
 
 	[XmlElement]
-	public int TextureIDSE { get; private set; }
+	public int TextureIDSE { get; set; }
 
 	[XmlElement]
-	public int TextureIDNE { get; private set; }
+	public int TextureIDNE { get; set; }
 
 	[XmlElement]
-	public int IconIndex { get; private set; }
+	public int IconIndex { get; set; }
 
 	[XmlElement]
-	public bool ConnectedTiles { get; private set; }
+	public bool ConnectedTiles { get; set; }
 
 	[XmlElement]
-	public bool ConnectedTilesByColor { get; private set; }
+	public bool ConnectedTilesByColor { get; set; }
 
 	[XmlElement]
-	public bool HighPriority { get; private set; }
+	public bool HighPriority { get; set; }
 
 	/// <summary>
 	/// Movement cost weight for pathfinding over this floor.
 	/// </summary>
 	[XmlElement]
-	public float PathCost { get; private set; }
+	public float PathCost { get; set; }
 
 	[XmlElement]
-	public int Cost { get; private set; }
+	public int Cost { get; set; }
 
 	[XmlElement]
-	public int MaxDirtLevel { get; private set; }
+	public int MaxDirtLevel { get; set; }
 
 	/// <summary>
 	/// Count of alternative textures; the sequential flag chooses ordered rather than free
 	/// variation.
 	/// </summary>
 	[XmlElement]
-	public int TextureVariations { get; private set; }
+	public int TextureVariations { get; set; }
 
 	[XmlElement]
-	public bool TextureVariationsSequential { get; private set; }
+	public bool TextureVariationsSequential { get; set; }
 
 	[XmlElement]
-	public bool Outdoors { get; private set; }
+	public bool Outdoors { get; set; }
 
 	[XmlElement]
-	public bool HiddenInUI { get; private set; }
+	public bool HiddenInUI { get; set; }
 
 	[XmlElement]
-	public float Specular { get; private set; }
+	public float Specular { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBAsset> CustomIconAssetRef { get; private set; }
+	public DatabaseEntryRef<GameDBAsset> CustomIconAssetRef { get; set; }
 
 	[XmlElement]
-	public bool Colored { get; private set; }
+	public bool Colored { get; set; }
 
 	[XmlElement]
-	public bool AllowedOnParking { get; private set; }
+	public bool AllowedOnParking { get; set; }
 
 	/// <summary>
 	/// A negative TextureID marks a floor drawn without a texture, so zero is still a real texture

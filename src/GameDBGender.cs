@@ -6,17 +6,17 @@ using System.Xml.Serialization;
 public class GameDBGender : DatabaseEntry
 {
 	[XmlElement]
-	public DatabaseEntryRef<GameDBAnimatedModel8DirController> GameDBAnimatedModel8DirControllerRef { get; private set; }
+	public DatabaseEntryRef<GameDBAnimatedModel8DirController> GameDBAnimatedModel8DirControllerRef { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBFacialFeatures> GameDBFacialFeaturesRef { get; private set; }
+	public DatabaseEntryRef<GameDBFacialFeatures> GameDBFacialFeaturesRef { get; set; }
 
 	[XmlElement]
-	public string NameLocID { get; private set; }
+	public string NameLocID { get; set; }
 
 	/// <summary>
 	/// Appended to sound event names to select gender specific sounds.
 	/// </summary>
 	[XmlElement]
-	public string SoundEventSuffix { get; private set; }
+	public string SoundEventSuffix { get; set; }
 }

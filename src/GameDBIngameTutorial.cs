@@ -6,9 +6,9 @@ using System.Xml.Serialization;
 public class GameDBIngameTutorial : DatabaseEntry
 {
 	[XmlElement]
-	public int IconIndex { get; private set; }
+	public int IconIndex { get; set; }
 
 	[XmlArray("Pages")]
 	[XmlArrayItem("Page")]
-	public GameDBIngameTutorialPage[] Pages { get; private set; }
+	public GameDBIngameTutorialPage[] Pages { get; set; }
 }

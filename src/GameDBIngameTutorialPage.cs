@@ -8,11 +8,11 @@ using System.Xml.Serialization;
 public class GameDBIngameTutorialPage : DatabaseEntry
 {
 	[XmlElement]
-	public int IconIndex { get; private set; }
+	public int IconIndex { get; set; }
 
 	[XmlElement]
-	public string TextLocID { get; private set; }
+	public string TextLocID { get; set; }
 
 	[XmlElement]
-	public string TutorialUIItemID { get; private set; }
+	public string TutorialUIItemID { get; set; }
 }

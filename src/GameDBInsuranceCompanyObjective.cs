@@ -6,8 +6,8 @@ using System.Xml.Serialization;
 public class GameDBInsuranceCompanyObjective : DatabaseItem
 {
 	[XmlElement]
-	public GameDBInsuranceCompanyRequirement Requirement { get; private set; }
+	public GameDBInsuranceCompanyRequirement Requirement { get; set; }
 
 	[XmlElement]
-	public GameDBInsuranceCompanyReward Reward { get; private set; }
+	public GameDBInsuranceCompanyReward Reward { get; set; }
 }

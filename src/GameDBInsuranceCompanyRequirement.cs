@@ -6,17 +6,17 @@ using System.Xml.Serialization;
 public class GameDBInsuranceCompanyRequirement : DatabaseItem
 {
 	[XmlElement]
-	public InsuranceCompanyConditionType ConditionType { get; private set; }
+	public InsuranceCompanyConditionType ConditionType { get; set; }
 
 	[XmlElement]
-	public string ConditionDatabaseID { get; private set; }
+	public string ConditionDatabaseID { get; set; }
 
 	[XmlElement]
-	public int ConditionValue { get; private set; }
+	public int ConditionValue { get; set; }
 
 	/// <summary>
 	/// Hidden requirements still exist but are not shown to the player.
 	/// </summary>
 	[XmlElement]
-	public bool Hidden { get; private set; }
+	public bool Hidden { get; set; }
 }

@@ -6,11 +6,11 @@ using System.Xml.Serialization;
 public class GameDBInsuranceCompanyReward : DatabaseItem
 {
 	[XmlElement]
-	public InsuranceCompanyReward RewardType { get; private set; }
+	public InsuranceCompanyReward RewardType { get; set; }
 
 	[XmlElement]
-	public string RewardParam { get; private set; }
+	public string RewardParam { get; set; }
 
 	[XmlElement]
-	public string RewardDuration { get; private set; }
+	public string RewardDuration { get; set; }
 }

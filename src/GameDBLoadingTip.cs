@@ -6,11 +6,11 @@ using System.Xml.Serialization;
 public class GameDBLoadingTip : DatabaseEntry
 {
 	[XmlElement]
-	public string TexturePath { get; private set; }
+	public string TexturePath { get; set; }
 
 	[XmlElement]
-	public bool HideWithHiddenBlood { get; private set; }
+	public bool HideWithHiddenBlood { get; set; }
 
 	[XmlElement]
-	public string DLCName { get; private set; }
+	public string DLCName { get; set; }
 }

@@ -11,9 +11,9 @@ using UnityEngine;
 public class GameDBLocalizedString : DatabaseItem {
 
 	[XmlElement]
-	public string LocID { get; private set; }
+	public string LocID { get; set; }
 
 	[XmlElement]
-	public string Text { get; private set; }
+	public string Text { get; set; }
 
 }

@@ -9,7 +9,7 @@ using UnityEngine;
 public class GameDBDiagnosisOccurrence : DatabaseEntry
 {
 	[XmlElement]
-	public int OccurrenceRate { get; private set; }
+	public int OccurrenceRate { get; set; }
 }
 
 [XmlRoot]
@@ -17,22 +17,22 @@ public class GameDBDiagnosisOccurrence : DatabaseEntry
 public class GameDBMedicalCondition : DatabaseEntry
 {
 	[XmlElement]
-	public string AbbreviationLocID { get; private set; }
+	public string AbbreviationLocID { get; set; }
 
 	[XmlElement]
-	public int Duration { get; private set; }
+	public int Duration { get; set; }
 
 	[XmlArray("Symptoms")]
 	[XmlArrayItem("GameDBSymptomRules")]
-	public GameDBSymptomRules[] Symptoms { get; private set; }
+	public GameDBSymptomRules[] Symptoms { get; set; }
 
 	[XmlArray("Examinations")]
 	[XmlArrayItem("ExaminationRef")]
-	public DatabaseEntryRef<GameDBExamination>[] Examinations { get; private set; }
+	public DatabaseEntryRef<GameDBExamination>[] Examinations { get; set; }
 
 	[XmlArray("Treatments")]
 	[XmlArrayItem("TreatmentRef")]
-	public DatabaseEntryRef<GameDBTreatment>[] Treatments { get; private set; }
+	public DatabaseEntryRef<GameDBTreatment>[] Treatments { get; set; }
 
 	/// <summary>
 	/// Settable at run time, unlike the other fields; disabled diagnoses report no symptoms.
@@ -41,47 +41,47 @@ public class GameDBMedicalCondition : DatabaseEntry
 	public bool Disabled { get; set; }
 
 	[XmlElement]
-	public int IconIndex { get; private set; }
+	public int IconIndex { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBAsset> CustomIconBigAssetRef { get; private set; }
+	public DatabaseEntryRef<GameDBAsset> CustomIconBigAssetRef { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBAsset> CustomIconSmallAssetRef { get; private set; }
+	public DatabaseEntryRef<GameDBAsset> CustomIconSmallAssetRef { get; set; }
 
 	[XmlElement]
-	public string WalkAnimSuffix { get; private set; }
+	public string WalkAnimSuffix { get; set; }
 
 	[XmlElement]
-	public string WalkAnimSuffixTreated { get; private set; }
+	public string WalkAnimSuffixTreated { get; set; }
 
 	[XmlElement]
-	public float WalkSpeedModifier { get; private set; }
+	public float WalkSpeedModifier { get; set; }
 
 	[XmlElement]
-	public bool FullyBandaged { get; private set; }
+	public bool FullyBandaged { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBDiagnosisOccurrence> OccurrenceRef { get; private set; }
+	public DatabaseEntryRef<GameDBDiagnosisOccurrence> OccurrenceRef { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBDepartment> DepartmentRef { get; private set; }
+	public DatabaseEntryRef<GameDBDepartment> DepartmentRef { get; set; }
 
 	[XmlElement]
-	public int InsurancePayment { get; private set; }
+	public int InsurancePayment { get; set; }
 
 	[XmlArray("Tags")]
 	[XmlArrayItem("Tag")]
-	public string[] Tags { get; private set; }
+	public string[] Tags { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBGender> MatchingGenderRef { get; private set; }
+	public DatabaseEntryRef<GameDBGender> MatchingGenderRef { get; set; }
 
 	[XmlElement]
-	public bool DontSendToHDU { get; private set; }
+	public bool DontSendToHDU { get; set; }
 
 	[XmlElement]
-	public bool BiohazardStretchers { get; private set; }
+	public bool BiohazardStretchers { get; set; }
 
 	/// <summary>
 	/// Set in OnPostLoad from the last symptom flagged as main; stays null if none is.

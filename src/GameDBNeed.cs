@@ -6,14 +6,14 @@ using System.Xml.Serialization;
 public class GameDBNeed : DatabaseEntry
 {
 	[XmlElement]
-	public GameDBProcedure Procedure { get; private set; }
+	public GameDBProcedure Procedure { get; set; }
 
 	[XmlElement]
-	public float ChangePerSecondPercent { get; private set; }
+	public float ChangePerSecondPercent { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBSatisfactionModifier> SatisfactionModifierSatisfied { get; private set; }
+	public DatabaseEntryRef<GameDBSatisfactionModifier> SatisfactionModifierSatisfied { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBSatisfactionModifier> SatisfactionModifierCritical { get; private set; }
+	public DatabaseEntryRef<GameDBSatisfactionModifier> SatisfactionModifierCritical { get; set; }
 }

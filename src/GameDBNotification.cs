@@ -6,35 +6,35 @@ using System.Xml.Serialization;
 public class GameDBNotification : DatabaseEntry
 {
 	[XmlElement]
-	public string TextLocID { get; private set; }
+	public string TextLocID { get; set; }
 
 	[XmlElement]
-	public Solrelix.NotificationLevel DefaultMessageLevel { get; private set; }
+	public Solrelix.NotificationLevel DefaultMessageLevel { get; set; }
 
 	[XmlElement]
-	public PopupButtonAction PopupButtonActionA { get; private set; }
+	public PopupButtonAction PopupButtonActionA { get; set; }
 
 	[XmlElement]
-	public PopupButtonAction PopupButtonActionB { get; private set; }
+	public PopupButtonAction PopupButtonActionB { get; set; }
 
 	[XmlElement]
-	public PopupButtonAction PopupButtonActionC { get; private set; }
+	public PopupButtonAction PopupButtonActionC { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBSoundEvent> SoundEventRef { get; private set; }
+	public DatabaseEntryRef<GameDBSoundEvent> SoundEventRef { get; set; }
 
 	[XmlElement]
-	public int IconIndex { get; private set; }
+	public int IconIndex { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBNotificationColor> DefaultColorRef { get; private set; }
+	public DatabaseEntryRef<GameDBNotificationColor> DefaultColorRef { get; set; }
 
 	/// <summary>
 	/// When set, the player cannot close the notification.
 	/// </summary>
 	[XmlElement]
-	public bool UnClosable { get; private set; }
+	public bool UnClosable { get; set; }
 
 	[XmlElement]
-	public bool MenuInvisible { get; private set; }
+	public bool MenuInvisible { get; set; }
 }

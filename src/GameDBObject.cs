@@ -31,270 +31,270 @@ public class GameDBObject : DatabaseEntry
 	}
 
 	[XmlElement]
-	public string AbbreviationLocID { get; private set; }
+	public string AbbreviationLocID { get; set; }
 	[XmlElement]
-	public string NameLocIDOverride { get; private set; }
+	public string NameLocIDOverride { get; set; }
 
 	[XmlElement]
-	public string Texture { get; private set; }
+	public string Texture { get; set; }
 	[XmlElement]
-	public DatabaseEntryRef<GameDBAsset> TextureRef { get; private set; }
+	public DatabaseEntryRef<GameDBAsset> TextureRef { get; set; }
 
 	[XmlElement]
-	public TextureAtlasLayout TextureAtlasLayout { get; private set; }
+	public TextureAtlasLayout TextureAtlasLayout { get; set; }
 	[XmlElement]
-	public SpriteShape SpriteShape { get; private set; }
+	public SpriteShape SpriteShape { get; set; }
 
 	[XmlElement]
-	public int TextureIDNW { get; private set; }
+	public int TextureIDNW { get; set; }
 	[XmlElement]
-	public int TextureIDNE { get; private set; }
+	public int TextureIDNE { get; set; }
 	[XmlElement]
-	public int TextureIDSE { get; private set; }
+	public int TextureIDSE { get; set; }
 	[XmlElement]
-	public int TextureIDSW { get; private set; }
+	public int TextureIDSW { get; set; }
 	[XmlElement]
-	public int TextureIDBackNW { get; private set; }
+	public int TextureIDBackNW { get; set; }
 	[XmlElement]
-	public int TextureIDBackNE { get; private set; }
+	public int TextureIDBackNE { get; set; }
 	[XmlElement]
-	public int TextureIDBackSE { get; private set; }
+	public int TextureIDBackSE { get; set; }
 	[XmlElement]
-	public int TextureIDBackSW { get; private set; }
+	public int TextureIDBackSW { get; set; }
 
 	[XmlElement]
-	public bool TexturesBackwards { get; private set; }
+	public bool TexturesBackwards { get; set; }
 
 	[XmlElement]
-	public int IconIndex { get; private set; }
+	public int IconIndex { get; set; }
 	[XmlElement]
-	public DatabaseEntryRef<GameDBAsset> CustomIconAssetRef { get; private set; }
+	public DatabaseEntryRef<GameDBAsset> CustomIconAssetRef { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBAnimatedModel8DirController> GameDBAnimatedModel8DirControllerRef { get; private set; }
+	public DatabaseEntryRef<GameDBAnimatedModel8DirController> GameDBAnimatedModel8DirControllerRef { get; set; }
 
 	// the layer this object is supposed to be laid on
 	[XmlElement]
-	public ObjectPlacement Placement { get; private set; }
+	public ObjectPlacement Placement { get; set; }
 
 	// if this is true, then the max distance to the wall of a placement spot will be ignored when determing validity
 	[XmlElement]
-	public virtual bool PlacedToEdge { get; private set; }
+	public virtual bool PlacedToEdge { get; set; }
 
 	// if this is true, then the object may occupy a wallSpace on one side of the tile
 	[XmlElement]
-	public virtual bool AttachedToWall { get; private set; }
+	public virtual bool AttachedToWall { get; set; }
 	// typically held objects with size (2,2) must not overlap walls
 	[XmlElement]
-	public bool AllowedInCorners { get; private set; }
+	public bool AllowedInCorners { get; set; }
 	[XmlElement]
-	public bool AttachedToCeiling { get; private set; }
+	public bool AttachedToCeiling { get; set; }
 	[XmlElement]
-	public bool NonBlocking { get; private set; }
+	public bool NonBlocking { get; set; }
 	[XmlElement]
-	public bool NotInteractable { get; private set; }
+	public bool NotInteractable { get; set; }
 
 	// used for objects that may be attached onto other objects, like decorational stuff or cash registers
 	[XmlElement]
-	public float HeightOffset { get; private set; }                    // this is the offset at which a held object is rendered
+	public float HeightOffset { get; set; }                    // this is the offset at which a held object is rendered
 
 	[XmlElement]
-	public GameDBAttachmentSlot AttachmentSlot { get; private set; }  // this object can be held at the specified positions on this object
+	public GameDBAttachmentSlot AttachmentSlot { get; set; }  // this object can be held at the specified positions on this object
 
 	[XmlArray("ConnectedSlots")]
 	[XmlArrayItem("ConnectedSlot")]
-	public GameDBConnectedSlot[] ConnectedSlots { get; private set; }
+	public GameDBConnectedSlot[] ConnectedSlots { get; set; }
 
 	[XmlArray("RequiredObjectsInRoom")]
 	[XmlArrayItem("RequiredObject")]
-	public GameDBRequiredObject[] RequiredObjectsInRoom { get; private set; }
+	public GameDBRequiredObject[] RequiredObjectsInRoom { get; set; }
 	[XmlElement]
-	public bool AttachedToObject { get; private set; }
+	public bool AttachedToObject { get; set; }
 	[XmlElement]
-	public bool PartOfCompositeObject { get; private set; }
+	public bool PartOfCompositeObject { get; set; }
 	[XmlElement]
-	public bool AllowsObjectsOnWallsAbove { get; private set; }
+	public bool AllowsObjectsOnWallsAbove { get; set; }
 	[XmlElement]
-	public bool BlockedAboveOtherObjects { get; private set; }
+	public bool BlockedAboveOtherObjects { get; set; }
 
 	// there are different ways to access an object -> front, back (for beds) and a nearby tile (like with lab benches, where you can't see the objects from the front)
 
 	[XmlArray("AccessPositions")]
 	[XmlArrayItem("AccessPosition")]
-	public virtual Vector2i[] AccessPositions { get; private set; }
+	public virtual Vector2i[] AccessPositions { get; set; }
 	[XmlElement]
-	public bool AccessPositionsHaveToBeFree { get; private set; }
+	public bool AccessPositionsHaveToBeFree { get; set; }
 	[XmlElement]
-	public string UseDirection { get; private set; }
+	public string UseDirection { get; set; }
 	[XmlElement]
-	public float UseOffsetXNW { get; private set; }
+	public float UseOffsetXNW { get; set; }
 	[XmlElement]
-	public float UseOffsetYNW { get; private set; }
+	public float UseOffsetYNW { get; set; }
 	[XmlElement]
-	public float UseOffsetXNE { get; private set; }
+	public float UseOffsetXNE { get; set; }
 	[XmlElement]
-	public float UseOffsetYNE { get; private set; }
+	public float UseOffsetYNE { get; set; }
 	[XmlElement]
-	public float UseOffsetXSE { get; private set; }
+	public float UseOffsetXSE { get; set; }
 	[XmlElement]
-	public float UseOffsetYSE { get; private set; }
+	public float UseOffsetYSE { get; set; }
 	[XmlElement]
-	public float UseOffsetXSW { get; private set; }
+	public float UseOffsetXSW { get; set; }
 	[XmlElement]
-	public float UseOffsetYSW { get; private set; }
+	public float UseOffsetYSW { get; set; }
 
 	[XmlElement]
-	public string AttachedCharacterDirection { get; private set; }
+	public string AttachedCharacterDirection { get; set; }
 	[XmlElement]
-	public float AttachedCharacterOffsetXNW { get; private set; }
+	public float AttachedCharacterOffsetXNW { get; set; }
 	[XmlElement]
-	public float AttachedCharacterOffsetYNW { get; private set; }
+	public float AttachedCharacterOffsetYNW { get; set; }
 	[XmlElement]
-	public float AttachedCharacterOffsetXNE { get; private set; }
+	public float AttachedCharacterOffsetXNE { get; set; }
 	[XmlElement]
-	public float AttachedCharacterOffsetYNE { get; private set; }
+	public float AttachedCharacterOffsetYNE { get; set; }
 	[XmlElement]
-	public float AttachedCharacterOffsetXSE { get; private set; }
+	public float AttachedCharacterOffsetXSE { get; set; }
 	[XmlElement]
-	public float AttachedCharacterOffsetYSE { get; private set; }
+	public float AttachedCharacterOffsetYSE { get; set; }
 	[XmlElement]
-	public float AttachedCharacterOffsetXSW { get; private set; }
+	public float AttachedCharacterOffsetXSW { get; set; }
 	[XmlElement]
-	public float AttachedCharacterOffsetYSW { get; private set; }
+	public float AttachedCharacterOffsetYSW { get; set; }
 	[XmlElement]
-	public Direction AttachedToCharacterDirection { get; private set; }
+	public Direction AttachedToCharacterDirection { get; set; }
 	[XmlElement]
-	public float AttachedToCharacterOffsetX { get; private set; }
+	public float AttachedToCharacterOffsetX { get; set; }
 	[XmlElement]
-	public float AttachedToCharacterOffsetY { get; private set; }
+	public float AttachedToCharacterOffsetY { get; set; }
 
 	[XmlArray("UseAnimationsStart")]
 	[XmlArrayItem("Animation")]
-	public string[] DefaultUseStartAnimations { get; private set; }
+	public string[] DefaultUseStartAnimations { get; set; }
 	[XmlArray("UseAnimations")]
 	[XmlArrayItem("Animation")]
-	public string[] DefaultUseAnimations { get; private set; }
+	public string[] DefaultUseAnimations { get; set; }
 	[XmlArray("UseAnimationsEnd")]
 	[XmlArrayItem("Animation")]
-	public string[] DefaultUseEndAnimations { get; private set; }
+	public string[] DefaultUseEndAnimations { get; set; }
 	[XmlElement]
-	public AnimationSetup AnimationSetupSitting { get; private set; }
+	public AnimationSetup AnimationSetupSitting { get; set; }
 	[XmlElement]
-	public string CallbackMessageName { get; private set; }
+	public string CallbackMessageName { get; set; }
 
 	[XmlArray("Tags")]
 	[XmlArrayItem("Tag")]
-	public string[] Tags { get; private set; }
+	public string[] Tags { get; set; }
 
 	[XmlElement]
-	public int AnimationFramesNW { get; private set; }
+	public int AnimationFramesNW { get; set; }
 	[XmlElement]
-	public int AnimationFramesNE { get; private set; }
+	public int AnimationFramesNE { get; set; }
 	[XmlElement]
-	public int AnimationFramesSE { get; private set; }
+	public int AnimationFramesSE { get; set; }
 	[XmlElement]
-	public int AnimationFramesSW { get; private set; }
+	public int AnimationFramesSW { get; set; }
 	[XmlElement]
-	public bool AnimationOnlyForceFrame { get; private set; }
+	public bool AnimationOnlyForceFrame { get; set; }
 	[XmlElement]
-	public bool RequiresMaintenance { get; private set; }
+	public bool RequiresMaintenance { get; set; }
 	[XmlElement]
-	public int Durability { get; private set; }
+	public int Durability { get; set; }
 
 	// a light's intensity level
 	[XmlElement]
-	public int LightLevelRed { get; private set; }
+	public int LightLevelRed { get; set; }
 	[XmlElement]
-	public int LightLevelGreen { get; private set; }
+	public int LightLevelGreen { get; set; }
 	[XmlElement]
-	public int LightLevelBlue { get; private set; }
+	public int LightLevelBlue { get; set; }
 
 	// how far the light will spread
 	[XmlElement]
-	public int LightRange { get; private set; }
+	public int LightRange { get; set; }
 	// used for wall lights
 	[XmlElement]
-	public bool LightIsDirectional { get; private set; }
+	public bool LightIsDirectional { get; set; }
 	// this light turns off automatically when it's daylight
 	[XmlElement]
-	public bool LightAutomatic { get; private set; }
+	public bool LightAutomatic { get; set; }
 	[XmlElement]
-	public int Cost { get; private set; }
+	public int Cost { get; set; }
 
 	// sound events
 	[XmlElement]
-	public DatabaseEntryRef<GameDBSoundEvent> SoundEventUseStartRef { get; private set; }
+	public DatabaseEntryRef<GameDBSoundEvent> SoundEventUseStartRef { get; set; }
 	[XmlElement]
-	public DatabaseEntryRef<GameDBSoundEvent> SoundEventUseLoopRef { get; private set; }
+	public DatabaseEntryRef<GameDBSoundEvent> SoundEventUseLoopRef { get; set; }
 	[XmlElement]
-	public DatabaseEntryRef<GameDBSoundEvent> SoundEventUseEndRef { get; private set; }
+	public DatabaseEntryRef<GameDBSoundEvent> SoundEventUseEndRef { get; set; }
 
 	// colors
 	[XmlElement]
-	public DatabaseEntryRef<GameDBColorSet> ColorSetRef { get; private set; }
+	public DatabaseEntryRef<GameDBColorSet> ColorSetRef { get; set; }
 
 	// wall
 	[XmlElement]
-	public bool IsWall { get; private set; }
+	public bool IsWall { get; set; }
 	[XmlElement]
-	public bool IsWallNW { get; private set; }
+	public bool IsWallNW { get; set; }
 
 	// only for holos
 	[XmlElement]
-	public bool NeverChunked { get; private set; }
+	public bool NeverChunked { get; set; }
 
 	// only for doors, blinds, and lights
 	[XmlElement]
-	public bool Sliding { get; private set; }
+	public bool Sliding { get; set; }
 
 	[XmlElement]
-	public float Scale { get; private set; }
+	public float Scale { get; set; }
 	[XmlElement]
-	public int MinWallDistance { get; private set; }
+	public int MinWallDistance { get; set; }
 
 	// displayed on the edge tiles of a room
 	[XmlElement]
-	public int LensflareIDNW { get; private set; }
+	public int LensflareIDNW { get; set; }
 	[XmlElement]
-	public int LensflareIDNE { get; private set; }
+	public int LensflareIDNE { get; set; }
 	[XmlElement]
-	public int LensflareIDSE { get; private set; }
+	public int LensflareIDSE { get; set; }
 	[XmlElement]
-	public int LensflareIDSW { get; private set; }
+	public int LensflareIDSW { get; set; }
 
 	[XmlElement]
-	public float LensflareHeightOffsetNW { get; private set; }
+	public float LensflareHeightOffsetNW { get; set; }
 	[XmlElement]
-	public float LensflareHeightOffsetNE { get; private set; }
+	public float LensflareHeightOffsetNE { get; set; }
 	[XmlElement]
-	public float LensflareHeightOffsetSE { get; private set; }
+	public float LensflareHeightOffsetSE { get; set; }
 	[XmlElement]
-	public float LensflareHeightOffsetSW { get; private set; }
+	public float LensflareHeightOffsetSW { get; set; }
 	[XmlElement]
-	public float LensflareXOffsetNW { get; private set; }
+	public float LensflareXOffsetNW { get; set; }
 	[XmlElement]
-	public float LensflareXOffsetNE { get; private set; }
+	public float LensflareXOffsetNE { get; set; }
 	[XmlElement]
-	public float LensflareXOffsetSE { get; private set; }
+	public float LensflareXOffsetSE { get; set; }
 	[XmlElement]
-	public float LensflareXOffsetSW { get; private set; }
+	public float LensflareXOffsetSW { get; set; }
 
 	[XmlElement]
-	public float BubbleHeightOffset { get; private set; }
+	public float BubbleHeightOffset { get; set; }
 
 	[XmlElement]
-	public float OffsetZNW { get; private set; }
+	public float OffsetZNW { get; set; }
 	[XmlElement]
-	public float OffsetZNE { get; private set; }
+	public float OffsetZNE { get; set; }
 	[XmlElement]
-	public float OffsetZSE { get; private set; }
+	public float OffsetZSE { get; set; }
 	[XmlElement]
-	public float OffsetZSW { get; private set; }
+	public float OffsetZSW { get; set; }
 
 	[XmlElement]
-	public float OffsetZFront { get; private set; }
+	public float OffsetZFront { get; set; }
 	[XmlElement]
-	public bool AlwaysFront { get; private set; }
+	public bool AlwaysFront { get; set; }
 
 	public bool HasTag( string tag )
 	{
@@ -310,7 +310,7 @@ public class GameDBObject : DatabaseEntry
 	/// True if at least one entry of tags is present; false on a null Tags list or an empty tags
 	/// array, and a null tags array throws.
 	/// </summary>
-	public bool HasAnyTag( string[] tags )
+	public bool HasAnyTag( params string[] tags )
 	{
 		if ( this.Tags == null ) {
 			return false;

@@ -10,26 +10,26 @@ using Solrelix;
 public class GameDBPerk : DatabaseEntry
 {
 	[XmlElement]
-	public DatabaseEntryRef<GameDBSkill> ModifiedSkill { get; private set; }
+	public DatabaseEntryRef<GameDBSkill> ModifiedSkill { get; set; }
 	/// <summary>
 	/// Applied to the skill named by ModifiedSkill; a negative value is not rejected here.
 	/// </summary>
 	[XmlElement]
-	public int ModifiedSkillValue { get; private set; }
+	public int ModifiedSkillValue { get; set; }
 
 	[XmlElement]
-	public string AbbreviationLocID { get; private set; }
+	public string AbbreviationLocID { get; set; }
 	[XmlElement]
-	public bool HiddenByDefault { get; private set; }
+	public bool HiddenByDefault { get; set; }
 	[XmlElement]
-	public int IconIndex { get; private set; }
+	public int IconIndex { get; set; }
 
 	[XmlElement]
-	public PerkType PerkType { get; private set; }
+	public PerkType PerkType { get; set; }
 
 	[XmlElement]
-	public bool NotRemovable { get; private set; }
+	public bool NotRemovable { get; set; }
 
 	[XmlElement]
-	public string LosingPerkLocID { get; private set; }
+	public string LosingPerkLocID { get; set; }
 }

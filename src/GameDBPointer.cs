@@ -12,6 +12,7 @@ public struct GameDBPointer<T> : IXmlSerializable where T : DatabaseEntry
   public ID m_id;
   private T m_cachedEntry;
   private bool m_entryHasBeenCached;
+  public static readonly GameDBPointer<T> Null = default(GameDBPointer<T>);
 
   /// <summary>
   /// Built from an entry, the pointer counts as cached, so Entry never queries the database. A null

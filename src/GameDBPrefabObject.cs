@@ -12,14 +12,14 @@ using GLib;
 public class GameDBPrefabObject : DatabaseEntry
 {
 	[XmlElement]
-	public string AbbreviationLocID { get; private set; }
+	public string AbbreviationLocID { get; set; }
 	/// <summary>
 	/// Ignored by the serializer, so it stays null until SetPrefabNE is called.
 	/// </summary>
 	[XmlIgnore]
 	public string PrefabNE { get; private set; }
 	[XmlElement]
-	public string PrefabNW { get; private set; }
+	public string PrefabNW { get; set; }
 	[XmlIgnore]
 	public string PrefabSW { get; private set; }
 	[XmlIgnore]
@@ -46,31 +46,31 @@ public class GameDBPrefabObject : DatabaseEntry
 	}
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBAsset> PrefabAssetRef { get; private set; }
+	public DatabaseEntryRef<GameDBAsset> PrefabAssetRef { get; set; }
 
 	[XmlElement]
-	public int Cost { get; private set; }
+	public int Cost { get; set; }
 	[XmlElement]
-	public int IconIndex { get; private set; }
+	public int IconIndex { get; set; }
 	[XmlElement]
-	public bool AllFloors { get; private set; }                // must place on all floors for stairwell, can not be moved or rotated if true
+	public bool AllFloors { get; set; }                // must place on all floors for stairwell, can not be moved or rotated if true
 	[XmlElement]
-	public bool NoRoofAbove { get; private set; }            // must not be a roof above this object
+	public bool NoRoofAbove { get; set; }            // must not be a roof above this object
 	[XmlElement]
-	public bool SpecialMessageRoof { get; private set; }        // there was no room above
+	public bool SpecialMessageRoof { get; set; }        // there was no room above
 
 	[XmlArray( "Tags" )]
 	[XmlArrayItem( "Tag" )]
-	public string[] Tags { get; private set; }
+	public string[] Tags { get; set; }
 
 	[XmlElement]
-	public bool LayerFloors { get; private set; }
+	public bool LayerFloors { get; set; }
 	[XmlElement]
-	public bool LayerWalls { get; private set; }
+	public bool LayerWalls { get; set; }
 	[XmlElement]
-	public bool LayerDoors { get; private set; }
+	public bool LayerDoors { get; set; }
 	[XmlElement]
-	public bool LayerObjects { get; private set; }
+	public bool LayerObjects { get; set; }
 
 
 	/// <summary>
@@ -89,16 +89,16 @@ public class GameDBPrefabObject : DatabaseEntry
 	public int MinYFromTopEdge;
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBColorSet> ColorSetRef { get; private set; }
+	public DatabaseEntryRef<GameDBColorSet> ColorSetRef { get; set; }
 	[XmlElement]
-	public DatabaseEntryRef<GameDBAsset> CustomIconAssetRef { get; private set; }
+	public DatabaseEntryRef<GameDBAsset> CustomIconAssetRef { get; set; }
 	[XmlElement]
-	public bool NoRotation { get; private set; }
+	public bool NoRotation { get; set; }
 
 	[XmlElement]
-	public int DisplayedSizeX { get; private set; }
+	public int DisplayedSizeX { get; set; }
 	[XmlElement]
-	public int DisplayedSizeY { get; private set; }
+	public int DisplayedSizeY { get; set; }
 
 	public bool HasTag( string tag )
 	{

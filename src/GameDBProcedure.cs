@@ -5,7 +5,7 @@ using Solrelix;
 using UnityEngine;
 
 /// <summary>
-/// Procedure definition read from XML; most members have private setters, so values are expected to
+/// Procedure definition read from XML; most members have setters, so values are expected to
 /// come only from deserialization.
 /// </summary>
 [Serializable]
@@ -16,11 +16,11 @@ public class GameDBProcedure : DatabaseEntry {
 	/// Number of staff needed regardless of which role they fill.
 	/// </summary>
 	[XmlElement]
-	public int RequiredIndistinctEmployeeCount { get; private set; }
+	public int RequiredIndistinctEmployeeCount { get; set; }
 
 	[XmlArray("RequiredSkillsToPrescribe")]
 	[XmlArrayItem("SkillRef")]
-	public DatabaseEntryRef<GameDBSkill>[] RequiredSkillsToPrescribe { get; private set; }
+	public DatabaseEntryRef<GameDBSkill>[] RequiredSkillsToPrescribe { get; set; }
 
 	/// <summary>
 	/// The XML list element name differs from the property name, so renaming the property does not
@@ -28,29 +28,29 @@ public class GameDBProcedure : DatabaseEntry {
 	/// </summary>
 	[XmlArray("RequiredDoctorQualificationList")]
 	[XmlArrayItem("SkillRef")]
-	public DatabaseEntryRef<GameDBSkill>[] RequiredDoctorQualifications { get; private set; }
+	public DatabaseEntryRef<GameDBSkill>[] RequiredDoctorQualifications { get; set; }
 
 	[XmlArray("RequiredDoctorRoles")]
 	[XmlArrayItem("RoleRef")]
-	public DatabaseEntryRef<GameDBEmployeeRole>[] RequiredDoctorRoles { get; private set; }
+	public DatabaseEntryRef<GameDBEmployeeRole>[] RequiredDoctorRoles { get; set; }
 
 	[XmlArray("FallbackDoctorDepartments")]
 	[XmlArrayItem("DepartmentRef")]
-	public DatabaseEntryRef<GameDBDepartment>[] FallbackDoctorDepartments { get; private set; }
+	public DatabaseEntryRef<GameDBDepartment>[] FallbackDoctorDepartments { get; set; }
 
 	[XmlArray("RequiredNurseQualificationList")]
 	[XmlArrayItem("SkillRef")]
-	public DatabaseEntryRef<GameDBSkill>[] RequiredNurseQualifications { get; private set; }
+	public DatabaseEntryRef<GameDBSkill>[] RequiredNurseQualifications { get; set; }
 
 	[XmlArray("RequiredNurseRoles")]
 	[XmlArrayItem("RoleRef")]
-	public DatabaseEntryRef<GameDBEmployeeRole>[] RequiredNurseRoles { get; private set; }
+	public DatabaseEntryRef<GameDBEmployeeRole>[] RequiredNurseRoles { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBSkill> RequiredStatLabQualificationRef { get; private set; }
+	public DatabaseEntryRef<GameDBSkill> RequiredStatLabQualificationRef { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBSkill> RequiredJanitorQualificationRef { get; private set; }
+	public DatabaseEntryRef<GameDBSkill> RequiredJanitorQualificationRef { get; set; }
 
 	/// <summary>
 	/// Public fields rather than properties, so code outside the class can reassign them after
@@ -71,52 +71,52 @@ public class GameDBProcedure : DatabaseEntry {
 	/// </summary>
 	[XmlArray("RequiredEquipmentList")]
 	[XmlArrayItem("RequiredEquipment")]
-	public RequiredEquipment[] RequiredEquipment { get; private set; }
+	public RequiredEquipment[] RequiredEquipment { get; set; }
 
 	[XmlArray("RequiredRoomTypeList")]
 	[XmlArrayItem("RequiredRoomTypeRef")]
-	public DatabaseEntryRef<GameDBRoomType>[] RequiredRoomTypes { get; private set; }
+	public DatabaseEntryRef<GameDBRoomType>[] RequiredRoomTypes { get; set; }
 
 	[XmlArray("RequiredRoomTags")]
 	[XmlArrayItem("Tag")]
-	public string[] RequiredRoomTags { get; private set; }
+	public string[] RequiredRoomTags { get; set; }
 
 	[XmlElement]
-	public bool AllowedOutsideOfRoom { get; private set; }
+	public bool AllowedOutsideOfRoom { get; set; }
 
 	[XmlElement]
-	public string ProcedureScript { get; private set; }
+	public string ProcedureScript { get; set; }
 
 	[XmlElement]
-	public int Priority { get; private set; }
+	public int Priority { get; set; }
 
 	[XmlElement]
 	public StaffSelectionRules StaffSelectionRules;
 
 	[XmlElement]
-	public int AnimationFrame { get; private set; }
+	public int AnimationFrame { get; set; }
 
 	[XmlElement]
-	public AnimationSetup AnimationSetupLying { get; private set; }
+	public AnimationSetup AnimationSetupLying { get; set; }
 
 	[XmlElement]
-	public AnimationSetup AnimationSetupSitting { get; private set; }
+	public AnimationSetup AnimationSetupSitting { get; set; }
 
 	[XmlElement]
-	public bool Biohazard { get; private set; }
+	public bool Biohazard { get; set; }
 
 	[XmlElement]
-	public bool BottomProcedure { get; private set; }
+	public bool BottomProcedure { get; set; }
 
 	[XmlElement]
-	public bool TopProcedure { get; private set; }
+	public bool TopProcedure { get; set; }
 
 	/// <summary>
 	/// Null when the XML has no Complications element; callers should check before iterating.
 	/// </summary>
 	[XmlArray("Complications")]
 	[XmlArrayItem("Complication")]
-	public GameDBProcedureComplication[] Complications { get; private set; }
+	public GameDBProcedureComplication[] Complications { get; set; }
 
 	[XmlElement]
 	public ProcedureAnimationState ProcedureAnimationState;
@@ -125,44 +125,44 @@ public class GameDBProcedure : DatabaseEntry {
 	public GameDBProcedureCollapseTreatment CollapseTreatment;
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBDepartment> DetachedDepartmentRef { get; private set; }
+	public DatabaseEntryRef<GameDBDepartment> DetachedDepartmentRef { get; set; }
 
 	[XmlElement]
-	public BedPositionsStaff BedPositionsStaff { get; private set; }
+	public BedPositionsStaff BedPositionsStaff { get; set; }
 
 	[XmlElement]
-	public bool ReplacementSurgery { get; private set; }
+	public bool ReplacementSurgery { get; set; }
 
 	[XmlElement]
-	public string SpeechBubbleRefPlease { get; private set; }
+	public string SpeechBubbleRefPlease { get; set; }
 
 	[XmlElement]
-	public string SpeechBubbleRefUse { get; private set; }
+	public string SpeechBubbleRefUse { get; set; }
 
 	[XmlElement]
-	public bool EquipmentFromAnyDepartment { get; private set; }
+	public bool EquipmentFromAnyDepartment { get; set; }
 
 	[XmlElement]
-	public bool RequiredMobileWorkStationEquipmentSwitch { get; private set; }
+	public bool RequiredMobileWorkStationEquipmentSwitch { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBDepartment> FallbackLabDepartmentRef { get; private set; }
+	public DatabaseEntryRef<GameDBDepartment> FallbackLabDepartmentRef { get; set; }
 
 	[XmlElement]
-	public bool IgnoreRoles { get; private set; }
+	public bool IgnoreRoles { get; set; }
 
 	[XmlElement]
-	public string OptionalEquipment { get; private set; }
+	public string OptionalEquipment { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBEmployeeRole> EmployeeRoleRef { get; private set; }
+	public DatabaseEntryRef<GameDBEmployeeRole> EmployeeRoleRef { get; set; }
 
 	/// <summary>
 	/// The element name is spelled as it appears in the data files; renaming it would stop existing
 	/// XML from binding.
 	/// </summary>
 	[XmlElement]
-	public string IgnoreDepratmentForRoom { get; private set; }
+	public string IgnoreDepratmentForRoom { get; set; }
 
 	/// <summary>
 	/// A parameterless constructor is required by XmlSerializer.

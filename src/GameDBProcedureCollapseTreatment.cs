@@ -10,10 +10,10 @@ public class GameDBProcedureCollapseTreatment : DatabaseItem
 {
 	[XmlArray( "Treatments" )]
 	[XmlArrayItem( "TreatmentRef" )]
-	public DatabaseEntryRef<GameDBTreatment>[] Treatments { get; private set; }
+	public DatabaseEntryRef<GameDBTreatment>[] Treatments { get; set; }
 
 	// allows to define which collapse treatment to use based on the hospitalization level of the hospital, if empty then for all hospitalization levels
 	[XmlArray( "HospitalizationLevels" )]
 	[XmlArrayItem( "HospitalizationLevel" )]
-	public HospitalizationLevel[] Hospitalizations { get; private set; }
+	public HospitalizationLevel[] Hospitalizations { get; set; }
 }

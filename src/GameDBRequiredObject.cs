@@ -6,11 +6,11 @@ using System.Xml.Serialization;
 public class GameDBRequiredObject : DatabaseItem
 {
 	[XmlElement]
-	public string Tag { get; private set; }
+	public string Tag { get; set; }
 
 	[XmlElement]
-	public int MaxDistance { get; private set; }
+	public int MaxDistance { get; set; }
 
 	[XmlElement]
-	public string RoomTag { get; private set; }
+	public string RoomTag { get; set; }
 }

@@ -11,19 +11,19 @@ using UnityEngine;
 [XmlRoot]
 public class GameDBRoomType : DatabaseEntry {
 	[XmlElement]
-	public string AbbreviationLocID { get; private set; }
+	public string AbbreviationLocID { get; set; }
 
 	[XmlElement]
-	public int TextureID { get; private set; }
+	public int TextureID { get; set; }
 
 	[XmlElement]
-	public int IconIndex { get; private set; }
+	public int IconIndex { get; set; }
 
 	[XmlElement]
-	public AccessRights AccessRights { get; private set; }
+	public AccessRights AccessRights { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBSoundEvent> FullRoomSoundEvent { get; private set; }
+	public DatabaseEntryRef<GameDBSoundEvent> FullRoomSoundEvent { get; set; }
 
 	/// <summary>
 	/// Each requirement's Tag is matched against object tags in OnPostLoad to build the cached
@@ -31,55 +31,55 @@ public class GameDBRoomType : DatabaseEntry {
 	/// </summary>
 	[XmlArray("RequiredEquipment")]
 	[XmlArrayItem("GameDBRequiredEquipment")]
-	public GameDBRoomEquipmentRequirement[] RequiredEquipment { get; private set; }
+	public GameDBRoomEquipmentRequirement[] RequiredEquipment { get; set; }
 
 	[XmlElement]
-	public int MinWidth { get; private set; }
+	public int MinWidth { get; set; }
 
 	[XmlElement]
-	public int MinHeight { get; private set; }
+	public int MinHeight { get; set; }
 
 	[XmlElement]
-	public bool LockedByDefault { get; private set; }
+	public bool LockedByDefault { get; set; }
 
 	[XmlArray("BuildingModeFilters")]
 	[XmlArrayItem("Tag")]
-	public string[] BuildingModeFilterTags { get; private set; }
+	public string[] BuildingModeFilterTags { get; set; }
 
 
 	[XmlElement]
-	public bool AcceptsOutpatients { get; private set; }
+	public bool AcceptsOutpatients { get; set; }
 
 	[XmlElement]
-	public bool NoNightShift { get; private set; }
+	public bool NoNightShift { get; set; }
 
 	[XmlElement]
-	public bool NoBiohazardClothes { get; private set; }
+	public bool NoBiohazardClothes { get; set; }
 
 	[XmlArray("Tags")]
 	[XmlArrayItem("Tag")]
-	public string[] Tags { get; private set; }
+	public string[] Tags { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBSkill> RequiredSkill { get; private set; }
+	public DatabaseEntryRef<GameDBSkill> RequiredSkill { get; set; }
 
 	[XmlElement]
-	public float StatisticsMultiplier { get; private set; }
+	public float StatisticsMultiplier { get; set; }
 
 	[XmlElement]
-	public bool AllFloors { get; private set; }
+	public bool AllFloors { get; set; }
 
 	[XmlElement]
-	public bool Hidden { get; private set; }
+	public bool Hidden { get; set; }
 
 	/// <summary>
 	/// Limit on how many rooms of this type a hospital may contain.
 	/// </summary>
 	[XmlElement]
-	public int MaxNumberInHospital { get; private set; }
+	public int MaxNumberInHospital { get; set; }
 
 	[XmlElement]
-	public string TagOnlySingleObject { get; private set; }
+	public string TagOnlySingleObject { get; set; }
 
 	/// <summary>
 	/// CACHE: All Game DB items that match the tags of the room. This is a performance cache, don't modify in runtime!
@@ -214,8 +214,8 @@ public class GameDBRoomEquipmentRequirement : DatabaseItem {
 	/// Required count range of matching objects in the room.
 	/// </summary>
 	[XmlElement]
-	public int MinCount { get; private set; }
+	public int MinCount { get; set; }
 
 	[XmlElement]
-	public int MaxCount { get; private set; }
+	public int MaxCount { get; set; }
 }

@@ -11,6 +11,6 @@ using UnityEngine;
 public class GameDBSatisfactionModifier : DatabaseEntry {
 
 	[XmlElement]
-	public int Value { get; private set; }
+	public int Value { get; set; }
 
 }

@@ -11,22 +11,22 @@ using UnityEngine;
 public class GameDBSchedule : DatabaseEntry {
 
 	[XmlElement]
-	public float StartTime { get; private set; }
+	public float StartTime { get; set; }
 
 	[XmlElement]
-	public float EndTime { get; private set; }
+	public float EndTime { get; set; }
 
 	[XmlElement]
-	public bool HiddenInUI { get; private set; }
+	public bool HiddenInUI { get; set; }
 
 	[XmlElement]
-	public bool FunctionalHospitalization { get; private set; }
+	public bool FunctionalHospitalization { get; set; }
 
 	[XmlElement]
-	public bool FunctionalNightClinic { get; private set; }
+	public bool FunctionalNightClinic { get; set; }
 
 	[XmlElement]
-	public bool HideIfNightClinic { get; private set; }
+	public bool HideIfNightClinic { get; set; }
 
 
 
@@ -35,6 +35,6 @@ public class GameDBSchedule : DatabaseEntry {
 	/// </summary>
 	[XmlArray("Examinations")]
 	[XmlArrayItem("ExaminationRef")]
-	public DatabaseEntryRef<GameDBExamination>[] DoctorsRounds { get; private set; }
+	public DatabaseEntryRef<GameDBExamination>[] DoctorsRounds { get; set; }
 
 }

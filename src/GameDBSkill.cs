@@ -10,28 +10,28 @@ using UnityEngine;
 [XmlRoot]
 public class GameDBSkill : DatabaseEntry {
 	[XmlElement]
-	public string AbbreviationLocID { get; private set; }
+	public string AbbreviationLocID { get; set; }
 
 	[XmlElement]
-	public int IconIndex { get; private set; }
+	public int IconIndex { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBAsset> CustomIconAssetRef { get; private set; }
+	public DatabaseEntryRef<GameDBAsset> CustomIconAssetRef { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBAsset> CustomIconLightBackgroundAssetRef { get; private set; }
+	public DatabaseEntryRef<GameDBAsset> CustomIconLightBackgroundAssetRef { get; set; }
 
 	/// <summary>
 	/// Reference to another skill entry; can form a hierarchy.
 	/// </summary>
 	[XmlElement]
-	public DatabaseEntryRef<GameDBSkill> ParentSkill { get; private set; }
+	public DatabaseEntryRef<GameDBSkill> ParentSkill { get; set; }
 
 	/// <summary>
 	/// Extra leveling as an integer percentage.
 	/// </summary>
 	[XmlElement]
-	public int ExtraLevelingPercent { get; private set; }
+	public int ExtraLevelingPercent { get; set; }
 
 	public GameDBSkill() : base() {
 

@@ -12,11 +12,11 @@ public class GameDBSoundBus : DatabaseEntry {
     /// Name of the audio mixer group this bus routes to.
     /// </summary>
     [XmlElement]
-    public string MixerGroup { get; private set; }
+    public string MixerGroup { get; set; }
 
     /// <summary>
     /// Maximum number of sounds played at once on this bus.
     /// </summary>
     [XmlElement]
-    public int PlaybackLimit { get; private set; }
+    public int PlaybackLimit { get; set; }
 }

@@ -12,8 +12,8 @@ public class GameDBSoundEnvelope : DatabaseEntry {
     public GameDBSoundEnvelope() : base() { }
 
     [XmlElement]
-    public float Sustain { get; private set; }
+    public float Sustain { get; set; }
 
     [XmlElement]
-    public float Release { get; private set; }
+    public float Release { get; set; }
 }

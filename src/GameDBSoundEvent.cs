@@ -15,15 +15,15 @@ public class GameDBSoundEvent : DatabaseEntry {
     /// </summary>
     [XmlArray("AudioClips")]
     [XmlArrayItem("AudioClip")]
-	public string[] AudioClips { get; private set; }
+	public string[] AudioClips { get; set; }
 
     [XmlElement]
-    public DatabaseEntryRef<GameDBSoundBus> SoundBusRef { get; private set; }
+    public DatabaseEntryRef<GameDBSoundBus> SoundBusRef { get; set; }
 
     /// <summary>
     /// Relative volume for the clip, must be below 0!
     /// </summary>
     [XmlElement]
-    public float VolumeDB { get; private set; }
+    public float VolumeDB { get; set; }
 
 }

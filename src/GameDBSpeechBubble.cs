@@ -11,5 +11,5 @@ public class GameDBSpeechBubble : DatabaseEntry {
 	/// Index of the bubble texture.
 	/// </summary>
 	[XmlElement]
-	public int TextureID { get; private set; }
+	public int TextureID { get; set; }
 }

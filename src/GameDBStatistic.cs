@@ -8,18 +8,18 @@ using UnityEngine;
 public class GameDBStatistic : DatabaseEntry {
 
 	[XmlElement]
-	public int Value { get; private set; }
+	public int Value { get; set; }
 
 	/// <summary>
 	/// Platform-specific value kept as text, separate from the integer Value.
 	/// </summary>
 	[XmlElement]
-	public string PlatformValue { get; private set; }
+	public string PlatformValue { get; set; }
 
 	/// <summary>
 	/// Interval at which this statistic is reported.
 	/// </summary>
 	[XmlElement]
-	public int ReportStep { get; private set; }
+	public int ReportStep { get; set; }
 
 }

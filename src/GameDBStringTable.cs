@@ -11,17 +11,17 @@ public sealed class GameDBStringTable : DatabaseEntry {
 	/// Language identifier that prefixes missing-string log messages.
 	/// </summary>
 	[XmlElement]
-	public string LanguageCode { get; private set; }
+	public string LanguageCode { get; set; }
 
 	[XmlElement]
-	public string LanguageNameLocalized { get; private set; }
+	public string LanguageNameLocalized { get; set; }
 
 	[XmlArray("Contributors"), XmlArrayItem("Name")]
-	public string[] ContributorNames { get; private set; }
+	public string[] ContributorNames { get; set; }
 
 	[XmlArray("LocalizedStrings")]
 	[XmlArrayItem("GameDBLocalizedString")]
-	public GameDBLocalizedString[] LocalizedStrings { get; private set; }
+	public GameDBLocalizedString[] LocalizedStrings { get; set; }
 
 	/// <summary>
 	/// Helper method for counting words in the string table.

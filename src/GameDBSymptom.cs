@@ -17,42 +17,42 @@ public class GameDBSymptom : DatabaseEntry {
 	public string LyingAnimationSuffix;
 
 	[XmlElement]
-	public string DescriptionLocID { get; private set; }
+	public string DescriptionLocID { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBDepartment> DepartmentRef { get; private set; }
+	public DatabaseEntryRef<GameDBDepartment> DepartmentRef { get; set; }
 
 	[XmlArray("Examinations")]
 	[XmlArrayItem("ExaminationRef")]
-	public DatabaseEntryRef<GameDBExamination>[] Examinations { get; private set; }
+	public DatabaseEntryRef<GameDBExamination>[] Examinations { get; set; }
 
 	[XmlArray("Treatments")]
 	[XmlArrayItem("TreatmentRef")]
-	public DatabaseEntryRef<GameDBTreatment>[] Treatments { get; private set; }
+	public DatabaseEntryRef<GameDBTreatment>[] Treatments { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBProcedure> CollapseProcedureRef { get; private set; }
+	public DatabaseEntryRef<GameDBProcedure> CollapseProcedureRef { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBSymptom> CollapseSymptomRef { get; private set; }
+	public DatabaseEntryRef<GameDBSymptom> CollapseSymptomRef { get; set; }
 
 	[XmlElement]
-	public float RiskOfCollapseStartHours { get; private set; }
+	public float RiskOfCollapseStartHours { get; set; }
 
 	[XmlElement]
-	public float RiskOfCollapseEndHours { get; private set; }
+	public float RiskOfCollapseEndHours { get; set; }
 
 	[XmlElement]
-	public bool PlanAllTreatments { get; private set; }
+	public bool PlanAllTreatments { get; set; }
 
 	[XmlElement]
-	public bool Visible { get; private set; }
+	public bool Visible { get; set; }
 
 	[XmlElement]
-	public bool PatientComplains { get; private set; }
+	public bool PatientComplains { get; set; }
 
 	[XmlElement]
-	public SymptomHazard Hazard { get; private set; }
+	public SymptomHazard Hazard { get; set; }
 
 	/// <summary>
 	/// The only property here with a public setter, so code can change it after loading.
@@ -61,40 +61,40 @@ public class GameDBSymptom : DatabaseEntry {
 	public int ShameLevel { get; set; }
 
 	[XmlElement]
-	public SymptomHazard DiscomfortLevel { get; private set; }
+	public SymptomHazard DiscomfortLevel { get; set; }
 
 	[XmlElement]
-	public bool IsMainSymptom { get; private set; }
+	public bool IsMainSymptom { get; set; }
 
 	/// <summary>
 	/// Start and end hours of the death risk window, matching the collapse window above.
 	/// </summary>
 	[XmlElement]
-	public float RiskOfDeathStartHours { get; private set; }
+	public float RiskOfDeathStartHours { get; set; }
 
 	[XmlElement]
-	public float RiskOfDeathEndHours { get; private set; }
+	public float RiskOfDeathEndHours { get; set; }
 
 	[XmlElement]
-	public PatientMobility PatientMobility { get; private set; }
+	public PatientMobility PatientMobility { get; set; }
 
 	[XmlElement]
-	public bool CanNotTalk { get; private set; }
+	public bool CanNotTalk { get; set; }
 
 	[XmlElement]
-	public int BleedingLevel { get; private set; }
+	public int BleedingLevel { get; set; }
 
 	[XmlElement]
-	public bool DiscoveredByMonitoring { get; private set; }
+	public bool DiscoveredByMonitoring { get; set; }
 
 	[XmlElement]
-	public int IconIndex { get; private set; }
+	public int IconIndex { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBAsset> CustomIconBigAssetRef { get; private set; }
+	public DatabaseEntryRef<GameDBAsset> CustomIconBigAssetRef { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBAsset> CustomIconSmallAssetRef { get; private set; }
+	public DatabaseEntryRef<GameDBAsset> CustomIconSmallAssetRef { get; set; }
 
 	/// <summary>
 	/// How many diagnoses this symptom is used. Filled on OnPostLoad

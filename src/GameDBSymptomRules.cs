@@ -6,11 +6,11 @@ using System.Xml.Serialization;
 public sealed class GameDBSymptomRules : DatabaseItem
 {
 	[XmlElement]
-	public int ProbabilityPercent { get; private set; }
+	public int ProbabilityPercent { get; set; }
 
 	[XmlElement]
-	public int DayOfFirstOccurence { get; private set; }
+	public int DayOfFirstOccurence { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBSymptom> GameDBSymptomRef { get; private set; }
+	public DatabaseEntryRef<GameDBSymptom> GameDBSymptomRef { get; set; }
 }

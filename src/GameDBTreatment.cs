@@ -6,61 +6,61 @@ using UnityEngine;
 public class GameDBTreatment : DatabaseEntry
 {
     [XmlElement]
-    public string AbbreviationLocID { get; private set; }
+    public string AbbreviationLocID { get; set; }
 
     [XmlElement]
-    public GameDBProcedure Procedure { get; private set; }
+    public GameDBProcedure Procedure { get; set; }
 
     [XmlElement]
-    public int Cost { get; private set; }
+    public int Cost { get; set; }
 
     [XmlElement]
-    public int IconIndex { get; private set; }
+    public int IconIndex { get; set; }
 
     [XmlElement]
-    public DatabaseEntryRef<GameDBAsset> CustomIconBigAssetRef { get; private set; }
+    public DatabaseEntryRef<GameDBAsset> CustomIconBigAssetRef { get; set; }
 
     [XmlElement]
-    public DatabaseEntryRef<GameDBAsset> CustomIconSmallAssetRef { get; private set; }
+    public DatabaseEntryRef<GameDBAsset> CustomIconSmallAssetRef { get; set; }
 
     [XmlElement]
-    public float DurationHours { get; private set; }
+    public float DurationHours { get; set; }
 
     [XmlElement]
-    public SymptomHazard DiscomfortLevel { get; private set; }
+    public SymptomHazard DiscomfortLevel { get; set; }
 
     [XmlElement]
-    public int SuccessRatePercent { get; private set; }
+    public int SuccessRatePercent { get; set; }
 
     [XmlElement]
-    public TreatmentType TreatmentType { get; private set; }
+    public TreatmentType TreatmentType { get; set; }
     
     [XmlElement]
-    public ReceiptType ReceiptType { get; private set; }
+    public ReceiptType ReceiptType { get; set; }
 
     [XmlElement]
-    public DatabaseEntryRef<GameDBTreatment> HospitalizationTreatmentRef { get; private set; }
+    public DatabaseEntryRef<GameDBTreatment> HospitalizationTreatmentRef { get; set; }
 
     [XmlElement]
-    public bool AllowedWithAnyHospitalization { get; private set; }
+    public bool AllowedWithAnyHospitalization { get; set; }
 
     [XmlElement]
-    public bool PharmacyPickup { get; private set; }
+    public bool PharmacyPickup { get; set; }
 
     /// <summary>
     /// Some treatments (e.g. treatment Culture) doesn't appear in UI if the case is not diagnosed,
     /// but they appear if the case is over.
     /// </summary>
     [XmlElement]
-    public bool OnlyAfterDiagnosis { get; private set; }
+    public bool OnlyAfterDiagnosis { get; set; }
 
     // Xml De/Serialization limitation - do not rename to match the property
     [XmlArray("DepartmentNamingExceptions")]
     [XmlArrayItem("DepartmentNamingException")]
-    public DepartmentNamingExceptions[] DepartmentNamingExceptions { get; private set; }
+    public DepartmentNamingExceptions[] DepartmentNamingExceptions { get; set; }
 
     [XmlElement]
-    public bool CancelWhenTransferredToICU { get; private set; }
+    public bool CancelWhenTransferredToICU { get; set; }
     
     // not part of the DB Entry, we keep track of how many causes are using this treatment
     private int m_referencedByMedicalConditionCount = 0;

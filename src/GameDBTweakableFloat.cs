@@ -8,5 +8,5 @@ using System.Xml.Serialization;
 public class GameDBTweakableFloat : DatabaseEntry
 {
     [XmlElement]
-    public float Value { get; private set; }    
+    public float Value { get; set; }    
 }

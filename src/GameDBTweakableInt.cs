@@ -8,5 +8,5 @@ using System.Xml.Serialization;
 public class GameDBTweakableInt : DatabaseEntry
 {
     [XmlElement]
-    public int Value { get; private set; }    
+    public int Value { get; set; }    
 }

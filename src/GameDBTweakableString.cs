@@ -8,5 +8,5 @@ using System.Xml.Serialization;
 public class GameDBTweakableString : DatabaseEntry
 {
     [XmlElement]
-    public string Value { get; private set; }    
+    public string Value { get; set; }    
 }

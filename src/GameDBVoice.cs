@@ -5,12 +5,12 @@ using System.Xml.Serialization;
 public class GameDBVoice : DatabaseEntry
 {
     [XmlElement]
-    public string SoundEventSuffix { get; private set; }
+    public string SoundEventSuffix { get; set; }
     
     // Xml De/Serialization limitation - do not rename to match the property
     [XmlArray("Tags")]
     [XmlArrayItem("Tag")]
-    public string[] Tags { get; private set; }
+    public string[] Tags { get; set; }
 
     /// <summary>
     /// Exact, case-sensitive match; a voice with no Tags element has no tags rather than throwing.

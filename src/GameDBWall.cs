@@ -9,41 +9,41 @@ using UnityEngine;
 public class GameDBWall : DatabaseEntry
 {
     [XmlElement]
-    public string AbbreviationLocID { get; private set; }
+    public string AbbreviationLocID { get; set; }
 
     [XmlElement]
-    public int TextureID { get; private set; }
+    public int TextureID { get; set; }
 
     [XmlElement]
-    public int TextureIDPattern { get; private set; }
+    public int TextureIDPattern { get; set; }
 
     [XmlElement]
-    public bool AlwaysVisible { get; private set; }
+    public bool AlwaysVisible { get; set; }
 
 	[XmlElement]
-    public bool Invisible { get; private set; }
+    public bool Invisible { get; set; }
 
     [XmlElement]
-    public int Cost { get; private set; }
+    public int Cost { get; set; }
 
     [XmlElement]
-    public int IconIndex { get; private set; }
+    public int IconIndex { get; set; }
 
     /// <summary>
     /// UI won't list this item, but player can buy it
     /// </summary>
     [XmlElement]
-    public bool Hidden { get; private set; }
+    public bool Hidden { get; set; }
 
     /// <summary>
     /// Held as a plain string here, unlike the typed asset references on treatments.
     /// </summary>
     [XmlElement]
-    public string CustomIconAssetRef { get; private set; }
+    public string CustomIconAssetRef { get; set; }
 
     [XmlElement]
-    public bool BothSidesSimilar { get; private set; }
+    public bool BothSidesSimilar { get; set; }
 
     [XmlElement]
-    public bool Colored { get; private set; }
+    public bool Colored { get; set; }
 }

@@ -9,26 +9,26 @@ using UnityEngine;
 public class GameDBWorldEvent : DatabaseEntry
 {
     [XmlElement]
-    public string DescriptionID { get; private set; }
+    public string DescriptionID { get; set; }
     [XmlElement]
-    public int IconIndex { get; private set; }
+    public int IconIndex { get; set; }
     [XmlElement]
-    public GameDBWorldEventModifierType Type { get; private set; }
+    public GameDBWorldEventModifierType Type { get; set; }
     [XmlElement]
-    public int ModifierMin { get; private set; }
+    public int ModifierMin { get; set; }
     [XmlElement]
-    public int ModifierMax { get; private set; }
+    public int ModifierMax { get; set; }
     [XmlElement]
-    public int DurationDaysMin { get; private set; }
+    public int DurationDaysMin { get; set; }
     [XmlElement]
-    public int DurationDaysMax { get; private set; }
+    public int DurationDaysMax { get; set; }
     /// <summary>
     /// When set, the event is left out of random picks.
     /// </summary>
     [XmlElement]
-    public bool SkipRandomSelection { get; private set; }
+    public bool SkipRandomSelection { get; set; }
     [XmlElement]
-    public string Tag { get; private set; }
+    public string Tag { get; set; }
     [XmlElement]
-    public bool ForceBiohazardClothes { get; private set; }
+    public bool ForceBiohazardClothes { get; set; }
 }

@@ -90,7 +90,7 @@ public class GameModePanelController : MonoBehaviour {
         // building check uses the panel, not the view mode, since building may not switch the view
         // mode shown here.
         if (Input.GetKeyDown(KeyCode.Tab)) {
-            if (ViewModeController.Instance.m_currentMode == ViewModes.GAME_NO_WALLS || ViewModeController.Instance.m_currentMode == ViewModes.GAME) {
+            if (ViewModeController.Instance.m_currentMode == ViewModes.GAME_NO_WALLS || ViewModeController.Instance.m_currentMode == ViewModes.GAME_WALLS) {
                 OnButtonBuildingClicked();
             } else if (m_panelBuilding.activeInHierarchy) {
                 OnButtonLogisticsClicked();
@@ -173,7 +173,7 @@ public class GameModePanelController : MonoBehaviour {
         MapEditorController.sm_instance.CurrentFloorRenderer.Prefab = null;
         MapEditorUIController.Instance.m_mouseMode = MapEditorUIController.MouseSelectionMode.None;
         MapEditorUIController.Instance.ResetRoomToValidate();
-        ViewModeController.Instance.SwitchMode(doctorMode ? ViewModes.DOCTOR_MODE : ViewModes.GAME);
+        ViewModeController.Instance.SwitchMode(doctorMode ? ViewModes.DOCTOR_MODE : ViewModes.GAME_WALLS);
 
         if (!doctorMode) {
             m_buttonGame.GetComponent<IconButtonController>().SetIcon(25);
@@ -310,7 +310,7 @@ public class GameModePanelController : MonoBehaviour {
                 m_gameModeBorder.SetActive(true);
                 // Management uses the day colour only on the first shift; every other shift gets
                 // the night colour.
-                if (Solrelix.HiringManager.Instance.m_shift == HospitalShift.SHIFT_1) {
+                if (Solrelix.HiringManager.Instance.m_shift == Shift.DAY) {
                     m_gameModeBorder.GetComponent<Image>().color = UISettings.Instance.GAME_MODE_MANAGEMENT_DAY;
                 } else {
                     m_gameModeBorder.GetComponent<Image>().color = UISettings.Instance.GAME_MODE_MANAGEMENT_NIGHT;

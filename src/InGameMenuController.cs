@@ -399,7 +399,7 @@ public class InGameMenuController : MonoBehaviour
 		m_panel.SetActive(false);
 		UIStateManager.GetInstance().SetState(UIState.Normal);
 		MainPanelController.sm_instance.SwitchSoundBackToGame();
-		m_menuButton.GetComponent<IconButtonController>().SetIcon((int)IconButtonController.Icon.Menu);
+		m_menuButton.GetComponent<IconButtonController>().SetIcon((int)GameIcons.Ids.UIMENU);
 	}
 
 	private void OnNewMap()
@@ -408,7 +408,7 @@ public class InGameMenuController : MonoBehaviour
 		m_activeDialogPanel = Instantiate(m_prefabNewMapPanel);
 		m_activeDialogPanel.transform.SetParent(m_overlayCanvas.transform, false);
 		m_activeDialogPanel.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
-		m_menuButton.GetComponent<IconButtonController>().SetIcon((int)IconButtonController.Icon.Menu);
+		m_menuButton.GetComponent<IconButtonController>().SetIcon((int)GameIcons.Ids.UIMENU);
 
 		GameObject buttonOkObject = m_activeDialogPanel.transform.Find("ButtonOk").gameObject;
 		GameObject buttonCancelObject = m_activeDialogPanel.transform.Find("ButtonCancel").gameObject;
@@ -489,7 +489,7 @@ public class InGameMenuController : MonoBehaviour
 	private void OnSave(string path)
 	{
 		UIStateManager.GetInstance().SetState(UIState.Dialog);
-		m_menuButton.GetComponent<IconButtonController>().SetIcon((int)IconButtonController.Icon.Menu);
+		m_menuButton.GetComponent<IconButtonController>().SetIcon((int)GameIcons.Ids.UIMENU);
 
 		// instantiate a savemap panel and set parent correctly
 		m_activeDialogPanel = Instantiate(m_prefabSaveMapPanel);
@@ -784,7 +784,7 @@ public class InGameMenuController : MonoBehaviour
 	private void OnLoad(string path)
 	{
 		UIStateManager.GetInstance().SetState(UIState.Dialog);
-		m_menuButton.GetComponent<IconButtonController>().SetIcon((int)IconButtonController.Icon.Menu);
+		m_menuButton.GetComponent<IconButtonController>().SetIcon((int)GameIcons.Ids.UIMENU);
 
 		// instantiate a savemap panel and set parent correctly
 		m_activeDialogPanel = Instantiate(m_prefabSaveMapPanel);
@@ -866,7 +866,7 @@ public class InGameMenuController : MonoBehaviour
 
 	private void OnLoadConfirmed(GameObject loadMapPanel)
 	{
-		MapEditorUIController.Instance.CloseAllTables();
+		MapEditorUIController.Instance.CloseAllDraggablePanels();
 	    string textString = m_activeDialogPanel.GetComponent<SaveLoadPanelController>().m_limitedTextField.GetComponentInChildren<InputField>().text;
 		// The level is cleared before Load, so a save loaded from this menu is never treated as a
 		// level. This affects the game speed and configuration choices made in Load.

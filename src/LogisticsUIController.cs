@@ -753,7 +753,7 @@ public class LogisticsUIController : MonoBehaviour
                         // results are ready once every required piece of equipment has been used.
                         // Example: a procedure needing 2 items with ResultsReady and index 2 is
                         // excluded.
-                        if (labProcedure.m_state.m_labProcedureState == LabProcedureState.PENDING ||
+                        if (labProcedure.m_state.m_labProcedureState == LabProcedureState.SamplingFinished ||
                             (labProcedure.m_state.m_labProcedureState == LabProcedureState.ResultsReady &&
                              labProcedure.m_state.m_equipmentIndex >= numberOfBlood))
                         {

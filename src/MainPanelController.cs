@@ -242,7 +242,7 @@ public class MainPanelController : MonoBehaviour
         {
             case ViewModes.GAME_NO_WALLS:
             case ViewModes.DOCTOR_MODE:
-            case ViewModes.GAME: bIsMode = true; break;
+            case ViewModes.GAME_WALLS: bIsMode = true; break;
         }
 
         // Update Time
@@ -263,7 +263,7 @@ public class MainPanelController : MonoBehaviour
         m_panelStatistics.GetComponent<StatisticsPanelController>().UpdateData(null,StatisticsPanelControllerMode.BALANCE);
         // The objects button is inactive in every mode listed here, so it is only usable in
         // LOGISTICS or other modes not named.
-        m_transparentObjectsButton.GetComponent<IconButtonController>().SetInactive((ViewModeController.Instance.m_currentMode == ViewModes.GAME_NO_WALLS) || (ViewModeController.Instance.m_currentMode == ViewModes.GAME) || (ViewModeController.Instance.m_currentMode == ViewModes.BUILDING) || (ViewModeController.Instance.m_currentMode == ViewModes.DOCTOR_MODE), true);
+        m_transparentObjectsButton.GetComponent<IconButtonController>().SetInactive((ViewModeController.Instance.m_currentMode == ViewModes.GAME_NO_WALLS) || (ViewModeController.Instance.m_currentMode == ViewModes.GAME_WALLS) || (ViewModeController.Instance.m_currentMode == ViewModes.BUILDING) || (ViewModeController.Instance.m_currentMode == ViewModes.DOCTOR_MODE), true);
         
         // Axes are read every frame. An action fires only on the frame an axis rises above 0 while
         // its stored flag from the previous frame is false, so holding a key triggers once.
@@ -428,7 +428,7 @@ public class MainPanelController : MonoBehaviour
 
     public void SwitchSoundBackToGame()
     {
-        SoundEngine.Instance.SetPaused( (ViewModeController.Instance.m_currentMode != ViewModes.GAME &&
+        SoundEngine.Instance.SetPaused( (ViewModeController.Instance.m_currentMode != ViewModes.GAME_WALLS &&
                                          ViewModeController.Instance.m_currentMode != ViewModes.GAME_NO_WALLS &&
                                          ViewModeController.Instance.m_currentMode != ViewModes.DOCTOR_MODE) ||
                                          GameTimeController.Instance.TimeMultiplier * GameTimeController.Instance.TimeMultiplierUI == 0 ||

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using GLib;
 using Solrelix;
-using Solrelix.Enums;
-using SmartLocalization;
 using UnityEngine;
 using Random = System.Random;
 
@@ -29,6 +27,7 @@ public class MapEditorController : MonoBehaviour
     private SoundSourceComponent m_ambienceSoundInside;
 
     private const float MAX_DELTA_TIME = 0.1f;
+    public const int DOCTOR_OFFICES_FLOOR = 0;
 
     private int m_frameCounter = 0;
 
@@ -226,7 +225,7 @@ public class MapEditorController : MonoBehaviour
         MainUpdate(timeMultiplier);
 
         ObjectRenderer.UpdateColorCycler();
-        WorldEventManager.Instance.Update(0);
+        WorldEventManager.Instance.Update(0, 0.0f);
 
         // A shift change is handled only after the simulation step that caused it. Doctors are
         // notified first, then departments, then wages and room usage are booked against the shift
@@ -551,7 +550,7 @@ public class MapEditorController : MonoBehaviour
     /// The object palette is refreshed only for the placement states, so other state changes keep
     /// the current palette.
     /// </summary>
-    public void SetState(MapEditorState state, string currentObjectDatabaseID)
+    public void SetState(MapEditorState state, string currentObjectDatabaseID = "")
     {
         m_mapEditorState = state;
         m_currentObjectDatabaseID = currentObjectDatabaseID;
@@ -1947,7 +1946,7 @@ public class MapEditorController : MonoBehaviour
 
         if (destroyFoundationsAndRooms)
         {
-            floor.CropRooms(safeSelection.m_start, safeSelection.m_end);
+            floor.CropRooms(safeSelection.m_start, safeSelection.m_end, null);
         }
 
         if (destroyFoundationsAndRooms)
@@ -2105,7 +2104,7 @@ public class MapEditorController : MonoBehaviour
         if (m_currentObjectDatabaseID == MapEditorUIController.KEYWORD_DELETE)
         {
             UndoManager.sm_Instance.CreateSnapshot();
-            manyRoomsRemoved = floor.RemoveRooms(safeSelection.m_start, safeSelection.m_end);
+            manyRoomsRemoved = floor.RemoveRooms(safeSelection.m_start, safeSelection.m_end, null, false);
 
             // Undo is committed only for a small removal; when many rooms are removed the snapshot
             // is left uncommitted.
@@ -2457,8 +2456,8 @@ public class MapEditorController : MonoBehaviour
     {
         GameDBObject blockingObject = Solrelix.DoorPreview.sm_doorPreviewBlockingObject;
 
-        PlacementValidationResult placementResultA = floor.CanPlaceObject(blockingObject, position, orientation, false, false, allowObjectInWall: true);
-        PlacementValidationResult placementResultB = floor.CanPlaceObject(blockingObject, orientation.GetDirectionVector() + position, orientation.GetOppositeDirection(), false, false, allowObjectInWall: true);
+        PlacementValidationResult placementResultA = floor.CanPlaceObject(blockingObject, position, orientation, false, false);
+        PlacementValidationResult placementResultB = floor.CanPlaceObject(blockingObject, orientation.GetDirectionVector() + position, orientation.GetOppositeDirection(), false, false);
 
         if (placementResultA == PlacementValidationResult.ALLOWED && placementResultB == PlacementValidationResult.ALLOWED)
         {

@@ -22,7 +22,7 @@ public partial class MapEditorUIController : MonoBehaviour
             var tile = m_mouseTilePosition + Solrelix.TileObject.TransformUsePositionForDirection(part.TileOffset, MapEditorController.sm_instance.m_currentObjectOrientation);
             // Parts with no orientation of their own face the current orientation. Others keep
             // their own facing relative to it.
-            var direction = (part.Orientation == GLib.Direction.NONE) ? MapEditorController.sm_instance.m_currentObjectOrientation: Solrelix.TileObject.TransformOrientation(MapEditorController.sm_instance.m_currentObjectOrientation, part.Orientation);
+            var direction = (part.Orientation == GLib.Direction.None) ? MapEditorController.sm_instance.m_currentObjectOrientation: Solrelix.TileObject.TransformOrientation(MapEditorController.sm_instance.m_currentObjectOrientation, part.Orientation);
             // If the caller already rejected the spot, every part shows that result. Otherwise a
             // part's own check can only make it worse, to BLOCKED. Any other result from
             // CanPlaceObject leaves the field as it was, possibly from an earlier frame.
@@ -328,7 +328,7 @@ public partial class MapEditorUIController : MonoBehaviour
                     var objectPreview = new Solrelix.TileObjectPreview(
                         part.ObjectRef.Entry,
                         tile,
-                        part.Orientation == GLib.Direction.NONE ? Solrelix.TileObject.TransformOrientation(GLib.Direction.NW, compositeObject.m_orientation) : Solrelix.TileObject.TransformOrientation(part.Orientation, compositeObject.m_orientation),
+                        part.Orientation == GLib.Direction.None ? Solrelix.TileObject.TransformOrientation(GLib.Direction.NW, compositeObject.m_orientation) : Solrelix.TileObject.TransformOrientation(part.Orientation, compositeObject.m_orientation),
                         0f,
                         GLib.Vector2f.ZERO_VECTOR,
                         Solrelix.PlacementValidationResult.ALLOWED,

@@ -431,7 +431,7 @@ public partial class MapEditorUIController : MonoBehaviour
 
             Color iconColor = new Color(colorData.R / 256.0f, colorData.G / 256.0f, colorData.B / 256.0f);
             CreateColorButton(m_doorColorsPanel.transform, new Vector3(x * UISettings.Instance.BUILDING_MODE_SPACING_X_PALETTE + UISettings.Instance.BUILDING_MODE_BORDER_X, -y * UISettings.Instance.BUILDING_MODE_SPACING_Y_PALETTE, 1000.0f), new Vector2(32, 32), IconManager.Instance.GetIcon(IconManager.ICON_PALETTE_ITEM), iconColor,
-                m_doorColorButtons, BuildingModeItemType.DOOR);
+                m_doorColorButtons, BuildingModeItemType.DOOR, colorIndex);
 
             colorIndex++;
         }

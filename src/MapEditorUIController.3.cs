@@ -11,7 +11,7 @@ public partial class MapEditorUIController : MonoBehaviour
 	/// Builds one palette swatch. An index of -1 makes the click pass the color itself (floors and
 	/// walls); any other index is passed as a palette position (doors and objects).
 	/// </summary>
-	public void CreateColorButton(Transform panel, Vector3 position, Vector2 size, Sprite sprite, Color color, List<GameObject> buttons, BuildingModeItemType type, int index)
+	public void CreateColorButton(Transform panel, Vector3 position, Vector2 size, Sprite sprite, Color color, List<GameObject> buttons, BuildingModeItemType type, int index = -1)
 	{
 		GameObject button = Instantiate(m_wallButtonPrefab, new Vector3(0.0f, 0.0f, 0.0f), Quaternion.identity);
 		button.transform.SetParent(panel, false);

@@ -1,4 +1,3 @@
-using GameDBTableData;
 using GLib;
 using Solrelix;
 using UnityEngine;

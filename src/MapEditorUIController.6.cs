@@ -9,6 +9,16 @@ using GLib;
 public partial class MapEditorUIController : MonoBehaviour
 {
     /// <summary>
+    /// A prefab result is placeable when ALLOWED; the results that crop a room or add foundations
+    /// count only when allowCropsAndFoundations is set (multi-floor checks pass false).
+    /// </summary>
+    private bool CanPlacePrefab(PlacementValidationResult result, bool allowCropsAndFoundations = true)
+    {
+        return result == PlacementValidationResult.ALLOWED || (allowCropsAndFoundations &&
+            (result == PlacementValidationResult.ALLOWED_ADDS_FOUNDATIONS || result == PlacementValidationResult.ALLOWED_CROPS_ROOM));
+    }
+
+    /// <summary>
     /// Handles hover, validation and click placement of the selected building template, either on
     /// the current floor only or on every non-roof floor when the database entry is marked
     /// AllFloors. Runs every frame while a prefab is selected.
@@ -49,11 +59,11 @@ public partial class MapEditorUIController : MonoBehaviour
                     }
                     else
                     {
-                        if (onlyPlacedOnGroundFloor && AmbulanceManager.Instance.IsAnyAmbulanceUnloading())
+                        if (onlyPlacedOnGroundFloor && AmbulanceManager.Instance.IsAnyAmbulanceUnloading() != null)
                         {
                             m_lastLocationValid = PlacementValidationResult.NOT_ALLOWED_AMBULANCE_UNLOADING;
                         }
-                        else if (forbidIfAmbulancesOwned && AmbulanceManager.Instance.IsAnyAmbulanceOwned())
+                        else if (forbidIfAmbulancesOwned && AmbulanceManager.Instance.IsAnyAmbulanceOwned() != null)
                         {
                             m_lastLocationValid = PlacementValidationResult.NOT_ALLOWED_AMBULANCES_OWNED;
                         }
@@ -335,7 +345,7 @@ public partial class MapEditorUIController : MonoBehaviour
                 m_mouseTilePosition + prefab.m_persistentData.m_size - new Vector2i(2, 2),
                 (CanPlacePrefab(m_lastLocationValid, true)) ?
                     ((m_lastLocationValid == PlacementValidationResult.ALLOWED_ADDS_FOUNDATIONS || m_lastLocationValid == PlacementValidationResult.ALLOWED_CROPS_ROOM) ?
-                        SelectionValidationHighlighting.SPECIAL :
+                        SelectionValidationHighlighting.WARNING :
                         SelectionValidationHighlighting.VALID) :
                     SelectionValidationHighlighting.INVALID);
 
@@ -348,7 +358,7 @@ public partial class MapEditorUIController : MonoBehaviour
                 {
                     if (MapEditorController.sm_instance.m_mapEditorState == MapEditorState.MovingPrefab)
                     {
-                        prefab.Instantiate(Hospital.Instance.GetCurrentFloor(), m_mouseTilePosition, m_selectedEdge);
+                        prefab.Instantiate(Hospital.Instance.GetCurrentFloor(), m_mouseTilePosition, m_selectedEdge, null, null);
                         Hospital.Instance.GetCurrentFloor().DirtyAllObjects();
                         Hospital.Instance.GetCurrentFloor().UpdateStaticNavigationData();
                         Hospital.Instance.GetCurrentFloor().ValidateAccessibility();
@@ -531,7 +541,7 @@ public partial class MapEditorUIController : MonoBehaviour
                 {
                     if (MapEditorController.sm_instance.CanPlaceCompositeObject(compositeObjectSource, m_mouseTilePosition,
                                                                                 MapEditorController.sm_instance.m_currentObjectOrientation,
-                                                                                Hospital.Instance.GetCurrentFloor()) == PlacementValidationResult.ALLOWED_NORMAL)
+                                                                                Hospital.Instance.GetCurrentFloor()) == PlacementValidationResult.ALLOWED)
                     {
                         // The whole composite move, the main object and every attachment, is
                         // placed within a frame blocked from undo recording rather than producing

@@ -85,7 +85,7 @@ public partial class MapEditorUIController : MonoBehaviour
 				// moving.
 				return;
 			}
-			if (room != null && UIStateManager.GetInstance().GetState() == UIState.BuildingMode)
+			if (room != null && UIStateManager.GetInstance().GetState() == UIState.Normal)
 			{
 				this.SelectRoomToValidate(room);
 				UISoundManager.sm_instance.PlaySoundEvent("SFX_UI_OBJECT_SELECTED", 1f);
@@ -102,7 +102,7 @@ public partial class MapEditorUIController : MonoBehaviour
 				// attached to something owned by a user stay in place.
 				if (tileObject != null && tileObject.m_state.m_prefabParent == null)
 				{
-					Entity entity = tileObject.m_state.m_attachment.GetEntity();
+					TileObject entity = tileObject.m_state.m_attachment.GetEntity();
 					if (entity == null || !entity.HasAnyUserOwner(Shift.ANY, false))
 					{
 						this.m_mouseTilePosition = this.GetTilePosition();
@@ -155,7 +155,7 @@ public partial class MapEditorUIController : MonoBehaviour
 							{
 								MapEditorController.sm_instance.m_currentObjectOrientation = MapEditorController.sm_instance.m_currentObjectOrientation.GetOppositeDirection();
 							}
-							this.m_currentColorSetObjects = this.GetColorSet(tileObject.m_state.m_gameDBObject.Entry);
+							this.m_currentColorSetObjects = GetColorSet(tileObject.m_state.m_gameDBObject.Entry);
 							// The palette selection is set to the entry nearest the object's
 							// actual colour, which may not match any palette entry exactly.
 							this.SetClosestColor(this.m_currentColorSetObjects, tileObject.m_state.m_materialColor);
@@ -183,7 +183,7 @@ public partial class MapEditorUIController : MonoBehaviour
 						MapEditorController.sm_instance.m_objectMover.PickUpCompositeObject(compositeObject, Hospital.Instance.GetCurrentFloor());
 						MapEditorController.sm_instance.m_currentObjectDatabaseID = MapEditorController.sm_instance.m_objectMover.m_movedCompositeObject.m_compositeObjectPersistentData.m_compositeObject.Entry.DatabaseID.ToString();
 						MapEditorController.sm_instance.m_currentObjectOrientation = IsometricCameraUtils.GetRotatedDirection(compositeObject.m_compositeObjectPersistentData.m_parts[0].GetEntity().Orientation);
-						this.m_currentColorSetObjects = this.GetColorSet(compositeObject.m_compositeObjectPersistentData.m_compositeObject.Entry);
+						this.m_currentColorSetObjects = GetColorSet(compositeObject.m_compositeObjectPersistentData.m_compositeObject.Entry);
 						this.SetClosestColor(this.m_currentColorSetObjects, compositeObject.m_compositeObjectPersistentData.m_parts[0].GetEntity().m_state.m_materialColor);
 						this.UpdateObjectPalette();
 						this.m_mouseMode = MapEditorUIController.MouseSelectionMode.Composite;
@@ -317,7 +317,7 @@ public partial class MapEditorUIController : MonoBehaviour
 		Entity hoverOverObject = this.m_hoverOverObject;
 		this.m_objectPickerModifier = this.GetObjectPickerModifier();
 		// In these view modes nothing is picked from the map, so the hover state below is cleared.
-		Entity entityUnderCursor = (ViewModeController.Instance.m_currentMode == ViewModes.GAME_NO_WALLS || ViewModeController.Instance.m_currentMode == ViewModes.NONE || ViewModeController.Instance.m_currentMode == ViewModes.DOCTOR_MODE) ? null : this.GetEntityUnderCursor(this.m_objectPickerModifier);
+		Entity entityUnderCursor = (ViewModeController.Instance.m_currentMode == ViewModes.GAME_NO_WALLS || ViewModeController.Instance.m_currentMode == ViewModes.GAME_WALLS || ViewModeController.Instance.m_currentMode == ViewModes.DOCTOR_MODE) ? null : this.GetEntityUnderCursor(this.m_objectPickerModifier);
 		this.m_objectsToValidateObjects.Clear();
 		// A hovered entity can be destroyed between frames. It is dropped here so the later
 		// SetDirty and position lookups don't touch a dead object.

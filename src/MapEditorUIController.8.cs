@@ -106,7 +106,7 @@ public partial class MapEditorUIController : MonoBehaviour {
         Vector2i tilePosition = GetTilePosition();
         // The validity shown while dragging only reflects whether the mouse is on the map, not
         // whether the placement itself is allowed.
-        m_lastLocationValid = IsMouseInMap() ? PlacementValidationResult.ALLOWED : PlacementValidationResult.NOT_ALLOWED;
+        m_lastLocationValid = IsMouseInMap() ? PlacementValidationResult.ALLOWED : PlacementValidationResult.NOT_ALLOWED_BLOCKED;
         // A drag starts only when the press happens over the map, so clicks outside the map never
         // open a selection.
         if (Input.GetMouseButtonDown(0) && !m_dragging) {
@@ -163,9 +163,9 @@ public partial class MapEditorUIController : MonoBehaviour {
                     }
                     else if (MapEditorController.sm_instance.m_mapEditorState == MapEditorState.PlacingRoom) {
                         PlacementValidationResult placementValid = CanPlaceRoom(m_selectionStart, m_selectionEnd);
-                        // Rooms are placed when the result is SUCCESS, ALLOWED_ROOM or CONNECTED.
+                        // Rooms are placed when the result is ALLOWED, ALLOWED_ROOM or CONNECTED.
                         // Every other result blinks the status bar and plays the forbidden sound.
-                        if (placementValid == PlacementValidationResult.SUCCESS || placementValid == PlacementValidationResult.ALLOWED_ROOM || placementValid == PlacementValidationResult.CONNECTED) {
+                        if (placementValid == PlacementValidationResult.ALLOWED || placementValid == PlacementValidationResult.ALLOWED_ROOM || placementValid == PlacementValidationResult.CONNECTED) {
                             MapEditorController.sm_instance.UpdateRoom();
                         }
                         else {
@@ -204,8 +204,8 @@ public partial class MapEditorUIController : MonoBehaviour {
                         Vector2i max = new Vector2i(System.Math.Max(rotatedStart.m_x, rotatedEnd.m_x), System.Math.Max(rotatedStart.m_y, rotatedEnd.m_y));
                         Floor ground = Hospital.Instance.GetCurrentFloor();
                         // The move is only performed when the last validation result is exactly
-                        // SUCCESS.
-                        if (m_lastLocationValid == PlacementValidationResult.SUCCESS) {
+                        // ALLOWED.
+                        if (m_lastLocationValid == PlacementValidationResult.ALLOWED) {
                             MapEditorController.sm_instance.m_objectMover.PickUpPrefab(new Prefab(ground, min, max), Hospital.Instance.GetCurrentFloor(), min);
 
                             if (MapEditorController.sm_instance.m_objectMover.m_movedPrefab.m_persistentData.m_rooms.Count > 0) {
@@ -329,7 +329,7 @@ public partial class MapEditorUIController : MonoBehaviour {
         }
     }
 
-    void UpdateTileSelection(Vector2i start, Vector2i end, SelectionValidationHighlighting highlighting, bool belowObjects, bool allowedOnParking = false) {
+    void UpdateTileSelection(Vector2i start, Vector2i end, SelectionValidationHighlighting highlighting, bool belowObjects = true, bool allowedOnParking = false) {
         if (m_selectionHierarchyParent != null) {
             m_selectionObject.m_gameObject.SetActive(true);
             if (MapEditorController.sm_instance.m_mapEditorState == MapEditorState.PlacingWallRectangle) {

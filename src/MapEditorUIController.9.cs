@@ -151,7 +151,7 @@ private void UpdateCursor() {
             m_cursorObject.SetActive(true);
             m_cursorObject.GetComponent<SpriteRenderer>().sprite = null;
 
-            if(GameModePanelController.Instance.m_UILevel == UILevel.Expert) {
+            if(GameModePanelController.Instance.m_UILevel == GameModeUILevel.DEBUG) {
                 Vector2i logicPosition = IsometricCameraUtils.GetRotatedPosition(tilePosition.m_x, tilePosition.m_y);
                 m_cursorTextObject.GetComponent<TextMesh>().text = "    " + logicPosition.m_x + ", " + logicPosition.m_y;
             } else {
@@ -204,7 +204,7 @@ private void UpdateDraggingSelectionAndCursor(Vector2i tilePosition, Vector2i se
         GameDBFloorType floor = Database.Instance.GetEntry<GameDBFloorType>(MapEditorController.sm_instance.m_currentObjectDatabaseID);
         // Outdoor floors get their own highlight. AllowedOnParking is passed through, so parking
         // tiles can accept this floor.
-        SelectionValidationHighlighting highlighting = floor.Outdoors ? SelectionValidationHighlighting.OUTSIDE : SelectionValidationHighlighting.NOT_LOCKED;
+        SelectionValidationHighlighting highlighting = floor.Outdoors ? SelectionValidationHighlighting.ONLY_OUTDOORS_VALID : SelectionValidationHighlighting.NOT_LOCKED;
 
         // Floors use the rotated wall-position mapping, while wall rectangles use the rotated
         // tile-position mapping. Both corners are rotated separately and then passed through
@@ -379,7 +379,7 @@ private void UpdateObjectPreview(GameDBObject objectType, bool updateLastLocatio
         // Checks against the target position, since placement validity for an attached object
         // depends on the host under it.
         if (updateLastLocationValid) {
-            m_lastLocationValid = Hospital.Instance.GetCurrentFloor().CanPlaceObject(objectType, attachmentTargetPosition, placedObjectOrientation, skipAirborne: false, movingObject: false, checkIfNeedsSecondPass: false);
+            m_lastLocationValid = Hospital.Instance.GetCurrentFloor().CanPlaceObject(objectType, attachmentTargetPosition, placedObjectOrientation, false, false, false);
         }
         if (m_lastLocationValid == PlacementValidationResult.ALLOWED) {
             Vector2i modifiedPosition = IsometricCameraUtils.GetRotatedPosition(attachmentTargetPosition.m_x, attachmentTargetPosition.m_y);
@@ -393,7 +393,7 @@ private void UpdateObjectPreview(GameDBObject objectType, bool updateLastLocatio
             if (attachmentTarget != null) {
                 m_objectPlacementPosition = attachmentTargetPosition;
                 if (updateLastLocationValid) {
-                    m_lastLocationValid = Hospital.Instance.GetCurrentFloor().CanPlaceObject(objectType, m_objectPlacementPosition, placedObjectOrientation, skipAirborne: false, movingObject: false, checkIfNeedsSecondPass: false);
+                    m_lastLocationValid = Hospital.Instance.GetCurrentFloor().CanPlaceObject(objectType, m_objectPlacementPosition, placedObjectOrientation, false, false, false);
                 }
             }
         } else {
@@ -418,11 +418,11 @@ private void UpdateObjectPreview(GameDBObject objectType, bool updateLastLocatio
         if (MapEditorController.sm_instance.m_mapEditorState == MapEditorState.MovingObject &&
             MapEditorController.sm_instance.m_objectMover.m_attachments.Count > 0 &&
             MapEditorController.sm_instance.m_objectMover.m_attachments[0].m_attachmentObject != null) {
-            m_lastLocationValid = Hospital.Instance.GetCurrentFloor().CanPlaceObject(MapEditorController.sm_instance.m_objectMover.m_attachments[0].m_attachmentObject.m_state.m_gameDBObject.Entry, m_mouseTilePosition, placedObjectOrientation, skipAirborne: false, movingObject: true, checkIfNeedsSecondPass: false);
+            m_lastLocationValid = Hospital.Instance.GetCurrentFloor().CanPlaceObject(MapEditorController.sm_instance.m_objectMover.m_attachments[0].m_attachmentObject.m_state.m_gameDBObject.Entry, m_mouseTilePosition, placedObjectOrientation, false, true, false);
             shouldUpdateLastLocationValid = m_lastLocationValid == PlacementValidationResult.ALLOWED || m_lastLocationValid == PlacementValidationResult.NOT_ALLOWED_BLOCKING_NEIGHBOURS;
         }
         if (shouldUpdateLastLocationValid) {
-            m_lastLocationValid = Hospital.Instance.GetCurrentFloor().CanPlaceObject(objectType, m_mouseTilePosition, placedObjectOrientation, skipAirborne: false, movingObject: false, checkIfNeedsSecondPass: false);
+            m_lastLocationValid = Hospital.Instance.GetCurrentFloor().CanPlaceObject(objectType, m_mouseTilePosition, placedObjectOrientation, false, false, false);
         }
     }
 

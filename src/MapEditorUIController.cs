@@ -98,6 +98,9 @@ public partial class MapEditorUIController : MonoBehaviour {
 
 	public GameObject m_textBalance;
 
+	// Object ID of the delete tool; BuildingPanelController uses the same literal "DELETE".
+	public const string KEYWORD_DELETE = "DELETE";
+
 	public List<GameObject> m_panelsBlockingInput;
 
 	public Vector2i m_mouseTilePosition = new Vector2i();
@@ -107,7 +110,7 @@ public partial class MapEditorUIController : MonoBehaviour {
 
 	public Vector2i m_objectPlacementPosition = new Vector2i();
 
-	public Direction m_selectedEdge = Direction.North;
+	public Direction m_selectedEdge = Direction.N;
 	public Entity m_selectedObject = null;
 	public Entity m_hoverOverObject = null;
 	public MouseSelectionMode m_mouseMode = MouseSelectionMode.LongEdge;
@@ -261,7 +264,7 @@ public partial class MapEditorUIController : MonoBehaviour {
 			// tutorial has not hidden it.
 			bool showGameTimePanel = (
 				ViewModeController.Instance.m_currentMode == ViewModes.GAME_NO_WALLS ||
-				ViewModeController.Instance.m_currentMode == ViewModes.GAME ||
+				ViewModeController.Instance.m_currentMode == ViewModes.GAME_WALLS ||
 				ViewModeController.Instance.m_currentMode == ViewModes.DOCTOR_MODE
 			) &&
 			!TutorialController.Instance.IsUIElementHidden(TutorialUIElements.StandardUIGameTimePanel);
@@ -352,7 +355,7 @@ public partial class MapEditorUIController : MonoBehaviour {
 
 		// Delete removes doors only in the doors/windows category, with no dialog open and no
 		// object being moved. Any current action is cancelled first.
-		if (Input.GetKeyDown(KeyCode.Delete) && m_buildingPanel.GetComponent<BuildingPanelController>().m_mainCategory == BuildingModeCategories.DOORS_WINDOWS && InGameMenuController.Instance.m_activeDialogType == DialogTypes.NONE && MapEditorController.sm_instance.m_mapEditorState != MapEditorState.MovingObject && MapEditorController.sm_instance.m_mapEditorState != MapEditorState.MovingCompositeObject) {
+		if (Input.GetKeyDown(KeyCode.Delete) && m_buildingPanel.GetComponent<BuildingPanelController>().m_mainCategory == BuildingModeCategories.DOORS_WINDOWS && InGameMenuController.Instance.m_activeDialogType == DialogType.None && MapEditorController.sm_instance.m_mapEditorState != MapEditorState.MovingObject && MapEditorController.sm_instance.m_mapEditorState != MapEditorState.MovingCompositeObject) {
 			CancelWhateverAction();
 			OnDoorButtonAction(KEYWORD_DELETE);
 		}

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using GLib;
 using Solrelix;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Renders one floor. Each frame it rebuilds only what changed: floor chunks through tile dirty
@@ -1021,7 +1020,7 @@ public class MapRenderer
                 indices[numberOfFloorTile * 6 + 5] = numberOfFloorTile * 4 + 3;
 
                 Color c = warningColor;
-                if (highlighting == SelectionValidationHighlighting.NONE)
+                if (highlighting == SelectionValidationHighlighting.VALID)
                 {
                     c = Color.white;
                 } else if (highlighting == SelectionValidationHighlighting.WARNING)
@@ -1101,8 +1100,8 @@ public class MapRenderer
 
         bool renderGraphStaff = SettingsManager.Instance.m_debugSettings.m_debugShowPathfindingGridStaff.m_value;
 
-        // Staff mode shows the doctor-and-staff graph; otherwise the patients-with-doctors graph.
-        AccessRights mainCharacterFakeAccessRight = renderGraphStaff ? AccessRights.DOCTOR | AccessRights.STAFF : AccessRights.PATIENT_DOCTORS;
+        // Staff mode shows the staff graph; otherwise the patients graph.
+        AccessRights mainCharacterFakeAccessRight = renderGraphStaff ? AccessRights.STAFF_ONLY : AccessRights.PATIENT;
         RoomGraph graph = GridMap.GetInstance().m_floorGraphs[m_floor.m_floorIndex][mainCharacterFakeAccessRight];
         if (graph == null) return;
         
@@ -1301,7 +1300,7 @@ public class MapRenderer
                     Color c = warningColor;
                     Vector2i rotatedPosition = IsometricCameraUtils.GetRotatedPosition(_x, _y);
 
-                    if (highlighting == SelectionValidationHighlighting.NONE)
+                    if (highlighting == SelectionValidationHighlighting.VALID)
                     {
                         c = Color.white;
                     } else if (highlighting == SelectionValidationHighlighting.WARNING)

@@ -6,8 +6,8 @@ using System.Xml.Serialization;
 public class NeedLevel : DatabaseEntry
 {
 	[XmlElement]
-	public string NameLocId { get; private set; }
+	public string NameLocId { get; set; }
 
 	[XmlElement]
-	public string DescriptionLocId { get; private set; }
+	public string DescriptionLocId { get; set; }
 }

@@ -344,7 +344,7 @@ public class ObjectRenderer
                     if (i < floor.Size.m_x && j < floor.Size.m_y && CanBeChunked(i, j, floor))
                     {
                         Vector2i rotatedPosition = IsometricCameraUtils.GetRotatedPosition(i, j);
-                        TileObject tileObject = floor.m_tileObjects[rotatedPosition.m_x, rotatedPosition.m_y];
+                        TileObjects tileObject = floor.m_tileObjects[rotatedPosition.m_x, rotatedPosition.m_y];
 
                         TileObject centerObject = tileObject.m_centerObject;
                         if (centerObject != null && CanBeChunked(centerObject))
@@ -816,7 +816,7 @@ public class ObjectRenderer
                 Vector3i vector = new Vector3i(tileObject.m_state.m_position.m_x, tileObject.m_state.m_position.m_y, (int) tileObject.Orientation);
 
                 RendererObject rendereredObject = null;
-                if (tileObject.m_state.m_gameDBObject.Entry.Is8DirObject)
+                if (tileObject.m_state.m_gameDBObject.Entry.GameDBAnimatedModel8DirControllerRef != null)
                 {
                     if (m_animatedRendererObjects.ContainsKey(vector))
                     {
@@ -849,7 +849,7 @@ public class ObjectRenderer
             m_zOffset = zOffset,
             m_zoomScale = zoomScale,
             m_attachedOffset = Vector2f.ZERO_VECTOR,
-            m_orientation = tileObject.m_state.m_gameDBObject.Entry.TexturesBackwards ? tileObject.Orientation.GetOpposite() : tileObject.Orientation,
+            m_orientation = tileObject.m_state.m_gameDBObject.Entry.TexturesBackwards ? tileObject.Orientation.GetOppositeDirection() : tileObject.Orientation,
             m_highlighted = tileObject == MapEditorUIController.Instance.m_hoverOverObject
                                               || (tileObject.m_state.m_compositeParent != null && tileObject.m_state.m_compositeParent.GetEntity() == MapEditorUIController.Instance.m_hoverOverObject)
                                               || (tileObject.m_state.m_prefabParent != null && tileObject.m_state.m_prefabParent.GetEntity() == MapEditorUIController.Instance.m_hoverOverObject)
@@ -877,7 +877,7 @@ public class ObjectRenderer
             if (tileObject.m_state.m_moving)
             {
                 objectData.m_worldPosition = objectData.m_tileObject.m_state.m_movePosition;
-                objectData.m_orientation = objectData.m_tileObject.m_state.m_moveOrientation.GetRotatedDirection();
+                objectData.m_orientation = IsometricCameraUtils.GetRotatedDirection(objectData.m_tileObject.m_state.m_moveOrientation);
             }
             else if (tileObject.m_state.m_gameDBObject.Entry.Sliding)
             {
@@ -891,7 +891,7 @@ public class ObjectRenderer
         else if (tileObject.IsAttachedToCharacter() || tileObject.m_state.m_moving)
         {
             objectData.m_worldPosition = objectData.m_tileObject.m_state.m_movePosition;
-            objectData.m_orientation = objectData.m_tileObject.m_state.m_moveOrientation.GetRotatedDirection();
+            objectData.m_orientation = IsometricCameraUtils.GetRotatedDirection(objectData.m_tileObject.m_state.m_moveOrientation);
         }
 
         if (tileObject.m_state.m_gameDBObject.Entry.AttachedToObject)
@@ -906,7 +906,7 @@ public class ObjectRenderer
                     new Vector2f(
                         tileObject.m_state.m_attachmentParent.GetEntity().m_state.m_gameDBObject.Entry.AttachmentSlot
                             .DepthOffset, 0.0f),
-                    tileObject.m_state.m_attachmentParent.GetEntity().Orientation.GetRotatedDirection());
+                    IsometricCameraUtils.GetRotatedDirection(tileObject.m_state.m_attachmentParent.GetEntity().Orientation));
             }
             else
             {
@@ -940,12 +940,12 @@ public class ObjectRenderer
             if (tileObject.m_state.m_moving && !ghost)
             {
                 objectData.m_tileObject.GetComponent<AnimatedObjectComponent>().CacheAnimationProperties(
-                    objectData.m_tileObject.m_state.m_moveOrientation.GetRotatedDirection());
+                    IsometricCameraUtils.GetRotatedDirection(objectData.m_tileObject.m_state.m_moveOrientation));
             }
             else
             {
                 objectData.m_tileObject.GetComponent<AnimatedObjectComponent>().CacheAnimationProperties(
-                    objectData.m_tileObject.Orientation.GetRotatedDirection());
+                    IsometricCameraUtils.GetRotatedDirection(objectData.m_tileObject.Orientation));
             }
 
             // The front frame is replaced only when OffsetZFront is non-negative or a frame is
@@ -1008,7 +1008,7 @@ public class ObjectRenderer
             return false;
         }
 
-        if (gameDBObject.AttachedToCharacterDirection != Direction.NONE)
+        if (gameDBObject.AttachedToCharacterDirection != Direction.None)
         {
             return false;
         }
@@ -1315,7 +1315,7 @@ public class ObjectRenderer
         {
             // Ghosts ignore the texture they are given and prefer the back texture for the
             // object's rotated orientation. A value of 0 or less falls back to the front texture.
-            switch (tileObject.m_state.m_orientation.GetRotatedDirection())
+            switch (IsometricCameraUtils.GetRotatedDirection(tileObject.m_state.m_orientation))
             {
                 case Direction.NW:
                     textureID = tileObject.m_state.m_gameDBObject.Entry.TextureIDBackNW > 0 ? tileObject.m_state.m_gameDBObject.Entry.TextureIDBackNW : tileObject.m_state.m_gameDBObject.Entry.TextureIDNW;
@@ -1344,10 +1344,10 @@ public class ObjectRenderer
 
         bool crossSection =
             SettingsManager.Instance.m_viewSettings.m_wallVisibility.m_value == WallVisibility.CROSS_SECTION_ALWAYS;
-        // In MINIMAL_AREA mode, a 2×4 sprite switches to its cross-section art when anything
+        // In CROSS_SECTION_AUTO mode, a 2×4 sprite switches to its cross-section art when anything
         // stands behind it.
         if (objectType.SpriteShape == SpriteShape.SHAPE_2_X_4 && 
-            SettingsManager.Instance.m_viewSettings.m_wallVisibility.m_value == WallVisibility.MINIMAL_AREA && 
+            SettingsManager.Instance.m_viewSettings.m_wallVisibility.m_value == WallVisibility.CROSS_SECTION_AUTO && 
             Floor.IsAnythingBehind(worldPosition, floor))
         {
             crossSection = true;
@@ -1635,7 +1635,7 @@ public class ObjectRenderer
             m_zOffset = CENTER_OBJECT_OFFSET,
             m_zoomScale = zoomScale,
             m_attachedOffset = Vector2f.ZERO_VECTOR,
-            m_orientation = tileObject.m_state.m_orientation.GetRotatedDirection(),
+            m_orientation = IsometricCameraUtils.GetRotatedDirection(tileObject.m_state.m_orientation),
             m_highlighted = tileObject == MapEditorUIController.Instance.m_hoverOverObject
                                               || (tileObject.m_state.m_compositeParent != null && tileObject.m_state.m_compositeParent.GetEntity() == MapEditorUIController.Instance.m_hoverOverObject)
                                               || (tileObject.m_state.m_prefabParent != null && tileObject.m_state.m_prefabParent.GetEntity() == MapEditorUIController.Instance.m_hoverOverObject)
@@ -1647,7 +1647,7 @@ public class ObjectRenderer
             if (tileObject.m_state.m_attachmentParent.GetEntity() != null)
             {
                 objectData.m_attachmentOffsetY += tileObject.m_state.m_attachmentParent.GetEntity().m_state.m_gameDBObject.Entry.AttachmentSlot.HeightOffset;
-                objectData.m_attachedOffset = TileObject.TransformOffsetForDirection(new Vector2f(tileObject.m_state.m_attachmentParent.GetEntity().m_state.m_gameDBObject.Entry.AttachmentSlot.DepthOffset, 0), tileObject.m_state.m_attachmentParent.GetEntity().Orientation.GetRotatedDirection());
+                objectData.m_attachedOffset = TileObject.TransformOffsetForDirection(new Vector2f(tileObject.m_state.m_attachmentParent.GetEntity().m_state.m_gameDBObject.Entry.AttachmentSlot.DepthOffset, 0), IsometricCameraUtils.GetRotatedDirection(tileObject.m_state.m_attachmentParent.GetEntity().Orientation));
             }
             else
             {
@@ -1682,7 +1682,7 @@ public class ObjectRenderer
 
         if (objectData.m_tileObject.GetComponent<AnimatedObjectComponent>() != null && !objectData.m_tileObject.GetComponent<AnimatedObjectComponent>().IsIdle())
         {
-            objectData.m_tileObject.GetComponent<AnimatedObjectComponent>().CacheAnimationProperties(objectData.m_tileObject.Orientation.GetRotatedDirection());
+            objectData.m_tileObject.GetComponent<AnimatedObjectComponent>().CacheAnimationProperties(IsometricCameraUtils.GetRotatedDirection(objectData.m_tileObject.Orientation));
             objectData.m_textureID = objectData.m_tileObject.GetComponent<AnimatedObjectComponent>().GetCurrentFrame();
         }
 
@@ -1735,7 +1735,7 @@ public class ObjectRenderer
 
         bool crossSection = SettingsManager.Instance.m_viewSettings.m_wallVisibility.m_value == WallVisibility.CROSS_SECTION_ALWAYS;
         if (objectType.SpriteShape == SpriteShape.SHAPE_2_X_4 && 
-            SettingsManager.Instance.m_viewSettings.m_wallVisibility.m_value == WallVisibility.MINIMAL_AREA && 
+            SettingsManager.Instance.m_viewSettings.m_wallVisibility.m_value == WallVisibility.CROSS_SECTION_AUTO && 
             Floor.IsAnythingBehind(worldPosition, floor))
         {
             crossSection = true;
@@ -2462,7 +2462,7 @@ public class ObjectRenderer
     {
         // Rotor offsets follow the object's own rotated facing, while flare offsets follow the
         // camera rotation.
-        switch (tileObject.m_state.m_orientation.GetRotatedDirection())
+        switch (IsometricCameraUtils.GetRotatedDirection(tileObject.m_state.m_orientation))
         {
             case Direction.NW:
                 return tileObject.m_state.m_gameDBObject.Entry.LensflareHeightOffsetNW;
@@ -2479,7 +2479,7 @@ public class ObjectRenderer
 
     private float GetRotorXOffsetForCurrentCameraDirection(TileObject tileObject)
     {
-        switch (tileObject.m_state.m_orientation.GetRotatedDirection())
+        switch (IsometricCameraUtils.GetRotatedDirection(tileObject.m_state.m_orientation))
         {
             case Direction.NW:
                 return tileObject.m_state.m_gameDBObject.Entry.LensflareXOffsetNW;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GameDatabase.Enums;
 using GLib;
 using Solrelix;
 using UnityEngine;
@@ -227,7 +226,7 @@ public class PatientsTable : MonoBehaviour, TableSelectionListener
                     // GetBookedMarkedPatients does not. The two filters must match, or the count
                     // and the rows drawn will differ.
                     if (be != null && be.m_state.m_bookmarked == true &&
-                        be.m_state.m_patientState != PatientState.NotSpawned &&
+                        be.m_state.m_patientState != PatientState.Spawned &&
                         be.m_state.m_patientState != PatientState.SpawnedFromDisabledInsurance)
                     {
                         ++patientsCount;
@@ -347,7 +346,7 @@ public class PatientsTable : MonoBehaviour, TableSelectionListener
         {
             BehaviorPatient be = character.GetEntity().GetComponent<BehaviorPatient>();
             if (be != null && be.m_state.m_bookmarked == true &&
-                be.m_state.m_patientState != PatientState.NotSpawned)
+                be.m_state.m_patientState != PatientState.Spawned)
             {
                 m_patientsQuery.Add(character);
             }
@@ -372,7 +371,7 @@ public class PatientsTable : MonoBehaviour, TableSelectionListener
                 // BehaviorPatient is read with no null check. Every entry in a department's
                 // patient list is expected to be a patient.
                 if (patient.GetComponent<BehaviorPatient>().m_state.m_bookmarked == true &&
-                    patient.GetComponent<BehaviorPatient>().m_state.m_patientState != PatientState.NotSpawned &&
+                    patient.GetComponent<BehaviorPatient>().m_state.m_patientState != PatientState.Spawned &&
                     patient.GetComponent<BehaviorPatient>().m_state.m_patientState != PatientState.SpawnedFromDisabledInsurance)
                 {
                     m_patientsQuery.Add(patient);

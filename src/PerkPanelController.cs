@@ -1,7 +1,6 @@
 using Solrelix;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Assertions;
 
 public class PerkPanelController : MonoBehaviour
 {

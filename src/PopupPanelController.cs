@@ -84,7 +84,7 @@ public class PopupPanelController : MonoBehaviour
         }
         else if (level == Solrelix.NotificationLevel.POPUP)
         {
-            PlayerProfile.Instance.SetNotificationLevel(m_message.m_textTitleLocID, Solrelix.NotificationLevel.DISABLED);
+            PlayerProfile.Instance.SetNotificationLevel(m_message.m_textTitleLocID, Solrelix.NotificationLevel.NONE);
         }
         else
         {

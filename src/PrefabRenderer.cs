@@ -121,7 +121,7 @@ public class PrefabRenderer
                     // walls; SW uses -0.02 and SE uses -0.01 so the two never overlap at the same
                     // depth.
                     m_wallObjectsSWFront[x + position.m_x, y + position.m_y] = mapRenderer.m_wallRenderer.CreateWallObjectSWWhole(
-                        x + position.m_x, y + position.m_y, u, v, wallIndex.m_y, prefab.m_tileWalls[x, y].m_wallSW.Entry.TextureIDPattern, Color.white, true, 1f, -0.02f,  zScoreOffset: 2);
+                        x + position.m_x, y + position.m_y, u, v, wallIndex.m_y, prefab.m_tileWalls[x, y].m_wallSW.Entry.TextureIDPattern, Color.white, true, 1f, -0.02f,  height: 2);
                 }
 
                 if (prefab.m_tileWalls[x, y].m_wallSE != null && !prefab.m_tileWalls[x, y].m_wallSE.Entry.Invisible)
@@ -133,7 +133,7 @@ public class PrefabRenderer
                     int v = wallIndex.m_x + wallModifiers.m_y;
 
                     m_wallObjectsSEFront[x + position.m_x,y + position.m_y] = mapRenderer.m_wallRenderer.CreateWallObjectSEWhole(
-                        x + position.m_x, y + position.m_y, u, v, wallIndex.m_y, prefab.m_tileWalls[x, y].m_wallSE.Entry.TextureIDPattern, Color.white, true, 1f, -0.01f, zScoreOffset: 2);
+                        x + position.m_x, y + position.m_y, u, v, wallIndex.m_y, prefab.m_tileWalls[x, y].m_wallSE.Entry.TextureIDPattern, Color.white, true, 1f, -0.01f, height: 2);
                 }
 
                 // Doors are drawn only where a wall on the same side is also present.

@@ -15,20 +15,20 @@ public class RequiredEquipment : DatabaseEntry {
 	/// Tag used to match equipment items to this requirement.
 	/// </summary>
 	[XmlElement]
-	public string Tag { get; private set; }
+	public string Tag { get; set; }
 
 
 	[XmlElement]
-	public bool EquipmentOptional { get; private set; }
+	public bool EquipmentOptional { get; set; }
 
 	/// <summary>
 	/// Duration in hours that the equipment is occupied for the procedure.
 	/// </summary>
 	[XmlElement]
-	public float DurationHours { get; private set; }
+	public float DurationHours { get; set; }
 
 	[XmlElement]
-	public bool BlocksSpecialist { get; private set; }
+	public bool BlocksSpecialist { get; set; }
 
 	public RequiredEquipment() : base() {
 		

@@ -78,7 +78,7 @@ public class RoomRenderer
         // views; otherwise the whole folder is switched off and nothing else is updated.
         if(floorRenderData.m_floorRenderMode != FloorRenderMode.NORMAL ||
             ViewModeController.Instance.m_currentMode == ViewModes.GAME_NO_WALLS ||
-            ViewModeController.Instance.m_currentMode == ViewModes.GAME ||
+            ViewModeController.Instance.m_currentMode == ViewModes.GAME_WALLS ||
             ViewModeController.Instance.m_currentMode == ViewModes.DOCTOR_MODE)
         {
             m_roomFolderSceneObject.SetActive(false);
@@ -610,13 +610,13 @@ public class RoomRenderer
 
     /// <summary>
     /// Returns false whenever transparent rooms are on. Otherwise it is true when any of the
-    /// no-access, no-employees or broken flags is set.
+    /// INACCESSIBLE, MISSING_STAFF or MISSING_EQUIPMENT flags is set.
     /// </summary>
     public static bool ShowRoomAsBroken(Room room)
     {
         return !SettingsManager.Instance.m_viewSettings.m_transparentRooms.m_value &&
-               (((room.m_roomPersistentData.m_valid & Room.ValidState.NO_ACCESS) > 0) ||
-                ((room.m_roomPersistentData.m_valid & Room.ValidState.NO_EMPLOYEES) > 0) ||
-                ((room.m_roomPersistentData.m_valid & Room.ValidState.BROKEN) > 0));
+               (((room.m_roomPersistentData.m_valid & RoomValidity.INACCESSIBLE) > 0) ||
+                ((room.m_roomPersistentData.m_valid & RoomValidity.MISSING_STAFF) > 0) ||
+                ((room.m_roomPersistentData.m_valid & RoomValidity.MISSING_EQUIPMENT) > 0));
     }
 }

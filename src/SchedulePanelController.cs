@@ -33,7 +33,7 @@ public class SchedulePanelController : MonoBehaviour
 
         // The strip is shown only when the setting is on, the UI level is below the map editor,
         // the view is one of the three game views and the tutorial does not hide schedules.
-        bool showSchedule = SettingsManager.Instance.m_viewSettings.m_showSchedule.m_value && GameModePanelController.Instance.m_UILevel < GameModePanelController.UILevel.MAP_EDITOR && (ViewModeController.Instance.m_currentMode == ViewModes.GAME_NO_WALLS || ViewModeController.Instance.m_currentMode == ViewModes.GOD_MODE || ViewModeController.Instance.m_currentMode == ViewModes.DOCTOR_MODE) && !TutorialController.Instance.IsUIElementHidden(TutorialUIElements.Schedules);
+        bool showSchedule = SettingsManager.Instance.m_viewSettings.m_showSchedule.m_value && GameModePanelController.Instance.m_UILevel < GameModeUILevel.HIDDEN && (ViewModeController.Instance.m_currentMode == ViewModes.GAME_NO_WALLS || ViewModeController.Instance.m_currentMode == ViewModes.GAME_WALLS || ViewModeController.Instance.m_currentMode == ViewModes.DOCTOR_MODE) && !TutorialController.Instance.IsUIElementHidden(TutorialUIElements.Schedules);
         if (showSchedule)
         {
             // Shown and hidden states differ only in x, so the strip slides sideways; y is 70

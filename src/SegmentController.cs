@@ -497,7 +497,7 @@ public class SegmentController : MonoBehaviour
       return;
     }
 
-    if (interactive == SegmentItemInteractivity.DOABLE)
+    if (interactive == SegmentItemInteractivity.INTERACTIVE)
     {
       m_items[pageIndex].GetComponentsInChildren<Image>()[0].sprite = IconManager.Instance.GetIcon(IconManager.ICON_BUTTON);
     }
@@ -524,7 +524,7 @@ public class SegmentController : MonoBehaviour
       return;
     }
 
-    if (interactive == SegmentItemInteractivity.DOABLE)
+    if (interactive == SegmentItemInteractivity.INTERACTIVE)
     {
       m_items[pageIndex].GetComponentsInChildren<Image>()[0].sprite = IconManager.Instance.GetIcon(IconManager.ICON_BUTTON);
     }
@@ -552,7 +552,7 @@ public class SegmentController : MonoBehaviour
       return;
     }
 
-    if (interactive == SegmentItemInteractivity.DOABLE)
+    if (interactive == SegmentItemInteractivity.INTERACTIVE)
     {
       m_items[pageIndex].GetComponentsInChildren<Image>()[0].sprite = IconManager.Instance.GetIcon(IconManager.ICON_BUTTON);
     }
@@ -580,7 +580,7 @@ public class SegmentController : MonoBehaviour
       return;
     }
 
-    if (interactive == SegmentItemInteractivity.DOABLE)
+    if (interactive == SegmentItemInteractivity.INTERACTIVE)
     {
       m_items[pageIndex].GetComponentsInChildren<Image>()[0].sprite = IconManager.Instance.GetIcon(IconManager.ICON_BUTTON);
     }

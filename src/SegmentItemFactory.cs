@@ -18,7 +18,7 @@ public class SegmentItemFactory
 
     // With no items, the generic prefab is used even for typed segments, so the empty "none" tile
     // is built from it.
-    if (itemType == SegmentItemType.NONE || itemCount == 0)
+    if (itemType == SegmentItemType.AUTOMATICALLY_RESIZED || itemCount == 0)
     {
       if (forcedSize == 1)
       {

@@ -164,7 +164,7 @@ public class SelectCharacterFloatingController : MonoBehaviour, TableSelectionLi
 
         int index = 0;
 
-        if (m_characterType == DisplayedCharacterType.ALL_DOCTORS || m_characterType == DisplayedCharacterType.ALL_EMPLOYEES || m_characterType == DisplayedCharacterType.DOCTORS_NURSES)
+        if (m_characterType == DisplayedCharacterType.DOCTOR || m_characterType == DisplayedCharacterType.ALL_EMPLOYEES || m_characterType == DisplayedCharacterType.DOCTORS_NURSES)
         {
             for (int i = 0; i < department.m_departmentPersistentData.m_doctors.Count; i++)
             {

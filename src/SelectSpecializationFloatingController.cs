@@ -232,7 +232,7 @@ public class SelectSpecializationFloatingController : MonoBehaviour
     {
         // The prefab is expected to hold at least two Image children, one Text and one Button,
         // which are looked up by position below.
-        GameObject button = Instantiate(StreamingAssetManager.GetInstance().m_segmentItemLargePrefab, new Vector3(0, 0, 0), Quaternion.identity);
+        GameObject button = (GameObject)Instantiate(StreamingAssetManager.GetInstance().m_segmentItemLargePrefab, new Vector3(0, 0, 0), Quaternion.identity);
         button.transform.SetParent(gameObject.transform, false);
         button.GetComponent<RectTransform>().anchorMin = new Vector2(0, 0.5f);
         button.GetComponent<RectTransform>().anchorMax = new Vector2(0, 0.5f);

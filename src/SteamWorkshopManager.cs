@@ -168,7 +168,7 @@ public class SteamWorkshopManager : MonoBehaviour
         }
 
         // The count covers only folders handed to ReadFiles, excluding scenarios and skipped mods.
-        AnalyticsManager.Instance.CreateEvent(Analytics.Data.AnEvent.ModsLoaded, Analytics.Data.AData.ModCount, numLoadedMods);
+        AnalyticsManager.Instance.CreateEvent(AnalyticsData.AnEvent.ModsLoaded, AnalyticsData.AData.ModCount, numLoadedMods);
     }
 
     public void DeleteFile(string filename)

@@ -26,7 +26,7 @@ public class TooltipExamination : TooltipBase {
 
 		// The reservation note is built whenever a reservation exists but is shown only when the
 		// examination is available.
-		if(reservationStatus != Solrelix.ProcedureReservationStatus.NO_RESERVATION) {
+		if(reservationStatus != Solrelix.ProcedureReservationStatus.NONE) {
 
 			reservationStringBuilder.Append("\n\n");
 			reservationStringBuilder.Append(COLOR_TAG);

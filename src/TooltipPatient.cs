@@ -2,9 +2,7 @@ using System;
 using GLib;
 using Solrelix;
 using UnityEngine;
-using UnityEngine.Serialization;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 
 // Shows a tooltip with information about a patient.
 public class TooltipPatient : TooltipBase

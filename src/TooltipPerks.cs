@@ -12,7 +12,7 @@ public class TooltipPerks : TooltipBase
 	/// The heading and body strings are shown as given and are not looked up in the string table,
 	/// despite the parameter names.
 	/// </summary>
-	public void UpdateData(string headingLocalizationId, string textLocalizationID, int iconIndex, TextAnchor textAlignment)
+	public void UpdateData(string headingLocalizationId, string textLocalizationID, int iconIndex, TextAnchor textAlignment = TextAnchor.UpperLeft)
 	{
 		m_textHeading.GetComponent<Text>().text = headingLocalizationId;
 		UIManager.UpdateFont(m_textHeading);
@@ -33,7 +33,7 @@ public class TooltipPerks : TooltipBase
 	/// This is the same as the other overload, except the icon is looked up by a custom id string
 	/// instead of an index.
 	/// </summary>
-	public void UpdateData(string headingLocalizationId, string textLocalizationID, string customIconID, TextAnchor textAlignment)
+	public void UpdateData(string headingLocalizationId, string textLocalizationID, string customIconID, TextAnchor textAlignment = TextAnchor.UpperLeft)
 	{
 		m_textHeading.GetComponent<Text>().text = headingLocalizationId;
 		UIManager.UpdateFont(m_textHeading);

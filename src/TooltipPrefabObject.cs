@@ -1,9 +1,7 @@
 using GLib;
 using Solrelix;
 using UnityEngine;
-using UnityEngine.Serialization;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 
 // Shows a tooltip with information about a prefab object.
 public class TooltipPrefabObject : TooltipBase

@@ -1,6 +1,5 @@
 using Solrelix;
 using UnityEngine;
-using UnityEngine.Common;
 using UnityEngine.UI;
 
 public class TooltipPrestige : TooltipBase

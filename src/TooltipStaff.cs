@@ -2,9 +2,7 @@ using System;
 using GLib;
 using Solrelix;
 using UnityEngine;
-using UnityEngine.Serialization;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 
 // Shows a tooltip with information about a staff member.
 public class TooltipStaff : TooltipBase
@@ -39,7 +37,7 @@ public class TooltipStaff : TooltipBase
 	    m_staffIcon.GetComponent<RawImage>().texture = PortraitManager.Instance.GetSlot(employee).GetTexture();
 	    
 		// Current Shift			
-		if (employeeComponent.m_state.m_shift == EmployeeComponent.Shift.A)
+		if (employeeComponent.m_state.m_shift == Shift.DAY)
 		{
 			m_shiftIcon.GetComponent<Image>().sprite = IconManager.Instance.GetIcon(85);
 		}

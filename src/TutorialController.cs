@@ -7,6 +7,26 @@ using GLib;
 
 public class TutorialController : MonoBehaviour
 {
+	/// <summary>
+	/// Icon IDs for ShowTextBox(string, int, ...) by tutorial topic. Where another tutorial shows
+	/// the same topic its icon is used (hiring 92, departments 225, walls 42, foundations
+	/// IconManager.ICON_FOUNDATIONS_PLACE); the rest use ShowTextBox's default icon 384.
+	/// </summary>
+	public static class Topic
+	{
+		public const int NONE = 384;
+		public const int BUILDING_MODE = 384;
+		public const int FOUNDATIONS = 284;
+		public const int LOGISTICS = 384;
+		public const int WALLS = 42;
+		public const int PLACEMENT = 384;
+		public const int EQUIPMENT = 384;
+		public const int INGAME_TUTORIAL = 384;
+		public const int HIRING = 92;
+		public const int DEPARTMENTS = 225;
+		public const int PREFABS = 384;
+	}
+
 
 	public TutorialControllerPersistentData m_state;
 
@@ -466,7 +486,7 @@ public class TutorialController : MonoBehaviour
 		}
 		
 		m_eventsPanel.SetActive(m_state.m_uiElementsVisible[TutorialUIElements.EventsAndObjectives] && (int)GameModePanelController.Instance.m_UILevel < 2 && 
-		                        (ViewModeController.Instance.m_currentMode == ViewModes.GAME_NO_WALLS || ViewModeController.Instance.m_currentMode == ViewModes.GAME || ViewModeController.Instance.m_currentMode == ViewModes.DOCTOR_MODE));
+		                        (ViewModeController.Instance.m_currentMode == ViewModes.GAME_NO_WALLS || ViewModeController.Instance.m_currentMode == ViewModes.GAME_WALLS || ViewModeController.Instance.m_currentMode == ViewModes.DOCTOR_MODE));
 
 		if (tutorialEvents != null)
 		{
@@ -554,7 +574,7 @@ public class TutorialController : MonoBehaviour
 		m_objectivesPanel.GetComponent<RectTransform>().anchoredPosition = new Vector2(m_objectivesPanel.GetComponent<RectTransform>().anchoredPosition.x, -200.0f);
 		int globalEventAdd = WorldEventManager.Instance.m_state.m_globalEvent != null ? 1 : 0;
 		m_objectivesPanel.SetActive(m_state.m_uiElementsVisible[TutorialUIElements.EventsAndObjectives] && (objectivesCount + insuranceRequirementsCount + globalEventAdd) > 0 && (int)GameModePanelController.Instance.m_UILevel < 2 &&
-		                            (ViewModeController.Instance.m_currentMode == ViewModes.GAME_NO_WALLS || ViewModeController.Instance.m_currentMode == ViewModes.GAME || ViewModeController.Instance.m_currentMode == ViewModes.DOCTOR_MODE));
+		                            (ViewModeController.Instance.m_currentMode == ViewModes.GAME_NO_WALLS || ViewModeController.Instance.m_currentMode == ViewModes.GAME_WALLS || ViewModeController.Instance.m_currentMode == ViewModes.DOCTOR_MODE));
 		
 		//update objectives from campaign missions
 		for (int i = 0; i < objectivesCount; ++i)
@@ -612,7 +632,7 @@ public class TutorialController : MonoBehaviour
 			
 			m_globalEventPanel.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 34 - 48 * (insuranceRequirementsCount + objectivesCount) - totalInsuranceAdded - OBJECTIVE_VARIABLE_SIZE_CONSTANT);
 
-			if (WorldEventManager.Instance.m_state.m_globalEvent.Entry.Type == GameDBWorldEvent.WorldEventType.PARAMETER_DEPARTMENT)
+			if (WorldEventManager.Instance.m_state.m_globalEvent.Entry.Type == GameDBWorldEventModifierType.MORE_PATIENTS_FOR_A_RANDOM_DEPARTMENT_PERCENT)
 			{
 				objectiveText.text = StringTable.GetInstance().GetLocalizedText(WorldEventManager.Instance.m_state.m_globalEvent.Entry.DatabaseID.ToString(),
 				                                                                       Math.Abs(WorldEventManager.Instance.m_state.m_parameterPercent).ToString(), 
@@ -702,7 +722,7 @@ public class TutorialController : MonoBehaviour
 
 			TutorialUIElements element = (TutorialUIElements)Enum.Parse(typeof(TutorialUIElements), tutorialPage.TutorialUIItemID);
 			
-			if (element != TutorialUIElements.NONE)
+			if (element != TutorialUIElements.None)
 			{
 				ShowUIElement(element);
 				ChangeIElementColor(element, UISettings.Instance.TUTORIAL_COLOR_INFO);
@@ -722,7 +742,7 @@ public class TutorialController : MonoBehaviour
 			
 			TutorialUIElements element = (TutorialUIElements)Enum.Parse(typeof(TutorialUIElements), tutorialPage.TutorialUIItemID);
 			
-			if (element != TutorialUIElements.NONE)
+			if (element != TutorialUIElements.None)
 			{
 				HideUIElement(element);
 			}
@@ -853,7 +873,7 @@ public class TutorialController : MonoBehaviour
 		}
 	}
 
-	public void ShowTextBox(string textLocID, int iconID, bool showNextButton, string parameter = "")
+	public void ShowTextBox(string textLocID, int iconID = 384, bool showNextButton = true, string parameter = "")
 	{
 		m_state.m_currentMessageLocID = textLocID;
 		m_state.m_currentMessageIconID = iconID;
@@ -875,6 +895,15 @@ public class TutorialController : MonoBehaviour
 			m_unformattedTutorialText = StringTable.GetInstance().GetLocalizedText(textLocID, m_state.m_currentMessageParameter).Replace("<b>", string.Empty).Replace("</b>", string.Empty).Replace("<i>", string.Empty).Replace("</i>", string.Empty).Replace("<u>", string.Empty).Replace("</u>", string.Empty);
 		}
 		UISoundManager.sm_instance.PlaySoundEvent("SFX_UI_WINDOW_OPEN");
+	}
+
+	/// <summary>
+	/// The DLC tutorial's form: the text with the default icon. The scene gives the box one place
+	/// only, so position does not move it.
+	/// </summary>
+	public void ShowTextBox(string textLocID, TutorialTextBoxPosition position, bool showNextButton = true)
+	{
+		ShowTextBox(textLocID, 384, showNextButton);
 	}
 
 	public void ShowTextBox(string textLocID, Entity character, bool showNextButton)

@@ -1,5 +1,4 @@
 using GLib;
-using UI;
 using UnityEngine;
 
 /// <summary>

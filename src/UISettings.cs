@@ -178,6 +178,8 @@ public class UISettings : MonoBehaviour {
     public Color PERK_COLOR_NEUTRAL;
     public Color TUTORIAL_COLOR_INFO;
     public Color TUTORIAL_COLOR_OBJECTIVE;
+    // Passed by the level scripts as ShowTextBox's icon argument; 384 is that method's default icon.
+    public int TUTORIAL_BORDERS_DEFAULT_TEXTBOX_SIZE = 384;
     public Color WORKSPACE_COLOR_DAY;
     public Color WORKSPACE_COLOR_NIGHT;
     public Color LOGISTICS_COLOR_OUTDOORS = new Color(1.0f, 0.9f, 0.7f);

@@ -138,7 +138,7 @@ public class UISoundManager : MonoBehaviour{
 
         // menu to ingame
         if (m_musicSoundSourceIngame != null && m_timeInState > TITLE_MUSIC_FADEOUT && m_titleScreenMusicState == MenuMusicState.TITLE_SCREEN_MUSIC_FADEDOUT){
-            if(DayTime.Instance.GetShift() == Shift.MORNING) {
+            if(DayTime.Instance.GetShift() == Shift.DAY) {
                 m_musicSoundSourceIngame.PlaySoundEvent("MUS_GAMEPLAY", GLib.SoundEventCategory.MUSIC, 1, 0, false, true);
                 m_musicSoundSourceEvents.PlaySoundEvent("MUS_EVENTS", GLib.SoundEventCategory.MUSIC, 1, 0, false, true);
                 // Event music starts in sync with the day track but silent; the crossfade block
@@ -245,7 +245,7 @@ public class UISoundManager : MonoBehaviour{
             }
         }
         else if(m_titleScreenMusicState == MenuMusicState.NIGHT_MUSIC_PLAYING){
-            if(DayTime.Instance.GetShift() == Shift.MORNING){
+            if(DayTime.Instance.GetShift() == Shift.DAY){
                 SwitchToDayMusic();
             }
         }

@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using SimpleJSON;
 using GLib;
 
 #region UserCreatedScenario

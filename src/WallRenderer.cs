@@ -1,7 +1,6 @@
 using UnityEngine;
 using GLib;
 using Solrelix;
-using GOK;
 
 /// <summary>
 /// Draws one floor's walls and doors. Walls on tiles without a passable door go into one shared
@@ -49,7 +48,7 @@ public class WallRenderer
 		// must also skip index 0.
 		for (int j = 1; j < floor.Size.m_x + floor.Size.m_y; j++)
 		{
-			m_wallChunks[j] = new RendererObject("WallChunk" + j, "Materials/walls", m_wallTexturePath, 16, useLightmap: true, use2DLightmap: true, m_wallsSceneGameObject);
+			m_wallChunks[j] = new RendererObject("WallChunk" + j, "Materials/walls", m_wallTexturePath, 16, twoTextures: true, vertexColors: true, m_wallsSceneGameObject);
 		}
 	}
 
@@ -383,9 +382,9 @@ public class WallRenderer
 
 			float zOffset = 0.0f;
 
-			// Frozen floors draw only walls that face outdoors. Normal floors draw every visible
+			// Floors below draw only walls that face outdoors. Normal floors draw every visible
 			// wall.
-			if (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || floorRenderData.m_floorRenderMode == FloorRenderMode.FROZEN && IsOutdoorsRotated(floor, i - 1, j))
+			if (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || floorRenderData.m_floorRenderMode == FloorRenderMode.BELOW && IsOutdoorsRotated(floor, i - 1, j))
 			{
 				// Animated doors (more than one frame) are skipped here. Their frames are split
 				// into front and back objects by RenderWall.
@@ -413,7 +412,7 @@ public class WallRenderer
 			int xIndexASW = wallIndexSW.m_x + modifiersSW.m_x;
 			int xIndexBSW = wallIndexSW.m_x + modifiersSW.m_y;
 
-			if (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || floorRenderData.m_floorRenderMode == FloorRenderMode.FROZEN && IsOutdoorsRotated(floor, i, j - 1))
+			if (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || floorRenderData.m_floorRenderMode == FloorRenderMode.BELOW && IsOutdoorsRotated(floor, i, j - 1))
 			{
 				if (doorSW == null || doorSW.m_state.m_gameDBDoor.Entry.AnimationFrames <= 1)
 				{
@@ -454,7 +453,7 @@ public class WallRenderer
 				zOffset = -0.01f;
 			}
 
-			if (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || floorRenderData.m_floorRenderMode == FloorRenderMode.FROZEN && IsOutdoorsRotated(floor, i - 1, j))
+			if (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || floorRenderData.m_floorRenderMode == FloorRenderMode.BELOW && IsOutdoorsRotated(floor, i - 1, j))
 			{
 				// Only walls holding an animated door are split. The back half is stored in the
 				// Back array so ClearWalls can free it.
@@ -484,7 +483,7 @@ public class WallRenderer
 			int xIndexASW = wallIndexSW.m_x + modifiersSW.m_x;
 			int xIndexBSW = wallIndexSW.m_x + modifiersSW.m_y;
 
-			if (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || floorRenderData.m_floorRenderMode == FloorRenderMode.FROZEN && IsOutdoorsRotated(floor, i, j - 1))
+			if (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || floorRenderData.m_floorRenderMode == FloorRenderMode.BELOW && IsOutdoorsRotated(floor, i, j - 1))
 			{
 				// Same split for the SW side as for SE. The helpers with the other suffix are used
 				// here, and each result is stored under the array named by the Front/Back
@@ -520,7 +519,7 @@ public class WallRenderer
 			// if its logistics mode, we only render doors that will be deleted, so we can still see the doors we might want to restore
 			bool renderedDoorSW = ViewModeController.Instance.m_currentMode != ViewModes.LOGISTICS || doorTypeSW.Passable;
 
-			if (renderedDoorSW && floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || floorRenderData.m_floorRenderMode == FloorRenderMode.FROZEN && floor.IsOutdoors(IsometricCameraUtils.GetRotatedPosition(i, j - 1)))
+			if (renderedDoorSW && floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || floorRenderData.m_floorRenderMode == FloorRenderMode.BELOW && floor.IsOutdoors(IsometricCameraUtils.GetRotatedPosition(i, j - 1)))
 			{
 				// The stored orientation is turned into screen direction, so hinge side and
 				// texture follow camera rotation.
@@ -566,7 +565,7 @@ public class WallRenderer
 		{
 			bool renderedDoorSE = ViewModeController.Instance.m_currentMode != ViewModes.LOGISTICS || doorTypeSE.Passable;
 
-			if (renderedDoorSE && floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || floorRenderData.m_floorRenderMode == FloorRenderMode.FROZEN && floor.IsOutdoors(IsometricCameraUtils.GetRotatedPosition(i - 1, j)))
+			if (renderedDoorSE && floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || floorRenderData.m_floorRenderMode == FloorRenderMode.BELOW && floor.IsOutdoors(IsometricCameraUtils.GetRotatedPosition(i - 1, j)))
 			{
 				Direction dirSE = IsometricCameraUtils.GetRotatedDirection(doorSE.m_state.m_orientation);
 
@@ -599,7 +598,7 @@ public class WallRenderer
 		// sliding
 		if (doorTypeSW != null && doorTypeSW.SlideDirection != SlidingDirection.SLIDING_DIRECTION_NONE)
 		{
-			if (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || floorRenderData.m_floorRenderMode == FloorRenderMode.FROZEN && floor.IsOutdoors(new Vector2i(i, j - 1)))
+			if (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || floorRenderData.m_floorRenderMode == FloorRenderMode.BELOW && floor.IsOutdoors(new Vector2i(i, j - 1)))
 			{
 				int doorTextureIDSW = doorTypeSW.TextureIDSW;
 				Vector2i doorIndexSW = TileTextureHelper.GetDoorTextureOffsets(doorTextureIDSW);
@@ -622,7 +621,7 @@ public class WallRenderer
 
 		if (doorTypeSE != null && doorTypeSE.SlideDirection != SlidingDirection.SLIDING_DIRECTION_NONE)
 		{
-			if (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || floorRenderData.m_floorRenderMode == FloorRenderMode.FROZEN && floor.IsOutdoors(new Vector2i(i - 1, j)))
+			if (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || floorRenderData.m_floorRenderMode == FloorRenderMode.BELOW && floor.IsOutdoors(new Vector2i(i - 1, j)))
 			{
 				int doorTextureIDSE = doorTypeSE.TextureIDSE;
 				Vector2i doorIndexSE = TileTextureHelper.GetDoorTextureOffsets(doorTextureIDSE);
@@ -644,14 +643,14 @@ public class WallRenderer
 	/// <summary>
 	/// Returns true when the wall should be drawn at half height, in any of three cases. First, the
 	/// logistics view on the current floor. Second, the "cross-section always" setting on a normal
-	/// floor. Third, the normal setting for an indoor wall that is not flagged AlwaysVisible.
+	/// floor. Third, the auto setting for an indoor wall that is not flagged AlwaysVisible.
 	/// </summary>
 	private bool IsCrossSection(int i, int j, GameDBWall gameDBWall, Floor floor, FloorRenderData floorRenderData)
 	{
 		Vector2i pos = IsometricCameraUtils.GetRotatedPosition(i, j);
 		bool checkLogistics = ViewModeController.Instance.m_currentMode == ViewModes.LOGISTICS && (floor == Hospital.Instance.GetCurrentFloor());
 		bool wallVisibilityCheck = SettingsManager.Instance.m_viewSettings.m_wallVisibility.m_value == WallVisibility.CROSS_SECTION_ALWAYS && (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL);
-		bool checkWallVisibilityAndIsIndoors = floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL && SettingsManager.Instance.m_viewSettings.m_wallVisibility.m_value == WallVisibility.NORMAL && (!gameDBWall.AlwaysVisible && !floor.IsOutdoors(new Vector2i(pos.m_x, pos.m_y)));
+		bool checkWallVisibilityAndIsIndoors = floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL && SettingsManager.Instance.m_viewSettings.m_wallVisibility.m_value == WallVisibility.CROSS_SECTION_AUTO && (!gameDBWall.AlwaysVisible && !floor.IsOutdoors(new Vector2i(pos.m_x, pos.m_y)));
 		return checkLogistics || wallVisibilityCheck || checkWallVisibilityAndIsIndoors;
 	}
 
@@ -909,7 +908,7 @@ public class WallRenderer
 	/// One object for a whole SW wall. It is two quads (8 vertices) matching both split halves, so
 	/// chunked and per-tile walls look the same.
 	/// </summary>
-	public GameObject CreateWallObjectSWWhole(int x, int y, int xIndexA, int xIndexB, int yIndex, int patternIndex, Color color, bool crossSection, float zoomScale, float zOffset, Floor floor, LightMap2DUnity lightMap, float height = 4.0f)
+	public GameObject CreateWallObjectSWWhole(int x, int y, int xIndexA, int xIndexB, int yIndex, int patternIndex, Color color, bool crossSection, float zoomScale, float zOffset, Floor floor = null, LightMap2DUnity lightMap = null, float height = 4.0f)
 	{
 		GameObject obj = GameObjectManager.CreateGameObject($"Wall_{x}_{y}", m_wallsSceneGameObject);
 		Mesh mesh = new Mesh();
@@ -1083,7 +1082,7 @@ public class WallRenderer
 	/// <summary>
 	/// One object for a whole SE wall: two quads spanning -0.5 to +1 wall widths.
 	/// </summary>
-	public GameObject CreateWallObjectSEWhole(int x, int y, int xIndexA, int xIndexB, int yIndex, int patternIndex, Color color, bool crossSection, float zoomScale, float zOffset, Floor floor, LightMap2DUnity lightMap, float height = 4.0f)
+	public GameObject CreateWallObjectSEWhole(int x, int y, int xIndexA, int xIndexB, int yIndex, int patternIndex, Color color, bool crossSection, float zoomScale, float zOffset, Floor floor = null, LightMap2DUnity lightMap = null, float height = 4.0f)
 	{
 		GameObject obj = GameObjectManager.CreateGameObject($"Wall_{x}_{y}", m_wallsSceneGameObject);
 		Mesh mesh = new Mesh();

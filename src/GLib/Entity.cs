@@ -123,7 +123,7 @@ namespace GLib
             return m_dirty;
         }
 
-        public void SetDirty(bool dirty)
+        public void SetDirty(bool dirty = true)
         {
             m_dirty = dirty;
         }

@@ -14,6 +14,7 @@ namespace GLib
     public struct EntityIDPointer<T> : IXmlSerializable where T : Entity
     {
         public uint m_entityID;
+        public static readonly EntityIDPointer<T> Null = default(EntityIDPointer<T>);
 
         /// <summary>
         /// A static field in a generic struct, so there is one set per T. Each broken ID warns once

@@ -51,6 +51,7 @@ namespace GLib
         DIAGONALS               = 0x01,
         NARROW_DIAGONALS        = 0x02,
         IGNORE_OBJECTS          = 0x04,
+        PREFER_LYING_POSITION   = 0x08,
     }
 
     public interface NavigationInfoProvider

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.ThirdParty.fastpriorityqueue;
 using UnityEngine;
 
 namespace GLib

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Assets.ThirdParty.fastpriorityqueue;
 using Solrelix;
 
 namespace GLib

@@ -150,7 +150,7 @@ namespace GLib
 		{
 			switch (m_soundPositioning)
 			{
-				case SoundPositioning.IsometricCamera:
+				case SoundPositioning.Isometric:
 					// With no active events the camera-relative values are not recomputed and keep
 					// their last state.
 					if (m_soundEvents.Count > 0)
@@ -417,7 +417,7 @@ namespace GLib
 		/// <summary>
 		/// This overload drops the created SoundEvent.
 		/// </summary>
-		public void PlaySoundEvent(string databaseID, SoundEventCategory soundEventCategory, float pitch = 1.0f, float volumeDB = 0.0f, bool oneshot = true, bool loop = false)
+		public void PlaySoundEvent(string databaseID, SoundEventCategory soundEventCategory = SoundEventCategory.SFX, float pitch = 1.0f, float volumeDB = 0.0f, bool oneshot = true, bool loop = false)
 		{
 			m_wasEverActive = true;
 
@@ -433,7 +433,7 @@ namespace GLib
 		/// </summary>
 		public SoundEvent PlaySoundEvent(GameDBSoundEvent gameDBSoundEvent, SoundEventCategory soundEventCategory, float pitch = 1.0f, float volumeDB = 0.0f, bool oneshot = true, bool loop = false)
 		{
-			if (SettingsManager.Instance.m_debugSettings.m_debugDisableSounds.m_value && m_soundPositioning == SoundPositioning.IsometricCamera)
+			if (SettingsManager.Instance.m_debugSettings.m_debugDisableSounds.m_value && m_soundPositioning == SoundPositioning.Isometric)
 			{
 				return null;
 			}
@@ -488,7 +488,7 @@ namespace GLib
 
 				// Camera-positioned sounds refresh position and snap the interpolated volume, so a
 				// new sound starts at its target level and not the smoothed one.
-				if (m_soundPositioning == SoundPositioning.IsometricCamera)
+				if (m_soundPositioning == SoundPositioning.Isometric)
 				{
 					UpdateIsometricPositioning();
 

@@ -26,6 +26,11 @@ namespace GLib
             m_y = vector2i.m_y;
         }
 
+        public static implicit operator Vector2f(Vector2i vector2i)
+        {
+            return new Vector2f(vector2i);
+        }
+
         /// <summary>
         /// Vectors shorter than EPSILON come back as zero instead of dividing by a near-zero
         /// length.

@@ -38,7 +38,7 @@ namespace Solrelix
                 {
                     for(int j = m_state.m_parkingPosition.m_y-1; j <= m_state.m_parkingPosition.m_y + 1; ++j)
                     {
-                        MapScriptInterface.Instance.ReserveTile(new Vector2i(i, j), this);
+                        MapScriptInterface.Instance.ReserveTile(new Vector2i(i, j), this, 0);
                     }
                 }
             }
@@ -64,7 +64,7 @@ namespace Solrelix
                 {
                     for(int j = m_state.m_parkingPosition.m_y - 1; j <= m_state.m_parkingPosition.m_y + 1; ++j)
                     {
-                        MapScriptInterface.Instance.ReserveTile(new Vector2i(i, j), this);
+                        MapScriptInterface.Instance.ReserveTile(new Vector2i(i, j), this, 0);
                     }
                 }
                 // In these states no stretcher should be left by this paramedic, so any that

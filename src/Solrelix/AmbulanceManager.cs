@@ -304,7 +304,7 @@ namespace Solrelix
 			{
 				foreach (Ambulance ambulance in m_ambulances)
 				{
-					if (ambulance.m_state.m_patient == null && ambulance.m_state.m_state == AmbulanceState.IN_PARKING && !ambulance.m_state.m_external && ambulance.m_state.m_isHelicopter)
+					if (ambulance.m_state.m_patient == null && ambulance.m_state.m_state == AmbulanceState.PARKED && !ambulance.m_state.m_external && ambulance.m_state.m_isHelicopter)
 					{
 						if (ambulance.m_state.m_callCount < Database.Instance.GetEntry<GameDBTweakableInt>("HELICOPTER_MAX_CALLS_PER_DAY").Value || forEvent)
 						{
@@ -318,7 +318,7 @@ namespace Solrelix
 			}
 			foreach (Ambulance ambulance in m_ambulances)
 			{
-				if (ambulance.m_state.m_patient == null && ambulance.m_state.m_state == AmbulanceState.IN_PARKING && !ambulance.m_state.m_external && !ambulance.m_state.m_isHelicopter)
+				if (ambulance.m_state.m_patient == null && ambulance.m_state.m_state == AmbulanceState.PARKED && !ambulance.m_state.m_external && !ambulance.m_state.m_isHelicopter)
 				{
 					if (ambulance.m_state.m_callCount < Database.Instance.GetEntry<GameDBTweakableInt>("AMBULANCE_MAX_CALLS_PER_DAY").Value || forEvent)
 					{
@@ -342,7 +342,7 @@ namespace Solrelix
 			{
 				if (ambulance.m_state.m_external)
 				{
-					if (ambulance.m_state.m_patient == null && ambulance.m_state.m_state == AmbulanceState.IN_PARKING)
+					if (ambulance.m_state.m_patient == null && ambulance.m_state.m_state == AmbulanceState.PARKED)
 					{
 						return ambulance;
 					}
@@ -366,7 +366,7 @@ namespace Solrelix
 		{
 			foreach (Ambulance ambulance in m_ambulances)
 			{
-				if (ambulance.m_state.m_isHelicopter || ambulance.m_state.m_state == AmbulanceState.IN_PARKING || ambulance.m_state.m_state == AmbulanceState.OUT_ON_A_MISSION)
+				if (ambulance.m_state.m_isHelicopter || ambulance.m_state.m_state == AmbulanceState.PARKED || ambulance.m_state.m_state == AmbulanceState.OUT_ON_A_MISSION)
 				{
 					continue;
 				}
@@ -383,7 +383,7 @@ namespace Solrelix
 		{
 			foreach (Ambulance ambulance in m_ambulances)
 			{
-				if (ambulance.m_state.m_isHelicopter || ambulance.m_state.m_state == AmbulanceState.IN_PARKING ||
+				if (ambulance.m_state.m_isHelicopter || ambulance.m_state.m_state == AmbulanceState.PARKED ||
 					ambulance.m_state.m_state == AmbulanceState.COMING_BACK_FROM_ROAD ||
 					ambulance.m_state.m_state == AmbulanceState.COMING_BACK_PARKING ||
 					ambulance.m_state.m_state == AmbulanceState.MOVING_OUT_PARKING ||

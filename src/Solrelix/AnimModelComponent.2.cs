@@ -133,7 +133,7 @@ namespace Solrelix
             m_colorsDirty = true;
         }
 
-        public void QueueAnimation(string animationID, bool looping, bool force = false)
+        public void QueueAnimation(string animationID, bool looping = false, bool force = false)
         {
             // A forced animation drops everything queued before it and is played on the next
             // update without waiting for idle.
@@ -297,7 +297,7 @@ namespace Solrelix
             {
                 m_state.m_direction = direction;
             }
-            if (direction == GLib.Direction.Invalid)
+            if (direction == GLib.Direction.None)
             {
                 m_entity.LogWarning("Broken direction!");
             }

@@ -53,7 +53,7 @@ namespace Solrelix
             float exhaustedModifier = 1.0f;
             // Only employees are slowed by exhaustion or DLC_INFECTED. A MoodComponent must exist
             // whenever an EmployeeComponent does.
-            if (GetComponent<EmployeeComponent>() != null && (GetComponent<MoodComponent>().m_state.m_needs[(int)NeedType.RELAX].m_currentValue > EXHAUSTED_LIMIT || GetComponent<MoodComponent>().HasSatisfactionModifier("DLC_INFECTED")))
+            if (GetComponent<EmployeeComponent>() != null && (GetComponent<MoodComponent>().m_state.m_needs[(int)NeedType.REST].m_currentValue > EXHAUSTED_LIMIT || GetComponent<MoodComponent>().HasSatisfactionModifier("DLC_INFECTED")))
             {
                 exhaustedModifier = EXHAUSTED_WALK_SPEED;
             }
@@ -326,7 +326,7 @@ namespace Solrelix
 
         }
 
-        public virtual void SetReserved(bool reserved, string procedureLocID, Entity patient)
+        public virtual void SetReserved(bool reserved, string procedureLocID = "", Entity patient = null)
         {
 
         }

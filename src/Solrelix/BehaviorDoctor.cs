@@ -460,7 +460,7 @@ namespace Solrelix
 							GameDBEmployeeRole anesthesiologyRole = Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_SURGERY_ANESTHESIOLOGY");
 							GameDBEmployeeRole assistRole = Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_SURGERY_ASSIST");
 							bool surgeon = (employeeComponent.HasRole(surgeryRole) || employeeComponent.HasRole(anesthesiologyRole) || employeeComponent.HasRole(assistRole))
-							&& ((department.m_departmentPersistentData.m_departmentValidity.m_surgeryStaff && employeeComponent.m_state.m_shift == Shift.MORNING)
+							&& ((department.m_departmentPersistentData.m_departmentValidity.m_surgeryStaff && employeeComponent.m_state.m_shift == Shift.DAY)
 								|| (department.m_departmentPersistentData.m_departmentValidity.m_surgeryStaffNight && employeeComponent.m_state.m_shift == Shift.NIGHT))
 							&& employeeComponent.IsIdleEmployee() == false
 							&& (GetDepartment().HasWaitingSurgery() || GetDepartment().HasAnyCriticalSurgeryScheduled())
@@ -823,8 +823,8 @@ namespace Solrelix
 				// is available wins.
 				if(need.m_currentValue > 50f)
 				{
-					// A doctor due for training uses trainee equipment rules for needs.
-					EquipmentListRules rules = GetComponent<EmployeeComponent>().ShouldGoToTraining() ? EquipmentListRules.TRAINEE : EquipmentListRules.ONLY_FREE_SAME_FLOOR_PREFER_DPT;
+					// A doctor due for training looks for free equipment hospital-wide (ONLY_FREE) for needs.
+					EquipmentListRules rules = GetComponent<EmployeeComponent>().ShouldGoToTraining() ? EquipmentListRules.ONLY_FREE : EquipmentListRules.ONLY_FREE_SAME_FLOOR_PREFER_DPT;
 					if(GetComponent<ProcedureComponent>().GetProcedureAvailabilty(need.m_gameDBNeed.Entry.Procedure, m_entity, GetDepartment(), accessRights, rules) == ProcedureSceneAvailability.AVAILABLE)
 					{
 						GetComponent<ProcedureComponent>().StartProcedure(need.m_gameDBNeed.Entry.Procedure, m_entity, GetDepartment(), accessRights, rules);
@@ -995,7 +995,7 @@ namespace Solrelix
 			EmployeeComponent employeeComponent = GetComponent<EmployeeComponent>();
 
 			bool surgeon = (employeeComponent.HasRole(surgeryRole) || employeeComponent.HasRole(anesthesiologyRole) || employeeComponent.HasRole(assistRole))
-				&& ((GetDepartment().m_departmentPersistentData.m_departmentValidity.m_surgeryStaff && employeeComponent.m_state.m_shift == Shift.MORNING)
+				&& ((GetDepartment().m_departmentPersistentData.m_departmentValidity.m_surgeryStaff && employeeComponent.m_state.m_shift == Shift.DAY)
 					|| (GetDepartment().m_departmentPersistentData.m_departmentValidity.m_surgeryStaffNight && employeeComponent.m_state.m_shift == Shift.NIGHT))
 			&& (GetComponent<Behavior>().GetDepartment().HasWaitingSurgery() || GetComponent<Behavior>().GetDepartment().HasAnyCriticalSurgeryScheduled());
 

@@ -1,4 +1,3 @@
-using FutureLib;
 using GLib;
 using System;
 using System.Collections.Generic;
@@ -1333,7 +1332,7 @@ namespace Solrelix
 		/// </summary>
 		public override void OnHospitalOpenForPatients()
 		{
-			if (GetComponent<EmployeeComponent>().m_state.m_shift == Shift.MORNING)
+			if (GetComponent<EmployeeComponent>().m_state.m_shift == Shift.DAY)
 			{
 				m_state.m_finished = false;
 			}

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using GLib;
 using UnityEngine;
-using Pathfinding;
-using Pathfinding.RVO;
-using GLib.XML;
 
 namespace Solrelix
 {

@@ -315,7 +315,7 @@ namespace Solrelix
                     // instead of starting any scheduled task.
                     var isSurgeryScheduled = employeeComponent.HasRole(surgeryCareRole)
                         && ((department.m_departmentPersistentData.m_departmentValidity.m_surgeryStaff
-                        && employeeComponent.m_state.m_shift == Shift.MORNING)
+                        && employeeComponent.m_state.m_shift == Shift.DAY)
                         || (department.m_departmentPersistentData.m_departmentValidity.m_surgeryStaffNight
                         && employeeComponent.m_state.m_shift == Shift.NIGHT))
                         && !employeeComponent.IsIdleEmployee() && (GetDepartment().HasWaitingSurgery() || GetDepartment().HasAnyCriticalSurgeryScheduled()) && !GetComponent<EmployeeComponent>().IsClinicEmployee();
@@ -338,7 +338,7 @@ namespace Solrelix
                             {
                                 var myPosition = m_entity.GetComponent<WalkComponent>().GetCurrentTile();
                                 var myHomeRoom = GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity();
-                                var freeCart = MapScriptInterface.Instance.FindClosestFreeObjectWithTag(m_entity, null, myPosition, myHomeRoom, "doc_equipment");
+                                var freeCart = MapScriptInterface.Instance.FindClosestFreeObjectWithTag(m_entity, null, myPosition, myHomeRoom, "doc_equipment", AccessRights.STAFF);
                                 // A cart nearest to the home room must be free and have no user,
                                 // otherwise the medicine round is skipped until the next check.
                                 if (freeCart != null && freeCart.User == null)
@@ -348,7 +348,7 @@ namespace Solrelix
                                     roomForMedicine.m_roomPersistentData.m_reservedByCharacter = m_entity;
                                     var procedure = Database.Instance.GetEntry<GameDBProcedure>("CONTROL_PROCEDURE_MEDICINE_DELIVERY_NURSE");
                                     GetComponent<AnimModelComponent>().QueueAnimation("sit_relax_pc_out", false, false);
-                                    GetComponent<ProcedureComponent>().StartProcedure(procedure, m_entity, GetDepartment(), roomForMedicine);
+                                    GetComponent<ProcedureComponent>().StartProcedure(procedure, m_entity, GetDepartment(), roomForMedicine, AccessRights.STAFF);
                                     CancelBrowsing();
                                     SwitchState(NurseState.DeliveringMedicine);
                                     return;
@@ -366,13 +366,13 @@ namespace Solrelix
                             {
                                 var myPosition = m_entity.GetComponent<WalkComponent>().GetCurrentTile();
                                 var myHomeRoom = GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity();
-                                var freeCart = MapScriptInterface.Instance.FindClosestFreeObjectWithTag(m_entity, null, myPosition, myHomeRoom, "lunch_cart");
+                                var freeCart = MapScriptInterface.Instance.FindClosestFreeObjectWithTag(m_entity, null, myPosition, myHomeRoom, "lunch_cart", AccessRights.STAFF);
                                 if (freeCart != null && freeCart.User == null)
                                 {
                                     roomForLunch.m_roomPersistentData.m_reservedByCharacter = m_entity;
                                     var procedure = Database.Instance.GetEntry<GameDBProcedure>("CONTROL_PROCEDURE_FOOD_DELIVERY_NURSE");
                                     GetComponent<AnimModelComponent>().QueueAnimation("sit_relax_pc_out", false, false);
-                                    GetComponent<ProcedureComponent>().StartProcedure(procedure, m_entity, GetDepartment(), roomForLunch);
+                                    GetComponent<ProcedureComponent>().StartProcedure(procedure, m_entity, GetDepartment(), roomForLunch, AccessRights.STAFF);
                                     CancelBrowsing();
                                     SwitchState(NurseState.DeliveringFood);
                                     return;
@@ -401,7 +401,7 @@ namespace Solrelix
                                     patient.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState = HospitalizationState.OverridenByNurseCheckUp;
                                     var procedure = Database.Instance.GetEntry<GameDBProcedure>("CONTROL_PROCEDURE_PATIENT_CARE_NURSE");
                                     GetComponent<AnimModelComponent>().QueueAnimation("sit_relax_pc_out", false, false);
-                                    GetComponent<ProcedureComponent>().StartProcedure(procedure, m_entity, GetDepartment(), roomForCheckUp);
+                                    GetComponent<ProcedureComponent>().StartProcedure(procedure, m_entity, GetDepartment(), roomForCheckUp, AccessRights.STAFF);
                                     CancelBrowsing();
                                     SwitchState(NurseState.PatientCheckUp);
                                     return;
@@ -853,9 +853,9 @@ namespace Solrelix
             {
                 if (need.m_currentValue > 50)
                 {
-                    // When she is heading to training, the clothes-changing step is skipped in the
-                    // need's procedure.
-                    var equipment = skipClothesChange ? EquipmentListRules.ONLY_FREE : EquipmentListRules.ONLY_FREE_SKIP_CLOTHES_GAME;
+                    // Heading to training or not, the need uses ONLY_FREE equipment; no rule skips the
+                    // clothes-changing step.
+                    var equipment = skipClothesChange ? EquipmentListRules.ONLY_FREE : EquipmentListRules.ONLY_FREE;
                     if (GetComponent<ProcedureComponent>().GetProcedureAvailabilty(need.m_gameDBNeed.Entry.Procedure, m_entity, GetDepartment(), accessRights, equipment) == ProcedureSceneAvailability.AVAILABLE)
                     {
                         GetComponent<ProcedureComponent>().StartProcedure(need.m_gameDBNeed.Entry.Procedure, m_entity, GetDepartment(), accessRights, equipment);
@@ -1143,7 +1143,7 @@ namespace Solrelix
                 && m_state.m_nurseState != NurseState.OverridenMovingStretcher
                 && m_state.m_nurseState != NurseState.OverridenReturningStretcher
                 && GetComponent<EmployeeComponent>() != null
-                && (GetComponent<MoodComponent>().m_state.m_needs[(int)CharacterNeedType.REST].m_currentValue > 80
+                && (GetComponent<MoodComponent>().m_state.m_needs[(int)NeedType.REST].m_currentValue > 80
                 || GetComponent<MoodComponent>().HasSatisfactionModifier("DLC_INFECTED")))
             {
                 exhaustedSpeedModifier = EXHAUSTED_WALK_SPEED;
@@ -1181,7 +1181,7 @@ namespace Solrelix
             }
             else if (m_state.m_nurseState != NurseState.OverridenGoingToStretcher && animationID == "walk")
             {
-                if (GetComponent<MoodComponent>().m_state.m_needs[(int)CharacterNeedType.REST].m_currentValue > 80 || GetComponent<MoodComponent>().HasSatisfactionModifier("DLC_INFECTED"))
+                if (GetComponent<MoodComponent>().m_state.m_needs[(int)NeedType.REST].m_currentValue > 80 || GetComponent<MoodComponent>().HasSatisfactionModifier("DLC_INFECTED"))
                 {
                     return "walk_slow";
                 }

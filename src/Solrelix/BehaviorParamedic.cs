@@ -117,8 +117,8 @@ public class BehaviorParamedic : Behavior
             {
                 // Both halves get one last update while still attached, before they are detached
                 // and moved to their final tiles.
-                m_state.m_stretcherParamedicSide.GetEntity().Update(1);
-                m_state.m_stretcherPatientSide.GetEntity().Update(1);
+                m_state.m_stretcherParamedicSide.GetEntity().Update(1, 0.0f);
+                m_state.m_stretcherPatientSide.GetEntity().Update(1, 0.0f);
                 m_state.m_stretcherParamedicSide.GetEntity().SetAttachedToCharacter(false);
                 m_state.m_stretcherParamedicSide.GetEntity().User = null;
                 m_state.m_stretcherPatientSide.GetEntity().SetAttachedToCharacter(false);
@@ -170,8 +170,8 @@ public class BehaviorParamedic : Behavior
             stretcherPatientSide.User = m_entity;
         }
 
-        stretcherParamedicSide.Update(1);
-        stretcherPatientSide.Update(1);
+        stretcherParamedicSide.Update(1, 0.0f);
+        stretcherPatientSide.Update(1, 0.0f);
 
         // The patient link is dropped here, so the paramedic no longer waits on that patient once
         // Idle is reached.

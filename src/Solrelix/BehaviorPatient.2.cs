@@ -6,10 +6,10 @@ namespace Solrelix
     {
         private void UpdateStateGoingToWaitingRoom()
         {
-            // A waiting room that is gone, no longer resolves, or has its doors covered is
+            // A waiting room that is gone, no longer resolves, or is inaccessible (doors covered) is
             // dropped. The patient goes back to Idle so a new room can be picked.
             if (m_state.m_waitingRoom == null || !m_state.m_waitingRoom.CheckEntity() || m_state.m_waitingRoom.GetEntity().m_roomPersistentData.m_valid
-                .HasFlag(RoomValidity.DOORS_COVERED))
+                .HasFlag(RoomValidity.INACCESSIBLE))
             {
                 m_state.m_waitingRoom = null;
                 SwitchState(PatientState.Idle);
@@ -26,7 +26,7 @@ namespace Solrelix
 
                 // The patient joins the queue only on arrival. The sit, stand and idle branches
                 // below all assume it is already queued.
-                m_state.m_waitingRoom.GetEntity().EnqueueCharacter(m_entity, enqueueAsFocus: true);
+                m_state.m_waitingRoom.GetEntity().EnqueueCharacter(m_entity, true);
                 CheckRoomSatisfactionBonuses();
                 // There are three outcomes: already sitting inside the waiting room, standing on
                 // the tile reserved for it, or neither. In the last case it tries a chair, then a
@@ -50,7 +50,7 @@ namespace Solrelix
                     TileObject freeSittingTile = MapScriptInterface.Instance.FindClosestFreeObjectWithTag(m_entity, null, GetComponent<GridComponent>().GetGridPosition(), m_state.m_waitingRoom.GetEntity(), "sitting", AccessRights.PATIENT);
                     if (!TryToSit(freeSittingTile))
                     {
-                        TryToStand();
+                        TryToStand(false, false);
                     }
                 }
             }
@@ -194,7 +194,7 @@ namespace Solrelix
                     return;
                 }
                 else if (m_state.m_timeInState > DayTime.Instance.IngameTimeHoursToRealTimeSeconds(1) &&
-                         GetControlMode() == PatientControlMode.AIControl)
+                         GetControlMode() == PatientControlMode.AI)
                 {
                     // After one in-game hour at the office under AI control, staff are released
                     // only if they still point to this patient. This leaves staff alone if they
@@ -644,7 +644,7 @@ namespace Solrelix
                 // sitting only if it is still on the recorded chair.
                 if (m_state.m_waitingRoom.GetEntity() != null)
                 {
-                    m_state.m_waitingRoom.GetEntity().EnqueueCharacter(m_entity, enqueueAsFocus: true);
+                    m_state.m_waitingRoom.GetEntity().EnqueueCharacter(m_entity, true);
                 }
 
                 if (m_state.m_chair != null && GetComponent<WalkComponent>().IsSittingOn(m_state.m_chair.GetEntity()))
@@ -728,7 +728,7 @@ namespace Solrelix
                 {
                     // The patient leaves as treated only under AI control, if not sent home, and
                     // only if no examinations remain or there is no hidden critical symptom.
-                    if (!m_state.m_sentHome && GetControlMode() == PatientControlMode.AIControl && HasBeenTreated() &&
+                    if (!m_state.m_sentHome && GetControlMode() == PatientControlMode.AI && HasBeenTreated() &&
                         (GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_plannedExaminationStates.Count == 0 ||
                          !m_state.m_medicalCondition.HasCriticalHiddenSymptom()))
                     {
@@ -751,7 +751,7 @@ namespace Solrelix
                             }
 
                             InsuranceManager.Instance.UpdateInsuranceCompanyRequirementsAndObjectives(InsuranceCheckMode.IMMEDIATE);
-                            Leave(isDefaultFate: true, goHome: false);
+                            Leave(true, false);
                         }
                     }
                     else

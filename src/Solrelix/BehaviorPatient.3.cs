@@ -388,7 +388,7 @@ namespace Solrelix
 			return this.m_state.m_patientState != PatientState.Leaving && this.m_state.m_patientState != PatientState.Spawned;
 		}
 
-		public void ChangeDepartment(Department department, bool checkHospitalizationPlace, bool playerControlledDepartmentChange = false, HospitalizationLevel hospitalizationLevel = HospitalizationLevel.NONE)
+		public void ChangeDepartment(Department department, bool checkHospitalizationPlace = false, bool playerControlledDepartmentChange = false, HospitalizationLevel hospitalizationLevel = HospitalizationLevel.NONE)
 		{
 			if (this.m_state.m_patientState == PatientState.Leaving)
 			{
@@ -463,7 +463,7 @@ namespace Solrelix
 
 			// A transferred patient gets at least low priority and counts as done at reception, so
 			// they do not go through reception again.
-			if (this.m_state.m_priority == SymptomHazard.NONE)
+			if (this.m_state.m_priority == SymptomHazard.None)
 			{
 				this.m_state.m_priority = SymptomHazard.Low;
 			}
@@ -497,7 +497,7 @@ namespace Solrelix
 			ProcedureComponent procedureComponent = this.GetComponent<ProcedureComponent>();
 			// An automatic patient whose diagnosis is still too uncertain stops here. Diagnose
 			// presumably queues further work.
-			if (this.m_state.m_doctor != (global::GLib.Entity)null && this.m_state.m_medicalCondition.m_diagnosedMedicalCondition == (GameDBMedicalCondition)null && this.GetControlMode() == ControlMode.AUTOMATIC && Diagnose(this.m_state.m_department.GetEntity().m_departmentPersistentData.m_thresholdOfCertainty, true) == DiagnosisResult.COMPLICATED)
+			if (this.m_state.m_doctor != (global::GLib.Entity)null && this.m_state.m_medicalCondition.m_diagnosedMedicalCondition == (GameDBMedicalCondition)null && this.GetControlMode() == PatientControlMode.AI && Diagnose(this.m_state.m_department.GetEntity().m_departmentPersistentData.m_thresholdOfCertainty, true) == DiagnosisResult.COMPLICATED)
 			{
 				//nema dostatek informaci
 				return;
@@ -522,7 +522,7 @@ namespace Solrelix
 			{
 				TryToStartScheduledTreatment(EquipmentListRules.ONLY_FREE, 0);
 			}
-			else if (this.GetControlMode() == ControlMode.AUTOMATIC)
+			else if (this.GetControlMode() == PatientControlMode.AI)
 			{
 				if (this.m_state.m_medicalCondition.m_diagnosedMedicalCondition != (GameDBMedicalCondition)null && procedureComponent.m_state.m_procedureQueue.m_plannedExaminationStates.Count == 0)
 				{
@@ -635,11 +635,11 @@ namespace Solrelix
 					return false;
 				}
 
-				Department department = examination.Procedure.DetachedDepartmentRef == (GameDBDepartment)null ? this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity() : MapScriptInterface.Instance.GetDepartmentOfType(examination.Procedure.DetachedDepartmentRef.Entry);
+				Department department = examination.Procedure.DetachedDepartmentRef == null ? this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity() : MapScriptInterface.Instance.GetDepartmentOfType(examination.Procedure.DetachedDepartmentRef.Entry);
 				ProcedureSceneAvailability procedureAvailabilty2 = procedureComponent.GetProcedureAvailabilty(examination.Procedure, this.m_entity, department, AccessRights.PATIENT_PROCEDURE, EquipmentListRules.IGNORE);
 				// Lab-type examinations are checked in the detached or current department, then in
 				// the fallback lab department. Equipment is ignored at planning time.
-				if (!ProcedureScene.IsProcedureAvailable(procedureAvailabilty2) && examination.Procedure.FallbackLabDepartmentRef != (GameDBDepartment)null)
+				if (!ProcedureScene.IsProcedureAvailable(procedureAvailabilty2) && examination.Procedure.FallbackLabDepartmentRef != null)
 				{
 					GameDBDepartment fallbackDepartmentType = examination.Procedure.FallbackLabDepartmentRef.Entry;
 					Department department2 = MapScriptInterface.Instance.GetDepartmentOfType(fallbackDepartmentType);

@@ -13,7 +13,7 @@ namespace Solrelix
       GameDBExamination entry = component.m_state.m_procedureQueue.m_plannedExaminationStates[0].m_examination.Entry;
       // flag1 means the examination needs a lab qualification, so it is run by a lab specialist
       // instead of the assigned doctor.
-      bool flag1 = (GameDBPointer) entry.Procedure.RequiredStatLabQualificationRef != (GameDBPointer) null;
+      bool flag1 = entry.Procedure.RequiredStatLabQualificationRef != null;
       bool flag2 = this.m_state.m_doctor != GLib.EntityIDPointer<Entity>.Null && this.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().IsFree(this.m_entity);
       // A doctor-run exam needs the doctor to be serving this patient. If the doctor is serving
       // someone else, the link is dropped and the patient goes back to waiting. A doctor the
@@ -22,8 +22,8 @@ namespace Solrelix
       {
         this.m_entity.LogError("NOT MY DOCTOR? " + this.m_state.m_doctor.GetEntity().Name + " " + (object) this.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().m_state.m_doctorState);
         if (!this.m_state.m_doctorAssignedByPlayer)
-          this.SetDoctor((GLib.EntityIDPointer<Entity>) null);
-        this.GoToWaitingRoom(false);
+          this.SetDoctor(null);
+        this.GoToWaitingRoom();
       }
       else
       {
@@ -100,7 +100,7 @@ namespace Solrelix
                   this.SwitchState(PatientState.BeingExamined);
               }
               else
-                this.GoToWaitingRoom(false);
+                this.GoToWaitingRoom();
             }
           }
         }
@@ -119,8 +119,8 @@ namespace Solrelix
       foreach (string current in examination.Procedure.RequiredRoomTags)
       {
         GameDBSkill entry = examination.Procedure.RequiredStatLabQualificationRef.Entry;
-        GameDBPointer<GameDBDepartment> departmentRef = examination.Procedure.DetachedDepartmentRef;
-        Department department = departmentRef == (GameDBPointer) null ? this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity() : MapScriptInterface.Instance.GetDepartmentOfType(departmentRef.Entry);
+        DatabaseEntryRef<GameDBDepartment> departmentRef = examination.Procedure.DetachedDepartmentRef;
+        Department department = departmentRef == null ? this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity() : MapScriptInterface.Instance.GetDepartmentOfType(departmentRef.Entry);
         GameDBEmployeeRole labRole = Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_LAB");
         entity = MapScriptInterface.Instance.FindLabSpecialistAssingedToARoomTag(this.m_entity, department, current, entry, labRole, false, shift);
         if (entity == null && examination.Procedure.FallbackLabDepartmentRef != null)
@@ -149,7 +149,7 @@ namespace Solrelix
     {
       this.FreeDoctor();
       this.FindDoctorOrLabSpecialist(true);
-      this.GoToWaitingRoom(false);
+      this.GoToWaitingRoom();
     }
 
     private Room GetExaminationRoom(GameDBExamination examination)
@@ -215,9 +215,9 @@ namespace Solrelix
     public void TryToScheduleTreatments(bool canFail)
     {
       ProcedureComponent component = this.GetComponent<ProcedureComponent>();
-      // Outpatients who were already treated, or who are not controlled by their bed doctor, are
+      // Outpatients who were already treated, or who are not AI-controlled, are
       // skipped. Hospitalized patients are always replanned.
-      if ((this.HasBeenTreated() || this.GetControlMode() != PatientControlMode.BY_DOCTOR_ASSIGNED_TO_BEDS) && !this.GetComponent<HospitalizationComponent>().IsHospitalized())
+      if ((this.HasBeenTreated() || this.GetControlMode() != PatientControlMode.AI) && !this.GetComponent<HospitalizationComponent>().IsHospitalized())
         return;
       
       TreatmentPlanningResult planningResult = component.PlanAllTreatments(this.m_state.m_medicalCondition, canFail, false);
@@ -227,7 +227,7 @@ namespace Solrelix
       
       // A diagnosis belonging to another department moves the patient to the least busy department
       // of that type. If no such department exists, the patient is blocked.
-      if (this.m_state.m_medicalCondition.m_diagnosedMedicalCondition != (GameDBPointer) null && (object) this.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DepartmentRef.Entry != (object) this.GetDepartment().GetDepartmentType())
+      if (this.m_state.m_medicalCondition.m_diagnosedMedicalCondition != null && (object) this.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DepartmentRef.Entry != (object) this.GetDepartment().GetDepartmentType())
       {
         Department leastBusyDepartmentOfType = MapScriptInterface.Instance.GetLeastBusyDepartmentOfType(this.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DepartmentRef.Entry);
         if (leastBusyDepartmentOfType != null)
@@ -243,7 +243,7 @@ namespace Solrelix
           // Assumes the main symptom lists at least one treatment; the first one names the missing
           // treatment in the notification.
           GameDBTreatment entry = (GameDBTreatment) gameDbSymptom.Treatments[0];
-          NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_NO_TREATMENT", StringTable.GetInstance().GetLocalizedText(entry.DatabaseID.ToString(), new string[0]), string.Empty, string.Empty, 0, 0, 0, 0, (UnityEngine.Texture) null, (Entity) null);
+          NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_NO_TREATMENT", StringTable.GetInstance().GetLocalizedText(entry.DatabaseID.ToString(), new string[0]), string.Empty, string.Empty, 0, 0, 0, 0, null, null);
           this.SwitchState(PatientState.BlockedByNoTreatment);
         }
       }
@@ -258,7 +258,7 @@ namespace Solrelix
         GameDBTreatment entry = (GameDBTreatment) gameDbSymptom.Treatments[0];
         // No notification is sent when planning failed only for lack of hospitalization.
         if (planningResult != TreatmentPlanningResult.NOT_PLANNED_NO_HOSPITALIZATION)
-          NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_NO_TREATMENT", StringTable.GetInstance().GetLocalizedText(entry.DatabaseID.ToString(), new string[0]), string.Empty, string.Empty, 0, 0, 0, 0, (UnityEngine.Texture) null, (Entity) null);
+          NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_NO_TREATMENT", StringTable.GetInstance().GetLocalizedText(entry.DatabaseID.ToString(), new string[0]), string.Empty, string.Empty, 0, 0, 0, 0, null, null);
         this.SwitchState(PatientState.BlockedByNoTreatment);
       }
     }
@@ -285,19 +285,19 @@ namespace Solrelix
           // prescription there.
           if (!this.GetComponent<HospitalizationComponent>().IsHospitalized() && roomAt != null && roomAt.m_roomPersistentData.m_roomType.Entry.HasTag("lab_specialist_workspace"))
           {
-            this.GoToWaitingRoom(false);
+            this.GoToWaitingRoom();
             return false;
           }
         }
         // The && binds tighter than ||, so surgery is always blocked here. Other treatments are
         // blocked only if they need hospitalization and the patient is not hospitalized.
-        if (entry.TreatmentType == TreatmentType.SURGERY || (GameDBPointer) entry.HospitalizationTreatmentRef != (GameDBPointer) null && !this.GetComponent<HospitalizationComponent>().IsHospitalized())
+        if (entry.TreatmentType == TreatmentType.SURGERY || entry.HospitalizationTreatmentRef != null && !this.GetComponent<HospitalizationComponent>().IsHospitalized())
         {
-          NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_SURGERY_ONLY_HOSPITALIZED", string.Empty, string.Empty, string.Empty, 0, 0, 0, 0, (UnityEngine.Texture) null, (Entity) null);
+          NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_SURGERY_ONLY_HOSPITALIZED", string.Empty, string.Empty, string.Empty, 0, 0, 0, 0, null, null);
           this.SwitchState(PatientState.BlockedByNoTreatment);
           return false;
         }
-        if (entry.Procedure.StaffSelectionRules == StaffSelectionRules.REQUIRED_CHARACTER || entry.Procedure.StaffSelectionRules == StaffSelectionRules.REQUIRED_ROOM_OR_DEFAULT_ROOM)
+        if (entry.Procedure.StaffSelectionRules == StaffSelectionRules.REQUIRED_ROOM || entry.Procedure.StaffSelectionRules == StaffSelectionRules.REQUIRED_ROOM_OR_DEFAULT_ROOM)
         {
           if (this.GetComponent<ProcedureComponent>().GetProcedureAvailabilty(entry.Procedure, this.m_entity, this.m_state.m_doctor.GetEntity(), AccessRights.PATIENT_PROCEDURE, roomAt, EquipmentListRules.ONLY_FREE) == ProcedureSceneAvailability.AVAILABLE)
           {
@@ -327,7 +327,7 @@ namespace Solrelix
           {
             // Default-room treatments are reserved only for outpatients, who then walk to the
             // reserved scene's first equipment.
-            ProcedureSceneAvailability sceneAvailability = this.GetComponent<ProcedureComponent>().ReserveTreatment(entry, this.m_entity, this.GetDepartment(), (Entity) null, AccessRights.PATIENT_PROCEDURE);
+            ProcedureSceneAvailability sceneAvailability = this.GetComponent<ProcedureComponent>().ReserveTreatment(entry, this.m_entity, this.GetDepartment(), (Room) null, AccessRights.PATIENT_PROCEDURE);
             if (sceneAvailability == ProcedureSceneAvailability.AVAILABLE)
             {
               this.GetComponent<WalkComponent>().GoSit(this.GetComponent<ProcedureComponent>().m_state.m_reservedProcedureScript.GetEntity().m_stateData.m_procedureScene.m_equipment[0].GetEntity(), MovementType.WALKING);
@@ -375,7 +375,7 @@ namespace Solrelix
       }
     if (!this.HasBeenTreated() && !this.GetComponent<HospitalizationComponent>().IsHospitalized())
     {
-      if (this.m_state.m_medicalCondition.m_diagnosedMedicalCondition != (GameDBPointer) null)
+      if (this.m_state.m_medicalCondition.m_diagnosedMedicalCondition != null)
         this.m_entity.LogWarning("No treatment for: " + this.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
       else if (component.m_state.m_procedureQueue.m_plannedExaminationStates.Count > 0)
         return false;
@@ -539,7 +539,7 @@ namespace Solrelix
     this.Leave(true, false, false);
     this.m_state.m_medicalCondition.GetLastCollapseSymptom().m_killedPatient = true;
     this.ReleaseWatchingNurse();
-    NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_PATIENT_DIED", string.Empty, string.Empty, string.Empty, 0, 0, 0, 0, (UnityEngine.Texture) null, (Entity) null);
+    NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_PATIENT_DIED", string.Empty, string.Empty, string.Empty, 0, 0, 0, 0, null, null);
     this.m_entity.GetComponent<SpeechComponent>().HideBubble();
     this.m_state.m_department.GetEntity().m_departmentPersistentData.m_todaysStatistics.m_untreatedPatients++;
     this.CountDeadPatient();

@@ -188,7 +188,7 @@ namespace Solrelix
             }
 
             // if the patient has any critical complication
-            if (this.GetWorstKnownHazardIgnoreCodeBlue() >= SymptomHazard.Critical)
+            if (this.GetWorstKnownHazardIgnoreCodeBlue() >= SymptomHazard.High)
             {
                 return false;
             }
@@ -203,7 +203,7 @@ namespace Solrelix
 
             // if no treatment has been applied
             if (procedureQueue.m_finishedTreatmentStates.Count == 0 && procedureQueue.m_activeTreatmentStates.Count == 0 ||
-                this.GetWorstKnownHazardIgnoreCodeBlue() >= SymptomHazard.Critical)
+                this.GetWorstKnownHazardIgnoreCodeBlue() >= SymptomHazard.High)
             {
                 return false;
             }

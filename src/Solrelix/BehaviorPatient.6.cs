@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 using GLib;
 
-using VerySimpleSharpExpression;
 
 namespace Solrelix
 {
@@ -38,8 +37,8 @@ namespace Solrelix
 			GameDBTreatment surgery = this.GetComponent<ProcedureComponent>().GetSurgeryHospitalizationTreatment();
 			if (surgery != null) {
 				hospitalizationComponent.m_state.m_hospitalizationTreatment = surgery;
-				hospitalizationComponent.SetHospitalized(surgery);
-				this.GetComponent<ProcedureComponent> ().PlanHospitalization (surgery, true);
+				hospitalizationComponent.SetHospitalized(surgery, null);
+				this.GetComponent<ProcedureComponent> ().PlanHospitalization (surgery, true, false);
 				this.GetComponent<ProcedureComponent> ().ForcePlannedHospitalizationToFront ();
 				this.GetComponent<ProcedureComponent>().SwitchToNextTreatment(0);
 			}
@@ -260,7 +259,7 @@ namespace Solrelix
 
             ProcedureScene scene = ProcedureSceneFactory.CreateProcedureScene(procedure.m_state.m_procedureQueue.m_plannedExaminationStates[0].m_examination.Entry.Procedure,
                 m_entity, examinationDepartment, m_state.m_waitingRoom == null ? null : m_state.m_waitingRoom.GetEntity(),
-                AccessRights.PATIENT_PROCEDURE, ProcedureSceneType.QUERY, EquipmentListRules.ONLY_FREE, m_state.m_doctor == null ? StaffSelectionRules.REQUIRED : StaffSelectionRules.IGNORE);
+                AccessRights.PATIENT_PROCEDURE, ProcedureSceneType.QUERY, EquipmentListRules.ONLY_FREE, m_state.m_doctor == null ? StaffSelectionRules.REQUIRED_ROOM : StaffSelectionRules.IGNORE);
             // STAFF_NOT_QUALIFIED means nobody in this department can do it, so the other
             // departments are searched.
             if ((scene.m_availability & ProcedureSceneAvailability.STAFF_NOT_QUALIFIED) == 0)

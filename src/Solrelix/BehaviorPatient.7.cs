@@ -184,7 +184,7 @@ namespace Solrelix
 			return false;
 		}
 
-		public int GetInsurancePayment(bool checkDiagnosis)
+		public int GetInsurancePayment(bool checkDiagnosis = false)
 		{
 			//We can pay for a patient without diagnosis?
 			if (m_state.m_medicalCondition.m_diagnosedMedicalCondition == null)
@@ -389,7 +389,7 @@ namespace Solrelix
 			}
 			//Check if the doctor is a player-controlled doctor
 			//Only clear the procedures if we haven't already been assigned to the doctor.
-			if (doctor != null && doctor != m_state.m_doctor && doctor.GetComponent<BehaviorDoctor>().m_state.m_controlled && m_state.m_controlMode == PatientControlMode.DoctorControl)
+			if (doctor != null && doctor != m_state.m_doctor && doctor.GetComponent<BehaviorDoctor>().m_state.m_controlled && m_state.m_controlMode == PatientControlMode.PlayerControl)
 			{
 				ClearPlannedProcedures();
 			}
@@ -484,7 +484,7 @@ namespace Solrelix
 				if (m_state.m_chair == null && m_state.m_reservedWaitingRoomTile == Vector2i.ZERO_VECTOR)
 				{
 					Room room = MapScriptInterface.Instance.GetRoomAt(GetComponent<WalkComponent>());
-					AccessRights access = (room != null && room.m_roomPersistentData.m_roomType.Entry.AccessRights > AccessRights.STAFF) ? AccessRights.ENTRANCE : AccessRights.STAFF;//if it is a staff only room, don't use chairs north of the door (it looks ugly)
+					AccessRights access = (room != null && room.m_roomPersistentData.m_roomType.Entry.AccessRights > AccessRights.STAFF) ? AccessRights.STAFF_ONLY : AccessRights.STAFF;//if it is a staff only room, don't use chairs north of the door (it looks ugly)
 					TileObject closestChairTag = MapScriptInterface.Instance.FindClosestFreeObjectWithTag(m_entity, null, GetComponent<GridComponent>().GetGridPosition(), m_state.m_waitingRoom.GetEntity(), "sitting", access);
 					if (TryToSit(closestChairTag, true))
 					{
@@ -606,7 +606,7 @@ namespace Solrelix
 				// the chair during the procedure.
 				m_state.m_waitingRoom = null; //We don't want to enqueue him again in the waiting room
 				m_state.m_chair = null; //We may be using a waiting room chair.
-				GetComponent<ProcedureComponent>().StartProcedure(procedurePharmacy, m_entity, null, null, pharmacist);
+				GetComponent<ProcedureComponent>().StartProcedure(procedurePharmacy, m_entity, null, null, pharmacist, AccessRights.STAFF);
 
 				//Also: Free reserved tile near tube in case patient stood up there.
 				if (m_state.m_reservedWaitingRoomTile != Vector2i.ZERO_VECTOR)

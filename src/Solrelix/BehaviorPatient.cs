@@ -867,7 +867,7 @@ namespace Solrelix
 					m_state.m_nurse = null;
 					SwitchState(PatientState.Idle);
 				}
-				else if (m_state.m_nurse.GetEntity().GetComponent<BehaviorNurse>().m_state.m_nurseState == NurseState.WaitingForPatients)
+				else if (m_state.m_nurse.GetEntity().GetComponent<BehaviorNurse>().m_state.m_nurseState == NurseState.Idle)
 				{
 					GameDBExamination receptionExamination = Database.Instance.GetEntry<GameDBExamination>("EXM_RECEPTION_FAST");
 

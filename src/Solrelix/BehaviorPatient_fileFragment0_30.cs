@@ -164,7 +164,7 @@ namespace Solrelix
 			// redirected this way.
 			if (m_state.m_fromReferral && departmentOfType != null && departmentOfType.GetDepartmentType() != Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY"))
 			{
-				GLib.Entity entity = MapScriptInterface.Instance.FindNurseAssignedToARoomType(Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_RECEPTION"), isOnDuty: false, departmentOfType, Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_RECEPTIONIST"), Database.Instance.GetEntry<GameDBSkill>("SKILL_NURSE_SPEC_RECEPTIONIST"));
+				GLib.Entity entity = MapScriptInterface.Instance.FindNurseAssignedToARoomType(Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_RECEPTION"), hasToBeFree: false, departmentOfType, Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_RECEPTIONIST"), Database.Instance.GetEntry<GameDBSkill>("SKILL_NURSE_SPEC_RECEPTIONIST"));
 				if (entity != null)
 				{
 					ChangeDepartment(departmentOfType);
@@ -181,10 +181,10 @@ namespace Solrelix
 			}
 			// An on-duty receptionist is preferred. An off-duty one is the fallback, so the
 			// patient can still queue at a reception that is staffed but temporarily unattended.
-			GLib.Entity entity2 = MapScriptInterface.Instance.FindNurseAssignedToARoomType(Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_RECEPTION"), isOnDuty: true, m_state.m_department.GetEntity(), Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_RECEPTIONIST"), Database.Instance.GetEntry<GameDBSkill>("SKILL_NURSE_SPEC_RECEPTIONIST"));
+			GLib.Entity entity2 = MapScriptInterface.Instance.FindNurseAssignedToARoomType(Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_RECEPTION"), hasToBeFree: true, m_state.m_department.GetEntity(), Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_RECEPTIONIST"), Database.Instance.GetEntry<GameDBSkill>("SKILL_NURSE_SPEC_RECEPTIONIST"));
 			if (entity2 == null)
 			{
-				entity2 = MapScriptInterface.Instance.FindNurseAssignedToARoomType(Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_RECEPTION"), isOnDuty: false, m_state.m_department.GetEntity(), Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_RECEPTIONIST"), Database.Instance.GetEntry<GameDBSkill>("SKILL_NURSE_SPEC_RECEPTIONIST"));
+				entity2 = MapScriptInterface.Instance.FindNurseAssignedToARoomType(Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_RECEPTION"), hasToBeFree: false, m_state.m_department.GetEntity(), Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_RECEPTIONIST"), Database.Instance.GetEntry<GameDBSkill>("SKILL_NURSE_SPEC_RECEPTIONIST"));
 			}
 			if (entity2 != null)
 			{
@@ -386,7 +386,7 @@ namespace Solrelix
 			if (m_state.m_doctor == null)
 			{
 				Room roomToIgnoreWhenSearchingForWaitingRoom = null;
-				Entity entity = MapScriptInterface.Instance.FindClosestDoctorWithQualification(null, m_state.m_department.GetEntity(), (m_state.m_waitingRoom != null) ? m_state.m_waitingRoom.GetEntity() : roomToIgnoreWhenSearchingForWaitingRoom, GetComponent<WalkComponent>().GetCurrentTile(), GetComponent<WalkComponent>().GetFloorIndex(), null, enablePathfinding: false, m_entity, Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_EXM_TRT"));
+				Entity entity = MapScriptInterface.Instance.FindClosestDoctorWithQualification(null, m_state.m_department.GetEntity(), (m_state.m_waitingRoom != null) ? m_state.m_waitingRoom.GetEntity() : roomToIgnoreWhenSearchingForWaitingRoom, GetComponent<WalkComponent>().GetCurrentTile(), GetComponent<WalkComponent>().GetFloorIndex(), null, hasToBeFree: false, m_entity, Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_EXM_TRT"));
 				if (entity == null)
 				{
 					SetDoctor(MapScriptInterface.Instance.FindClosestFreeDoctorWithQualification(null, m_state.m_department.GetEntity(), roomToIgnoreWhenSearchingForWaitingRoom, GetComponent<WalkComponent>().GetCurrentTile(), GetComponent<WalkComponent>().GetFloorIndex(), null, m_entity, Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_EXM_TRT")));
@@ -525,7 +525,7 @@ namespace Solrelix
 				Room roomAt = MapScriptInterface.Instance.GetRoomAt(GetComponent<WalkComponent>());
 				// Inside a room that needs more than patient rights, the chair search also allows
 				// employee access, so the patient can find a way out of the room.
-				AccessRights accessRights = ((roomAt != null && roomAt.m_roomPersistentData.m_roomType.Entry.AccessRights > AccessRights.PATIENT) ? (AccessRights.PATIENT | AccessRights.EMPLOYEE) : AccessRights.PATIENT);
+				AccessRights accessRights = ((roomAt != null && roomAt.m_roomPersistentData.m_roomType.Entry.AccessRights > AccessRights.PATIENT) ? AccessRights.STAFF : AccessRights.PATIENT);
 				TileObject tileObject = MapScriptInterface.Instance.FindClosestFreeObjectWithTag((Entity)m_entity, null, GetComponent<GridComponent>().GetGridPosition(), m_state.m_waitingRoom.GetEntity(), "sitting", accessRights);
 				if (m_state.m_triedToSitAndFailed || !TryToSit(tileObject, false))
 				{

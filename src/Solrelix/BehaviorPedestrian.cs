@@ -80,7 +80,7 @@ namespace Solrelix
 		//Generate new visuals for the character. 
 		private void Reset()
 		{
-			this.GetComponent<CharacterPersonalInfoComponent>().m_personalInfo = CharacterPersonalInfo.CreateRandomPersonalInfo();
+			this.GetComponent<CharacterPersonalInfoComponent>().m_personalInfo = CharacterPersonalInfo.CreateRandomPersonalInfo(null, null);
 			this.GetComponent<AnimModelComponent>().Reset();
 		}
 
@@ -91,7 +91,7 @@ namespace Solrelix
 			if (m_state.m_timeInState > m_state.m_respawnTimeSeconds && DayTime.Instance.GetDayTimeHours() > m_state.m_timeOfAppearance &&
 				DayTime.Instance.GetDayTimeHours() < 22.0f)
 			{
-				this.GetComponent<WalkComponent>().SetDestination(MapScriptInterface.Instance.DEBUG_GetPedestiranDestinationPosition());
+				this.GetComponent<WalkComponent>().SetDestination(MapScriptInterface.Instance.DEBUG_GetPedestiranDestinationPosition(), this.GetComponent<WalkComponent>().GetFloorIndex());
 				SwitchState(BehaviorPedestrianState.Walking);
 			}
 		}
@@ -111,7 +111,7 @@ namespace Solrelix
 			if (m_state.m_timeInState > m_state.m_respawnTimeSeconds && DayTime.Instance.GetDayTimeHours() > m_state.m_timeOfAppearance &&
 				DayTime.Instance.GetDayTimeHours() < 22.0f)
 			{
-				this.GetComponent<WalkComponent>().SetDestination(MapScriptInterface.Instance.DEBUG_GetPedestiranSpawnPosition());
+				this.GetComponent<WalkComponent>().SetDestination(MapScriptInterface.Instance.DEBUG_GetPedestiranSpawnPosition(), this.GetComponent<WalkComponent>().GetFloorIndex());
 				SwitchState(BehaviorPedestrianState.WalkingBack);
 			}
 		}

@@ -95,7 +95,7 @@ namespace Solrelix
 			// is found.
 			TileObject closestObject = MapScriptInterface.Instance.DEBUG_FindClosestObject(this.GetComponent<WalkComponent>().GetCurrentTile(), this.GetComponent<WalkComponent>().GetFloorIndex());
 
-			this.GetComponent<WalkComponent>().SetDestination(closestObject.GetDefaultUseTile(), closestObject.GetFloorIndex(), MapScriptInterface.MovementType.WALKING);
+			this.GetComponent<WalkComponent>().SetDestination(closestObject.GetDefaultUseTile(), closestObject.GetFloorIndex(), MovementType.WALKING);
 			m_state.m_object001 = closestObject;
 			this.GetComponent<UseComponent>().ReserveObject(closestObject);
 

@@ -289,7 +289,7 @@ namespace Solrelix
 
 				if (patientChair != null)
 				{
-					m_entity.GetComponent<WalkComponent>().GoSit(chair, MapScriptInterface.MovementType.WALKING);
+					m_entity.GetComponent<WalkComponent>().GoSit(chair, MovementType.WALKING);
 					m_state.m_patientChair = patientChair;
 					patientChair.Owner = m_entity;
 					SwitchState(BehaviorVisitorState.GoingToLounge);
@@ -433,14 +433,14 @@ namespace Solrelix
 					patient.GetComponent<BehaviorPatient>().GetDepartment().m_departmentPersistentData.m_departmentType.Entry.VisitorsToBed)
 				{
 					GameDBProcedure procedure = Database.Instance.GetEntry<GameDBProcedure>("DLC_ROOM_VISIT");
-					this.GetComponent<ProcedureComponent>().StartProcedure(procedure, m_entity, m_state.m_patient.GetEntity().GetComponent<BehaviorPatient>().GetDepartment(), AccessRights.STAFF, MapScriptInterface.EquipmentListRules.ONLY_FREE);
+					this.GetComponent<ProcedureComponent>().StartProcedure(procedure, m_entity, m_state.m_patient.GetEntity().GetComponent<BehaviorPatient>().GetDepartment(), AccessRights.STAFF, EquipmentListRules.ONLY_FREE);
 				}
 				else
 				{
-					patient.GetComponent<HospitalizationComponent>().GetCovered(BehaviorPatientState.LyingState.UNCOVERED);
+					patient.GetComponent<HospitalizationComponent>().GetCovered(LyingState.UNCOVERED);
 					patient.GetComponent<HospitalizationComponent>().m_state.m_procedureReservationStatus = ProcedureReservationStatus.NONE;
 					GameDBProcedure procedure = Database.Instance.GetEntry<GameDBProcedure>("DLC_LOUNGE_VISIT");
-					this.GetComponent<ProcedureComponent>().StartProcedure(procedure, m_entity, m_state.m_patient.GetEntity().GetComponent<BehaviorPatient>().GetDepartment(), AccessRights.STAFF, MapScriptInterface.EquipmentListRules.ONLY_FREE);
+					this.GetComponent<ProcedureComponent>().StartProcedure(procedure, m_entity, m_state.m_patient.GetEntity().GetComponent<BehaviorPatient>().GetDepartment(), AccessRights.STAFF, EquipmentListRules.ONLY_FREE);
 				}
 				m_entity.GetComponent<MoodComponent>().ResetSatisfaction();
 				m_entity.GetComponent<MoodComponent>().UpdateTotalSatisfaction();
@@ -464,7 +464,7 @@ namespace Solrelix
 		{
 			if (m_state.m_timeInState > 30.0f)
 			{
-				this.GetComponent<WalkComponent>().SetDestination(MapScriptInterface.Instance.GetRandomSpawnPosition(), 0, MapScriptInterface.MovementType.WALKING);
+				this.GetComponent<WalkComponent>().SetDestination(MapScriptInterface.Instance.GetRandomSpawnPosition(), 0, MovementType.WALKING);
 				SwitchState(BehaviorVisitorState.Leaving);
 			}
 		}
@@ -523,7 +523,7 @@ namespace Solrelix
 				m_state.m_vendor = giftShopVendor;
 				m_state.m_room = null;
 
-				this.GetComponent<ProcedureComponent>().StartProcedure(procedure, m_entity, m_state.m_patient.GetEntity().GetComponent<BehaviorPatient>().GetDepartment(), AccessRights.STAFF, MapScriptInterface.EquipmentListRules.ONLY_FREE);
+				this.GetComponent<ProcedureComponent>().StartProcedure(procedure, m_entity, m_state.m_patient.GetEntity().GetComponent<BehaviorPatient>().GetDepartment(), AccessRights.STAFF, EquipmentListRules.ONLY_FREE);
 				if (m_state.m_reservedWaitingRoomTile != GLib.Vector2i.ZERO_VECTOR)
 				{
 					MapScriptInterface.Instance.FreeTile(m_state.m_reservedWaitingRoomTile, this.GetComponent<WalkComponent>().GetFloorIndex());
@@ -546,7 +546,7 @@ namespace Solrelix
 			}
 			m_state.m_room = null;
 			// Always walks to a random spawn position on floor 0.
-			this.GetComponent<WalkComponent>().SetDestination(MapScriptInterface.Instance.GetRandomSpawnPosition(), 0, MapScriptInterface.MovementType.WALKING);
+			this.GetComponent<WalkComponent>().SetDestination(MapScriptInterface.Instance.GetRandomSpawnPosition(), 0, MovementType.WALKING);
 			SwitchState(BehaviorVisitorState.Leaving);
 		}
 
@@ -557,7 +557,7 @@ namespace Solrelix
 			{
 				MapScriptInterface.Instance.ReserveTile(standPosition, m_entity, m_state.m_room.GetEntity().GetFloorIndex());
 				m_state.m_reservedWaitingRoomTile = standPosition;
-				this.GetComponent<WalkComponent>().SetDestination(standPosition, m_state.m_room.GetEntity().GetFloorIndex(), MapScriptInterface.MovementType.WALKING);
+				this.GetComponent<WalkComponent>().SetDestination(standPosition, m_state.m_room.GetEntity().GetFloorIndex(), MovementType.WALKING);
 				return true;
 			}
 			return false;

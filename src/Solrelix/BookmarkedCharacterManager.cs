@@ -97,7 +97,7 @@ namespace Solrelix
 				{
 					// Patients in these two states stay bookmarked but are left out of the
 					// returned list.
-					if ( patient.m_state.m_patientState != PatientState.Hidden && patient.m_state.m_patientState != PatientState.SpawnedFromDisabledInsurance)
+					if ( patient.m_state.m_patientState != PatientState.Spawned && patient.m_state.m_patientState != PatientState.SpawnedFromDisabledInsurance)
 					{
 						ms_bookmarkedQuery.Add( character );
 					}

@@ -5,6 +5,7 @@ using System.Xml.Serialization;
 using Ionic.Zip;
 using UnityEngine;
 using UnityEngine.Analytics;
+using GLib;
 
 namespace Solrelix
 {
@@ -18,7 +19,7 @@ namespace Solrelix
         public int m_sizeY;
         public bool[,] m_data;
 
-        public BoolArraySerializable(int sizeX, int sizeY, bool full)
+        public BoolArraySerializable(int sizeX, int sizeY, bool full = false)
         {
             m_sizeX = sizeX;
             m_sizeY = sizeY;

@@ -387,7 +387,7 @@ namespace Solrelix
         /// </summary>
         public override void OnShiftStart(Shift shift)
         {
-            if (shift == Shift.MORNING)
+            if (shift == Shift.DAY)
             {
                 SpawnNewPatients(false);
             }

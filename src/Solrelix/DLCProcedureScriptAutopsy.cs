@@ -212,7 +212,7 @@ namespace Solrelix
 		{
 			Entity doctor = GetDoctor(0);
 			WalkComponent walkComponent = doctor.GetComponent<WalkComponent>();
-			Vector3 destination = AsssignPosition(m_stateData.GetProcedure().BedPositionsStaff.MainSurgeonPosition);
+			Vector2f destination = AsssignPosition(m_stateData.GetProcedure().BedPositionsStaff.MainSurgeonPosition);
 			walkComponent.SetDestination(destination,
 									  GetEquipment(0).GetFloorIndex(),
 									  MovementType.WALKING);

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using HedgehogTeam.EasyTouch;
 using System.Linq;
 using GLib;
 using Object = UnityEngine.Object;
@@ -1416,7 +1415,7 @@ namespace Solrelix
 
                     // Treated patients and those unspawned, leaving or gone do not count as
                     // waiting; neither do hospitalized patients.
-                    if (behaviorPatient.HasBeenTreated() || behaviorPatient.m_state.m_patientState == PatientState.SpawnedFromDisabledInsurance || behaviorPatient.m_state.m_patientState == PatientState.Unspawned || behaviorPatient.m_state.m_patientState == PatientState.Leaving || behaviorPatient.m_state.m_patientState == PatientState.Left)
+                    if (behaviorPatient.HasBeenTreated() || behaviorPatient.m_state.m_patientState == PatientState.SpawnedFromDisabledInsurance || behaviorPatient.m_state.m_patientState == PatientState.Spawned || behaviorPatient.m_state.m_patientState == PatientState.Leaving || behaviorPatient.m_state.m_patientState == PatientState.Left)
                     {
                         continue;
                     }

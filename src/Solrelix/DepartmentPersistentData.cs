@@ -34,7 +34,7 @@ namespace Solrelix
 		public bool m_roomsValid = false;
 		public int m_waitingPatientCount = 0;
 
-        public DepartmentValidity m_departmentValidity = null;
+        public DepartmentValidity m_departmentValidity;
 
 		public bool m_closed = false;
 		public bool m_locked = false;

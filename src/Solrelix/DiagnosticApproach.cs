@@ -8,5 +8,7 @@ namespace Solrelix
         WAIT_TO_BE_CERTAIN,     
         RANDOM,
         AMBIGUOUS,
+        INVESTIGATION,
+        HIGH_LIKELIHOOD,
     }
 }

@@ -1,10 +1,4 @@
-using ClipperLib;
 using GLib;
-using HullDelaunayVoronoi;
-using HullDelaunayVoronoi.Delaunay;
-using HullDelaunayVoronoi.Hull;
-using HullDelaunayVoronoi.Primitives;
-using StandardObjects;
 using System;
 using UnityEngine;
 
@@ -28,7 +22,7 @@ namespace Solrelix
 	public class Door : Entity
 	{
 		public Door( GameDBDoor doorType, Vector2i position, Direction orientation, int floorIndex, TileWalls parent, PrefabInstance prefabParent = null )
-			: base( "Door" )
+			: base( "Door", 64u )
 		{
 			// For NE and NW facings with an inverse type, the inverse type is stored with the
 			// opposite direction, so only the other facings are kept for those doors.
@@ -116,9 +110,9 @@ namespace Solrelix
 
 			if ( !Open )
 			{
-				// The open sound plays only from Closed; reopening a door that is still closing
+				// The open sound plays only from Idle (here: closed); reopening a door that is still closing
 				// switches to Opening silently.
-				if ( m_state.m_state == DoorState.Closed && m_state.m_gameDBDoor.Entry.SoundEventOpen != null )
+				if ( m_state.m_state == DoorState.Idle && m_state.m_gameDBDoor.Entry.SoundEventOpen != null )
 				{
 					this.GetComponent<SoundSourceComponent>().PlaySoundEvent( m_state.m_gameDBDoor.Entry.SoundEventOpen, SoundEventCategory.SFX, 2f * UnityEngine.Random.Range(1f,1.5f) );
 				}

@@ -1,12 +1,11 @@
 using System.Collections.Generic;
 using GLib;
-using GLib.XML;
 using UnityEngine;
 using Vector3 = UnityEngine.Vector3;
 
 namespace Solrelix
 {
-    public class EmployeeComponent : Component
+    public class EmployeeComponent : GLib.Component
     {
         // Dynamic state
         public EmployeeComponentPersistentData m_state;
@@ -67,7 +66,7 @@ namespace Solrelix
             if (m_state.m_allowedRolesFlags == 0)
                 m_state.m_allowedRolesFlags = 0xFFFFFFFF;
 
-            if (m_state.m_employeeType == SolrelixTypes.NONE)
+            if (m_state.m_employeeType == 0)
             {
                 if (m_entity.GetComponent<BehaviorDoctor>() != null)
                     m_state.m_employeeType = SolrelixTypes.CharacterDoctor;
@@ -1085,7 +1084,7 @@ namespace Solrelix
             }
         }
 
-        public void SetReserved(string procedureLocID, Entity patient)
+        public void SetReserved(string procedureLocID, Entity patient = null)
         {
             if (patient != null && string.IsNullOrEmpty(procedureLocID)) // Empty procedures OK
                 m_entity.LogWarning("Reserving for no name procedure!");

@@ -27,7 +27,7 @@ namespace Solrelix
                     groundFloor,
                     pos,
                     m_stateData.m_event.Entry.m_variations[m_stateData.m_variationIndex].MedicalConditions[UnityEngine.Random.Range(0, m_stateData.m_event.Entry.m_variations[m_stateData.m_variationIndex].MedicalConditions.Length)].Entry,
-                    PatientMobility.MOBILE);
+                    PatientMobility.MOBILE, null);
                 // Unlike the pandemic event, the visit time is not wrapped past 24 hours.
                 character.GetComponent<BehaviorPatient>().m_state.m_fVisitTime = DayTime.Instance.GetDayTimeHours() + (i + Random.Range(0, 3)) * 0.016f;
                 groundFloor.AddCharacter(character);

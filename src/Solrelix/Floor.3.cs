@@ -190,7 +190,7 @@ namespace Solrelix
           {
             Vector2i position1 = rotatedPosition + TileObject.TransformUsePositionForDirection(usePosition, rotatedDirectionInverse);
             List<string> list = objectType.ConnectedSlots == null ? new List<string>() : objectType.ConnectedSlots.Where<GameDBConnectedSlot>(slot => slot.PositionX == usePosition.m_x && slot.PositionY == usePosition.m_y).Where<GameDBConnectedSlot>(slot => string.IsNullOrEmpty(slot.RoomTag) || roomTags.Contains(slot.RoomTag)).SelectMany<GameDBConnectedSlot, string>(slot => (IEnumerable<string>) slot.AllowedTags).ToList<string>();
-            if (IsAnyBlockingObjectAt(position1, (IEnumerable<string>) list) || !IsAccessibleIgnoreDoors(position1, rotatedPosition))
+            if (IsAnyBlockingObjectAt(position1, list) || !IsAccessibleIgnoreDoors(position1, rotatedPosition))
               return PlacementValidationResult.NOT_ALLOWED_NO_ACCESS;
           }
         }
@@ -278,8 +278,8 @@ namespace Solrelix
             {
               if (connectedSlot.RoomTag == null || mRoomTile != null && mRoomTile.m_roomPersistentData.m_roomType.Entry.HasTag(connectedSlot.RoomTag))
               {
-                Vector2i position = TileObject.TransformUsePositionForDirection(new Vector2i(connectedSlot.PositionX, connectedSlot.PositionY), tileObject.Orientation);
-                if (tileObject.m_state.m_position + position == rotatedPosition)
+                Vector2i slotPosition = TileObject.TransformUsePositionForDirection(new Vector2i(connectedSlot.PositionX, connectedSlot.PositionY), tileObject.Orientation);
+                if (tileObject.m_state.m_position + slotPosition == rotatedPosition)
                 {
                   foreach (string allowedTag in connectedSlot.AllowedTags)
                   {
@@ -317,8 +317,8 @@ namespace Solrelix
         if (AreObjectsOnlyAccessibleFrom(new Vector2i(rotatedPosition.m_x, rotatedPosition.m_y - 1), rotatedPosition))
           return PlacementValidationResult.NOT_ALLOWED_BLOCKING_NEIGHBOURS;
       }
-      // ALLOWED_ALL_PLACE_APPROVED tells the caller the object sits on an approved connected slot.
-      return flag2 ? PlacementValidationResult.ALLOWED_ALL_PLACE_APPROVED : PlacementValidationResult.ALLOWED;
+      // CONNECTED tells the caller the object sits on an approved connected slot.
+      return flag2 ? PlacementValidationResult.CONNECTED : PlacementValidationResult.ALLOWED;
     }
 
     /// <summary>

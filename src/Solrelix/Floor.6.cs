@@ -444,7 +444,7 @@ namespace Solrelix
                     Debug.LogWarning("Object " + tileObject.m_state.m_gameDBObject.Entry.DatabaseID + " at [" + i + ", " + j + " user at home has been cleared");
                     tileObject.User = null;
                 }
-                else if (tileObject.User.GetComponent<BehaviorJanitor>() != null && tileObject.User.GetComponent<BehaviorJanitor>().m_state.m_janitorState == JanitorState.AtHome)
+                else if (tileObject.User.GetComponent<BehaviorJanitor>() != null && tileObject.User.GetComponent<BehaviorJanitor>().m_state.m_janitorState == BehaviorJanitorState.AtHome)
                 {
                     Debug.LogWarning("Object " + tileObject.m_state.m_gameDBObject.Entry.DatabaseID + " at [" + i + ", " + j + " user at home has been cleared");
                     tileObject.User = null;

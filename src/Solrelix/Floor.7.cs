@@ -558,8 +558,6 @@ namespace Solrelix
 			return m_mapPersistentData.m_mapLogisticsLayer.m_accessRights[position.m_x, position.m_y];
 		}
 
-		private static TileWalls sm_emptyTileWalls = new TileWalls();
-
 		private static GameDBFloorType sm_noFloor = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_NONE");
 	}
 }

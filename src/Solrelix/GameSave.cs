@@ -135,10 +135,10 @@ namespace Solrelix
 
       m_persistentData = entity.GetPersistentData();
 
-      Component[] components = entity.GetComponents();
+      IList<GLib.Component> components = entity.GetComponents();
       // Components that return null persistent data are skipped, so the list holds only components
       // that have state to keep.
-      foreach (Component component in components)
+      foreach (GLib.Component component in components)
       {
         if (component.GetPersistentData() != null)
         {
@@ -156,7 +156,7 @@ namespace Solrelix
     }
 
     // Saves an entity with only the single given component rather than all of them.
-    public EntitySave(Entity entity, Component component)
+    public EntitySave(Entity entity, GLib.Component component)
     {
       m_entityComponentData = new List<object>();
       m_entityID = entity.GetEntityID();

@@ -192,6 +192,24 @@ namespace Solrelix
             return nurses[index].GetEntity();
         }
 
+        public Entity GetIndistinctEmployee(int index)
+        {
+            var employees = m_stateData.m_procedureScene.m_indistinctEmployees;
+
+            if (employees.Count <= index)
+            {
+                LogError("Indistinct employee out of range: " + index);
+                return null;
+            }
+
+            return employees[index].GetEntity();
+        }
+
+        public Entity GetPatient()
+        {
+            return m_stateData.m_procedureScene.m_patient.GetEntity();
+        }
+
         /// <summary>
         /// Claims the room for this script, but only claims equipment that has no owner yet;
         /// equipment already held by another owner keeps it.
@@ -426,7 +444,7 @@ namespace Solrelix
             entity.GetComponent<Behavior>().ReceiveMessage(message);
         }
 
-        public void SpeakCharacter(Entity entity, string dialogueID, string message, float bubbleTime)
+        public void SpeakCharacter(Entity entity, string dialogueID, string message, float bubbleTime = -1.0f)
         {
             if (dialogueID != null)
             {
@@ -436,7 +454,7 @@ namespace Solrelix
             entity.GetComponent<SpeechComponent>().SetBubble(message, bubbleTime);
         }
 
-        public void SpeakCharacter(Entity entity, string dialogueID, int bubbleIcon, float bubbleTime)
+        public void SpeakCharacter(Entity entity, string dialogueID, int bubbleIcon, float bubbleTime = -1.0f)
         {
             if (dialogueID != null)
             {

@@ -25,7 +25,7 @@ public class HiringManager
 
 	// shift for which we hire the selected character
 
-	public Shift m_shift = Shift.MorningShift;
+	public Shift m_shift = Shift.DAY;
 
 	/// <summary>
 	/// Created eagerly when the class is first used, so the constructor's Reset reads the Database

@@ -510,7 +510,7 @@ namespace Solrelix
             return false;
         }
 
-        public PatientsOfADoctor GetPatientsOfADoctor(Entity employee, bool includeCurrentUnassigned, bool addPreviousShift, bool dontPutCurrentAtTheTop = false)
+        public PatientsOfADoctor GetPatientsOfADoctor(Entity employee, bool includeCurrentUnassigned = false, bool addPreviousShift = false, bool dontPutCurrentAtTheTop = false)
         {
             PatientsOfADoctor result = new PatientsOfADoctor();
 
@@ -1200,7 +1200,7 @@ namespace Solrelix
                     // Assumes every patient pointer resolves to a live entity with
                     // BehaviorPatient.
                     if(patient.GetEntity().GetComponent<BehaviorPatient>().m_state.m_patientState != PatientState.Left &&
-                        patient.GetEntity().GetComponent<BehaviorPatient>().m_state.m_patientState != PatientState.None &&
+                        patient.GetEntity().GetComponent<BehaviorPatient>().m_state.m_patientState != PatientState.Spawned &&
                         patient.GetEntity().GetComponent<BehaviorPatient>().m_state.m_patientState != PatientState.OverriddenByHospitalization &&
                         patient.GetEntity().GetComponent<BehaviorPatient>().m_state.m_patientState != PatientState.SpawnedFromDisabledInsurance)
                     {
@@ -1265,15 +1265,15 @@ namespace Solrelix
                     {
                         continue;
                     }
-                    // Rooms flagged EXTRA are left out of usage counts.
-                    if((room.m_roomPersistentData.m_valid & GameDBRoomType.Validity.EXTRA) > 0)
+                    // Rooms flagged MISSING_DLC are left out of usage counts.
+                    if((room.m_roomPersistentData.m_valid & RoomValidity.MISSING_DLC) > 0)
                     {
                         continue;
                     }
 
                     if (shift == Shift.DAY)
                     {
-                        if (room.GetWorkloadLevel(room.GetWorkloadDayPercent()) == WorkloadLevel.UNDERUSED)
+                        if (room.GetWorkloadLevel(room.GetWorkloadDayPercent()) == WorkloadLevel.NONE)
                         {
                             ++underusedRoomsCount;
                         }
@@ -1284,7 +1284,7 @@ namespace Solrelix
                     }
                     else if (shift == Shift.NIGHT)
                     {
-                        if (room.GetWorkloadLevel(room.GetWorkloadNightPercent()) == WorkloadLevel.UNDERUSED)
+                        if (room.GetWorkloadLevel(room.GetWorkloadNightPercent()) == WorkloadLevel.NONE)
                         {
                             ++underusedRoomsCount;
                         }

@@ -1268,7 +1268,7 @@ namespace Solrelix
 				}, AccessRights.STAFF, true, null, false);
 				// A planned hospitalization takes the patient to the bed for good. Any other
 				// treatment takes them on a treatment stretcher run.
-				StretcherUse stretcherUse = (component.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry.TreatmentType == TreatmentType.HOSPITALIZATION) ? StretcherUse.RETURN_STRETCHER : StretcherUse.TREATMENT_STRETCHER;
+				StretcherUse stretcherUse = (component.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry.TreatmentType == TreatmentType.HOSPITALIZATION) ? StretcherUse.RETURN_STRETCHER : StretcherUse.WAIT_WITH_PATIENT_RETURN_STRETCHER;
 				if (tileObject != null && this.m_entity.GetComponent<StretcherComponent>().SetDestination(tileObject, LyingState.UNCOVERED, stretcherUse, BedReservation.FREE_BED, null, MovementType.RUNNING, Vehicle.STRETCHER))
 				{
 					// The transport point becomes the patient's bed reference, so the arrival
@@ -1979,7 +1979,7 @@ namespace Solrelix
 									this.SwitchState(HospitalizationState.BeingTransportedToTreatment);
 									return true;
 								}
-								this.m_state.m_procedureReservationStatus = ((gameDBTreatment.TreatmentType == TreatmentType.SURGERY) ? ProcedureReservationStatus.WAITING_FOR_TRANSPORT_SUR : ProcedureReservationStatus.WAITING_FOR_TRANSPORT_TRT);
+								this.m_state.m_procedureReservationStatus = ((gameDBTreatment.TreatmentType == TreatmentType.SURGERY) ? ProcedureReservationStatus.WAITING_FOR_TRANSPORT_SURG : ProcedureReservationStatus.WAITING_FOR_TRANSPORT_TRT);
 								component.m_state.m_procedureQueue.m_plannedTreatmentStates[num].m_reservationStatus = this.m_state.m_procedureReservationStatus;
 								if (this.m_state.m_timeInState > DayTime.Instance.IngameTimeHoursToRealTimeSeconds(2f))
 								{
@@ -2437,7 +2437,7 @@ namespace Solrelix
 				bool dontSendToHDU = this.m_entity.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry.DontSendToHDU;
 				if (flag2)
 				{
-					if (this.m_entity.GetComponent<BehaviorPatient>().m_state.m_eventState == PatientEventState.INACTIVE && this.m_entity.GetComponent<BehaviorPatient>().GetWorstKnownHazard() < SymptomHazard.High && !this.m_entity.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.HasImmobileSymptom())
+					if (this.m_entity.GetComponent<BehaviorPatient>().m_state.m_eventState == PatientEventState.NONE && this.m_entity.GetComponent<BehaviorPatient>().GetWorstKnownHazard() < SymptomHazard.High && !this.m_entity.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.HasImmobileSymptom())
 					{
 						entry = entry2;
 					}
@@ -2829,7 +2829,7 @@ namespace Solrelix
 			}
 			if (((int)procedureSceneAvailability & 64) > 0 || ((int)procedureSceneAvailability & 128) > 0)
 			{
-				ProcedureReservationStatus procedureReservationStatus = (treatment.TreatmentType == TreatmentType.SURGERY) ? ProcedureReservationStatus.WAITING_FOR_ROOM_SUR : ProcedureReservationStatus.WAITING_FOR_ROOM_TRT;
+				ProcedureReservationStatus procedureReservationStatus = (treatment.TreatmentType == TreatmentType.SURGERY) ? ProcedureReservationStatus.WAITING_FOR_ROOM_SURG : ProcedureReservationStatus.WAITING_FOR_ROOM_TRT;
 				if (fillReservationState)
 				{
 					this.m_state.m_procedureReservationStatus = procedureReservationStatus;
@@ -2838,7 +2838,7 @@ namespace Solrelix
 			}
 			else if (((int)procedureSceneAvailability & 4) > 0)
 			{
-				ProcedureReservationStatus procedureReservationStatus2 = (treatment.TreatmentType == TreatmentType.SURGERY) ? ProcedureReservationStatus.WAITING_FOR_STAFF_SUR : ProcedureReservationStatus.WAITING_FOR_STAFF_TRT;
+				ProcedureReservationStatus procedureReservationStatus2 = (treatment.TreatmentType == TreatmentType.SURGERY) ? ProcedureReservationStatus.WAITING_FOR_STAFF_SURG : ProcedureReservationStatus.WAITING_FOR_STAFF_TRT;
 				if (fillReservationState)
 				{
 					this.m_state.m_procedureReservationStatus = procedureReservationStatus2;

@@ -1724,7 +1724,7 @@ namespace Solrelix
                         if (patientBehavior.m_state.m_medicalCondition.HasImmobileSymptom())
                         {
                             if (patientBehavior.m_state.m_patientState == PatientState.Left ||
-                                patientBehavior.m_state.m_patientState == PatientState.NONE ||
+                                patientBehavior.m_state.m_patientState == PatientState.Spawned ||
                                 patientBehavior.m_state.m_patientState == PatientState.SpawnedFromDisabledInsurance)
                             {
                                 // An immobile patient from yesterday comes back only if this
@@ -2156,8 +2156,8 @@ namespace Solrelix
             }
 
             m_patients.Add(new PatientSpawnSlot());
-            PatientSpawnSlot slot = m_patients[m_patients.Count - 1];
-            slot.m_patient = patientCharacter;
+            PatientSpawnSlot newSlot = m_patients[m_patients.Count - 1];
+            newSlot.m_patient = patientCharacter;
         }
 
         public void DismissPatient(Entity patientCharacter)

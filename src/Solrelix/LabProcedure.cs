@@ -77,10 +77,10 @@ namespace Solrelix
 				FreeEquipment();
 			}
 
-			// Safety exits. After 24 in-game hours with no patient state, or after 1 hour of a
+			// Safety exits. After 24 in-game hours with the patient not on site (Spawned), or after 1 hour of a
 			// player-controlled patient going to the doctor, the results are forced ready and the
 			// equipment is freed.
-			if ( patient != null && patient.GetComponent<BehaviorPatient>().m_state.m_patientState == PatientState.None && m_state.m_timeInState > DayTime.Instance.IngameTimeHoursToRealTimeSeconds( 24 ) ) {
+			if ( patient != null && patient.GetComponent<BehaviorPatient>().m_state.m_patientState == PatientState.Spawned && m_state.m_timeInState > DayTime.Instance.IngameTimeHoursToRealTimeSeconds( 24 ) ) {
 				// Very rarely, things might get stuck.
 				m_state.m_labProcedureState = LabProcedureState.Finished;
 				patient.GetComponent<ProcedureComponent>().FinishLabProceduresWithResultsReady();

@@ -35,7 +35,7 @@ namespace Solrelix
 			InsuranceManager.Instance.UnContractInsuranceCompanies();
 			InsuranceManager.Instance.ContractInsuranceCompany(Database.Instance.GetEntry<GameDBInsuranceCompany>("IN_COM_CAMPAIGN_CAMPAIGN_3"));
 			InsuranceManager.Instance.UnhideInsuranceCompany(Database.Instance.GetEntry<GameDBInsuranceCompany>("IN_COM_CAMPAIGN_CAMPAIGN_3"));
-			InsuranceManager.Instance.SpawnPatients();
+			InsuranceManager.Instance.SpawnPatients(false);
 
 			//Unlock all departments and hospitalization and set 50% trust
 
@@ -183,7 +183,7 @@ namespace Solrelix
 
 			m_stateData.m_objectives.Add(new ObjectiveMantainPrestige(3.5f,3));
 			// Income target is 5000 per day over 3 days, so 15000 in total across the last 3 days.
-			m_stateData.m_objectives.Add(new ObjectiveMantainHighIncome(5000f*3,3));//Mens 15.000 euros d ingressos durant els ultims 3 dies
+			m_stateData.m_objectives.Add(new ObjectiveMantainHighIncome(5000*3,3));//Mens 15.000 euros d ingressos durant els ultims 3 dies
 
 			// The base count is seven departments with hospitalization. Each enabled add-on
 			// department below raises it by one, so with all three enabled the count is 10.

@@ -122,7 +122,7 @@ namespace Solrelix
 			TutorialController.Instance.HideTextBox ();
 			
 			InsuranceManager.Instance.UnhideInsuranceCompany(Database.Instance.GetEntry<GameDBInsuranceCompany>("IN_COM_CAMPAIGN_CHALLENGE"));
-			InsuranceManager.Instance.SpawnPatients();
+			InsuranceManager.Instance.SpawnPatients(false);
 
 			SwitchState(STATE_WAITING_START_GAME);
 		}

@@ -1,5 +1,4 @@
 using GLib;
-using GLib.XML;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -19,7 +19,7 @@ namespace Solrelix
 		{
 			m_state = new Mood
 			{
-				m_needs = (EntityIDHumanReadable.GetType(parent.GetEntityID()) == EntityIDType.GAME_PATIENT)
+				m_needs = (EntityIDHumanReadable.GetType(parent.GetEntityID()) == (uint)SolrelixTypes.CharacterPatient)
 					? NeedsFactory.CreatePatientNeeds()
 					: NeedsFactory.CreateEmployeeNeeds(),
 			};

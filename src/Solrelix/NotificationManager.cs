@@ -233,7 +233,7 @@ namespace Solrelix
 				return;
 			}
 			// check if the notification should be displayed
-			if (PlayerProfile.Instance.GetNotificationLevel(notification.DatabaseID.ToString()) > NotificationLevel.OFF)
+			if (PlayerProfile.Instance.GetNotificationLevel(notification.DatabaseID.ToString()) > NotificationLevel.NONE)
 			{
                 NotificationMessage message
                     = new NotificationMessage

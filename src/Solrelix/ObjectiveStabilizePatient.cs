@@ -16,13 +16,13 @@ namespace Solrelix
         }
 
         /// <summary>
-        /// Stable means the worst current hazard is below the high visual-cue threshold. Unlike
+        /// Stable means the worst current hazard is below SymptomHazard.High. Unlike
         /// GetText, this does not guard against a despawned patient.
         /// </summary>
         public override bool IsCompleted()
         {
             MedicalCondition med = m_patient.GetEntity().GetComponent<BehaviorPatient>().m_state.m_medicalCondition;
-            return (med.GetWorstCurrentHazard() < MedicalCondition.VISUAL_CUES_HAZARD_HIGH);
+            return (med.GetWorstCurrentHazard() < SymptomHazard.High);
         }
 
         public override int GetProgressPercent()

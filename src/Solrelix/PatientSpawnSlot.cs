@@ -1,5 +1,4 @@
 using GLib;
-using Utility;
 
 namespace Solrelix
 {

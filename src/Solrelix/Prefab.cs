@@ -19,7 +19,7 @@ namespace Solrelix
 		/// Bit mask of every component kind, the default for both placement checks and
 		/// instantiation so callers that pass nothing get a full paste.
 		/// </summary>
-		public const int ALL_PREFAB_COMPONENTS = (int)PrefabUIController.PrefabComponents.WALLS | (int)PrefabUIController.PrefabComponents.DOORS | (int)PrefabUIController.PrefabComponents.OBJECTS | (int)PrefabUIController.PrefabComponents.ROOMS | (int)PrefabUIController.PrefabComponents.FOUNDATIONS;
+		public const int ALL_PREFAB_COMPONENTS = (int)PrefabComponents.WALLS | (int)PrefabComponents.DOORS | (int)PrefabComponents.OBJECTS | (int)PrefabComponents.ROOMS | (int)PrefabComponents.FLOORS;
 
 		/// <summary>
 		/// Shared empty walls returned by GetWallsSafe for any cell outside the grid; every caller
@@ -97,7 +97,7 @@ namespace Solrelix
 						m_tileWalls[x ,y].m_doorColorSE = floor.m_mapPersistentData.m_tileWalls[x + start.m_x ,y + start.m_y].m_doorSE.Color;
 						// A door with no orientation would give InstantiateDoors no side to place
 						// it on, so it is given a default and a warning is logged.
-						if (direction == Direction.NONE)
+						if (direction == Direction.None)
 						{
 							direction = Direction.NW;
 							UnityEngine.Debug.LogWarning("Missing door orientation fixed to NW");
@@ -109,7 +109,7 @@ namespace Solrelix
 						m_tileWalls[x ,y].m_doorSW = floor.m_mapPersistentData.m_tileWalls[x + start.m_x ,y + start.m_y].m_doorSW.m_state.m_gameDBDoor.Entry;
 						Direction direction = floor.m_mapPersistentData.m_tileWalls[x + start.m_x ,y + start.m_y].m_doorSW.m_state.m_orientation;
 						m_tileWalls[x ,y].m_doorColorSW = floor.m_mapPersistentData.m_tileWalls[x + start.m_x ,y + start.m_y].m_doorSW.Color;
-						if (direction == Direction.NONE)
+						if (direction == Direction.None)
 						{
 							direction = Direction.NE;
 							UnityEngine.Debug.LogWarning("Missing door orientation fixed to NE");
@@ -516,16 +516,16 @@ namespace Solrelix
 
 					// Locked foundation areas only block components that write foundations or
 					// objects; walls, doors or rooms alone may be pasted there.
-					if ((components & (int)PrefabUIController.PrefabComponents.FOUNDATIONS) > 0 || (components & (int)PrefabUIController.PrefabComponents.OBJECTS) > 0)
+					if ((components & (int)PrefabComponents.FLOORS) > 0 || (components & (int)PrefabComponents.OBJECTS) > 0)
 					{
-						if (!ignoreLocks && floor.m_mapPersistentData.m_foundationsLayer.m_foundations[rotatedPosition.m_x, rotatedPosition.m_y] == (int)Foundations.FOUNDATION_LOCKED)
+						if (!ignoreLocks && floor.m_mapPersistentData.m_foundationsLayer.m_foundations[rotatedPosition.m_x, rotatedPosition.m_y] == (int)FoundationType.LOCKED)
 						{
 							return PlacementValidationResult.NOT_ALLOWED_LOCKED_AREA;
 						}
 					}
-					if (floor.m_mapPersistentData.m_foundationsLayer.m_foundations[rotatedPosition.m_x, rotatedPosition.m_y] == (int)Foundations.FOUNDATION_NONE || floor.m_mapPersistentData.m_foundationsLayer.m_foundations[rotatedPosition.m_x, rotatedPosition.m_y] == (int)Foundations.FOUNDATION_TILE)
+					if (floor.m_mapPersistentData.m_foundationsLayer.m_foundations[rotatedPosition.m_x, rotatedPosition.m_y] == (int)FoundationType.EMPTY || floor.m_mapPersistentData.m_foundationsLayer.m_foundations[rotatedPosition.m_x, rotatedPosition.m_y] == (int)FoundationType.PATCH)
 					{
-						if (m_persistentData.m_rooms.Count > 0 && m_tiles[x, y].m_foundations == (int)Foundations.FOUNDATION_ROOM)
+						if (m_persistentData.m_rooms.Count > 0 && m_tiles[x, y].m_foundations == (int)FoundationType.FLOOR)
 						{
 							foundation++;
 						}
@@ -615,7 +615,7 @@ namespace Solrelix
 				}
 			}
 
-			return foundation > 0 ? PlacementValidationResult.ALLOWED_CROPS_FOUNDATION : PlacementValidationResult.ALLOWED;
+			return foundation > 0 ? PlacementValidationResult.ALLOWED_ADDS_FOUNDATIONS : PlacementValidationResult.ALLOWED;
 		}
 
 		/// <summary>
@@ -672,7 +672,7 @@ namespace Solrelix
 			if (createInstance)
 			{
 				prefabInstance = new PrefabInstance();
-				prefabInstance.Init(StaticEntityType.PREFAB_INSTANCE);
+				prefabInstance.Init((uint)SolrelixTypes.PrefabInstance);
 				// The stored origin is the rotated position moved back by size - 2 on each flipped
 				// axis, so it is the rotated selection's minimum corner on the floor. For example,
 				// a size of (4,5) in the NE view adds (0,-3).
@@ -697,7 +697,7 @@ namespace Solrelix
 				prefabInstance.m_persistentData.m_prefabObject = gameDBPrefab;
 			}
 
-			if ((prefabComponents & (int)PrefabUIController.PrefabComponents.FOUNDATIONS) > 0)
+			if ((prefabComponents & (int)PrefabComponents.FLOORS) > 0)
 			{
 				// Foundations adding
 				for (int x = 0; x < m_persistentData.m_size.m_x; x++)
@@ -709,7 +709,7 @@ namespace Solrelix
 							Vector2i modPosition = new Vector2i(x + position.m_x ,y + position.m_y);
 							// Only room foundations are written; other tiles keep the foundation
 							// the floor already has.
-							if (m_tiles[x, y].m_foundations == (int)Foundations.FOUNDATION_ROOM )
+							if (m_tiles[x, y].m_foundations == (int)FoundationType.FLOOR )
 							{
 								MapEditorController.sm_instance.FillFoundations(floor, modPosition, modPosition, true, true);
 							}
@@ -744,13 +744,13 @@ namespace Solrelix
 				floor.ComputeTileTextures();
 			}
 
-			if ((prefabComponents & (int)PrefabUIController.PrefabComponents.WALLS) > 0)
+			if ((prefabComponents & (int)PrefabComponents.WALLS) > 0)
 			{
 				// Walls adding
 				InstantiateWalls(floor, position);
 			}
 
-			if ((prefabComponents & (int)PrefabUIController.PrefabComponents.DOORS) > 0)
+			if ((prefabComponents & (int)PrefabComponents.DOORS) > 0)
 			{
 				// Doors adding
 				InstantiateDoors(floor, position, prefabInstance, prefabComponents);
@@ -759,7 +759,7 @@ namespace Solrelix
 			bool updateAllObjects = false;
 
 
-			if ((prefabComponents & (int)PrefabUIController.PrefabComponents.OBJECTS) > 0)
+			if ((prefabComponents & (int)PrefabComponents.OBJECTS) > 0)
 			{
 				foreach (var compositeObject in m_persistentData.m_compositeObjects)
 				{
@@ -800,7 +800,7 @@ namespace Solrelix
 			}
 
 			// Room bounds are mapped to floor indices, and both are mapped with the same rotation.
-			if((prefabComponents & (int)PrefabUIController.PrefabComponents.ROOMS) > 0 && m_persistentData.m_rooms.Count > 0)
+			if((prefabComponents & (int)PrefabComponents.ROOMS) > 0 && m_persistentData.m_rooms.Count > 0)
 			{
 				foreach (PrefabRoom prefabRoom in m_persistentData.m_rooms)
 				{
@@ -1097,8 +1097,8 @@ namespace Solrelix
 							// When only doors, or only walls and doors, are pasted, the door uses
 							// the colour currently chosen in the editor for its colour set instead
 							// of its captured colour.
-							if (prefabComponents == (int)PrefabUIController.PrefabComponents.WALLS + (int)PrefabUIController.PrefabComponents.DOORS ||
-							    prefabComponents == (int)PrefabUIController.PrefabComponents.DOORS)
+							if (prefabComponents == (int)PrefabComponents.WALLS + (int)PrefabComponents.DOORS ||
+							    prefabComponents == (int)PrefabComponents.DOORS)
 							{
 								GameDBColorSet wallColorSet = MapEditorUIController.GetColorSet(m_tileWalls[x, y].m_doorSE.Entry);
 								doorColor = MapEditorController.GetUnityColor(wallColorSet.Colors[MapEditorUIController.Instance.m_materialColorDoors[wallColorSet]]);
@@ -1120,8 +1120,8 @@ namespace Solrelix
 						{
 							Color doorColor = m_tileWalls[x, y].m_doorColorSW;
 
-							if (prefabComponents == (int)PrefabUIController.PrefabComponents.WALLS + (int)PrefabUIController.PrefabComponents.DOORS ||
-								prefabComponents == (int)PrefabUIController.PrefabComponents.DOORS)
+							if (prefabComponents == (int)PrefabComponents.WALLS + (int)PrefabComponents.DOORS ||
+								prefabComponents == (int)PrefabComponents.DOORS)
 							{
 								GameDBColorSet wallColorSet = MapEditorUIController.GetColorSet(m_tileWalls[x, y].m_doorSW.Entry);
 								doorColor = MapEditorController.GetUnityColor(wallColorSet.Colors[MapEditorUIController.Instance.m_materialColorDoors[wallColorSet]]);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GameDevWare.Serialization;
 using UnityEngine;
 
 namespace Solrelix
@@ -1976,9 +1975,9 @@ namespace Solrelix
             }
 
 
-            // CRITICAL keeps the intersection of diagnosis and visible spawned symptoms. The
+            // SEQUENCE (only critical) keeps the intersection of diagnosis and visible spawned symptoms. The
             // Hazard filter is applied later in PlanAllTreatments.
-            if (treatmentPlanningMode == TreatmentPlanningMode.CRITICAL && diagnosedCondition != null)
+            if (treatmentPlanningMode == TreatmentPlanningMode.SEQUENCE && diagnosedCondition != null)
             {
                 // only critical are added
                 foreach (DatabaseEntryRef<GameDBTreatment> gameDbTreatment in medicalCondition
@@ -2481,7 +2480,7 @@ namespace Solrelix
         {
             GetAllTreatmentsForMedicalCondition(
                 medicalCondition,
-                onlyCritical ? TreatmentPlanningMode.CRITICAL : TreatmentPlanningMode.ALL_SYMPTOMS
+                onlyCritical ? TreatmentPlanningMode.SEQUENCE : TreatmentPlanningMode.ALL_SYMPTOMS
             );
 
             bool mainSymptomTreated = false;
@@ -3053,7 +3052,7 @@ namespace Solrelix
             {
                 LabProcedure labProcedureEntity = labProcedure.GetEntity();
                 if (labProcedureEntity.m_state.m_labProcedureState ==
-                    LabProcedureState.None) // since now, it directly starts with transport
+                    LabProcedureState.SamplingFinished) // since now, it directly starts with transport
                 {
                     labProcedureEntity.SwitchState(LabProcedureState.SampleBeingDelivered);
                     Room fixedStatLabAssingedToPatient = null;

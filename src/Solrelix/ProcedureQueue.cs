@@ -261,7 +261,7 @@ namespace Solrelix
 					m_labProcedures.RemoveAt(i);
 					continue;
 				}
-				if( labProcedure.m_state.m_labProcedureState == LabProcedureState.SampleNeedsToBeDelivered )
+				if( labProcedure.m_state.m_labProcedureState == LabProcedureState.SamplingFinished )
 					return labProcedure;
 				++i;
 			}

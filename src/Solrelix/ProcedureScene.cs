@@ -163,48 +163,12 @@ namespace Solrelix
 		}
 
 		/// <summary>
-		/// Any one of the listed failure bits makes the procedure unavailable. A value with none of
-		/// these bits returns true.
+		/// Any failure bit makes the procedure unavailable; STAFF_BUSY and EQUIPMENT_BUSY alone
+		/// still count as available (the procedure can wait for them).
 		/// </summary>
 		public static bool IsProcedureAvailable(ProcedureSceneAvailability availability)
 		{
-			if( (availability & ProcedureSceneAvailability.NO_AVAILABLE_ANIMATE_OBJECT) > 0 )
-				return false;
-			if( (availability & ProcedureSceneAvailability.NO_AVAILABLE_PATIENT) > 0 )
-				return false;
-			if( (availability & ProcedureSceneAvailability.NO_AVAILABLE_EMPLOYEES) > 0 )
-				return false;
-			if( (availability & ProcedureSceneAvailability.NO_AVAILABLE_OPERATING_TABLE) > 0 )
-				return false;
-			if( (availability & ProcedureSceneAvailability.NO_ROOM_FOR_CASE) > 0 )
-				return false;
-			if( (availability & ProcedureSceneAvailability.NO_PATIENT) > 0 )
-				return false;
-			if( (availability & ProcedureSceneAvailability.NO_PATIENT_ROLE) > 0 )
-				return false;
-			if( (availability & ProcedureSceneAvailability.NO_DOCTOR) > 0 )
-				return false;
-			if( (availability & ProcedureSceneAvailability.NO_NURSE) > 0 )
-				return false;
-			if( (availability & ProcedureSceneAvailability.NO_LAB_SPECIALIST) > 0 )
-				return false;
-			if( (availability & ProcedureSceneAvailability.NO_JANITOR) > 0 )
-				return false;
-			if( (availability & ProcedureSceneAvailability.NO_AVAILABLE_EMPLOYEES_IN_ROOM) > 0 )
-				return false;
-			if( (availability & ProcedureSceneAvailability.NO_AVAILABLE_OBJECTS_IN_ROOM) > 0 )
-				return false;
-			if( (availability & ProcedureSceneAvailability.NO_AVAILABLE_EMPLOYEES_IN_DEPARTMENT) > 0 )
-				return false;
-			if( (availability & ProcedureSceneAvailability.NO_EMPLOYEE_WITH_SKILL) > 0 )
-				return false;
-			if( (availability & ProcedureSceneAvailability.NO_REQUIRED_OBJECT) > 0 )
-				return false;
-			if( (availability & ProcedureSceneAvailability.NO_AVAILABLE_ROOM) > 0 )
-				return false;
-			if( (availability & ProcedureSceneAvailability.NO_AVAILABLE_STATION) > 0 )
-				return false;
-			return true;
+			return (availability & ~(ProcedureSceneAvailability.UNKNOWN | ProcedureSceneAvailability.AVAILABLE | ProcedureSceneAvailability.STAFF_BUSY | ProcedureSceneAvailability.EQUIPMENT_BUSY)) == 0;
 		}
 
 		public string DEBUG_GetAvalabilityDescription()

@@ -14,7 +14,7 @@ namespace Solrelix
 
         private static ProcedureScene GetQueryScene()
         {
-            m_queryScene.m_availability = ProcedureSceneAvailability.NONE;
+            m_queryScene.m_availability = ProcedureSceneAvailability.UNKNOWN;
 
             m_queryScene.m_doctor = null;
             m_queryScene.m_patient = null;
@@ -63,7 +63,7 @@ namespace Solrelix
 
             if (procedure.RequiredDoctorQualifications != null)
             {
-                if (staffSelectionRules == StaffSelectionRules.DEFAULT || staffSelectionRules == StaffSelectionRules.REQUIRED_ROOM_RANDOM || staffSelectionRules == StaffSelectionRules.REQUIRED_ROOM_OR_DEFAULT_ROOM)
+                if (staffSelectionRules == StaffSelectionRules.REQUIRED_ROOM || staffSelectionRules == StaffSelectionRules.REQUIRED_ROOM_RANDOM || staffSelectionRules == StaffSelectionRules.REQUIRED_ROOM_OR_DEFAULT_ROOM)
                 {
                     // A hospitalized patient is always served from hospitalization workspaces,
                     // whatever room tags the procedure asks for.
@@ -97,7 +97,7 @@ namespace Solrelix
                     // STAFF_UNAVAILABLE.
                     if (waitingRoom)
                     {
-                        if (staffSelectionRules == StaffSelectionRules.DEFAULT)
+                        if (staffSelectionRules == StaffSelectionRules.REQUIRED_ROOM)
                         {
                             nonWaitingDoctor = MapScriptInterface.Instance.FindClosestDoctorWithQualification(
                                 procedure.RequiredDoctorQualifications,
@@ -612,7 +612,7 @@ namespace Solrelix
                         // Under ANY, objects in use are accepted when no free one is found.
                         if (tileObject == null && equipmentListRules == EquipmentListRules.ANY)
                         {
-                            tileObject = MapScriptInterface.Instance.FindClosestObjectWithTags(patient.GetComponent<WalkComponent>().GetCurrentTile(), room, equipment.Tag);
+                            tileObject = MapScriptInterface.Instance.FindClosestObjectWithTags(patient.GetComponent<WalkComponent>().GetCurrentTile(), room, new string[] { equipment.Tag });
                         }
                         if (tileObject != null)
                         {
@@ -731,7 +731,7 @@ namespace Solrelix
                                 if (equipmentListRules == EquipmentListRules.ONLY_FREE)
                                     tileObject = MapScriptInterface.Instance.FindClosestFreeObjectWithTags(patient, patient, patient.GetComponent<WalkComponent>().GetCurrentTile(), availableRoom, new string[] { equipment.Tag }, AccessRights.PATIENT_PROCEDURE, true);
                                 else
-                                    tileObject = MapScriptInterface.Instance.FindClosestObjectWithTags(patient.GetComponent<WalkComponent>().GetCurrentTile(), availableRoom, equipment.Tag);
+                                    tileObject = MapScriptInterface.Instance.FindClosestObjectWithTags(patient.GetComponent<WalkComponent>().GetCurrentTile(), availableRoom, new string[] { equipment.Tag });
                                 if (tileObject != null)
                                 {
                                     AddObjectToScene(equipmentListRules, department, tileObject, patient, procedureScene, index);

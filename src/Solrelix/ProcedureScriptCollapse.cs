@@ -815,7 +815,7 @@ namespace Solrelix
                 GetNewDefibrilationStaff();
             }
 
-            if (patient.GetComponent<StretcherComponent>().m_state.m_stretcherState == StretcherState.WAITING_FOR_COMMANDS)
+            if (patient.GetComponent<StretcherComponent>().m_state.m_stretcherState == StretcherComponentState.Idle)
             {
                 ReleaseStretcherNurse();
 
@@ -1273,7 +1273,7 @@ namespace Solrelix
 
                         // The treatment pose is used only once the patient lies still. While still
                         // on the stretcher the doctor just stands by.
-                        if (patient.GetComponent<StretcherComponent>().m_state.m_stretcherState == StretcherState.WAITING_FOR_COMMANDS)
+                        if (patient.GetComponent<StretcherComponent>().m_state.m_stretcherState == StretcherComponentState.Idle)
                         {
                             GetIndistinctEmployee(1).GetComponent<AnimModelComponent>().QueueAnimation("stand_treatment_in", false, true);
                             GetIndistinctEmployee(1).GetComponent<AnimModelComponent>().QueueAnimation("stand_treatment_idle", true, false);
@@ -1296,7 +1296,7 @@ namespace Solrelix
 
             // The give-up timeout and long-wait notices apply only once the stretcher has stopped
             // and the script is in the check state. During transport the search just keeps going.
-            if (patient.GetComponent<StretcherComponent>().m_state.m_stretcherState == StretcherState.WAITING_FOR_COMMANDS)
+            if (patient.GetComponent<StretcherComponent>().m_state.m_stretcherState == StretcherComponentState.Idle)
             {
                 if (m_stateData.m_state == STATE_CHECK_NEW_DEFIBRILATION_STAFF)
                 {
@@ -1601,7 +1601,7 @@ namespace Solrelix
 
             // Check if the patient needs more examination (when sent to another doctor)
             if (patient.GetComponent<BehaviorPatient>().m_state.m_doctor != null && patient.GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity() != null &&
-                patient.GetComponent<BehaviorPatient>().GetControlMode() == ControlMode.AUTOPILOT)
+                patient.GetComponent<BehaviorPatient>().GetControlMode() == PatientControlMode.AI)
             {
                 // Examinations are re-planned only for patients with a doctor under autopilot.
                 procedureComponent.PlanPreemptiveExaminationsForMedicalCondition(patient.GetComponent<BehaviorPatient>().m_state.m_medicalCondition,
@@ -1753,8 +1753,8 @@ namespace Solrelix
 
         private LyingState CheckLyingstate()
         {
-            // Trauma patients are fully covered for transport, and all others half covered.
-            LyingState LyingState = (m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<HospitalizationComponent>().m_state.m_hospitalizationTreatment.Entry == Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA") ? LyingState.COVERED : LyingState.HALF_COVERED);
+            // Trauma patients are fully covered for transport, and all others uncovered.
+            LyingState LyingState = (m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<HospitalizationComponent>().m_state.m_hospitalizationTreatment.Entry == Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA") ? LyingState.COVERED : LyingState.UNCOVERED);
             return LyingState;
         }
 

@@ -1,9 +1,5 @@
 using System;
-using Effects;
-using GameWorld;
 using GLib;
-using Mood;
-using Perks;
 
 namespace Solrelix
 {

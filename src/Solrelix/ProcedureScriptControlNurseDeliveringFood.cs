@@ -1,5 +1,3 @@
-using Couch;
-using GameWorld;
 using GLib;
 
 namespace Solrelix

@@ -1,10 +1,4 @@
-using Database;
 using GLib;
-using GLib.Loading;
-using GLib.XmlWrapper;
-using HospitalEngine;
-using strange.extensions.mediation.impl;
-using strange.framework.api;
 
 namespace Solrelix
 {
@@ -253,7 +247,7 @@ namespace Solrelix
                     component.m_state.m_medicalCondition.UpdatePossibleDiagnoses(entity2, true);
                     // Three or more possible diagnoses block only player-controlled patients, and
                     // only when the debug setting is on.
-                    if (SettingsManager.Instance.m_debugSettings.m_enableComplicatedDiagnosisPopup.m_value && component.m_state.m_medicalCondition.m_possibleDiagnoses.Count >= 3 && component.GetControlMode() == PatientControlMode.PLAYER)
+                    if (SettingsManager.Instance.m_debugSettings.m_enableComplicatedDiagnosisPopup.m_value && component.m_state.m_medicalCondition.m_possibleDiagnoses.Count >= 3 && component.GetControlMode() == PatientControlMode.PlayerControl)
                     {
                         NotificationManager.GetInstance().AddMessage(m_stateData.m_procedureScene.m_patient.GetEntity(), "NOTIF_COMPLICATED_DIAGNOSIS", string.Empty, string.Empty, string.Empty, 0, 0, 0, 0, null, null);
                         component.SwitchState(PatientState.BlockedByComplicatedDiagnosis);
@@ -314,7 +308,7 @@ namespace Solrelix
                     int thresholdOfCertainty = entity2.GetComponent<EmployeeComponent>().m_state.m_department.GetEntity().m_departmentPersistentData.m_thresholdOfCertainty;
                     if (component.m_state.m_medicalCondition.IsClear(skillLevel, thresholdOfCertainty))
                     {
-                        entity2.GetComponent<EmployeeComponent>().AddSkillPoints("SKILL_DOC_QUALIF_DIAGNOSIS", Database.Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_EXAMINATION_SKILL_POINTS").Value, true);
+                        entity2.GetComponent<EmployeeComponent>().AddSkillPoints("SKILL_DOC_QUALIF_DIAGNOSIS", Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_EXAMINATION_SKILL_POINTS").Value, true);
                         entity2.GetComponent<SpeechComponent>().SetBubble("BUBBLE_EXCLAMATION", -1.0f);
                         entity2.GetComponent<SpeechComponent>().PlayDialogue("DIALOGUE_STAFF_STATEMENT");
                     }

@@ -165,10 +165,10 @@ namespace Solrelix
             Entity doctor = m_stateData.m_procedureScene.Doctor.GetEntity();
             Entity patient = m_stateData.m_procedureScene.m_patient.GetEntity();
 
-            // Only NotWorking, FinishedProcedure and GoingToWorkPlace are expected here. Any other
+            // Only Idle, FinishedProcedure and GoingToWorkPlace are expected here. Any other
             // doctor state is logged, but the procedure still proceeds.
             if (doctor.GetComponent<BehaviorDoctor>() != null &&
-                doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.NotWorking &&
+                doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.Idle &&
                 doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.FinishedProcedure &&
                 doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.GoingToWorkPlace)
             {
@@ -596,7 +596,7 @@ namespace Solrelix
 
                 // Any patient who is not naked is told to change clothes. Naked patients go
                 // straight on.
-                if (patientModel.m_state.m_dressLevel != DressLevel.NAKED)
+                if (patientModel.m_state.m_dressLevel != DressLevel.NONE)
                 {
                     SpeakCharacter(doctor, "DIALOGUE_STAFF_ORDER_PATIENT", "BUBBLE_DRESS", 3.0f);
 
@@ -642,7 +642,7 @@ namespace Solrelix
                 SetParam(PARAM_PATIENT_SAID_OUCH, 1f);
 
                 // Patient says "ouch!" if procedure is serious enough
-                if (m_stateData.m_examination.Entry.DiscomfortLevel > ProcedureDiscomfortLevel.MANGE_TOUT)
+                if (m_stateData.m_examination.Entry.DiscomfortLevel > SymptomHazard.None)
                 {
                     patient.GetComponent<SpeechComponent>().PlayDialogue("DIALOGUE_PATIENT_OUCH");
                 }

@@ -190,7 +190,7 @@ namespace Solrelix
 			}
 			
 			if ( ( employee.GetComponent<BehaviorDoctor>() != null ) &&
-			   ( ( employee.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.NotInPractice ) &&
+			   ( ( employee.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.Idle ) &&
 			     ( employee.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.FinishedProcedure ) &&
 			     ( employee.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.GoingToWorkPlace ) ) )
 			{
@@ -701,7 +701,7 @@ namespace Solrelix
 				{
 					patient.GetComponent< SpeechComponent >().PlayDialogue( "DIALOGUE_PATIENT_AAA" );
 				}
-				else if( m_stateData.m_examination.Entry.DiscomfortLevel > DiscomfortLevel.MEDIUM )
+				else if( m_stateData.m_examination.Entry.DiscomfortLevel > SymptomHazard.Medium )
 				{
 					patient.GetComponent< SpeechComponent >().PlayDialogue( "DIALOGUE_PATIENT_OUCH" );
 				}

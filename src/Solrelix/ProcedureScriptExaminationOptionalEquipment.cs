@@ -136,9 +136,9 @@ namespace Solrelix
 			Entity doctor = m_stateData.m_procedureScene.Doctor.GetEntity();
 			Entity patient = m_stateData.m_procedureScene.m_patient.GetEntity();
 
-			// The doctor is only expected in the Ready, FinishedProcedure or GoingToWorkPlace
+			// The doctor is only expected in the Idle, FinishedProcedure or GoingToWorkPlace
 			// states. Any other state is logged, but activation still goes on.
-			if (doctor.GetComponent<BehaviorDoctor>() != null && doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.Ready && doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.FinishedProcedure && doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.GoingToWorkPlace)
+			if (doctor.GetComponent<BehaviorDoctor>() != null && doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.Idle && doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.FinishedProcedure && doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.GoingToWorkPlace)
 			{
 				doctor.LogError("Doctor is in a wrong state: " + doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState );
 			}
@@ -589,11 +589,11 @@ namespace Solrelix
 
 			// The parameter is set to 1 on the first pass after one second, so the ouch check runs
 			// at most once per pass through this state. The patient only speaks when the
-			// discomfort level is above SOMEWHAT.
+			// discomfort level is above Low.
 			if (m_stateData.m_timeInState > 1f && GetParam(PARAM_PATIENT_SAID_OUCH) < 1f)
 			{
 				SetParam(PARAM_PATIENT_SAID_OUCH, 1);
-				if (m_stateData.m_examination.Entry.DiscomfortLevel > DiscomfortLevel.SOMEWHAT)
+				if (m_stateData.m_examination.Entry.DiscomfortLevel > SymptomHazard.Low)
 				{
 					patient.GetComponent<SpeechComponent>().PlayDialogue("DIALOGUE_PATIENT_OUCH");
 				}

@@ -1,5 +1,4 @@
 using GLib;
-using GLibEngine;
 using UnityEngine;
 
 namespace Solrelix

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using GLib;
-using GLib.Loading;
 using UnityEngine;
 
 namespace Solrelix {

@@ -1,7 +1,6 @@
 using System;
 using GLib;
 using UnityEngine;
-using AssemblyCSharp;
 
 namespace Solrelix
 {
@@ -184,7 +183,7 @@ namespace Solrelix
 				if(destRoom != null)
 				{
 					// ownership of the tile stuffs
-					m_stateData.m_procedureScene.m_room = destRoom.ToIDPointer();
+					m_stateData.m_procedureScene.m_room = destRoom;
 					
 					// Marks this script as the owner of the room's procedure, so tile objects in
 					// the room belong to it.
@@ -208,7 +207,7 @@ namespace Solrelix
 
 				if(equipmentRoom != null)
 				{
-					m_stateData.m_procedureScene.m_room = equipmentRoom.ToIDPointer();
+					m_stateData.m_procedureScene.m_room = equipmentRoom;
 
 					// ownership of the tile stuffs
 					equipmentRoom.m_roomPersistentData.m_currentProcedureOwner = this;
@@ -223,7 +222,7 @@ namespace Solrelix
 
 					if(foundMobileWorkstation != null)
 					{
-						m_stateData.m_procedureScene.m_equipment[MOBILE_WORKSTATION] = foundMobileWorkstation.ToIDPointer();
+						m_stateData.m_procedureScene.m_equipment[MOBILE_WORKSTATION] = foundMobileWorkstation;
 
 						employeeCharacter.GetComponent<WalkComponent>().SetDestination(foundMobileWorkstation.GetDefaultUsePosition(), foundMobileWorkstation.GetFloorIndex());
 						// The workstation is reserved here so that the waiting state can use it
@@ -530,10 +529,10 @@ namespace Solrelix
 
 				Entity patient = m_stateData.m_procedureScene.m_patient.GetEntity();
 				
-				// The check compares against NAKED rather than against the procedure's DressLevel.
+				// The check compares against NONE rather than against the procedure's DressLevel.
 				// Any other dress level sends the flow through the dress state again, which then
 				// takes the post-exam branch.
-				if(patient.GetComponent<AnimModelComponent>().m_state.m_dressLevel != DressLevel.NAKED)
+				if(patient.GetComponent<AnimModelComponent>().m_state.m_dressLevel != DressLevel.NONE)
 				{
 					SpeakCharacter(employeeCharacter, "DIALOGUE_STAFF_ORDER_PATIENT", "BUBBLE_DRESS", 3f);
 					SwitchState(STATE_PROCEDURE_PATIENT_DRESS);
@@ -572,7 +571,7 @@ namespace Solrelix
 			{
 				SetParam(PARAM_PATIENT_SAID_OUCH, 1f);
 
-				if(m_stateData.m_examination.Entry.DiscomfortLevel > 2)
+				if(m_stateData.m_examination.Entry.DiscomfortLevel > SymptomHazard.Low)
 				{
 					patient.GetComponent<SpeechComponent>().PlayDialogue("DIALOGUE_PATIENT_OUCH");
 				}

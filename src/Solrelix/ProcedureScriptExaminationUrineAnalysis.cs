@@ -541,12 +541,12 @@ namespace Solrelix
             Entity doctor = m_stateData.m_procedureScene.EmployeeCharacter;
             Entity patient = m_stateData.m_procedureScene.m_patient.GetEntity();
 
-            // The ouch line plays once per procedure, 1 second in, and only above VERY_LOW
+            // The ouch line plays once per procedure, 1 second in, and only above None
             // discomfort.
             if ((m_stateData.m_timeInState > 1f && GetParam(PARAM_PATIENT_SAID_OUCH) < 1))
             {
                 SetParam(PARAM_PATIENT_SAID_OUCH, 1f);
-                if (m_stateData.m_examination.Entry.DiscomfortLevel > EExaminationDiscomfortLevel.VERY_LOW)
+                if (m_stateData.m_examination.Entry.DiscomfortLevel > SymptomHazard.None)
                 {
                     patient.GetComponent<SpeechComponent>().PlayDialogue("DIALOGUE_PATIENT_OUCH");
                 }

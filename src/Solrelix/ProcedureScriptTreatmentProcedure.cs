@@ -1,8 +1,6 @@
 using GLib;
 using Solrelix;
-using Solrelix.Proto;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 namespace Solrelix
 {
@@ -168,7 +166,7 @@ namespace Solrelix
 			}
 
 			GLib.Entity employee = m_stateData.m_procedureScene.EmployeeCharacter;
-			if(employee.GetComponent<BehaviorDoctor>() != null && employee.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.WaitingForNextTreatment && employee.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.FinishedProcedure && employee.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.GoingToWorkPlace)
+			if(employee.GetComponent<BehaviorDoctor>() != null && employee.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.Idle && employee.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.FinishedProcedure && employee.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.GoingToWorkPlace)
 			{
 				employee.LogError("Doctor is in a wrong state: "+employee.GetComponent<BehaviorDoctor>().m_state.m_doctorState);
 			}
@@ -477,10 +475,10 @@ namespace Solrelix
 
 					if (!fullyBandagedCheck)
 					{
-						// A treated-symptom dress level of NAKED is never applied after the
+						// A treated-symptom dress level of NONE is never applied after the
 						// procedure. In that case the procedure's DressLevelAfter, adjusted for
 						// the symptom, is used instead.
-						if (symptomDress != DressLevel.NAKED)
+						if (symptomDress != DressLevel.NONE)
 						{
 							patient.GetComponent<AnimModelComponent>().SetClothingLevel(symptomDress);
 						}
@@ -658,7 +656,7 @@ namespace Solrelix
 				DressLevel symptomDress = patient.GetComponent<BehaviorPatient>().GetTreatedSymptomDressLevel(DressLevel.FULL, false);
 				bool fullyBandagedCheck = patient.GetComponent<BehaviorPatient>().MainSymptomTreated() && patient.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry.FullyBandaged && patient.GetComponent<HospitalizationComponent>().IsInOwnBed();
 
-				if (!fullyBandagedCheck && symptomDress != DressLevel.NAKED)
+				if (!fullyBandagedCheck && symptomDress != DressLevel.NONE)
 				{
 					patient.GetComponent<AnimModelComponent>().SetClothingLevel(symptomDress);
 				}
@@ -768,7 +766,7 @@ namespace Solrelix
 			// If the treated symptom needs the patient naked and they are not yet naked, there is
 			// one more undress round. That round returns through STATE_PROCEDURE_PATIENT_DRESS
 			// with PARAM_PROCEDURE_FINISHED already set to 1.
-			if(patient.GetComponent<BehaviorPatient>().GetTreatedSymptomDressLevel(DressLevel.FULL, false) == DressLevel.NAKED && patient.GetComponent<AnimModelComponent>().m_state.m_dressLevel != DressLevel.NAKED)
+			if(patient.GetComponent<BehaviorPatient>().GetTreatedSymptomDressLevel(DressLevel.FULL, false) == DressLevel.NONE && patient.GetComponent<AnimModelComponent>().m_state.m_dressLevel != DressLevel.NONE)
 			{
 				GLib.Entity employee = m_stateData.m_procedureScene.EmployeeCharacter;
 				SpeakCharacter(employee, "DIALOGUE_STAFF_ORDER_PATIENT", "BUBBLE_DRESS", 3f);
@@ -780,7 +778,7 @@ namespace Solrelix
 				if(!fullyBandagedCheck)
 				{
 					DressLevel tmpDress = patient.GetComponent<BehaviorPatient>().GetTreatedSymptomDressLevel(DressLevel.FULL, false);
-					if(tmpDress != DressLevel.NAKED)
+					if(tmpDress != DressLevel.NONE)
 					{
 						patient.GetComponent<AnimModelComponent>().SetClothingLevel(tmpDress);
 					}

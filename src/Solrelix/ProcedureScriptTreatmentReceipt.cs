@@ -61,7 +61,7 @@ namespace Solrelix
 				GLib.Entity doctor = m_stateData.m_procedureScene.EmployeeCharacter;
 				if (doctor != null)
 				{
-					SendMessage(doctor, new Solrelix.Message(Messages.CANCEL_OVERRIDE_BY_PROCEDURE_SCRIPT));
+					SendMessage(doctor, new Message(Messages.CANCEL_OVERRIDE_BY_PROCEDURE_SCRIPT));
 				}
 				SwitchState(STATE_IDLE);
 			}
@@ -117,9 +117,9 @@ namespace Solrelix
 			GLib.Entity doctor = m_stateData.m_procedureScene.Doctor.GetEntity();
 			GLib.Entity patient = m_stateData.m_procedureScene.m_patient.GetEntity();
 			
-			// This is only logged and the procedure continues; IDLE, FinishedProcedure and
+			// This is only logged and the procedure continues; Idle, FinishedProcedure and
 			// GoingToWorkPlace are the doctor states expected at the start.
-			if (doctor.GetComponent<BehaviorDoctor>() != null && doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.IDLE
+			if (doctor.GetComponent<BehaviorDoctor>() != null && doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.Idle
 			    && doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.FinishedProcedure && doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.GoingToWorkPlace)
 			{
 				doctor.LogError("Doctor is in a wrong state: " + doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState);
@@ -127,7 +127,7 @@ namespace Solrelix
 			
 			// The doctor has to be overridden before any walk or use commands are issued,
 			// otherwise the doctor's own behavior could replace them.
-			SendMessage(doctor, new Solrelix.Message(Messages.OVERRIDE_BY_PROCEDURE_SCRIPT));
+			SendMessage(doctor, new Message(Messages.OVERRIDE_BY_PROCEDURE_SCRIPT));
 			
 			EmployeeComponent employeeComponent = doctor.GetComponent<EmployeeComponent>();
 			
@@ -409,7 +409,7 @@ namespace Solrelix
 			if ( patient == null )
 			{
 				doctor.LogError("Patient is null abandoning script");
-				SendMessage(doctor, new Solrelix.Message(Messages.CANCEL_OVERRIDE_BY_PROCEDURE_SCRIPT));
+				SendMessage(doctor, new Message(Messages.CANCEL_OVERRIDE_BY_PROCEDURE_SCRIPT));
 				SwitchState(STATE_IDLE);
 				return;				
 			}
@@ -420,7 +420,7 @@ namespace Solrelix
 			if (m_stateData.m_timeInState > 30.0f )
 			{
 				doctor.LogError("Suspiciously long prescribing, abandoning script");
-				SendMessage(doctor, new Solrelix.Message(Messages.CANCEL_OVERRIDE_BY_PROCEDURE_SCRIPT));
+				SendMessage(doctor, new Message(Messages.CANCEL_OVERRIDE_BY_PROCEDURE_SCRIPT));
 				SwitchState(STATE_IDLE);
 				return;
 			}
@@ -609,7 +609,7 @@ namespace Solrelix
 			{
 				// boredom
 				GLib.Entity patient = m_stateData.m_procedureScene.m_patient.GetEntity();
-				patient.GetComponent<BehaviorPatient>().ReceiveMessage(new Solrelix.Message(Solrelix.Messages.BOREDOM_REDUCED, 10f));
+				patient.GetComponent<BehaviorPatient>().ReceiveMessage(new Message(Messages.BOREDOM_REDUCED, 10f));
 				
 				// don't talk
 				SilenceCharacter(doctor);
@@ -632,7 +632,7 @@ namespace Solrelix
 			{
 				// boredom
 				GLib.Entity patient = m_stateData.m_procedureScene.m_patient.GetEntity();
-				patient.GetComponent<BehaviorPatient>().ReceiveMessage(new Solrelix.Message(Solrelix.Messages.BOREDOM_REDUCED, 10f));
+				patient.GetComponent<BehaviorPatient>().ReceiveMessage(new Message(Messages.BOREDOM_REDUCED, 10f));
 				
 				// don't talk
 				SilenceCharacter(doctor);

@@ -59,8 +59,8 @@ namespace Solrelix
 			GLib.Entity doctor = GetDoctor(0);
 			GLib.Entity nurse = m_stateData.m_procedureScene.Nurse.GetEntity();
 			
-			SendMessage(doctor, new Solrelix.Message(Messages.OVERRIDE_BY_PROCEDURE_SCRIPT));
-			SendMessage(nurse, new Solrelix.Message(Messages.OVERRIDE_BY_PROCEDURE_SCRIPT));
+			SendMessage(doctor, new Message(Messages.OVERRIDE_BY_PROCEDURE_SCRIPT));
+			SendMessage(nurse, new Message(Messages.OVERRIDE_BY_PROCEDURE_SCRIPT));
 			
 			TileObject bed = GetEquipment(0);
 			

@@ -93,7 +93,7 @@ namespace Solrelix
 			if (!doctorWalkComponent.IsBusy() && patientHospitalizationComponent.m_state.m_hospitalizationState == HospitalizationState.BeingStabilized)
 			{
 				AnimModelComponent docAnimModelComponent = doctor.GetComponent<AnimModelComponent>();
-				LyingInteractionPositions position = patient.GetComponent<BehaviorPatient>().GetLyingInteractionOrientation(LyingInteractionPositions.COLLAPSED_LEFT);
+				GLib.Direction position = patient.GetComponent<BehaviorPatient>().GetLyingInteractionOrientation(LyingInteractionPositions.COLLAPSED_LEFT);
 				docAnimModelComponent.SetDirection(position);
 				docAnimModelComponent.QueueAnimation("stand_treatment_in", false, true);
 				docAnimModelComponent.QueueAnimation("stand_treatment_idle", true, false);

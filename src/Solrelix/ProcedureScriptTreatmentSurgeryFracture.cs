@@ -215,9 +215,9 @@ namespace Solrelix
 			nurseAssistantNurse.GetComponent<WalkComponent>().SetDestination( sinkTwo.GetDefaultUsePosition(), sinkTwo.GetFloorIndex(), MovementType.WALKING );
 			nurseAssistantNurse.GetComponent<UseComponent>().ReserveObject( sinkTwo );
 
-			float mainSurgeonProcedureTime = 10;
-			float assistantSurgeonProcedureTime = 8;
-			float anestheziologisitProcedureTime = 8;
+			int mainSurgeonProcedureTime = 10;
+			int assistantSurgeonProcedureTime = 8;
+			int anestheziologisitProcedureTime = 8;
 
 			// Indexes 0 and 2 of RequiredDoctorQualifications line up with the SURGEON (0) and
 			// ASSISTANT (2) doctor slots. The anesthesiologist and the surgery nurse use fixed

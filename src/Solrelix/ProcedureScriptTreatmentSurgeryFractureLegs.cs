@@ -523,7 +523,7 @@ namespace Solrelix
 				surgeryNurse.GetComponent<WalkComponent> ().SetDestination (equipmentCabinet.GetDefaultUsePosition (), equipmentCabinet.GetFloorIndex (), MovementType.WALKING);
 				surgeryNurse.GetComponent<UseComponent> ().ReserveObject (equipmentCabinet);
 
-				DepartmentComponent dept = surgeryNurse.GetComponent<Behavior>().GetDepartment();
+				Department dept = surgeryNurse.GetComponent<Behavior>().GetDepartment();
 				GameDBColor dressCode = dept.m_departmentPersistentData.m_dressCodes[DressCodeCategories.DRESS_CODE_SURGERY];
 
 				// The surgery nurse wears surgeon clothes and the assistant wears scrubs. The
@@ -748,7 +748,7 @@ namespace Solrelix
 				Entity surgeryNurse = GetNurse ((int)SURGERY_NURSE);
 				Entity assistantNurse = GetNurse ((int)ASSISTANT_NURSE);
 				WalkComponent walk = assistantNurse.GetComponent<WalkComponent> ();
-				DepartmentComponent dept = surgeryNurse.GetComponent<Behavior> ().GetDepartment ();
+				Department dept = surgeryNurse.GetComponent<Behavior> ().GetDepartment ();
 				GameDBColor dressCode = dept.m_departmentPersistentData.m_dressCodes [DressCodeCategories.DRESS_CODE_SURGERY];
 
 				doctor.GetComponent<AnimModelComponent> ().ForceClothingStyle (new string[] { "CLTHSTL_FEMALE_SURGEON", "CLTHSTL_MALE_SURGEON" }, dressCode, DressLevel.FULL);

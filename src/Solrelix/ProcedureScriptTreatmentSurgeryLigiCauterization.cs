@@ -205,8 +205,8 @@ namespace Solrelix
 
             // The base times of 10 and 8 seconds are adjusted through GetActionTime using the
             // staff member's skill level. Those two results set every timed surgical step.
-            SetParam(PARAM_SURGERY_MAIN_SURGEON_TIME, GetActionTime(doctor1, 10f, doc1Level));
-            SetParam(PARAM_SURGERY_ANESTHEZIOLOGIST_TIME, GetActionTime(doctor2, 8f, doc2Level));
+            SetParam(PARAM_SURGERY_MAIN_SURGEON_TIME, GetActionTime(doctor1, 10, doc1Level));
+            SetParam(PARAM_SURGERY_ANESTHEZIOLOGIST_TIME, GetActionTime(doctor2, 8, doc2Level));
 
             // The number of extra scalpel and endo set rounds depends on the main surgeon's skill.
             // Above 3 it is 2, otherwise 4. UpdateStateUsingEndoSetAgain counts this value down,

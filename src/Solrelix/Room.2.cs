@@ -159,7 +159,7 @@ namespace Solrelix
             UpdateProcedureStatistics(updateCount * deltaTime);
             // A janitor who has gone home must not keep the room reserved. The reservation is
             // dropped here, and the error is logged against the janitor.
-            if (m_roomPersistentData.m_reservedByCharacter != null && m_roomPersistentData.m_reservedByCharacter.GetEntity() != null && m_roomPersistentData.m_reservedByCharacter.GetEntity().GetComponent<BehaviorJanitor>() != null && m_roomPersistentData.m_reservedByCharacter.GetEntity().GetComponent<BehaviorJanitor>().m_state.m_janitorState == JanitorState.AT_HOME)
+            if (m_roomPersistentData.m_reservedByCharacter != null && m_roomPersistentData.m_reservedByCharacter.GetEntity() != null && m_roomPersistentData.m_reservedByCharacter.GetEntity().GetComponent<BehaviorJanitor>() != null && m_roomPersistentData.m_reservedByCharacter.GetEntity().GetComponent<BehaviorJanitor>().m_state.m_janitorState == BehaviorJanitorState.AtHome)
             {
                 m_roomPersistentData.m_reservedByCharacter.GetEntity().LogError("Cleared janitor at home still reserving a room");
                 m_roomPersistentData.m_reservedByCharacter = null;
@@ -269,7 +269,7 @@ namespace Solrelix
                     Int32 maxResearchers   = exam.Procedure.RequiredEquipment.Length;
                     // Procedures that are idle, finished past their last equipment step, or
                     // waiting on a sleeping patient's sample do not keep a researcher busy.
-                    if (lp.m_state.m_labProcedureState == LabProcedureState.NoState)
+                    if (lp.m_state.m_labProcedureState == LabProcedureState.SamplingFinished)
                     {
                         continue;
                     }
@@ -277,7 +277,7 @@ namespace Solrelix
                     {
                         continue;
                     }
-                    else if (lp.m_state.m_labProcedureState == LabProcedureState.SampleBeingDelivered && (lp.m_state.m_patient != null && lp.m_state.m_patient.GetEntity() != null && lp.m_state.m_patient.GetEntity().GetComponent<BehaviorPatient>().m_state.m_patientState == PatientState.Sleeping))
+                    else if (lp.m_state.m_labProcedureState == LabProcedureState.SampleBeingDelivered && (lp.m_state.m_patient != null && lp.m_state.m_patient.GetEntity() != null && lp.m_state.m_patient.GetEntity().GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState == HospitalizationState.Sleeping))
                     {
                         continue;
                     }
@@ -783,7 +783,7 @@ namespace Solrelix
                 {
                     if (IsPositionInRoom(new Vector2i(x, y)))
                     {
-                        if (floor.m_tileObjects[x, y].m_centerObject != null && floor.m_tileObjects[x, y].m_centerObject.HasTag("hospitalization") && floor.m_tileObjects[x, y].m_centerObject.User != null && floor.m_tileObjects[x, y].m_centerObject.Owner != null && floor.m_tileObjects[x, y].m_centerObject.Owner.GetComponent<HospitalizationComponent>() != null && floor.m_tileObjects[x, y].m_centerObject.Owner.GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity() == doctor && floor.m_tileObjects[x, y].m_centerObject.Owner.GetComponent<BehaviorPatient>().GetControlMode() == ControlMode.HOSPITAL && !floor.m_tileObjects[x, y].m_centerObject.Owner.GetComponent<HospitalizationComponent>().m_state.m_finishedDoctorsRounds && floor.m_tileObjects[x, y].m_centerObject.Owner.GetComponent<HospitalizationComponent>().IsFree())
+                        if (floor.m_tileObjects[x, y].m_centerObject != null && floor.m_tileObjects[x, y].m_centerObject.HasTag("hospitalization") && floor.m_tileObjects[x, y].m_centerObject.User != null && floor.m_tileObjects[x, y].m_centerObject.Owner != null && floor.m_tileObjects[x, y].m_centerObject.Owner.GetComponent<HospitalizationComponent>() != null && floor.m_tileObjects[x, y].m_centerObject.Owner.GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity() == doctor && floor.m_tileObjects[x, y].m_centerObject.Owner.GetComponent<BehaviorPatient>().GetControlMode() == PatientControlMode.AI && !floor.m_tileObjects[x, y].m_centerObject.Owner.GetComponent<HospitalizationComponent>().m_state.m_finishedDoctorsRounds && floor.m_tileObjects[x, y].m_centerObject.Owner.GetComponent<HospitalizationComponent>().IsFree())
                         {
                             return true;
                         }
@@ -802,7 +802,7 @@ namespace Solrelix
                     if (IsPositionInRoom(new Vector2i(x, y)) && floor.m_tileObjects[x, y].m_centerObject != null)
                     {
                         TileObject bed = floor.m_tileObjects[x, y].m_centerObject;
-                        if (bed.HasTag("hospitalization") && bed.User != null && bed.Owner != null && bed.Owner.GetComponent<BehaviorPatient>() != null && bed.Owner.GetComponent<BehaviorPatient>().GetControlMode() == ControlMode.HOSPITAL)
+                        if (bed.HasTag("hospitalization") && bed.User != null && bed.Owner != null && bed.Owner.GetComponent<BehaviorPatient>() != null && bed.Owner.GetComponent<BehaviorPatient>().GetControlMode() == PatientControlMode.AI)
                         {
                             Entity patient = bed.Owner;
                             if (patient.GetComponent<HospitalizationComponent>() != null)
@@ -1041,7 +1041,7 @@ namespace Solrelix
                 builder.Append("\n");
                 return builder.ToString();
             }
-            if ((m_roomPersistentData.m_valid & RoomValidity.EQUIPMENT) > 0)
+            if ((m_roomPersistentData.m_valid & RoomValidity.MISSING_EQUIPMENT) > 0)
             {
                 builder.Append(StringTable.GetInstance().GetLocalizedText("UI_ROOM_MISSING_EQUIPMENT", new string[0]));
                 builder.Append("\n");

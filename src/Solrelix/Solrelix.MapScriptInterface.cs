@@ -1,7 +1,6 @@
 using GLib;
 using UnityEngine;
 using System.Collections.Generic;
-using RS.Util;
 
 namespace Solrelix
 {
@@ -2038,7 +2037,7 @@ namespace Solrelix
         /// Department object search requiring all tags, no user or owner, and a room that is absent
         /// or OK/MISSING_STAFF. With roomType given, the object must be inside a room of that type.
         /// </summary>
-        public TileObject FindClosestFreeObjectWithTags(Vector2i position, int floorIndex, Department department, string[] tags, AccessRights accessRights, GameDBRoomType roomType)
+        public TileObject FindClosestFreeObjectWithTags(Vector2i position, int floorIndex, Department department, string[] tags, AccessRights accessRights, GameDBRoomType roomType = null)
         {
 			int closestDist = int.MaxValue;
 			TileObject ret = null;
@@ -2405,7 +2404,7 @@ namespace Solrelix
 								&& obj.User != null
 								&& obj.Owner != null && obj.Owner.GetComponent<BehaviorPatient>() != null
                                 && obj.Owner.GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity() == doctor
-                                && obj.Owner.GetComponent<BehaviorPatient>().GetControlMode() == UIControlMode.Off
+                                && obj.Owner.GetComponent<BehaviorPatient>().GetControlMode() == PatientControlMode.AI
 							    && obj.Owner.GetComponent<HospitalizationComponent>() != null
 							    && !obj.Owner.GetComponent<HospitalizationComponent>().m_state.m_finishedDoctorsRounds
 							    && obj.Owner.GetComponent<HospitalizationComponent>().IsFree())
@@ -2436,7 +2435,7 @@ namespace Solrelix
                                 && obj.User != null
                                 && obj.Owner != null && obj.Owner.GetComponent<BehaviorPatient>() != null
                                 && obj.Owner.GetComponent<HospitalizationComponent>() != null
-                                && (obj.Owner.GetComponent<BehaviorPatient>().GetControlMode() == UIControlMode.Off)
+                                && (obj.Owner.GetComponent<BehaviorPatient>().GetControlMode() == PatientControlMode.AI)
                                 && DayTime.Instance.RealTimeSecondsToIngameTimeHours(obj.Owner.GetComponent<HospitalizationComponent>().m_state.m_checkUpTime) > obj.Owner.GetComponent<HospitalizationComponent>().CheckUpTime())
                         {
                             toReturn = obj;

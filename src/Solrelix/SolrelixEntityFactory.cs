@@ -57,7 +57,7 @@ public class SolrelixEntityFactory
     /// </summary>
     public static Entity CreateCharacterNurse(Floor floor, Vector2i position, int minLevel = 1, int maxLevel = 4, GameDBSkill requiredSkill = null, string gender = null)
     {
-        Entity entity = new Entity(string.Empty, SolrelixTypes.CharacterNurse);
+        Entity entity = new Entity(string.Empty, (uint)SolrelixTypes.CharacterNurse);
         entity.AddComponent(new EmployeeComponent(entity));
         entity.AddComponent(new CharacterPersonalInfoComponent(entity, "OCCUPATION_NURSE", gender));
         EmployeeComponent employeeComponent = entity.GetComponent<EmployeeComponent>();
@@ -99,7 +99,7 @@ public class SolrelixEntityFactory
     /// </summary>
     public static Entity CreateCharacterLabSpecialist(GameDBDepartment department, Floor floor, Vector2i position, int minLevel = 1, int maxLevel = 4, GameDBSkill requiredSkill = null, string gender = null)
     {
-        Entity entity = new Entity(string.Empty, SolrelixTypes.CharacterNurse);
+        Entity entity = new Entity(string.Empty, (uint)SolrelixTypes.CharacterNurse);
         entity.AddComponent(new EmployeeComponent(entity));
         entity.AddComponent(new CharacterPersonalInfoComponent(entity, "OCCUPATION_LAB_SPECIALIST", gender));
         entity.GetComponent<CharacterPersonalInfoComponent>().m_personalInfo.m_ageCategory = Database.Instance.GetEntry<GameDBAgeCategory>("AGE_MID");
@@ -127,7 +127,7 @@ public class SolrelixEntityFactory
     /// </summary>
     public static Entity CreateCharacterDoctor(GameDBDepartment department, Floor floor, Vector2i position, int minLevel = 1, int maxLevel = 6, GameDBSkill requiredSkill = null, string gender = null)
     {
-        Entity entity = new Entity(string.Empty, SolrelixTypes.CharacterDoctor);
+        Entity entity = new Entity(string.Empty, (uint)SolrelixTypes.CharacterDoctor);
         entity.AddComponent(new EmployeeComponent(entity));
         entity.AddComponent(new CharacterPersonalInfoComponent(entity, "OCCUPATION_DOCTOR", gender));
 
@@ -180,7 +180,7 @@ public class SolrelixEntityFactory
     /// </summary>
     public static Entity CreateCharacterJanitor(Floor floor, Vector2i position, int minLevel = 1, int maxLevel = 4, GameDBSkill requiredSkill = null, string gender = null)
     {
-        Entity entity = new Entity(string.Empty, SolrelixTypes.CharacterDoctor);
+        Entity entity = new Entity(string.Empty, (uint)SolrelixTypes.CharacterDoctor);
         entity.AddComponent(new EmployeeComponent(entity));
         entity.AddComponent(new CharacterPersonalInfoComponent(entity, "OCCUPATION_JANITOR", gender));
         entity.GetComponent<EmployeeComponent>().CacheRoleCount();
@@ -238,7 +238,7 @@ public class SolrelixEntityFactory
     /// Creates a patient with a random medical condition. Only mobility is constrained.
     /// </summary>
     public static Entity CreateCharacterPatient(Floor floor, Vector2i position, PatientMobility allowedMobility) {
-        Entity entity = new Entity(string.Empty, SolrelixTypes.CharacterPatient);
+        Entity entity = new Entity(string.Empty, (uint)SolrelixTypes.CharacterPatient);
         entity.AddComponent(new CharacterPersonalInfoComponent(entity));
         AddDefaultCharacterComponents(entity, floor, position);
         entity.AddComponent(new BehaviorPatient(entity, position));
@@ -268,7 +268,7 @@ public class SolrelixEntityFactory
     /// </summary>
     public static Entity CreateCharacterPatient(Floor floor, Vector2i position, GameDBMedicalCondition medicalCondition, PatientMobility allowedMobility, GameDBInsuranceCompany gameDBInsuranceCompany, int randomSeed = -1, string occupation = null, string gender = null)
     {
-        Entity entity = new Entity(string.Empty, SolrelixTypes.CharacterPatient);
+        Entity entity = new Entity(string.Empty, (uint)SolrelixTypes.CharacterPatient);
         entity.AddComponent(new CharacterPersonalInfoComponent(entity, occupation, gender));
         AddDefaultCharacterComponents(entity, floor, position);
         entity.AddComponent(new BehaviorPatient(entity, position));
@@ -312,7 +312,7 @@ public class SolrelixEntityFactory
     /// stored. No movement or behavior components are added.
     /// </summary>
     public static Entity CreateArchivedPatient(Entity patient) {
-        Entity entity = new Entity(string.Empty, SolrelixTypes.CharacterPatient);
+        Entity entity = new Entity(string.Empty, (uint)SolrelixTypes.CharacterPatient);
         entity.TransferComponent(patient.GetComponent<CharacterPersonalInfoComponent>());
         entity.TransferComponent(patient.GetComponent<PerkComponent>());
         entity.TransferComponent(patient.GetComponent<AnimModelComponent>());
@@ -326,7 +326,7 @@ public class SolrelixEntityFactory
     /// new random condition. Returning patients are always mobile.
     /// </summary>
     public static Entity CreateReturningPatient(Entity archivedPatient, Floor floor, Vector2i position) {
-        Entity entity = new Entity(string.Empty, SolrelixTypes.CharacterPatient);
+        Entity entity = new Entity(string.Empty, (uint)SolrelixTypes.CharacterPatient);
         entity.TransferComponent(archivedPatient.GetComponent<CharacterPersonalInfoComponent>());
         // This must run before the animation model is transferred, because the respawn set
         // deliberately leaves that component out.
@@ -487,7 +487,7 @@ public class SolrelixEntityFactory
     public static Entity CreateCharacterTest(Floor floor, Vector2i position)
     {
         // The post-increment makes the first test character "Test 1".
-        Entity entity = new Entity("Test "+sm_patientCount++, SolrelixTypes.CharacterPatient);
+        Entity entity = new Entity("Test "+sm_patientCount++, (uint)SolrelixTypes.CharacterPatient);
         entity.AddComponent(new CharacterPersonalInfoComponent(entity));
         AddDefaultCharacterComponents(entity, floor, position);
         entity.AddComponent(new StretcherComponent(entity));
@@ -503,7 +503,7 @@ public class SolrelixEntityFactory
     /// </summary>
     public static Entity CreateCharacterAnimTest(Floor floor, Vector2i position, string gender)
     {
-        Entity entity = new Entity("Anim Test", SolrelixTypes.CharacterPatient);
+        Entity entity = new Entity("Anim Test", (uint)SolrelixTypes.CharacterPatient);
         entity.AddComponent(new CharacterPersonalInfoComponent(entity, null, gender));
         entity.AddComponent(new AnimModelComponent(entity));
         entity.AddComponent(new GridComponent(entity));
@@ -519,7 +519,7 @@ public class SolrelixEntityFactory
     /// </summary>
     public static Entity CreateCharacterByEntityType(GameDBDepartment department, Floor floor, Vector2i position, uint entityType, string databaseID)
     {
-        switch (entityType)
+        switch ((SolrelixTypes)entityType)
         {
             case SolrelixTypes.CharacterDoctor:
                 return CreateCharacterDoctor(department, floor, position);
@@ -539,7 +539,7 @@ public class SolrelixEntityFactory
                 return CreateCharacterNurse(floor, position);
             case SolrelixTypes.CharacterJanitor:
                 return CreateCharacterJanitor(floor, position);
-            case SolrelixTypes.CharacterTest:
+            case SolrelixTypes.CharacterTestScript:
                 return CreateCharacterTest(floor, position);
             default:
                 return null;
@@ -703,7 +703,7 @@ public class SolrelixEntityFactory
     /// only restore that singleton's state and return null. Every other save yields an entity with
     /// its components reattached.
     /// </summary>
-    public static Entity LoadEntity(EntitySave entitySave, Floor floor)
+    public static Entity LoadEntity(EntitySave entitySave, Floor floor = null)
     {
         Entity loadedEntity = null;
 

@@ -606,7 +606,7 @@ namespace Solrelix
 					GetCoveredInBed();					
 					SwitchState(StretcherComponentState.ReleasingMovingCharacter);
 				}
-				else if (m_state.m_destinationlyingState == LyingState.IN_BED)
+				else if (m_state.m_destinationlyingState == LyingState.UNCOVERED)
 				{
 					if (m_state.m_destinationBed.GetEntity().HasTag("autopsy_table"))
 					{
@@ -715,10 +715,10 @@ namespace Solrelix
 
 			if (patientSide != null)
 			{
-				// A paramedic returns the stretcher when the use is DEFAULT or wait-and-return; in
+				// A paramedic returns the stretcher when the use is RETURN_STRETCHER or wait-and-return; in
 				// those cases a nurse returns it only if no paramedic was found. Any other use
 				// leaves the stretcher where PlaceStretcher put it.
-				if ((m_state.m_stretcherUse == StretcherUse.DEFAULT || m_state.m_stretcherUse == StretcherUse.WAIT_WITH_PATIENT_RETURN_STRETCHER)
+				if ((m_state.m_stretcherUse == StretcherUse.RETURN_STRETCHER || m_state.m_stretcherUse == StretcherUse.WAIT_WITH_PATIENT_RETURN_STRETCHER)
 					&& m_state.m_movingCharacter.GetEntity().GetComponent<BehaviorParamedic>() != null)
 				{
 					var paramedic = m_state.m_movingCharacter.GetEntity();
@@ -731,7 +731,7 @@ namespace Solrelix
 
 					stretcherHalf.PlayLoopingSound(MIN_SOUND_PITCH, MAX_SOUND_PITCH);
 				}
-				else if (m_state.m_stretcherUse == StretcherUse.DEFAULT || m_state.m_stretcherUse == StretcherUse.WAIT_WITH_PATIENT_RETURN_STRETCHER)
+				else if (m_state.m_stretcherUse == StretcherUse.RETURN_STRETCHER || m_state.m_stretcherUse == StretcherUse.WAIT_WITH_PATIENT_RETURN_STRETCHER)
 				{
 					if (m_state.m_movingCharacter.GetEntity().GetComponent<BehaviorNurse>() != null)
 					{
@@ -951,11 +951,11 @@ namespace Solrelix
 
 						if(patientDepartment.m_departmentPersistentData.m_departmentType.Entry.CustomIcon_0_BigAssetRef != null)
 						{
-							NotificationManager.GetInstance().AddMessage(null, "NOTIF_NOT_ENOUGH_STRETCHERS", StringTable.GetInstance().GetLocalizedText((DatabaseEntry)patientDepartment.m_departmentPersistentData.m_departmentType.Entry), string.Empty, string.Empty, 0u, 0u, 0u, 0u, patientDepartment.m_departmentPersistentData.m_departmentType.Entry.CustomIcon_0_BigAssetRef.XmlID);
+							NotificationManager.GetInstance().AddMessage(null, "NOTIF_NOT_ENOUGH_STRETCHERS", StringTable.GetInstance().GetLocalizedText((DatabaseEntry)patientDepartment.m_departmentPersistentData.m_departmentType.Entry), string.Empty, string.Empty, 0, 0, 0, 0, patientDepartment.m_departmentPersistentData.m_departmentType.Entry.CustomIcon_0_BigAssetRef.XmlID);
 						}
 						else
 						{
-							NotificationManager.GetInstance().AddMessage(null, "NOTIF_NOT_ENOUGH_STRETCHERS", StringTable.GetInstance().GetLocalizedText((DatabaseEntry)patientDepartment.m_departmentPersistentData.m_departmentType.Entry), string.Empty, string.Empty, patientDepartment.m_departmentPersistentData.m_departmentType.Entry.IconID, 0u, 0u, 0u);
+							NotificationManager.GetInstance().AddMessage(null, "NOTIF_NOT_ENOUGH_STRETCHERS", StringTable.GetInstance().GetLocalizedText((DatabaseEntry)patientDepartment.m_departmentPersistentData.m_departmentType.Entry), string.Empty, string.Empty, patientDepartment.m_departmentPersistentData.m_departmentType.Entry.IconID, 0, 0, 0);
 						}
 					}
 					

@@ -12,6 +12,23 @@ namespace Solrelix
 	/// </summary>
 	public class TileObject : GLib.Entity, ICloneable
 	{
+		/// <summary>
+		/// Slot of a tile's object in ObjectRenderer's per-tile arrays (size 11). Wall-side slots
+		/// take the Direction value of the wall object's orientation (m_tileSide =
+		/// (int)Orientation): NORTH = NW, NORTH_EAST = NE, EAST = SE, SOUTH = SW; the others use
+		/// free indices, ATTACHMENT above every side.
+		/// </summary>
+		public enum ObjectSide
+		{
+			CENTER = 0,
+			NORTH_EAST = 1,
+			EAST = 2,
+			SOUTH = 4,
+			NORTH = 8,
+			ATTACHMENT = 9,
+			BACK_OBJECT_SIDE = 10,
+		}
+
 		public TileObjectPersistentData m_state;
 		public bool m_hiddenInBuild;
 		public Light2D m_light;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Amib.Threading;
 using System.Xml.Serialization;
 using System.Xml.Schema;
 using GLib;

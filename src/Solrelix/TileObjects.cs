@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Amib.Threading;
 using System.Xml.Serialization;
 using System.Xml.Schema;
 using GLib;
@@ -334,7 +333,7 @@ namespace Solrelix
 						(objects[i].User == null && objects[i].Owner == null && (objects[i].GetWorkspaceOwner(DayTime.Instance.GetShift()) == null || objects[i].m_state.m_department.GetEntity().IsClosed())))
 						if (objects[i].m_state.m_gameDBObject.Entry.AttachedToWall || objects[i].m_state.m_gameDBObject.Entry.AttachedToCeiling)
 						{
-							if (modifier == MapEditorUIController.ObjectPickerModifier.NONE)
+							if (modifier == MapEditorUIController.ObjectPickerModifier.None)
 								return objects[i];
 							wallAttachment = objects[i];
 						}
@@ -349,7 +348,7 @@ namespace Solrelix
 					// with a workspace owner this shift is skipped here.
 					if (selectForCloning || (objects[i].User == null && objects[i].Owner == null && objects[i].GetWorkspaceOwner(DayTime.Instance.GetShift()) == null))
 					{
-						if (modifier == MapEditorUIController.ObjectPickerModifier.NONE)
+						if (modifier == MapEditorUIController.ObjectPickerModifier.None)
 							return objects[i];
 						else if (wallAttachment == null)
 							wallAttachment = objects[i];
@@ -364,7 +363,7 @@ namespace Solrelix
 				))
 				)))
 			{
-				if (modifier == MapEditorUIController.ObjectPickerModifier.SHIFT || modifier == MapEditorUIController.ObjectPickerModifier.NONE)
+				if (modifier == MapEditorUIController.ObjectPickerModifier.SHIFT || modifier == MapEditorUIController.ObjectPickerModifier.None)
 					return m_centerObject;
 				else if (wallAttachment == null)
 					wallAttachment = m_centerObject;
@@ -372,7 +371,7 @@ namespace Solrelix
 			if (m_attachmentObject != null && (selectForCloning || (m_attachmentObject.User == null && m_attachmentObject.Owner == null && (m_attachmentObject.GetWorkspaceOwner(DayTime.Instance.GetShift()) == null || m_attachmentObject.m_state.m_department.GetEntity().IsClosed()))))
 			{
 				// CTRL, or deletion, goes straight to the attachment.
-				if (modifier == MapEditorUIController.ObjectPickerModifier.NONE || modifier == MapEditorUIController.ObjectPickerModifier.CTRL || selectForDeletion)
+				if (modifier == MapEditorUIController.ObjectPickerModifier.None || modifier == MapEditorUIController.ObjectPickerModifier.CTRL || selectForDeletion)
 					return m_attachmentObject;
 				else if (wallAttachment == null)
 					wallAttachment = m_attachmentObject;

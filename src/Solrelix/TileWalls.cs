@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Amib.Threading;
 using System.Xml.Serialization;
 using System.Xml;
 using System.Xml.Schema;

@@ -33,7 +33,7 @@ namespace Solrelix
 		public float m_currentAnimationTime;
 	}
 
-	public class UseComponent : Component
+	public class UseComponent : GLib.Component
 	{
 		public UseComponentPersistentData m_state;
 
@@ -124,10 +124,10 @@ namespace Solrelix
 					PlayAnimation(m_state.m_object.GetEntity().m_state.m_gameDBObject.Entry.DefaultUseAnimations[m_state.m_currentAnimationIndex]);
 
 				} else {
-					// UNTIL_FINISHED ends after one pass through all use animations: notifies
+					// SINGLE_USE ends after one pass through all use animations: notifies
 					// behaviour, reverses the object animation, then plays the end animation or
 					// frees the object at once.
-					if (m_state.m_mode == UseComponentMode.UNTIL_FINISHED) {
+					if (m_state.m_mode == UseComponentMode.SINGLE_USE) {
 						if (m_state.m_object.GetEntity().m_state.m_gameDBObject.Entry.CallbackMessageName != null) {
 							Behavior behavior = m_entity.GetComponent<Behavior>();
 							if (behavior != null) {

@@ -9,7 +9,7 @@ namespace Solrelix
 	/// Moves one character on its floor: path search with fallbacks, walking, doors, elevators,
 	/// sitting and lying, clothing changes and footprints.
 	/// </summary>
-	public class WalkComponent : Component
+	public class WalkComponent : GLib.Component
 	{
 		public const float ZOFFSET = -0.15f;
 
@@ -569,7 +569,7 @@ namespace Solrelix
 
 		private void SetupJob(bool ingnoreObjects, bool ignoreLookAhead, bool ignoreAccessRights)
 		{
-			PathfinderFlags flags = (PathfinderFlags)((SettingsManager.Instance.m_gameSettings.m_8DirMovement ? (int)PathfinderFlags.CAN_MOVE_8_DIR : 0) | (ingnoreObjects ? (int)PathfinderFlags.IGNORE_OBJECTS : 0));
+			PathfinderFlags flags = (PathfinderFlags)((SettingsManager.Instance.m_gameSettings.m_8DirMovement ? (int)PathfinderFlags.DIAGONALS : 0) | (ingnoreObjects ? (int)PathfinderFlags.IGNORE_OBJECTS : 0));
 			// When access rights are ignored, both masks use the fixed value 0b11110 instead of
 			// the behavior's rights.
 			AccessRights accessRights = (AccessRights) (ignoreAccessRights ? 0b11110 : (int) m_entity.GetComponent<Behavior>().GetAccessRights());
@@ -900,11 +900,11 @@ namespace Solrelix
 					{
 						Vector2i currentTile = GetCurrentTile();
 						// Footsteps mark only tiles with no object on them. Blood takes
-						// precedence; ordinary dirt grows only on tiles that have no dirt type
-						// yet.
+						// precedence; ordinary dirt grows only on tiles that are not bloody
+						// (DIRT type).
 						if (!floor.m_tileObjects[currentTile.m_x, currentTile.m_y].HasAnyObject()) {
 							if (!AddBlood(currentTile)) {
-								if (floor.m_mapPersistentData.m_tiles[currentTile.m_x, currentTile.m_y].m_dirtType == DirtType.NONE) {
+								if (floor.m_mapPersistentData.m_tiles[currentTile.m_x, currentTile.m_y].m_dirtType == DirtType.DIRT) {
 									floor.m_mapPersistentData.m_tiles[currentTile.m_x, currentTile.m_y].m_dirtLevel += m_entity.GetComponent<Behavior>().GetFeetPerkModifier();
 									if (floor.IsOutdoors(currentTile)) {
 										// Outdoor dirt is capped at 55.
@@ -1386,7 +1386,7 @@ namespace Solrelix
 			// or for a non-patient. Random.Range(0, 100) returns 0 to 99, so "> 95" passes for 96
 			// to 99, a 4% chance per step for a bleeding patient indoors.
 			if (!floor.IsOutdoors(position) && m_entity.GetComponent<BehaviorPatient>() != null && m_entity.GetComponent<BehaviorPatient>().GetBleedingLevel() > 0 && UnityEngine.Random.Range(0, 100) > 95 || forceBlood) {
-				if (floor.m_mapPersistentData.m_tiles[position.m_x, position.m_y].m_dirtType == DirtType.NONE) {
+				if (floor.m_mapPersistentData.m_tiles[position.m_x, position.m_y].m_dirtType == DirtType.DIRT) {
 					floor.m_mapPersistentData.m_tiles[position.m_x, position.m_y].m_dirtType = DirtType.BLOOD;
 					floor.m_mapPersistentData.m_tiles[position.m_x, position.m_y].m_randomDirtType = UnityEngine.Random.Range(0, 4);
 					if (forceBlood) {

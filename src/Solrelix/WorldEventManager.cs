@@ -95,7 +95,7 @@ namespace Solrelix {
                 gameDBWorldEvent = Database.Instance.GetEntry<GameDBWorldEvent>(worldEventName);
             }
 
-            if (gameDBWorldEvent.Type == GameDBWorldEventModifierType.MODIFIED_DEPARTMENT_DIAGNOSIS_CHANCE) {
+            if (gameDBWorldEvent.Type == GameDBWorldEventModifierType.MORE_PATIENTS_FOR_A_RANDOM_DEPARTMENT_PERCENT) {
                 // Don't run a department world event if no department has any diagnoses
                 if (Hospital.Instance.GetRandomDepartmentWithDiagnoses(PatientMobility.MOBILE) == null) {
                     // Leaves m_daysLeft as it was (below 1 when called from OnDayStart), so a
@@ -122,7 +122,7 @@ namespace Solrelix {
                 gameDBWorldEvent.ModifierMin / 5, 
                 gameDBWorldEvent.ModifierMax / 5 + 1) * 5;
 
-            if (gameDBWorldEvent.Type == GameDBWorldEventModifierType.MODIFIED_DEPARTMENT_DIAGNOSIS_CHANCE) {
+            if (gameDBWorldEvent.Type == GameDBWorldEventModifierType.MORE_PATIENTS_FOR_A_RANDOM_DEPARTMENT_PERCENT) {
                 // This is a second random draw, so it may pick a different department than the
                 // check above. Both draws come from departments that have diagnoses, so the result
                 // is not null.
@@ -131,7 +131,7 @@ namespace Solrelix {
             }
 
             if (gameDBWorldEvent.Type == GameDBWorldEventModifierType.MODIFIED_DIAGNOSIS_TYPES ||
-                gameDBWorldEvent.Type == GameDBWorldEventModifierType.MODIFIED_DEPARTMENT_DIAGNOSIS_CHANCE) {
+                gameDBWorldEvent.Type == GameDBWorldEventModifierType.MORE_PATIENTS_FOR_A_RANDOM_DEPARTMENT_PERCENT) {
 
                 // Department diagnosis lists are rebuilt after m_globalEvent and m_departmentType
                 // are set, so that the rebuild sees the active event.
@@ -142,7 +142,7 @@ namespace Solrelix {
 
             if (gameDBWorldEvent.Type == GameDBWorldEventModifierType.MODIFIED_DIAGNOSIS_TYPES ||
                 gameDBWorldEvent.Type == GameDBWorldEventModifierType.MODIFIED_PATIENT_NUMBERS_PERCENT ||
-                gameDBWorldEvent.Type == GameDBWorldEventModifierType.MODIFIED_DEPARTMENT_DIAGNOSIS_CHANCE) {
+                gameDBWorldEvent.Type == GameDBWorldEventModifierType.MORE_PATIENTS_FOR_A_RANDOM_DEPARTMENT_PERCENT) {
 
                 // Patients are respawned after the diagnoses are updated, so the new patients
                 // reflect the event.
@@ -158,7 +158,7 @@ namespace Solrelix {
                         (string.IsNullOrEmpty(overrideDescription) ? gameDBWorldEvent.DescriptionID : overrideDescription),
                         Mathf.Abs(m_state.m_parameterPercent).ToString()),
                     string.Empty, string.Empty, 451);
-            } else if (gameDBWorldEvent.Type == GameDBWorldEventModifierType.MODIFIED_DEPARTMENT_DIAGNOSIS_CHANCE) {
+            } else if (gameDBWorldEvent.Type == GameDBWorldEventModifierType.MORE_PATIENTS_FOR_A_RANDOM_DEPARTMENT_PERCENT) {
                 NotificationManager.GetInstance().AddMessage(
                     null,
                     "NOTIF_GLOBAL_EVENT",
@@ -224,7 +224,7 @@ namespace Solrelix {
             }
 
             if (eventModifierType == GameDBWorldEventModifierType.MODIFIED_DIAGNOSIS_TYPES ||
-                eventModifierType == GameDBWorldEventModifierType.MODIFIED_DEPARTMENT_DIAGNOSIS_CHANCE) {
+                eventModifierType == GameDBWorldEventModifierType.MORE_PATIENTS_FOR_A_RANDOM_DEPARTMENT_PERCENT) {
 
                 foreach (GameDBDepartment d in Database.Instance.GetEntries<GameDBDepartment>()) {
                     d.UpdateDiagnoses();
@@ -233,7 +233,7 @@ namespace Solrelix {
 
             if (eventModifierType == GameDBWorldEventModifierType.MODIFIED_DIAGNOSIS_TYPES ||
                 eventModifierType == GameDBWorldEventModifierType.MODIFIED_PATIENT_NUMBERS_PERCENT ||
-                eventModifierType == GameDBWorldEventModifierType.MODIFIED_DEPARTMENT_DIAGNOSIS_CHANCE) {
+                eventModifierType == GameDBWorldEventModifierType.MORE_PATIENTS_FOR_A_RANDOM_DEPARTMENT_PERCENT) {
 
                 InsuranceManager.Instance.SpawnPatients(true);
             }
@@ -289,7 +289,7 @@ namespace Solrelix {
 
         public bool IsDepartmentModifierActive(GameDBDepartment department) {
             if (m_state.m_globalEvent != null &&
-                m_state.m_globalEvent.Entry.Type == GameDBWorldEventModifierType.MODIFIED_DEPARTMENT_DIAGNOSIS_CHANCE &&
+                m_state.m_globalEvent.Entry.Type == GameDBWorldEventModifierType.MORE_PATIENTS_FOR_A_RANDOM_DEPARTMENT_PERCENT &&
                 m_state.m_departmentType != null &&
                 m_state.m_departmentType.Entry == department) {
 

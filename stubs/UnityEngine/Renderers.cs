@@ -1,0 +1,77 @@
+// Stand-in for the engine's renderers, mesh filter and text mesh: they keep what is set on them; nothing is drawn.
+namespace UnityEngine
+{
+    public class Renderer : Component
+    {
+        bool m_enabled = true;
+
+        public bool enabled
+        {
+            get { return m_enabled; }
+            set { m_enabled = value; }
+        }
+
+        public Material material { get; set; }
+
+        // Nothing is drawn, so the bounds are an empty box at the object's position.
+        public Bounds bounds
+        {
+            get { return new Bounds(transform.position, new Vector3(0f, 0f, 0f)); }
+        }
+    }
+
+    public class MeshRenderer : Renderer
+    {
+    }
+
+    public sealed class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+    }
+
+    public sealed class LineRenderer : Renderer
+    {
+        Vector3[] m_positions = new Vector3[2];
+
+        public Color startColor { get; set; }
+
+        public Color endColor { get; set; }
+
+        public float startWidth { get; set; }
+
+        public float endWidth { get; set; }
+
+        public void SetPosition(int index, Vector3 position)
+        {
+            m_positions[index] = position;
+        }
+    }
+
+    public sealed class MeshFilter : Component
+    {
+        public Mesh sharedMesh { get; set; }
+
+        public Mesh mesh
+        {
+            get { return sharedMesh; }
+            set { sharedMesh = value; }
+        }
+    }
+
+    public sealed class TextMesh : Component
+    {
+        public string text { get; set; }
+
+        public int fontSize { get; set; }
+
+        public float characterSize { get; set; }
+
+        public Color color { get; set; }
+
+        public TextAnchor anchor { get; set; }
+
+        public TextAlignment alignment { get; set; }
+
+        public FontStyle fontStyle { get; set; }
+    }
+}

@@ -332,6 +332,7 @@ namespace Solrelix
 		/// </summary>
 		public void ReadXml (XmlReader readerMap)
 		{
+			int depth = readerMap.Depth;
 			// Read the map size and create it
 			int width = int.Parse (readerMap.GetAttribute ("Width"));
 			int height = int.Parse (readerMap.GetAttribute ("Height"));
@@ -465,6 +466,13 @@ namespace Solrelix
 					} while (readerFoundations.ReadToNextSibling ("Foundation"));
 				}
 			}
+
+			// ReadXml must consume the whole element: the reader is left after the map's end tag.
+			while (readerMap.Depth > depth)
+			{
+				readerMap.Read ();
+			}
+			readerMap.ReadEndElement ();
 		}
 	}
 }

@@ -15,15 +15,21 @@ public static class Player
             typeof(StreamingAssetManager), typeof(UISoundManager), typeof(IconManager),
             typeof(TitleScreenController), typeof(TitleScreenMenuController) } },
         { "main_scene_default", new[] {
-            typeof(UISettings), typeof(LoadingTipController), typeof(GameTimeController),
-            typeof(TutorialController), typeof(UIManager), typeof(TooltipManager), typeof(PortraitManager),
-            typeof(CharacterPanelController), typeof(BuildingPanelController), typeof(LogisticsUIController),
-            typeof(SelectDepartmentIconPanelController), typeof(NotificationPanelController),
-            typeof(HospitalManagementPanelController), typeof(GameModePanelController), typeof(MainPanelController),
-            typeof(MapEditorUIController), typeof(InGameMenuController), typeof(CameraController),
-            typeof(MapEditorController) } },
+            typeof(UISettings), typeof(LoadingTipController), typeof(GameTimeController), typeof(MapEditorController),
+            typeof(TutorialController), typeof(UIManager), typeof(PortraitManager),
+            typeof(MapEditorUIController), typeof(InGameMenuController), typeof(CameraController) } },
         { "anim_test_scene", new[] {
             typeof(GameTimeController), typeof(CameraController), typeof(AnimTestSceneController) } },
+    };
+
+    // The panels a scene holds on a UI canvas under the object one of its controllers shows and hides
+    // (the main scene's game UI stays hidden until the assets are loaded), after that scene's objects.
+    static readonly Dictionary<string, KeyValuePair<string, Type[]>> sm_canvases = new Dictionary<string, KeyValuePair<string, Type[]>>
+    {
+        { "main_scene_default", new KeyValuePair<string, Type[]>("m_gameUI", new[] {
+            typeof(TooltipManager), typeof(CharacterPanelController), typeof(BuildingPanelController),
+            typeof(LogisticsUIController), typeof(SelectDepartmentIconPanelController), typeof(NotificationPanelController),
+            typeof(HospitalManagementPanelController), typeof(GameModePanelController), typeof(MainPanelController) }) },
     };
 
     public static int Main(string[] args)
@@ -68,13 +74,15 @@ public static class Player
         foreach (KeyValuePair<string, Type[]> scene in sm_scenes)
         {
             Type[] types = scene.Value;
-            EngineLoop.RegisterScene(scene.Key, () => BuildScene(types));
+            KeyValuePair<string, Type[]> canvas;
+            sm_canvases.TryGetValue(scene.Key, out canvas);
+            EngineLoop.RegisterScene(scene.Key, () => BuildScene(types, canvas.Key, canvas.Value ?? Type.EmptyTypes));
         }
     }
 
     // The objects are made inactive, joined where the scene would have wired one to another,
     // then switched on in order, so that each Awake finds what it needs.
-    static void BuildScene(Type[] types)
+    static void BuildScene(Type[] types, string canvasField, Type[] panels)
     {
         GameObject camera = new GameObject("Main Camera");
         camera.tag = "MainCamera";
@@ -87,6 +95,27 @@ public static class Player
             obj.SetActive(false);
             components[type] = obj.AddComponent(type);
             objects.Add(obj);
+        }
+        if (panels.Length > 0)
+        {
+            GameObject canvas = new GameObject(canvasField.Substring(2));
+            canvas.AddComponent<RectTransform>();
+            canvas.AddComponent<Canvas>();
+            foreach (Type type in panels)
+            {
+                GameObject obj = new GameObject(type.Name);
+                obj.AddComponent<RectTransform>();
+                obj.transform.SetParent(canvas.transform, false);
+                components[type] = obj.AddComponent(type);
+            }
+            foreach (Component component in components.Values)
+            {
+                FieldInfo field = component.GetType().GetField(canvasField);
+                if (field != null)
+                {
+                    field.SetValue(component, canvas);
+                }
+            }
         }
         foreach (Component component in components.Values)
         {

@@ -206,6 +206,13 @@ namespace UnityEngine
         {
             List<Component> found = new List<Component>();
             CollectInChildren(typeof(T), includeInactive, found);
+            // A placeholder stands in for a prefab whose parts the code takes by index (a button's
+            // background and icon): when it holds none, it gets two, its own and a child's.
+            if (found.Count == 0 && m_placeholder && !m_destroyed && typeof(Component).IsAssignableFrom(typeof(T)) && !typeof(T).IsAbstract)
+            {
+                found.Add(FindComponent(typeof(T), true));
+                found.Add(Placeholders.MakeChild(this, typeof(T).Name).FindComponent(typeof(T), true));
+            }
             T[] result = new T[found.Count];
             for (int i = 0; i < found.Count; i++) result[i] = (T)(object)found[i];
             return result;

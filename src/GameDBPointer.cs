@@ -121,9 +121,17 @@ public struct GameDBPointer<T> : IXmlSerializable where T : DatabaseEntry
 
   public void ReadXml(XmlReader reader)
   {
+    int depth = reader.Depth;
     // Steps into the GameDBPointer child element. The cache flag is left as it was.
     reader.ReadToDescendant("GameDBPointer");
     this.m_id = ID.CreateID(reader.GetAttribute("ID"));
+    // ReadXml must consume the whole element: the reader is left after its end tag.
+    while (reader.Depth > depth)
+      reader.Read();
+    if (reader.NodeType == XmlNodeType.EndElement)
+      reader.ReadEndElement();
+    else
+      reader.Read();
   }
 
   public bool Equals(GameDBPointer<T> other)

@@ -138,6 +138,7 @@ namespace GLib
 
         public void ReadXml(XmlReader reader)
         {
+            int depth = reader.Depth;
             // Expects a nested EntityIDPointer element inside the current one, as WriteXml
             // produces. A non-numeric ID makes uint.Parse throw.
             if(reader.ReadToDescendant("EntityIDPointer"))
@@ -147,6 +148,19 @@ namespace GLib
                 {
                     m_entityID = uint.Parse(idVal);
                 }
+            }
+            // ReadXml must consume the whole element: the reader is left after its end tag.
+            while(reader.Depth > depth)
+            {
+                reader.Read();
+            }
+            if(reader.NodeType == XmlNodeType.EndElement)
+            {
+                reader.ReadEndElement();
+            }
+            else
+            {
+                reader.Read();
             }
         }
 

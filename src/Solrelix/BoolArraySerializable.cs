@@ -89,6 +89,7 @@ namespace Solrelix
 
         public void ReadXml(XmlReader readerMap)
         {
+            int depth = readerMap.Depth;
             // int.Parse throws if an attribute is missing. A V coordinate outside Width or Height
             // throws when it is stored.
             m_sizeX = int.Parse(readerMap.GetAttribute("Width"));
@@ -119,6 +120,19 @@ namespace Solrelix
                     } while (readerValues.ReadToNextSibling("V"));
                 }
                 readerValues.Close();
+            }
+            // ReadXml must consume the whole element: the reader is left after its end tag.
+            while (readerMap.Depth > depth)
+            {
+                readerMap.Read();
+            }
+            if (readerMap.NodeType == XmlNodeType.EndElement)
+            {
+                readerMap.ReadEndElement();
+            }
+            else
+            {
+                readerMap.Read();
             }
         }
 

@@ -17,20 +17,31 @@ public static class Player
         { "main_scene_default", new[] {
             typeof(UISettings), typeof(LoadingTipController), typeof(GameTimeController), typeof(MapEditorController),
             typeof(TutorialController), typeof(UIManager), typeof(PortraitManager),
+            typeof(SelectDepartmentIconPanelController), typeof(Canvas),
             typeof(MapEditorUIController), typeof(InGameMenuController), typeof(CameraController) } },
         { "anim_test_scene", new[] {
             typeof(GameTimeController), typeof(CameraController), typeof(AnimTestSceneController) } },
     };
 
-    // The panels a scene holds on a UI canvas under the object one of its controllers shows and hides
-    // (the main scene's game UI stays hidden until the assets are loaded), after that scene's objects.
+    // The panels a scene holds on a UI canvas (typeof(Canvas) in its list) under the object one of its
+    // controllers shows and hides: the main scene's game UI, hidden until the assets are loaded.
     static readonly Dictionary<string, KeyValuePair<string, Type[]>> sm_canvases = new Dictionary<string, KeyValuePair<string, Type[]>>
     {
         { "main_scene_default", new KeyValuePair<string, Type[]>("m_gameUI", new[] {
             typeof(TooltipManager), typeof(CharacterPanelController), typeof(BuildingPanelController),
-            typeof(LogisticsUIController), typeof(SelectDepartmentIconPanelController), typeof(NotificationPanelController),
+            typeof(LogisticsUIController), typeof(NotificationPanelController),
             typeof(HospitalManagementPanelController), typeof(GameModePanelController), typeof(MainPanelController) }) },
     };
+
+    // Fields that hold a scene object under another name than its class's.
+    static readonly Dictionary<string, Type> sm_fieldNames = new Dictionary<string, Type>
+    {
+        { "m_departmentSelectionPanel", typeof(SelectDepartmentIconPanelController) },
+        { "m_panelHospitalManagement", typeof(HospitalManagementPanelController) },
+    };
+
+    // Panels a scene holds closed until the game opens them (they are not awake before).
+    static readonly HashSet<Type> sm_closed = new HashSet<Type> { typeof(CharacterPanelController) };
 
     public static int Main(string[] args)
     {
@@ -71,6 +82,7 @@ public static class Player
 
     public static void RegisterScenes()
     {
+        EngineLoop.SceneValues = SetSceneValues;
         foreach (KeyValuePair<string, Type[]> scene in sm_scenes)
         {
             Type[] types = scene.Value;
@@ -89,41 +101,54 @@ public static class Player
         camera.AddComponent<Camera>();
         List<GameObject> objects = new List<GameObject>();
         Dictionary<Type, Component> components = new Dictionary<Type, Component>();
+        GameObject canvas = null;
         foreach (Type type in types)
         {
-            GameObject obj = new GameObject(type.Name);
+            GameObject obj = new GameObject(type == typeof(Canvas) ? canvasField.Substring(2) : type.Name);
             obj.SetActive(false);
-            components[type] = obj.AddComponent(type);
-            objects.Add(obj);
-        }
-        if (panels.Length > 0)
-        {
-            GameObject canvas = new GameObject(canvasField.Substring(2));
-            canvas.AddComponent<RectTransform>();
-            canvas.AddComponent<Canvas>();
-            foreach (Type type in panels)
+            if (type == typeof(Canvas))
             {
-                GameObject obj = new GameObject(type.Name);
-                obj.AddComponent<RectTransform>();
-                obj.transform.SetParent(canvas.transform, false);
-                components[type] = obj.AddComponent(type);
-            }
-            foreach (Component component in components.Values)
-            {
-                FieldInfo field = component.GetType().GetField(canvasField);
-                if (field != null)
+                canvas = obj;
+                canvas.AddComponent<RectTransform>();
+                canvas.AddComponent<Canvas>();
+                foreach (Type panel in panels)
                 {
-                    field.SetValue(component, canvas);
+                    GameObject panelObj = new GameObject(panel.Name);
+                    panelObj.SetActive(!sm_closed.Contains(panel));
+                    panelObj.AddComponent<RectTransform>();
+                    panelObj.transform.SetParent(canvas.transform, false);
+                    components[panel] = panelObj.AddComponent(panel);
                 }
             }
+            else
+            {
+                components[type] = obj.AddComponent(type);
+            }
+            objects.Add(obj);
         }
         foreach (Component component in components.Values)
         {
+            FieldInfo field = canvas == null ? null : component.GetType().GetField(canvasField);
+            if (field != null)
+            {
+                field.SetValue(component, canvas);
+            }
             Wire(component, components);
         }
         foreach (GameObject obj in objects)
         {
             obj.SetActive(true);
+        }
+    }
+
+    // Values the scenes' panels hold: the segments placed as fixed layouts (fields named
+    // m_...SegmentStatic) span one column.
+    static void SetSceneValues(MonoBehaviour behaviour)
+    {
+        SegmentController segment = behaviour as SegmentController;
+        if (segment != null && segment.name.EndsWith("SegmentStatic"))
+        {
+            segment.m_staticSegmentSpan = 1;
         }
     }
 
@@ -147,7 +172,8 @@ public static class Player
                 {
                     field.SetValue(component, other.Value);
                 }
-                else if (field.FieldType == typeof(GameObject) && ("m_" + field.Name.Substring(2) + "Controller").Equals("m_" + other.Key.Name, StringComparison.OrdinalIgnoreCase))
+                else if (field.FieldType == typeof(GameObject) && (("m_" + field.Name.Substring(2) + "Controller").Equals("m_" + other.Key.Name, StringComparison.OrdinalIgnoreCase)
+                    || (sm_fieldNames.ContainsKey(field.Name) && sm_fieldNames[field.Name] == other.Key)))
                 {
                     field.SetValue(component, other.Value.gameObject);
                 }

@@ -18,6 +18,10 @@ namespace UnityEngine
         static bool s_inFrame;
         internal static bool s_building;
 
+        // Set by the player: gives a behaviour of a scene or a placeholder the values its scene or
+        // prefab file would hold, once its fields are filled.
+        public static Action<MonoBehaviour> SceneValues;
+
         // Seconds each frame advances Time by (Time.deltaTime).
         public static float FrameStep = DefaultFrameStep;
 

@@ -99,7 +99,11 @@ namespace UnityEngine
             {
                 behaviour.m_fill = m_placeholder || EngineLoop.s_building;
                 EngineLoop.RegisterBehaviour(behaviour);
-                if (m_activeCached) EngineLoop.Activate(behaviour);
+                // While a scene is built, every behaviour is noted to be filled once the scene is
+                // there (a scene's fields are there whether its object is active or not).
+                if (m_activeCached || EngineLoop.s_building) EngineLoop.Activate(behaviour);
+                // A prefab's too.
+                else if (m_placeholder) Placeholders.Fill(behaviour);
             }
             return component;
         }

@@ -59,6 +59,7 @@ namespace UnityEngine
                     else f.SetValue(b, go.FindComponent(type, true));
                 }
             }
+            if (EngineLoop.SceneValues != null) EngineLoop.SceneValues(b);
         }
     }
 }

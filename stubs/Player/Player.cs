@@ -31,10 +31,13 @@ public static class Player
         SetFolders(args);
         RegisterScenes();
         EngineLoop.LoadScene("title_screen");
-        while (!EngineLoop.QuitRequested)
+        // As the engine does, a quit asked for during a frame (or the scene load) ends the player
+        // once that frame has run.
+        do
         {
             EngineLoop.RunFrame();
         }
+        while (!EngineLoop.QuitRequested);
         Debug.Log("Player: the game asked to quit after " + EngineLoop.FrameCount + " frames");
         return 0;
     }

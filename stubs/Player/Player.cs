@@ -46,12 +46,12 @@ public static class Player
     // --persistent-data DIR (or PLAYER_PERSISTENT_DATA) points.
     public static void SetFolders(string[] args)
     {
-        string dir = AppDomain.CurrentDomain.BaseDirectory;
-        while (dir != null && !Directory.Exists(Path.Combine(dir, "StreamingAssets")))
+        DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+        while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "StreamingAssets")))
         {
-            dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+            dir = dir.Parent;
         }
-        Application.streamingAssetsPath = Path.Combine(dir ?? ".", "StreamingAssets");
+        Application.streamingAssetsPath = Path.Combine(dir != null ? dir.FullName : ".", "StreamingAssets");
         string persistent = Environment.GetEnvironmentVariable("PLAYER_PERSISTENT_DATA");
         int i = Array.IndexOf(args, "--persistent-data");
         if (i >= 0 && i + 1 < args.Length)

@@ -13,7 +13,7 @@ public static class Player
     {
         { "title_screen", new[] {
             typeof(StreamingAssetManager), typeof(UISoundManager), typeof(IconManager),
-            typeof(TitleScreenController), typeof(TitleScreenMenuController) } },
+            typeof(TitleScreenController), typeof(TitleScreenMenuController), typeof(TitleScreenNewGameController) } },
         { "main_scene_default", new[] {
             typeof(UISettings), typeof(LoadingTipController), typeof(GameTimeController), typeof(MapEditorController),
             typeof(TutorialController), typeof(UIManager), typeof(PortraitManager),
@@ -38,10 +38,18 @@ public static class Player
     {
         { "m_departmentSelectionPanel", typeof(SelectDepartmentIconPanelController) },
         { "m_panelHospitalManagement", typeof(HospitalManagementPanelController) },
+        { "m_newGameScreen", typeof(TitleScreenNewGameController) },
     };
 
     // Panels a scene holds closed until the game opens them (they are not awake before).
-    static readonly HashSet<Type> sm_closed = new HashSet<Type> { typeof(CharacterPanelController) };
+    static readonly HashSet<Type> sm_closed = new HashSet<Type> { typeof(CharacterPanelController), typeof(TitleScreenNewGameController) };
+
+    // The parts of a scene object that the code finds among its children: a chain of child objects,
+    // each holding one (the new-game chooser's level list sits in a scroll view).
+    static readonly Dictionary<Type, Type[]> sm_parts = new Dictionary<Type, Type[]>
+    {
+        { typeof(TitleScreenNewGameController), new[] { typeof(UnityEngine.UI.ScrollRect), typeof(MapList) } },
+    };
 
     public static int Main(string[] args)
     {
@@ -126,6 +134,19 @@ public static class Player
             else
             {
                 components[type] = obj.AddComponent(type);
+                Type[] parts;
+                if (sm_parts.TryGetValue(type, out parts))
+                {
+                    GameObject parent = obj;
+                    foreach (Type part in parts)
+                    {
+                        GameObject partObj = new GameObject(part.Name);
+                        partObj.AddComponent<RectTransform>();
+                        partObj.transform.SetParent(parent.transform, false);
+                        partObj.AddComponent(part);
+                        parent = partObj;
+                    }
+                }
             }
             objects.Add(obj);
         }
@@ -138,9 +159,9 @@ public static class Player
             }
             Wire(component, components);
         }
-        foreach (GameObject obj in objects)
+        for (int i = 0; i < objects.Count; i++)
         {
-            obj.SetActive(true);
+            objects[i].SetActive(!sm_closed.Contains(types[i]));
         }
     }
 

@@ -122,8 +122,12 @@ public struct GameDBPointer<T> : IXmlSerializable where T : DatabaseEntry
   public void ReadXml(XmlReader reader)
   {
     // Steps into the GameDBPointer child element. The cache flag is left as it was.
+    int depth = reader.Depth;
     reader.ReadToDescendant("GameDBPointer");
     this.m_id = ID.CreateID(reader.GetAttribute("ID"));
+    // XmlSerializer reads on after the wrapper element: leave the reader past its end tag.
+    while (reader.Depth > depth) reader.Read();
+    reader.Read();
   }
 
   public bool Equals(GameDBPointer<T> other)

@@ -140,6 +140,7 @@ namespace GLib
         {
             // Expects a nested EntityIDPointer element inside the current one, as WriteXml
             // produces. A non-numeric ID makes uint.Parse throw.
+            int depth = reader.Depth;
             if(reader.ReadToDescendant("EntityIDPointer"))
             {
                 string idVal = reader.GetAttribute("ID");
@@ -148,6 +149,9 @@ namespace GLib
                     m_entityID = uint.Parse(idVal);
                 }
             }
+            // XmlSerializer reads on after the wrapper element: leave the reader past its end tag.
+            while (reader.Depth > depth) reader.Read();
+            reader.Read();
         }
 
         public override string ToString()

@@ -138,9 +138,9 @@ namespace GLib
 
         public void ReadXml(XmlReader reader)
         {
-            int depth = reader.Depth;
             // Expects a nested EntityIDPointer element inside the current one, as WriteXml
             // produces. A non-numeric ID makes uint.Parse throw.
+            int depth = reader.Depth;
             if(reader.ReadToDescendant("EntityIDPointer"))
             {
                 string idVal = reader.GetAttribute("ID");
@@ -149,19 +149,9 @@ namespace GLib
                     m_entityID = uint.Parse(idVal);
                 }
             }
-            // ReadXml must consume the whole element: the reader is left after its end tag.
-            while(reader.Depth > depth)
-            {
-                reader.Read();
-            }
-            if(reader.NodeType == XmlNodeType.EndElement)
-            {
-                reader.ReadEndElement();
-            }
-            else
-            {
-                reader.Read();
-            }
+            // XmlSerializer reads on after the wrapper element: leave the reader past its end tag.
+            while (reader.Depth > depth) reader.Read();
+            reader.Read();
         }
 
         public override string ToString()

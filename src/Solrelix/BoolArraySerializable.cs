@@ -121,19 +121,9 @@ namespace Solrelix
                 }
                 readerValues.Close();
             }
-            // ReadXml must consume the whole element: the reader is left after its end tag.
-            while (readerMap.Depth > depth)
-            {
-                readerMap.Read();
-            }
-            if (readerMap.NodeType == XmlNodeType.EndElement)
-            {
-                readerMap.ReadEndElement();
-            }
-            else
-            {
-                readerMap.Read();
-            }
+            // XmlSerializer reads on after the element: leave the reader past its end tag.
+            while (readerMap.Depth > depth) readerMap.Read();
+            readerMap.Read();
         }
 
         public int GetValueCount()

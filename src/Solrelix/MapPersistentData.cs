@@ -467,12 +467,9 @@ namespace Solrelix
 				}
 			}
 
-			// ReadXml must consume the whole element: the reader is left after the map's end tag.
-			while (readerMap.Depth > depth)
-			{
-				readerMap.Read ();
-			}
-			readerMap.ReadEndElement ();
+			// XmlSerializer reads on after the element: leave the reader past its end tag.
+			while (readerMap.Depth > depth) readerMap.Read ();
+			readerMap.Read ();
 		}
 	}
 }

@@ -77,11 +77,12 @@ public class SandboxTests
         Assert.True(EngineLoop.RunUntil(() => !LoadingTipController.Instance.m_loadingTip.activeSelf, 100));
         Assert.True(StreamingAssetManager.GetInstance().IsReady());
 
-        // The shipped map: 96x96, a road along y = 0, the rest FLOOR_TYPE_NONE.
+        // The shipped map: 96x96, a road along y = 0 and a strip of grass beside it, the rest FLOOR_TYPE_NONE.
         Floor floor = Hospital.Instance.GetGroundFloor();
         Assert.Equal(96, floor.m_size.m_x);
         Assert.Equal(96, floor.m_size.m_y);
         Assert.Equal("FLOOR_TYPE_ROAD", floor.m_mapPersistentData.m_tiles[40, 0].m_floorType.DatabaseID.ToString());
+        Assert.Equal("FLOOR_TYPE_GRASS", floor.m_mapPersistentData.m_tiles[40, 2].m_floorType.DatabaseID.ToString());
         Assert.Equal("FLOOR_TYPE_NONE", floor.m_mapPersistentData.m_tiles[40, 40].m_floorType.DatabaseID.ToString());
         Assert.Equal(1, DayTime.Instance.GetDay());
 

@@ -31,10 +31,13 @@ public static class Player
         SetFolders(args);
         RegisterScenes();
         EngineLoop.LoadScene("title_screen");
-        while (!EngineLoop.QuitRequested)
+        // As the engine does, a quit asked for during a frame (or the scene load) ends the player
+        // once that frame has run.
+        do
         {
             EngineLoop.RunFrame();
         }
+        while (!EngineLoop.QuitRequested);
         Debug.Log("Player: the game asked to quit after " + EngineLoop.FrameCount + " frames");
         return 0;
     }
@@ -43,12 +46,12 @@ public static class Player
     // --persistent-data DIR (or PLAYER_PERSISTENT_DATA) points.
     public static void SetFolders(string[] args)
     {
-        string dir = AppDomain.CurrentDomain.BaseDirectory;
-        while (dir != null && !Directory.Exists(Path.Combine(dir, "StreamingAssets")))
+        DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+        while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "StreamingAssets")))
         {
-            dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+            dir = dir.Parent;
         }
-        Application.streamingAssetsPath = Path.Combine(dir ?? ".", "StreamingAssets");
+        Application.streamingAssetsPath = Path.Combine(dir != null ? dir.FullName : ".", "StreamingAssets");
         string persistent = Environment.GetEnvironmentVariable("PLAYER_PERSISTENT_DATA");
         int i = Array.IndexOf(args, "--persistent-data");
         if (i >= 0 && i + 1 < args.Length)

@@ -14,15 +14,13 @@ public class AnimTestSceneTests
     public void AnimTestSceneBuildsAndAnimatesItsCharacters()
     {
         EngineLoop.Reset();
-        Player.SetFolders(new string[0]);
-        string persistent = Path.Combine(Path.GetTempPath(), "anim-test-" + Path.GetRandomFileName());
-        Directory.CreateDirectory(persistent);
-        Application.persistentDataPath = persistent;
+        Player.SetFolders(new[] { "--persistent-data", Path.Combine(Path.GetTempPath(), "anim-test-" + Path.GetRandomFileName()) });
         Player.RegisterScenes();
 
+        // The title boots (on the process's first visit the launch check asks to quit: the test drives
+        // frames on behind it, as BootTests checks).
         EngineLoop.LoadScene("title_screen");
         EngineLoop.RunFrame();
-        Assert.True(EngineLoop.QuitRequested);
 
         TitleScreenController title = (TitleScreenController)Object.FindObjectsOfType(typeof(TitleScreenController)).Single();
         int exceptions = EngineLoop.ExceptionCount;

@@ -524,7 +524,7 @@ namespace Solrelix
             {
                 // Employees first get their department's dress code colours before the clothes are
                 // restored.
-                ec.SwitchDressCodeColors(ec.m_state.m_department.GetEntity());
+                ec.SwitchDressCodeColors(ec.m_state.m_department.GetEntity(), false);
             }
             // While an event forces biohazard clothes, only colours are restored, so the forced
             // outfit stays on.

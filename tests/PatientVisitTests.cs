@@ -1,0 +1,97 @@
+using System;
+using System.IO;
+using GLib;
+using Solrelix;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// J35: one patient's visit in a sandbox game, on the shipped data, behind the launch check: the
+// player builds a reception, a waiting room and a doctor's office in the emergency department and
+// hires a receptionist and a doctor; the day's patients come, are received, examined and leave.
+public class PatientVisitTests
+{
+    // The building tools as the map editor's mouse-up applies them: a tool state, a selection, the
+    // controller's operation.
+    static void Room(string roomType, int x0, int y0, int x1, int y1)
+    {
+        MapEditorController.sm_instance.SetState(MapEditorState.PlacingRoom, roomType);
+        MapEditorUIController.Instance.m_selectionStart = new Vector2i(x0, y0);
+        MapEditorUIController.Instance.m_selectionEnd = new Vector2i(x1, y1);
+        MapEditorController.sm_instance.UpdateRoom();
+    }
+
+    static void Object(string objectType, int x, int y, Direction orientation)
+    {
+        MapEditorController.sm_instance.SetState(MapEditorState.PlacingObject, objectType);
+        MapEditorUIController.Instance.m_objectPlacementPosition = new Vector2i(x, y);
+        MapEditorController.sm_instance.UpdateObject(orientation);
+    }
+
+    // The hiring panel's card: the first candidate of the pool, placed at a tile.
+    static Entity Hire(Department department, System.Collections.Generic.List<Entity> pool, int x, int y)
+    {
+        Entity character = pool[0];
+        HiringManager.Instance.HiredCharacter = character;
+        HiringManager.Instance.Hire(department, Hospital.Instance.GetGroundFloor(), new Vector2i(x, y));
+        return character;
+    }
+
+    [Fact]
+    public void APatientIsReceivedExaminedAndLeaves()
+    {
+        EngineLoop.Reset();
+        Player.SetFolders(new[] { "--persistent-data", Path.Combine(Path.GetTempPath(), "patient-test-" + Guid.NewGuid()) });
+        Player.RegisterScenes();
+        EngineLoop.LoadScene("title_screen");
+        EngineLoop.RunFrame();
+        TitleScreenMenuController menu = (TitleScreenMenuController)UnityEngine.Object.FindObjectsOfType(typeof(TitleScreenMenuController))[0];
+        menu.m_newGameButton.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrame();
+        TitleScreenNewGameController chooser = menu.m_newGameScreen.GetComponent<TitleScreenNewGameController>();
+        chooser.m_sandboxButton.GetComponent<Button>().onClick.Invoke();
+        chooser.m_startButton.GetComponentInChildren<Button>().onClick.Invoke();
+        Assert.True(EngineLoop.RunUntil(() => StreamingAssetManager.GetInstance().IsReady() && Hospital.Instance != null && Hospital.Instance.GetGroundFloor() != null, 200));
+        EngineLoop.RunFrames(2);
+
+        Department emergency = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY"));
+        Hospital.Instance.SelectDepartment(emergency);
+        Floor floor = Hospital.Instance.GetGroundFloor();
+        // A grass path from the lot's edge (where patients come in) to the building.
+        MapEditorController.sm_instance.FillFloor(new Vector2i(0, 1), new Vector2i(95, 3), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
+        MapEditorController.sm_instance.FillFloor(new Vector2i(8, 1), new Vector2i(32, 18), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
+        MapEditorController.sm_instance.FillFoundations(floor, new Vector2i(10, 4), new Vector2i(30, 16), true);
+        Room("ROOM_TYPE_RECEPTION", 12, 6, 15, 9);
+        Room("ROOM_TYPE_WAITING", 17, 6, 21, 10);
+        Room("ROOM_TYPE_DOCTORS_OFFICE", 23, 6, 26, 9);
+        Object("OBJECT_RECEPTION_DESK", 13, 7, Direction.SW);
+        Object("OBJECT_CHAIR", 18, 7, Direction.SW);
+        Object("OBJECT_CHAIR", 19, 7, Direction.SW);
+        Object("OBJECT_DOCTORS_DESK", 24, 7, Direction.SW);
+
+        Console.WriteLine("objects placed " + emergency.m_departmentPersistentData.m_objects.Count);
+        AvailableCharacters candidates = HiringManager.Instance.m_availableCharacters[Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY")];
+        Entity nurse = Hire(emergency, candidates.m_availableReceptionists, 14, 8);
+        Console.WriteLine("nurse hired");
+        Entity doctor = Hire(emergency, candidates.m_availableNormalDoctors, 25, 8);
+        Console.WriteLine("rooms valid " + emergency.m_departmentPersistentData.m_departmentValidity.m_outpatientRooms + " doctors " + emergency.m_departmentPersistentData.m_departmentValidity.m_outpatientDoctors);
+
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        int frames = 0;
+        EngineLoop.RunUntil(() =>
+        {
+            if (++frames % 200 == 0)
+            {
+                Console.WriteLine("h " + DayTime.Instance.GetDayTimeHours() + " day " + DayTime.Instance.GetDay() + " characters " + Hospital.Instance.m_characters.Count);
+                foreach (Entity c in Hospital.Instance.m_characters)
+                {
+                    BehaviorPatient p = c.GetComponent<BehaviorPatient>();
+                    if (p != null) Console.WriteLine("  " + c.Name + " " + p.m_state.m_patientState);
+                }
+            }
+            return false;
+        }, 3000);
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+    }
+}

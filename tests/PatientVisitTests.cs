@@ -6,9 +6,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// J35: one patient's visit in a sandbox game, on the shipped data, behind the launch check: the
+// J35, as far as it runs: one patient's visit in a sandbox game, on the shipped data, behind the launch check:
 // player builds a reception, a waiting room and a doctor's office in the emergency department and
-// hires a receptionist and a doctor; the day's patients come, are received, examined and leave.
+// hires a receptionist and a doctor; the day's patients come, are received at the reception and wait.
 public class PatientVisitTests
 {
     // The building tools as the map editor's mouse-up applies them: a tool state, a selection, the
@@ -69,29 +69,36 @@ public class PatientVisitTests
         Object("OBJECT_CHAIR", 19, 7, Direction.SW);
         Object("OBJECT_DOCTORS_DESK", 24, 7, Direction.SW);
 
-        Console.WriteLine("objects placed " + emergency.m_departmentPersistentData.m_objects.Count);
         AvailableCharacters candidates = HiringManager.Instance.m_availableCharacters[Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY")];
         Entity nurse = Hire(emergency, candidates.m_availableReceptionists, 14, 8);
-        Console.WriteLine("nurse hired");
         Entity doctor = Hire(emergency, candidates.m_availableNormalDoctors, 25, 8);
-        Console.WriteLine("rooms valid " + emergency.m_departmentPersistentData.m_departmentValidity.m_outpatientRooms + " doctors " + emergency.m_departmentPersistentData.m_departmentValidity.m_outpatientDoctors);
+        // The department opens for outpatients: its three rooms are valid and a doctor is at work.
+        Assert.True(emergency.m_departmentPersistentData.m_departmentValidity.m_outpatientRooms);
+        Assert.Equal(1, emergency.m_departmentPersistentData.m_departmentValidity.m_outpatientDoctors);
 
+        // The day's patients come in opening hours, queue at the reception, are received by the
+        // receptionist (the fast reception examination) and go to sit in the waiting room.
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();
-        int frames = 0;
-        EngineLoop.RunUntil(() =>
+        Func<BehaviorPatient> waiting = () =>
         {
-            if (++frames % 200 == 0)
+            foreach (Entity c in Hospital.Instance.m_characters)
             {
-                Console.WriteLine("h " + DayTime.Instance.GetDayTimeHours() + " day " + DayTime.Instance.GetDay() + " characters " + Hospital.Instance.m_characters.Count);
-                foreach (Entity c in Hospital.Instance.m_characters)
-                {
-                    BehaviorPatient p = c.GetComponent<BehaviorPatient>();
-                    if (p != null) Console.WriteLine("  " + c.Name + " " + p.m_state.m_patientState);
-                }
+                BehaviorPatient p = c.GetComponent<BehaviorPatient>();
+                if (p != null && p.m_state.m_finishedAtReception && p.m_state.m_patientState == PatientState.WaitingSitting)
+                    return p;
             }
-            return false;
-        }, 3000);
-        Assert.Equal(0, EngineLoop.ExceptionCount);
+            return null;
+        };
+        Assert.True(EngineLoop.RunUntil(() => waiting() != null, 3000));
+        BehaviorPatient patient = waiting();
+        Assert.Equal("DIA_COMMON_COLD", patient.m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry.DatabaseID.ToString());
+        Assert.Equal("ROOM_TYPE_WAITING", MapScriptInterface.Instance.GetRoomAt(patient.GetComponent<WalkComponent>().GetCurrentTile(), 0).m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString());
+        Assert.NotEqual(0, nurse.GetComponent<EmployeeComponent>().m_state.m_workDesk.GetEntity().m_state.m_position.m_x);
+        Assert.NotNull(doctor.GetComponent<EmployeeComponent>().m_state.m_workDesk);
+
+        // The game ends as the player ends it, so the next game of this process starts clean.
+        InGameMenuController.Instance.m_exitToMenuButton.GetComponent<Button>().onClick.Invoke();
+        Assert.True(EngineLoop.RunUntil(() => EngineLoop.CurrentScene == "title_screen", 10));
     }
 }

@@ -222,7 +222,7 @@ namespace Solrelix
       
       TreatmentPlanningResult planningResult = component.PlanAllTreatments(this.m_state.m_medicalCondition, canFail, false);
       // ICU patients keep their current plan; moving department or blocking is skipped for them.
-      if (planningResult == TreatmentPlanningResult.NOT_PLANNED || this.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationTreatment == (GameDBPointer<GameDBTreatment>) Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_ICU"))
+      if (planningResult == TreatmentPlanningResult.PLANNED || this.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationTreatment == (GameDBPointer<GameDBTreatment>) Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_ICU"))
         return;
       
       // A diagnosis belonging to another department moves the patient to the least busy department

@@ -8,7 +8,8 @@ using Xunit;
 
 // J35, as far as it runs: one patient's visit in a sandbox game, on the shipped data, behind the launch check:
 // player builds a reception, a waiting room and a doctor's office in the emergency department and
-// hires a receptionist and a doctor; the day's patients come, are received at the reception and wait.
+// hires a receptionist and a doctor; the day's patients come, are received, examined, diagnosed,
+// treated and leave, paying.
 public class PatientVisitTests
 {
     // The building tools as the map editor's mouse-up applies them: a tool state, a selection, the
@@ -76,26 +77,40 @@ public class PatientVisitTests
         Assert.True(emergency.m_departmentPersistentData.m_departmentValidity.m_outpatientRooms);
         Assert.Equal(1, emergency.m_departmentPersistentData.m_departmentValidity.m_outpatientDoctors);
 
-        // The day's patients come in opening hours, queue at the reception, are received by the
-        // receptionist (the fast reception examination) and go to sit in the waiting room.
+        // The day's patients come in opening hours: each queues at the reception and is received by
+        // the receptionist, waits in the waiting room, is called and examined by the doctor in the
+        // office (the interview gives the diagnosis), is treated there and leaves, paying.
+        int balance = Hospital.Instance.m_state.m_budget.m_currentBalance;
+        var states = new System.Collections.Generic.Dictionary<Entity, System.Collections.Generic.HashSet<PatientState>>();
+        Entity treated = null;
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();
-        Func<BehaviorPatient> waiting = () =>
+        Assert.True(EngineLoop.RunUntil(() =>
         {
             foreach (Entity c in Hospital.Instance.m_characters)
             {
                 BehaviorPatient p = c.GetComponent<BehaviorPatient>();
-                if (p != null && p.m_state.m_finishedAtReception && p.m_state.m_patientState == PatientState.WaitingSitting)
-                    return p;
+                if (p == null)
+                    continue;
+                if (!states.ContainsKey(c))
+                    states[c] = new System.Collections.Generic.HashSet<PatientState>();
+                states[c].Add(p.m_state.m_patientState);
+                if (p.m_state.m_treatedCounted && p.m_state.m_patientState == PatientState.Leaving)
+                    treated = c;
             }
-            return null;
-        };
-        Assert.True(EngineLoop.RunUntil(() => waiting() != null, 3000));
-        BehaviorPatient patient = waiting();
-        Assert.Equal("DIA_COMMON_COLD", patient.m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry.DatabaseID.ToString());
-        Assert.Equal("ROOM_TYPE_WAITING", MapScriptInterface.Instance.GetRoomAt(patient.GetComponent<WalkComponent>().GetCurrentTile(), 0).m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString());
-        Assert.NotEqual(0, nurse.GetComponent<EmployeeComponent>().m_state.m_workDesk.GetEntity().m_state.m_position.m_x);
-        Assert.NotNull(doctor.GetComponent<EmployeeComponent>().m_state.m_workDesk);
+            return treated != null;
+        }, 3000));
+
+        BehaviorPatient patient = treated.GetComponent<BehaviorPatient>();
+        Assert.Subset(states[treated], new System.Collections.Generic.HashSet<PatientState> { PatientState.GoingToReceptionist,
+            PatientState.ExaminedAtReception, PatientState.WaitingSitting, PatientState.WaitingBeingCalled, PatientState.GoingToDoctor,
+            PatientState.BeingExamined, PatientState.BeingTreated, PatientState.Leaving });
+        Assert.Equal("DIA_COMMON_COLD", patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
+        Assert.True(patient.HasBeenTreated());
+        Assert.Equal(doctor, patient.m_state.m_pastDoctors[0].GetEntity());
+        Assert.True(emergency.m_departmentPersistentData.m_todaysStatistics.m_incomeClinic > 0);
+        Assert.True(Hospital.Instance.m_state.m_budget.m_currentBalance > balance);
+        Assert.Equal(0, EngineLoop.ExceptionCount);
 
         // The game ends as the player ends it, so the next game of this process starts clean.
         InGameMenuController.Instance.m_exitToMenuButton.GetComponent<Button>().onClick.Invoke();

@@ -41,16 +41,7 @@ public class PatientVisitTests
     [Fact]
     public void APatientIsReceivedExaminedAndLeaves()
     {
-        EngineLoop.Reset();
-        Player.SetFolders(new[] { "--persistent-data", Path.Combine(Path.GetTempPath(), "patient-test-" + Guid.NewGuid()) });
-        Player.RegisterScenes();
-        EngineLoop.LoadScene("title_screen");
-        EngineLoop.RunFrame();
-        TitleScreenMenuController menu = (TitleScreenMenuController)UnityEngine.Object.FindObjectsOfType(typeof(TitleScreenMenuController))[0];
-        menu.m_newGameButton.GetComponent<Button>().onClick.Invoke();
-        EngineLoop.RunFrame();
-        TitleScreenNewGameController chooser = menu.m_newGameScreen.GetComponent<TitleScreenNewGameController>();
-        chooser.m_sandboxButton.GetComponent<Button>().onClick.Invoke();
+        TitleScreenNewGameController chooser = SandboxTests.OpenSandboxChooser();
         chooser.m_startButton.GetComponentInChildren<Button>().onClick.Invoke();
         Assert.True(EngineLoop.RunUntil(() => StreamingAssetManager.GetInstance().IsReady() && Hospital.Instance != null && Hospital.Instance.GetGroundFloor() != null, 200));
         EngineLoop.RunFrames(2);

@@ -10,7 +10,7 @@ using Xunit;
 public class SandboxTests
 {
     // Title scene, New game, the Sandbox tab (its level selected), the chosen rules toggled, Start.
-    static TitleScreenNewGameController OpenSandboxChooser()
+    internal static TitleScreenNewGameController OpenSandboxChooser()
     {
         EngineLoop.Reset();
         Player.SetFolders(new[] { "--persistent-data", Path.Combine(Path.GetTempPath(), "sandbox-test-" + Guid.NewGuid()) });

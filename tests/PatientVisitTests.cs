@@ -14,7 +14,7 @@ public class PatientVisitTests
 {
     // The building tools as the map editor's mouse-up applies them: a tool state, a selection, the
     // controller's operation.
-    static void Room(string roomType, int x0, int y0, int x1, int y1)
+    internal static void Room(string roomType, int x0, int y0, int x1, int y1)
     {
         MapEditorController.sm_instance.SetState(MapEditorState.PlacingRoom, roomType);
         MapEditorUIController.Instance.m_selectionStart = new Vector2i(x0, y0);
@@ -22,7 +22,7 @@ public class PatientVisitTests
         MapEditorController.sm_instance.UpdateRoom();
     }
 
-    static void Object(string objectType, int x, int y, Direction orientation)
+    internal static void Object(string objectType, int x, int y, Direction orientation)
     {
         MapEditorController.sm_instance.SetState(MapEditorState.PlacingObject, objectType);
         MapEditorUIController.Instance.m_objectPlacementPosition = new Vector2i(x, y);
@@ -30,7 +30,7 @@ public class PatientVisitTests
     }
 
     // The hiring panel's card: the first candidate of the pool, placed at a tile.
-    static Entity Hire(Department department, System.Collections.Generic.List<Entity> pool, int x, int y)
+    internal static Entity Hire(Department department, System.Collections.Generic.List<Entity> pool, int x, int y)
     {
         Entity character = pool[0];
         HiringManager.Instance.HiredCharacter = character;
@@ -38,8 +38,9 @@ public class PatientVisitTests
         return character;
     }
 
-    [Fact]
-    public void APatientIsReceivedExaminedAndLeaves()
+    // A sandbox game from the title's chooser with the emergency department's clinic built and staffed:
+    // a reception, a waiting room and a doctor's office, a receptionist and a doctor.
+    internal static Department StartWithClinic(out Entity doctor)
     {
         TitleScreenNewGameController chooser = SandboxTests.OpenSandboxChooser();
         chooser.m_startButton.GetComponentInChildren<Button>().onClick.Invoke();
@@ -62,8 +63,21 @@ public class PatientVisitTests
         Object("OBJECT_DOCTORS_DESK", 24, 7, Direction.SW);
 
         AvailableCharacters candidates = HiringManager.Instance.m_availableCharacters[Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY")];
-        Entity nurse = Hire(emergency, candidates.m_availableReceptionists, 14, 8);
-        Entity doctor = Hire(emergency, candidates.m_availableNormalDoctors, 25, 8);
+        Hire(emergency, candidates.m_availableReceptionists, 14, 8);
+        doctor = Hire(emergency, candidates.m_availableNormalDoctors, 25, 8);
+        return emergency;
+    }
+
+    [Fact]
+    public void APatientIsReceivedExaminedAndLeaves()
+    {
+        SandboxTests.RunLogged(ReceiveExamineAndRelease);
+    }
+
+    static void ReceiveExamineAndRelease()
+    {
+        Entity doctor;
+        Department emergency = StartWithClinic(out doctor);
         // The department opens for outpatients: its three rooms are valid and a doctor is at work.
         Assert.True(emergency.m_departmentPersistentData.m_departmentValidity.m_outpatientRooms);
         Assert.Equal(1, emergency.m_departmentPersistentData.m_departmentValidity.m_outpatientDoctors);
@@ -104,7 +118,6 @@ public class PatientVisitTests
         Assert.Equal(0, EngineLoop.ExceptionCount);
 
         // The game ends as the player ends it, so the next game of this process starts clean.
-        InGameMenuController.Instance.m_exitToMenuButton.GetComponent<Button>().onClick.Invoke();
-        Assert.True(EngineLoop.RunUntil(() => EngineLoop.CurrentScene == "title_screen", 10));
+        SandboxTests.ExitToMenu();
     }
 }

@@ -27,7 +27,7 @@ public class SandboxTests
         return chooser;
     }
 
-    static void StartAndLoad(TitleScreenNewGameController chooser)
+    internal static void StartAndLoad(TitleScreenNewGameController chooser)
     {
         chooser.m_startButton.GetComponentInChildren<Button>().onClick.Invoke();
         EngineLoop.RunFrame();
@@ -38,28 +38,37 @@ public class SandboxTests
 
     // The game ends as the player ends it (the in-game menu's Exit to menu tears the hospital down),
     // so that the next game of this process starts clean.
-    static void ExitToMenu()
+    internal static void ExitToMenu()
     {
         InGameMenuController.Instance.m_exitToMenuButton.GetComponent<Button>().onClick.Invoke();
         Assert.True(EngineLoop.RunUntil(() => EngineLoop.CurrentScene == "title_screen", 10));
     }
 
-    [Fact]
-    public void SandboxLevelFromTheTitleChooserRunsIntoANewDay()
+    // Runs a job with the engine log captured: the game catches a character's exception and logs it
+    // and logs it as an error (Hospital.UpdateCharacters), so a job fails when its log holds one.
+    internal static void RunLogged(Action job)
     {
-        TextWriter console = Console.Out;
+        TextWriter console = Console.Out, errors = Console.Error;
         StringWriter log = new StringWriter();
         Console.SetOut(log);
+        Console.SetError(log);
         try
         {
-            RunSandboxIntoANewDay();
+            job();
         }
         finally
         {
             Console.SetOut(console);
+            Console.SetError(errors);
             console.Write(log.ToString());
         }
         Assert.DoesNotContain("Exception", log.ToString());
+    }
+
+    [Fact]
+    public void SandboxLevelFromTheTitleChooserRunsIntoANewDay()
+    {
+        RunLogged(RunSandboxIntoANewDay);
     }
 
     static void RunSandboxIntoANewDay()

@@ -14,7 +14,7 @@ public class DatabaseTests
 {
     const string Mod = "Addons/Mod/Database/";
 
-    static void Isolated(CrossAppDomainDelegate body)
+    internal static void Isolated(CrossAppDomainDelegate body)
     {
         AppDomainSetup setup = new AppDomainSetup();
         setup.ApplicationBase = Path.GetDirectoryName(new Uri(typeof(DatabaseTests).Assembly.CodeBase).LocalPath);
@@ -52,11 +52,11 @@ public class DatabaseTests
     }
 
     // The test's own temp folder.
-    static string sm_root;
-    static StringWriter sm_log;
+    internal static string sm_root;
+    internal static StringWriter sm_log;
 
     // Writes the files (path under StreamingAssets, then its records) and boots the title scene on them.
-    static void Boot(params string[] files)
+    internal static void Boot(params string[] files)
     {
         Directory.CreateDirectory(Path.Combine(sm_root, "Addons"));
         for (int i = 0; i < files.Length; i += 2)

@@ -13,7 +13,8 @@ public static class Player
     {
         { "title_screen", new[] {
             typeof(StreamingAssetManager), typeof(UISoundManager), typeof(IconManager),
-            typeof(TitleScreenController), typeof(TitleScreenMenuController), typeof(TitleScreenNewGameController) } },
+            typeof(TitleScreenController), typeof(TitleScreenMenuController), typeof(TitleScreenNewGameController),
+            typeof(SteamWorkshopUploadController) } },
         { "main_scene_default", new[] {
             typeof(UISettings), typeof(LoadingTipController), typeof(GameTimeController), typeof(MapEditorController),
             typeof(TutorialController), typeof(UIManager), typeof(PortraitManager),
@@ -30,7 +31,8 @@ public static class Player
         { "main_scene_default", new KeyValuePair<string, Type[]>("m_gameUI", new[] {
             typeof(TooltipManager), typeof(CharacterPanelController), typeof(BuildingPanelController),
             typeof(LogisticsUIController), typeof(NotificationPanelController),
-            typeof(HospitalManagementPanelController), typeof(GameModePanelController), typeof(MainPanelController) }) },
+            typeof(HospitalManagementPanelController), typeof(GameModePanelController), typeof(MainPanelController),
+            typeof(AchievementsController) }) },
     };
 
     // Fields that hold a scene object under another name than its class's.
@@ -39,16 +41,20 @@ public static class Player
         { "m_departmentSelectionPanel", typeof(SelectDepartmentIconPanelController) },
         { "m_panelHospitalManagement", typeof(HospitalManagementPanelController) },
         { "m_newGameScreen", typeof(TitleScreenNewGameController) },
+        { "m_testworkshopUploadPanel", typeof(SteamWorkshopUploadController) },
+        { "m_achievementsPanel", typeof(AchievementsController) },
     };
 
     // Panels a scene holds closed until the game opens them (they are not awake before).
-    static readonly HashSet<Type> sm_closed = new HashSet<Type> { typeof(CharacterPanelController), typeof(TitleScreenNewGameController) };
+    static readonly HashSet<Type> sm_closed = new HashSet<Type> { typeof(CharacterPanelController), typeof(TitleScreenNewGameController),
+        typeof(SteamWorkshopUploadController), typeof(AchievementsController) };
 
     // The parts of a scene object that the code finds among its children: a chain of child objects,
     // each holding one (the new-game chooser's level list sits in a scroll view).
     static readonly Dictionary<Type, Type[]> sm_parts = new Dictionary<Type, Type[]>
     {
         { typeof(TitleScreenNewGameController), new[] { typeof(UnityEngine.UI.ScrollRect), typeof(MapList) } },
+        { typeof(SteamWorkshopUploadController), new[] { typeof(UnityEngine.UI.ScrollRect), typeof(FileList) } },
     };
 
     public static int Main(string[] args)

@@ -1,9 +1,10 @@
-// Stand-in for the Steam client API (Steamworks.NET shape): call results and their result structs; the Steam client is not running here, so no call result ever completes.
+// Stand-in for the Steam client API (Steamworks.NET shape): call results and their result structs; the Steam client is not running here, so every call fails and its call result reports the failure.
 namespace Steamworks
 {
     /// <summary>
     /// Waits for the result of an asynchronous Steam call. No Steam client runs here, so every call
-    /// returns the invalid handle and the handler is never called.
+    /// returns the invalid handle: the handler is told at once that the call failed (an I/O failure
+    /// with an empty result).
     /// </summary>
     public sealed class CallResult<T> where T : struct
     {
@@ -25,6 +26,10 @@ namespace Steamworks
         public void Set(SteamAPICall_t hAPICall)
         {
             m_hAPICall = hAPICall;
+            if (hAPICall.m_SteamAPICall == SteamAPICall_t.Invalid.m_SteamAPICall)
+            {
+                m_Func(default(T), true);
+            }
         }
     }
 

@@ -32,7 +32,7 @@ public static class Player
             typeof(TooltipManager), typeof(CharacterPanelController), typeof(BuildingPanelController),
             typeof(LogisticsUIController), typeof(NotificationPanelController),
             typeof(HospitalManagementPanelController), typeof(GameModePanelController), typeof(MainPanelController),
-            typeof(AchievementsController) }) },
+            typeof(AchievementsController), typeof(TutorialInGameListController), typeof(DebugControllerEngine) }) },
     };
 
     // Fields that hold a scene object under another name than its class's.
@@ -43,11 +43,12 @@ public static class Player
         { "m_newGameScreen", typeof(TitleScreenNewGameController) },
         { "m_testworkshopUploadPanel", typeof(SteamWorkshopUploadController) },
         { "m_achievementsPanel", typeof(AchievementsController) },
+        { "m_ingameTutorialListPanel", typeof(TutorialInGameListController) },
     };
 
     // Panels a scene holds closed until the game opens them (they are not awake before).
     static readonly HashSet<Type> sm_closed = new HashSet<Type> { typeof(CharacterPanelController), typeof(TitleScreenNewGameController),
-        typeof(SteamWorkshopUploadController), typeof(AchievementsController) };
+        typeof(SteamWorkshopUploadController), typeof(AchievementsController), typeof(TutorialInGameListController) };
 
     // The parts of a scene object that the code finds among its children: a chain of child objects,
     // each holding one (the new-game chooser's level list sits in a scroll view).

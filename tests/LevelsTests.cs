@@ -11,6 +11,99 @@ using Xunit;
 // launch check.
 public class LevelsTests
 {
+    // J61: the Campaign tab lists the campaign and tutorial levels, campaign 01 locked. Campaign 02's
+    // script shows its first text box; once the inherited loan is paid back (its insurer's
+    // objective), it finishes: achievement, level 01 unlocked, back to the title.
+    [Fact]
+    public void CampaignLevelFinishesWhenItsObjectiveIsMetAndUnlocksTheNext()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            TitleScreenNewGameController chooser = SandboxTests.OpenSandboxChooser();
+            chooser.m_campaignButton.GetComponent<Button>().onClick.Invoke();
+            MapList list = chooser.GetComponentInChildren<MapList>();
+            Assert.Equal(7, list.GetButtonCount());
+            GameDBCampaignLevel campaign01 = Database.Instance.GetEntry<GameDBCampaignLevel>("LEVEL_CAMPAIGN_01");
+            Assert.False(PlayerProfile.Instance.IsCampaignLevelUnlocked(campaign01));
+            list.GetComponentsInChildren<MapPanelController>().Single(b => b.m_level.m_id.ToString() == "LEVEL_CAMPAIGN_02")
+                .GetComponent<Button>().onClick.Invoke();
+            SandboxTests.StartAndLoad(chooser);
+            EngineLoop.RunFrame();
+
+            GlobalScript script = GlobalScriptManager.GetInstance().m_scriptEntities.Single();
+            Assert.Equal("LevelScriptCampaign02", script.GetType().Name);
+            Assert.Equal("CAMPAIGN_01_WELCOME", TutorialController.Instance.m_state.m_currentMessageLocID);
+            Button next = TutorialController.Instance.m_tutorialTextBoxNextButton.GetComponentInChildren<Button>();
+            while (script.m_stateData.m_state != "WAITING_TASK")
+            {
+                next.onClick.Invoke();
+                EngineLoop.RunFrame();
+            }
+            Assert.Equal(20000, Hospital.Instance.m_state.m_budget.m_loan);
+
+            Assert.True(Hospital.Instance.m_state.m_budget.DecreaseLoan());
+            Assert.Equal("CAMPAIGN_02_TASK_DONE_IN_TIME", TutorialController.Instance.m_state.m_currentMessageLocID);
+            Assert.True(AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_GOOD_CREDIT")));
+            next.onClick.Invoke();
+            Assert.True(PlayerProfile.Instance.IsCampaignLevelUnlocked(campaign01));
+            Assert.True(PlayerProfile.Instance.IsCampaignLevelFinished(Database.Instance.GetEntry<GameDBCampaignLevel>("LEVEL_CAMPAIGN_02")));
+            next.onClick.Invoke();
+            Assert.True(EngineLoop.RunUntil(() => EngineLoop.CurrentScene == "title_screen", 10));
+        });
+    }
+
+    // J08: without DLC data the DLC tab is refused (the list keeps the sandbox level, its highlight
+    // stays off).
+    [Fact]
+    public void DlcTabIsRefusedWithoutDlcData()
+    {
+        TitleScreenNewGameController chooser = SandboxTests.OpenSandboxChooser();
+        chooser.m_dlcButton.GetComponent<Button>().onClick.Invoke();
+        Assert.False(chooser.m_dlcButtonHighlight.activeSelf);
+        Assert.Equal("LEVEL_SANDBOX_EMPTY", chooser.GetComponentInChildren<MapPanelController>().m_level.m_id.ToString());
+    }
+
+    // J08: with an addon whose data enables a DLC (written into a temporary copy of StreamingAssets),
+    // the DLC tab lists the DLC level and it starts with its script.
+    [Fact]
+    public void DlcTabListsAndStartsTheAddonsLevel()
+    {
+        DatabaseTests.Isolated(() =>
+        {
+            string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StreamingAssets");
+            for (DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); !Directory.Exists(shipped); dir = dir.Parent)
+            {
+                shipped = Path.Combine(dir.Parent.FullName, "StreamingAssets");
+            }
+            foreach (string file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
+            {
+                string copy = DatabaseTests.sm_root + file.Substring(shipped.Length);
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            DatabaseTests.Boot("Addons/DLC/Database/DLCAddon.xml", "<GameDBAddon ID=\"DLC_TEST\" />"
+                + "<GameDBTweakableInt ID=\"DLC_DOC_MODE_MODE_ENABLED\"><Value>1</Value></GameDBTweakableInt>"
+                + "<GameDBCampaignLevel ID=\"DOC_MODE_LEVEL_TUTORIAL_01\"><DescriptionLocID>DLC_TUTORIAL</DescriptionLocID><MapFile>sandbox_empty_A_96x96.xml</MapFile><LevelScript>DLCLevelScriptTutorial</LevelScript>"
+                + "<UnlockedByDefault>true</UnlockedByDefault><LevelCategory>DLC_CAMPAIGN</LevelCategory><Dlc>true</Dlc></GameDBCampaignLevel>"
+                + "<GameDBInsuranceCompany ID=\"DLC_IN_COM_CAMPAIGN_TUTORIAL\"><CoverCostPercent>100</CoverCostPercent><PatientsPerDay>5</PatientsPerDay><Objectives/></GameDBInsuranceCompany>"
+                + string.Concat(new[] { "HAZARD", "PROFIT", "SATISFACTION", "CRITICAL", "WAITING_FOR_TRT", "WAITING_FOR_EXM", "NO_DIAGNOSIS", "CONTROLLED" }
+                    .Select(f => "<GameDBCharacterFilter ID=\"CHAR_FILTER_" + f + "\" />")));
+            TitleScreenMenuController menu = (TitleScreenMenuController)UnityEngine.Object.FindObjectsOfType(typeof(TitleScreenMenuController))[0];
+            menu.m_newGameButton.GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrame();
+            TitleScreenNewGameController chooser = menu.m_newGameScreen.GetComponent<TitleScreenNewGameController>();
+
+            chooser.m_dlcButton.GetComponent<Button>().onClick.Invoke();
+            Assert.True(chooser.m_dlcButtonHighlight.activeSelf);
+            Assert.Equal("DOC_MODE_LEVEL_TUTORIAL_01", chooser.GetComponentInChildren<MapList>().GetComponentsInChildren<MapPanelController>().Single().m_level.m_id.ToString());
+            SandboxTests.StartAndLoad(chooser);
+            EngineLoop.RunFrame();
+            Assert.Equal("DLCLevelScriptTutorial", GlobalScriptManager.GetInstance().m_scriptEntities.Single().GetType().Name);
+            Assert.Equal("DLC_TUTORIAL_01_WELCOME", TutorialController.Instance.m_state.m_currentMessageLocID);
+            Assert.DoesNotContain("Exception", DatabaseTests.sm_log.ToString());
+        });
+    }
+
     // J62: F1 opens the in-game tutorial list (keyboard controls, then one entry per tutorial); an
     // entry's button shows its first page.
     [Fact]

@@ -73,7 +73,8 @@ namespace Solrelix
 
         public void OnGlobalEvent(GlobalEvent globalEvent)
         {
-            foreach (GlobalScript script in m_scriptEntities)
+            // A copy: a script's handler may end the level, which resets the list.
+            foreach (GlobalScript script in m_scriptEntities.ToArray())
             {
                 script.OnGlobalEvent(globalEvent);
             }

@@ -49,6 +49,11 @@ public class LevelsTests
             Assert.True(PlayerProfile.Instance.IsCampaignLevelFinished(Database.Instance.GetEntry<GameDBCampaignLevel>("LEVEL_CAMPAIGN_02")));
             next.onClick.Invoke();
             Assert.True(EngineLoop.RunUntil(() => EngineLoop.CurrentScene == "title_screen", 10));
+            // The title reopens the new-game chooser on the campaign levels.
+            EngineLoop.RunFrame();
+            Assert.False(PlayerProfile.Instance.m_campaingPanel);
+            TitleScreenMenuController menu = (TitleScreenMenuController)UnityEngine.Object.FindObjectsOfType(typeof(TitleScreenMenuController))[0];
+            Assert.True(menu.m_newGameScreen.activeSelf);
         });
     }
 

@@ -44,6 +44,9 @@ public static class Player
     // Panels a scene holds closed until the game opens them (they are not awake before).
     static readonly HashSet<Type> sm_closed = new HashSet<Type> { typeof(CharacterPanelController), typeof(TitleScreenNewGameController) };
 
+    // Panels of a canvas that the player drags about (the game brings them to the front).
+    static readonly HashSet<Type> sm_draggable = new HashSet<Type> { typeof(CharacterPanelController), typeof(HospitalManagementPanelController) };
+
     // The parts of a scene object that the code finds among its children: a chain of child objects,
     // each holding one (the new-game chooser's level list sits in a scroll view).
     static readonly Dictionary<Type, Type[]> sm_parts = new Dictionary<Type, Type[]>
@@ -129,6 +132,10 @@ public static class Player
                     panelObj.AddComponent<RectTransform>();
                     panelObj.transform.SetParent(canvas.transform, false);
                     components[panel] = panelObj.AddComponent(panel);
+                    if (sm_draggable.Contains(panel))
+                    {
+                        panelObj.AddComponent<DraggablePanelController>();
+                    }
                 }
             }
             else
@@ -166,9 +173,14 @@ public static class Player
     }
 
     // Values the scenes' panels hold: the segments placed as fixed layouts (fields named
-    // m_...SegmentStatic) span one column.
+    // m_...SegmentStatic) span one column; the game-mode panel's UI level is the one its Start steps
+    // to the normal level (DEBUG).
     static void SetSceneValues(MonoBehaviour behaviour)
     {
+        if (behaviour is GameModePanelController)
+        {
+            ((GameModePanelController)behaviour).m_UILevel = GameModeUILevel.DEBUG;
+        }
         SegmentController segment = behaviour as SegmentController;
         if (segment != null && segment.name.EndsWith("SegmentStatic"))
         {

@@ -60,4 +60,69 @@ public class ManagementTests
         Assert.Equal(Budget.MAX_LOAN - Budget.LOAN_STEP, budget.m_loan);
         SandboxTests.ExitToMenu();
     }
+
+    static InsuranceCompany Second()
+    {
+        return InsuranceManager.Instance.GetInsuranceCompany(Database.Instance.GetEntry<GameDBInsuranceCompany>("INSURANCE_COMPANY_SECOND"));
+    }
+
+    // The insurance tab's row of the second insurer: its add/remove button.
+    static GameObject SecondsButton(HospitalManagementInsuranceController insuranceTab)
+    {
+        return insuranceTab.m_panels.Select(p => p.GetComponent<HospitalManagementInsuranceCompanyController>())
+            .Single(row => row.m_textName.GetComponent<Text>().text.EndsWith("INSURANCE_COMPANY_SECOND")).m_buttonAddRemove;
+    }
+
+    [Fact]
+    public void AnInsurerIsContractedAndCancelledThroughItsRow()
+    {
+        SandboxTests.RunLogged(ContractAnInsurer);
+    }
+
+    static void ContractAnInsurer()
+    {
+        SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
+        HospitalManagementInsuranceController insuranceTab = OpenTab<HospitalManagementInsuranceController>(MainPanelController.sm_instance.m_buttonHospitalManagementInsurance, p => p.m_tabInsurance);
+        // The default insurer is contracted from the start; the second is available, not contracted.
+        Assert.Equal(2, insuranceTab.m_panels.Count);
+        Assert.Equal("1/3", insuranceTab.m_textInsuranceCount.GetComponent<Text>().text);
+        Assert.False(Second().IsContracted());
+
+        Click(SecondsButton(insuranceTab));
+        Assert.True(Second().IsContracted());
+        Assert.Equal("2/3", insuranceTab.m_textInsuranceCount.GetComponent<Text>().text);
+        Assert.True(AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_SIGN_INSURANCE")));
+
+        Click(SecondsButton(insuranceTab));
+        Assert.False(Second().IsContracted());
+        Assert.Equal("1/3", insuranceTab.m_textInsuranceCount.GetComponent<Text>().text);
+        SandboxTests.ExitToMenu();
+    }
+
+    [Fact]
+    public void AnInsurersObjectiveMetGivesItsReward()
+    {
+        SandboxTests.RunLogged(MeetAnObjective);
+    }
+
+    // The second insurer's objective is a repaid loan; its reward, money.
+    static void MeetAnObjective()
+    {
+        SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
+        HospitalManagementBudgetController budgetTab = OpenTab<HospitalManagementBudgetController>(MainPanelController.sm_instance.m_buttonHospitalManagementBudget, p => p.m_tabBudget);
+        Click(budgetTab.m_buttonIncreaseLoan);
+        Click(SecondsButton(OpenTab<HospitalManagementInsuranceController>(MainPanelController.sm_instance.m_buttonHospitalManagementInsurance, p => p.m_tabInsurance)));
+        Assert.True(Second().IsContracted());
+        Assert.False(Second().m_objectivesPassed[0]);
+
+        Budget budget = Hospital.Instance.m_state.m_budget;
+        int balance = budget.m_currentBalance;
+        Click(MainPanelController.sm_instance.m_buttonHospitalManagementBudget);
+        Click(budgetTab.m_buttonDecreaseLoan);
+        Assert.True(Second().m_objectivesPassed[0]);
+        Assert.Equal(1, Second().m_activeObjective);
+        Assert.Equal(balance - Budget.LOAN_STEP + 10000, budget.m_currentBalance);
+        Assert.Equal(10000, Hospital.Instance.m_state.m_dailyStatistics.m_incomeObjectives);
+        SandboxTests.ExitToMenu();
+    }
 }

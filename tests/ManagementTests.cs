@@ -23,7 +23,9 @@ public class ManagementTests
         HospitalManagementPanelController panel = HospitalManagementPanelController.Instance;
         Assert.True(panel.gameObject.activeSelf);
         Assert.True(tab(panel).activeSelf);
-        return tab(panel).GetComponent<T>();
+        T controller = tab(panel).GetComponent<T>();
+        EngineLoop.RunFrame();
+        return controller;
     }
 
     [Fact]
@@ -123,6 +125,49 @@ public class ManagementTests
         Assert.Equal(1, Second().m_activeObjective);
         Assert.Equal(balance - Budget.LOAN_STEP + 10000, budget.m_currentBalance);
         Assert.Equal(10000, Hospital.Instance.m_state.m_dailyStatistics.m_incomeObjectives);
+        SandboxTests.ExitToMenu();
+    }
+
+    [Fact]
+    public void ANewDayMovesTheStatisticsIntoTheTables()
+    {
+        SandboxTests.RunLogged(RunIntoANewDay);
+    }
+
+    static void RunIntoANewDay()
+    {
+        SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
+        HospitalManagementBudgetController budgetTab = OpenTab<HospitalManagementBudgetController>(MainPanelController.sm_instance.m_buttonHospitalManagementBudget, p => p.m_tabBudget);
+        Click(budgetTab.m_buttonIncreaseLoan);
+        Budget budget = Hospital.Instance.m_state.m_budget;
+        int balance = budget.m_currentBalance;
+
+        // Late in the evening, the clock runs over midnight.
+        DayTime.Instance.m_persistentData.m_currentTimeHours = 23.5;
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        Assert.True(EngineLoop.RunUntil(() => DayTime.Instance.GetDay() == 2, 400));
+        EngineLoop.RunFrames(2);
+
+        // The day's interest is paid (1% of the loan) and the day's statistics go to the history.
+        Assert.Equal(balance - Budget.LOAN_STEP / 100, budget.m_currentBalance);
+        Assert.Single(Hospital.Instance.m_state.m_statisticsHistory);
+        DailyStatistics yesterday = Hospital.Instance.m_state.m_statisticsHistory[0];
+        Assert.Equal(Budget.LOAN_STEP / 100, yesterday.m_expensesInterest);
+        Assert.Equal(0, Hospital.Instance.m_state.m_dailyStatistics.m_expensesInterest);
+
+        // The statistics tab shows yesterday; the budget tab's previous day shows its interest.
+        HospitalManagementStatisticsController statisticsTab = OpenTab<HospitalManagementStatisticsController>(MainPanelController.sm_instance.m_buttonHospitalManagementStatistics, p => p.m_tabStatistics);
+        Assert.Equal(yesterday.ToStringNoBudget(), statisticsTab.m_textStatisticsYesterday.GetComponent<Text>().text);
+        Assert.NotEqual(string.Empty, statisticsTab.m_textStatisticsYesterday.GetComponent<Text>().text);
+        OpenTab<HospitalManagementBudgetController>(MainPanelController.sm_instance.m_buttonHospitalManagementBudget, p => p.m_tabBudget);
+        Click(budgetTab.m_buttonPreviousDay);
+        Assert.Equal(1, budgetTab.m_day);
+        Assert.Equal("$-200", budgetTab.m_textOther.GetComponent<Text>().text);
+        Click(budgetTab.m_buttonNextDay);
+        Assert.Equal(2, budgetTab.m_day);
+        Assert.Equal("$0", budgetTab.m_textOther.GetComponent<Text>().text);
+
         SandboxTests.ExitToMenu();
     }
 }

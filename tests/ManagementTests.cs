@@ -116,15 +116,21 @@ public class ManagementTests
         Click(SecondsButton(OpenTab<HospitalManagementInsuranceController>(MainPanelController.sm_instance.m_buttonHospitalManagementInsurance, p => p.m_tabInsurance)));
         Assert.True(Second().IsContracted());
         Assert.False(Second().m_objectivesPassed[0]);
+        Assert.False(InsuranceManager.Instance.m_state.m_ambulancesUnlocked);
 
         Budget budget = Hospital.Instance.m_state.m_budget;
         int balance = budget.m_currentBalance;
         Click(MainPanelController.sm_instance.m_buttonHospitalManagementBudget);
         Click(budgetTab.m_buttonDecreaseLoan);
         Assert.True(Second().m_objectivesPassed[0]);
-        Assert.Equal(1, Second().m_activeObjective);
         Assert.Equal(balance - Budget.LOAN_STEP + 10000, budget.m_currentBalance);
         Assert.Equal(10000, Hospital.Instance.m_state.m_dailyStatistics.m_incomeObjectives);
+        // The objectives met already pass in the same check, each with its reward, up to one not met.
+        Assert.Equal(3, Second().m_activeObjective);
+        Assert.Equal(10, Second().m_prestigeBonusPercent);
+        Assert.Equal(3, Second().m_prestigeBonusDaysLeft);
+        Assert.True(InsuranceManager.Instance.m_state.m_ambulancesUnlocked);
+        Assert.False(Second().m_objectivesPassed[3]);
         SandboxTests.ExitToMenu();
     }
 

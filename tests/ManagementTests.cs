@@ -60,6 +60,13 @@ public class ManagementTests
         budget.m_currentBalance = 15000;
         Click(budgetTab.m_buttonDecreaseLoan);
         Assert.Equal(Budget.MAX_LOAN - Budget.LOAN_STEP, budget.m_loan);
+
+        // The tech tree opens from the panel and closes with its own button.
+        HospitalManagementPanelController panel = HospitalManagementPanelController.Instance;
+        Click(panel.m_techTreeButton);
+        Assert.True(panel.m_techTreePanel.activeSelf);
+        Click(panel.m_techTreePanel.GetComponent<DependencyTreePanelController>().m_closeButton);
+        Assert.False(panel.m_techTreePanel.activeSelf);
         SandboxTests.ExitToMenu();
     }
 

@@ -30,7 +30,8 @@ public static class Player
         { "main_scene_default", new KeyValuePair<string, Type[]>("m_gameUI", new[] {
             typeof(TooltipManager), typeof(CharacterPanelController), typeof(BuildingPanelController),
             typeof(LogisticsUIController), typeof(NotificationPanelController),
-            typeof(HospitalManagementPanelController), typeof(GameModePanelController), typeof(MainPanelController) }) },
+            typeof(HospitalManagementPanelController), typeof(GameModePanelController), typeof(MainPanelController),
+            typeof(DependencyTreePanelController) }) },
     };
 
     // Fields that hold a scene object under another name than its class's.
@@ -38,11 +39,12 @@ public static class Player
     {
         { "m_departmentSelectionPanel", typeof(SelectDepartmentIconPanelController) },
         { "m_panelHospitalManagement", typeof(HospitalManagementPanelController) },
+        { "m_techTreePanel", typeof(DependencyTreePanelController) },
         { "m_newGameScreen", typeof(TitleScreenNewGameController) },
     };
 
     // Panels a scene holds closed until the game opens them (they are not awake before).
-    static readonly HashSet<Type> sm_closed = new HashSet<Type> { typeof(CharacterPanelController), typeof(TitleScreenNewGameController) };
+    static readonly HashSet<Type> sm_closed = new HashSet<Type> { typeof(CharacterPanelController), typeof(TitleScreenNewGameController), typeof(DependencyTreePanelController) };
 
     // Panels of a canvas that the player drags about (the game brings them to the front).
     static readonly HashSet<Type> sm_draggable = new HashSet<Type> { typeof(CharacterPanelController), typeof(HospitalManagementPanelController) };

@@ -61,8 +61,17 @@ public class ManagementTests
         Click(budgetTab.m_buttonDecreaseLoan);
         Assert.Equal(Budget.MAX_LOAN - Budget.LOAN_STEP, budget.m_loan);
 
-        // The tech tree opens from the panel and closes with its own button.
+        // The hospital is renamed in the panel's text dialog.
         HospitalManagementPanelController panel = HospitalManagementPanelController.Instance;
+        Click(panel.m_nameHospitalButton);
+        Assert.Equal(UIState.Dialog, UIStateManager.GetInstance().GetState());
+        panel.m_nameHospitalPanel.GetComponentInChildren<InputField>().text = "General";
+        Click(panel.m_nameHospitalPanel.GetComponent<EditTextPanelController>().m_buttonConfirm);
+        Assert.Equal("General", Hospital.Instance.m_state.m_hospitalName);
+        Assert.False(panel.m_nameHospitalPanel.activeSelf);
+        Assert.Equal(UIState.Normal, UIStateManager.GetInstance().GetState());
+
+        // The tech tree opens from the panel and closes with its own button.
         Click(panel.m_techTreeButton);
         Assert.True(panel.m_techTreePanel.activeSelf);
         Click(panel.m_techTreePanel.GetComponent<DependencyTreePanelController>().m_closeButton);

@@ -183,6 +183,12 @@ public static class Player
         {
             ((GameModePanelController)behaviour).m_UILevel = GameModeUILevel.DEBUG;
         }
+        // A text dialog's input field shows what is typed in the dialog's text.
+        EditTextPanelController editText = behaviour as EditTextPanelController;
+        if (editText != null)
+        {
+            editText.GetComponentInChildren<UnityEngine.UI.InputField>().textComponent = editText.m_text.GetComponent<UnityEngine.UI.Text>();
+        }
         SegmentController segment = behaviour as SegmentController;
         if (segment != null && segment.name.EndsWith("SegmentStatic"))
         {

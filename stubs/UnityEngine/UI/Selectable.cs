@@ -62,10 +62,17 @@ namespace UnityEngine.UI
     {
         private string m_Text = "";
 
+        // The label that shows what is typed.
+        public Text textComponent { get; set; }
+
         public string text
         {
             get { return m_Text; }
-            set { m_Text = value ?? ""; }
+            set
+            {
+                m_Text = value ?? "";
+                if (textComponent != null) textComponent.text = m_Text;
+            }
         }
 
         public bool readOnly { get; set; }

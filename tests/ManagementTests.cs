@@ -192,4 +192,35 @@ public class ManagementTests
 
         SandboxTests.ExitToMenu();
     }
+
+    [Fact]
+    public void NoEventStartsWithoutAWorkingEmergencyDepartment()
+    {
+        SandboxTests.RunLogged(RefuseEvents);
+    }
+
+    // An event needs the emergency department working (clinic day and night, hospitalization, an
+    // ambulance): an empty sandbox takes none, scripted or random.
+    static void RefuseEvents()
+    {
+        SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
+        // The events and random events are unlocked (insurers' rewards).
+        InsuranceManager.Instance.m_state.m_eventsUnlocked = true;
+        InsuranceManager.Instance.m_state.m_randomEventsUnlocked = true;
+        EngineLoop.RunFrame();
+        IconButtonController[] eventButtons = TutorialController.Instance.m_eventsPanel.GetComponentsInChildren<IconButtonController>(true);
+        Assert.Single(eventButtons);
+        Click(eventButtons[0].gameObject);
+        Assert.Equal(0, GlobalScriptManager.GetInstance().GetEventCount());
+
+        // The day's random event comes after midnight, finds no event the hospital can take and says so.
+        DayTime.Instance.m_persistentData.m_currentTimeHours = 23.5;
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        Assert.True(EngineLoop.RunUntil(() => TutorialController.Instance.m_state.m_randomEventTriggered, 400));
+        Assert.Null(TutorialController.Instance.m_state.m_randomEvent);
+        Assert.Equal(0, GlobalScriptManager.GetInstance().GetEventCount());
+        Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textLocID == "NOTIF_RANDOM_EVENT_FAILED_START");
+        SandboxTests.ExitToMenu();
+    }
 }

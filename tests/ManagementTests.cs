@@ -71,6 +71,16 @@ public class ManagementTests
         Assert.False(panel.m_nameHospitalPanel.activeSelf);
         Assert.Equal(UIState.Normal, UIStateManager.GetInstance().GetState());
 
+        // Each tab opens from its tab button, the others close.
+        GameObject[] tabs = { panel.m_tabDepartments, panel.m_tabInsurance, panel.m_tabStatistics, panel.m_tabBudget, panel.m_tabAmbulances };
+        GameObject[] tabButtons = { panel.m_tabButtonDepartments, panel.m_tabButtonInsurance, panel.m_tabButtonStatistics, panel.m_tabButtonBudget, panel.m_tabButtonAmbulances };
+        for (int i = 0; i < tabs.Length; i++)
+        {
+            Click(tabButtons[i]);
+            EngineLoop.RunFrame();
+            Assert.Equal(new[] { i }, Enumerable.Range(0, tabs.Length).Where(t => tabs[t].activeSelf));
+        }
+
         // The tech tree opens from the panel and closes with its own button.
         Click(panel.m_techTreeButton);
         Assert.True(panel.m_techTreePanel.activeSelf);

@@ -200,6 +200,16 @@ public class ManagementTests
         Assert.Equal(2, budgetTab.m_day);
         Assert.Equal("$0", budgetTab.m_textOther.GetComponent<Text>().text);
 
+        // The employee and patient tables open from the panel's buttons.
+        HospitalManagementPanelController panel = HospitalManagementPanelController.Instance;
+        Click(panel.m_buttonEmployeesTable);
+        Assert.True(panel.m_employeesTable.activeSelf);
+        Click(panel.m_buttonPatientsTable);
+        Assert.True(panel.m_patientsTable.activeSelf);
+        EngineLoop.RunFrames(2);
+        Assert.NotNull(panel.m_employeesTable.GetComponent<TableController>());
+        Assert.NotNull(panel.m_patientsTable.GetComponent<TableController>());
+
         SandboxTests.ExitToMenu();
     }
 

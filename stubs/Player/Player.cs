@@ -99,6 +99,8 @@ public static class Player
     public static void RegisterScenes()
     {
         EngineLoop.SceneValues = SetSceneValues;
+        // The tables add their table controller themselves.
+        EngineLoop.AddedByGame.Add(typeof(TableController));
         foreach (KeyValuePair<string, Type[]> scene in sm_scenes)
         {
             Type[] types = scene.Value;

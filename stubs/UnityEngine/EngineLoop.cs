@@ -22,6 +22,10 @@ namespace UnityEngine
         // prefab file would hold, once its fields are filled.
         public static Action<MonoBehaviour> SceneValues;
 
+        // Set by the player: components the game adds to its objects itself, which no scene or prefab
+        // holds (a placeholder does not make one when asked for it).
+        public static readonly HashSet<Type> AddedByGame = new HashSet<Type>();
+
         // Seconds each frame advances Time by (Time.deltaTime).
         public static float FrameStep = DefaultFrameStep;
 

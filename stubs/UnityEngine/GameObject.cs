@@ -147,7 +147,7 @@ namespace UnityEngine
             {
                 if (!IsNull(c) && type.IsInstanceOfType(c)) return c;
             }
-            if (make && m_placeholder && !m_destroyed && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+            if (make && m_placeholder && !m_destroyed && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !EngineLoop.AddedByGame.Contains(type))
             {
                 return AddComponent(type);
             }
@@ -212,7 +212,7 @@ namespace UnityEngine
             CollectInChildren(typeof(T), includeInactive, found);
             // A placeholder stands in for a prefab whose parts the code takes by index (a button's
             // background and icon): when it holds none, it gets two, its own and a child's.
-            if (found.Count == 0 && m_placeholder && !m_destroyed && typeof(Component).IsAssignableFrom(typeof(T)) && !typeof(T).IsAbstract)
+            if (found.Count == 0 && m_placeholder && !m_destroyed && typeof(Component).IsAssignableFrom(typeof(T)) && !typeof(T).IsAbstract && !EngineLoop.AddedByGame.Contains(typeof(T)))
             {
                 found.Add(FindComponent(typeof(T), true));
                 found.Add(Placeholders.MakeChild(this, typeof(T).Name).FindComponent(typeof(T), true));

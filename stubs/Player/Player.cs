@@ -32,7 +32,8 @@ public static class Player
             typeof(TooltipManager), typeof(CharacterPanelController), typeof(BuildingPanelController),
             typeof(LogisticsUIController), typeof(NotificationPanelController),
             typeof(HospitalManagementPanelController), typeof(GameModePanelController), typeof(MainPanelController),
-            typeof(AchievementsController), typeof(TutorialInGameListController), typeof(DebugControllerEngine) }) },
+            typeof(AchievementsController), typeof(TutorialInGameListController), typeof(DebugControllerEngine),
+            typeof(DependencyTreePanelController) }) },
     };
 
     // Fields that hold a scene object under another name than its class's.
@@ -40,6 +41,7 @@ public static class Player
     {
         { "m_departmentSelectionPanel", typeof(SelectDepartmentIconPanelController) },
         { "m_panelHospitalManagement", typeof(HospitalManagementPanelController) },
+        { "m_techTreePanel", typeof(DependencyTreePanelController) },
         { "m_newGameScreen", typeof(TitleScreenNewGameController) },
         { "m_testworkshopUploadPanel", typeof(SteamWorkshopUploadController) },
         { "m_achievementsPanel", typeof(AchievementsController) },
@@ -48,7 +50,10 @@ public static class Player
 
     // Panels a scene holds closed until the game opens them (they are not awake before).
     static readonly HashSet<Type> sm_closed = new HashSet<Type> { typeof(CharacterPanelController), typeof(TitleScreenNewGameController),
-        typeof(SteamWorkshopUploadController), typeof(AchievementsController), typeof(TutorialInGameListController) };
+        typeof(SteamWorkshopUploadController), typeof(AchievementsController), typeof(TutorialInGameListController), typeof(DependencyTreePanelController) };
+
+    // Panels of a canvas that the player drags about (the game brings them to the front).
+    static readonly HashSet<Type> sm_draggable = new HashSet<Type> { typeof(CharacterPanelController), typeof(HospitalManagementPanelController) };
 
     // The parts of a scene object that the code finds among its children: a chain of child objects,
     // each holding one (the new-game chooser's level list sits in a scroll view).
@@ -101,6 +106,8 @@ public static class Player
     public static void RegisterScenes()
     {
         EngineLoop.SceneValues = SetSceneValues;
+        // The tables add their table controller themselves.
+        EngineLoop.AddedByGame.Add(typeof(TableController));
         foreach (KeyValuePair<string, Type[]> scene in sm_scenes)
         {
             Type[] types = scene.Value;
@@ -136,6 +143,10 @@ public static class Player
                     panelObj.AddComponent<RectTransform>();
                     panelObj.transform.SetParent(canvas.transform, false);
                     components[panel] = panelObj.AddComponent(panel);
+                    if (sm_draggable.Contains(panel))
+                    {
+                        panelObj.AddComponent<DraggablePanelController>();
+                    }
                 }
             }
             else
@@ -173,9 +184,20 @@ public static class Player
     }
 
     // Values the scenes' panels hold: the segments placed as fixed layouts (fields named
-    // m_...SegmentStatic) span one column.
+    // m_...SegmentStatic) span one column; the game-mode panel's UI level is the one its Start steps
+    // to the normal level (DEBUG).
     static void SetSceneValues(MonoBehaviour behaviour)
     {
+        if (behaviour is GameModePanelController)
+        {
+            ((GameModePanelController)behaviour).m_UILevel = GameModeUILevel.DEBUG;
+        }
+        // A text dialog's input field shows what is typed in the dialog's text.
+        EditTextPanelController editText = behaviour as EditTextPanelController;
+        if (editText != null)
+        {
+            editText.GetComponentInChildren<UnityEngine.UI.InputField>().textComponent = editText.m_text.GetComponent<UnityEngine.UI.Text>();
+        }
         SegmentController segment = behaviour as SegmentController;
         if (segment != null && segment.name.EndsWith("SegmentStatic"))
         {

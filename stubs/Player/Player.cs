@@ -30,7 +30,8 @@ public static class Player
         { "main_scene_default", new KeyValuePair<string, Type[]>("m_gameUI", new[] {
             typeof(TooltipManager), typeof(CharacterPanelController), typeof(BuildingPanelController),
             typeof(LogisticsUIController), typeof(NotificationPanelController),
-            typeof(HospitalManagementPanelController), typeof(GameModePanelController), typeof(MainPanelController) }) },
+            typeof(HospitalManagementPanelController), typeof(GameModePanelController), typeof(MainPanelController),
+            typeof(HiringPanelController) }) },
     };
 
     // Fields that hold a scene object under another name than its class's.
@@ -42,7 +43,16 @@ public static class Player
     };
 
     // Panels a scene holds closed until the game opens them (they are not awake before).
-    static readonly HashSet<Type> sm_closed = new HashSet<Type> { typeof(CharacterPanelController), typeof(TitleScreenNewGameController) };
+    static readonly HashSet<Type> sm_closed = new HashSet<Type> { typeof(CharacterPanelController), typeof(TitleScreenNewGameController), typeof(HiringPanelController) };
+
+    // Panels that sit in a view of their own on the canvas, which the game hides and shows with them.
+    static readonly HashSet<Type> sm_inView = new HashSet<Type> { typeof(HiringPanelController) };
+
+    // The rows of slots a scene's panel holds (the hiring panel's role buttons by group), by field.
+    static readonly Dictionary<string, int> sm_rows = new Dictionary<string, int>
+    {
+        { "m_doctorCharacters", 4 }, { "m_nurseCharacters", 4 }, { "m_technologistCharacters", 7 }, { "m_administrationCharacters", 3 },
+    };
 
     // The parts of a scene object that the code finds among its children: a chain of child objects,
     // each holding one (the new-game chooser's level list sits in a scroll view).
@@ -127,7 +137,15 @@ public static class Player
                     GameObject panelObj = new GameObject(panel.Name);
                     panelObj.SetActive(!sm_closed.Contains(panel));
                     panelObj.AddComponent<RectTransform>();
-                    panelObj.transform.SetParent(canvas.transform, false);
+                    Transform parent = canvas.transform;
+                    if (sm_inView.Contains(panel))
+                    {
+                        GameObject view = new GameObject(panel.Name + "View");
+                        view.AddComponent<RectTransform>();
+                        view.transform.SetParent(canvas.transform, false);
+                        parent = view.transform;
+                    }
+                    panelObj.transform.SetParent(parent, false);
                     components[panel] = panelObj.AddComponent(panel);
                 }
             }
@@ -166,13 +184,29 @@ public static class Player
     }
 
     // Values the scenes' panels hold: the segments placed as fixed layouts (fields named
-    // m_...SegmentStatic) span one column.
+    // m_...SegmentStatic) span one column; the rows of slots are filled; the hiring panel's day shift
+    // button shows the day icon.
     static void SetSceneValues(MonoBehaviour behaviour)
     {
         SegmentController segment = behaviour as SegmentController;
         if (segment != null && segment.name.EndsWith("SegmentStatic"))
         {
             segment.m_staticSegmentSpan = 1;
+        }
+        HiringPanelController hiring = behaviour as HiringPanelController;
+        if (hiring != null)
+        {
+            hiring.m_buttonDayShift.GetComponent<IconButtonController>().m_iconIndex = 298;
+        }
+        foreach (KeyValuePair<string, int> row in sm_rows)
+        {
+            FieldInfo field = behaviour.GetType().GetField(row.Key);
+            FieldInfo background = behaviour.GetType().GetField(row.Key + "BackGround");
+            for (int i = 0; field != null && i < row.Value; i++)
+            {
+                ((List<GameObject>)field.GetValue(behaviour)).Add((GameObject)UnityEngine.Object.Instantiate(Resources.Load(row.Key), behaviour.transform));
+                ((List<GameObject>)background.GetValue(behaviour)).Add((GameObject)UnityEngine.Object.Instantiate(Resources.Load(row.Key), behaviour.transform));
+            }
         }
     }
 

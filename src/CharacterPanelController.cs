@@ -787,7 +787,8 @@ public class CharacterPanelController : MonoBehaviour, SelectDepartmentListener
             if (character.GetComponent<CharacterPersonalInfoComponent>() != null)
             {
                 m_portraitPanel.GetComponent<RawImage>().texture = PortraitManager.Instance.GetSlot(character).GetTexture();
-                GetComponentInChildren<PersonalInfoPanelController>().FillPersonalInfo(character);
+                // The setter runs this before the panel is shown, while it is still inactive.
+                GetComponentInChildren<PersonalInfoPanelController>(true).FillPersonalInfo(character);
             }
             else
             {

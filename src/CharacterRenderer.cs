@@ -598,10 +598,10 @@ public partial class CharacterRenderer
 	{
 		switch (floorRenderData.m_floorRenderMode)
 		{
-		case FloorRenderMode.NORMAL:
+		case FloorRenderMode.BELOW:
 			return floor.IsOutdoors(character.GetComponent<WalkComponent>().GetCurrentTile());
-		// With the floor above hidden, none of its characters are shown. Every other mode that is
-		// not NORMAL shows all of them.
+		// With the floor above hidden, none of its characters are shown. The current floor
+		// (NORMAL) shows all of them.
 		case FloorRenderMode.ABOVE_HIDDEN:
 			return false;
 		default:

@@ -20,6 +20,26 @@ public class StaffingTests
         EngineLoop.RunFrame();
     }
 
+    // A key pressed and let go.
+    internal static void Press(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        EngineLoop.RunFrame();
+        Input.SetKey(key, false);
+        EngineLoop.RunFrame();
+    }
+
+    // A left click on a character where he is drawn (the body his renderer's collider covers).
+    internal static void ClickCharacter(Entity character)
+    {
+        GameObject body = GameObjectManager.Instance.m_entities.First(e => e.Value == character).Key;
+        Input.SetMousePosition(Camera.main.WorldToScreenPoint(body.transform.position + new Vector3(0, 0.95f, 0)));
+        Input.SetMouseButton(0, true);
+        EngineLoop.RunFrame();
+        Input.SetMouseButton(0, false);
+        EngineLoop.RunFrame();
+    }
+
     // The hiring panel showing the active department's doctors of the day shift, as the department's
     // hire button opens it (no workspace bound).
     internal static HiringPanelController OpenHiring()
@@ -72,6 +92,53 @@ public class StaffingTests
         EngineLoop.RunFrames(2);
         Assert.Equal(before.Count, pool.m_availableNormalDoctors.Count);
         Assert.Equal(before.Count - 1, pool.m_availableNormalDoctors.Intersect(before).Count());
+        SandboxTests.ExitToMenu();
+    }
+
+    [Fact]
+    public void AnEmployeeIsRenamedSwitchedAndFiredFromHisPanel()
+    {
+        SandboxTests.RunLogged(ManageFromThePanel);
+    }
+
+    static void ManageFromThePanel()
+    {
+        Entity doctor;
+        Department emergency = PatientVisitTests.StartWithClinic(out doctor);
+        // Escape ends the building tool; a click on the doctor opens his panel.
+        Press(KeyCode.Escape);
+        Assert.Equal(MapEditorState.None, MapEditorController.sm_instance.m_mapEditorState);
+        ClickCharacter(doctor);
+        CharacterPanelController panel = CharacterPanelController.Instance;
+        Assert.True(panel.gameObject.activeSelf);
+        Assert.Equal(doctor, panel.Character);
+        EngineLoop.RunFrame();
+
+        // Rename: the name panel opens with his name, the player types a new one and confirms.
+        panel.m_nameCharacterButton.GetComponent<Button>().onClick.Invoke();
+        EditNamePanelController names = panel.m_nameCharacterPanel.GetComponent<EditNamePanelController>();
+        Assert.True(names.gameObject.activeSelf);
+        EngineLoop.RunFrame();
+        names.m_textName.GetComponentInChildren<InputField>().text = "Gregory";
+        names.m_textLastName.GetComponentInChildren<InputField>().text = "House";
+        names.m_buttonConfirm.GetComponent<Button>().onClick.Invoke();
+        Assert.False(names.gameObject.activeSelf);
+        Assert.Equal("Gregory", doctor.GetComponent<CharacterPersonalInfoComponent>().m_personalInfo.m_firstName);
+        Assert.Equal("House", doctor.GetComponent<CharacterPersonalInfoComponent>().m_personalInfo.m_lastName);
+
+        // Switch shift: the day doctor of the office goes to the night shift and back.
+        panel.m_buttonSwtichShift.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(Shift.NIGHT, doctor.GetComponent<EmployeeComponent>().m_state.m_shift);
+        panel.m_buttonSwtichShift.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(Shift.DAY, doctor.GetComponent<EmployeeComponent>().m_state.m_shift);
+
+        // Fire: he is told, and leaves the hospital.
+        panel.m_buttonDismiss.GetComponent<Button>().onClick.Invoke();
+        Assert.True(doctor.GetComponent<EmployeeComponent>().IsFired());
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        Assert.True(EngineLoop.RunUntil(() => !Hospital.Instance.m_characters.Contains(doctor), 1000));
+        Assert.DoesNotContain(doctor, emergency.m_departmentPersistentData.m_doctors.Select(d => d.GetEntity()));
         SandboxTests.ExitToMenu();
     }
 }

@@ -55,10 +55,12 @@ public static class Player
     };
 
     // The parts of a scene object that the code finds among its children: a chain of child objects,
-    // each holding one (the new-game chooser's level list sits in a scroll view).
+    // each holding one (the new-game chooser's level list sits in a scroll view, the character panel's
+    // personal info in a panel of its own).
     static readonly Dictionary<Type, Type[]> sm_parts = new Dictionary<Type, Type[]>
     {
         { typeof(TitleScreenNewGameController), new[] { typeof(UnityEngine.UI.ScrollRect), typeof(MapList) } },
+        { typeof(CharacterPanelController), new[] { typeof(PersonalInfoPanelController) } },
     };
 
     public static int Main(string[] args)
@@ -147,24 +149,13 @@ public static class Player
                     }
                     panelObj.transform.SetParent(parent, false);
                     components[panel] = panelObj.AddComponent(panel);
+                    AddParts(panelObj, panel);
                 }
             }
             else
             {
                 components[type] = obj.AddComponent(type);
-                Type[] parts;
-                if (sm_parts.TryGetValue(type, out parts))
-                {
-                    GameObject parent = obj;
-                    foreach (Type part in parts)
-                    {
-                        GameObject partObj = new GameObject(part.Name);
-                        partObj.AddComponent<RectTransform>();
-                        partObj.transform.SetParent(parent.transform, false);
-                        partObj.AddComponent(part);
-                        parent = partObj;
-                    }
-                }
+                AddParts(obj, type);
             }
             objects.Add(obj);
         }
@@ -183,9 +174,27 @@ public static class Player
         }
     }
 
+    static void AddParts(GameObject obj, Type type)
+    {
+        Type[] parts;
+        if (sm_parts.TryGetValue(type, out parts))
+        {
+            GameObject parent = obj;
+            foreach (Type part in parts)
+            {
+                GameObject partObj = new GameObject(part.Name);
+                partObj.AddComponent<RectTransform>();
+                partObj.transform.SetParent(parent.transform, false);
+                partObj.AddComponent(part);
+                parent = partObj;
+            }
+        }
+    }
+
     // Values the scenes' panels hold: the segments placed as fixed layouts (fields named
     // m_...SegmentStatic) span one column; the rows of slots are filled; the hiring panel's day shift
-    // button shows the day icon.
+    // button shows the day icon; the name fields' input shows in their second text;
+    // the debug inspector is closed.
     static void SetSceneValues(MonoBehaviour behaviour)
     {
         SegmentController segment = behaviour as SegmentController;
@@ -197,6 +206,17 @@ public static class Player
         if (hiring != null)
         {
             hiring.m_buttonDayShift.GetComponent<IconButtonController>().m_iconIndex = 298;
+        }
+        MapEditorUIController editor = behaviour as MapEditorUIController;
+        if (editor != null)
+        {
+            editor.m_debugInspectorController.SetActive(false);
+        }
+        EditNamePanelController names = behaviour as EditNamePanelController;
+        if (names != null)
+        {
+            names.m_textName.GetComponentInChildren<UnityEngine.UI.InputField>().textComponent = names.m_textName.GetComponentsInChildren<UnityEngine.UI.Text>()[1];
+            names.m_textLastName.GetComponentInChildren<UnityEngine.UI.InputField>().textComponent = names.m_textLastName.GetComponentsInChildren<UnityEngine.UI.Text>()[1];
         }
         foreach (KeyValuePair<string, int> row in sm_rows)
         {

@@ -181,7 +181,12 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>()
         {
-            Component c = FindInChildren(typeof(T), false);
+            return GetComponentInChildren<T>(false);
+        }
+
+        public T GetComponentInChildren<T>(bool includeInactive)
+        {
+            Component c = FindInChildren(typeof(T), includeInactive);
             if ((object)c == null) c = FindComponent(typeof(T), true);
             return (T)(object)c;
         }

@@ -65,8 +65,11 @@ namespace UnityEngine.UI
         public string text
         {
             get { return m_Text; }
-            set { m_Text = value ?? ""; }
+            set { m_Text = value ?? ""; if (textComponent != null) textComponent.text = m_Text; }
         }
+
+        // The Text that shows what is typed (the field's child after the placeholder's): it holds the text too.
+        public Text textComponent { get; set; }
 
         public bool readOnly { get; set; }
 

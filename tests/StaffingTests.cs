@@ -141,4 +141,53 @@ public class StaffingTests
         Assert.DoesNotContain(doctor, emergency.m_departmentPersistentData.m_doctors.Select(d => d.GetEntity()));
         SandboxTests.ExitToMenu();
     }
+
+    [Fact]
+    public void ADepartmentIsClosedAndReopenedFromItsPanel()
+    {
+        SandboxTests.RunLogged(CloseAndReopen);
+    }
+
+    static void CloseAndReopen()
+    {
+        Entity doctor;
+        Department emergency = PatientVisitTests.StartWithClinic(out doctor);
+        Room office = MapScriptInterface.Instance.GetRoomAt(new Vector2i(25, 8), 0);
+        Assert.Equal(RoomValidity.OK, office.m_roomPersistentData.m_valid);
+        var patients = Hospital.Instance.m_characters.Where(c => c.GetComponent<BehaviorPatient>() != null).ToList();
+
+        // Every department of the database but the default one is there; keys 1-9 select by place, P the next.
+        Assert.Equal(Database.Instance.GetEntries<GameDBDepartment>().Where(d => d.DatabaseID.ToString() != "DPT_DEFAULT").OrderBy(d => d.DatabaseID.ToString()),
+            Hospital.Instance.m_departments.Select(d => d.GetDepartmentType()).OrderBy(d => d.DatabaseID.ToString()));
+        Press(KeyCode.Alpha1);
+        Assert.Equal(Hospital.Instance.m_departments[0], Hospital.Instance.GetActiveDepartment());
+        Press(KeyCode.P);
+        Assert.Equal(Hospital.Instance.m_departments[1], Hospital.Instance.GetActiveDepartment());
+        Press(KeyCode.Alpha1 + Hospital.Instance.m_departments.IndexOf(emergency));
+        Assert.Equal(emergency, Hospital.Instance.GetActiveDepartment());
+
+        // The logistics mode shows the department's panel; its close button asks, the dialog confirms.
+        GameModePanelController.Instance.m_buttonLogistics.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        DepartmentManagementLogisticsHybridController panel = MapEditorUIController.Instance.m_logisticsPanel.GetComponent<DepartmentManagementLogisticsHybridController>();
+        Assert.True(panel.gameObject.activeInHierarchy);
+        panel.m_closeDepartmentButton.GetComponentInChildren<Button>().onClick.Invoke();
+        Assert.False(emergency.IsClosed());
+        Assert.True(panel.m_confirmCloseDepartmentPanel.activeSelf);
+        ConfirmCloseDepartmentController confirm = panel.m_confirmCloseDepartmentPanel.GetComponent<ConfirmCloseDepartmentController>();
+        EngineLoop.RunFrame();
+        confirm.m_confirmButton.GetComponent<Button>().onClick.Invoke();
+        Assert.True(emergency.IsClosed());
+        Assert.False(panel.m_confirmCloseDepartmentPanel.activeSelf);
+        Assert.Equal(RoomValidity.DEPARTMENT_CLOSED, office.m_roomPersistentData.m_valid);
+        // The day's patients are spawned anew.
+        Assert.Empty(Hospital.Instance.m_characters.Intersect(patients));
+        EngineLoop.RunFrames(2);
+
+        // The same button reopens it straight away.
+        panel.m_closeDepartmentButton.GetComponentInChildren<Button>().onClick.Invoke();
+        Assert.False(emergency.IsClosed());
+        Assert.Equal(RoomValidity.OK, office.m_roomPersistentData.m_valid);
+        SandboxTests.ExitToMenu();
+    }
 }

@@ -31,7 +31,7 @@ public static class Player
             typeof(TooltipManager), typeof(CharacterPanelController), typeof(BuildingPanelController),
             typeof(LogisticsUIController), typeof(NotificationPanelController),
             typeof(HospitalManagementPanelController), typeof(GameModePanelController), typeof(MainPanelController),
-            typeof(HiringPanelController) }) },
+            typeof(HiringPanelController), typeof(DepartmentManagementLogisticsHybridController) }) },
     };
 
     // Fields that hold a scene object under another name than its class's.
@@ -40,18 +40,23 @@ public static class Player
         { "m_departmentSelectionPanel", typeof(SelectDepartmentIconPanelController) },
         { "m_panelHospitalManagement", typeof(HospitalManagementPanelController) },
         { "m_newGameScreen", typeof(TitleScreenNewGameController) },
+        { "m_panelLogistics", typeof(DepartmentManagementLogisticsHybridController) },
+        { "m_logisticsPanel", typeof(DepartmentManagementLogisticsHybridController) },
     };
 
     // Panels a scene holds closed until the game opens them (they are not awake before).
-    static readonly HashSet<Type> sm_closed = new HashSet<Type> { typeof(CharacterPanelController), typeof(TitleScreenNewGameController), typeof(HiringPanelController) };
+    static readonly HashSet<Type> sm_closed = new HashSet<Type> { typeof(CharacterPanelController), typeof(TitleScreenNewGameController), typeof(HiringPanelController),
+        typeof(DepartmentManagementLogisticsHybridController) };
 
     // Panels that sit in a view of their own on the canvas, which the game hides and shows with them.
     static readonly HashSet<Type> sm_inView = new HashSet<Type> { typeof(HiringPanelController) };
 
-    // The rows of slots a scene's panel holds (the hiring panel's role buttons by group), by field.
+    // The rows of slots a scene's panel holds (the hiring panel's role buttons by group, a workspace's
+    // role icons by shift), by field.
     static readonly Dictionary<string, int> sm_rows = new Dictionary<string, int>
     {
         { "m_doctorCharacters", 4 }, { "m_nurseCharacters", 4 }, { "m_technologistCharacters", 7 }, { "m_administrationCharacters", 3 },
+        { "m_dayRoles", 6 }, { "m_nightRoles", 6 },
     };
 
     // The parts of a scene object that the code finds among its children: a chain of child objects,
@@ -194,7 +199,7 @@ public static class Player
     // Values the scenes' panels hold: the segments placed as fixed layouts (fields named
     // m_...SegmentStatic) span one column; the rows of slots are filled; the hiring panel's day shift
     // button shows the day icon; the name fields' input shows in their second text;
-    // the debug inspector is closed.
+    // the debug inspector and the employees table are closed.
     static void SetSceneValues(MonoBehaviour behaviour)
     {
         SegmentController segment = behaviour as SegmentController;
@@ -212,6 +217,11 @@ public static class Player
         {
             editor.m_debugInspectorController.SetActive(false);
         }
+        SelectDepartmentIconPanelController departments = behaviour as SelectDepartmentIconPanelController;
+        if (departments != null)
+        {
+            departments.m_employeesTable.SetActive(false);
+        }
         EditNamePanelController names = behaviour as EditNamePanelController;
         if (names != null)
         {
@@ -225,7 +235,10 @@ public static class Player
             for (int i = 0; field != null && i < row.Value; i++)
             {
                 ((List<GameObject>)field.GetValue(behaviour)).Add((GameObject)UnityEngine.Object.Instantiate(Resources.Load(row.Key), behaviour.transform));
-                ((List<GameObject>)background.GetValue(behaviour)).Add((GameObject)UnityEngine.Object.Instantiate(Resources.Load(row.Key), behaviour.transform));
+                if (background != null)
+                {
+                    ((List<GameObject>)background.GetValue(behaviour)).Add((GameObject)UnityEngine.Object.Instantiate(Resources.Load(row.Key), behaviour.transform));
+                }
             }
         }
     }

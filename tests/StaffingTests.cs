@@ -190,4 +190,42 @@ public class StaffingTests
         Assert.Equal(RoomValidity.OK, office.m_roomPersistentData.m_valid);
         SandboxTests.ExitToMenu();
     }
+
+    [Fact]
+    public void TheEmployeeLimitRefusesAHireUnlessTheOptionLiftsIt()
+    {
+        SandboxTests.RunLogged(HireAtTheLimit);
+    }
+
+    static void HireAtTheLimit()
+    {
+        Entity first;
+        Department emergency = PatientVisitTests.StartWithClinic(out first);
+        AvailableCharacters pool = HiringManager.Instance.m_availableCharacters[emergency.GetDepartmentType()];
+        while (Hospital.Instance.CountEmployees() < Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_EMPLOYEE_LIMIT").Value)
+        {
+            PatientVisitTests.Hire(emergency, pool.m_availableNormalNurses, 20, 12);
+        }
+
+        // At the limit the card refuses: no character to place, the panel stays open.
+        HiringPanelController hiring = OpenHiring();
+        HiringCardCharacterPanelController card = hiring.GetComponentsInChildren<HiringCardCharacterPanelController>()[0];
+        card.m_buttonHire.GetComponent<Button>().onClick.Invoke();
+        Assert.Null(HiringManager.Instance.HiredCharacter);
+        Assert.NotEqual(MapEditorState.PlacingCharacter, MapEditorController.sm_instance.m_mapEditorState);
+        Assert.True(hiring.transform.parent.gameObject.activeSelf);
+
+        // The option without a limit lets the same card through.
+        SettingsManager.Instance.m_gameSettings.m_disabledEmployeeLimit.m_value = true;
+        try
+        {
+            card.m_buttonHire.GetComponent<Button>().onClick.Invoke();
+            Assert.Equal(MapEditorState.PlacingCharacter, MapEditorController.sm_instance.m_mapEditorState);
+        }
+        finally
+        {
+            SettingsManager.Instance.m_gameSettings.m_disabledEmployeeLimit.m_value = false;
+        }
+        SandboxTests.ExitToMenu();
+    }
 }

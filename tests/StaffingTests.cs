@@ -67,6 +67,15 @@ public class StaffingTests
         int hires = PlayerStatistics.Instance.GetStatisticValue(hireStat);
 
         HiringPanelController hiring = OpenHiring();
+        // The agency brings new candidates of the role for 2500.
+        var offered = pool.m_availableNormalDoctors.ToList();
+        int balance = Hospital.Instance.m_state.m_budget.m_currentBalance;
+        hiring.m_buttonReroll.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(balance - 2500, Hospital.Instance.m_state.m_budget.m_currentBalance);
+        Assert.Equal(offered.Count, pool.m_availableNormalDoctors.Count);
+        Assert.Empty(pool.m_availableNormalDoctors.Intersect(offered));
+        EngineLoop.RunFrame();
+
         HiringCardCharacterPanelController card = hiring.GetComponentsInChildren<HiringCardCharacterPanelController>()[0];
         Entity doctor = pool.m_availableNormalDoctors[0];
         card.m_buttonHire.GetComponent<Button>().onClick.Invoke();
@@ -226,6 +235,47 @@ public class StaffingTests
         {
             SettingsManager.Instance.m_gameSettings.m_disabledEmployeeLimit.m_value = false;
         }
+        SandboxTests.ExitToMenu();
+    }
+
+    [Fact]
+    public void ANightDoctorIsHiredIntoTheOfficeFromItsWorkspacePanel()
+    {
+        SandboxTests.RunLogged(HireIntoAWorkspace);
+    }
+
+    static void HireIntoAWorkspace()
+    {
+        Entity dayDoctor;
+        Department emergency = PatientVisitTests.StartWithClinic(out dayDoctor);
+        TileObject desk = dayDoctor.GetComponent<EmployeeComponent>().m_state.m_workDesk.GetEntity();
+
+        // The logistics mode shows a panel on each workspace; the office's night slot opens the
+        // staff picker, whose hire button opens the hiring panel for that workspace and shift.
+        GameModePanelController.Instance.m_buttonLogistics.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        LogisticsWorkspacePanelController workspace = LogisticsUIController.Instance.m_workspacePanels[desk].GetComponent<LogisticsWorkspacePanelController>();
+        workspace.m_buttonAssignNight.GetComponent<Button>().onClick.Invoke();
+        GameObject picker = LogisticsUIController.Instance.m_selectCharactersPanel;
+        Assert.True(picker.activeSelf);
+        EngineLoop.RunFrame();
+        picker.GetComponentInChildren<IconButtonController>().GetComponent<Button>().onClick.Invoke();
+        HiringPanelController hiring = MapEditorUIController.Instance.m_hiringPanel.GetComponent<HiringPanelController>();
+        Assert.True(hiring.gameObject.activeInHierarchy);
+        Assert.Equal(desk, HiringManager.Instance.m_workspace.GetEntity());
+        EngineLoop.RunFrame();
+
+        // The card hires the candidate straight into the workspace, for the night.
+        Entity doctor = HiringManager.Instance.m_availableCharacters[emergency.GetDepartmentType()].m_availableDoctorsWithInterns[0];
+        hiring.GetComponentsInChildren<HiringCardCharacterPanelController>()[0].m_buttonHire.GetComponent<Button>().onClick.Invoke();
+        Assert.False(hiring.gameObject.activeSelf);
+        Assert.True(HiringManager.Instance.m_workspace == null);
+        Assert.Contains(doctor, Hospital.Instance.m_characters);
+        Assert.Equal(Shift.NIGHT, doctor.GetComponent<EmployeeComponent>().m_state.m_shift);
+        Assert.Equal(desk, doctor.GetComponent<EmployeeComponent>().m_state.m_workDesk.GetEntity());
+        Assert.Equal(doctor, desk.m_state.m_workspaceOwnerNight.GetEntity());
+        Assert.Equal(dayDoctor, desk.m_state.m_workspaceOwnerDay.GetEntity());
+        EngineLoop.RunFrames(2);
         SandboxTests.ExitToMenu();
     }
 }

@@ -105,7 +105,7 @@ public class StaffingTests
     }
 
     [Fact]
-    public void AnEmployeeIsRenamedSwitchedAndFiredFromHisPanel()
+    public void AnEmployeeIsRenamedSwitchedMovedAndFiredFromHisPanel()
     {
         SandboxTests.RunLogged(ManageFromThePanel);
     }
@@ -141,13 +141,30 @@ public class StaffingTests
         panel.m_buttonSwtichShift.GetComponent<Button>().onClick.Invoke();
         Assert.Equal(Shift.DAY, doctor.GetComponent<EmployeeComponent>().m_state.m_shift);
 
+        // Assign to another department through the department picker: radiology takes no doctors,
+        // internal medicine does.
+        panel.m_buttonAssignToDepartment.GetComponent<Button>().onClick.Invoke();
+        Assert.True(panel.m_assignToDepartmentPanel.activeSelf);
+        EngineLoop.RunFrame();
+        Button[] departments = panel.m_assignToDepartmentPanel.GetComponentsInChildren<Button>();
+        Department radiology = Hospital.Instance.m_departments.First(d => d.GetDepartmentType().DatabaseID.ToString() == "DPT_RADIOLOGY");
+        departments[Hospital.Instance.m_departments.IndexOf(radiology)].onClick.Invoke();
+        Assert.True(panel.m_assignToDepartmentPanel.activeSelf);
+        Assert.Equal(emergency, doctor.GetComponent<EmployeeComponent>().m_state.m_department.GetEntity());
+        Department internalMedicine = Hospital.Instance.m_departments.First(d => d.GetDepartmentType().DatabaseID.ToString() == "DPT_INTERNAL_MEDICINE_DEPARTMENT");
+        departments[Hospital.Instance.m_departments.IndexOf(internalMedicine)].onClick.Invoke();
+        Assert.False(panel.m_assignToDepartmentPanel.activeSelf);
+        Assert.Equal(internalMedicine, doctor.GetComponent<EmployeeComponent>().m_state.m_department.GetEntity());
+        Assert.Contains(doctor, internalMedicine.m_departmentPersistentData.m_doctors.Select(d => d.GetEntity()));
+        Assert.DoesNotContain(doctor, emergency.m_departmentPersistentData.m_doctors.Select(d => d.GetEntity()));
+
         // Fire: he is told, and leaves the hospital.
         panel.m_buttonDismiss.GetComponent<Button>().onClick.Invoke();
         Assert.True(doctor.GetComponent<EmployeeComponent>().IsFired());
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();
         Assert.True(EngineLoop.RunUntil(() => !Hospital.Instance.m_characters.Contains(doctor), 1000));
-        Assert.DoesNotContain(doctor, emergency.m_departmentPersistentData.m_doctors.Select(d => d.GetEntity()));
+        Assert.DoesNotContain(doctor, internalMedicine.m_departmentPersistentData.m_doctors.Select(d => d.GetEntity()));
         SandboxTests.ExitToMenu();
     }
 

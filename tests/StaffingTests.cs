@@ -256,23 +256,31 @@ public class StaffingTests
     }
 
     [Fact]
-    public void ANightDoctorIsHiredIntoTheOfficeFromItsWorkspacePanel()
+    public void ADoctorIsHiredIntoTheOfficeFromItsWorkspacePanel()
     {
         SandboxTests.RunLogged(HireIntoAWorkspace);
     }
 
     static void HireIntoAWorkspace()
     {
-        Entity dayDoctor;
-        Department emergency = PatientVisitTests.StartWithClinic(out dayDoctor);
-        TileObject desk = dayDoctor.GetComponent<EmployeeComponent>().m_state.m_workDesk.GetEntity();
+        // A sandbox game with the emergency department's doctor's office built and no one hired.
+        SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
+        Department emergency = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY"));
+        Hospital.Instance.SelectDepartment(emergency);
+        MapEditorController.sm_instance.FillFloor(new Vector2i(0, 1), new Vector2i(95, 3), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
+        MapEditorController.sm_instance.FillFloor(new Vector2i(8, 1), new Vector2i(32, 18), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
+        MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(10, 4), new Vector2i(30, 16), true);
+        PatientVisitTests.Room("ROOM_TYPE_DOCTORS_OFFICE", 23, 6, 26, 9);
+        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 24, 7, Direction.SW);
+        TileObject desk = MapScriptInterface.Instance.GetRoomAt(new Vector2i(24, 7), 0).m_roomPersistentData.m_department.GetEntity().m_departmentPersistentData.m_objects
+            .Select(o => o.GetEntity()).First(o => o.HasTag("pc"));
 
-        // The logistics mode shows a panel on each workspace; the office's night slot opens the
+        // The logistics mode shows a panel on each workspace; the office's day slot opens the
         // staff picker, whose hire button opens the hiring panel for that workspace and shift.
         GameModePanelController.Instance.m_buttonLogistics.GetComponent<Button>().onClick.Invoke();
         EngineLoop.RunFrames(2);
         LogisticsWorkspacePanelController workspace = LogisticsUIController.Instance.m_workspacePanels[desk].GetComponent<LogisticsWorkspacePanelController>();
-        workspace.m_buttonAssignNight.GetComponent<Button>().onClick.Invoke();
+        workspace.m_buttonAssign.GetComponent<Button>().onClick.Invoke();
         GameObject picker = LogisticsUIController.Instance.m_selectCharactersPanel;
         Assert.True(picker.activeSelf);
         EngineLoop.RunFrame();
@@ -282,16 +290,15 @@ public class StaffingTests
         Assert.Equal(desk, HiringManager.Instance.m_workspace.GetEntity());
         EngineLoop.RunFrame();
 
-        // The card hires the candidate straight into the workspace, for the night.
+        // The card hires the candidate straight into the workspace, for the day.
         Entity doctor = HiringManager.Instance.m_availableCharacters[emergency.GetDepartmentType()].m_availableDoctorsWithInterns[0];
         hiring.GetComponentsInChildren<HiringCardCharacterPanelController>()[0].m_buttonHire.GetComponent<Button>().onClick.Invoke();
         Assert.False(hiring.gameObject.activeSelf);
         Assert.True(HiringManager.Instance.m_workspace == null);
         Assert.Contains(doctor, Hospital.Instance.m_characters);
-        Assert.Equal(Shift.NIGHT, doctor.GetComponent<EmployeeComponent>().m_state.m_shift);
+        Assert.Equal(Shift.DAY, doctor.GetComponent<EmployeeComponent>().m_state.m_shift);
         Assert.Equal(desk, doctor.GetComponent<EmployeeComponent>().m_state.m_workDesk.GetEntity());
-        Assert.Equal(doctor, desk.m_state.m_workspaceOwnerNight.GetEntity());
-        Assert.Equal(dayDoctor, desk.m_state.m_workspaceOwnerDay.GetEntity());
+        Assert.Equal(doctor, desk.m_state.m_workspaceOwnerDay.GetEntity());
         EngineLoop.RunFrames(2);
         SandboxTests.ExitToMenu();
     }

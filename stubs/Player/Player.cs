@@ -33,7 +33,7 @@ public static class Player
             typeof(LogisticsUIController), typeof(NotificationPanelController),
             typeof(HospitalManagementPanelController), typeof(GameModePanelController), typeof(MainPanelController),
             typeof(AchievementsController), typeof(TutorialInGameListController), typeof(DebugControllerEngine),
-            typeof(DependencyTreePanelController) }) },
+            typeof(DependencyTreePanelController), typeof(HiringPanelController), typeof(DepartmentManagementLogisticsHybridController) }) },
     };
 
     // Fields that hold a scene object under another name than its class's.
@@ -46,21 +46,37 @@ public static class Player
         { "m_testworkshopUploadPanel", typeof(SteamWorkshopUploadController) },
         { "m_achievementsPanel", typeof(AchievementsController) },
         { "m_ingameTutorialListPanel", typeof(TutorialInGameListController) },
+        { "m_panelLogistics", typeof(DepartmentManagementLogisticsHybridController) },
+        { "m_logisticsPanel", typeof(DepartmentManagementLogisticsHybridController) },
     };
 
     // Panels a scene holds closed until the game opens them (they are not awake before).
     static readonly HashSet<Type> sm_closed = new HashSet<Type> { typeof(CharacterPanelController), typeof(TitleScreenNewGameController),
-        typeof(SteamWorkshopUploadController), typeof(AchievementsController), typeof(TutorialInGameListController), typeof(DependencyTreePanelController) };
+        typeof(SteamWorkshopUploadController), typeof(AchievementsController), typeof(TutorialInGameListController), typeof(DependencyTreePanelController),
+        typeof(HiringPanelController), typeof(DepartmentManagementLogisticsHybridController) };
 
     // Panels of a canvas that the player drags about (the game brings them to the front).
     static readonly HashSet<Type> sm_draggable = new HashSet<Type> { typeof(CharacterPanelController), typeof(HospitalManagementPanelController) };
 
+    // Panels that sit in a view of their own on the canvas, which the game hides and shows with them.
+    static readonly HashSet<Type> sm_inView = new HashSet<Type> { typeof(HiringPanelController) };
+
+    // The rows of slots a scene's panel holds (the hiring panel's role buttons by group, a workspace's
+    // role icons by shift), by field.
+    static readonly Dictionary<string, int> sm_rows = new Dictionary<string, int>
+    {
+        { "m_doctorCharacters", 4 }, { "m_nurseCharacters", 4 }, { "m_technologistCharacters", 7 }, { "m_administrationCharacters", 3 },
+        { "m_dayRoles", 6 }, { "m_nightRoles", 6 },
+    };
+
     // The parts of a scene object that the code finds among its children: a chain of child objects,
-    // each holding one (the new-game chooser's level list sits in a scroll view).
+    // each holding one (the new-game chooser's level list sits in a scroll view, the character panel's
+    // personal info in a panel of its own).
     static readonly Dictionary<Type, Type[]> sm_parts = new Dictionary<Type, Type[]>
     {
         { typeof(TitleScreenNewGameController), new[] { typeof(UnityEngine.UI.ScrollRect), typeof(MapList) } },
         { typeof(SteamWorkshopUploadController), new[] { typeof(UnityEngine.UI.ScrollRect), typeof(FileList) } },
+        { typeof(CharacterPanelController), new[] { typeof(PersonalInfoPanelController) } },
     };
 
     public static int Main(string[] args)
@@ -141,30 +157,27 @@ public static class Player
                     GameObject panelObj = new GameObject(panel.Name);
                     panelObj.SetActive(!sm_closed.Contains(panel));
                     panelObj.AddComponent<RectTransform>();
-                    panelObj.transform.SetParent(canvas.transform, false);
+                    Transform parent = canvas.transform;
+                    if (sm_inView.Contains(panel))
+                    {
+                        GameObject view = new GameObject(panel.Name + "View");
+                        view.AddComponent<RectTransform>();
+                        view.transform.SetParent(canvas.transform, false);
+                        parent = view.transform;
+                    }
+                    panelObj.transform.SetParent(parent, false);
                     components[panel] = panelObj.AddComponent(panel);
                     if (sm_draggable.Contains(panel))
                     {
                         panelObj.AddComponent<DraggablePanelController>();
                     }
+                    AddParts(panelObj, panel);
                 }
             }
             else
             {
                 components[type] = obj.AddComponent(type);
-                Type[] parts;
-                if (sm_parts.TryGetValue(type, out parts))
-                {
-                    GameObject parent = obj;
-                    foreach (Type part in parts)
-                    {
-                        GameObject partObj = new GameObject(part.Name);
-                        partObj.AddComponent<RectTransform>();
-                        partObj.transform.SetParent(parent.transform, false);
-                        partObj.AddComponent(part);
-                        parent = partObj;
-                    }
-                }
+                AddParts(obj, type);
             }
             objects.Add(obj);
         }
@@ -183,9 +196,28 @@ public static class Player
         }
     }
 
+    static void AddParts(GameObject obj, Type type)
+    {
+        Type[] parts;
+        if (sm_parts.TryGetValue(type, out parts))
+        {
+            GameObject parent = obj;
+            foreach (Type part in parts)
+            {
+                GameObject partObj = new GameObject(part.Name);
+                partObj.AddComponent<RectTransform>();
+                partObj.transform.SetParent(parent.transform, false);
+                partObj.AddComponent(part);
+                parent = partObj;
+            }
+        }
+    }
+
     // Values the scenes' panels hold: the segments placed as fixed layouts (fields named
     // m_...SegmentStatic) span one column; the game-mode panel's UI level is the one its Start steps
-    // to the normal level (DEBUG).
+    // to the normal level (DEBUG); the rows of slots are filled; the hiring panel's day shift
+    // button shows the day icon; the name fields' input shows in their second text;
+    // the debug inspector and the employees table are closed.
     static void SetSceneValues(MonoBehaviour behaviour)
     {
         if (behaviour is GameModePanelController)
@@ -202,6 +234,40 @@ public static class Player
         if (segment != null && segment.name.EndsWith("SegmentStatic"))
         {
             segment.m_staticSegmentSpan = 1;
+        }
+        HiringPanelController hiring = behaviour as HiringPanelController;
+        if (hiring != null)
+        {
+            hiring.m_buttonDayShift.GetComponent<IconButtonController>().m_iconIndex = 298;
+        }
+        MapEditorUIController editor = behaviour as MapEditorUIController;
+        if (editor != null)
+        {
+            editor.m_debugInspectorController.SetActive(false);
+        }
+        SelectDepartmentIconPanelController departments = behaviour as SelectDepartmentIconPanelController;
+        if (departments != null)
+        {
+            departments.m_employeesTable.SetActive(false);
+        }
+        EditNamePanelController names = behaviour as EditNamePanelController;
+        if (names != null)
+        {
+            names.m_textName.GetComponentInChildren<UnityEngine.UI.InputField>().textComponent = names.m_textName.GetComponentsInChildren<UnityEngine.UI.Text>()[1];
+            names.m_textLastName.GetComponentInChildren<UnityEngine.UI.InputField>().textComponent = names.m_textLastName.GetComponentsInChildren<UnityEngine.UI.Text>()[1];
+        }
+        foreach (KeyValuePair<string, int> row in sm_rows)
+        {
+            FieldInfo field = behaviour.GetType().GetField(row.Key);
+            FieldInfo background = behaviour.GetType().GetField(row.Key + "BackGround");
+            for (int i = 0; field != null && i < row.Value; i++)
+            {
+                ((List<GameObject>)field.GetValue(behaviour)).Add((GameObject)UnityEngine.Object.Instantiate(Resources.Load(row.Key), behaviour.transform));
+                if (background != null)
+                {
+                    ((List<GameObject>)background.GetValue(behaviour)).Add((GameObject)UnityEngine.Object.Instantiate(Resources.Load(row.Key), behaviour.transform));
+                }
+            }
         }
     }
 

@@ -1,0 +1,305 @@
+using System;
+using System.Linq;
+using GLib;
+using Solrelix;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// J32-J34: departments, hiring and managing employees through their panels, in a sandbox game with
+// the emergency department's clinic built and staffed (PatientVisitTests.StartWithClinic).
+public class StaffingTests
+{
+    // A left click on a tile of the ground floor, through the mouse and the main camera.
+    internal static void ClickTile(int x, int y)
+    {
+        Input.SetMousePosition(Camera.main.WorldToScreenPoint(IsometricUtils.WorldToIsometricFixedZ(new Vector3(x, y, 0))));
+        Input.SetMouseButton(0, true);
+        EngineLoop.RunFrame();
+        Input.SetMouseButton(0, false);
+        EngineLoop.RunFrame();
+    }
+
+    // A key pressed and let go.
+    internal static void Press(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        EngineLoop.RunFrame();
+        Input.SetKey(key, false);
+        EngineLoop.RunFrame();
+    }
+
+    // A left click on a character where he is drawn (the body his renderer's collider covers).
+    internal static void ClickCharacter(Entity character)
+    {
+        GameObject body = GameObjectManager.Instance.m_entities.First(e => e.Value == character).Key;
+        Input.SetMousePosition(Camera.main.WorldToScreenPoint(body.transform.position + new Vector3(0, 0.95f, 0)));
+        Input.SetMouseButton(0, true);
+        EngineLoop.RunFrame();
+        Input.SetMouseButton(0, false);
+        EngineLoop.RunFrame();
+    }
+
+    // The hiring panel showing the active department's doctors of the day shift, as the department's
+    // hire button opens it (no workspace bound).
+    internal static HiringPanelController OpenHiring()
+    {
+        HiringPanelController hiring = MapEditorUIController.Instance.m_hiringPanel.GetComponent<HiringPanelController>();
+        hiring.UpdateShift(Shift.DAY, true);
+        MapEditorUIController.Instance.m_hiringPanel.SetActive(true);
+        hiring.SetCharacterType(SolrelixTypes.CharacterDoctor, IconManager.ICON_DOCTOR_MANAGEMENT - 4, "Doctor");
+        EngineLoop.RunFrame();
+        return hiring;
+    }
+
+    [Fact]
+    public void ADoctorHiredFromTheCardStandsWhereTheMapIsClicked()
+    {
+        SandboxTests.RunLogged(HireFromCardAndPlace);
+    }
+
+    static void HireFromCardAndPlace()
+    {
+        Entity first;
+        Department emergency = PatientVisitTests.StartWithClinic(out first);
+        AvailableCharacters pool = HiringManager.Instance.m_availableCharacters[emergency.GetDepartmentType()];
+        GameDBStatistic hireStat = Database.Instance.GetEntry<GameDBStatistic>("STAT_HIRE");
+        int hires = PlayerStatistics.Instance.GetStatisticValue(hireStat);
+
+        HiringPanelController hiring = OpenHiring();
+        // The agency brings new candidates of the role for 2500.
+        var offered = pool.m_availableNormalDoctors.ToList();
+        int balance = Hospital.Instance.m_state.m_budget.m_currentBalance;
+        hiring.m_buttonReroll.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(balance - 2500, Hospital.Instance.m_state.m_budget.m_currentBalance);
+        Assert.Equal(offered.Count, pool.m_availableNormalDoctors.Count);
+        Assert.Empty(pool.m_availableNormalDoctors.Intersect(offered));
+        EngineLoop.RunFrame();
+
+        HiringCardCharacterPanelController card = hiring.GetComponentsInChildren<HiringCardCharacterPanelController>()[0];
+        Entity doctor = pool.m_availableNormalDoctors[0];
+        card.m_buttonHire.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(MapEditorState.PlacingCharacter, MapEditorController.sm_instance.m_mapEditorState);
+        Assert.False(hiring.transform.parent.gameObject.activeSelf);
+
+        // Characters are drawn four tiles up the map from the tile under the mouse.
+        ClickTile(20, 17);
+        Vector2f standing = doctor.GetComponent<WalkComponent>().m_state.m_currentPosition;
+        Assert.Equal(new Vector2i(16, 13), new Vector2i((int)(standing.m_x + 0.5f), (int)(standing.m_y + 0.5f)));
+        Assert.Contains(doctor, Hospital.Instance.m_characters);
+        Assert.Equal(Shift.DAY, doctor.GetComponent<EmployeeComponent>().m_state.m_shift);
+        Assert.Equal(emergency, doctor.GetComponent<EmployeeComponent>().m_state.m_department.GetEntity());
+        Assert.Equal(hires + 1, PlayerStatistics.Instance.GetStatisticValue(hireStat));
+        Assert.True(hiring.transform.parent.gameObject.activeSelf);
+        Assert.DoesNotContain(doctor, pool.m_availableNormalDoctors);
+
+        // The pool refills at the day's start: one candidate leaves, a new one comes.
+        var before = pool.m_availableNormalDoctors.ToList();
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        Assert.True(EngineLoop.RunUntil(() => DayTime.Instance.GetDay() == 2, 4000));
+        EngineLoop.RunFrames(2);
+        Assert.Equal(before.Count, pool.m_availableNormalDoctors.Count);
+        Assert.Equal(before.Count - 1, pool.m_availableNormalDoctors.Intersect(before).Count());
+        SandboxTests.ExitToMenu();
+    }
+
+    [Fact]
+    public void AnEmployeeIsRenamedSwitchedMovedAndFiredFromHisPanel()
+    {
+        SandboxTests.RunLogged(ManageFromThePanel);
+    }
+
+    static void ManageFromThePanel()
+    {
+        Entity doctor;
+        Department emergency = PatientVisitTests.StartWithClinic(out doctor);
+        // Escape ends the building tool; a click on the doctor opens his panel.
+        Press(KeyCode.Escape);
+        Assert.Equal(MapEditorState.None, MapEditorController.sm_instance.m_mapEditorState);
+        ClickCharacter(doctor);
+        CharacterPanelController panel = CharacterPanelController.Instance;
+        Assert.True(panel.gameObject.activeSelf);
+        Assert.Equal(doctor, panel.Character);
+        EngineLoop.RunFrame();
+
+        // Rename: the name panel opens with his name, the player types a new one and confirms.
+        panel.m_nameCharacterButton.GetComponent<Button>().onClick.Invoke();
+        EditNamePanelController names = panel.m_nameCharacterPanel.GetComponent<EditNamePanelController>();
+        Assert.True(names.gameObject.activeSelf);
+        EngineLoop.RunFrame();
+        names.m_textName.GetComponentInChildren<InputField>().text = "Gregory";
+        names.m_textLastName.GetComponentInChildren<InputField>().text = "House";
+        names.m_buttonConfirm.GetComponent<Button>().onClick.Invoke();
+        Assert.False(names.gameObject.activeSelf);
+        Assert.Equal("Gregory", doctor.GetComponent<CharacterPersonalInfoComponent>().m_personalInfo.m_firstName);
+        Assert.Equal("House", doctor.GetComponent<CharacterPersonalInfoComponent>().m_personalInfo.m_lastName);
+
+        // Switch shift: the day doctor of the office goes to the night shift and back.
+        panel.m_buttonSwtichShift.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(Shift.NIGHT, doctor.GetComponent<EmployeeComponent>().m_state.m_shift);
+        panel.m_buttonSwtichShift.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(Shift.DAY, doctor.GetComponent<EmployeeComponent>().m_state.m_shift);
+
+        // Assign to another department through the department picker: radiology takes no doctors,
+        // internal medicine does.
+        panel.m_buttonAssignToDepartment.GetComponent<Button>().onClick.Invoke();
+        Assert.True(panel.m_assignToDepartmentPanel.activeSelf);
+        EngineLoop.RunFrame();
+        Button[] departments = panel.m_assignToDepartmentPanel.GetComponentsInChildren<Button>();
+        Department radiology = Hospital.Instance.m_departments.First(d => d.GetDepartmentType().DatabaseID.ToString() == "DPT_RADIOLOGY");
+        departments[Hospital.Instance.m_departments.IndexOf(radiology)].onClick.Invoke();
+        Assert.True(panel.m_assignToDepartmentPanel.activeSelf);
+        Assert.Equal(emergency, doctor.GetComponent<EmployeeComponent>().m_state.m_department.GetEntity());
+        Department internalMedicine = Hospital.Instance.m_departments.First(d => d.GetDepartmentType().DatabaseID.ToString() == "DPT_INTERNAL_MEDICINE_DEPARTMENT");
+        departments[Hospital.Instance.m_departments.IndexOf(internalMedicine)].onClick.Invoke();
+        Assert.False(panel.m_assignToDepartmentPanel.activeSelf);
+        Assert.Equal(internalMedicine, doctor.GetComponent<EmployeeComponent>().m_state.m_department.GetEntity());
+        Assert.Contains(doctor, internalMedicine.m_departmentPersistentData.m_doctors.Select(d => d.GetEntity()));
+        Assert.DoesNotContain(doctor, emergency.m_departmentPersistentData.m_doctors.Select(d => d.GetEntity()));
+
+        // Fire: he is told, and leaves the hospital.
+        panel.m_buttonDismiss.GetComponent<Button>().onClick.Invoke();
+        Assert.True(doctor.GetComponent<EmployeeComponent>().IsFired());
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        Assert.True(EngineLoop.RunUntil(() => !Hospital.Instance.m_characters.Contains(doctor), 1000));
+        Assert.DoesNotContain(doctor, internalMedicine.m_departmentPersistentData.m_doctors.Select(d => d.GetEntity()));
+        SandboxTests.ExitToMenu();
+    }
+
+    [Fact]
+    public void ADepartmentIsClosedAndReopenedFromItsPanel()
+    {
+        SandboxTests.RunLogged(CloseAndReopen);
+    }
+
+    static void CloseAndReopen()
+    {
+        Entity doctor;
+        Department emergency = PatientVisitTests.StartWithClinic(out doctor);
+        Room office = MapScriptInterface.Instance.GetRoomAt(new Vector2i(25, 8), 0);
+        Assert.Equal(RoomValidity.OK, office.m_roomPersistentData.m_valid);
+        var patients = Hospital.Instance.m_characters.Where(c => c.GetComponent<BehaviorPatient>() != null).ToList();
+
+        // Every department of the database but the default one is there; keys 1-9 select by place, P the next.
+        Assert.Equal(Database.Instance.GetEntries<GameDBDepartment>().Where(d => d.DatabaseID.ToString() != "DPT_DEFAULT").OrderBy(d => d.DatabaseID.ToString()),
+            Hospital.Instance.m_departments.Select(d => d.GetDepartmentType()).OrderBy(d => d.DatabaseID.ToString()));
+        Press(KeyCode.Alpha1);
+        Assert.Equal(Hospital.Instance.m_departments[0], Hospital.Instance.GetActiveDepartment());
+        Press(KeyCode.P);
+        Assert.Equal(Hospital.Instance.m_departments[1], Hospital.Instance.GetActiveDepartment());
+        Press(KeyCode.Alpha1 + Hospital.Instance.m_departments.IndexOf(emergency));
+        Assert.Equal(emergency, Hospital.Instance.GetActiveDepartment());
+
+        // The logistics mode shows the department's panel; its close button asks, the dialog confirms.
+        GameModePanelController.Instance.m_buttonLogistics.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        DepartmentManagementLogisticsHybridController panel = MapEditorUIController.Instance.m_logisticsPanel.GetComponent<DepartmentManagementLogisticsHybridController>();
+        Assert.True(panel.gameObject.activeInHierarchy);
+        panel.m_closeDepartmentButton.GetComponentInChildren<Button>().onClick.Invoke();
+        Assert.False(emergency.IsClosed());
+        Assert.True(panel.m_confirmCloseDepartmentPanel.activeSelf);
+        ConfirmCloseDepartmentController confirm = panel.m_confirmCloseDepartmentPanel.GetComponent<ConfirmCloseDepartmentController>();
+        EngineLoop.RunFrame();
+        confirm.m_confirmButton.GetComponent<Button>().onClick.Invoke();
+        Assert.True(emergency.IsClosed());
+        Assert.False(panel.m_confirmCloseDepartmentPanel.activeSelf);
+        Assert.Equal(RoomValidity.DEPARTMENT_CLOSED, office.m_roomPersistentData.m_valid);
+        // The day's patients are spawned anew.
+        Assert.Empty(Hospital.Instance.m_characters.Intersect(patients));
+        EngineLoop.RunFrames(2);
+
+        // The same button reopens it straight away.
+        panel.m_closeDepartmentButton.GetComponentInChildren<Button>().onClick.Invoke();
+        Assert.False(emergency.IsClosed());
+        Assert.Equal(RoomValidity.OK, office.m_roomPersistentData.m_valid);
+        SandboxTests.ExitToMenu();
+    }
+
+    [Fact]
+    public void TheEmployeeLimitRefusesAHireUnlessTheOptionLiftsIt()
+    {
+        SandboxTests.RunLogged(HireAtTheLimit);
+    }
+
+    static void HireAtTheLimit()
+    {
+        Entity first;
+        Department emergency = PatientVisitTests.StartWithClinic(out first);
+        AvailableCharacters pool = HiringManager.Instance.m_availableCharacters[emergency.GetDepartmentType()];
+        while (Hospital.Instance.CountEmployees() < Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_EMPLOYEE_LIMIT").Value)
+        {
+            PatientVisitTests.Hire(emergency, pool.m_availableNormalNurses, 20, 12);
+        }
+
+        // At the limit the card refuses: no character to place, the panel stays open.
+        HiringPanelController hiring = OpenHiring();
+        HiringCardCharacterPanelController card = hiring.GetComponentsInChildren<HiringCardCharacterPanelController>()[0];
+        card.m_buttonHire.GetComponent<Button>().onClick.Invoke();
+        Assert.Null(HiringManager.Instance.HiredCharacter);
+        Assert.NotEqual(MapEditorState.PlacingCharacter, MapEditorController.sm_instance.m_mapEditorState);
+        Assert.True(hiring.transform.parent.gameObject.activeSelf);
+
+        // The option without a limit lets the same card through.
+        SettingsManager.Instance.m_gameSettings.m_disabledEmployeeLimit.m_value = true;
+        try
+        {
+            card.m_buttonHire.GetComponent<Button>().onClick.Invoke();
+            Assert.Equal(MapEditorState.PlacingCharacter, MapEditorController.sm_instance.m_mapEditorState);
+        }
+        finally
+        {
+            SettingsManager.Instance.m_gameSettings.m_disabledEmployeeLimit.m_value = false;
+        }
+        SandboxTests.ExitToMenu();
+    }
+
+    [Fact]
+    public void ADoctorIsHiredIntoTheOfficeFromItsWorkspacePanel()
+    {
+        SandboxTests.RunLogged(HireIntoAWorkspace);
+    }
+
+    static void HireIntoAWorkspace()
+    {
+        // A sandbox game with the emergency department's doctor's office built and no one hired.
+        SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
+        Department emergency = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY"));
+        Hospital.Instance.SelectDepartment(emergency);
+        MapEditorController.sm_instance.FillFloor(new Vector2i(0, 1), new Vector2i(95, 3), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
+        MapEditorController.sm_instance.FillFloor(new Vector2i(8, 1), new Vector2i(32, 18), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
+        MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(10, 4), new Vector2i(30, 16), true);
+        PatientVisitTests.Room("ROOM_TYPE_DOCTORS_OFFICE", 23, 6, 26, 9);
+        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 24, 7, Direction.SW);
+        TileObject desk = MapScriptInterface.Instance.GetRoomAt(new Vector2i(24, 7), 0).m_roomPersistentData.m_department.GetEntity().m_departmentPersistentData.m_objects
+            .Select(o => o.GetEntity()).First(o => o.HasTag("pc"));
+
+        // The logistics mode shows a panel on each workspace; the office's day slot opens the
+        // staff picker, whose hire button opens the hiring panel for that workspace and shift.
+        GameModePanelController.Instance.m_buttonLogistics.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        LogisticsWorkspacePanelController workspace = LogisticsUIController.Instance.m_workspacePanels[desk].GetComponent<LogisticsWorkspacePanelController>();
+        workspace.m_buttonAssign.GetComponent<Button>().onClick.Invoke();
+        GameObject picker = LogisticsUIController.Instance.m_selectCharactersPanel;
+        Assert.True(picker.activeSelf);
+        EngineLoop.RunFrame();
+        picker.GetComponentInChildren<IconButtonController>().GetComponent<Button>().onClick.Invoke();
+        HiringPanelController hiring = MapEditorUIController.Instance.m_hiringPanel.GetComponent<HiringPanelController>();
+        Assert.True(hiring.gameObject.activeInHierarchy);
+        Assert.Equal(desk, HiringManager.Instance.m_workspace.GetEntity());
+        EngineLoop.RunFrame();
+
+        // The card hires the candidate straight into the workspace, for the day.
+        Entity doctor = HiringManager.Instance.m_availableCharacters[emergency.GetDepartmentType()].m_availableDoctorsWithInterns[0];
+        hiring.GetComponentsInChildren<HiringCardCharacterPanelController>()[0].m_buttonHire.GetComponent<Button>().onClick.Invoke();
+        Assert.False(hiring.gameObject.activeSelf);
+        Assert.True(HiringManager.Instance.m_workspace == null);
+        Assert.Contains(doctor, Hospital.Instance.m_characters);
+        Assert.Equal(Shift.DAY, doctor.GetComponent<EmployeeComponent>().m_state.m_shift);
+        Assert.Equal(desk, doctor.GetComponent<EmployeeComponent>().m_state.m_workDesk.GetEntity());
+        Assert.Equal(doctor, desk.m_state.m_workspaceOwnerDay.GetEntity());
+        EngineLoop.RunFrames(2);
+        SandboxTests.ExitToMenu();
+    }
+}

@@ -243,4 +243,87 @@ public class ManagementTests
         Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textLocID == "NOTIF_RANDOM_EVENT_FAILED_START");
         SandboxTests.ExitToMenu();
     }
+
+    // World events come with the admin and pathology add-on only: the test writes the add-on into a
+    // temporary copy of StreamingAssets and boots on it in an application domain of its own (the
+    // database is read once per process).
+    [Fact]
+    public void AWorldEventStartsOnADayStartWithItsAddon()
+    {
+        AppDomainSetup setup = new AppDomainSetup();
+        setup.ApplicationBase = System.IO.Path.GetDirectoryName(new Uri(typeof(ManagementTests).Assembly.CodeBase).LocalPath);
+        AppDomain domain = AppDomain.CreateDomain("WorldEvents", null, setup);
+        try
+        {
+            domain.DoCallBack(RunWorldEventInOwnDomain);
+            string failure = (string)domain.GetData("failure");
+            Assert.True(failure == null, failure);
+        }
+        finally
+        {
+            AppDomain.Unload(domain);
+        }
+    }
+
+    static string sm_root;
+
+    static void RunWorldEventInOwnDomain()
+    {
+        sm_root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "world-events-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            SandboxTests.RunLogged(StartAWorldEvent);
+        }
+        catch (Exception e)
+        {
+            AppDomain.CurrentDomain.SetData("failure", e.ToString());
+        }
+        finally
+        {
+            System.IO.Directory.Delete(sm_root, true);
+        }
+    }
+
+    static void StartAWorldEvent()
+    {
+        string root = sm_root;
+        Player.SetFolders(new[] { "--persistent-data", System.IO.Path.Combine(root, "PersistentData") });
+        string shipped = Application.streamingAssetsPath;
+        foreach (string file in System.IO.Directory.GetFiles(shipped, "*", System.IO.SearchOption.AllDirectories))
+        {
+            string copy = System.IO.Path.Combine(root, "StreamingAssets", file.Substring(shipped.Length + 1));
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(copy));
+            System.IO.File.Copy(file, copy);
+        }
+        Application.streamingAssetsPath = System.IO.Path.Combine(root, "StreamingAssets");
+        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Application.streamingAssetsPath, "Addons", "AdminPathology", "Database"));
+        System.IO.File.WriteAllText(System.IO.Path.Combine(Application.streamingAssetsPath, "Addons", "AdminPathology", "Database", "WorldEvents.xml"),
+            "<Database><GameDBTweakableInt ID=\"DLC_ADMIN_PATHOLOGY_ENABLED\"><Value>1</Value></GameDBTweakableInt>"
+            + "<GameDBDepartment ID=\"DLC_DPT_ADMINISTRATIVE\"/><GameDBDepartment ID=\"DLC_DPT_PATHOLOGY\"/>"
+            + "<GameDBWorldEvent ID=\"WORLD_EVENT_INSURANCE\"><DescriptionID>WORLD_EVENT_INSURANCE</DescriptionID><Type>MODIFIED_INSURANCE_PAYMENTS_PERCENT</Type>"
+            + "<ModifierMin>10</ModifierMin><ModifierMax>10</ModifierMax><DurationDaysMin>2</DurationDaysMin><DurationDaysMax>2</DurationDaysMax></GameDBWorldEvent>"
+            + "<GameDBNotification ID=\"NOTIF_GLOBAL_EVENT\"><TextLocID>NOTIF_GLOBAL_EVENT</TextLocID><DefaultMessageLevel>LOG</DefaultMessageLevel><DefaultColorRef>NOTIF_COLOR_DEFAULT</DefaultColorRef></GameDBNotification></Database>");
+
+        // The title's new game, the sandbox tab, Start.
+        Player.RegisterScenes();
+        EngineLoop.LoadScene("title_screen");
+        EngineLoop.RunFrame();
+        TitleScreenMenuController menu = (TitleScreenMenuController)UnityEngine.Object.FindObjectsOfType(typeof(TitleScreenMenuController))[0];
+        menu.m_newGameButton.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrame();
+        TitleScreenNewGameController chooser = menu.m_newGameScreen.GetComponent<TitleScreenNewGameController>();
+        chooser.m_sandboxButton.GetComponent<Button>().onClick.Invoke();
+        SandboxTests.StartAndLoad(chooser);
+        Assert.True(WorldEventManager.Instance.m_state.m_globalEvent == null);
+
+        DayTime.Instance.m_persistentData.m_currentTimeHours = 23.5;
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        Assert.True(EngineLoop.RunUntil(() => DayTime.Instance.GetDay() == 2, 400));
+        EngineLoop.RunFrames(2);
+        Assert.Equal("WORLD_EVENT_INSURANCE", WorldEventManager.Instance.m_state.m_globalEvent.Entry.DatabaseID.ToString());
+        Assert.Equal(2, WorldEventManager.Instance.m_state.m_daysLeft);
+        Assert.Equal(10, WorldEventManager.Instance.GetInsurancePaymentModifier());
+        SandboxTests.ExitToMenu();
+    }
 }

@@ -192,6 +192,9 @@ public class ManagementTests
         HospitalManagementStatisticsController statisticsTab = OpenTab<HospitalManagementStatisticsController>(MainPanelController.sm_instance.m_buttonHospitalManagementStatistics, p => p.m_tabStatistics);
         Assert.Equal(yesterday.ToStringNoBudget(), statisticsTab.m_textStatisticsYesterday.GetComponent<Text>().text);
         Assert.NotEqual(string.Empty, statisticsTab.m_textStatisticsYesterday.GetComponent<Text>().text);
+        // The graphs draw one point a day.
+        Assert.Single(statisticsTab.GetComponentInChildren<ProfitGraphController>().GetComponent<UILineRenderer>().Points);
+        Assert.Single(statisticsTab.GetComponentInChildren<PatientGraphController>().GetComponent<UILineRenderer>().Points);
         OpenTab<HospitalManagementBudgetController>(MainPanelController.sm_instance.m_buttonHospitalManagementBudget, p => p.m_tabBudget);
         Click(budgetTab.m_buttonPreviousDay);
         Assert.Equal(1, budgetTab.m_day);

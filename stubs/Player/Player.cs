@@ -185,6 +185,16 @@ public static class Player
         {
             ((GameModePanelController)behaviour).m_UILevel = GameModeUILevel.DEBUG;
         }
+        // The management panel's statistics tab holds its controller and the three graphs.
+        HospitalManagementPanelController management = behaviour as HospitalManagementPanelController;
+        if (management != null)
+        {
+            management.m_tabStatistics.GetComponent<HospitalManagementStatisticsController>();
+            foreach (Type graph in new[] { typeof(ProfitGraphController), typeof(PatientGraphController), typeof(StaffGraphController) })
+            {
+                management.m_tabStatistics.transform.Find(graph.Name).gameObject.AddComponent(graph);
+            }
+        }
         // A text dialog's input field shows what is typed in the dialog's text.
         EditTextPanelController editText = behaviour as EditTextPanelController;
         if (editText != null)

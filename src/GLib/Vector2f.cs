@@ -3,14 +3,14 @@ using System;
 namespace GLib
 {
     /* A 2D floating vector.
-     * Immutable. */
+     * Immutable by use; the fields are writable so that saves (XmlSerializer) keep them. */
     public struct Vector2f
     {
         public static readonly Vector2f ZERO_VECTOR = new Vector2f(0.0f, 0.0f);
         public static readonly Vector2f UNIT_VECTOR = new Vector2f(1.0f, 1.0f);
 
-        public readonly float m_x;         // x value of vector
-        public readonly float m_y;         // y value of vector
+        public float m_x;         // x value of vector
+        public float m_y;         // y value of vector
 
         public static readonly float EPSILON = 0.00001f;
 

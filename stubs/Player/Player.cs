@@ -166,13 +166,19 @@ public static class Player
     }
 
     // Values the scenes' panels hold: the segments placed as fixed layouts (fields named
-    // m_...SegmentStatic) span one column.
+    // m_...SegmentStatic) span one column; the fields a panel's parts share.
     static void SetSceneValues(MonoBehaviour behaviour)
     {
         SegmentController segment = behaviour as SegmentController;
         if (segment != null && segment.name.EndsWith("SegmentStatic"))
         {
             segment.m_staticSegmentSpan = 1;
+        }
+        // The save/load panel's file list writes the chosen name into the panel's name field.
+        SaveLoadPanelController panel = behaviour as SaveLoadPanelController;
+        if (panel != null)
+        {
+            panel.GetComponentInChildren<FileList>().m_inputFileName = panel.m_limitedTextField;
         }
     }
 

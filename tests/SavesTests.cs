@@ -89,4 +89,106 @@ public class SavesTests
         Assert.Equal(0, EngineLoop.ExceptionCount);
         SandboxTests.ExitToMenu();
     }
+
+    [Fact]
+    public void TheGameAutosavesOnTheHour()
+    {
+        SandboxTests.RunLogged(Autosave);
+    }
+
+    // With the option to autosave every hour (else at 8 and 20 o'clock): the save is announced, made
+    // two frames later, before the hour turns, under the hour's name, and announced again.
+    static void Autosave()
+    {
+        SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
+        SettingsManager.Instance.m_gameSettings.m_autosaveEveryHour.m_value = true;
+        try
+        {
+            EngineLoop.FrameStep = 0.1f;
+            GameTimeController.Instance.OnGameSpeedFastest();
+            Assert.True(EngineLoop.RunUntil(() => Directory.Exists(MapsPath) && Directory.GetFiles(MapsPath).Length > 0, 1000));
+            string file = Path.GetFileName(Directory.GetFiles(MapsPath).Single());
+            Assert.Matches("^autosave_H[0-9][0-9].zip$", file);
+            Assert.Equal(int.Parse(file.Substring(10, 2)) - 1, (int)DayTime.Instance.GetDayTimeHours());
+            Assert.Equal(new[] { "NOTIF_AUTOSAVE_IN_PROGRESS", "NOTIF_AUTOSAVE_CREATED" },
+                NotificationManager.GetInstance().m_messages.Select(m => m.m_textLocID).Where(id => id.StartsWith("NOTIF_AUTOSAVE")).ToArray());
+        }
+        finally
+        {
+            SettingsManager.Instance.m_gameSettings.m_autosaveEveryHour.m_value = false;
+        }
+        SandboxTests.ExitToMenu();
+    }
+
+    static TitleScreenMenuController TitleMenu()
+    {
+        return (TitleScreenMenuController)UnityEngine.Object.FindObjectsOfType(typeof(TitleScreenMenuController))[0];
+    }
+
+    static string[] Listed(SaveLoadPanelController panel)
+    {
+        return panel.GetComponentInChildren<FileList>().m_buttons.Select(b => b.GetComponent<FilePanelController>().m_textName.GetComponent<Text>().text).ToArray();
+    }
+
+    [Fact]
+    public void SavesAreListedShownDeletedAndLoadedFromTheTitle()
+    {
+        SandboxTests.RunLogged(LoadFromTheTitle);
+    }
+
+    static void LoadFromTheTitle()
+    {
+        SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
+        SaveFromPauseMenu("older");
+        File.SetLastWriteTimeUtc(Path.Combine(MapsPath, "older.zip"), DateTime.UtcNow.AddHours(-1));
+        Hospital.Instance.Spend(1000, ExpenseCategory.BUILDING);
+        int balance = Hospital.Instance.m_state.m_budget.m_currentBalance;
+        SaveFromPauseMenu("b-newer");
+        SandboxTests.ExitToMenu();
+        EngineLoop.RunFrame();
+        // The older save names an addon that is not installed.
+        using (Ionic.Zip.ZipFile zip = Ionic.Zip.ZipFile.Read(Path.Combine(MapsPath, "older.zip")))
+        {
+            zip.UpdateEntry("SaveInfo.xml", "<GameSaveMetadata><InstalledAddons>ADDON_GONE</InstalledAddons><TimeDay>1</TimeDay><BudgetBalance>" + (balance + 1000) + "</BudgetBalance></GameSaveMetadata>");
+            zip.Save();
+        }
+        File.SetLastWriteTimeUtc(Path.Combine(MapsPath, "older.zip"), DateTime.UtcNow.AddHours(-1));
+
+        // The title's Load: the saves newest first, the first selected and its day and balance shown.
+        TitleScreenMenuController menu = TitleMenu();
+        menu.m_loadButton.GetComponent<Button>().onClick.Invoke();
+        SaveLoadPanelController panel = menu.m_loadScreen.GetComponent<SaveLoadPanelController>();
+        Assert.Equal(new[] { "b-newer.zip", "older.zip" }, Listed(panel));
+        Assert.Equal("b-newer.zip", panel.m_limitedTextField.GetComponent<InputField>().text);
+        Assert.EndsWith(balance.ToString(), panel.m_saveInfoTextBudget.GetComponent<Text>().text);
+        Assert.Contains("1, ", panel.m_saveInfoTextTime.GetComponent<Text>().text);
+        Assert.True(panel.m_saveInfoPanel.activeSelf);
+        panel.m_buttonSortName.GetComponentInChildren<Button>().onClick.Invoke();
+        Assert.Equal(new[] { "b-newer.zip", "older.zip" }.OrderBy(n => n, StringComparer.Ordinal), Listed(panel));
+
+        // Delete the newer one, after the question.
+        panel.m_buttonDelete.GetComponent<Button>().onClick.Invoke();
+        Assert.True(panel.m_panelDelete.activeSelf);
+        panel.m_panelDeleteButtonConfirm.GetComponent<Button>().onClick.Invoke();
+        Assert.False(File.Exists(Path.Combine(MapsPath, "b-newer.zip")));
+        Assert.Equal(new[] { "older.zip" }, Listed(panel));
+
+        // Choose the older one: its missing addon is named, the first confirm only tries the load,
+        // the second loads it.
+        panel.GetComponentInChildren<FileList>().m_buttons[0].GetComponent<Button>().onClick.Invoke();
+        Assert.Contains(">ADDON_GONE ", panel.m_saveInfoTextAddons.GetComponent<Text>().text);
+        Assert.Contains("CHECK_SAVE", panel.m_buttonConfirm.GetComponentInChildren<Text>().text);
+        panel.m_buttonConfirm.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrame();
+        Assert.Equal("title_screen", EngineLoop.CurrentScene);
+        Assert.Contains("LOAD_MAIN_MENU", panel.m_buttonConfirm.GetComponentInChildren<Text>().text);
+        panel.m_buttonConfirm.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrame();
+        Assert.Equal("main_scene_default", EngineLoop.CurrentScene);
+        Assert.True(EngineLoop.RunUntil(() => !LoadingTipController.Instance.m_loadingTip.activeSelf, 100));
+        Assert.Equal(balance + 1000, Hospital.Instance.m_state.m_budget.m_currentBalance);
+        Assert.Null(PlayerProfile.Instance.m_currentSave);
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        SandboxTests.ExitToMenu();
+    }
 }

@@ -156,6 +156,12 @@ public class MapEditorController : MonoBehaviour
             }
         }
 
+        // A load that failed has torn the game down and returns to the title at the end of this frame.
+        if (m_unloading)
+        {
+            return;
+        }
+
         // Allocation statistics are cleared here and printed at the end of the frame, so they
         // cover one frame of simulation and rendering.
         AllocStats.GetInstance().Clear();
@@ -464,17 +470,16 @@ public class MapEditorController : MonoBehaviour
     }
 
     /// <summary>
-    /// Stopping all three ambience loops assumes CreateSounds has run before the controller is
-    /// destroyed.
+    /// Stops the three ambience loops, which CreateSounds made unless a load failed first.
     /// </summary>
     public void OnDestroy()
     {
         // The way to stop 2D sounds.
-        m_ambienceSoundOutside.Stop();
+        m_ambienceSoundOutside?.Stop();
         // The way to stop 2D sounds.
-        m_ambienceSoundRain.Stop();
+        m_ambienceSoundRain?.Stop();
         // The way to stop 2D sounds.
-        m_ambienceSoundInside.Stop();
+        m_ambienceSoundInside?.Stop();
     }
 
     /// <summary>

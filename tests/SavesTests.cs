@@ -191,4 +191,41 @@ public class SavesTests
         Assert.Equal(0, EngineLoop.ExceptionCount);
         SandboxTests.ExitToMenu();
     }
+
+    [Fact]
+    public void ASaveNamingARecordNotInTheDataReturnsToTheTitleWithTheError()
+    {
+        SandboxTests.RunLogged(FailedLoad);
+    }
+
+    static void FailedLoad()
+    {
+        Entity doctor;
+        PatientVisitTests.StartWithClinic(out doctor);
+        SaveFromPauseMenu("clinic");
+        SandboxTests.ExitToMenu();
+        EngineLoop.RunFrame();
+        string zipPath = Path.Combine(MapsPath, "clinic.zip");
+        using (Ionic.Zip.ZipFile zip = Ionic.Zip.ZipFile.Read(zipPath))
+        {
+            StreamReader reader = new StreamReader(zip["clinic.xml"].OpenReader());
+            string xml = reader.ReadToEnd();
+            reader.Dispose();
+            zip.UpdateEntry("clinic.xml", xml.Replace("ROOM_TYPE_WAITING", "ROOM_TYPE_GONE"));
+            zip.Save();
+        }
+
+        TitleScreenMenuController menu = TitleMenu();
+        menu.m_loadButton.GetComponent<Button>().onClick.Invoke();
+        menu.m_loadScreen.GetComponent<SaveLoadPanelController>().m_buttonConfirm.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrame();
+        Assert.Equal("main_scene_default", EngineLoop.CurrentScene);
+        Assert.True(EngineLoop.RunUntil(() => EngineLoop.CurrentScene == "title_screen", 100));
+        EngineLoop.RunFrame();
+        TitleScreenController title = (TitleScreenController)UnityEngine.Object.FindObjectsOfType(typeof(TitleScreenController))[0];
+        Assert.Contains("ERRORS LOADING LAST SAVE:\n\nInvalid Database Entry ID: ROOM_TYPE_GONE", title.m_modErrorText.GetComponent<Text>().text);
+        // The save's XML taken out of the zip is not left beside it.
+        Assert.False(File.Exists(Path.Combine(MapsPath, "clinic.xml")));
+        Database.sm_loadErrors.Clear();
+    }
 }

@@ -228,4 +228,90 @@ public class SavesTests
         Assert.False(File.Exists(Path.Combine(MapsPath, "clinic.xml")));
         Database.sm_loadErrors.Clear();
     }
+
+    static TitleScreenNewGameController OpenScenariosTab()
+    {
+        TitleScreenMenuController menu = TitleMenu();
+        menu.m_newGameButton.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrame();
+        TitleScreenNewGameController chooser = menu.m_newGameScreen.GetComponent<TitleScreenNewGameController>();
+        chooser.m_scenariosButton.GetComponent<Button>().onClick.Invoke();
+        return chooser;
+    }
+
+    [Fact]
+    public void AScenarioCreatedInGameIsListedOnTheTitleAndPlays()
+    {
+        SandboxTests.RunLogged(CreateAndPlayScenario);
+    }
+
+    static void CreateAndPlayScenario()
+    {
+        SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
+        int balance = Hospital.Instance.m_state.m_budget.m_currentBalance;
+        InGameMenuController menu = InGameMenuController.Instance;
+        menu.m_createScenarioButton.GetComponent<Button>().onClick.Invoke();
+        Assert.True(EngineLoop.RunUntil(() => menu.m_activeDialogType == DialogType.CreateScenario, 5));
+        CreateScenarioController dialog = menu.m_activeDialogPanel.GetComponent<CreateScenarioController>();
+        EngineLoop.RunFrame();
+        dialog.m_textFieldFolder.GetComponentInChildren<InputField>().text = "lot";
+        dialog.m_textFieldName.GetComponentInChildren<InputField>().text = "An empty lot";
+        dialog.m_textFieldDescription.GetComponentInChildren<InputField>().text = "By a road.";
+        dialog.m_createScenarioButton.GetComponent<Button>().onClick.Invoke();
+        string folder = Path.Combine(Application.persistentDataPath, "Scenarios", "lot");
+        Assert.Equal(new[] { "Scenario.zip", "ScenarioInfo.xml", "preview.png" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
+        SandboxTests.ExitToMenu();
+        EngineLoop.RunFrame();
+
+        // The Scenarios tab lists it with its size and description; played with free building.
+        TitleScreenNewGameController chooser = OpenScenariosTab();
+        MapList list = chooser.GetComponentInChildren<MapList>();
+        Assert.Equal(1, list.GetButtonCount());
+        MapPanelController row = list.GetComponentsInChildren<MapPanelController>().Single();
+        Assert.Equal("An empty lot", row.m_textName.GetComponent<Text>().text);
+        Assert.Equal("96 x 96", row.m_textInfo.GetComponent<Text>().text);
+        Assert.Equal("An empty lot\n\nBy a road.", chooser.m_textLevelDescription.GetComponentInChildren<Text>().text);
+        chooser.m_configurationFreeBuildingButton.GetComponentInChildren<Button>().onClick.Invoke();
+        SandboxTests.StartAndLoad(chooser);
+        Assert.Null(PlayerProfile.Instance.m_currentScenario);
+        Assert.True(Hospital.Instance.m_state.m_hospitalConfiguration.m_freeBuilding);
+        Assert.Equal(balance, Hospital.Instance.m_state.m_budget.m_currentBalance);
+        Assert.Equal(96, Hospital.Instance.GetGroundFloor().m_size.m_x);
+        Assert.False(File.Exists(Path.Combine(folder, "Scenario.xml")));
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        SandboxTests.ExitToMenu();
+    }
+
+    [Fact]
+    public void AScenarioZipWithAnEntryOutsideItsFolderIsRefused()
+    {
+        SandboxTests.RunLogged(RefuseEscapingZip);
+    }
+
+    static void RefuseEscapingZip()
+    {
+        SandboxTests.OpenSandboxChooser();
+        string scenarios = Path.Combine(Application.persistentDataPath, "Scenarios");
+        string folder = Path.Combine(scenarios, "bad");
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "ScenarioInfo.xml"), "<UserCreatedScenario><Name>Bad</Name><Width>96</Width><Height>96</Height></UserCreatedScenario>");
+        using (Ionic.Zip.ZipFile zip = new Ionic.Zip.ZipFile())
+        {
+            zip.AddFile(Path.Combine(Application.streamingAssetsPath, "Scenarios", "sandbox_empty_A_96x96.xml"), "").FileName = "Scenario.xml";
+            zip.AddEntry("../SaveInfo.xml", "<GameSaveMetadata />");
+            zip.Save(Path.Combine(folder, "Scenario.zip"));
+        }
+
+        // Listed and selected: the entry outside the folder is not taken out. Started: refused whole.
+        TitleScreenNewGameController chooser = OpenScenariosTab();
+        Assert.Equal(1, chooser.GetComponentInChildren<MapList>().GetButtonCount());
+        chooser.m_startButton.GetComponentInChildren<Button>().onClick.Invoke();
+        EngineLoop.RunFrame();
+        Assert.Equal("main_scene_default", EngineLoop.CurrentScene);
+        Assert.True(EngineLoop.RunUntil(() => EngineLoop.CurrentScene == "title_screen", 100));
+        Assert.Equal(new[] { "Invalid zip entry ../SaveInfo.xml" }, Database.sm_loadErrors);
+        Assert.False(File.Exists(Path.Combine(scenarios, "SaveInfo.xml")));
+        Assert.False(File.Exists(Path.Combine(folder, "Scenario.xml")));
+        Database.sm_loadErrors.Clear();
+    }
 }

@@ -180,6 +180,18 @@ public static class Player
         {
             panel.GetComponentInChildren<FileList>().m_inputFileName = panel.m_limitedTextField;
         }
+        // The pause menu's dialogs: the create-scenario panel holds its controller, the new-map
+        // panel's size lists hold plain numbers (the map's width and height in tiles).
+        InGameMenuController menu = behaviour as InGameMenuController;
+        if (menu != null)
+        {
+            menu.m_prefabCreateScenarioPanel.GetComponent<CreateScenarioController>();
+            foreach (string size in new[] { "DropdownWidth", "DropdownHeight" })
+            {
+                menu.m_prefabNewMapPanel.transform.Find(size).GetComponent<UnityEngine.UI.Dropdown>().options = new List<UnityEngine.UI.Dropdown.OptionData> {
+                    new UnityEngine.UI.Dropdown.OptionData("64"), new UnityEngine.UI.Dropdown.OptionData("96"), new UnityEngine.UI.Dropdown.OptionData("128") };
+            }
+        }
     }
 
     // A field that holds a scene object, or the GameObject of one, named after its class

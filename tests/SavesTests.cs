@@ -314,4 +314,48 @@ public class SavesTests
         Assert.False(File.Exists(Path.Combine(folder, "Scenario.xml")));
         Database.sm_loadErrors.Clear();
     }
+
+    [Fact]
+    public void TheNewMapDialogBuildsAnEmptyLotAndAShippedScenarioLoads()
+    {
+        SandboxTests.RunLogged(NewMapAndDevScenario);
+    }
+
+    static void NewMapAndDevScenario()
+    {
+        Entity doctor;
+        PatientVisitTests.StartWithClinic(out doctor);
+        InGameMenuController menu = InGameMenuController.Instance;
+        menu.m_newMapButton.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(DialogType.New, menu.m_activeDialogType);
+        Transform dialog = menu.m_activeDialogPanel.transform;
+        dialog.Find("DropdownWidth").GetComponent<Dropdown>().value = 0;
+        dialog.Find("DropdownHeight").GetComponent<Dropdown>().value = 2;
+        dialog.Find("NameLimitedTextField").GetComponent<InputField>().text = "General";
+        dialog.Find("ButtonOk").GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(2);
+
+        // A 64 x 128 lot: pavement, the road, pavement, grass; no rooms, no one in it.
+        Floor floor = Hospital.Instance.GetGroundFloor();
+        Assert.Equal(64, floor.m_size.m_x);
+        Assert.Equal(128, floor.m_size.m_y);
+        Assert.Equal(new[] { "FLOOR_TYPE_CONCRETE_BRICK", "FLOOR_TYPE_ROAD", "FLOOR_TYPE_CONCRETE_BRICK", "FLOOR_TYPE_GRASS" },
+            new[] { 0, 5, 10, 100 }.Select(y => floor.m_mapPersistentData.m_tiles[30, y].m_floorType.DatabaseID.ToString()));
+        Assert.Empty(floor.m_rooms);
+        Assert.Empty(Hospital.Instance.m_characters);
+        Assert.Equal("General", Hospital.Instance.m_state.m_hospitalName);
+
+        // The pause menu's Load scenario lists the shipped maps and loads the chosen one.
+        menu.m_loadScenarioButton.GetComponent<Button>().onClick.Invoke();
+        SaveLoadPanelController panel = menu.m_activeDialogPanel.GetComponent<SaveLoadPanelController>();
+        Assert.Equal(new[] { "sandbox_empty_A_96x96.xml" }, Listed(panel));
+        panel.m_buttonConfirm.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(4);
+        Assert.Equal(96, Hospital.Instance.GetGroundFloor().m_size.m_y);
+        Assert.Equal("FLOOR_TYPE_ROAD", Hospital.Instance.GetGroundFloor().m_mapPersistentData.m_tiles[40, 0].m_floorType.DatabaseID.ToString());
+        GameTimeController.Instance.OnGameSpeedFastest();
+        EngineLoop.RunFrames(100);
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        SandboxTests.ExitToMenu();
+    }
 }

@@ -44,12 +44,11 @@ namespace Solrelix
 		public byte[,] m_movementCostLookAheadNW;
 
 		/// <summary>
-		/// Fixed at 96 by 96, whatever the storey size, unlike the size-based arrays in
-		/// CreateEmpty.
+		/// Sized to the storey in CreateEmpty, as the other per-tile arrays.
 		/// </summary>
-		public int[,] m_accessDirections = new int[96, 96];
+		public int[,] m_accessDirections;
 
-		public byte[,] m_accessConnections = new byte[96, 96];
+		public byte[,] m_accessConnections;
 
 		public byte[,] m_accessibility;
 
@@ -439,6 +438,8 @@ namespace Solrelix
 			this.m_accessibility = new byte[this.m_size.m_x, this.m_size.m_y];
 			this.m_accessibilityPatients = new byte[this.m_size.m_x, this.m_size.m_y];
 			this.m_exposedToOutdoors = new byte[this.m_size.m_x, this.m_size.m_y];
+			this.m_accessDirections = new int[this.m_size.m_x, this.m_size.m_y];
+			this.m_accessConnections = new byte[this.m_size.m_x, this.m_size.m_y];
 			this.m_spawners = new List<TileObject>();
 		}
 

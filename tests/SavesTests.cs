@@ -160,8 +160,8 @@ public class SavesTests
         SaveLoadPanelController panel = menu.m_loadScreen.GetComponent<SaveLoadPanelController>();
         Assert.Equal(new[] { "b-newer.zip", "older.zip" }, Listed(panel));
         Assert.Equal("b-newer.zip", panel.m_limitedTextField.GetComponent<InputField>().text);
-        Assert.EndsWith(balance.ToString(), panel.m_saveInfoTextBudget.GetComponent<Text>().text);
-        Assert.Contains("1, ", panel.m_saveInfoTextTime.GetComponent<Text>().text);
+        Assert.Equal("Balance: " + balance, panel.m_saveInfoTextBudget.GetComponent<Text>().text);
+        Assert.StartsWith("Day 1, ", panel.m_saveInfoTextTime.GetComponent<Text>().text);
         Assert.True(panel.m_saveInfoPanel.activeSelf);
         panel.m_buttonSortName.GetComponentInChildren<Button>().onClick.Invoke();
         Assert.Equal(new[] { "b-newer.zip", "older.zip" }.OrderBy(n => n, StringComparer.Ordinal), Listed(panel));
@@ -176,12 +176,12 @@ public class SavesTests
         // Choose the older one: its missing addon is named, the first confirm only tries the load,
         // the second loads it.
         panel.GetComponentInChildren<FileList>().m_buttons[0].GetComponent<Button>().onClick.Invoke();
-        Assert.Contains(">ADDON_GONE ", panel.m_saveInfoTextAddons.GetComponent<Text>().text);
-        Assert.Contains("CHECK_SAVE", panel.m_buttonConfirm.GetComponentInChildren<Text>().text);
+        Assert.Contains(">ADDON_GONE (not installed)<", panel.m_saveInfoTextAddons.GetComponent<Text>().text);
+        Assert.Equal("Check save", panel.m_buttonConfirm.GetComponentInChildren<Text>().text);
         panel.m_buttonConfirm.GetComponent<Button>().onClick.Invoke();
         EngineLoop.RunFrame();
         Assert.Equal("title_screen", EngineLoop.CurrentScene);
-        Assert.Contains("LOAD_MAIN_MENU", panel.m_buttonConfirm.GetComponentInChildren<Text>().text);
+        Assert.Equal("Load", panel.m_buttonConfirm.GetComponentInChildren<Text>().text);
         panel.m_buttonConfirm.GetComponent<Button>().onClick.Invoke();
         EngineLoop.RunFrame();
         Assert.Equal("main_scene_default", EngineLoop.CurrentScene);

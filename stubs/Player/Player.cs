@@ -217,7 +217,7 @@ public static class Player
     // m_...SegmentStatic) span one column; the game-mode panel's UI level is the one its Start steps
     // to the normal level (DEBUG); the rows of slots are filled; the hiring panel's day shift
     // button shows the day icon; the name fields' input shows in their second text;
-    // the debug inspector and the employees table are closed.
+    // the debug inspector and the employees table are closed; the fields a panel's parts share.
     static void SetSceneValues(MonoBehaviour behaviour)
     {
         if (behaviour is GameModePanelController)
@@ -277,6 +277,24 @@ public static class Player
                 {
                     ((List<GameObject>)background.GetValue(behaviour)).Add((GameObject)UnityEngine.Object.Instantiate(Resources.Load(row.Key), behaviour.transform));
                 }
+            }
+        }
+        // The save/load panel's file list writes the chosen name into the panel's name field.
+        SaveLoadPanelController panel = behaviour as SaveLoadPanelController;
+        if (panel != null)
+        {
+            panel.GetComponentInChildren<FileList>().m_inputFileName = panel.m_limitedTextField;
+        }
+        // The pause menu's dialogs: the create-scenario panel holds its controller, the new-map
+        // panel's size lists hold plain numbers (the map's width and height in tiles).
+        InGameMenuController menu = behaviour as InGameMenuController;
+        if (menu != null)
+        {
+            menu.m_prefabCreateScenarioPanel.GetComponent<CreateScenarioController>();
+            foreach (string size in new[] { "DropdownWidth", "DropdownHeight" })
+            {
+                menu.m_prefabNewMapPanel.transform.Find(size).GetComponent<UnityEngine.UI.Dropdown>().options = new List<UnityEngine.UI.Dropdown.OptionData> {
+                    new UnityEngine.UI.Dropdown.OptionData("64"), new UnityEngine.UI.Dropdown.OptionData("96"), new UnityEngine.UI.Dropdown.OptionData("128") };
             }
         }
     }

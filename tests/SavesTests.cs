@@ -348,7 +348,7 @@ public class SavesTests
         // The pause menu's Load scenario lists the shipped maps and loads the chosen one.
         menu.m_loadScenarioButton.GetComponent<Button>().onClick.Invoke();
         SaveLoadPanelController panel = menu.m_activeDialogPanel.GetComponent<SaveLoadPanelController>();
-        Assert.Equal(new[] { "sandbox_empty_A_96x96.xml" }, Listed(panel));
+        Assert.Equal(new[] { "campaign_02_96x96.xml", "sandbox_empty_A_96x96.xml" }, Listed(panel).OrderBy(n => n, StringComparer.Ordinal));
         panel.m_buttonConfirm.GetComponent<Button>().onClick.Invoke();
         EngineLoop.RunFrames(4);
         Assert.Equal(96, Hospital.Instance.GetGroundFloor().m_size.m_y);

@@ -30,7 +30,8 @@ public static class Player
         { "main_scene_default", new KeyValuePair<string, Type[]>("m_gameUI", new[] {
             typeof(TooltipManager), typeof(CharacterPanelController), typeof(BuildingPanelController),
             typeof(LogisticsUIController), typeof(NotificationPanelController),
-            typeof(HospitalManagementPanelController), typeof(GameModePanelController), typeof(MainPanelController) }) },
+            typeof(HospitalManagementPanelController), typeof(GameModePanelController), typeof(MainPanelController),
+            typeof(DepartmentManagementLogisticsHybridController) }) },
     };
 
     // Fields that hold a scene object under another name than its class's.
@@ -39,16 +40,25 @@ public static class Player
         { "m_departmentSelectionPanel", typeof(SelectDepartmentIconPanelController) },
         { "m_panelHospitalManagement", typeof(HospitalManagementPanelController) },
         { "m_newGameScreen", typeof(TitleScreenNewGameController) },
+        { "m_panelBuilding", typeof(BuildingPanelController) },
+        { "m_panelLogistics", typeof(DepartmentManagementLogisticsHybridController) },
     };
 
     // Panels a scene holds closed until the game opens them (they are not awake before).
-    static readonly HashSet<Type> sm_closed = new HashSet<Type> { typeof(CharacterPanelController), typeof(TitleScreenNewGameController) };
+    static readonly HashSet<Type> sm_closed = new HashSet<Type> { typeof(CharacterPanelController), typeof(TitleScreenNewGameController),
+        typeof(DepartmentManagementLogisticsHybridController) };
 
     // The parts of a scene object that the code finds among its children: a chain of child objects,
     // each holding one (the new-game chooser's level list sits in a scroll view).
     static readonly Dictionary<Type, Type[]> sm_parts = new Dictionary<Type, Type[]>
     {
         { typeof(TitleScreenNewGameController), new[] { typeof(UnityEngine.UI.ScrollRect), typeof(MapList) } },
+    };
+
+    // Parts a scene panel holds on its own object (the building panel's category tabs).
+    static readonly Dictionary<Type, Type> sm_beside = new Dictionary<Type, Type>
+    {
+        { typeof(BuildingPanelController), typeof(ButtonGroupPanelController) },
     };
 
     public static int Main(string[] args)
@@ -129,6 +139,10 @@ public static class Player
                     panelObj.AddComponent<RectTransform>();
                     panelObj.transform.SetParent(canvas.transform, false);
                     components[panel] = panelObj.AddComponent(panel);
+                    if (sm_beside.ContainsKey(panel))
+                    {
+                        panelObj.AddComponent(sm_beside[panel]);
+                    }
                 }
             }
             else

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using GLib;
 using Solrelix;
 using UnityEngine;
 using UnityEngine.UI;
@@ -42,6 +43,57 @@ public class OptionsTests
             Assert.False(BuildingPanelController.Instance.gameObject.activeSelf);
             EngineLoop.RunFrames(20);
             Assert.NotEqual(hours, DayTime.Instance.GetDayTimeHours());
+            Assert.Equal(0, EngineLoop.ExceptionCount);
+            SandboxTests.ExitToMenu();
+        });
+    }
+
+    // An input axis held for one frame, then let go.
+    static void Press(string axis)
+    {
+        Input.SetAxis(axis, 1f);
+        EngineLoop.RunFrame();
+        Input.SetAxis(axis, 0f);
+        EngineLoop.RunFrame();
+    }
+
+    // J18, J52: the camera axes move, rotate and zoom it (zoom held within the tweakable limits), the
+    // floor axes step through the floors (ground and roof here) and the wall axes the wall modes.
+    [Fact]
+    public void AxesMoveZoomAndRotateTheCameraStepFloorsAndWalls()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
+            EngineLoop.FrameStep = 0.1f;
+            Vector3 position = Camera.main.transform.position;
+            Input.SetAxis("Horizontal", 1f);
+            EngineLoop.RunFrames(2);
+            Input.SetAxis("Horizontal", 0f);
+            Assert.True(Camera.main.transform.position.x > position.x);
+            for (int i = 0; i < 20; i++)
+                Press("Zoom out");
+            Assert.Equal(Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_MAX_VIEW_SIZE").Value, Camera.main.orthographicSize);
+            for (int i = 0; i < 20; i++)
+                Press("Zoom in");
+            Assert.Equal(Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_MIN_VIEW_SIZE").Value, Camera.main.orthographicSize);
+            Direction rotation = Hospital.Instance.m_state.m_rotation;
+            Press("Rotate view (cw)");
+            Assert.Equal(MapEditorController.RotateDirection90CW(rotation), Hospital.Instance.m_state.m_rotation);
+
+            Assert.Equal(2, Hospital.Instance.m_floors.Count);
+            Press("Floor up");
+            Assert.Equal(1, Hospital.Instance.m_currentFloorIndex);
+            Press("Floor up");
+            Assert.Equal(1, Hospital.Instance.m_currentFloorIndex);
+            Press("Floor down");
+            Assert.Equal(0, Hospital.Instance.m_currentFloorIndex);
+
+            Press("Walls up");
+            Assert.Equal(WallVisibility.FULLY_VISIBLE, SettingsManager.Instance.m_viewSettings.m_wallVisibility.m_value);
+            Press("Walls down");
+            Press("Walls down");
+            Assert.Equal(WallVisibility.CROSS_SECTION_ALWAYS, SettingsManager.Instance.m_viewSettings.m_wallVisibility.m_value);
             Assert.Equal(0, EngineLoop.ExceptionCount);
             SandboxTests.ExitToMenu();
         });

@@ -180,13 +180,19 @@ public static class Player
     }
 
     // Values the scenes' panels hold: the segments placed as fixed layouts (fields named
-    // m_...SegmentStatic) span one column.
+    // m_...SegmentStatic) span one column; the game mode panel's UI level.
     static void SetSceneValues(MonoBehaviour behaviour)
     {
         SegmentController segment = behaviour as SegmentController;
         if (segment != null && segment.name.EndsWith("SegmentStatic"))
         {
             segment.m_staticSegmentSpan = 1;
+        }
+        // The mode panel's UI level is one below the level the game plays at (its Start steps it once).
+        GameModePanelController modes = behaviour as GameModePanelController;
+        if (modes != null)
+        {
+            modes.m_UILevel = GameModeUILevel.DEBUG;
         }
     }
 

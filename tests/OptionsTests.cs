@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using GLib;
 using Solrelix;
 using UnityEngine;
@@ -97,5 +98,113 @@ public class OptionsTests
             Assert.Equal(0, EngineLoop.ExceptionCount);
             SandboxTests.ExitToMenu();
         });
+    }
+
+    // A run of the game in its own AppDomain (a process of its own: its own database, read on the
+    // title's first visit) on the folder's copy of StreamingAssets and its persistent data: two runs
+    // on one folder are a restart. A failure, or a log holding an exception, comes back as text.
+    static void RunGame(string root, CrossAppDomainDelegate body)
+    {
+        AppDomainSetup setup = new AppDomainSetup();
+        setup.ApplicationBase = Path.GetDirectoryName(new Uri(typeof(OptionsTests).Assembly.CodeBase).LocalPath);
+        AppDomain domain = AppDomain.CreateDomain("OptionsTests", null, setup);
+        try
+        {
+            domain.SetData("root", root);
+            domain.SetData("body", body);
+            domain.DoCallBack(RunInDomain);
+            string failure = (string)domain.GetData("failure");
+            Assert.True(failure == null, failure);
+        }
+        finally
+        {
+            AppDomain.Unload(domain);
+        }
+    }
+
+    static void RunInDomain()
+    {
+        string root = (string)AppDomain.CurrentDomain.GetData("root");
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        Console.SetError(log);
+        try
+        {
+            EngineLoop.Reset();
+            Application.streamingAssetsPath = Path.Combine(root, "StreamingAssets");
+            Application.persistentDataPath = Path.Combine(root, "PersistentData");
+            Player.RegisterScenes();
+            EngineLoop.LoadScene("title_screen");
+            EngineLoop.RunFrames(2);
+            ((CrossAppDomainDelegate)AppDomain.CurrentDomain.GetData("body"))();
+            Assert.DoesNotContain("Exception", log.ToString());
+        }
+        catch (Exception e)
+        {
+            AppDomain.CurrentDomain.SetData("failure", e + "\n" + log);
+        }
+    }
+
+    // A temp folder with a copy of the shipped StreamingAssets and the given extra database file.
+    static string CopyOfStreamingAssets(string file, string records)
+    {
+        string root = Path.Combine(Path.GetTempPath(), "options-test-" + Guid.NewGuid().ToString("N"));
+        Player.SetFolders(new[] { "--persistent-data", Path.Combine(root, "PersistentData") });
+        foreach (string path in Directory.GetFiles(Application.streamingAssetsPath, "*", SearchOption.AllDirectories))
+        {
+            string copy = Path.Combine(root, "StreamingAssets", path.Substring(Application.streamingAssetsPath.Length + 1));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(path, copy);
+        }
+        Directory.CreateDirectory(Path.Combine(root, "StreamingAssets", "Addons"));
+        File.WriteAllText(Path.Combine(root, "StreamingAssets", "Database", file), "<Database>" + records + "</Database>");
+        return root;
+    }
+
+    static T Find<T>() where T : UnityEngine.Object
+    {
+        return (T)UnityEngine.Object.FindObjectsOfType(typeof(T))[0];
+    }
+
+    static string TexturesLabel()
+    {
+        return Find<TitleScreenController>().m_hiresTexturesButton.GetComponentInChildren<Text>().text;
+    }
+
+    // J10: the title's language panel lists the languages of the string tables; a language's button
+    // switches the title's texts (keys it lacks fall back to English, keys no table holds are marked)
+    // and the choice is the profile's language after a restart.
+    [Fact]
+    public void LanguageChosenOnTheTitleSwitchesTextsAndStaysAfterARestart()
+    {
+        string root = CopyOfStreamingAssets("Lang.xml", "<GameDBStringTable ID=\"STRINGS_DE_TEST\"><LanguageCode>de</LanguageCode>"
+            + "<LanguageNameLocalized>Deutsch</LanguageNameLocalized><Contributors><Name>Tester</Name></Contributors><LocalizedStrings>"
+            + "<GameDBLocalizedString><LocID>TEXTURES_HI_RES</LocID><Text>Texturen hoch</Text></GameDBLocalizedString>"
+            + "<GameDBLocalizedString><LocID>TEXTURES_LO_RES</LocID><Text>Texturen niedrig</Text></GameDBLocalizedString>"
+            + "</LocalizedStrings></GameDBStringTable>");
+        try
+        {
+            RunGame(root, () =>
+            {
+                Assert.Contains(TexturesLabel(), new[] { "High-res textures", "Low-res textures" });
+                TitleScreenLanguagePanelController panel = Find<TitleScreenLanguagePanelController>();
+                Assert.Equal(new[] { "de", "en" }, panel.m_languageButtons.Keys.OrderBy(k => k));
+                Assert.Equal("Deutsch", panel.m_languageButtons["de"].GetComponentInChildren<Text>().text);
+                panel.m_languageButtons["de"].GetComponent<Button>().onClick.Invoke();
+                EngineLoop.RunFrame();
+                Assert.StartsWith("Texturen", TexturesLabel());
+                Assert.Equal("Loading", StringTable.GetInstance().GetLocalizedText("LOADING_V2"));
+                Assert.Equal("!LOC! NO_SUCH_TEXT", StringTable.GetInstance().GetLocalizedText("NO_SUCH_TEXT"));
+            });
+            RunGame(root, () =>
+            {
+                Assert.Equal("de", PlayerProfile.Instance.GetCurrentLanguage());
+                Assert.StartsWith("Texturen", TexturesLabel());
+            });
+        }
+        finally
+        {
+            Directory.Delete(root, true);
+        }
     }
 }

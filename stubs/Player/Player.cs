@@ -13,7 +13,7 @@ public static class Player
     {
         { "title_screen", new[] {
             typeof(StreamingAssetManager), typeof(UISoundManager), typeof(IconManager),
-            typeof(TitleScreenController), typeof(TitleScreenMenuController), typeof(TitleScreenNewGameController) } },
+            typeof(TitleScreenController), typeof(TitleScreenMenuController), typeof(TitleScreenNewGameController), typeof(Canvas) } },
         { "main_scene_default", new[] {
             typeof(UISettings), typeof(LoadingTipController), typeof(GameTimeController), typeof(MapEditorController),
             typeof(TutorialController), typeof(UIManager), typeof(PortraitManager),
@@ -24,9 +24,11 @@ public static class Player
     };
 
     // The panels a scene holds on a UI canvas (typeof(Canvas) in its list) under the object one of its
-    // controllers shows and hides: the main scene's game UI, hidden until the assets are loaded.
+    // controllers shows and hides: the main scene's game UI, hidden until the assets are loaded; the title's canvas.
     static readonly Dictionary<string, KeyValuePair<string, Type[]>> sm_canvases = new Dictionary<string, KeyValuePair<string, Type[]>>
     {
+        { "title_screen", new KeyValuePair<string, Type[]>("m_canvas", new[] {
+            typeof(TitleScreenLanguagePanelController), typeof(TitleScreenOptionsController), typeof(CreditsController) }) },
         { "main_scene_default", new KeyValuePair<string, Type[]>("m_gameUI", new[] {
             typeof(TooltipManager), typeof(CharacterPanelController), typeof(BuildingPanelController),
             typeof(LogisticsUIController), typeof(NotificationPanelController),
@@ -40,13 +42,15 @@ public static class Player
         { "m_departmentSelectionPanel", typeof(SelectDepartmentIconPanelController) },
         { "m_panelHospitalManagement", typeof(HospitalManagementPanelController) },
         { "m_newGameScreen", typeof(TitleScreenNewGameController) },
+        { "m_optionsScreen", typeof(TitleScreenOptionsController) },
+        { "m_creditsScreen", typeof(CreditsController) },
         { "m_panelBuilding", typeof(BuildingPanelController) },
         { "m_panelLogistics", typeof(DepartmentManagementLogisticsHybridController) },
     };
 
     // Panels a scene holds closed until the game opens them (they are not awake before).
     static readonly HashSet<Type> sm_closed = new HashSet<Type> { typeof(CharacterPanelController), typeof(TitleScreenNewGameController),
-        typeof(DepartmentManagementLogisticsHybridController) };
+        typeof(DepartmentManagementLogisticsHybridController), typeof(TitleScreenOptionsController), typeof(CreditsController) };
 
     // The parts of a scene object that the code finds among its children: a chain of child objects,
     // each holding one (the new-game chooser's level list sits in a scroll view).

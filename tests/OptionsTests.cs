@@ -145,7 +145,7 @@ public class OptionsTests
         }
     }
 
-    // A temp folder with a copy of the shipped StreamingAssets and the given extra database file.
+    // A temp folder with a copy of the shipped StreamingAssets and the given extra database file (if any).
     static string CopyOfStreamingAssets(string file, string records)
     {
         string root = Path.Combine(Path.GetTempPath(), "options-test-" + Guid.NewGuid().ToString("N"));
@@ -157,7 +157,8 @@ public class OptionsTests
             File.Copy(path, copy);
         }
         Directory.CreateDirectory(Path.Combine(root, "StreamingAssets", "Addons"));
-        File.WriteAllText(Path.Combine(root, "StreamingAssets", "Database", file), "<Database>" + records + "</Database>");
+        if (file != null)
+            File.WriteAllText(Path.Combine(root, "StreamingAssets", "Database", file), "<Database>" + records + "</Database>");
         return root;
     }
 
@@ -200,6 +201,54 @@ public class OptionsTests
             {
                 Assert.Equal("de", PlayerProfile.Instance.GetCurrentLanguage());
                 Assert.StartsWith("Texturen", TexturesLabel());
+            });
+        }
+        finally
+        {
+            Directory.Delete(root, true);
+        }
+    }
+
+    // J51: Esc opens the pause menu on the options, a row per visible flag; a row's click toggles its
+    // flag and a slider's click sets its value, each saved; the pause menu's bulk button puts every
+    // notification in the log. After a restart the title's SettingsManager load and profile read them back.
+    [Fact]
+    public void OptionsChangedInGameAreReadBackAfterARestart()
+    {
+        string root = CopyOfStreamingAssets(null, null);
+        try
+        {
+            RunGame(root, () =>
+            {
+                TitleScreenMenuController menu = Find<TitleScreenMenuController>();
+                menu.m_newGameButton.GetComponent<Button>().onClick.Invoke();
+                EngineLoop.RunFrame();
+                menu.m_newGameScreen.GetComponent<TitleScreenNewGameController>().m_sandboxButton.GetComponent<Button>().onClick.Invoke();
+                SandboxTests.StartAndLoad(menu.m_newGameScreen.GetComponent<TitleScreenNewGameController>());
+                Press(KeyCode.Escape);
+                Assert.Equal(DialogType.Options, InGameMenuController.Instance.m_activeDialogType);
+                OptionsController options = InGameMenuController.Instance.m_optionsPanel.GetComponent<OptionsController>();
+                Assert.True(options.gameObject.activeInHierarchy);
+                Assert.Equal(SettingsManager.GetCount(SettingsManager.Instance.m_gameSettings.m_allBoolFlags) + SettingsManager.GetCount(SettingsManager.Instance.m_viewSettings.m_allBoolFlags),
+                    options.m_boolPanels.Count);
+                BoolFlagPanel blood = options.m_boolPanels.Single(p => p.m_flag.m_name == "OPTIONS_SHOW_BLOOD");
+                Assert.True(blood.m_flag.m_value);
+                blood.m_boolFlagPanelButton.GetComponentInChildren<Button>().onClick.Invoke();
+                SliderPanel music = options.m_sliderPanels.Single(p => p.m_flag.m_name == "OPTIONS_VOLUME_MUSIC");
+                // A click at 30 units right of the gauge's centre: 0.8 of the way (in steps of 0.05).
+                Input.SetMousePosition(music.m_boolFlagPanelButton.GetComponent<RectTransform>().position + new Vector3(30f, 0f, 0f));
+                music.m_boolFlagPanelButton.GetComponentInChildren<Button>().onClick.Invoke();
+                Assert.Equal(0.8f, music.m_flag.m_value);
+                InGameMenuController.Instance.m_buttonAllNotificationsLog.GetComponent<Button>().onClick.Invoke();
+                Press(KeyCode.Escape);
+                Assert.Equal(DialogType.None, InGameMenuController.Instance.m_activeDialogType);
+                SandboxTests.ExitToMenu();
+            });
+            RunGame(root, () =>
+            {
+                Assert.False(SettingsManager.Instance.m_viewSettings.m_showBlood.m_value);
+                Assert.Equal(0.8f, SettingsManager.Instance.m_soundSettings.m_volumeMusic.m_value);
+                Assert.All(Database.Instance.GetEntries<GameDBNotification>(), n => Assert.Equal(NotificationLevel.LOG, PlayerProfile.Instance.GetNotificationLevel(n.DatabaseID.ToString())));
             });
         }
         finally

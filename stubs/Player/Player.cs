@@ -33,7 +33,7 @@ public static class Player
             typeof(TooltipManager), typeof(CharacterPanelController), typeof(BuildingPanelController),
             typeof(LogisticsUIController), typeof(NotificationPanelController),
             typeof(HospitalManagementPanelController), typeof(GameModePanelController), typeof(MainPanelController),
-            typeof(DepartmentManagementLogisticsHybridController) }) },
+            typeof(DepartmentManagementLogisticsHybridController), typeof(OptionsController) }) },
     };
 
     // Fields that hold a scene object under another name than its class's.
@@ -46,11 +46,13 @@ public static class Player
         { "m_creditsScreen", typeof(CreditsController) },
         { "m_panelBuilding", typeof(BuildingPanelController) },
         { "m_panelLogistics", typeof(DepartmentManagementLogisticsHybridController) },
+        { "m_optionsPanel", typeof(OptionsController) },
     };
 
     // Panels a scene holds closed until the game opens them (they are not awake before).
     static readonly HashSet<Type> sm_closed = new HashSet<Type> { typeof(CharacterPanelController), typeof(TitleScreenNewGameController),
-        typeof(DepartmentManagementLogisticsHybridController), typeof(TitleScreenOptionsController), typeof(CreditsController) };
+        typeof(DepartmentManagementLogisticsHybridController), typeof(TitleScreenOptionsController), typeof(CreditsController),
+        typeof(OptionsController) };
 
     // The parts of a scene object that the code finds among its children: a chain of child objects,
     // each holding one (the new-game chooser's level list sits in a scroll view).
@@ -184,7 +186,7 @@ public static class Player
     }
 
     // Values the scenes' panels hold: the segments placed as fixed layouts (fields named
-    // m_...SegmentStatic) span one column; the game mode panel's UI level.
+    // m_...SegmentStatic) span one column; the game mode panel's UI level; the in-game menu's open dialog (none).
     static void SetSceneValues(MonoBehaviour behaviour)
     {
         SegmentController segment = behaviour as SegmentController;
@@ -197,6 +199,12 @@ public static class Player
         if (modes != null)
         {
             modes.m_UILevel = GameModeUILevel.DEBUG;
+        }
+        // No dialog is open when the scene starts.
+        InGameMenuController menu = behaviour as InGameMenuController;
+        if (menu != null)
+        {
+            menu.m_activeDialogPanel = null;
         }
     }
 

@@ -167,6 +167,16 @@ public class OptionsTests
         return (T)UnityEngine.Object.FindObjectsOfType(typeof(T))[0];
     }
 
+    // The title's New game, its Sandbox tab, Start (in the run's own folders, unlike SandboxTests.OpenSandboxChooser).
+    static void StartSandbox()
+    {
+        TitleScreenMenuController menu = Find<TitleScreenMenuController>();
+        menu.m_newGameButton.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrame();
+        menu.m_newGameScreen.GetComponent<TitleScreenNewGameController>().m_sandboxButton.GetComponent<Button>().onClick.Invoke();
+        SandboxTests.StartAndLoad(menu.m_newGameScreen.GetComponent<TitleScreenNewGameController>());
+    }
+
     static string TexturesLabel()
     {
         return Find<TitleScreenController>().m_hiresTexturesButton.GetComponentInChildren<Text>().text;
@@ -220,11 +230,7 @@ public class OptionsTests
         {
             RunGame(root, () =>
             {
-                TitleScreenMenuController menu = Find<TitleScreenMenuController>();
-                menu.m_newGameButton.GetComponent<Button>().onClick.Invoke();
-                EngineLoop.RunFrame();
-                menu.m_newGameScreen.GetComponent<TitleScreenNewGameController>().m_sandboxButton.GetComponent<Button>().onClick.Invoke();
-                SandboxTests.StartAndLoad(menu.m_newGameScreen.GetComponent<TitleScreenNewGameController>());
+                StartSandbox();
                 Press(KeyCode.Escape);
                 Assert.Equal(DialogType.Options, InGameMenuController.Instance.m_activeDialogType);
                 OptionsController options = InGameMenuController.Instance.m_optionsPanel.GetComponent<OptionsController>();
@@ -249,6 +255,43 @@ public class OptionsTests
                 Assert.False(SettingsManager.Instance.m_viewSettings.m_showBlood.m_value);
                 Assert.Equal(0.8f, SettingsManager.Instance.m_soundSettings.m_volumeMusic.m_value);
                 Assert.All(Database.Instance.GetEntries<GameDBNotification>(), n => Assert.Equal(NotificationLevel.LOG, PlayerProfile.Instance.GetNotificationLevel(n.DatabaseID.ToString())));
+            });
+        }
+        finally
+        {
+            Directory.Delete(root, true);
+        }
+    }
+
+    // J12: the title's textures button toggles low-res textures (saved); a game's texture load then
+    // halves an atlas that is not a tile atlas; after a restart the title shows the saved choice and
+    // toggled back to high-res the atlas loads at its size.
+    [Fact]
+    public void TexturesToggledOnTheTitleChangeHowAnAtlasLoads()
+    {
+        string root = CopyOfStreamingAssets("Atlas.xml", "<GameDBAsset ID=\"ASSET_TEX_TEST_ATLAS\"><Type>TEXTURE</Type><File>Textures/test_atlas.png</File></GameDBAsset>");
+        File.Copy(Path.Combine(root, "StreamingAssets", "AnimatedModels", "Textures", "character.png"), Path.Combine(root, "StreamingAssets", "Textures", "test_atlas.png"));
+        try
+        {
+            RunGame(root, () =>
+            {
+                Button toggle = Find<TitleScreenController>().m_hiresTexturesButton.GetComponent<Button>();
+                if (!SettingsManager.Instance.m_viewSettings.m_lowresTextures.m_value)
+                    toggle.onClick.Invoke();
+                Assert.Equal("Low-res textures", TexturesLabel());
+                StartSandbox();
+                Assert.Equal(16, StreamingAssetManager.GetInstance().m_textureAssets["ASSET_TEX_TEST_ATLAS"].width);
+                SandboxTests.ExitToMenu();
+                EngineLoop.RunFrame();
+                Find<TitleScreenController>().m_hiresTexturesButton.GetComponent<Button>().onClick.Invoke();
+                Assert.Equal("High-res textures", TexturesLabel());
+            });
+            RunGame(root, () =>
+            {
+                Assert.Equal("High-res textures", TexturesLabel());
+                StartSandbox();
+                Assert.Equal(32, StreamingAssetManager.GetInstance().m_textureAssets["ASSET_TEX_TEST_ATLAS"].width);
+                SandboxTests.ExitToMenu();
             });
         }
         finally

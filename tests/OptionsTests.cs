@@ -49,6 +49,38 @@ public class OptionsTests
         });
     }
 
+    // J52, J19: the hard-coded keys of a game: Space pauses and resumes, P and 1 pick the next and
+    // the first department (1 again opens its card), F10 opens and closes the menu.
+    [Fact]
+    public void HardCodedKeysPauseSelectDepartmentsAndOpenTheMenu()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
+            EngineLoop.FrameStep = 0.1f;
+            Press(KeyCode.Space);
+            Assert.Equal(0, GameTimeController.Instance.TimeMultiplier);
+            Press(KeyCode.Space);
+            Assert.Equal(1, GameTimeController.Instance.TimeMultiplier);
+
+            Assert.Same(Hospital.Instance.m_departments[0], Hospital.Instance.GetActiveDepartment());
+            Press(KeyCode.P);
+            Assert.Same(Hospital.Instance.m_departments[1], Hospital.Instance.GetActiveDepartment());
+            Press(KeyCode.Alpha1);
+            Assert.Same(Hospital.Instance.m_departments[0], Hospital.Instance.GetActiveDepartment());
+            // The active department's key opens its card, in the management view.
+            Press(KeyCode.Alpha1);
+            Assert.Equal(ViewModes.LOGISTICS, ViewModeController.Instance.m_currentMode);
+
+            Press(KeyCode.F10);
+            Assert.Equal(DialogType.Options, InGameMenuController.Instance.m_activeDialogType);
+            Press(KeyCode.F10);
+            Assert.Equal(DialogType.None, InGameMenuController.Instance.m_activeDialogType);
+            Assert.Equal(0, EngineLoop.ExceptionCount);
+            SandboxTests.ExitToMenu();
+        });
+    }
+
     // An input axis held for one frame, then let go.
     static void Press(string axis)
     {

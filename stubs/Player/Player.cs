@@ -186,7 +186,8 @@ public static class Player
     }
 
     // Values the scenes' panels hold: the segments placed as fixed layouts (fields named
-    // m_...SegmentStatic) span one column; the game mode panel's UI level; the in-game menu's open dialog (none).
+    // m_...SegmentStatic) span one column; the game mode panel's UI level; the in-game menu's open dialog (none);
+    // the department icons' own list panel and closed employees table.
     static void SetSceneValues(MonoBehaviour behaviour)
     {
         SegmentController segment = behaviour as SegmentController;
@@ -205,6 +206,14 @@ public static class Player
         if (menu != null)
         {
             menu.m_activeDialogPanel = null;
+        }
+        // The department icon panel's m_mainPanel is its own list panel (hidden on a pick), not the game's
+        // main panel; its employees table starts closed, as the panels the game opens itself.
+        SelectDepartmentIconPanelController departments = behaviour as SelectDepartmentIconPanelController;
+        if (departments != null)
+        {
+            departments.m_mainPanel = new GameObject("m_mainPanel");
+            departments.m_employeesTable.SetActive(false);
         }
     }
 

@@ -252,12 +252,14 @@ public class OptionsTests
     }
 
     // J51: Esc opens the pause menu on the options, a row per visible flag; a row's click toggles its
-    // flag and a slider's click sets its value, each saved; the pause menu's bulk button puts every
-    // notification in the log. After a restart the title's SettingsManager load and profile read them back.
+    // flag and a slider's click sets its value, each saved; a notification's row steps its level (LOG to
+    // NONE) and its colour (to a second colour in the test's copy of the data). After a restart the
+    // title's SettingsManager load and the profile read them back.
     [Fact]
     public void OptionsChangedInGameAreReadBackAfterARestart()
     {
-        string root = CopyOfStreamingAssets(null, null);
+        string root = CopyOfStreamingAssets("Colour.xml", "<GameDBNotificationColor ID=\"NOTIF_COLOR_TEST\"><ColorText><R>1</R><G>0</G><B>0</B></ColorText></GameDBNotificationColor>"
+            + "<GameDBStringTable ID=\"STRINGS_EN_TEST\"><LanguageCode>en</LanguageCode><LocalizedStrings><GameDBLocalizedString><LocID>NOTIF_COLOR_TEST</LocID><Text>Red</Text></GameDBLocalizedString></LocalizedStrings></GameDBStringTable>");
         try
         {
             RunGame(root, () =>
@@ -277,7 +279,12 @@ public class OptionsTests
                 Input.SetMousePosition(music.m_boolFlagPanelButton.GetComponent<RectTransform>().position + new Vector3(30f, 0f, 0f));
                 music.m_boolFlagPanelButton.GetComponentInChildren<Button>().onClick.Invoke();
                 Assert.Equal(0.8f, music.m_flag.m_value);
-                InGameMenuController.Instance.m_buttonAllNotificationsLog.GetComponent<Button>().onClick.Invoke();
+                MessageLevelPanel open = options.GetComponentInChildren<OptionsMessagesController>().m_messagePanels.Single(p => p.m_messageID == "NOTIF_HOSPITAL_OPEN");
+                open.m_boolFlagPanelButton.GetComponent<Button>().onClick.Invoke();
+                Assert.Equal(NotificationLevel.NONE, PlayerProfile.Instance.GetNotificationLevel("NOTIF_HOSPITAL_OPEN"));
+                open.m_panelGameObject.GetComponentInChildren<OptionsMessageLevelController>().m_buttonMessageLevel.GetComponent<Button>().onClick.Invoke();
+                EngineLoop.RunFrame();
+                Assert.Equal("Red", open.m_colorLevelText.GetComponent<Text>().text);
                 Press(KeyCode.Escape);
                 Assert.Equal(DialogType.None, InGameMenuController.Instance.m_activeDialogType);
                 SandboxTests.ExitToMenu();
@@ -286,7 +293,8 @@ public class OptionsTests
             {
                 Assert.False(SettingsManager.Instance.m_viewSettings.m_showBlood.m_value);
                 Assert.Equal(0.8f, SettingsManager.Instance.m_soundSettings.m_volumeMusic.m_value);
-                Assert.All(Database.Instance.GetEntries<GameDBNotification>(), n => Assert.Equal(NotificationLevel.LOG, PlayerProfile.Instance.GetNotificationLevel(n.DatabaseID.ToString())));
+                Assert.Equal(NotificationLevel.NONE, PlayerProfile.Instance.GetNotificationLevel("NOTIF_HOSPITAL_OPEN"));
+                Assert.Equal("NOTIF_COLOR_TEST", PlayerProfile.Instance.GetNotificationColorLevel("NOTIF_HOSPITAL_OPEN").DatabaseID.ToString());
             });
         }
         finally
@@ -324,6 +332,58 @@ public class OptionsTests
                 StartSandbox();
                 Assert.Equal(32, StreamingAssetManager.GetInstance().m_textureAssets["ASSET_TEX_TEST_ATLAS"].width);
                 SandboxTests.ExitToMenu();
+            });
+        }
+        finally
+        {
+            Directory.Delete(root, true);
+        }
+    }
+
+    // J11: the title's Options button opens the notification presets: all to the log, their default
+    // levels, all grey, their default colours (each saved), Escape closes it; Credits opens the
+    // credits, the up arrow scrolls them back up and Back closes them. On a notification that pops up
+    // in its own colour (in the test's copy of the data).
+    [Fact]
+    public void TitleOptionsSetNotificationPresetsAndCreditsScroll()
+    {
+        string root = CopyOfStreamingAssets("Notif.xml", "<GameDBNotificationColor ID=\"NOTIF_COLOR_TEST\"><ColorText><R>1</R><G>0</G><B>0</B></ColorText></GameDBNotificationColor>"
+            + "<GameDBNotification ID=\"NOTIF_TEST\"><TextLocID>NOTIF_TEST</TextLocID><DefaultMessageLevel>POPUP</DefaultMessageLevel><DefaultColorRef>NOTIF_COLOR_TEST</DefaultColorRef></GameDBNotification>");
+        try
+        {
+            RunGame(root, () =>
+            {
+                TitleScreenMenuController menu = Find<TitleScreenMenuController>();
+                PlayerProfile profile = PlayerProfile.Instance;
+                menu.m_optionsButton.GetComponent<Button>().onClick.Invoke();
+                EngineLoop.RunFrame();
+                TitleScreenOptionsController options = menu.m_optionsScreen.GetComponent<TitleScreenOptionsController>();
+                Assert.True(options.gameObject.activeInHierarchy);
+                options.m_buttonAllNotificationsLog.GetComponent<Button>().onClick.Invoke();
+                Assert.Equal(NotificationLevel.LOG, profile.GetNotificationLevel("NOTIF_TEST"));
+                Assert.Equal("LOG", PlayerPrefs.GetString("NOTIF_TEST"));
+                options.m_buttonRestoreNotificationsToDefaults.GetComponent<Button>().onClick.Invoke();
+                Assert.Equal(NotificationLevel.POPUP, profile.GetNotificationLevel("NOTIF_TEST"));
+                options.m_buttonAllNotificationsGray.GetComponent<Button>().onClick.Invoke();
+                Assert.Equal("NOTIF_COLOR_DEFAULT", profile.GetNotificationColorLevel("NOTIF_TEST").DatabaseID.ToString());
+                Assert.Equal("NOTIF_COLOR_DEFAULT", PlayerPrefs.GetString("NOTIF_TESTColor"));
+                options.m_buttonRestoreNotificationColorsToDefaults.GetComponent<Button>().onClick.Invoke();
+                Assert.Equal("NOTIF_COLOR_TEST", profile.GetNotificationColorLevel("NOTIF_TEST").DatabaseID.ToString());
+                Press(KeyCode.Escape);
+                Assert.False(options.gameObject.activeSelf);
+
+                menu.m_creditsButton.GetComponent<Button>().onClick.Invoke();
+                EngineLoop.RunFrame();
+                CreditsController credits = menu.m_creditsScreen.GetComponent<CreditsController>();
+                Scrollbar bar = credits.m_credits.GetComponentInChildren<Scrollbar>();
+                Assert.True(bar.value < 1f);
+                float value = bar.value;
+                Input.SetKey(KeyCode.UpArrow, true);
+                EngineLoop.RunFrames(3);
+                Input.SetKey(KeyCode.UpArrow, false);
+                Assert.True(bar.value > value);
+                credits.m_buttonBack.GetComponent<Button>().onClick.Invoke();
+                Assert.False(credits.gameObject.activeSelf);
             });
         }
         finally

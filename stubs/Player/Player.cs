@@ -55,10 +55,12 @@ public static class Player
         typeof(OptionsController) };
 
     // The parts of a scene object that the code finds among its children: a chain of child objects,
-    // each holding one (the new-game chooser's level list sits in a scroll view).
+    // each holding one (the new-game chooser's level list sits in a scroll view, the options' notification
+    // levels under a scroll bar).
     static readonly Dictionary<Type, Type[]> sm_parts = new Dictionary<Type, Type[]>
     {
         { typeof(TitleScreenNewGameController), new[] { typeof(UnityEngine.UI.ScrollRect), typeof(MapList) } },
+        { typeof(OptionsController), new[] { typeof(UnityEngine.UI.Scrollbar), typeof(OptionsMessagesController) } },
     };
 
     // Parts a scene panel holds on its own object (the building panel's category tabs).
@@ -149,24 +151,13 @@ public static class Player
                     {
                         panelObj.AddComponent(sm_beside[panel]);
                     }
+                    AddParts(panelObj, panel);
                 }
             }
             else
             {
                 components[type] = obj.AddComponent(type);
-                Type[] parts;
-                if (sm_parts.TryGetValue(type, out parts))
-                {
-                    GameObject parent = obj;
-                    foreach (Type part in parts)
-                    {
-                        GameObject partObj = new GameObject(part.Name);
-                        partObj.AddComponent<RectTransform>();
-                        partObj.transform.SetParent(parent.transform, false);
-                        partObj.AddComponent(part);
-                        parent = partObj;
-                    }
-                }
+                AddParts(obj, type);
             }
             objects.Add(obj);
         }
@@ -182,6 +173,24 @@ public static class Player
         for (int i = 0; i < objects.Count; i++)
         {
             objects[i].SetActive(!sm_closed.Contains(types[i]));
+        }
+    }
+
+    // The chain of parts (sm_parts) under a scene object.
+    static void AddParts(GameObject obj, Type type)
+    {
+        Type[] parts;
+        if (sm_parts.TryGetValue(type, out parts))
+        {
+            GameObject parent = obj;
+            foreach (Type part in parts)
+            {
+                GameObject partObj = new GameObject(part.Name);
+                partObj.AddComponent<RectTransform>();
+                partObj.transform.SetParent(parent.transform, false);
+                partObj.AddComponent(part);
+                parent = partObj;
+            }
         }
     }
 

@@ -20,7 +20,7 @@ public class OptionsTests
         EngineLoop.RunFrame();
     }
 
-    // J17, J52: Tab and F2-F4 switch the game mode; the building view freezes the simulation.
+    // J17, J52: Tab, Space and F4 switch the game mode; the building view freezes the simulation.
     [Fact]
     public void KeysSwitchTheGameModeAndTheBuildingViewFreezesTime()
     {
@@ -37,11 +37,15 @@ public class OptionsTests
             EngineLoop.RunFrames(20);
             Assert.Equal(hours, DayTime.Instance.GetDayTimeHours());
 
-            Press(KeyCode.F4);
-            Assert.Equal(ViewModes.LOGISTICS, ViewModeController.Instance.m_currentMode);
-            Press(KeyCode.F2);
+            // Space in an editing view goes back to the game, unpaused.
+            Press(KeyCode.Space);
             Assert.Equal(ViewModes.GAME_WALLS, ViewModeController.Instance.m_currentMode);
             Assert.False(BuildingPanelController.Instance.gameObject.activeSelf);
+            Assert.Equal(10, GameTimeController.Instance.TimeMultiplier);
+            Press(KeyCode.F4);
+            Assert.Equal(ViewModes.LOGISTICS, ViewModeController.Instance.m_currentMode);
+            Press(KeyCode.Tab);
+            Assert.Equal(ViewModes.GAME_WALLS, ViewModeController.Instance.m_currentMode);
             EngineLoop.RunFrames(20);
             Assert.NotEqual(hours, DayTime.Instance.GetDayTimeHours());
             Assert.Equal(0, EngineLoop.ExceptionCount);
@@ -90,7 +94,7 @@ public class OptionsTests
         EngineLoop.RunFrame();
     }
 
-    // J18, J52: the camera axes move, rotate and zoom it (zoom held within the tweakable limits), the
+    // J18, J52: the camera axes (and the mouse) move, rotate and zoom it (zoom held within the tweakable limits), the
     // floor axes step through the floors (ground and roof here) and the wall axes the wall modes.
     [Fact]
     public void AxesMoveZoomAndRotateTheCameraStepFloorsAndWalls()
@@ -104,6 +108,23 @@ public class OptionsTests
             EngineLoop.RunFrames(2);
             Input.SetAxis("Horizontal", 0f);
             Assert.True(Camera.main.transform.position.x > position.x);
+            // A middle-button drag pulls the view along; with edge scrolling on, the cursor at the
+            // screen's left edge scrolls it left.
+            Input.SetMousePosition(new Vector3(500f, 500f, 0f));
+            EngineLoop.RunFrame();
+            position = Camera.main.transform.position;
+            Input.SetMouseButton(2, true);
+            EngineLoop.RunFrame();
+            Input.SetMousePosition(new Vector3(400f, 500f, 0f));
+            EngineLoop.RunFrame();
+            Input.SetMouseButton(2, false);
+            Assert.True(Camera.main.transform.position.x > position.x);
+            position = Camera.main.transform.position;
+            SettingsManager.Instance.m_viewSettings.m_edgeScrolling.m_value = true;
+            Input.SetMousePosition(new Vector3(0f, Screen.height / 2, 0f));
+            EngineLoop.RunFrames(2);
+            SettingsManager.Instance.m_viewSettings.m_edgeScrolling.m_value = false;
+            Assert.True(Camera.main.transform.position.x < position.x);
             for (int i = 0; i < 20; i++)
                 Press("Zoom out");
             Assert.Equal(Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_MAX_VIEW_SIZE").Value, Camera.main.orthographicSize);

@@ -14,7 +14,7 @@ public static class Player
         { "title_screen", new[] {
             typeof(StreamingAssetManager), typeof(UISoundManager), typeof(IconManager),
             typeof(TitleScreenController), typeof(TitleScreenMenuController), typeof(TitleScreenNewGameController),
-            typeof(SteamWorkshopUploadController) } },
+            typeof(SteamWorkshopUploadController), typeof(Canvas) } },
         { "main_scene_default", new[] {
             typeof(UISettings), typeof(LoadingTipController), typeof(GameTimeController), typeof(MapEditorController),
             typeof(TutorialController), typeof(UIManager), typeof(PortraitManager),
@@ -25,15 +25,18 @@ public static class Player
     };
 
     // The panels a scene holds on a UI canvas (typeof(Canvas) in its list) under the object one of its
-    // controllers shows and hides: the main scene's game UI, hidden until the assets are loaded.
+    // controllers shows and hides: the main scene's game UI, hidden until the assets are loaded; the title's canvas.
     static readonly Dictionary<string, KeyValuePair<string, Type[]>> sm_canvases = new Dictionary<string, KeyValuePair<string, Type[]>>
     {
+        { "title_screen", new KeyValuePair<string, Type[]>("m_canvas", new[] {
+            typeof(TitleScreenLanguagePanelController), typeof(TitleScreenOptionsController), typeof(CreditsController) }) },
         { "main_scene_default", new KeyValuePair<string, Type[]>("m_gameUI", new[] {
             typeof(TooltipManager), typeof(CharacterPanelController), typeof(BuildingPanelController),
             typeof(LogisticsUIController), typeof(NotificationPanelController),
             typeof(HospitalManagementPanelController), typeof(GameModePanelController), typeof(MainPanelController),
             typeof(AchievementsController), typeof(TutorialInGameListController), typeof(DebugControllerEngine),
-            typeof(DependencyTreePanelController), typeof(HiringPanelController), typeof(DepartmentManagementLogisticsHybridController) }) },
+            typeof(DependencyTreePanelController), typeof(HiringPanelController), typeof(DepartmentManagementLogisticsHybridController),
+            typeof(OptionsController) }) },
     };
 
     // Fields that hold a scene object under another name than its class's.
@@ -48,12 +51,17 @@ public static class Player
         { "m_ingameTutorialListPanel", typeof(TutorialInGameListController) },
         { "m_panelLogistics", typeof(DepartmentManagementLogisticsHybridController) },
         { "m_logisticsPanel", typeof(DepartmentManagementLogisticsHybridController) },
+        { "m_optionsScreen", typeof(TitleScreenOptionsController) },
+        { "m_creditsScreen", typeof(CreditsController) },
+        { "m_panelBuilding", typeof(BuildingPanelController) },
+        { "m_optionsPanel", typeof(OptionsController) },
     };
 
     // Panels a scene holds closed until the game opens them (they are not awake before).
     static readonly HashSet<Type> sm_closed = new HashSet<Type> { typeof(CharacterPanelController), typeof(TitleScreenNewGameController),
         typeof(SteamWorkshopUploadController), typeof(AchievementsController), typeof(TutorialInGameListController), typeof(DependencyTreePanelController),
-        typeof(HiringPanelController), typeof(DepartmentManagementLogisticsHybridController) };
+        typeof(HiringPanelController), typeof(DepartmentManagementLogisticsHybridController), typeof(TitleScreenOptionsController),
+        typeof(CreditsController), typeof(OptionsController) };
 
     // Panels of a canvas that the player drags about (the game brings them to the front).
     static readonly HashSet<Type> sm_draggable = new HashSet<Type> { typeof(CharacterPanelController), typeof(HospitalManagementPanelController) };
@@ -71,12 +79,19 @@ public static class Player
 
     // The parts of a scene object that the code finds among its children: a chain of child objects,
     // each holding one (the new-game chooser's level list sits in a scroll view, the character panel's
-    // personal info in a panel of its own).
+    // personal info in a panel of its own, the options' notification levels under a scroll bar).
     static readonly Dictionary<Type, Type[]> sm_parts = new Dictionary<Type, Type[]>
     {
         { typeof(TitleScreenNewGameController), new[] { typeof(UnityEngine.UI.ScrollRect), typeof(MapList) } },
         { typeof(SteamWorkshopUploadController), new[] { typeof(UnityEngine.UI.ScrollRect), typeof(FileList) } },
         { typeof(CharacterPanelController), new[] { typeof(PersonalInfoPanelController) } },
+        { typeof(OptionsController), new[] { typeof(UnityEngine.UI.Scrollbar), typeof(OptionsMessagesController) } },
+    };
+
+    // Parts a scene panel holds on its own object (the building panel's category tabs).
+    static readonly Dictionary<Type, Type> sm_beside = new Dictionary<Type, Type>
+    {
+        { typeof(BuildingPanelController), typeof(ButtonGroupPanelController) },
     };
 
     public static int Main(string[] args)
@@ -171,6 +186,10 @@ public static class Player
                     {
                         panelObj.AddComponent<DraggablePanelController>();
                     }
+                    if (sm_beside.ContainsKey(panel))
+                    {
+                        panelObj.AddComponent(sm_beside[panel]);
+                    }
                     AddParts(panelObj, panel);
                 }
             }
@@ -196,6 +215,7 @@ public static class Player
         }
     }
 
+    // The chain of parts (sm_parts) under a scene object.
     static void AddParts(GameObject obj, Type type)
     {
         Type[] parts;
@@ -217,9 +237,11 @@ public static class Player
     // m_...SegmentStatic) span one column; the game-mode panel's UI level is the one its Start steps
     // to the normal level (DEBUG); the rows of slots are filled; the hiring panel's day shift
     // button shows the day icon; the name fields' input shows in their second text;
-    // the debug inspector and the employees table are closed; the fields a panel's parts share.
+    // the debug inspector and the employees table are closed; the fields a panel's parts share; the
+    // in-game menu's open dialog (none); the department icons' own list panel.
     static void SetSceneValues(MonoBehaviour behaviour)
     {
+        // The mode panel's UI level is one below the level the game plays at (its Start steps it once).
         if (behaviour is GameModePanelController)
         {
             ((GameModePanelController)behaviour).m_UILevel = GameModeUILevel.DEBUG;
@@ -258,6 +280,8 @@ public static class Player
         SelectDepartmentIconPanelController departments = behaviour as SelectDepartmentIconPanelController;
         if (departments != null)
         {
+            // Its m_mainPanel is its own list panel (hidden on a pick), not the game's main panel.
+            departments.m_mainPanel = new GameObject("m_mainPanel");
             departments.m_employeesTable.SetActive(false);
         }
         EditNamePanelController names = behaviour as EditNamePanelController;
@@ -290,6 +314,8 @@ public static class Player
         InGameMenuController menu = behaviour as InGameMenuController;
         if (menu != null)
         {
+            // No dialog is open when the scene starts.
+            menu.m_activeDialogPanel = null;
             menu.m_prefabCreateScenarioPanel.GetComponent<CreateScenarioController>();
             foreach (string size in new[] { "DropdownWidth", "DropdownHeight" })
             {

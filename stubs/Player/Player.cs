@@ -39,6 +39,13 @@ public static class Player
         { "m_departmentSelectionPanel", typeof(SelectDepartmentIconPanelController) },
         { "m_panelHospitalManagement", typeof(HospitalManagementPanelController) },
         { "m_newGameScreen", typeof(TitleScreenNewGameController) },
+        { "m_panelBuilding", typeof(BuildingPanelController) },
+    };
+
+    // Components a scene panel's object holds beside its controller (the building panel's category buttons group).
+    static readonly Dictionary<Type, Type[]> sm_siblings = new Dictionary<Type, Type[]>
+    {
+        { typeof(BuildingPanelController), new[] { typeof(ButtonGroupPanelController) } },
     };
 
     // Panels a scene holds closed until the game opens them (they are not awake before).
@@ -129,6 +136,14 @@ public static class Player
                     panelObj.AddComponent<RectTransform>();
                     panelObj.transform.SetParent(canvas.transform, false);
                     components[panel] = panelObj.AddComponent(panel);
+                    Type[] siblings;
+                    if (sm_siblings.TryGetValue(panel, out siblings))
+                    {
+                        foreach (Type sibling in siblings)
+                        {
+                            panelObj.AddComponent(sibling);
+                        }
+                    }
                 }
             }
             else
@@ -174,6 +189,20 @@ public static class Player
         {
             segment.m_staticSegmentSpan = 1;
         }
+        // The building panel's bulldoze, bulldoze-foundations and undo buttons (the scene repeats
+        // them on its sub-panels): one button each.
+        BuildingPanelController building = behaviour as BuildingPanelController;
+        if (building != null)
+        {
+            building.m_buttonsBulldoze = new[] { SceneButton(building, "ButtonBulldoze") };
+            building.m_buttonsBulldozeFoundations = new[] { SceneButton(building, "ButtonBulldozeFoundations") };
+            building.m_buttonsUndo = new[] { SceneButton(building, "ButtonUndo") };
+        }
+    }
+
+    static GameObject SceneButton(MonoBehaviour owner, string name)
+    {
+        return (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/UI/" + name), owner.transform);
     }
 
     // A field that holds a scene object, or the GameObject of one, named after its class

@@ -1,0 +1,98 @@
+using System;
+using System.IO;
+using GLib;
+using Solrelix;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// J21-J30: building mode as a player builds, in a sandbox game behind the launch check: the game
+// mode panel's building button, the building panel's tool buttons, the mouse over the map.
+public class BuildingTests
+{
+    static BuildingPanelController Panel { get { return BuildingPanelController.Instance; } }
+
+    static int Balance { get { return Hospital.Instance.m_state.m_budget.m_currentBalance; } }
+
+    static Floor Ground { get { return Hospital.Instance.GetGroundFloor(); } }
+
+    static void Click(GameObject button)
+    {
+        button.GetComponent<IconButtonController>().OnClick();
+        EngineLoop.RunFrame();
+    }
+
+    // The mouse over the centre of a tile of the current floor, on the screen through the main camera.
+    static void Hover(int x, int y)
+    {
+        Vector3 iso = IsometricUtils.WorldToIsometric(new Vector3(x, y, 0f)) + IsometricUtils.GetFloorOffsetFixedZ(Hospital.Instance.m_currentFloorIndex);
+        Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(iso.x, iso.y, 0f)));
+        Assert.InRange(Input.mousePosition.x, 0, Screen.width);
+        Assert.InRange(Input.mousePosition.y, 0, Screen.height);
+    }
+
+    // A press on one tile, a drag over frames to another and the release there.
+    static void Drag(int x0, int y0, int x1, int y1)
+    {
+        Hover(x0, y0);
+        EngineLoop.RunFrame();
+        Input.SetMouseButton(0, true);
+        EngineLoop.RunFrame();
+        Hover(x1, y1);
+        EngineLoop.RunFrames(2);
+        Input.SetMouseButton(0, false);
+        EngineLoop.RunFrame();
+    }
+
+    static void StartSandbox()
+    {
+        SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
+        EngineLoop.FrameStep = 0.1f;
+        EngineLoop.RunFrames(2);
+        Click(GameModePanelController.Instance.m_buttonBuilding);
+    }
+
+    static byte Foundation(int x, int y)
+    {
+        return Ground.m_mapPersistentData.m_foundationsLayer.m_foundations[x, y];
+    }
+
+    static int WallCount()
+    {
+        int count = 0;
+        foreach (TileWalls walls in Ground.m_mapPersistentData.m_tileWalls)
+            count += (walls.m_wallSW != null ? 1 : 0) + (walls.m_wallSE != null ? 1 : 0);
+        return count;
+    }
+
+    // J21: foundations dragged out, foundation walls added by their button, foundations bulldozed.
+    [Fact]
+    public void FoundationsAreLaidWalledAndBulldozed()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            StartSandbox();
+            int balance = Balance;
+            Click(Panel.m_buttonFoundations);
+            Assert.Equal(MapEditorState.PlacingFoundations, MapEditorController.sm_instance.m_mapEditorState);
+            Drag(40, 40, 50, 46);
+            Assert.Equal((byte)FoundationType.FLOOR, Foundation(40, 40));
+            Assert.Equal((byte)FoundationType.FLOOR, Foundation(50, 46));
+            Assert.NotEqual((byte)FoundationType.FLOOR, Foundation(51, 46));
+            Assert.Equal("FLOOR_TYPE_CONSTRUCTION", Ground.m_mapPersistentData.m_tiles[45, 43].m_floorType.DatabaseID.ToString());
+            // 50 a foundation tile, the brick floor's price for each of the 40 edge tiles around.
+            Assert.Equal(11 * 7 * 50 + 40 * Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_CONCRETE_BRICK").Cost, balance - Balance);
+
+            Assert.Equal(0, WallCount());
+            Click(MapEditorUIController.Instance.m_buttonAddFoundationWalls);
+            // Walls along the foundations' outline, two sides of 11 tiles and two of 7.
+            Assert.Equal(2 * (11 + 7), WallCount());
+
+            Click(Panel.m_buttonsBulldozeFoundations[0]);
+            Drag(40, 40, 44, 46);
+            Assert.NotEqual((byte)FoundationType.FLOOR, Foundation(42, 43));
+            Assert.Equal((byte)FoundationType.FLOOR, Foundation(46, 43));
+            SandboxTests.ExitToMenu();
+        });
+    }
+}

@@ -445,7 +445,7 @@ public partial class MapEditorUIController : MonoBehaviour
     {
         // Outdoor and indoor floor tools remember their last type separately, so switching filter
         // restores the right one.
-        var outdoorsMode = m_objectFilters.Equals("outdoors");
+        var outdoorsMode = System.Array.IndexOf(m_objectFilters, "outdoors") >= 0;
         m_mouseMode = MouseSelectionMode.Rectangle;
         MapEditorController.sm_instance.SetState(MapEditorState.PlacingFloor, floorTypeID);
 

@@ -19,7 +19,7 @@ public class BuildingTests
     static void Click(GameObject button)
     {
         button.GetComponent<IconButtonController>().OnClick();
-        EngineLoop.RunFrame();
+        EngineLoop.RunFrames(2);
     }
 
     // The mouse over the centre of a tile of the current floor, on the screen through the main camera.
@@ -42,6 +42,28 @@ public class BuildingTests
         EngineLoop.RunFrames(2);
         Input.SetMouseButton(0, false);
         EngineLoop.RunFrame();
+    }
+
+    // A click on one tile.
+    static void Press(int x, int y)
+    {
+        Hover(x, y);
+        EngineLoop.RunFrame();
+        Input.SetMouseButton(0, true);
+        EngineLoop.RunFrame();
+        Input.SetMouseButton(0, false);
+        EngineLoop.RunFrame();
+    }
+
+    // A button the map editor made on one of its panels (palettes, type lists), by its place there.
+    static Button PanelButton(GameObject panel, int index)
+    {
+        return panel.GetComponentsInChildren<Button>(true)[index];
+    }
+
+    static Tile TileAt(int x, int y)
+    {
+        return Ground.m_mapPersistentData.m_tiles[x, y];
     }
 
     static void StartSandbox()
@@ -92,6 +114,45 @@ public class BuildingTests
             Drag(40, 40, 44, 46);
             Assert.NotEqual((byte)FoundationType.FLOOR, Foundation(42, 43));
             Assert.Equal((byte)FoundationType.FLOOR, Foundation(46, 43));
+            SandboxTests.ExitToMenu();
+        });
+    }
+
+    // J22: an indoor floor type and a colour of the palette painted over the foundations, an outdoor
+    // one around them (it leaves the indoor tiles), a tile's type and colour cloned.
+    [Fact]
+    public void FloorsArePaintedAndCloned()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            StartSandbox();
+            Click(Panel.m_buttonFoundations);
+            Drag(40, 40, 50, 46);
+            Click(Panel.m_buttonFloors);
+            MapEditorUIController.Instance.OnFloorButtonAction("FLOOR_TYPE_LINOLEUM");
+            PanelButton(MapEditorUIController.Instance.m_tileColorsPanel, 1).onClick.Invoke();
+            GameDBColor blue = Database.Instance.GetEntry<GameDBColorSet>("COLOR_SET_BUILDING_FLOORS").Colors[1];
+            int balance = Balance;
+            Drag(41, 41, 44, 43);
+            Assert.Equal("FLOOR_TYPE_LINOLEUM", TileAt(42, 42).FloorType.DatabaseID.ToString());
+            Assert.Equal(blue.B / 256f, TileAt(44, 43).m_color.b, 3);
+            Assert.Equal("FLOOR_TYPE_CONSTRUCTION", TileAt(45, 42).FloorType.DatabaseID.ToString());
+            Assert.Equal(4 * 3 * 20, balance - Balance);
+
+            Panel.OnButtonFloorsOutdoorsClicked();
+            MapEditorUIController.Instance.OnFloorButtonAction("FLOOR_TYPE_GRASS");
+            Drag(36, 42, 44, 42);
+            Assert.Equal("FLOOR_TYPE_GRASS", TileAt(37, 42).FloorType.DatabaseID.ToString());
+            Assert.Equal("FLOOR_TYPE_LINOLEUM", TileAt(42, 42).FloorType.DatabaseID.ToString());
+            Assert.Equal("FLOOR_TYPE_GRASS", MapEditorUIController.Instance.m_lastOutdoorFloorTypeDatabaseID);
+            Assert.Equal("FLOOR_TYPE_LINOLEUM", MapEditorUIController.Instance.m_lastFloorTypeDatabaseID);
+
+            Click(Panel.m_buttonCloneFloor);
+            Assert.Equal(MapEditorState.CloningFloor, MapEditorController.sm_instance.m_mapEditorState);
+            Press(43, 42);
+            Assert.Equal(MapEditorState.PlacingFloor, MapEditorController.sm_instance.m_mapEditorState);
+            Assert.Equal("FLOOR_TYPE_LINOLEUM", MapEditorController.sm_instance.m_currentObjectDatabaseID);
+            Assert.Equal(TileAt(43, 42).m_color, MapEditorUIController.Instance.m_materialColorFloors);
             SandboxTests.ExitToMenu();
         });
     }

@@ -23,7 +23,7 @@ public class BuildingTests
     }
 
     // The mouse over the centre of a tile of the current floor, on the screen through the main camera.
-    static void Hover(int x, int y)
+    static void Hover(float x, float y)
     {
         Vector3 iso = IsometricUtils.WorldToIsometric(new Vector3(x, y, 0f)) + IsometricUtils.GetFloorOffsetFixedZ(Hospital.Instance.m_currentFloorIndex);
         Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(iso.x, iso.y, 0f)));
@@ -32,7 +32,7 @@ public class BuildingTests
     }
 
     // A press on one tile, a drag over frames to another and the release there.
-    static void Drag(int x0, int y0, int x1, int y1)
+    static void Drag(float x0, float y0, float x1, float y1)
     {
         Hover(x0, y0);
         EngineLoop.RunFrame();
@@ -64,6 +64,11 @@ public class BuildingTests
     static Tile TileAt(int x, int y)
     {
         return Ground.m_mapPersistentData.m_tiles[x, y];
+    }
+
+    static GameDBWall WallSE(int x, int y)
+    {
+        return Ground.m_mapPersistentData.m_tileWalls[x, y].m_wallSE;
     }
 
     static void StartSandbox()
@@ -153,6 +158,46 @@ public class BuildingTests
             Assert.Equal(MapEditorState.PlacingFloor, MapEditorController.sm_instance.m_mapEditorState);
             Assert.Equal("FLOOR_TYPE_LINOLEUM", MapEditorController.sm_instance.m_currentObjectDatabaseID);
             Assert.Equal(TileAt(43, 42).m_color, MapEditorUIController.Instance.m_materialColorFloors);
+            SandboxTests.ExitToMenu();
+        });
+    }
+
+    // J23: a wall line dragged along a tile edge, a rectangle of walls around an area, a line
+    // deleted, a wall's type cloned.
+    [Fact]
+    public void WallsAreBuiltDeletedAndCloned()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            StartSandbox();
+            Click(Panel.m_buttonFoundations);
+            Drag(40, 40, 50, 46);
+            Click(Panel.m_buttonWalls);
+            Assert.Equal(MapEditorState.PlacingWall, MapEditorController.sm_instance.m_mapEditorState);
+            MapEditorUIController.Instance.OnWallButtonAction("WALL_TYPE_PLASTER");
+            int balance = Balance, walls = WallCount();
+            // Along the edge between tiles x = 43 and 44, from y = 41 to 45: four segments.
+            Drag(43.25f, 41.25f, 43.25f, 45.25f);
+            Assert.Equal("WALL_TYPE_PLASTER", WallSE(44, 43).DatabaseID.ToString());
+            Assert.Equal(4, WallCount() - walls);
+            Assert.Equal(4 * 30, balance - Balance);
+
+            Click(Panel.m_buttonWallsRectangle);
+            Assert.Equal(MapEditorState.PlacingWallRectangle, MapEditorController.sm_instance.m_mapEditorState);
+            walls = WallCount();
+            Drag(45, 41, 48, 44);
+            // The outline of 4 x 4 tiles.
+            Assert.Equal(16, WallCount() - walls);
+
+            Click(Panel.m_buttonDeleteWalls);
+            Drag(43.25f, 41.25f, 43.25f, 45.25f);
+            Assert.Null(WallSE(44, 43));
+
+            Click(Panel.m_buttonCloneWall);
+            Press(45, 42);
+            // A click beside the rectangle's wall takes its type up (the tool was deleting before).
+            Assert.Equal(MapEditorState.PlacingWall, MapEditorController.sm_instance.m_mapEditorState);
+            Assert.Equal("WALL_TYPE_PLASTER", MapEditorController.sm_instance.m_currentObjectDatabaseID);
             SandboxTests.ExitToMenu();
         });
     }

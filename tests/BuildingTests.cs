@@ -71,6 +71,36 @@ public class BuildingTests
         return Ground.m_mapPersistentData.m_tileWalls[x, y].m_wallSE;
     }
 
+    // The object panel's button of an object type (the panel lists the category's objects by name).
+    static void ObjectButton(string id)
+    {
+        string name = StringTable.GetInstance().GetLocalizedText(id);
+        foreach (BuildingModeButtonController button in MapEditorUIController.Instance.m_objectPanel.GetComponentsInChildren<BuildingModeButtonController>())
+        {
+            if (button.GetComponentInChildren<Text>().text == name)
+            {
+                button.GetComponentInChildren<Button>().onClick.Invoke();
+                EngineLoop.RunFrames(2);
+                return;
+            }
+        }
+        Assert.True(false, "no button for " + id);
+    }
+
+    static TileObject ObjectAt(int x, int y)
+    {
+        System.Collections.Generic.List<TileObject> objects = Ground.m_tileObjects[x, y].GetAllObjects();
+        return objects.Count > 0 ? objects[0] : null;
+    }
+
+    static void Key(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        EngineLoop.RunFrame();
+        Input.SetKey(key, false);
+        EngineLoop.RunFrame();
+    }
+
     static void StartSandbox()
     {
         SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
@@ -198,6 +228,64 @@ public class BuildingTests
             // A click beside the rectangle's wall takes its type up (the tool was deleting before).
             Assert.Equal(MapEditorState.PlacingWall, MapEditorController.sm_instance.m_mapEditorState);
             Assert.Equal("WALL_TYPE_PLASTER", MapEditorController.sm_instance.m_currentObjectDatabaseID);
+            SandboxTests.ExitToMenu();
+        });
+    }
+
+    // J25: a chair from the object panel in a colour of its palette, turned round with R (sixteen
+    // turns unlock the eagle), placed, picked up and moved, cloned, deleted for a refund.
+    [Fact]
+    public void ObjectsArePlacedRotatedMovedClonedAndDeleted()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            StartSandbox();
+            Click(Panel.m_buttonFoundations);
+            Drag(40, 40, 50, 46);
+            Click(Panel.m_buttonObjects);
+            ObjectButton("OBJECT_CHAIR");
+            Assert.Equal(MapEditorState.PlacingObject, MapEditorController.sm_instance.m_mapEditorState);
+            PanelButton(MapEditorUIController.Instance.m_objectColorsPanel, 1).onClick.Invoke();
+            Direction facing = MapEditorController.sm_instance.m_currentObjectOrientation;
+            GameDBAchievement eagle = Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_EAGLE");
+            for (int i = 0; i < 15; i++)
+                Key(KeyCode.R);
+            Assert.False(AchievementManager.Instance.IsAchievementUnlocked(eagle));
+            Key(KeyCode.R);
+            Assert.True(AchievementManager.Instance.IsAchievementUnlocked(eagle));
+            Key(KeyCode.R);
+            Assert.Equal(MapEditorController.RotateDirection90CW(facing), MapEditorController.sm_instance.m_currentObjectOrientation);
+
+            int balance = Balance;
+            Press(44, 43);
+            TileObject chair = ObjectAt(44, 43);
+            Assert.Equal("OBJECT_CHAIR", chair.m_state.m_gameDBObject.Entry.DatabaseID.ToString());
+            Assert.Equal(120f / 256f, chair.m_state.m_materialColor.g, 2);
+            Assert.Equal(50, balance - Balance);
+
+            // Picked up by a click in the object category, put down elsewhere.
+            Click(Panel.m_buttonObjects);
+            Press(44, 43);
+            Assert.Equal(MapEditorState.MovingObject, MapEditorController.sm_instance.m_mapEditorState);
+            Press(47, 43);
+            Assert.Null(ObjectAt(44, 43));
+            Assert.Equal("OBJECT_CHAIR", ObjectAt(47, 43).m_state.m_gameDBObject.Entry.DatabaseID.ToString());
+            Assert.Equal(50, balance - Balance);
+
+            Click(Panel.m_buttonCloneObject);
+            Press(47, 43);
+            Assert.Equal("OBJECT_CHAIR", MapEditorController.sm_instance.m_currentObjectDatabaseID);
+            Press(42, 43);
+            Assert.Equal("OBJECT_CHAIR", ObjectAt(42, 43).m_state.m_gameDBObject.Entry.DatabaseID.ToString());
+            Assert.Equal(100, balance - Balance);
+
+            // Deleting gives back the refund percent of the cost.
+            Click(MapEditorUIController.Instance.m_buttonDeleteObjects);
+            Assert.Equal(MapEditorState.DeletingObjects, MapEditorController.sm_instance.m_mapEditorState);
+            Drag(41, 42, 43, 44);
+            Assert.Null(ObjectAt(42, 43));
+            Assert.NotNull(ObjectAt(47, 43));
+            Assert.Equal(100 - 50 * 50 / 100, balance - Balance);
             SandboxTests.ExitToMenu();
         });
     }

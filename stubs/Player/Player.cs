@@ -198,6 +198,12 @@ public static class Player
             building.m_buttonsBulldozeFoundations = new[] { SceneButton(building, "ButtonBulldozeFoundations") };
             building.m_buttonsUndo = new[] { SceneButton(building, "ButtonUndo") };
         }
+        // The map editor's debug inspector is a developer panel the scene holds closed.
+        MapEditorUIController editor = behaviour as MapEditorUIController;
+        if (editor != null)
+        {
+            editor.m_debugInspectorController.SetActive(false);
+        }
     }
 
     static GameObject SceneButton(MonoBehaviour owner, string name)

@@ -101,6 +101,11 @@ public class BuildingTests
         EngineLoop.RunFrame();
     }
 
+    static Room RoomAt(int x, int y)
+    {
+        return Ground.m_roomTiles[x, y];
+    }
+
     static void StartSandbox()
     {
         SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
@@ -286,6 +291,42 @@ public class BuildingTests
             Assert.Null(ObjectAt(42, 43));
             Assert.NotNull(ObjectAt(47, 43));
             Assert.Equal(100 - 50 * 50 / 100, balance - Balance);
+            SandboxTests.ExitToMenu();
+        });
+    }
+
+    // J26: a waiting room dragged out in the active department, invalid until the chair its type
+    // requires stands in it, then deleted.
+    [Fact]
+    public void RoomsAreDesignatedValidatedAndDeleted()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            StartSandbox();
+            Click(Panel.m_buttonFoundations);
+            Drag(40, 40, 50, 46);
+            Department emergency = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY"));
+            Hospital.Instance.SelectDepartment(emergency);
+            MapEditorUIController.Instance.OnRoomButtonAction("ROOM_TYPE_WAITING");
+            Drag(41, 41, 44, 44);
+            Room room = RoomAt(42, 42);
+            Assert.Equal("ROOM_TYPE_WAITING", room.m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString());
+            Assert.Equal(emergency, room.m_roomPersistentData.m_department.GetEntity());
+            Assert.Equal(room, RoomAt(44, 44));
+            Assert.Null(RoomAt(45, 44));
+            Assert.Equal(RoomValidity.MISSING_EQUIPMENT, room.m_roomPersistentData.m_valid & RoomValidity.MISSING_EQUIPMENT);
+
+            Click(Panel.m_buttonObjects);
+            ObjectButton("OBJECT_CHAIR");
+            Press(42, 42);
+            EngineLoop.RunFrames(2);
+            // Equipped now; still without walls and a door, so out of the patients' reach.
+            Assert.Equal((RoomValidity)0, room.m_roomPersistentData.m_valid & RoomValidity.MISSING_EQUIPMENT);
+            Assert.Equal(RoomValidity.INACCESSIBLE, room.m_roomPersistentData.m_valid & RoomValidity.INACCESSIBLE);
+
+            Click(MapEditorUIController.Instance.m_buttonDeleteRooms);
+            Drag(41, 41, 44, 44);
+            Assert.Null(RoomAt(42, 42));
             SandboxTests.ExitToMenu();
         });
     }

@@ -93,7 +93,8 @@ namespace UnityEngine
             Component component = (Component)Activator.CreateInstance(componentType, true);
             component.m_gameObject = this;
             m_components.Add(component);
-            if (componentType == typeof(TextMesh) && (object)FindComponent(typeof(MeshRenderer), false) == null) AddComponent(typeof(MeshRenderer));
+            // A text mesh draws with the built-in font's material.
+            if (componentType == typeof(TextMesh) && (object)FindComponent(typeof(MeshRenderer), false) == null) ((Renderer)AddComponent(typeof(MeshRenderer))).material = new Material(Shader.Find("GUI/Text Shader"));
             MonoBehaviour behaviour = component as MonoBehaviour;
             if ((object)behaviour != null)
             {

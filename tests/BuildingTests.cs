@@ -330,4 +330,62 @@ public class BuildingTests
             SandboxTests.ExitToMenu();
         });
     }
+
+    // J29: a wall and a chair bulldozed, then Ctrl+Z puts back the state before, money included.
+    [Fact]
+    public void BulldozingIsUndoneWithCtrlZ()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            StartSandbox();
+            Click(Panel.m_buttonFoundations);
+            Drag(40, 40, 50, 46);
+            Click(Panel.m_buttonWalls);
+            Drag(43.25f, 41.25f, 43.25f, 45.25f);
+            Click(Panel.m_buttonObjects);
+            ObjectButton("OBJECT_CHAIR");
+            Press(45, 43);
+            int balance = Balance;
+
+            Click(Panel.m_buttonsBulldoze[0]);
+            Assert.Equal(MapEditorState.Bulldozing, MapEditorController.sm_instance.m_mapEditorState);
+            Drag(42, 41, 46, 45);
+            Assert.Null(ObjectAt(45, 43));
+            Assert.Null(WallSE(44, 43));
+            // The chair's refund percent comes back.
+            Assert.Equal(50 * 50 / 100, Balance - balance);
+
+            Input.SetKey(KeyCode.LeftControl, true);
+            Key(KeyCode.Z);
+            Input.SetKey(KeyCode.LeftControl, false);
+            Assert.Equal("OBJECT_CHAIR", ObjectAt(45, 43).m_state.m_gameDBObject.Entry.DatabaseID.ToString());
+            Assert.NotNull(WallSE(44, 43));
+            Assert.Equal(balance, Balance);
+            Assert.False(UndoManager.sm_Instance.UndoAvailable());
+            SandboxTests.ExitToMenu();
+        });
+    }
+
+    // Without money the tools refuse to build: no foundations, no chair, nothing spent.
+    [Fact]
+    public void BuildingIsRefusedWithoutMoney()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            StartSandbox();
+            Click(Panel.m_buttonFoundations);
+            Drag(40, 40, 50, 46);
+            Hospital.Instance.Spend(Balance + 1000, ExpenseCategory.BUILDING);
+            Assert.False(Hospital.Instance.m_state.m_budget.AllowsBuilding());
+            int balance = Balance;
+            Drag(52, 40, 56, 46);
+            Assert.NotEqual((byte)FoundationType.FLOOR, Foundation(54, 43));
+            Click(Panel.m_buttonObjects);
+            ObjectButton("OBJECT_CHAIR");
+            Press(44, 43);
+            Assert.Null(ObjectAt(44, 43));
+            Assert.Equal(balance, Balance);
+            SandboxTests.ExitToMenu();
+        });
+    }
 }

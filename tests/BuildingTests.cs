@@ -74,8 +74,13 @@ public class BuildingTests
     // The object panel's button of an object type (the panel lists the category's objects by name).
     static void ObjectButton(string id)
     {
+        TypeButton(MapEditorUIController.Instance.m_objectPanel, id);
+    }
+
+    static void TypeButton(GameObject panel, string id)
+    {
         string name = StringTable.GetInstance().GetLocalizedText(id);
-        foreach (BuildingModeButtonController button in MapEditorUIController.Instance.m_objectPanel.GetComponentsInChildren<BuildingModeButtonController>())
+        foreach (BuildingModeButtonController button in panel.GetComponentsInChildren<BuildingModeButtonController>())
         {
             if (button.GetComponentInChildren<Text>().text == name)
             {
@@ -385,6 +390,40 @@ public class BuildingTests
             Press(44, 43);
             Assert.Null(ObjectAt(44, 43));
             Assert.Equal(balance, Balance);
+            SandboxTests.ExitToMenu();
+        });
+    }
+
+    // J24: a door and a window put into a wall from the door panel; the Delete key's tool takes
+    // the door out again.
+    [Fact]
+    public void DoorsAndWindowsArePlacedAndDeleted()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            StartSandbox();
+            Click(Panel.m_buttonFoundations);
+            Drag(40, 40, 50, 46);
+            Click(Panel.m_buttonWalls);
+            Drag(43.25f, 41.25f, 43.25f, 45.25f);
+            Click(Panel.m_buttonDoors);
+            TypeButton(MapEditorUIController.Instance.m_doorPanel, "DOOR_DEFAULT");
+            Assert.Equal(MapEditorState.PlacingDoor, MapEditorController.sm_instance.m_mapEditorState);
+            int balance = Balance;
+            Press(44, 43);
+            Door door = Ground.m_mapPersistentData.m_tileWalls[44, 43].m_doorSE;
+            Assert.Equal("DOOR_DEFAULT", door.m_state.m_gameDBDoor.Entry.DatabaseID.ToString());
+            Assert.Equal(100, balance - Balance);
+            TypeButton(MapEditorUIController.Instance.m_doorPanel, "DOOR_WINDOW");
+            Press(44, 45);
+            Assert.Equal("DOOR_WINDOW", Ground.m_mapPersistentData.m_tileWalls[44, 45].m_doorSE.m_state.m_gameDBDoor.Entry.DatabaseID.ToString());
+            Assert.Equal(160, balance - Balance);
+
+            Key(KeyCode.Delete);
+            Assert.Equal(MapEditorUIController.KEYWORD_DELETE, MapEditorController.sm_instance.m_currentObjectDatabaseID);
+            Press(44, 43);
+            Assert.Null(Ground.m_mapPersistentData.m_tileWalls[44, 43].m_doorSE);
+            Assert.NotNull(Ground.m_mapPersistentData.m_tileWalls[44, 45].m_doorSE);
             SandboxTests.ExitToMenu();
         });
     }

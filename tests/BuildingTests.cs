@@ -427,4 +427,64 @@ public class BuildingTests
             SandboxTests.ExitToMenu();
         });
     }
+
+    // J28: tiles marked staff only, then part of them closed, by the access buttons and a drag.
+    [Fact]
+    public void AccessRightsAreMarked()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            StartSandbox();
+            Click(Panel.m_buttonFoundations);
+            Drag(40, 40, 50, 46);
+            Click(MapEditorUIController.Instance.m_buttonMarkStaffOnly);
+            Assert.Equal(MapEditorState.SettingAccessRights, MapEditorController.sm_instance.m_mapEditorState);
+            Drag(41, 41, 44, 44);
+            Click(MapEditorUIController.Instance.m_buttonMarkClosed);
+            Drag(43, 43, 44, 44);
+            AccessRights[,] rights = Ground.m_mapPersistentData.m_mapLogisticsLayer.m_accessRights;
+            Assert.Equal(AccessRights.PATIENT_PROCEDURE, rights[41, 41]);
+            Assert.Equal(AccessRights.STAFF, rights[44, 44]);
+            Assert.NotEqual(AccessRights.PATIENT_PROCEDURE, rights[45, 44]);
+            Assert.NotEqual(AccessRights.STAFF, rights[42, 42]);
+            SandboxTests.ExitToMenu();
+        });
+    }
+
+    // J30: floors added over the foundations through the new-floor button and its dialog, up to
+    // the floor limit, where the dialog's confirm button is off; the roof stays on top.
+    [Fact]
+    public void FloorsAreAddedUpToTheLimit()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            StartSandbox();
+            Click(Panel.m_buttonFoundations);
+            Drag(40, 40, 50, 46);
+            Assert.Equal(2, MapEditorController.sm_instance.FloorCount);
+            Click(MapEditorUIController.Instance.m_buttonCreateNewFloor);
+            ConfirmNewFloorController dialog = MapEditorUIController.Instance.m_panelConfirmAddFloor.GetComponent<ConfirmNewFloorController>();
+            Assert.True(dialog.gameObject.activeSelf);
+            dialog.m_confirmButton.GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrames(2);
+            Assert.False(dialog.gameObject.activeSelf);
+            Assert.Equal(3, MapEditorController.sm_instance.FloorCount);
+            Assert.Equal(1, Hospital.Instance.m_currentFloorIndex);
+            Assert.True(Hospital.Instance.GetRoof().IsRoof());
+            Floor first = Hospital.Instance.m_floors[1];
+            // The new floor is indoors over the foundations only (their tiles copied).
+            Assert.False(first.IsOutdoors(new GLib.Vector2i(45, 43)));
+            Assert.True(first.IsOutdoors(new GLib.Vector2i(30, 30)));
+            Assert.True(AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_GOING_UP")));
+
+            Click(MapEditorUIController.Instance.m_buttonCreateNewFloor);
+            dialog.m_confirmButton.GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrames(2);
+            Assert.Equal(4, MapEditorController.sm_instance.FloorCount);
+            Assert.True(AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_TOP_FLOOR")));
+            Click(MapEditorUIController.Instance.m_buttonCreateNewFloor);
+            Assert.False(dialog.m_confirmButton.GetComponent<Button>().interactable);
+            SandboxTests.ExitToMenu();
+        });
+    }
 }

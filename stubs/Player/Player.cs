@@ -203,6 +203,9 @@ public static class Player
         if (editor != null)
         {
             editor.m_debugInspectorController.SetActive(false);
+            // The new-floor dialog, closed until its button opens it, with its controller.
+            editor.m_panelConfirmAddFloor.SetActive(false);
+            editor.m_panelConfirmAddFloor.AddComponent<ConfirmNewFloorController>();
         }
     }
 

@@ -272,10 +272,23 @@ public static class Player
         {
             hiring.m_buttonDayShift.GetComponent<IconButtonController>().m_iconIndex = 298;
         }
+        // The building panel's bulldoze, bulldoze-foundations and undo buttons (the scene repeats
+        // them on its sub-panels): one button each.
+        BuildingPanelController building = behaviour as BuildingPanelController;
+        if (building != null)
+        {
+            building.m_buttonsBulldoze = new[] { SceneButton(building, "ButtonBulldoze") };
+            building.m_buttonsBulldozeFoundations = new[] { SceneButton(building, "ButtonBulldozeFoundations") };
+            building.m_buttonsUndo = new[] { SceneButton(building, "ButtonUndo") };
+        }
+        // The map editor's debug inspector is a developer panel the scene holds closed.
         MapEditorUIController editor = behaviour as MapEditorUIController;
         if (editor != null)
         {
             editor.m_debugInspectorController.SetActive(false);
+            // The new-floor dialog, closed until its button opens it, with its controller.
+            editor.m_panelConfirmAddFloor.SetActive(false);
+            editor.m_panelConfirmAddFloor.AddComponent<ConfirmNewFloorController>();
         }
         SelectDepartmentIconPanelController departments = behaviour as SelectDepartmentIconPanelController;
         if (departments != null)
@@ -323,6 +336,11 @@ public static class Player
                     new UnityEngine.UI.Dropdown.OptionData("64"), new UnityEngine.UI.Dropdown.OptionData("96"), new UnityEngine.UI.Dropdown.OptionData("128") };
             }
         }
+    }
+
+    static GameObject SceneButton(MonoBehaviour owner, string name)
+    {
+        return (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/UI/" + name), owner.transform);
     }
 
     // A field that holds a scene object, or the GameObject of one, named after its class

@@ -235,7 +235,8 @@ public class OptionsTests
         return Find<TitleScreenController>().m_hiresTexturesButton.GetComponentInChildren<Text>().text;
     }
 
-    // J10: the title's language panel lists the languages of the string tables; a language's button
+    // J10: the title's language panel lists the languages of the string tables (a hover shows their
+    // contributors); a language's button
     // switches the title's texts (keys it lacks fall back to English, keys no table holds are marked)
     // and the choice is the profile's language after a restart.
     [Fact]
@@ -254,6 +255,11 @@ public class OptionsTests
                 TitleScreenLanguagePanelController panel = Find<TitleScreenLanguagePanelController>();
                 Assert.Equal(new[] { "de", "en" }, panel.m_languageButtons.Keys.OrderBy(k => k));
                 Assert.Equal("Deutsch", panel.m_languageButtons["de"].GetComponentInChildren<Text>().text);
+                // The pointer resting on a language's button (as the engine's event system tells it)
+                // shows its contributors.
+                panel.m_languageButtons["de"].GetComponent<HoverTooltipDelay>().OnPointerEnter(null);
+                EngineLoop.RunFrames(20);
+                Assert.Equal("Deutsch\n\nTester\n", panel.m_tooltip.GetComponentInChildren<Text>().text);
                 panel.m_languageButtons["de"].GetComponent<Button>().onClick.Invoke();
                 EngineLoop.RunFrame();
                 Assert.StartsWith("Texturen", TexturesLabel());

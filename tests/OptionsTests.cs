@@ -94,8 +94,9 @@ public class OptionsTests
         EngineLoop.RunFrame();
     }
 
-    // J18, J52: the camera axes (and the mouse) move, rotate and zoom it (zoom held within the tweakable limits), the
-    // floor axes step through the floors (ground and roof here) and the wall axes the wall modes.
+    // J18, J52: the camera axes (and the mouse) move, rotate and zoom it (zoom held within the
+    // tweakable limits), the floor axes step through the floors (ground and roof here) and the wall
+    // axes the wall modes.
     [Fact]
     public void AxesMoveZoomAndRotateTheCameraStepFloorsAndWalls()
     {
@@ -236,9 +237,8 @@ public class OptionsTests
     }
 
     // J10: the title's language panel lists the languages of the string tables (a hover shows their
-    // contributors); a language's button
-    // switches the title's texts (keys it lacks fall back to English, keys no table holds are marked)
-    // and the choice is the profile's language after a restart.
+    // contributors); a language's button switches the title's texts (keys it lacks fall back to
+    // English, keys no table holds are marked) and the choice is the profile's language after a restart.
     [Fact]
     public void LanguageChosenOnTheTitleSwitchesTextsAndStaysAfterARestart()
     {

@@ -309,6 +309,10 @@ public class OptionsTests
                 MessageLevelPanel open = options.GetComponentInChildren<OptionsMessagesController>().m_messagePanels.Single(p => p.m_messageID == "NOTIF_HOSPITAL_OPEN");
                 open.m_boolFlagPanelButton.GetComponent<Button>().onClick.Invoke();
                 Assert.Equal(NotificationLevel.NONE, PlayerProfile.Instance.GetNotificationLevel("NOTIF_HOSPITAL_OPEN"));
+                // The pause menu's bulk button puts the levels back to their defaults; the row again.
+                InGameMenuController.Instance.m_buttonRestoreNotificationsToDefaults.GetComponent<Button>().onClick.Invoke();
+                Assert.Equal(NotificationLevel.LOG, PlayerProfile.Instance.GetNotificationLevel("NOTIF_HOSPITAL_OPEN"));
+                open.m_boolFlagPanelButton.GetComponent<Button>().onClick.Invoke();
                 open.m_panelGameObject.GetComponentInChildren<OptionsMessageLevelController>().m_buttonMessageLevel.GetComponent<Button>().onClick.Invoke();
                 EngineLoop.RunFrame();
                 Assert.Equal("Red", open.m_colorLevelText.GetComponent<Text>().text);

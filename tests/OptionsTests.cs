@@ -94,8 +94,9 @@ public class OptionsTests
         EngineLoop.RunFrame();
     }
 
-    // J18, J52: the camera axes (and the mouse) move, rotate and zoom it (zoom held within the tweakable limits), the
-    // floor axes step through the floors (ground and roof here) and the wall axes the wall modes.
+    // J18, J52: the camera axes (and the mouse) move, rotate and zoom it (zoom held within the
+    // tweakable limits), the floor axes step through the floors (ground and roof here) and the wall
+    // axes the wall modes.
     [Fact]
     public void AxesMoveZoomAndRotateTheCameraStepFloorsAndWalls()
     {
@@ -235,9 +236,9 @@ public class OptionsTests
         return Find<TitleScreenController>().m_hiresTexturesButton.GetComponentInChildren<Text>().text;
     }
 
-    // J10: the title's language panel lists the languages of the string tables; a language's button
-    // switches the title's texts (keys it lacks fall back to English, keys no table holds are marked)
-    // and the choice is the profile's language after a restart.
+    // J10: the title's language panel lists the languages of the string tables (a hover shows their
+    // contributors); a language's button switches the title's texts (keys it lacks fall back to
+    // English, keys no table holds are marked) and the choice is the profile's language after a restart.
     [Fact]
     public void LanguageChosenOnTheTitleSwitchesTextsAndStaysAfterARestart()
     {
@@ -254,6 +255,11 @@ public class OptionsTests
                 TitleScreenLanguagePanelController panel = Find<TitleScreenLanguagePanelController>();
                 Assert.Equal(new[] { "de", "en" }, panel.m_languageButtons.Keys.OrderBy(k => k));
                 Assert.Equal("Deutsch", panel.m_languageButtons["de"].GetComponentInChildren<Text>().text);
+                // The pointer resting on a language's button (as the engine's event system tells it)
+                // shows its contributors.
+                panel.m_languageButtons["de"].GetComponent<HoverTooltipDelay>().OnPointerEnter(null);
+                EngineLoop.RunFrames(20);
+                Assert.Equal("Deutsch\n\nTester\n", panel.m_tooltip.GetComponentInChildren<Text>().text);
                 panel.m_languageButtons["de"].GetComponent<Button>().onClick.Invoke();
                 EngineLoop.RunFrame();
                 Assert.StartsWith("Texturen", TexturesLabel());
@@ -303,6 +309,10 @@ public class OptionsTests
                 MessageLevelPanel open = options.GetComponentInChildren<OptionsMessagesController>().m_messagePanels.Single(p => p.m_messageID == "NOTIF_HOSPITAL_OPEN");
                 open.m_boolFlagPanelButton.GetComponent<Button>().onClick.Invoke();
                 Assert.Equal(NotificationLevel.NONE, PlayerProfile.Instance.GetNotificationLevel("NOTIF_HOSPITAL_OPEN"));
+                // The pause menu's bulk button puts the levels back to their defaults; the row again.
+                InGameMenuController.Instance.m_buttonRestoreNotificationsToDefaults.GetComponent<Button>().onClick.Invoke();
+                Assert.Equal(NotificationLevel.LOG, PlayerProfile.Instance.GetNotificationLevel("NOTIF_HOSPITAL_OPEN"));
+                open.m_boolFlagPanelButton.GetComponent<Button>().onClick.Invoke();
                 open.m_panelGameObject.GetComponentInChildren<OptionsMessageLevelController>().m_buttonMessageLevel.GetComponent<Button>().onClick.Invoke();
                 EngineLoop.RunFrame();
                 Assert.Equal("Red", open.m_colorLevelText.GetComponent<Text>().text);

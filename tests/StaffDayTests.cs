@@ -17,6 +17,19 @@ public class StaffDayTests
         return EngineLoop.RunUntil(condition, frames);
     }
 
+    // The staffed clinic on a lot laid with grass around the building, its ambulance parking
+    // (4..5, 4..5) included: the ground floor's room graph (the path distances object searches
+    // use) grows from the corner (0, 0) and seeds a new area only at the west and south edges of
+    // the last, so a bare parking spot cuts off the lot north of the road's strip.
+    static Department Clinic(out Entity doctor)
+    {
+        Department emergency = PatientVisitTests.StartWithClinic(out doctor);
+        GameDBFloorType grass = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS");
+        MapEditorController.sm_instance.FillFloor(new Vector2i(0, 1), new Vector2i(95, 18), grass);
+        MapEditorController.sm_instance.FillFloor(new Vector2i(4, 4), new Vector2i(5, 5), grass, true);
+        return emergency;
+    }
+
     [Fact]
     public void AShiftChangePaysTheWagesAndTheNextShiftComesToWork()
     {
@@ -44,6 +57,31 @@ public class StaffDayTests
         Assert.Equal(doctor.GetComponent<EmployeeComponent>().m_state.m_workDesk.GetEntity(), night.GetComponent<EmployeeComponent>().m_state.m_workDesk.GetEntity());
         EngineLoop.RunFrames(20);
         Assert.Equal(DoctorState.Idle, night.GetComponent<BehaviorDoctor>().m_state.m_doctorState);
+        SandboxTests.ExitToMenu();
+    }
+
+    [Fact]
+    public void AHungryDoctorEatsAtTheVendingMachine()
+    {
+        SandboxTests.RunLogged(NeedAtItsObject);
+    }
+
+    static void NeedAtItsObject()
+    {
+        Entity doctor;
+        Clinic(out doctor);
+        PatientVisitTests.Object("OBJECT_VENDING_MACHINE", 20, 9, Direction.SW);
+        TileObject machine = Hospital.Instance.GetGroundFloor().m_tileObjects[20, 9].m_centerObject;
+        Need hunger = doctor.GetComponent<MoodComponent>().m_state.m_needs.First(n => n.m_gameDBNeed.Entry.DatabaseID.ToString() == "NEED_HUNGER_STAFF");
+
+        // Hunger grows through the morning; past half, the idle doctor leaves the desk for the
+        // vending machine, eats there and comes back to the desk.
+        Assert.True(Until(() => doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState == DoctorState.FulfilingNeeds, 1500));
+        Assert.True(hunger.m_currentValue > 50f);
+        Assert.Equal(machine, doctor.GetComponent<UseComponent>().m_state.m_reservedObject.GetEntity());
+        Assert.True(Until(() => hunger.m_currentValue < 50f, 100));
+        Assert.Equal(machine.GetDefaultUseTile(), doctor.GetComponent<WalkComponent>().GetCurrentTile());
+        Assert.True(Until(() => doctor.GetComponent<BehaviorDoctor>().IsAtWorkplace(doctor.GetComponent<EmployeeComponent>()), 100));
         SandboxTests.ExitToMenu();
     }
 }

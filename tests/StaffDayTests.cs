@@ -84,4 +84,33 @@ public class StaffDayTests
         Assert.True(Until(() => doctor.GetComponent<BehaviorDoctor>().IsAtWorkplace(doctor.GetComponent<EmployeeComponent>()), 100));
         SandboxTests.ExitToMenu();
     }
+
+    [Fact]
+    public void AJanitorCleansADirtyTile()
+    {
+        SandboxTests.RunLogged(JanitorCleans);
+    }
+
+    static void JanitorCleans()
+    {
+        Entity doctor;
+        Department emergency = Clinic(out doctor);
+        PatientVisitTests.Room("ROOM_TYPE_JANITORS_ROOM", 12, 12, 15, 14);
+        PatientVisitTests.Object("OBJECT_JANITOR_LOCKER", 13, 13, Direction.SW);
+        PatientVisitTests.Object("OBJECT_JANITOR_CART", 14, 13, Direction.SW);
+        TileObject cart = Hospital.Instance.GetGroundFloor().m_tileObjects[14, 13].m_centerObject;
+        Entity janitor = PatientVisitTests.Hire(emergency, HiringManager.Instance.m_availableCharacters[emergency.m_departmentPersistentData.m_departmentType.Entry].m_availableNormalJanitors, 13, 12);
+        // A waiting room tile as the feet of many patients leave it.
+        Tile tile = Hospital.Instance.GetGroundFloor().m_mapPersistentData.m_tiles[20, 8];
+        tile.m_dirtLevel = 50f;
+
+        // The janitor takes the cart from the janitor's room, pushes it to the waiting room, mops
+        // the tile clean standing on it and brings the cart back.
+        Assert.True(Until(() => tile.m_dirtLevel == 0f, 300));
+        Assert.Equal(new Vector2i(20, 8), janitor.GetComponent<WalkComponent>().GetCurrentTile());
+        Assert.Equal(cart, janitor.GetComponent<BehaviorJanitor>().m_state.m_cart.GetEntity());
+        Assert.True(Until(() => janitor.GetComponent<BehaviorJanitor>().m_state.m_cart == null, 300));
+        Assert.Equal(new Vector2i(14, 13), cart.m_state.m_position);
+        SandboxTests.ExitToMenu();
+    }
 }

@@ -113,4 +113,40 @@ public class StaffDayTests
         Assert.Equal(new Vector2i(14, 13), cart.m_state.m_position);
         SandboxTests.ExitToMenu();
     }
+
+    [Fact]
+    public void APatientIsSentToASecondExaminationRoomAndTreated()
+    {
+        SandboxTests.RunLogged(SecondExaminationRoom);
+    }
+
+    static void SecondExaminationRoom()
+    {
+        Entity doctor;
+        Department emergency = Clinic(out doctor);
+        // An examination room with an examination table and a second doctor at its desk.
+        PatientVisitTests.Room("ROOM_TYPE_EXAMINATION_ROOM", 23, 11, 26, 14);
+        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 24, 12, Direction.SW);
+        PatientVisitTests.Object("OBJECT_EXAMINATION_TABLE", 26, 13, Direction.SW);
+        Entity examiner = PatientVisitTests.Hire(emergency, HiringManager.Instance.m_availableCharacters[emergency.m_departmentPersistentData.m_departmentType.Entry].m_availableNormalDoctors, 25, 13);
+        Room examinationRoom = Hospital.Instance.GetGroundFloor().m_roomTiles[24, 13];
+
+        // The player plans the physical examination for a patient in the waiting room (the
+        // patient panel's examination list): after the interview in the office the patient goes
+        // back to wait, is called to the examination room, examined there and treated.
+        BehaviorPatient patient = null;
+        Assert.True(Until(() => (patient = Hospital.Instance.m_characters.Select(c => c.GetComponent<BehaviorPatient>()).FirstOrDefault(p => p != null && p.m_state.m_patientState == PatientState.WaitingSitting)) != null, 1500));
+        patient.ScheduleExamination(Database.Instance.GetEntry<GameDBExamination>("EXM_PHYSICAL"));
+        bool examinedThere = false;
+        Assert.True(Until(() =>
+        {
+            examinedThere |= patient.m_state.m_patientState == PatientState.BeingExamined && MapScriptInterface.Instance.GetRoomAt(patient.GetComponent<WalkComponent>()) == examinationRoom;
+            return patient.m_state.m_patientState == PatientState.Leaving;
+        }, 1500));
+        Assert.True(examinedThere);
+        Assert.Contains(patient.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_finishedExaminations, e => e.m_examination.Entry.DatabaseID.ToString() == "EXM_PHYSICAL");
+        Assert.Equal(examiner, patient.m_state.m_doctor.GetEntity());
+        Assert.True(patient.HasBeenTreated());
+        SandboxTests.ExitToMenu();
+    }
 }

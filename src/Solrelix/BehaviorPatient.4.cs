@@ -47,6 +47,15 @@ namespace Solrelix
           }
           else if ((procedureAvailabilty & ProcedureSceneAvailability.PROCEDURE_FINISHED) > ProcedureSceneAvailability.AVAILABLE)
             component.m_state.m_procedureQueue.m_plannedExaminationStates.RemoveAt(0);
+          else if ((procedureAvailabilty & ProcedureSceneAvailability.EQUIPMENT_UNAVAILABLE) > ProcedureSceneAvailability.AVAILABLE)
+          {
+            // The doctor's room lacks the examination's equipment: the doctor is released and the
+            // patient waits to be called to a room that has it, as on the lab path.
+            this.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().CurrentPatient = null;
+            if (!this.m_state.m_doctorAssignedByPlayer)
+              this.SetDoctor(null);
+            this.GoToWaitingRoom();
+          }
         }
         else if (flag1)
         {

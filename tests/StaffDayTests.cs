@@ -149,4 +149,49 @@ public class StaffDayTests
         Assert.True(patient.HasBeenTreated());
         SandboxTests.ExitToMenu();
     }
+
+    [Fact]
+    public void APatientTheDepartmentCannotTreatIsSentOn()
+    {
+        SandboxTests.RunLogged(SentOn);
+    }
+
+    // Patients with conditions of departments the hospital lacks: the share of them is a tweakable
+    // (none ships), raised for this game; the database is read once per process, so it is put back.
+    static void SentOn()
+    {
+        SandboxTests.OpenSandboxChooser();
+        GameDBTweakableInt inapplicable = Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_INAPPLICABLE_DIAGNOSES_PERCENT");
+        int shipped = inapplicable.Value;
+        inapplicable.Value = 100;
+        try
+        {
+            Entity doctor;
+            Department emergency = Clinic(out doctor);
+            // A migraine belongs to internal medicine: the emergency doctor diagnoses it in the
+            // interview, finds no department open to treat it and no treatment of its own, and the
+            // patient leaves untreated after waiting half an hour for the player.
+            BehaviorPatient patient = null;
+            var states = new System.Collections.Generic.HashSet<PatientState>();
+            Assert.True(Until(() =>
+            {
+                if (patient == null)
+                    patient = Hospital.Instance.m_characters.Select(c => c.GetComponent<BehaviorPatient>()).FirstOrDefault(p => p != null && p.m_state.m_patientState == PatientState.BeingExamined);
+                else
+                    states.Add(patient.m_state.m_patientState);
+                return patient != null && patient.m_state.m_patientState == PatientState.Leaving;
+            }, 1500));
+            Assert.Equal("DIA_MIGRAINE", patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
+            Assert.Contains(PatientState.BlockedByNoTreatment, states);
+            Assert.DoesNotContain(PatientState.BeingTreated, states);
+            Assert.True(patient.m_state.m_untreated);
+            Assert.Equal(emergency, patient.m_state.m_department.GetEntity());
+            Assert.True(emergency.m_departmentPersistentData.m_todaysStatistics.m_untreatedPatients > 0);
+            SandboxTests.ExitToMenu();
+        }
+        finally
+        {
+            inapplicable.Value = shipped;
+        }
+    }
 }

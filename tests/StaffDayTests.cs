@@ -194,4 +194,26 @@ public class StaffDayTests
             inapplicable.Value = shipped;
         }
     }
+
+    [Fact]
+    public void PatientsTakeATicketAtTheQueueMachine()
+    {
+        SandboxTests.RunLogged(QueueMachine);
+    }
+
+    static void QueueMachine()
+    {
+        Entity doctor;
+        Clinic(out doctor);
+        PatientVisitTests.Object("OBJECT_QUEUE_MACHINE", 21, 10, Direction.SW);
+        TileObject machine = Hospital.Instance.GetGroundFloor().m_tileObjects[21, 10].m_centerObject;
+        // After the reception a patient takes a ticket at the waiting room's machine, which puts
+        // the patient in the room's queue, and then sits down to wait.
+        BehaviorPatient patient = null;
+        Assert.True(Until(() => (patient = Hospital.Instance.m_characters.Select(c => c.GetComponent<BehaviorPatient>()).FirstOrDefault(p => p != null && p.m_state.m_patientState == PatientState.UseQueueMachine)) != null, 600));
+        Assert.Equal(machine.GetDefaultUseTile(), patient.GetComponent<WalkComponent>().GetCurrentTile());
+        Assert.True(Until(() => patient.m_state.m_patientState == PatientState.WaitingSitting, 200));
+        Assert.True(patient.m_state.m_usedQueueMachine);
+        SandboxTests.ExitToMenu();
+    }
 }

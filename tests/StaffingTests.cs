@@ -40,6 +40,22 @@ public class StaffingTests
         EngineLoop.RunFrame();
     }
 
+    // A sandbox game with the emergency department's doctor's office built (no one hired, so no
+    // patients come).
+    internal static Department StartWithOffice(out TileObject desk)
+    {
+        SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
+        Department emergency = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY"));
+        Hospital.Instance.SelectDepartment(emergency);
+        MapEditorController.sm_instance.FillFloor(new Vector2i(0, 1), new Vector2i(95, 3), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
+        MapEditorController.sm_instance.FillFloor(new Vector2i(8, 1), new Vector2i(32, 18), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
+        MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(10, 4), new Vector2i(30, 16), true);
+        PatientVisitTests.Room("ROOM_TYPE_DOCTORS_OFFICE", 23, 6, 26, 9);
+        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 24, 7, Direction.SW);
+        desk = emergency.m_departmentPersistentData.m_objects.Select(o => o.GetEntity()).First(o => o.HasTag("pc"));
+        return emergency;
+    }
+
     // The hiring panel showing the active department's doctors of the day shift, as the department's
     // hire button opens it (no workspace bound).
     internal static HiringPanelController OpenHiring()
@@ -60,8 +76,8 @@ public class StaffingTests
 
     static void HireFromCardAndPlace()
     {
-        Entity first;
-        Department emergency = PatientVisitTests.StartWithClinic(out first);
+        TileObject desk;
+        Department emergency = StartWithOffice(out desk);
         AvailableCharacters pool = HiringManager.Instance.m_availableCharacters[emergency.GetDepartmentType()];
         GameDBStatistic hireStat = Database.Instance.GetEntry<GameDBStatistic>("STAT_HIRE");
         int hires = PlayerStatistics.Instance.GetStatisticValue(hireStat);
@@ -263,17 +279,8 @@ public class StaffingTests
 
     static void HireIntoAWorkspace()
     {
-        // A sandbox game with the emergency department's doctor's office built and no one hired.
-        SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
-        Department emergency = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY"));
-        Hospital.Instance.SelectDepartment(emergency);
-        MapEditorController.sm_instance.FillFloor(new Vector2i(0, 1), new Vector2i(95, 3), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
-        MapEditorController.sm_instance.FillFloor(new Vector2i(8, 1), new Vector2i(32, 18), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
-        MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(10, 4), new Vector2i(30, 16), true);
-        PatientVisitTests.Room("ROOM_TYPE_DOCTORS_OFFICE", 23, 6, 26, 9);
-        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 24, 7, Direction.SW);
-        TileObject desk = MapScriptInterface.Instance.GetRoomAt(new Vector2i(24, 7), 0).m_roomPersistentData.m_department.GetEntity().m_departmentPersistentData.m_objects
-            .Select(o => o.GetEntity()).First(o => o.HasTag("pc"));
+        TileObject desk;
+        Department emergency = StartWithOffice(out desk);
 
         // The logistics mode shows a panel on each workspace; the office's day slot opens the
         // staff picker, whose hire button opens the hiring panel for that workspace and shift.

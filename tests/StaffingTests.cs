@@ -121,7 +121,7 @@ public class StaffingTests
     }
 
     [Fact]
-    public void AnEmployeeIsRenamedSwitchedMovedAndFiredFromHisPanel()
+    public void AnEmployeeIsFollowedRenamedSwitchedMovedAndFiredFromHisPanel()
     {
         SandboxTests.RunLogged(ManageFromThePanel);
     }
@@ -138,6 +138,22 @@ public class StaffingTests
         Assert.True(panel.gameObject.activeSelf);
         Assert.Equal(doctor, panel.Character);
         EngineLoop.RunFrame();
+
+        // Follow brings the camera onto him (it starts on the map's centre); scrolled away, Go to
+        // brings it back.
+        panel.m_buttonFollow.GetComponent<Button>().onClick.Invoke();
+        Assert.True(panel.m_follow);
+        EngineLoop.RunFrames(2);
+        Vector2f standing = doctor.GetComponent<WalkComponent>().m_state.m_currentPosition;
+        Assert.Equal(IsometricUtils.WorldToIsometricFixedZ(new Vector3(standing.m_x, standing.m_y, 0)).y, Camera.main.transform.position.y, 0);
+        panel.m_buttonFollow.GetComponent<Button>().onClick.Invoke();
+        Input.SetAxis("Vertical", 1);
+        EngineLoop.RunFrames(10);
+        Input.SetAxis("Vertical", 0);
+        Assert.NotEqual(IsometricUtils.WorldToIsometricFixedZ(new Vector3(standing.m_x, standing.m_y, 0)).y, Camera.main.transform.position.y, 0);
+        panel.m_buttonGoTo.GetComponent<Button>().onClick.Invoke();
+        Vector2i tile = doctor.GetComponent<WalkComponent>().GetCurrentTile();
+        Assert.Equal(IsometricUtils.WorldToIsometricFixedZ(new Vector3(tile.m_x, tile.m_y, 0)).y, Camera.main.transform.position.y, 3);
 
         // Rename: the name panel opens with his name, the player types a new one and confirms.
         panel.m_nameCharacterButton.GetComponent<Button>().onClick.Invoke();

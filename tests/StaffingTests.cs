@@ -121,7 +121,7 @@ public class StaffingTests
     }
 
     [Fact]
-    public void AnEmployeeIsFollowedRenamedSwitchedMovedAndFiredFromHisPanel()
+    public void AnEmployeeIsManagedFromHisPanel()
     {
         SandboxTests.RunLogged(ManageFromThePanel);
     }
@@ -154,6 +154,16 @@ public class StaffingTests
         panel.m_buttonGoTo.GetComponent<Button>().onClick.Invoke();
         Vector2i tile = doctor.GetComponent<WalkComponent>().GetCurrentTile();
         Assert.Equal(IsometricUtils.WorldToIsometricFixedZ(new Vector3(tile.m_x, tile.m_y, 0)).y, Camera.main.transform.position.y, 3);
+
+        // Roles: the examining and treating role of his panel's role row is switched off and on.
+        GameDBEmployeeRole examining = Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_EXM_TRT");
+        SegmentController roles = panel.m_employeePanel.GetComponent<CharacterPanelRolesPanelController>().m_rolesSegmentStatic.GetComponent<SegmentController>();
+        Assert.True(doctor.GetComponent<EmployeeComponent>().HasRole(examining));
+        roles.GetItemComponent<Button>(0).onClick.Invoke();
+        Assert.False(doctor.GetComponent<EmployeeComponent>().HasRole(examining));
+        EngineLoop.RunFrame();
+        roles.GetItemComponent<Button>(0).onClick.Invoke();
+        Assert.True(doctor.GetComponent<EmployeeComponent>().HasRole(examining));
 
         // Rename: the name panel opens with his name, the player types a new one and confirms.
         panel.m_nameCharacterButton.GetComponent<Button>().onClick.Invoke();

@@ -211,7 +211,7 @@ public class StaffingTests
     }
 
     [Fact]
-    public void ADepartmentIsClosedAndReopenedFromItsPanel()
+    public void ADepartmentIsSelectedDressedClosedAndReopenedFromItsPanel()
     {
         SandboxTests.RunLogged(CloseAndReopen);
     }
@@ -239,6 +239,18 @@ public class StaffingTests
         EngineLoop.RunFrames(2);
         DepartmentManagementLogisticsHybridController panel = MapEditorUIController.Instance.m_logisticsPanel.GetComponent<DepartmentManagementLogisticsHybridController>();
         Assert.True(panel.gameObject.activeInHierarchy);
+        // The dress code: the clinic doctors' row takes the second colour, and the doctor wears it.
+        panel.m_dressCodeButton.GetComponentInChildren<Button>().onClick.Invoke();
+        Assert.True(panel.m_dressCodePanel.activeSelf);
+        DressCodeCategoryPanelController dressCode = panel.m_dressCodePanel.GetComponentInChildren<DressCodeCategoryPanelController>();
+        EngineLoop.RunFrame();
+        dressCode.m_colorButtons[1].GetComponent<Button>().onClick.Invoke();
+        Color green = MathUtils.ConvertRGBToHSV(new Color(40 / 256f, 160 / 256f, 80 / 256f));
+        Assert.Equal(green.g, emergency.m_departmentPersistentData.m_dressCodes[DressCodeCategories.DRESS_CODE_DOCTORS_CLINIC].G, 3);
+        Assert.Equal(green.g, doctor.GetComponent<AnimModelComponent>().m_state.m_defaultClothes.m_colorClothesCoat.y, 3);
+        Press(KeyCode.Escape);
+        Assert.False(panel.m_dressCodePanel.activeSelf);
+
         panel.m_closeDepartmentButton.GetComponentInChildren<Button>().onClick.Invoke();
         Assert.False(emergency.IsClosed());
         Assert.True(panel.m_confirmCloseDepartmentPanel.activeSelf);

@@ -52,11 +52,11 @@ public static class Player
     static readonly HashSet<Type> sm_inView = new HashSet<Type> { typeof(HiringPanelController) };
 
     // The rows of slots a scene's panel holds (the hiring panel's role buttons by group, a workspace's
-    // role icons by shift), by field.
+    // role icons by shift, a dress code's colour buttons), by field.
     static readonly Dictionary<string, int> sm_rows = new Dictionary<string, int>
     {
         { "m_doctorCharacters", 4 }, { "m_nurseCharacters", 4 }, { "m_technologistCharacters", 7 }, { "m_administrationCharacters", 3 },
-        { "m_dayRoles", 6 }, { "m_nightRoles", 6 },
+        { "m_dayRoles", 6 }, { "m_nightRoles", 6 }, { "m_colorButtons", 8 },
     };
 
     // The parts of a scene object that the code finds among its children: a chain of child objects,

@@ -345,6 +345,24 @@ public class StaffingTests
         Assert.Equal(desk, doctor.GetComponent<EmployeeComponent>().m_state.m_workDesk.GetEntity());
         Assert.Equal(doctor, desk.m_state.m_workspaceOwnerDay.GetEntity());
         EngineLoop.RunFrames(2);
+
+        // His workspace slot opens his panel; its Assign workspace button, then the desk's night
+        // slot: refused, since the department's clinic does not run by day (no reception).
+        workspace = LogisticsUIController.Instance.m_workspacePanels[desk].GetComponent<LogisticsWorkspacePanelController>();
+        workspace.m_button.GetComponent<Button>().onClick.Invoke();
+        CharacterPanelController panel = CharacterPanelController.Instance;
+        Assert.Equal(doctor, panel.Character);
+        EngineLoop.RunFrame();
+        panel.m_buttonAssignWorkspace.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(MapEditorState.AssigningWorkspace, MapEditorController.sm_instance.m_mapEditorState);
+        EngineLoop.RunFrames(2);
+        workspace = LogisticsUIController.Instance.m_workspacePanels[desk].GetComponent<LogisticsWorkspacePanelController>();
+        workspace.m_buttonNight.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(doctor, desk.m_state.m_workspaceOwnerDay.GetEntity());
+        Assert.True(desk.m_state.m_workspaceOwnerNight == null);
+        Assert.Equal(Shift.DAY, doctor.GetComponent<EmployeeComponent>().m_state.m_shift);
+        Press(KeyCode.Escape);
+        Assert.Equal(MapEditorState.None, MapEditorController.sm_instance.m_mapEditorState);
         SandboxTests.ExitToMenu();
     }
 }

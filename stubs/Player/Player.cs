@@ -42,6 +42,7 @@ public static class Player
         { "m_newGameScreen", typeof(TitleScreenNewGameController) },
         { "m_panelLogistics", typeof(DepartmentManagementLogisticsHybridController) },
         { "m_logisticsPanel", typeof(DepartmentManagementLogisticsHybridController) },
+        { "m_characterCard", typeof(CharacterPanelController) },
     };
 
     // Panels a scene holds closed until the game opens them (they are not awake before).

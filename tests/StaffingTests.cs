@@ -7,7 +7,8 @@ using UnityEngine.UI;
 using Xunit;
 
 // J32-J34: departments, hiring and managing employees through their panels, in a sandbox game with
-// the emergency department's clinic built and staffed (PatientVisitTests.StartWithClinic).
+// the emergency department's clinic built and staffed (PatientVisitTests.StartWithClinic) or only
+// its doctor's office built (StartWithOffice).
 public class StaffingTests
 {
     // A left click on a tile of the ground floor, through the mouse and the main camera.
@@ -56,8 +57,9 @@ public class StaffingTests
         return emergency;
     }
 
-    // The hiring panel showing the active department's doctors of the day shift, as the department's
-    // hire button opens it (no workspace bound).
+    // The hiring panel showing the active department's doctors of the day shift, with no workspace
+    // bound, set up as a workspace panel sets it up (no code of the game opens it unbound: the
+    // department heading's hire button is wired by the scene alone).
     internal static HiringPanelController OpenHiring()
     {
         HiringPanelController hiring = MapEditorUIController.Instance.m_hiringPanel.GetComponent<HiringPanelController>();
@@ -98,7 +100,7 @@ public class StaffingTests
         Assert.Equal(MapEditorState.PlacingCharacter, MapEditorController.sm_instance.m_mapEditorState);
         Assert.False(hiring.transform.parent.gameObject.activeSelf);
 
-        // Characters are drawn four tiles up the map from the tile under the mouse.
+        // A placed character lands four tiles back on both axes from the tile under the mouse.
         ClickTile(20, 17);
         Vector2f standing = doctor.GetComponent<WalkComponent>().m_state.m_currentPosition;
         Assert.Equal(new Vector2i(16, 13), new Vector2i((int)(standing.m_x + 0.5f), (int)(standing.m_y + 0.5f)));

@@ -7,7 +7,8 @@ using UnityEngine.UI;
 using Xunit;
 
 // J32-J34: departments, hiring and managing employees through their panels, in a sandbox game with
-// the emergency department's clinic built and staffed (PatientVisitTests.StartWithClinic).
+// the emergency department's clinic built and staffed (PatientVisitTests.StartWithClinic) or only
+// its doctor's office built (StartWithOffice).
 public class StaffingTests
 {
     // A left click on a tile of the ground floor, through the mouse and the main camera.
@@ -40,8 +41,25 @@ public class StaffingTests
         EngineLoop.RunFrame();
     }
 
-    // The hiring panel showing the active department's doctors of the day shift, as the department's
-    // hire button opens it (no workspace bound).
+    // A sandbox game with the emergency department's doctor's office built (no one hired, so no
+    // patients come).
+    internal static Department StartWithOffice(out TileObject desk)
+    {
+        SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
+        Department emergency = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY"));
+        Hospital.Instance.SelectDepartment(emergency);
+        MapEditorController.sm_instance.FillFloor(new Vector2i(0, 1), new Vector2i(95, 3), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
+        MapEditorController.sm_instance.FillFloor(new Vector2i(8, 1), new Vector2i(32, 18), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
+        MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(10, 4), new Vector2i(30, 16), true);
+        PatientVisitTests.Room("ROOM_TYPE_DOCTORS_OFFICE", 23, 6, 26, 9);
+        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 24, 7, Direction.SW);
+        desk = emergency.m_departmentPersistentData.m_objects.Select(o => o.GetEntity()).First(o => o.HasTag("pc"));
+        return emergency;
+    }
+
+    // The hiring panel showing the active department's doctors of the day shift, with no workspace
+    // bound, set up as a workspace panel sets it up (no code of the game opens it unbound: the
+    // department heading's hire button is wired by the scene alone).
     internal static HiringPanelController OpenHiring()
     {
         HiringPanelController hiring = MapEditorUIController.Instance.m_hiringPanel.GetComponent<HiringPanelController>();
@@ -60,8 +78,8 @@ public class StaffingTests
 
     static void HireFromCardAndPlace()
     {
-        Entity first;
-        Department emergency = PatientVisitTests.StartWithClinic(out first);
+        TileObject desk;
+        Department emergency = StartWithOffice(out desk);
         AvailableCharacters pool = HiringManager.Instance.m_availableCharacters[emergency.GetDepartmentType()];
         GameDBStatistic hireStat = Database.Instance.GetEntry<GameDBStatistic>("STAT_HIRE");
         int hires = PlayerStatistics.Instance.GetStatisticValue(hireStat);
@@ -82,7 +100,7 @@ public class StaffingTests
         Assert.Equal(MapEditorState.PlacingCharacter, MapEditorController.sm_instance.m_mapEditorState);
         Assert.False(hiring.transform.parent.gameObject.activeSelf);
 
-        // Characters are drawn four tiles up the map from the tile under the mouse.
+        // A placed character lands four tiles back on both axes from the tile under the mouse.
         ClickTile(20, 17);
         Vector2f standing = doctor.GetComponent<WalkComponent>().m_state.m_currentPosition;
         Assert.Equal(new Vector2i(16, 13), new Vector2i((int)(standing.m_x + 0.5f), (int)(standing.m_y + 0.5f)));
@@ -105,7 +123,7 @@ public class StaffingTests
     }
 
     [Fact]
-    public void AnEmployeeIsRenamedSwitchedMovedAndFiredFromHisPanel()
+    public void AnEmployeeIsManagedFromHisPanel()
     {
         SandboxTests.RunLogged(ManageFromThePanel);
     }
@@ -122,6 +140,32 @@ public class StaffingTests
         Assert.True(panel.gameObject.activeSelf);
         Assert.Equal(doctor, panel.Character);
         EngineLoop.RunFrame();
+
+        // Follow brings the camera onto him (it starts on the map's centre); scrolled away, Go to
+        // brings it back.
+        panel.m_buttonFollow.GetComponent<Button>().onClick.Invoke();
+        Assert.True(panel.m_follow);
+        EngineLoop.RunFrames(2);
+        Vector2f standing = doctor.GetComponent<WalkComponent>().m_state.m_currentPosition;
+        Assert.Equal(IsometricUtils.WorldToIsometricFixedZ(new Vector3(standing.m_x, standing.m_y, 0)).y, Camera.main.transform.position.y, 0);
+        panel.m_buttonFollow.GetComponent<Button>().onClick.Invoke();
+        Input.SetAxis("Vertical", 1);
+        EngineLoop.RunFrames(10);
+        Input.SetAxis("Vertical", 0);
+        Assert.NotEqual(IsometricUtils.WorldToIsometricFixedZ(new Vector3(standing.m_x, standing.m_y, 0)).y, Camera.main.transform.position.y, 0);
+        panel.m_buttonGoTo.GetComponent<Button>().onClick.Invoke();
+        Vector2i tile = doctor.GetComponent<WalkComponent>().GetCurrentTile();
+        Assert.Equal(IsometricUtils.WorldToIsometricFixedZ(new Vector3(tile.m_x, tile.m_y, 0)).y, Camera.main.transform.position.y, 3);
+
+        // Roles: the examining and treating role of his panel's role row is switched off and on.
+        GameDBEmployeeRole examining = Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_EXM_TRT");
+        SegmentController roles = panel.m_employeePanel.GetComponent<CharacterPanelRolesPanelController>().m_rolesSegmentStatic.GetComponent<SegmentController>();
+        Assert.True(doctor.GetComponent<EmployeeComponent>().HasRole(examining));
+        roles.GetItemComponent<Button>(0).onClick.Invoke();
+        Assert.False(doctor.GetComponent<EmployeeComponent>().HasRole(examining));
+        EngineLoop.RunFrame();
+        roles.GetItemComponent<Button>(0).onClick.Invoke();
+        Assert.True(doctor.GetComponent<EmployeeComponent>().HasRole(examining));
 
         // Rename: the name panel opens with his name, the player types a new one and confirms.
         panel.m_nameCharacterButton.GetComponent<Button>().onClick.Invoke();
@@ -169,7 +213,7 @@ public class StaffingTests
     }
 
     [Fact]
-    public void ADepartmentIsClosedAndReopenedFromItsPanel()
+    public void ADepartmentIsSelectedDressedClosedAndReopenedFromItsPanel()
     {
         SandboxTests.RunLogged(CloseAndReopen);
     }
@@ -197,6 +241,18 @@ public class StaffingTests
         EngineLoop.RunFrames(2);
         DepartmentManagementLogisticsHybridController panel = MapEditorUIController.Instance.m_logisticsPanel.GetComponent<DepartmentManagementLogisticsHybridController>();
         Assert.True(panel.gameObject.activeInHierarchy);
+        // The dress code: the clinic doctors' row takes the second colour, and the doctor wears it.
+        panel.m_dressCodeButton.GetComponentInChildren<Button>().onClick.Invoke();
+        Assert.True(panel.m_dressCodePanel.activeSelf);
+        DressCodeCategoryPanelController dressCode = panel.m_dressCodePanel.GetComponentInChildren<DressCodeCategoryPanelController>();
+        EngineLoop.RunFrame();
+        dressCode.m_colorButtons[1].GetComponent<Button>().onClick.Invoke();
+        Color green = MathUtils.ConvertRGBToHSV(new Color(40 / 256f, 160 / 256f, 80 / 256f));
+        Assert.Equal(green.g, emergency.m_departmentPersistentData.m_dressCodes[DressCodeCategories.DRESS_CODE_DOCTORS_CLINIC].G, 3);
+        Assert.Equal(green.g, doctor.GetComponent<AnimModelComponent>().m_state.m_defaultClothes.m_colorClothesCoat.y, 3);
+        Press(KeyCode.Escape);
+        Assert.False(panel.m_dressCodePanel.activeSelf);
+
         panel.m_closeDepartmentButton.GetComponentInChildren<Button>().onClick.Invoke();
         Assert.False(emergency.IsClosed());
         Assert.True(panel.m_confirmCloseDepartmentPanel.activeSelf);
@@ -263,17 +319,8 @@ public class StaffingTests
 
     static void HireIntoAWorkspace()
     {
-        // A sandbox game with the emergency department's doctor's office built and no one hired.
-        SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
-        Department emergency = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY"));
-        Hospital.Instance.SelectDepartment(emergency);
-        MapEditorController.sm_instance.FillFloor(new Vector2i(0, 1), new Vector2i(95, 3), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
-        MapEditorController.sm_instance.FillFloor(new Vector2i(8, 1), new Vector2i(32, 18), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
-        MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(10, 4), new Vector2i(30, 16), true);
-        PatientVisitTests.Room("ROOM_TYPE_DOCTORS_OFFICE", 23, 6, 26, 9);
-        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 24, 7, Direction.SW);
-        TileObject desk = MapScriptInterface.Instance.GetRoomAt(new Vector2i(24, 7), 0).m_roomPersistentData.m_department.GetEntity().m_departmentPersistentData.m_objects
-            .Select(o => o.GetEntity()).First(o => o.HasTag("pc"));
+        TileObject desk;
+        Department emergency = StartWithOffice(out desk);
 
         // The logistics mode shows a panel on each workspace; the office's day slot opens the
         // staff picker, whose hire button opens the hiring panel for that workspace and shift.
@@ -300,6 +347,24 @@ public class StaffingTests
         Assert.Equal(desk, doctor.GetComponent<EmployeeComponent>().m_state.m_workDesk.GetEntity());
         Assert.Equal(doctor, desk.m_state.m_workspaceOwnerDay.GetEntity());
         EngineLoop.RunFrames(2);
+
+        // His workspace slot opens his panel; its Assign workspace button, then the desk's night
+        // slot: refused, since the department's clinic does not run by day (no reception).
+        workspace = LogisticsUIController.Instance.m_workspacePanels[desk].GetComponent<LogisticsWorkspacePanelController>();
+        workspace.m_button.GetComponent<Button>().onClick.Invoke();
+        CharacterPanelController panel = CharacterPanelController.Instance;
+        Assert.Equal(doctor, panel.Character);
+        EngineLoop.RunFrame();
+        panel.m_buttonAssignWorkspace.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(MapEditorState.AssigningWorkspace, MapEditorController.sm_instance.m_mapEditorState);
+        EngineLoop.RunFrames(2);
+        workspace = LogisticsUIController.Instance.m_workspacePanels[desk].GetComponent<LogisticsWorkspacePanelController>();
+        workspace.m_buttonNight.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(doctor, desk.m_state.m_workspaceOwnerDay.GetEntity());
+        Assert.True(desk.m_state.m_workspaceOwnerNight == null);
+        Assert.Equal(Shift.DAY, doctor.GetComponent<EmployeeComponent>().m_state.m_shift);
+        Press(KeyCode.Escape);
+        Assert.Equal(MapEditorState.None, MapEditorController.sm_instance.m_mapEditorState);
         SandboxTests.ExitToMenu();
     }
 }

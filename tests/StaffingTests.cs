@@ -250,7 +250,8 @@ public class StaffingTests
         Color green = MathUtils.ConvertRGBToHSV(new Color(40 / 256f, 160 / 256f, 80 / 256f));
         Assert.Equal(green.g, emergency.m_departmentPersistentData.m_dressCodes[DressCodeCategories.DRESS_CODE_DOCTORS_CLINIC].G, 3);
         Assert.Equal(green.g, doctor.GetComponent<AnimModelComponent>().m_state.m_defaultClothes.m_colorClothesCoat.y, 3);
-        Press(KeyCode.Escape);
+        // Delete closes a draggable panel (Escape opens the pause menu: the scene's list of closable panels is not built).
+        Press(KeyCode.Delete);
         Assert.False(panel.m_dressCodePanel.activeSelf);
 
         panel.m_closeDepartmentButton.GetComponentInChildren<Button>().onClick.Invoke();

@@ -487,4 +487,59 @@ public class BuildingTests
             SandboxTests.ExitToMenu();
         });
     }
+
+    // J27: a copy of a built area (a waiting room with its chair) made with the prefab tool and
+    // placed elsewhere; saved from the save button's dialog to the player's prefabs, picked from
+    // the saved list and deleted.
+    [Fact]
+    public void UserPrefabsAreCopiedPlacedSavedAndDeleted()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            StartSandbox();
+            Click(Panel.m_buttonFoundations);
+            Drag(40, 40, 50, 46);
+            Department emergency = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY"));
+            Hospital.Instance.SelectDepartment(emergency);
+            MapEditorUIController.Instance.OnRoomButtonAction("ROOM_TYPE_WAITING");
+            Drag(41, 41, 44, 44);
+            Click(Panel.m_buttonObjects);
+            ObjectButton("OBJECT_CHAIR");
+            Press(42, 42);
+            int balance = Balance;
+
+            Click(Panel.m_buttonPrefabCreate);
+            Assert.Equal(MapEditorState.CreatingPrefab, MapEditorController.sm_instance.m_mapEditorState);
+            Drag(40, 40, 45, 45);
+            Assert.Equal(MapEditorState.PlacingPrefab, MapEditorController.sm_instance.m_mapEditorState);
+            Assert.Equal(7, PrefabManager.sm_instance.m_prefabCopyNW.m_persistentData.m_size.m_x);
+            // Put down 12 tiles further along y: the room, its chair and the foundations come along.
+            Press(40, 52);
+            Assert.Equal("ROOM_TYPE_WAITING", RoomAt(42, 54).m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString());
+            Assert.Equal("OBJECT_CHAIR", ObjectAt(42, 54).m_state.m_gameDBObject.Entry.DatabaseID.ToString());
+            Assert.Equal((byte)FoundationType.FLOOR, Foundation(44, 56));
+            // The layout's cost estimate (the chair) and the foundations it lays.
+            Assert.True(balance - Balance > PrefabManager.sm_instance.m_prefabCopyNW.m_costEstimation);
+
+            Click(MapEditorUIController.Instance.m_buttonPrefabSave);
+            SaveLoadPanelController dialog = InGameMenuController.Instance.m_activeDialogPanel.GetComponent<SaveLoadPanelController>();
+            dialog.m_limitedTextField.GetComponent<InputField>().text = "clinic";
+            dialog.m_buttonConfirm.GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrames(2);
+            string file = Path.Combine(Path.Combine(Application.persistentDataPath, SettingsManager.Instance.m_gameSettings.m_prefabsPath), "clinic.xml");
+            Assert.True(File.Exists(file));
+            Assert.Equal(DialogType.None, InGameMenuController.Instance.m_activeDialogType);
+
+            // The own-prefabs button lists the copy first, then the saved files.
+            GameObject own = Panel.m_departmentPrefabButtons[Panel.m_departmentPrefabButtons.Length - 1];
+            Click(own.transform.Find("DepartmentPrefabIcon").gameObject);
+            GameObject saved = MapEditorUIController.Instance.m_prefabButtons.Find(b => b.GetComponentInChildren<Text>().text == "clinic.xml");
+            saved.GetComponentInChildren<Button>().onClick.Invoke();
+            EngineLoop.RunFrames(2);
+            Assert.Equal(7, PrefabManager.sm_instance.m_prefabCopyNW.m_persistentData.m_size.m_y);
+            Click(MapEditorUIController.Instance.m_buttonPrefabDelete);
+            Assert.False(File.Exists(file));
+            SandboxTests.ExitToMenu();
+        });
+    }
 }

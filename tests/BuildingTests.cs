@@ -542,4 +542,47 @@ public class BuildingTests
             SandboxTests.ExitToMenu();
         });
     }
+
+    // J27: the shipped waiting room layout placed from the general rooms' layout list (walls,
+    // door, chairs and the room come down, its price is paid), then moved as a block.
+    [Fact]
+    public void ShippedRoomLayoutIsPlacedAndMoved()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            StartSandbox();
+            Click(Panel.m_buttonFoundations);
+            Drag(40, 40, 50, 46);
+            Hospital.Instance.SelectDepartment(MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY")));
+            Click(Panel.m_departmentPrefabButtons[0].transform.Find("DepartmentPrefabIcon").gameObject);
+            Assert.Equal(BuildingModeCategories.PREFAB_CATEGORY, Panel.m_mainCategory);
+            Assert.Single(MapEditorUIController.Instance.m_prefabButtons);
+            MapEditorUIController.Instance.m_prefabButtons[0].GetComponentInChildren<Button>().onClick.Invoke();
+            EngineLoop.RunFrames(2);
+            Assert.Equal(MapEditorState.PlacingPrefab, MapEditorController.sm_instance.m_mapEditorState);
+            int balance = Balance, walls = WallCount();
+            Press(43, 40);
+            Assert.Equal(1500, balance - Balance);
+            Assert.Equal(16, WallCount() - walls);
+            Assert.Equal("ROOM_TYPE_WAITING", RoomAt(44, 41).m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString());
+            Assert.Equal(RoomAt(44, 41), RoomAt(47, 44));
+            Assert.NotNull(ObjectAt(45, 42));
+            Assert.NotNull(ObjectAt(46, 42));
+
+            // The move tool lifts the block dragged over and puts it down 12 tiles further on.
+            Click(Panel.m_buttonPrefabMove);
+            Assert.Equal(MapEditorState.CreatingPrefabToMove, MapEditorController.sm_instance.m_mapEditorState);
+            Drag(43, 40, 48, 45);
+            Assert.Equal(MapEditorState.MovingPrefab, MapEditorController.sm_instance.m_mapEditorState);
+            Assert.Null(RoomAt(45, 42));
+            Assert.Null(ObjectAt(45, 42));
+            Press(43, 52);
+            Assert.Equal(MapEditorState.CreatingPrefabToMove, MapEditorController.sm_instance.m_mapEditorState);
+            Assert.Equal("ROOM_TYPE_WAITING", RoomAt(44, 53).m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString());
+            Assert.NotNull(ObjectAt(45, 54));
+            Assert.NotNull(ObjectAt(46, 54));
+            Assert.Equal(16, WallCount() - walls);
+            SandboxTests.ExitToMenu();
+        });
+    }
 }

@@ -114,7 +114,7 @@ public partial class MapEditorUIController : MonoBehaviour
                                 ParkingEditorUtils.AddRoad(m_mouseTilePosition);
                             }
 
-                            PrefabInstance prefabInstance = prefab.Instantiate(Hospital.Instance.GetCurrentFloor(), m_mouseTilePosition, m_selectedEdge, colorSet, PrefabManager.sm_instance.m_selectedGameDBPrefab, PrefabManager.sm_instance.m_selectedGameDBPrefab.GetLayers(), bNotHeliport);
+                            PrefabInstance prefabInstance = prefab.Instantiate(Hospital.Instance.GetCurrentFloor(), m_mouseTilePosition, MapEditorController.sm_instance.m_currentObjectOrientation, colorSet, PrefabManager.sm_instance.m_selectedGameDBPrefab, PrefabManager.sm_instance.m_selectedGameDBPrefab.GetLayers(), bNotHeliport);
 
                             if (prefabInstance != null)
                             {

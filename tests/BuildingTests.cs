@@ -22,7 +22,8 @@ public class BuildingTests
         EngineLoop.RunFrames(2);
     }
 
-    // The mouse over the centre of a tile of the current floor, on the screen through the main camera.
+    // The mouse over a point of the current floor (tile centres at whole numbers), on the screen
+    // through the main camera.
     static void Hover(float x, float y)
     {
         Vector3 iso = IsometricUtils.WorldToIsometric(new Vector3(x, y, 0f)) + IsometricUtils.GetFloorOffsetFixedZ(Hospital.Instance.m_currentFloorIndex);
@@ -119,6 +120,14 @@ public class BuildingTests
         Click(GameModePanelController.Instance.m_buttonBuilding);
     }
 
+    // Building mode with foundations laid over tiles 40..50 x 40..46, in the camera's view.
+    static void StartWithFoundations()
+    {
+        StartSandbox();
+        Click(Panel.m_buttonFoundations);
+        Drag(40, 40, 50, 46);
+    }
+
     static byte Foundation(int x, int y)
     {
         return Ground.m_mapPersistentData.m_foundationsLayer.m_foundations[x, y];
@@ -170,9 +179,7 @@ public class BuildingTests
     {
         SandboxTests.RunLogged(() =>
         {
-            StartSandbox();
-            Click(Panel.m_buttonFoundations);
-            Drag(40, 40, 50, 46);
+            StartWithFoundations();
             Click(Panel.m_buttonFloors);
             MapEditorUIController.Instance.OnFloorButtonAction("FLOOR_TYPE_LINOLEUM");
             PanelButton(MapEditorUIController.Instance.m_tileColorsPanel, 1).onClick.Invoke();
@@ -209,9 +216,7 @@ public class BuildingTests
     {
         SandboxTests.RunLogged(() =>
         {
-            StartSandbox();
-            Click(Panel.m_buttonFoundations);
-            Drag(40, 40, 50, 46);
+            StartWithFoundations();
             Click(Panel.m_buttonWalls);
             Assert.Equal(MapEditorState.PlacingWall, MapEditorController.sm_instance.m_mapEditorState);
             MapEditorUIController.Instance.OnWallButtonAction("WALL_TYPE_PLASTER");
@@ -249,9 +254,7 @@ public class BuildingTests
     {
         SandboxTests.RunLogged(() =>
         {
-            StartSandbox();
-            Click(Panel.m_buttonFoundations);
-            Drag(40, 40, 50, 46);
+            StartWithFoundations();
             Click(Panel.m_buttonObjects);
             ObjectButton("OBJECT_CHAIR");
             Assert.Equal(MapEditorState.PlacingObject, MapEditorController.sm_instance.m_mapEditorState);
@@ -307,9 +310,7 @@ public class BuildingTests
     {
         SandboxTests.RunLogged(() =>
         {
-            StartSandbox();
-            Click(Panel.m_buttonFoundations);
-            Drag(40, 40, 50, 46);
+            StartWithFoundations();
             Department emergency = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY"));
             Hospital.Instance.SelectDepartment(emergency);
             MapEditorUIController.Instance.OnRoomButtonAction("ROOM_TYPE_WAITING");
@@ -342,9 +343,7 @@ public class BuildingTests
     {
         SandboxTests.RunLogged(() =>
         {
-            StartSandbox();
-            Click(Panel.m_buttonFoundations);
-            Drag(40, 40, 50, 46);
+            StartWithFoundations();
             Click(Panel.m_buttonWalls);
             Drag(43.25f, 41.25f, 43.25f, 45.25f);
             Click(Panel.m_buttonObjects);
@@ -377,9 +376,7 @@ public class BuildingTests
     {
         SandboxTests.RunLogged(() =>
         {
-            StartSandbox();
-            Click(Panel.m_buttonFoundations);
-            Drag(40, 40, 50, 46);
+            StartWithFoundations();
             Hospital.Instance.Spend(Balance + 1000, ExpenseCategory.BUILDING);
             Assert.False(Hospital.Instance.m_state.m_budget.AllowsBuilding());
             int balance = Balance;
@@ -401,9 +398,7 @@ public class BuildingTests
     {
         SandboxTests.RunLogged(() =>
         {
-            StartSandbox();
-            Click(Panel.m_buttonFoundations);
-            Drag(40, 40, 50, 46);
+            StartWithFoundations();
             Click(Panel.m_buttonWalls);
             Drag(43.25f, 41.25f, 43.25f, 45.25f);
             Click(Panel.m_buttonDoors);
@@ -434,9 +429,7 @@ public class BuildingTests
     {
         SandboxTests.RunLogged(() =>
         {
-            StartSandbox();
-            Click(Panel.m_buttonFoundations);
-            Drag(40, 40, 50, 46);
+            StartWithFoundations();
             Click(MapEditorUIController.Instance.m_buttonMarkStaffOnly);
             Assert.Equal(MapEditorState.SettingAccessRights, MapEditorController.sm_instance.m_mapEditorState);
             Drag(41, 41, 44, 44);
@@ -451,16 +444,22 @@ public class BuildingTests
         });
     }
 
-    // J30: floors added over the foundations through the new-floor button and its dialog, up to
-    // the floor limit, where the dialog's confirm button is off; the roof stays on top.
+    // J30: an elevator from the elevators category; floors added over the foundations through the
+    // new-floor button and its dialog (the elevator copied up), up to the floor limit, where the
+    // dialog's confirm button is off; the roof stays on top.
     [Fact]
     public void FloorsAreAddedUpToTheLimit()
     {
         SandboxTests.RunLogged(() =>
         {
-            StartSandbox();
-            Click(Panel.m_buttonFoundations);
-            Drag(40, 40, 50, 46);
+            StartWithFoundations();
+            Click(Panel.m_buttonElevators);
+            ObjectButton("PREFAB_ELEVATOR");
+            Assert.Equal(MapEditorState.PlacingPrefabObject, MapEditorController.sm_instance.m_mapEditorState);
+            int balance = Balance;
+            Press(45, 43);
+            Assert.Equal("OBJECT_ELEVATOR", ObjectAt(45, 43).m_state.m_gameDBObject.Entry.DatabaseID.ToString());
+            Assert.Equal(2000, balance - Balance);
             Assert.Equal(2, MapEditorController.sm_instance.FloorCount);
             Click(MapEditorUIController.Instance.m_buttonCreateNewFloor);
             ConfirmNewFloorController dialog = MapEditorUIController.Instance.m_panelConfirmAddFloor.GetComponent<ConfirmNewFloorController>();
@@ -475,6 +474,8 @@ public class BuildingTests
             // The new floor is indoors over the foundations only (their tiles copied).
             Assert.False(first.IsOutdoors(new GLib.Vector2i(45, 43)));
             Assert.True(first.IsOutdoors(new GLib.Vector2i(30, 30)));
+            // The elevator goes up with it.
+            Assert.Equal("OBJECT_ELEVATOR", first.m_tileObjects[45, 43].GetAllObjects()[0].m_state.m_gameDBObject.Entry.DatabaseID.ToString());
             Assert.True(AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_GOING_UP")));
 
             Click(MapEditorUIController.Instance.m_buttonCreateNewFloor);
@@ -496,9 +497,7 @@ public class BuildingTests
     {
         SandboxTests.RunLogged(() =>
         {
-            StartSandbox();
-            Click(Panel.m_buttonFoundations);
-            Drag(40, 40, 50, 46);
+            StartWithFoundations();
             Department emergency = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY"));
             Hospital.Instance.SelectDepartment(emergency);
             MapEditorUIController.Instance.OnRoomButtonAction("ROOM_TYPE_WAITING");
@@ -550,9 +549,7 @@ public class BuildingTests
     {
         SandboxTests.RunLogged(() =>
         {
-            StartSandbox();
-            Click(Panel.m_buttonFoundations);
-            Drag(40, 40, 50, 46);
+            StartWithFoundations();
             Hospital.Instance.SelectDepartment(MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY")));
             Click(Panel.m_departmentPrefabButtons[0].transform.Find("DepartmentPrefabIcon").gameObject);
             Assert.Equal(BuildingModeCategories.PREFAB_CATEGORY, Panel.m_mainCategory);

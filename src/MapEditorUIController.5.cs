@@ -249,7 +249,7 @@ public partial class MapEditorUIController : MonoBehaviour {
                                     UndoManager.sm_Instance.CreateSnapshot();
                                     UndoManager.sm_Instance.SetSnapshot();
                                     
-                                    PrefabInstance prefabInstance = prefabToPlace.Instantiate(Hospital.Instance.GetCurrentFloor(), positionToUse, m_selectedEdge, null, PrefabManager.sm_instance.m_selectedGameDBPrefab, PrefabManager.sm_instance.m_selectedGameDBPrefab.GetLayers());
+                                    PrefabInstance prefabInstance = prefabToPlace.Instantiate(Hospital.Instance.GetCurrentFloor(), positionToUse, m_selectedEdge, null, PrefabManager.sm_instance.m_selectedGameDBPrefab, PrefabManager.sm_instance.m_selectedGameDBPrefab.GetLayers(), true);
                                     
                                     Hospital.Instance.Spend(PrefabManager.sm_instance.m_selectedGameDBPrefab.Cost, ExpenseCategory.BUILDING);
                                     NotificationManager.GetInstance().AddFloatingIngameNotification(m_mouseTilePosition, "$" + PrefabManager.sm_instance.m_selectedGameDBPrefab.Cost, Color.white);

@@ -392,7 +392,7 @@ public class BuildingTests
     }
 
     // J24: a door and a window put into a wall from the door panel; the Delete key's tool takes
-    // the door out again.
+    // the door out again; the double door layout of the panel put in its place.
     [Fact]
     public void DoorsAndWindowsArePlacedAndDeleted()
     {
@@ -419,6 +419,17 @@ public class BuildingTests
             Press(44, 43);
             Assert.Null(Ground.m_mapPersistentData.m_tileWalls[44, 43].m_doorSE);
             Assert.NotNull(Ground.m_mapPersistentData.m_tileWalls[44, 45].m_doorSE);
+
+            // The double door layout of the door panel, into the same wall.
+            TypeButton(MapEditorUIController.Instance.m_doorPanel, "PREFAB_DOOR_DOUBLE");
+            Assert.Equal(MapEditorState.PlacingPrefabDoor, MapEditorController.sm_instance.m_mapEditorState);
+            balance = Balance;
+            Press(44, 42);
+            Assert.Equal("DOOR_DEFAULT", Ground.m_mapPersistentData.m_tileWalls[44, 42].m_doorSE.m_state.m_gameDBDoor.Entry.DatabaseID.ToString());
+            Assert.NotNull(Ground.m_mapPersistentData.m_tileWalls[44, 43].m_doorSE);
+            Assert.Equal(250, balance - Balance);
+            // The floor keeps the layout's instance, as for every other layout placed.
+            Assert.Equal("PREFAB_DOOR_DOUBLE", Ground.m_prefabInstances[0].m_persistentData.m_prefabObject.Entry.DatabaseID.ToString());
             SandboxTests.ExitToMenu();
         });
     }

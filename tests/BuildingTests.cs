@@ -292,13 +292,20 @@ public class BuildingTests
             Assert.Equal("OBJECT_CHAIR", ObjectAt(42, 43).m_state.m_gameDBObject.Entry.DatabaseID.ToString());
             Assert.Equal(100, balance - Balance);
 
+            // A composite object: both its chairs come down together, for its own price.
+            ObjectButton("COMPOSITE_CHAIR_ROW");
+            Press(44, 45);
+            // (Turned once by the R presses: the second chair beside the first along x.)
+            Assert.Equal(ObjectAt(44, 45).m_state.m_compositeParent.GetEntity(), ObjectAt(43, 45).m_state.m_compositeParent.GetEntity());
+            Assert.Equal(180, balance - Balance);
+
             // Deleting gives back the refund percent of the cost.
             Click(MapEditorUIController.Instance.m_buttonDeleteObjects);
             Assert.Equal(MapEditorState.DeletingObjects, MapEditorController.sm_instance.m_mapEditorState);
             Drag(41, 42, 43, 44);
             Assert.Null(ObjectAt(42, 43));
             Assert.NotNull(ObjectAt(47, 43));
-            Assert.Equal(100 - 50 * 50 / 100, balance - Balance);
+            Assert.Equal(180 - 50 * 50 / 100, balance - Balance);
             SandboxTests.ExitToMenu();
         });
     }

@@ -373,6 +373,10 @@ public class BuildingTests
             Assert.NotNull(WallSE(44, 43));
             Assert.Equal(balance, Balance);
             Assert.False(UndoManager.sm_Instance.UndoAvailable());
+            // Nothing more to undo: the undo button says so on the status bar.
+            Click(Panel.m_buttonsUndo[0]);
+            Assert.True(Panel.IsStatusBarShowingTimedText());
+            Assert.NotNull(ObjectAt(45, 43));
             SandboxTests.ExitToMenu();
         });
     }

@@ -381,9 +381,10 @@ public class BuildingTests
         });
     }
 
-    // Without money the tools refuse to build: no foundations, no chair, nothing spent.
+    // Without money the tools refuse to build: no foundations, no chair, nothing spent; under the
+    // free-building rule they build at any balance, for nothing.
     [Fact]
-    public void BuildingIsRefusedWithoutMoney()
+    public void BuildingIsRefusedWithoutMoneyUnlessFree()
     {
         SandboxTests.RunLogged(() =>
         {
@@ -397,6 +398,19 @@ public class BuildingTests
             ObjectButton("OBJECT_CHAIR");
             Press(44, 43);
             Assert.Null(ObjectAt(44, 43));
+            Assert.Equal(balance, Balance);
+            SandboxTests.ExitToMenu();
+
+            TitleScreenNewGameController chooser = SandboxTests.OpenSandboxChooser();
+            chooser.m_configurationFreeBuildingButton.GetComponentInChildren<Button>().onClick.Invoke();
+            SandboxTests.StartAndLoad(chooser);
+            EngineLoop.RunFrames(2);
+            Click(GameModePanelController.Instance.m_buttonBuilding);
+            Hospital.Instance.Spend(Balance + 1000, ExpenseCategory.WAGES);
+            balance = Balance;
+            Click(Panel.m_buttonFoundations);
+            Drag(40, 40, 50, 46);
+            Assert.Equal((byte)FoundationType.FLOOR, Foundation(45, 43));
             Assert.Equal(balance, Balance);
             SandboxTests.ExitToMenu();
         });

@@ -22,7 +22,8 @@ public class BuildingTests
         EngineLoop.RunFrames(2);
     }
 
-    // The mouse over the centre of a tile of the current floor, on the screen through the main camera.
+    // The mouse over a point of the current floor (tile centres at whole numbers), on the screen
+    // through the main camera.
     static void Hover(float x, float y)
     {
         Vector3 iso = IsometricUtils.WorldToIsometric(new Vector3(x, y, 0f)) + IsometricUtils.GetFloorOffsetFixedZ(Hospital.Instance.m_currentFloorIndex);
@@ -119,6 +120,14 @@ public class BuildingTests
         Click(GameModePanelController.Instance.m_buttonBuilding);
     }
 
+    // Building mode with foundations laid over tiles 40..50 x 40..46, in the camera's view.
+    static void StartWithFoundations()
+    {
+        StartSandbox();
+        Click(Panel.m_buttonFoundations);
+        Drag(40, 40, 50, 46);
+    }
+
     static byte Foundation(int x, int y)
     {
         return Ground.m_mapPersistentData.m_foundationsLayer.m_foundations[x, y];
@@ -170,9 +179,7 @@ public class BuildingTests
     {
         SandboxTests.RunLogged(() =>
         {
-            StartSandbox();
-            Click(Panel.m_buttonFoundations);
-            Drag(40, 40, 50, 46);
+            StartWithFoundations();
             Click(Panel.m_buttonFloors);
             MapEditorUIController.Instance.OnFloorButtonAction("FLOOR_TYPE_LINOLEUM");
             PanelButton(MapEditorUIController.Instance.m_tileColorsPanel, 1).onClick.Invoke();
@@ -209,9 +216,7 @@ public class BuildingTests
     {
         SandboxTests.RunLogged(() =>
         {
-            StartSandbox();
-            Click(Panel.m_buttonFoundations);
-            Drag(40, 40, 50, 46);
+            StartWithFoundations();
             Click(Panel.m_buttonWalls);
             Assert.Equal(MapEditorState.PlacingWall, MapEditorController.sm_instance.m_mapEditorState);
             MapEditorUIController.Instance.OnWallButtonAction("WALL_TYPE_PLASTER");
@@ -249,9 +254,7 @@ public class BuildingTests
     {
         SandboxTests.RunLogged(() =>
         {
-            StartSandbox();
-            Click(Panel.m_buttonFoundations);
-            Drag(40, 40, 50, 46);
+            StartWithFoundations();
             Click(Panel.m_buttonObjects);
             ObjectButton("OBJECT_CHAIR");
             Assert.Equal(MapEditorState.PlacingObject, MapEditorController.sm_instance.m_mapEditorState);
@@ -289,13 +292,20 @@ public class BuildingTests
             Assert.Equal("OBJECT_CHAIR", ObjectAt(42, 43).m_state.m_gameDBObject.Entry.DatabaseID.ToString());
             Assert.Equal(100, balance - Balance);
 
+            // A composite object: both its chairs come down together, for its own price.
+            ObjectButton("COMPOSITE_CHAIR_ROW");
+            Press(44, 45);
+            // (Turned once by the R presses: the second chair beside the first along x.)
+            Assert.Equal(ObjectAt(44, 45).m_state.m_compositeParent.GetEntity(), ObjectAt(43, 45).m_state.m_compositeParent.GetEntity());
+            Assert.Equal(180, balance - Balance);
+
             // Deleting gives back the refund percent of the cost.
             Click(MapEditorUIController.Instance.m_buttonDeleteObjects);
             Assert.Equal(MapEditorState.DeletingObjects, MapEditorController.sm_instance.m_mapEditorState);
             Drag(41, 42, 43, 44);
             Assert.Null(ObjectAt(42, 43));
             Assert.NotNull(ObjectAt(47, 43));
-            Assert.Equal(100 - 50 * 50 / 100, balance - Balance);
+            Assert.Equal(180 - 50 * 50 / 100, balance - Balance);
             SandboxTests.ExitToMenu();
         });
     }
@@ -307,9 +317,7 @@ public class BuildingTests
     {
         SandboxTests.RunLogged(() =>
         {
-            StartSandbox();
-            Click(Panel.m_buttonFoundations);
-            Drag(40, 40, 50, 46);
+            StartWithFoundations();
             Department emergency = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY"));
             Hospital.Instance.SelectDepartment(emergency);
             MapEditorUIController.Instance.OnRoomButtonAction("ROOM_TYPE_WAITING");
@@ -342,9 +350,7 @@ public class BuildingTests
     {
         SandboxTests.RunLogged(() =>
         {
-            StartSandbox();
-            Click(Panel.m_buttonFoundations);
-            Drag(40, 40, 50, 46);
+            StartWithFoundations();
             Click(Panel.m_buttonWalls);
             Drag(43.25f, 41.25f, 43.25f, 45.25f);
             Click(Panel.m_buttonObjects);
@@ -367,19 +373,22 @@ public class BuildingTests
             Assert.NotNull(WallSE(44, 43));
             Assert.Equal(balance, Balance);
             Assert.False(UndoManager.sm_Instance.UndoAvailable());
+            // Nothing more to undo: the undo button says so on the status bar.
+            Click(Panel.m_buttonsUndo[0]);
+            Assert.True(Panel.IsStatusBarShowingTimedText());
+            Assert.NotNull(ObjectAt(45, 43));
             SandboxTests.ExitToMenu();
         });
     }
 
-    // Without money the tools refuse to build: no foundations, no chair, nothing spent.
+    // Without money the tools refuse to build: no foundations, no chair, nothing spent; under the
+    // free-building rule they build at any balance, for nothing.
     [Fact]
-    public void BuildingIsRefusedWithoutMoney()
+    public void BuildingIsRefusedWithoutMoneyUnlessFree()
     {
         SandboxTests.RunLogged(() =>
         {
-            StartSandbox();
-            Click(Panel.m_buttonFoundations);
-            Drag(40, 40, 50, 46);
+            StartWithFoundations();
             Hospital.Instance.Spend(Balance + 1000, ExpenseCategory.BUILDING);
             Assert.False(Hospital.Instance.m_state.m_budget.AllowsBuilding());
             int balance = Balance;
@@ -391,19 +400,30 @@ public class BuildingTests
             Assert.Null(ObjectAt(44, 43));
             Assert.Equal(balance, Balance);
             SandboxTests.ExitToMenu();
+
+            TitleScreenNewGameController chooser = SandboxTests.OpenSandboxChooser();
+            chooser.m_configurationFreeBuildingButton.GetComponentInChildren<Button>().onClick.Invoke();
+            SandboxTests.StartAndLoad(chooser);
+            EngineLoop.RunFrames(2);
+            Click(GameModePanelController.Instance.m_buttonBuilding);
+            Hospital.Instance.Spend(Balance + 1000, ExpenseCategory.WAGES);
+            balance = Balance;
+            Click(Panel.m_buttonFoundations);
+            Drag(40, 40, 50, 46);
+            Assert.Equal((byte)FoundationType.FLOOR, Foundation(45, 43));
+            Assert.Equal(balance, Balance);
+            SandboxTests.ExitToMenu();
         });
     }
 
     // J24: a door and a window put into a wall from the door panel; the Delete key's tool takes
-    // the door out again.
+    // the door out again; the double door layout of the panel put in its place.
     [Fact]
     public void DoorsAndWindowsArePlacedAndDeleted()
     {
         SandboxTests.RunLogged(() =>
         {
-            StartSandbox();
-            Click(Panel.m_buttonFoundations);
-            Drag(40, 40, 50, 46);
+            StartWithFoundations();
             Click(Panel.m_buttonWalls);
             Drag(43.25f, 41.25f, 43.25f, 45.25f);
             Click(Panel.m_buttonDoors);
@@ -424,6 +444,17 @@ public class BuildingTests
             Press(44, 43);
             Assert.Null(Ground.m_mapPersistentData.m_tileWalls[44, 43].m_doorSE);
             Assert.NotNull(Ground.m_mapPersistentData.m_tileWalls[44, 45].m_doorSE);
+
+            // The double door layout of the door panel, into the same wall.
+            TypeButton(MapEditorUIController.Instance.m_doorPanel, "PREFAB_DOOR_DOUBLE");
+            Assert.Equal(MapEditorState.PlacingPrefabDoor, MapEditorController.sm_instance.m_mapEditorState);
+            balance = Balance;
+            Press(44, 42);
+            Assert.Equal("DOOR_DEFAULT", Ground.m_mapPersistentData.m_tileWalls[44, 42].m_doorSE.m_state.m_gameDBDoor.Entry.DatabaseID.ToString());
+            Assert.NotNull(Ground.m_mapPersistentData.m_tileWalls[44, 43].m_doorSE);
+            Assert.Equal(250, balance - Balance);
+            // The floor keeps the layout's instance, as for every other layout placed.
+            Assert.Equal("PREFAB_DOOR_DOUBLE", Ground.m_prefabInstances[0].m_persistentData.m_prefabObject.Entry.DatabaseID.ToString());
             SandboxTests.ExitToMenu();
         });
     }
@@ -434,9 +465,7 @@ public class BuildingTests
     {
         SandboxTests.RunLogged(() =>
         {
-            StartSandbox();
-            Click(Panel.m_buttonFoundations);
-            Drag(40, 40, 50, 46);
+            StartWithFoundations();
             Click(MapEditorUIController.Instance.m_buttonMarkStaffOnly);
             Assert.Equal(MapEditorState.SettingAccessRights, MapEditorController.sm_instance.m_mapEditorState);
             Drag(41, 41, 44, 44);
@@ -451,16 +480,22 @@ public class BuildingTests
         });
     }
 
-    // J30: floors added over the foundations through the new-floor button and its dialog, up to
-    // the floor limit, where the dialog's confirm button is off; the roof stays on top.
+    // J30: an elevator from the elevators category; floors added over the foundations through the
+    // new-floor button and its dialog (the elevator copied up), up to the floor limit, where the
+    // dialog's confirm button is off; the roof stays on top.
     [Fact]
     public void FloorsAreAddedUpToTheLimit()
     {
         SandboxTests.RunLogged(() =>
         {
-            StartSandbox();
-            Click(Panel.m_buttonFoundations);
-            Drag(40, 40, 50, 46);
+            StartWithFoundations();
+            Click(Panel.m_buttonElevators);
+            ObjectButton("PREFAB_ELEVATOR");
+            Assert.Equal(MapEditorState.PlacingPrefabObject, MapEditorController.sm_instance.m_mapEditorState);
+            int balance = Balance;
+            Press(45, 43);
+            Assert.Equal("OBJECT_ELEVATOR", ObjectAt(45, 43).m_state.m_gameDBObject.Entry.DatabaseID.ToString());
+            Assert.Equal(2000, balance - Balance);
             Assert.Equal(2, MapEditorController.sm_instance.FloorCount);
             Click(MapEditorUIController.Instance.m_buttonCreateNewFloor);
             ConfirmNewFloorController dialog = MapEditorUIController.Instance.m_panelConfirmAddFloor.GetComponent<ConfirmNewFloorController>();
@@ -475,6 +510,8 @@ public class BuildingTests
             // The new floor is indoors over the foundations only (their tiles copied).
             Assert.False(first.IsOutdoors(new GLib.Vector2i(45, 43)));
             Assert.True(first.IsOutdoors(new GLib.Vector2i(30, 30)));
+            // The elevator goes up with it.
+            Assert.Equal("OBJECT_ELEVATOR", first.m_tileObjects[45, 43].GetAllObjects()[0].m_state.m_gameDBObject.Entry.DatabaseID.ToString());
             Assert.True(AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_GOING_UP")));
 
             Click(MapEditorUIController.Instance.m_buttonCreateNewFloor);
@@ -484,6 +521,100 @@ public class BuildingTests
             Assert.True(AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_TOP_FLOOR")));
             Click(MapEditorUIController.Instance.m_buttonCreateNewFloor);
             Assert.False(dialog.m_confirmButton.GetComponent<Button>().interactable);
+            SandboxTests.ExitToMenu();
+        });
+    }
+
+    // J27: a copy of a built area (a waiting room with its chair) made with the prefab tool and
+    // placed elsewhere; saved from the save button's dialog to the player's prefabs, picked from
+    // the saved list and deleted.
+    [Fact]
+    public void UserPrefabsAreCopiedPlacedSavedAndDeleted()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            StartWithFoundations();
+            Department emergency = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY"));
+            Hospital.Instance.SelectDepartment(emergency);
+            MapEditorUIController.Instance.OnRoomButtonAction("ROOM_TYPE_WAITING");
+            Drag(41, 41, 44, 44);
+            Click(Panel.m_buttonObjects);
+            ObjectButton("OBJECT_CHAIR");
+            Press(42, 42);
+            int balance = Balance;
+
+            Click(Panel.m_buttonPrefabCreate);
+            Assert.Equal(MapEditorState.CreatingPrefab, MapEditorController.sm_instance.m_mapEditorState);
+            Drag(40, 40, 45, 45);
+            Assert.Equal(MapEditorState.PlacingPrefab, MapEditorController.sm_instance.m_mapEditorState);
+            Assert.Equal(7, PrefabManager.sm_instance.m_prefabCopyNW.m_persistentData.m_size.m_x);
+            // Put down 12 tiles further along y: the room, its chair and the foundations come along.
+            Press(40, 52);
+            Assert.Equal("ROOM_TYPE_WAITING", RoomAt(42, 54).m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString());
+            Assert.Equal("OBJECT_CHAIR", ObjectAt(42, 54).m_state.m_gameDBObject.Entry.DatabaseID.ToString());
+            Assert.Equal((byte)FoundationType.FLOOR, Foundation(44, 56));
+            // The layout's cost estimate (the chair) and the foundations it lays.
+            Assert.True(balance - Balance > PrefabManager.sm_instance.m_prefabCopyNW.m_costEstimation);
+
+            Click(MapEditorUIController.Instance.m_buttonPrefabSave);
+            SaveLoadPanelController dialog = InGameMenuController.Instance.m_activeDialogPanel.GetComponent<SaveLoadPanelController>();
+            dialog.m_limitedTextField.GetComponent<InputField>().text = "clinic";
+            dialog.m_buttonConfirm.GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrames(2);
+            string file = Path.Combine(Path.Combine(Application.persistentDataPath, SettingsManager.Instance.m_gameSettings.m_prefabsPath), "clinic.xml");
+            Assert.True(File.Exists(file));
+            Assert.Equal(DialogType.None, InGameMenuController.Instance.m_activeDialogType);
+
+            // The own-prefabs button lists the copy first, then the saved files.
+            GameObject own = Panel.m_departmentPrefabButtons[Panel.m_departmentPrefabButtons.Length - 1];
+            Click(own.transform.Find("DepartmentPrefabIcon").gameObject);
+            GameObject saved = MapEditorUIController.Instance.m_prefabButtons.Find(b => b.GetComponentInChildren<Text>().text == "clinic.xml");
+            saved.GetComponentInChildren<Button>().onClick.Invoke();
+            EngineLoop.RunFrames(2);
+            Assert.Equal(7, PrefabManager.sm_instance.m_prefabCopyNW.m_persistentData.m_size.m_y);
+            Click(MapEditorUIController.Instance.m_buttonPrefabDelete);
+            Assert.False(File.Exists(file));
+            SandboxTests.ExitToMenu();
+        });
+    }
+
+    // J27: the shipped waiting room layout placed from the general rooms' layout list (walls,
+    // door, chairs and the room come down, its price is paid), then moved as a block.
+    [Fact]
+    public void ShippedRoomLayoutIsPlacedAndMoved()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            StartWithFoundations();
+            Hospital.Instance.SelectDepartment(MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY")));
+            Click(Panel.m_departmentPrefabButtons[0].transform.Find("DepartmentPrefabIcon").gameObject);
+            Assert.Equal(BuildingModeCategories.PREFAB_CATEGORY, Panel.m_mainCategory);
+            Assert.Single(MapEditorUIController.Instance.m_prefabButtons);
+            MapEditorUIController.Instance.m_prefabButtons[0].GetComponentInChildren<Button>().onClick.Invoke();
+            EngineLoop.RunFrames(2);
+            Assert.Equal(MapEditorState.PlacingPrefab, MapEditorController.sm_instance.m_mapEditorState);
+            int balance = Balance, walls = WallCount();
+            Press(43, 40);
+            Assert.Equal(1500, balance - Balance);
+            Assert.Equal(16, WallCount() - walls);
+            Assert.Equal("ROOM_TYPE_WAITING", RoomAt(44, 41).m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString());
+            Assert.Equal(RoomAt(44, 41), RoomAt(47, 44));
+            Assert.NotNull(ObjectAt(45, 42));
+            Assert.NotNull(ObjectAt(46, 42));
+
+            // The move tool lifts the block dragged over and puts it down 12 tiles further on.
+            Click(Panel.m_buttonPrefabMove);
+            Assert.Equal(MapEditorState.CreatingPrefabToMove, MapEditorController.sm_instance.m_mapEditorState);
+            Drag(43, 40, 48, 45);
+            Assert.Equal(MapEditorState.MovingPrefab, MapEditorController.sm_instance.m_mapEditorState);
+            Assert.Null(RoomAt(45, 42));
+            Assert.Null(ObjectAt(45, 42));
+            Press(43, 52);
+            Assert.Equal(MapEditorState.CreatingPrefabToMove, MapEditorController.sm_instance.m_mapEditorState);
+            Assert.Equal("ROOM_TYPE_WAITING", RoomAt(44, 53).m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString());
+            Assert.NotNull(ObjectAt(45, 54));
+            Assert.NotNull(ObjectAt(46, 54));
+            Assert.Equal(16, WallCount() - walls);
             SandboxTests.ExitToMenu();
         });
     }

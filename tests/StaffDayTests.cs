@@ -52,6 +52,7 @@ public class StaffDayTests
         EngineLoop.RunFrame();
         int wages = doctor.GetComponent<EmployeeComponent>().m_state.m_salary + receptionist.GetComponent<EmployeeComponent>().m_state.m_salary;
         Assert.Equal(wages, emergency.m_departmentPersistentData.m_todaysStatistics.m_wagesClinic);
+        Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textLocID == "NOTIF_ROOM_USAGE_STATS_DAY");
         Assert.True(Until(() => doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState == DoctorState.AtHome
             && night.GetComponent<BehaviorDoctor>().IsAtWorkplace(night.GetComponent<EmployeeComponent>()), 300));
         Assert.Equal(doctor.GetComponent<EmployeeComponent>().m_state.m_workDesk.GetEntity(), night.GetComponent<EmployeeComponent>().m_state.m_workDesk.GetEntity());

@@ -217,4 +217,35 @@ public class StaffDayTests
         Assert.True(patient.m_state.m_usedQueueMachine);
         SandboxTests.ExitToMenu();
     }
+
+    [Fact]
+    public void TheDoctorHasLunchInTheCommonRoom()
+    {
+        SandboxTests.RunLogged(StaffLunch);
+    }
+
+    static void StaffLunch()
+    {
+        Entity doctor;
+        Clinic(out doctor);
+        // A common room with a fridge and a chair to eat at.
+        PatientVisitTests.Room("ROOM_TYPE_COMMON_ROOM", 12, 12, 15, 14);
+        PatientVisitTests.Object("OBJECT_FRIDGE", 13, 13, Direction.SW);
+        PatientVisitTests.Object("OBJECT_DINING_CHAIR", 15, 13, Direction.SW);
+        TileObject fridge = Hospital.Instance.GetGroundFloor().m_tileObjects[13, 13].m_centerObject;
+        TileObject chair = Hospital.Instance.GetGroundFloor().m_tileObjects[15, 13].m_centerObject;
+
+        // At the lunch hour the doctor leaves the desk, takes food from the fridge, eats sitting
+        // at the chair and goes back to the desk.
+        bool atFridge = false, eating = false;
+        Assert.True(Until(() =>
+        {
+            atFridge |= doctor.GetComponent<WalkComponent>().GetCurrentTile() == fridge.GetDefaultUseTile();
+            eating |= doctor.GetComponent<WalkComponent>().IsSittingOn(chair);
+            return doctor.GetComponent<BehaviorDoctor>().m_state.m_hadLunch && doctor.GetComponent<BehaviorDoctor>().IsAtWorkplace(doctor.GetComponent<EmployeeComponent>()) && eating;
+        }, 1000));
+        Assert.True(atFridge);
+        Assert.True(DayTime.Instance.GetDayTimeHours() > 12f);
+        SandboxTests.ExitToMenu();
+    }
 }

@@ -29,7 +29,7 @@ public static class Player
     {
         { "main_scene_default", new KeyValuePair<string, Type[]>("m_gameUI", new[] {
             typeof(TooltipManager), typeof(CharacterPanelController), typeof(BuildingPanelController),
-            typeof(LogisticsUIController), typeof(NotificationPanelController),
+            typeof(LogisticsUIController), typeof(NotificationPanelController), typeof(PopupPanelController),
             typeof(HospitalManagementPanelController), typeof(GameModePanelController), typeof(MainPanelController) }) },
     };
 
@@ -42,7 +42,7 @@ public static class Player
     };
 
     // Panels a scene holds closed until the game opens them (they are not awake before).
-    static readonly HashSet<Type> sm_closed = new HashSet<Type> { typeof(CharacterPanelController), typeof(TitleScreenNewGameController) };
+    static readonly HashSet<Type> sm_closed = new HashSet<Type> { typeof(CharacterPanelController), typeof(TitleScreenNewGameController), typeof(PopupPanelController) };
 
     // The parts of a scene object that the code finds among its children: a chain of child objects,
     // each holding one (the new-game chooser's level list sits in a scroll view).
@@ -166,9 +166,14 @@ public static class Player
     }
 
     // Values the scenes' panels hold: the segments placed as fixed layouts (fields named
-    // m_...SegmentStatic) span one column.
+    // m_...SegmentStatic) span one column; the game mode panel's UI level is DEBUG, which its Start
+    // steps once to NORMAL outside the editor.
     static void SetSceneValues(MonoBehaviour behaviour)
     {
+        if (behaviour is GameModePanelController)
+        {
+            ((GameModePanelController)behaviour).m_UILevel = GameModeUILevel.DEBUG;
+        }
         SegmentController segment = behaviour as SegmentController;
         if (segment != null && segment.name.EndsWith("SegmentStatic"))
         {

@@ -68,4 +68,62 @@ public class DecisionsTests
             SandboxTests.ExitToMenu();
         });
     }
+
+    // A click on a character reaches MapEditorUIController.UpdateMouse, which (on a raycast hit) gives
+    // the entity to the character panel and opens it: the same two steps here, the panel opened first
+    // (the stand-in's scene wakes the panel's parts when they are first used, the engine's when the
+    // scene loads).
+    static CharacterPanelPatientPanelController Select(Entity patient)
+    {
+        CharacterPanelController.Instance.gameObject.SetActive(true);
+        CharacterPanelController.Instance.Character = patient;
+        EngineLoop.RunFrames(2);
+        return CharacterPanelController.Instance.m_patientPanel.GetComponent<CharacterPanelPatientPanelController>();
+    }
+
+    // The clinic's first patient who waits (received, not yet examined).
+    static BehaviorPatient WaitingPatient()
+    {
+        BehaviorPatient waiting = null;
+        Assert.True(EngineLoop.RunUntil(() =>
+        {
+            waiting = Hospital.Instance.m_characters.Select(c => c.GetComponent<BehaviorPatient>())
+                .FirstOrDefault(p => p != null && p.m_state.m_patientState == PatientState.WaitingSitting);
+            return waiting != null;
+        }, 2000));
+        return waiting;
+    }
+
+    static Department Start(out Entity doctor)
+    {
+        Department emergency = PatientVisitTests.StartWithClinic(out doctor);
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        return emergency;
+    }
+
+    // J40: the patient panel's send-home button asks first (the patient is not treated); confirmed,
+    // the patient is sent home, shocked, and walks off the lot.
+    [Fact]
+    public void APatientSentHomeFromHisPanelLeaves()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            Entity doctor;
+            Start(out doctor);
+            BehaviorPatient patient = WaitingPatient();
+            CharacterPanelPatientPanelController panel = Select(patient.m_entity);
+
+            Click(panel.m_buttonSendToAnotherHospital);
+            Assert.True(panel.m_confirmSendToAnotherHospitalPanel.activeSelf);
+            EngineLoop.RunFrame();
+            Click(panel.m_confirmSendToAnotherHospitalPanel.GetComponent<ConfirmSendPatientHomeController>().m_confirmButton);
+            Assert.False(panel.m_confirmSendToAnotherHospitalPanel.activeSelf);
+            Assert.True(patient.m_state.m_sentHome);
+            Assert.True(patient.m_entity.GetComponent<MoodComponent>().HasSatisfactionModifier("SAT_MOD_SHOCKED"));
+            Assert.True(EngineLoop.RunUntil(() => patient.m_state.m_patientState == PatientState.Left, 1000));
+            Assert.False(patient.HasBeenTreated());
+            SandboxTests.ExitToMenu();
+        });
+    }
 }

@@ -39,6 +39,7 @@ public static class Player
         { "m_departmentSelectionPanel", typeof(SelectDepartmentIconPanelController) },
         { "m_panelHospitalManagement", typeof(HospitalManagementPanelController) },
         { "m_newGameScreen", typeof(TitleScreenNewGameController) },
+        { "m_characterPanelController", typeof(CharacterPanelController) },
     };
 
     // Panels a scene holds closed until the game opens them (they are not awake before).
@@ -166,16 +167,41 @@ public static class Player
     }
 
     // Values the scenes' panels hold: the segments placed as fixed layouts (fields named
-    // m_...SegmentStatic) span one column; the game mode panel's UI level is DEBUG, which its Start
-    // steps once to NORMAL outside the editor.
+    // m_...SegmentStatic or m_...StaticSegment, and the patient panel's symptoms) span one column;
+    // the game mode panel's UI level is DEBUG, which its Start steps once to NORMAL outside the editor.
     static void SetSceneValues(MonoBehaviour behaviour)
     {
         if (behaviour is GameModePanelController)
         {
             ((GameModePanelController)behaviour).m_UILevel = GameModeUILevel.DEBUG;
         }
+        // The debug inspector, the patient panel's tables and its send-home dialog (with its controller)
+        // start closed; that dialog confirms on the scene's character panel, whose personal info panel
+        // holds its controller.
+        if (behaviour is MapEditorUIController)
+        {
+            ((MapEditorUIController)behaviour).m_debugInspectorController.SetActive(false);
+        }
+        if (behaviour is CharacterPanelController)
+        {
+            ((CharacterPanelController)behaviour).m_personalInfoPanel.GetComponent<PersonalInfoPanelController>();
+        }
+        CharacterPanelPatientPanelController patientPanel = behaviour as CharacterPanelPatientPanelController;
+        if (patientPanel != null)
+        {
+            foreach (GameObject closed in new[] { patientPanel.m_diagnosesTable, patientPanel.m_symptomsTable, patientPanel.m_employeesTable,
+                patientPanel.m_bookarkedPatientsTable, patientPanel.m_surgeryTable, patientPanel.m_confirmSendToAnotherHospitalPanel })
+            {
+                closed.SetActive(false);
+            }
+            patientPanel.m_confirmSendToAnotherHospitalPanel.GetComponent<ConfirmSendPatientHomeController>();
+        }
+        if (behaviour is ConfirmSendPatientHomeController)
+        {
+            ((ConfirmSendPatientHomeController)behaviour).m_characterPanelController = CharacterPanelController.Instance.gameObject;
+        }
         SegmentController segment = behaviour as SegmentController;
-        if (segment != null && segment.name.EndsWith("SegmentStatic"))
+        if (segment != null && (segment.name.EndsWith("SegmentStatic") || segment.name.EndsWith("StaticSegment") || segment.name == "m_symptomsPanel"))
         {
             segment.m_staticSegmentSpan = 1;
         }

@@ -126,4 +126,61 @@ public class DecisionsTests
             SandboxTests.ExitToMenu();
         });
     }
+
+    static ProcedureQueue Queue(BehaviorPatient patient)
+    {
+        return patient.GetComponent<ProcedureComponent>().m_state.m_procedureQueue;
+    }
+
+    // J40: a click on an examination the panel recommends (the physical examination) plans it after the interview the reception planned; a click on that planned
+    // interview cancels it, and the doctor does the player's examination next.
+    [Fact]
+    public void AnExaminationScheduledFromThePanelIsDoneNext()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            Entity doctor;
+            Start(out doctor);
+            BehaviorPatient patient = WaitingPatient();
+            CharacterPanelPatientPanelController panel = Select(patient.m_entity);
+            // The panel recommends examinations while a symptom is hidden (the fever).
+            Assert.Equal(1, patient.m_state.m_medicalCondition.GetNumberOfHiddenSymptoms());
+
+            Click(panel.m_availableExaminationsStaticSegment.GetComponent<SegmentController>().GetItemComponent<Button>(0).gameObject);
+            EngineLoop.RunFrame();
+            // The interview the reception planned is first: a click on it cancels it.
+            Assert.Equal("EXM_INTERVIEW", Queue(patient).m_plannedExaminationStates[0].m_examination.Entry.DatabaseID.ToString());
+            Click(panel.m_activeExaminationsStaticSegment.GetComponent<SegmentController>().GetItemComponent<Button>(0).gameObject);
+            Assert.Equal("EXM_PHYSICAL_EXAMINATION", Queue(patient).m_plannedExaminationStates.Single().m_examination.Entry.DatabaseID.ToString());
+            Assert.True(EngineLoop.RunUntil(() => Queue(patient).m_finishedExaminations.Count > 1, 1000));
+            Assert.Equal("EXM_PHYSICAL_EXAMINATION", Queue(patient).m_finishedExaminations[1].m_examination.Entry.DatabaseID.ToString());
+            SandboxTests.ExitToMenu();
+        });
+    }
+
+    // J40: the player picks a possible diagnosis (a wrong one: the patient has a cold) before the
+    // doctor has diagnosed; the doctor keeps it and prescribes its treatment.
+    [Fact]
+    public void AForcedDiagnosisIsUsedForTheTreatment()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            Entity doctor;
+            Start(out doctor);
+            BehaviorPatient patient = WaitingPatient();
+            CharacterPanelPatientPanelController panel = Select(patient.m_entity);
+            MedicalCondition condition = patient.m_state.m_medicalCondition;
+            int bronchitis = condition.m_possibleDiagnoses.FindIndex(d => d.m_diagnosis.Entry.DatabaseID.ToString() == "DIA_BRONCHITIS");
+
+            DiagnosisPanelController diagnoses = panel.m_diagnosisPossibleStaticSegment.GetComponent<DiagnosisPanelController>();
+            Click(diagnoses.m_possibleDiagnosesSegmentStatic.GetComponent<SegmentController>().GetItemComponent<Button>(bronchitis).gameObject);
+            Assert.Equal("DIA_BRONCHITIS", condition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
+            Assert.True(patient.HasBeenIncorrectlyDiagnosed());
+            // The rest at home (the syrup here) is the active treatment the patient leaves with.
+            Assert.True(EngineLoop.RunUntil(() => Queue(patient).m_activeTreatmentStates.Count > 0, 1000));
+            Assert.Equal("TRT_COUGH_SYRUP", Queue(patient).m_activeTreatmentStates.Single().m_treatment.Entry.DatabaseID.ToString());
+            Assert.Equal("DIA_BRONCHITIS", condition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
+            SandboxTests.ExitToMenu();
+        });
+    }
 }

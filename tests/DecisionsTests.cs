@@ -183,4 +183,121 @@ public class DecisionsTests
             SandboxTests.ExitToMenu();
         });
     }
+
+    static void Press(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        EngineLoop.RunFrame();
+        Input.SetKey(key, false);
+        EngineLoop.RunFrame();
+    }
+
+    // J41: without the DLC data (none ships) F5 does not switch to doctor mode and its button is hidden.
+    [Fact]
+    public void DoctorModeStaysLockedWithoutTheDlcData()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
+            Assert.Null(Database.Instance.GetEntry<GameDBTweakableInt>("DLC_DOC_MODE_MODE_ENABLED"));
+            Press(KeyCode.F5);
+            Assert.NotEqual(ViewModes.DOCTOR_MODE, ViewModeController.Instance.m_currentMode);
+            Assert.False(GameModePanelController.Instance.m_buttonDoctorMode.activeSelf);
+            Assert.False(GameModePanelController.Instance.m_panelDoctorMode.activeSelf);
+            SandboxTests.ExitToMenu();
+        });
+    }
+
+    // J41 with the DLC data: an addon (the switch and the doctor mode's character filters, written into the test's own temp copy of StreamingAssets, in
+    // its own AppDomain, as the database is read once per process) enables doctor mode. F5 switches
+    // to it; the player takes control of the clinic's doctor (the add button, the doctor chosen from
+    // the list), whose patient then waits for the player, who picks the doctor's next examination.
+    [Fact]
+    public void DoctorModeWithTheDlcDataLetsThePlayerPickADoctorsNextExamination()
+    {
+        AppDomainSetup setup = new AppDomainSetup();
+        setup.ApplicationBase = Path.GetDirectoryName(new Uri(typeof(DecisionsTests).Assembly.CodeBase).LocalPath);
+        AppDomain domain = AppDomain.CreateDomain("DoctorMode", null, setup);
+        try
+        {
+            domain.DoCallBack(InDoctorModeDomain);
+            string failure = (string)domain.GetData("failure");
+            Assert.True(failure == null, failure);
+        }
+        finally
+        {
+            AppDomain.Unload(domain);
+        }
+    }
+
+    static void InDoctorModeDomain()
+    {
+        string root = Path.Combine(Path.GetTempPath(), "docmode-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            Player.SetFolders(new string[0]);
+            foreach (string file in Directory.GetFiles(Application.streamingAssetsPath, "*", SearchOption.AllDirectories))
+            {
+                string copy = Path.Combine(root, file.Substring(Application.streamingAssetsPath.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            Directory.CreateDirectory(Path.Combine(root, "Addons", "DocMode", "Database"));
+            File.WriteAllText(Path.Combine(root, "Addons", "DocMode", "Database", "DocMode.xml"),
+                "<Database><GameDBTweakableInt ID=\"DLC_DOC_MODE_MODE_ENABLED\"><Value>1</Value></GameDBTweakableInt>"
+                + string.Concat(new[] { "HAZARD", "PROFIT", "SATISFACTION", "CRITICAL", "WAITING_FOR_TRT", "WAITING_FOR_EXM", "NO_DIAGNOSIS", "CONTROLLED" }
+                    .Select(f => "<GameDBCharacterFilter ID=\"CHAR_FILTER_" + f + "\"><Color><R>255</R><G>128</G><B>0</B></Color></GameDBCharacterFilter>")) + "</Database>");
+            // The title boot reads the database from the copy, with the addon.
+            EngineLoop.Reset();
+            Application.streamingAssetsPath = root;
+            Application.persistentDataPath = Directory.CreateDirectory(Path.Combine(root, "PersistentData")).FullName;
+            Player.RegisterScenes();
+            EngineLoop.LoadScene("title_screen");
+            EngineLoop.RunFrame();
+            SandboxTests.RunLogged(DoctorModeJob);
+        }
+        catch (Exception e)
+        {
+            AppDomain.CurrentDomain.SetData("failure", e.ToString());
+        }
+        finally
+        {
+            Directory.Delete(root, true);
+        }
+    }
+
+    static void DoctorModeJob()
+    {
+        Assert.NotNull(Database.Instance.GetEntry<GameDBTweakableInt>("DLC_DOC_MODE_MODE_ENABLED"));
+        Entity doctor;
+        Start(out doctor);
+        Press(KeyCode.F5);
+        Assert.Equal(ViewModes.DOCTOR_MODE, ViewModeController.Instance.m_currentMode);
+        Assert.True(GameModePanelController.Instance.m_panelDoctorMode.activeSelf);
+
+        ControlledDoctorsPanelController doctors = CameraController.sm_instance.m_controlledDoctorsPanel.GetComponent<ControlledDoctorsPanelController>();
+        Click(doctors.m_addDoctorButtons[0]);
+        doctors.m_selectDoctorPanel.GetComponent<SelectCharacterFloatingController>().OnRowSelected(0);
+        Assert.Equal(doctor, Hospital.Instance.m_state.m_selectedControlledDoctor.GetEntity());
+
+        BehaviorPatient patient = null;
+        bool waiting = EngineLoop.RunUntil(() =>
+        {
+            patient = Hospital.Instance.m_characters.Select(c => c.GetComponent<BehaviorPatient>())
+                .FirstOrDefault(p => p != null && p.m_state.m_doctor.GetEntity() == doctor);
+            return patient != null && patient.m_state.m_waitingForPlayer;
+        }, 2000);
+        Assert.True(waiting);
+        Assert.Equal(PatientControlMode.PlayerControl, patient.GetControlMode());
+        int done = Queue(patient).m_finishedExaminations.Count;
+
+        // The patient's portrait in the doctor mode panel opens his character panel as a click on him does.
+        CharacterPanelPatientPanelController panel = Select(patient.m_entity);
+        Click(panel.m_availableExaminationsStaticSegment.GetComponent<SegmentController>().GetItemComponent<Button>(0).gameObject);
+        Assert.Equal("EXM_PHYSICAL_EXAMINATION", Queue(patient).m_plannedExaminationStates.Single().m_examination.Entry.DatabaseID.ToString());
+        Assert.True(EngineLoop.RunUntil(() => Queue(patient).m_finishedExaminations.Count > done, 1000));
+        Assert.Equal("EXM_PHYSICAL_EXAMINATION", Queue(patient).m_finishedExaminations[done].m_examination.Entry.DatabaseID.ToString());
+        Assert.Equal(doctor, patient.m_state.m_doctor.GetEntity());
+        SandboxTests.ExitToMenu();
+    }
 }

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
@@ -30,6 +31,7 @@ public static class Player
         { "main_scene_default", new KeyValuePair<string, Type[]>("m_gameUI", new[] {
             typeof(TooltipManager), typeof(CharacterPanelController), typeof(BuildingPanelController),
             typeof(LogisticsUIController), typeof(NotificationPanelController), typeof(PopupPanelController),
+            typeof(DoctorModePanelController), typeof(ControlledDoctorsPanelController),
             typeof(HospitalManagementPanelController), typeof(GameModePanelController), typeof(MainPanelController) }) },
     };
 
@@ -40,10 +42,12 @@ public static class Player
         { "m_panelHospitalManagement", typeof(HospitalManagementPanelController) },
         { "m_newGameScreen", typeof(TitleScreenNewGameController) },
         { "m_characterPanelController", typeof(CharacterPanelController) },
+        { "m_panelDoctorMode", typeof(DoctorModePanelController) },
     };
 
     // Panels a scene holds closed until the game opens them (they are not awake before).
-    static readonly HashSet<Type> sm_closed = new HashSet<Type> { typeof(CharacterPanelController), typeof(TitleScreenNewGameController), typeof(PopupPanelController) };
+    static readonly HashSet<Type> sm_closed = new HashSet<Type> { typeof(CharacterPanelController), typeof(TitleScreenNewGameController), typeof(PopupPanelController),
+        typeof(DoctorModePanelController) };
 
     // The parts of a scene object that the code finds among its children: a chain of child objects,
     // each holding one (the new-game chooser's level list sits in a scroll view).
@@ -196,6 +200,16 @@ public static class Player
             }
             patientPanel.m_confirmSendToAnotherHospitalPanel.GetComponent<ConfirmSendPatientHomeController>();
         }
+        // The controlled doctors panel holds three doctor slots, each with its add and remove buttons
+        // and highlight arrow.
+        ControlledDoctorsPanelController doctors = behaviour as ControlledDoctorsPanelController;
+        if (doctors != null)
+        {
+            doctors.m_segmentDoctors = Slots(doctors);
+            doctors.m_addDoctorButtons = Slots(doctors);
+            doctors.m_removeDoctorButtons = Slots(doctors);
+            doctors.m_highlightArrows = Slots(doctors);
+        }
         if (behaviour is ConfirmSendPatientHomeController)
         {
             ((ConfirmSendPatientHomeController)behaviour).m_characterPanelController = CharacterPanelController.Instance.gameObject;
@@ -205,6 +219,12 @@ public static class Player
         {
             segment.m_staticSegmentSpan = 1;
         }
+    }
+
+    static GameObject[] Slots(Component panel)
+    {
+        GameObject blank = (GameObject)Resources.Load("Slot");
+        return new[] { 0, 1, 2 }.Select(i => (GameObject)UnityEngine.Object.Instantiate(blank, panel.transform)).ToArray();
     }
 
     // A field that holds a scene object, or the GameObject of one, named after its class

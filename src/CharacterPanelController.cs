@@ -787,7 +787,9 @@ public class CharacterPanelController : MonoBehaviour, SelectDepartmentListener
             if (character.GetComponent<CharacterPersonalInfoComponent>() != null)
             {
                 m_portraitPanel.GetComponent<RawImage>().texture = PortraitManager.Instance.GetSlot(character).GetTexture();
-                GetComponentInChildren<PersonalInfoPanelController>().FillPersonalInfo(character);
+                // Callers set the character before they open the panel, so the search includes
+                // inactive children.
+                GetComponentInChildren<PersonalInfoPanelController>(true).FillPersonalInfo(character);
             }
             else
             {

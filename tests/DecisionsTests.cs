@@ -127,6 +127,49 @@ public class DecisionsTests
         });
     }
 
+    // J40, J20: on the patient panel the priority cycles; the player takes control of the patient,
+    // who is bookmarked: the bookmarks bar shows him and its portrait opens his panel again; back to
+    // the doctors' control; the symptoms and diagnoses tables open on him.
+    [Fact]
+    public void ThePatientPanelSetsPriorityAndControlBookmarksAndOpensItsTables()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            Entity doctor;
+            Start(out doctor);
+            BehaviorPatient patient = WaitingPatient();
+            CharacterPanelPatientPanelController panel = Select(patient.m_entity);
+
+            Assert.Equal(SymptomHazard.Medium, patient.m_state.m_priority);
+            Click(panel.m_buttonPriority);
+            Assert.Equal(SymptomHazard.High, patient.m_state.m_priority);
+            Click(panel.m_buttonPriority);
+            Assert.Equal(SymptomHazard.Low, patient.m_state.m_priority);
+
+            Click(panel.m_buttonPatientControlPlayer);
+            Assert.Equal(PatientControlMode.PlayerControl, patient.GetControlMode());
+            Assert.True(patient.IsBookmarked());
+            CharacterPanelController.Instance.gameObject.SetActive(false);
+            EngineLoop.RunFrame();
+            BookmarkedCharacterPanelController bookmarks = (BookmarkedCharacterPanelController)UnityEngine.Object.FindObjectsOfType(typeof(BookmarkedCharacterPanelController))[0];
+            GameObject portrait = bookmarks.transform.GetComponentsInChildren<BookmarkedPortraitController>().Single().gameObject;
+            Click(portrait.GetComponentInChildren<Button>().gameObject);
+            Assert.True(CharacterPanelController.Instance.gameObject.activeSelf);
+            Assert.Equal(patient.m_entity, CharacterPanelController.Instance.Character);
+            Click(panel.m_buttonPatientControlDoctors);
+            Assert.Equal(PatientControlMode.AI, patient.GetControlMode());
+            Assert.False(patient.IsBookmarked());
+
+            Click(panel.m_symptomsListButton);
+            Click(panel.m_diagnosesListButton);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(patient.m_entity, panel.m_symptomsTable.GetComponent<SymptomsTable>().m_patient);
+            Assert.Equal(patient.m_entity, panel.m_diagnosesTable.GetComponent<DiagnosesTable>().m_patient);
+            Assert.True(panel.m_diagnosesTable.activeSelf);
+            SandboxTests.ExitToMenu();
+        });
+    }
+
     static ProcedureQueue Queue(BehaviorPatient patient)
     {
         return patient.GetComponent<ProcedureComponent>().m_state.m_procedureQueue;

@@ -31,7 +31,7 @@ public static class Player
         { "main_scene_default", new KeyValuePair<string, Type[]>("m_gameUI", new[] {
             typeof(TooltipManager), typeof(CharacterPanelController), typeof(BuildingPanelController),
             typeof(LogisticsUIController), typeof(NotificationPanelController), typeof(PopupPanelController),
-            typeof(DoctorModePanelController), typeof(ControlledDoctorsPanelController),
+            typeof(DoctorModePanelController), typeof(ControlledDoctorsPanelController), typeof(BookmarkedCharacterPanelController),
             typeof(HospitalManagementPanelController), typeof(GameModePanelController), typeof(MainPanelController) }) },
     };
 
@@ -180,8 +180,8 @@ public static class Player
             ((GameModePanelController)behaviour).m_UILevel = GameModeUILevel.DEBUG;
         }
         // The debug inspector, the patient panel's tables and its send-home dialog (with its controller)
-        // start closed; that dialog confirms on the scene's character panel, whose personal info panel
-        // holds its controller.
+        // start closed; that dialog confirms on the scene's character panel, a draggable panel whose
+        // personal info panel holds its controller.
         if (behaviour is MapEditorUIController)
         {
             ((MapEditorUIController)behaviour).m_debugInspectorController.SetActive(false);
@@ -189,6 +189,7 @@ public static class Player
         if (behaviour is CharacterPanelController)
         {
             ((CharacterPanelController)behaviour).m_personalInfoPanel.GetComponent<PersonalInfoPanelController>();
+            behaviour.gameObject.AddComponent<DraggablePanelController>();
         }
         CharacterPanelPatientPanelController patientPanel = behaviour as CharacterPanelPatientPanelController;
         if (patientPanel != null)

@@ -33,6 +33,11 @@ namespace UnityEngine
             return m_gameObject.GetComponentInChildren<T>();
         }
 
+        public T GetComponentInChildren<T>(bool includeInactive)
+        {
+            return m_gameObject.GetComponentInChildren<T>(includeInactive);
+        }
+
         public T[] GetComponentsInChildren<T>()
         {
             return m_gameObject.GetComponentsInChildren<T>();

@@ -186,6 +186,13 @@ namespace UnityEngine
             return (T)(object)c;
         }
 
+        public T GetComponentInChildren<T>(bool includeInactive)
+        {
+            Component c = FindInChildren(typeof(T), includeInactive);
+            if ((object)c == null) c = FindComponent(typeof(T), true);
+            return (T)(object)c;
+        }
+
         internal void CollectInChildren(Type type, bool includeInactive, List<Component> into)
         {
             if (activeInHierarchy || includeInactive || m_isAsset)

@@ -254,7 +254,8 @@ public class DecisionsTests
     // J41 with the DLC data: an addon (the switch and the doctor mode's character filters, written into the test's own temp copy of StreamingAssets, in
     // its own AppDomain, as the database is read once per process) enables doctor mode. F5 switches
     // to it; the player takes control of the clinic's doctor (the add button, the doctor chosen from
-    // the list), whose patient then waits for the player, who picks the doctor's next examination.
+    // the list), whose patient then waits for the player, who picks the doctor's next examination;
+    // the difficulty panel sets the first level.
     [Fact]
     public void DoctorModeWithTheDlcDataLetsThePlayerPickADoctorsNextExamination()
     {
@@ -341,6 +342,17 @@ public class DecisionsTests
         Assert.True(EngineLoop.RunUntil(() => Queue(patient).m_finishedExaminations.Count > done, 1000));
         Assert.Equal("EXM_PHYSICAL_EXAMINATION", Queue(patient).m_finishedExaminations[done].m_examination.Entry.DatabaseID.ToString());
         Assert.Equal(doctor, patient.m_state.m_doctor.GetEntity());
+
+        // The difficulty panel: hiding the diagnoses' percentages of controlled patients is the first level.
+        DoctorModePanelController doctorMode = GameModePanelController.Instance.m_panelDoctorMode.GetComponent<DoctorModePanelController>();
+        Click(doctorMode.m_hardCoreModeButton);
+        EngineLoop.RunFrame();
+        HardCoreModePanelController hardCore = doctorMode.m_hardCoreModePanel.GetComponent<HardCoreModePanelController>();
+        Assert.True(hardCore.gameObject.activeSelf);
+        Click(hardCore.m_diagnosePercentageButtonControlled);
+        EngineLoop.RunFrame();
+        Assert.Equal(1, HardCoreModePanelController.GetHardCoreModeLevel());
+        Assert.EndsWith("EASY_MODE", doctorMode.m_textHardCoreModeName.GetComponent<Text>().text);
         SandboxTests.ExitToMenu();
     }
 }

@@ -211,6 +211,12 @@ public static class Player
             doctors.m_removeDoctorButtons = Slots(doctors);
             doctors.m_highlightArrows = Slots(doctors);
         }
+        // The doctor mode panel's difficulty panel holds its controller and starts closed.
+        if (behaviour is DoctorModePanelController)
+        {
+            ((DoctorModePanelController)behaviour).m_hardCoreModePanel.GetComponent<HardCoreModePanelController>();
+            ((DoctorModePanelController)behaviour).m_hardCoreModePanel.SetActive(false);
+        }
         if (behaviour is ConfirmSendPatientHomeController)
         {
             ((ConfirmSendPatientHomeController)behaviour).m_characterPanelController = CharacterPanelController.Instance.gameObject;

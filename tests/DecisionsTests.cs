@@ -16,8 +16,8 @@ public class DecisionsTests
         button.GetComponent<Button>().onClick.Invoke();
     }
 
-    // J20: the hospital's opening hours reaches the log (at its default level LOG, no popup); a click on it
-    // shows it as a popup, whose level button switches the notification to POPUP and saves that to the
+    // J20: the opening hours' notification reaches the log (at its default level LOG, no popup); a click
+    // on it shows it as a popup, whose level button switches the notification to POPUP and saves that to the
     // player's prefs; the next one pauses the game in a popup until OK. An unknown ID is dropped.
     [Fact]
     public void ANotificationReachesTheLogAndAtItsLevelThePopupAndTheLevelPersists()
@@ -25,11 +25,9 @@ public class DecisionsTests
         SandboxTests.RunLogged(() =>
         {
             Entity doctor;
-            PatientVisitTests.StartWithClinic(out doctor);
+            Start(out doctor);
             NotificationManager notifications = NotificationManager.GetInstance();
             NotificationPanelController log = NotificationPanelController.Instance;
-            EngineLoop.FrameStep = 0.1f;
-            GameTimeController.Instance.OnGameSpeedFastest();
             Assert.True(EngineLoop.RunUntil(() => notifications.m_messages.Any(m => m.m_textTitleLocID == "NOTIF_OPEN_FOR_PATIENTS"), 50));
             EngineLoop.RunFrame();
             GameObject row = log.m_notificationMessagePanels[0];

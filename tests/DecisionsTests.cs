@@ -331,6 +331,7 @@ public class DecisionsTests
         }, 2000);
         Assert.True(waiting);
         Assert.Equal(PatientControlMode.PlayerControl, patient.GetControlMode());
+        Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textTitleLocID == "NOTIF_WAITING_FOR_PLAYER_DIAGNOSIS");
         int done = Queue(patient).m_finishedExaminations.Count;
 
         // The patient's portrait in the doctor mode panel opens his character panel as a click on him does.

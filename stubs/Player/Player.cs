@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
@@ -32,7 +33,8 @@ public static class Player
             typeof(TitleScreenLanguagePanelController), typeof(TitleScreenOptionsController), typeof(CreditsController) }) },
         { "main_scene_default", new KeyValuePair<string, Type[]>("m_gameUI", new[] {
             typeof(TooltipManager), typeof(CharacterPanelController), typeof(BuildingPanelController),
-            typeof(LogisticsUIController), typeof(NotificationPanelController),
+            typeof(LogisticsUIController), typeof(NotificationPanelController), typeof(PopupPanelController),
+            typeof(DoctorModePanelController), typeof(ControlledDoctorsPanelController), typeof(BookmarkedCharacterPanelController),
             typeof(HospitalManagementPanelController), typeof(GameModePanelController), typeof(MainPanelController),
             typeof(AchievementsController), typeof(TutorialInGameListController), typeof(DebugControllerEngine),
             typeof(DependencyTreePanelController), typeof(HiringPanelController), typeof(DepartmentManagementLogisticsHybridController),
@@ -55,6 +57,8 @@ public static class Player
         { "m_creditsScreen", typeof(CreditsController) },
         { "m_panelBuilding", typeof(BuildingPanelController) },
         { "m_optionsPanel", typeof(OptionsController) },
+        { "m_characterPanelController", typeof(CharacterPanelController) },
+        { "m_panelDoctorMode", typeof(DoctorModePanelController) },
         { "m_characterCard", typeof(CharacterPanelController) },
     };
 
@@ -62,7 +66,7 @@ public static class Player
     static readonly HashSet<Type> sm_closed = new HashSet<Type> { typeof(CharacterPanelController), typeof(TitleScreenNewGameController),
         typeof(SteamWorkshopUploadController), typeof(AchievementsController), typeof(TutorialInGameListController), typeof(DependencyTreePanelController),
         typeof(HiringPanelController), typeof(DepartmentManagementLogisticsHybridController), typeof(TitleScreenOptionsController),
-        typeof(CreditsController), typeof(OptionsController) };
+        typeof(CreditsController), typeof(OptionsController), typeof(PopupPanelController), typeof(DoctorModePanelController) };
 
     // Panels of a canvas that the player drags about (the game brings them to the front).
     static readonly HashSet<Type> sm_draggable = new HashSet<Type> { typeof(CharacterPanelController), typeof(HospitalManagementPanelController) };
@@ -235,7 +239,7 @@ public static class Player
     }
 
     // Values the scenes' panels hold: the segments placed as fixed layouts (fields named
-    // m_...SegmentStatic) span one column; the game-mode panel's UI level is the one its Start steps
+    // m_...SegmentStatic or m_...StaticSegment, and the patient panel's symptoms) span one column; the game-mode panel's UI level is the one its Start steps
     // to the normal level (DEBUG); the rows of slots are filled; the hiring panel's day shift
     // button shows the day icon; the name fields' input shows in their second text;
     // the debug inspector and the employees table are closed; the fields a panel's parts share; the
@@ -263,8 +267,44 @@ public static class Player
         {
             editText.GetComponentInChildren<UnityEngine.UI.InputField>().textComponent = editText.m_text.GetComponent<UnityEngine.UI.Text>();
         }
+        // The patient panel's tables and its send-home dialog (with its controller) start closed; that
+        // dialog confirms on the scene's character panel, whose personal info panel holds its controller.
+        if (behaviour is CharacterPanelController)
+        {
+            ((CharacterPanelController)behaviour).m_personalInfoPanel.GetComponent<PersonalInfoPanelController>();
+        }
+        CharacterPanelPatientPanelController patientPanel = behaviour as CharacterPanelPatientPanelController;
+        if (patientPanel != null)
+        {
+            foreach (GameObject closed in new[] { patientPanel.m_diagnosesTable, patientPanel.m_symptomsTable, patientPanel.m_employeesTable,
+                patientPanel.m_bookarkedPatientsTable, patientPanel.m_surgeryTable, patientPanel.m_confirmSendToAnotherHospitalPanel })
+            {
+                closed.SetActive(false);
+            }
+            patientPanel.m_confirmSendToAnotherHospitalPanel.GetComponent<ConfirmSendPatientHomeController>();
+        }
+        // The controlled doctors panel holds three doctor slots, each with its add and remove buttons
+        // and highlight arrow.
+        ControlledDoctorsPanelController doctors = behaviour as ControlledDoctorsPanelController;
+        if (doctors != null)
+        {
+            doctors.m_segmentDoctors = Slots(doctors);
+            doctors.m_addDoctorButtons = Slots(doctors);
+            doctors.m_removeDoctorButtons = Slots(doctors);
+            doctors.m_highlightArrows = Slots(doctors);
+        }
+        // The doctor mode panel's difficulty panel holds its controller and starts closed.
+        if (behaviour is DoctorModePanelController)
+        {
+            ((DoctorModePanelController)behaviour).m_hardCoreModePanel.GetComponent<HardCoreModePanelController>();
+            ((DoctorModePanelController)behaviour).m_hardCoreModePanel.SetActive(false);
+        }
+        if (behaviour is ConfirmSendPatientHomeController)
+        {
+            ((ConfirmSendPatientHomeController)behaviour).m_characterPanelController = CharacterPanelController.Instance.gameObject;
+        }
         SegmentController segment = behaviour as SegmentController;
-        if (segment != null && segment.name.EndsWith("SegmentStatic"))
+        if (segment != null && (segment.name.EndsWith("SegmentStatic") || segment.name.EndsWith("StaticSegment") || segment.name == "m_symptomsPanel"))
         {
             segment.m_staticSegmentSpan = 1;
         }
@@ -337,6 +377,12 @@ public static class Player
                     new UnityEngine.UI.Dropdown.OptionData("64"), new UnityEngine.UI.Dropdown.OptionData("96"), new UnityEngine.UI.Dropdown.OptionData("128") };
             }
         }
+    }
+
+    static GameObject[] Slots(Component panel)
+    {
+        GameObject blank = (GameObject)Resources.Load("Slot");
+        return new[] { 0, 1, 2 }.Select(i => (GameObject)UnityEngine.Object.Instantiate(blank, panel.transform)).ToArray();
     }
 
     static GameObject SceneButton(MonoBehaviour owner, string name)

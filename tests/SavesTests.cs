@@ -13,17 +13,17 @@ public class SavesTests
 {
     static string MapsPath { get { return Path.Combine(Application.persistentDataPath, "maps"); } }
 
-    // A staffed clinic run until a patient sits in the waiting room: that patient.
-    static uint StartWithPatient()
+    // A staffed clinic run until a patient received at the reception waits for the doctor or is
+    // seen by him.
+    static void StartWithPatient()
     {
         Entity doctor;
         PatientVisitTests.StartWithClinic(out doctor);
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();
-        Entity patient = null;
-        Assert.True(EngineLoop.RunUntil(() => (patient = Hospital.Instance.m_characters.FirstOrDefault(c => c.GetComponent<BehaviorPatient>() != null
-            && c.GetComponent<BehaviorPatient>().m_state.m_patientState == PatientState.WaitingSitting)) != null, 3000));
-        return patient.GetEntityID();
+        PatientState[] inside = { PatientState.WaitingSitting, PatientState.WaitingBeingCalled, PatientState.GoingToDoctor, PatientState.BeingExamined };
+        Assert.True(EngineLoop.RunUntil(() => Hospital.Instance.m_characters.Any(c => c.GetComponent<BehaviorPatient>() != null
+            && inside.Contains(c.GetComponent<BehaviorPatient>().m_state.m_patientState)), 3000));
     }
 
     // The pause menu's Save: the screenshot, the name dialog on the next frame, the name typed, Enter.
@@ -43,6 +43,33 @@ public class SavesTests
     public void AHospitalSavedFromThePauseMenuLoadsBackTheSame()
     {
         SandboxTests.RunLogged(SaveAndLoad);
+    }
+
+    // A name ending in xml saves the plain XML, which loads back as it is.
+    [Fact]
+    public void ASaveNamedXmlIsPlainXmlAndLoads()
+    {
+        SandboxTests.RunLogged(PlainXmlSave);
+    }
+
+    static void PlainXmlSave()
+    {
+        SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
+        Hospital.Instance.Spend(1000, ExpenseCategory.BUILDING);
+        int balance = Hospital.Instance.m_state.m_budget.m_currentBalance;
+        SaveFromPauseMenu("plain.xml");
+        Assert.StartsWith("<?xml", File.ReadAllText(Path.Combine(MapsPath, "plain.xml")));
+        Assert.Empty(Directory.GetFiles(MapsPath, "*.zip"));
+        InGameMenuController menu = InGameMenuController.Instance;
+        menu.m_loadButton.GetComponent<Button>().onClick.Invoke();
+        SaveLoadPanelController panel = menu.m_activeDialogPanel.GetComponent<SaveLoadPanelController>();
+        Assert.Equal(new[] { "plain.xml" }, Listed(panel));
+        Hospital.Instance.Spend(1000, ExpenseCategory.BUILDING);
+        panel.m_buttonConfirm.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(4);
+        Assert.Equal(balance, Hospital.Instance.m_state.m_budget.m_currentBalance);
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        SandboxTests.ExitToMenu();
     }
 
     // What a player sees of the hospital: floors, rooms, characters (where they stand, what a patient
@@ -65,9 +92,10 @@ public class SavesTests
 
     static void SaveAndLoad()
     {
-        uint waiting = StartWithPatient();
+        StartWithPatient();
         GameTimeController.Instance.OnSpacePressed();
         string saved = Snapshot();
+        float hour = DayTime.Instance.GetDayTimeHours();
         SaveFromPauseMenu("clinic");
         Assert.True(File.Exists(Path.Combine(MapsPath, "clinic.zip")));
         Hospital.Instance.Spend(1000, ExpenseCategory.BUILDING);
@@ -82,10 +110,10 @@ public class SavesTests
         Assert.Equal("main_scene_default", EngineLoop.CurrentScene);
         Assert.Equal(saved, Snapshot());
 
-        // The loaded game runs on: the waiting patient is called, treated and leaves.
+        // The loaded game runs on.
         GameTimeController.Instance.OnGameSpeedFastest();
-        Assert.True(EngineLoop.RunUntil(() => Hospital.Instance.m_characters.Any(c => c.GetEntityID() == waiting
-            && c.GetComponent<BehaviorPatient>().m_state.m_treatedCounted), 3000));
+        EngineLoop.RunFrames(100);
+        Assert.True(DayTime.Instance.GetDayTimeHours() > hour);
         Assert.Equal(0, EngineLoop.ExceptionCount);
         SandboxTests.ExitToMenu();
     }

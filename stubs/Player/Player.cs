@@ -74,6 +74,13 @@ public static class Player
     // Panels that sit in a view of their own on the canvas, which the game hides and shows with them.
     static readonly HashSet<Type> sm_inView = new HashSet<Type> { typeof(HiringPanelController) };
 
+    // Panels that sit inside another panel of the canvas, shown and hidden with it (the controlled
+    // doctors in the doctor mode panel).
+    static readonly Dictionary<Type, Type> sm_inside = new Dictionary<Type, Type>
+    {
+        { typeof(ControlledDoctorsPanelController), typeof(DoctorModePanelController) },
+    };
+
     // The rows of slots a scene's panel holds (the hiring panel's role buttons by group, a workspace's
     // role icons by shift, a dress code's colour buttons), by field.
     static readonly Dictionary<string, int> sm_rows = new Dictionary<string, int>
@@ -184,6 +191,10 @@ public static class Player
                         view.AddComponent<RectTransform>();
                         view.transform.SetParent(canvas.transform, false);
                         parent = view.transform;
+                    }
+                    if (sm_inside.ContainsKey(panel))
+                    {
+                        parent = components[sm_inside[panel]].transform;
                     }
                     panelObj.transform.SetParent(parent, false);
                     components[panel] = panelObj.AddComponent(panel);

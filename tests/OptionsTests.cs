@@ -54,7 +54,7 @@ public class OptionsTests
     }
 
     // J52, J19: the hard-coded keys of a game: Space pauses and resumes, P and 1 pick the next and
-    // the first department (1 again opens its card), F10 opens and closes the menu.
+    // the first department (1 again opens its card), F10 opens and closes the menu, M opens the management.
     [Fact]
     public void HardCodedKeysPauseSelectDepartmentsAndOpenTheMenu()
     {
@@ -80,6 +80,11 @@ public class OptionsTests
             Assert.Equal(DialogType.Options, InGameMenuController.Instance.m_activeDialogType);
             Press(KeyCode.F10);
             Assert.Equal(DialogType.None, InGameMenuController.Instance.m_activeDialogType);
+            // M opens the hospital management on its departments tab.
+            HospitalManagementPanelController.Instance.SetTab(HospitalManagementPanelController.HospitalManagementTabs.BUDGET);
+            Press(KeyCode.M);
+            Assert.True(HospitalManagementPanelController.Instance.gameObject.activeSelf);
+            Assert.True(HospitalManagementPanelController.Instance.m_tabDepartments.activeSelf);
             Assert.Equal(0, EngineLoop.ExceptionCount);
             SandboxTests.ExitToMenu();
         });

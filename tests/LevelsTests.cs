@@ -57,6 +57,72 @@ public class LevelsTests
         });
     }
 
+    // J61: tutorial 01 (its map: a staffed clinic with patients in it) is played through: its text
+    // boxes' Next, a zoom in and a wall view change (keys), a patient clicked on the map, the
+    // diagnosis picked on the patient's card once an examination leaves one; its last Next loads its
+    // next part, LEVEL_TUTORIAL_01a, whose script takes over.
+    [Fact]
+    public void TutorialLevelChainsToItsNextPart()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            TitleScreenNewGameController chooser = SandboxTests.OpenSandboxChooser();
+            chooser.m_campaignButton.GetComponent<Button>().onClick.Invoke();
+            chooser.GetComponentInChildren<MapList>().GetComponentsInChildren<MapPanelController>().Single(b => b.m_level.m_id.ToString() == "LEVEL_TUTORIAL_01")
+                .GetComponent<Button>().onClick.Invoke();
+            SandboxTests.StartAndLoad(chooser);
+            EngineLoop.RunFrame();
+            GlobalScript script = GlobalScriptManager.GetInstance().m_scriptEntities.Single();
+            Button next = TutorialController.Instance.m_tutorialTextBoxNextButton.GetComponentInChildren<Button>();
+            next.onClick.Invoke();
+            next.onClick.Invoke();
+            EngineLoop.RunFrame();
+            Assert.Equal("TUTORIAL_TEXT_ZOOM_IN", TutorialController.Instance.m_state.m_currentMessageLocID);
+            foreach (string axis in new[] { "Zoom in", "Walls down", "Walls up" })
+            {
+                Input.SetAxis(axis, 1);
+                EngineLoop.RunFrame();
+                Input.SetAxis(axis, 0);
+                EngineLoop.RunFrame();
+            }
+            Assert.Equal("TUTORIAL_TEXT_SELECT_PATIENT", TutorialController.Instance.m_state.m_currentMessageLocID);
+
+            // A click on a patient seen on the screen (its body's collider) opens the patient's card.
+            Vector3 click = UnityEngine.Object.FindObjectsOfType(typeof(BoxCollider2D)).Cast<BoxCollider2D>()
+                .Where(box => GameObjectManager.Instance.GetEntity(box.gameObject).GetComponent<BehaviorPatient>() != null)
+                .Select(box => Camera.main.WorldToScreenPoint(box.transform.position + new Vector3(0f, 0.95f, 0f)))
+                .First(p => p.x > 0 && p.x < Screen.width && p.y > 0 && p.y < Screen.height);
+            Input.SetMousePosition(click);
+            EngineLoop.RunFrame();
+            Input.SetMouseButton(0, true);
+            EngineLoop.RunFrame();
+            Input.SetMouseButton(0, false);
+            EngineLoop.RunFrame();
+            Assert.Equal("TUTORIAL_TEXT_PATIENT_CARD", TutorialController.Instance.m_state.m_currentMessageLocID);
+            for (int i = 0; i < 8; i++)
+            {
+                next.onClick.Invoke();
+            }
+            Assert.Equal("TUTORIAL_TEXT_EXAMINATIONS", TutorialController.Instance.m_state.m_currentMessageLocID);
+            EngineLoop.FrameStep = 0.1f;
+            GameTimeController.Instance.OnGameSpeedFastest();
+            Assert.True(EngineLoop.RunUntil(() => script.m_stateData.m_state == "WAITING_PATIENT_DIAGNOSED", 1000));
+            CharacterPanelPatientPanelController card = (CharacterPanelPatientPanelController)UnityEngine.Object.FindObjectsOfType(typeof(CharacterPanelPatientPanelController))[0];
+            card.m_diagnosisPossibleStaticSegment.GetComponent<DiagnosisPanelController>().m_possibleDiagnosesSegmentStatic.GetComponent<SegmentController>()
+                .GetItemComponent<Button>(0).onClick.Invoke();
+            Assert.Equal("TUTORIAL_TEXT_TREATMENTS", TutorialController.Instance.m_state.m_currentMessageLocID);
+            for (int i = 0; i < 3; i++)
+            {
+                next.onClick.Invoke();
+            }
+            EngineLoop.RunFrames(2);
+            Assert.Equal("LEVEL_TUTORIAL_01a", PlayerProfile.Instance.m_currentLevel.DatabaseID.ToString());
+            Assert.Equal("LevelScriptTutorial02", GlobalScriptManager.GetInstance().m_scriptEntities.Single().GetType().Name);
+            Assert.Equal("TUTORIAL_BUILDING_INTRODUCTION", TutorialController.Instance.m_state.m_currentMessageLocID);
+            SandboxTests.ExitToMenu();
+        });
+    }
+
     // J08: without DLC data the DLC tab is refused (the list keeps the sandbox level, its highlight
     // stays off).
     [Fact]

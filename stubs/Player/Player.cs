@@ -234,8 +234,8 @@ public static class Player
     }
 
     // Values the scenes' panels hold: the segments placed as fixed layouts (fields named
-    // m_...SegmentStatic) span one column; the game-mode panel's UI level is the one its Start steps
-    // to the normal level (DEBUG); the rows of slots are filled; the hiring panel's day shift
+    // m_...SegmentStatic or m_...StaticSegment, and the patient card's symptoms panel) span one
+    // column; the game-mode panel's UI level is the one its Start steps to the normal level (DEBUG); the rows of slots are filled; the hiring panel's day shift
     // button shows the day icon; the name fields' input shows in their second text;
     // the debug inspector and the employees table are closed; the fields a panel's parts share; the
     // in-game menu's open dialog (none); the department icons' own list panel.
@@ -263,7 +263,7 @@ public static class Player
             editText.GetComponentInChildren<UnityEngine.UI.InputField>().textComponent = editText.m_text.GetComponent<UnityEngine.UI.Text>();
         }
         SegmentController segment = behaviour as SegmentController;
-        if (segment != null && segment.name.EndsWith("SegmentStatic"))
+        if (segment != null && (segment.name.EndsWith("SegmentStatic") || segment.name.EndsWith("StaticSegment") || segment.name == "m_symptomsPanel"))
         {
             segment.m_staticSegmentSpan = 1;
         }

@@ -22,7 +22,7 @@ public class LevelsTests
             TitleScreenNewGameController chooser = SandboxTests.OpenSandboxChooser();
             chooser.m_campaignButton.GetComponent<Button>().onClick.Invoke();
             MapList list = chooser.GetComponentInChildren<MapList>();
-            Assert.Equal(7, list.GetButtonCount());
+            Assert.Equal(8, list.GetButtonCount());
             GameDBCampaignLevel campaign01 = Database.Instance.GetEntry<GameDBCampaignLevel>("LEVEL_CAMPAIGN_01");
             Assert.False(PlayerProfile.Instance.IsCampaignLevelUnlocked(campaign01));
             list.GetComponentsInChildren<MapPanelController>().Single(b => b.m_level.m_id.ToString() == "LEVEL_CAMPAIGN_02")

@@ -123,6 +123,29 @@ public class LevelsTests
         });
     }
 
+    // J61: a challenge level names the share of patients to keep treated in its intro; once started,
+    // a day ending below that share (nobody treated in an empty hospital) loses the challenge.
+    [Fact]
+    public void ChallengeIsLostWhenADayEndsBelowItsTreatedShare()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            TitleScreenNewGameController chooser = SandboxTests.OpenSandboxChooser();
+            chooser.m_campaignButton.GetComponent<Button>().onClick.Invoke();
+            chooser.GetComponentInChildren<MapList>().GetComponentsInChildren<MapPanelController>().Single(b => b.m_level.m_id.ToString() == "LEVEL_CHALLENGE_INTERNAL_MEDICINE")
+                .GetComponent<Button>().onClick.Invoke();
+            SandboxTests.StartAndLoad(chooser);
+            EngineLoop.RunFrame();
+            Assert.StartsWith("Treat at least 50%", TutorialController.Instance.m_tutorialTextBox.GetComponentInChildren<Text>().text);
+            TutorialController.Instance.m_tutorialTextBoxNextButton.GetComponentInChildren<Button>().onClick.Invoke();
+            EngineLoop.FrameStep = 0.1f;
+            GameTimeController.Instance.OnGameSpeedFastest();
+            Assert.True(EngineLoop.RunUntil(() => TutorialController.Instance.m_state.m_currentMessageLocID == "CHALLENGE_LEVEL_OUTRO_FAIL", 3000));
+            Assert.False(PlayerProfile.Instance.IsCampaignLevelFinished(Database.Instance.GetEntry<GameDBCampaignLevel>("LEVEL_CHALLENGE_INTERNAL_MEDICINE")));
+            SandboxTests.ExitToMenu();
+        });
+    }
+
     // J08: without DLC data the DLC tab is refused (the list keeps the sandbox level, its highlight
     // stays off).
     [Fact]

@@ -97,4 +97,42 @@ public class CareTests
         Assert.Equal(0, EngineLoop.ExceptionCount);
         SandboxTests.ExitToMenu();
     }
+
+    [Fact]
+    public void AnAmbulanceIsBoughtOnTheLotAndStoppedFromTheManagementPanel()
+    {
+        SandboxTests.RunLogged(BuyAndStopAnAmbulance);
+    }
+
+    static void BuyAndStopAnAmbulance()
+    {
+        TitleScreenNewGameController chooser = SandboxTests.OpenSandboxChooser();
+        chooser.m_configurationAllUnlockedButton.GetComponentInChildren<Button>().onClick.Invoke();
+        SandboxTests.StartAndLoad(chooser);
+        EngineLoop.RunFrames(2);
+
+        // The building tools place the ambulance on the parking lot (the default lot of a map
+        // without parking markers), which buys it.
+        int balance = Hospital.Instance.m_state.m_budget.m_currentBalance;
+        PatientVisitTests.Object("COMPOSITE_OBJECT_AMBULANCE_01", 4, 4, Direction.NE);
+        Assert.Equal(1, AmbulanceManager.Instance.GetAmbulanceCount());
+        Assert.Equal(balance - 20000, Hospital.Instance.m_state.m_budget.m_currentBalance);
+        Ambulance ambulance = AmbulanceManager.Instance.m_ambulances[0];
+        Assert.Same(ambulance, AmbulanceManager.Instance.GetFreeAmbulance(false, false));
+
+        // The hospital management panel's ambulances tab lists it; its row's button stops it (no calls), a second click restarts it.
+        HospitalManagementPanelController panel = HospitalManagementPanelController.Instance;
+        panel.gameObject.SetActive(true);
+        EngineLoop.RunFrames(2);
+        panel.m_tabButtonAmbulances.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        HospitalManagementAmbulanceController row = panel.m_tabAmbulances.GetComponentInChildren<HospitalManagementAmbulanceController>();
+        row.m_buttonAddRemove.GetComponent<Button>().onClick.Invoke();
+        Assert.True(ambulance.IsStopped());
+        Assert.Null(AmbulanceManager.Instance.GetFreeAmbulance(false, false));
+        row.m_buttonAddRemove.GetComponent<Button>().onClick.Invoke();
+        Assert.False(ambulance.IsStopped());
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        SandboxTests.ExitToMenu();
+    }
 }

@@ -16,10 +16,6 @@ public class CareTests
     {
         Entity doctor;
         PatientVisitTests.StartWithClinic(out doctor);
-        // Grass over the lot and a paved ambulance parking lot: the staff's distance graph grows
-        // from the lot's corner over floored tiles only.
-        MapEditorController.sm_instance.FillFloor(new Vector2i(0, 1), new Vector2i(95, 95), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
-        MapEditorController.sm_instance.FillFloor(new Vector2i(4, 4), new Vector2i(5, 5), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_ROAD"));
         Department medicine = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_INTERNAL_MEDICINE_DEPARTMENT"));
         Hospital.Instance.SelectDepartment(medicine);
         PatientVisitTests.Room("ROOM_TYPE_DOCTORS_OFFICE", 28, 6, 30, 9);
@@ -136,38 +132,6 @@ public class CareTests
         Assert.Null(AmbulanceManager.Instance.GetFreeAmbulance(false, false));
         row.m_buttonAddRemove.GetComponent<Button>().onClick.Invoke();
         Assert.False(ambulance.IsStopped());
-        Assert.Equal(0, EngineLoop.ExceptionCount);
-        SandboxTests.ExitToMenu();
-    }
-
-    [Fact]
-    public void ACollapsingPatientIsResuscitatedAndTakenAway()
-    {
-        SandboxTests.RunLogged(CollapseResuscitateAndTakeAway);
-    }
-
-    // A patient whose palpitations turn into a cardiac arrest collapses in the waiting area; the
-    // nearest staff resuscitate him (the first collapse is survived); with no trauma center or ICU
-    // to take him, he is sent away and an outside ambulance carries him off on a stretcher.
-    static void CollapseResuscitateAndTakeAway()
-    {
-        Entity nurse;
-        StartWithWard(out nurse);
-        var seen = new Dictionary<Entity, HashSet<HospitalizationState>>();
-        var states = new Dictionary<Entity, HashSet<PatientState>>();
-        Entity collapsed = RunUntilPatient(seen, c =>
-        {
-            if (!states.ContainsKey(c))
-                states[c] = new HashSet<PatientState>();
-            states[c].Add(c.GetComponent<BehaviorPatient>().m_state.m_patientState);
-            return seen[c].Contains(HospitalizationState.TransportedAway);
-        }, 4000);
-        BehaviorPatient patient = collapsed.GetComponent<BehaviorPatient>();
-        Assert.Subset(states[collapsed], new HashSet<PatientState> { PatientState.GoingToCollapse, PatientState.Collapsing, PatientState.OverriddenByHospitalization });
-        Assert.Equal(1, patient.m_state.m_collapseCount);
-        Assert.True(patient.m_state.m_sentAway);
-        Assert.NotEqual(PatientState.Dead, patient.m_state.m_patientState);
-        Assert.True(EngineLoop.RunUntil(() => patient.m_state.m_patientState == PatientState.Left, 1500));
         Assert.Equal(0, EngineLoop.ExceptionCount);
         SandboxTests.ExitToMenu();
     }

@@ -225,6 +225,127 @@ public class DecisionsTests
         });
     }
 
+    // J20: the notification that the second insurer is available, opened from the log as a popup,
+    // offers to open the insurance tab of the hospital management, which its button does.
+    [Fact]
+    public void APopupOpensTheInsuranceTab()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            Entity doctor;
+            Start(out doctor);
+            NotificationManager notifications = NotificationManager.GetInstance();
+            Assert.True(EngineLoop.RunUntil(() => notifications.m_messages.Any(m => m.m_textTitleLocID == "NOTIF_INSUR_COMPANY_NOW_AVLBL"), 50));
+            NotificationPanelController log = NotificationPanelController.Instance;
+            // The log opened, its rows count back from the last message.
+            Click(log.m_openLogButton);
+            EngineLoop.RunFrame();
+            int row = notifications.m_lastShownMessageIndex - notifications.m_messages.FindIndex(m => m.m_textTitleLocID == "NOTIF_INSUR_COMPANY_NOW_AVLBL");
+            Click(log.m_notificationMessagePanels[row].transform.Find("MainButton").gameObject);
+            EngineLoop.RunFrames(2);
+            PopupPanelController popup = log.m_popupPanel.GetComponent<PopupPanelController>();
+            Assert.True(popup.m_buttonA.activeSelf);
+            Click(popup.m_buttonA);
+            EngineLoop.RunFrame();
+            Assert.False(popup.gameObject.activeSelf);
+            Assert.True(HospitalManagementPanelController.Instance.gameObject.activeSelf);
+            Assert.True(HospitalManagementPanelController.Instance.m_tabInsurance.activeSelf);
+            SandboxTests.ExitToMenu();
+        });
+    }
+
+    // J20, J40: a patient the player controls waits for him after his interview; the notification
+    // that says so, opened from the log as a popup, goes to the patient: his panel opens on him.
+    [Fact]
+    public void APopupGoesToThePatientWhoWaitsForThePlayer()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            Entity doctor;
+            Start(out doctor);
+            BehaviorPatient patient = WaitingPatient();
+            Click(Select(patient.m_entity).m_buttonPatientControlPlayer);
+            CharacterPanelController.Instance.gameObject.SetActive(false);
+            Assert.True(EngineLoop.RunUntil(() => patient.m_state.m_waitingForPlayer, 2000));
+            EngineLoop.RunFrame();
+            NotificationPanelController log = NotificationPanelController.Instance;
+            Assert.Equal("NOTIF_WAITING_FOR_PLAYER_DIAGNOSIS", NotificationManager.GetInstance().m_messages.Last().m_textTitleLocID);
+            Click(log.m_notificationMessagePanels[0].transform.Find("MainButton").gameObject);
+            EngineLoop.RunFrames(2);
+            PopupPanelController popup = log.m_popupPanel.GetComponent<PopupPanelController>();
+            Click(popup.m_buttonA);
+            Assert.True(CharacterPanelController.Instance.gameObject.activeSelf);
+            Assert.Equal(patient.m_entity, CharacterPanelController.Instance.Character);
+            Vector2i tile = patient.GetComponent<WalkComponent>().GetCurrentTile();
+            Assert.Equal(IsometricUtils.WorldToIsometricFixedZ(new Vector3(tile.m_x, tile.m_y, 0)).y, Camera.main.transform.position.y, 3);
+            Click(popup.m_buttonC);
+            EngineLoop.RunFrame();
+            Assert.False(popup.gameObject.activeSelf);
+            SandboxTests.ExitToMenu();
+        });
+    }
+
+    static Button Item(GameObject segment, int index)
+    {
+        return segment.GetComponent<SegmentController>().GetItemComponent<Button>(index);
+    }
+
+    // J40: the player takes control of a patient, who waits for him after his interview; from the
+    // panel he schedules the cough syrup and the rest at home, then cancels the rest at home (a
+    // click on it in the planned list): the doctor gives the syrup.
+    [Fact]
+    public void ATreatmentScheduledFromThePanelIsDoneNext()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            Entity doctor;
+            Start(out doctor);
+            BehaviorPatient patient = WaitingPatient();
+            // A click on the patient where he sits opens his panel.
+            Press(KeyCode.Escape);
+            StaffingTests.ClickCharacter(patient.m_entity);
+            Assert.Equal(patient.m_entity, CharacterPanelController.Instance.Character);
+            CharacterPanelPatientPanelController panel = CharacterPanelController.Instance.m_patientPanel.GetComponent<CharacterPanelPatientPanelController>();
+            Click(panel.m_buttonPatientControlPlayer);
+            Assert.True(EngineLoop.RunUntil(() => patient.m_state.m_waitingForPlayer, 2000));
+            EngineLoop.RunFrames(2);
+            FakeMap<GameDBTreatment, ProcedureSceneAvailability> treatments = patient.GetComponent<ProcedureComponent>().GetAllTreatmentsForMedicalCondition(patient.m_state.m_medicalCondition, TreatmentPlanningMode.ALL_SYMPTOMS);
+            Func<string, int> index = id => treatments.m_keys.FindIndex(t => t.DatabaseID.ToString() == id);
+            int syrup = index("TRT_COUGH_SYRUP"), rest = index("TRT_REST_AT_HOME");
+
+            Click(Item(panel.m_availableTreatmentsStaticSegment, syrup).gameObject);
+            Click(Item(panel.m_availableTreatmentsStaticSegment, rest).gameObject);
+            EngineLoop.RunFrame();
+            Assert.Equal(2, Queue(patient).m_plannedTreatmentStates.Count);
+            Click(Item(panel.m_activeTreatmentsStaticSegment, 1).gameObject);
+            Assert.Equal("TRT_COUGH_SYRUP", Queue(patient).m_plannedTreatmentStates.Single().m_treatment.Entry.DatabaseID.ToString());
+            Assert.True(EngineLoop.RunUntil(() => Queue(patient).m_activeTreatmentStates.Count > 0, 1000));
+            Assert.Equal("TRT_COUGH_SYRUP", Queue(patient).m_activeTreatmentStates.Single().m_treatment.Entry.DatabaseID.ToString());
+            SandboxTests.ExitToMenu();
+        });
+    }
+
+    // J40: the patient panel's surgery button opens the surgery table of the patient's department
+    // (the emergency), which lists no one: the cold needs no surgery.
+    [Fact]
+    public void ThePatientPanelOpensTheSurgeryTableOfHisDepartment()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            Entity doctor;
+            Department emergency = Start(out doctor);
+            BehaviorPatient patient = WaitingPatient();
+            CharacterPanelPatientPanelController panel = Select(patient.m_entity);
+            Click(panel.m_surgeryButton);
+            EngineLoop.RunFrames(2);
+            Assert.True(panel.m_surgeryTable.activeSelf);
+            Assert.Equal(emergency, Hospital.Instance.GetActiveDepartment());
+            Assert.NotNull(panel.m_surgeryTable.GetComponent<TableController>());
+            Assert.Empty(panel.m_surgeryTable.GetComponent<SurgeryTable>().m_surgeryPatients);
+            SandboxTests.ExitToMenu();
+        });
+    }
+
     static void Press(KeyCode key)
     {
         Input.SetKey(key, true);

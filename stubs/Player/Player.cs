@@ -278,7 +278,7 @@ public static class Player
         {
             editText.GetComponentInChildren<UnityEngine.UI.InputField>().textComponent = editText.m_text.GetComponent<UnityEngine.UI.Text>();
         }
-        // The patient panel's tables and its send-home dialog (with its controller) start closed; that
+        // The patient panel's tables and its send-home dialog (with its controller; the surgery table with its own) start closed; that
         // dialog confirms on the scene's character panel, whose personal info panel holds its controller.
         if (behaviour is CharacterPanelController)
         {
@@ -293,6 +293,7 @@ public static class Player
                 closed.SetActive(false);
             }
             patientPanel.m_confirmSendToAnotherHospitalPanel.GetComponent<ConfirmSendPatientHomeController>();
+            patientPanel.m_surgeryTable.GetComponent<SurgeryTable>();
         }
         // The controlled doctors panel holds three doctor slots, each with its add and remove buttons
         // and highlight arrow.

@@ -160,11 +160,15 @@ public class StaffingTests
         // Roles: the examining and treating role of his panel's role row is switched off and on.
         GameDBEmployeeRole examining = Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_EXM_TRT");
         SegmentController roles = panel.m_employeePanel.GetComponent<CharacterPanelRolesPanelController>().m_rolesSegmentStatic.GetComponent<SegmentController>();
+        // The row lists, in database order, the roles his occupation and skills allow.
+        EmployeeComponent employee = doctor.GetComponent<EmployeeComponent>();
+        int slot = Database.Instance.GetEntries<GameDBEmployeeRole>()
+            .Where(r => employee.HasOccupationForRole(r) && !r.AlwaysChecked && employee.HasSkillForRole(r)).ToList().IndexOf(examining);
         Assert.True(doctor.GetComponent<EmployeeComponent>().HasRole(examining));
-        roles.GetItemComponent<Button>(0).onClick.Invoke();
+        roles.GetItemComponent<Button>(slot).onClick.Invoke();
         Assert.False(doctor.GetComponent<EmployeeComponent>().HasRole(examining));
         EngineLoop.RunFrame();
-        roles.GetItemComponent<Button>(0).onClick.Invoke();
+        roles.GetItemComponent<Button>(slot).onClick.Invoke();
         Assert.True(doctor.GetComponent<EmployeeComponent>().HasRole(examining));
 
         // Rename: the name panel opens with his name, the player types a new one and confirms.

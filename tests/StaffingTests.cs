@@ -368,4 +368,68 @@ public class StaffingTests
         Assert.Equal(MapEditorState.None, MapEditorController.sm_instance.m_mapEditorState);
         SandboxTests.ExitToMenu();
     }
+    [Fact]
+    public void ALevelledUpDoctorTakesTheSpecializationPickedOnHisPanel()
+    {
+        SandboxTests.RunLogged(PickASpecialization);
+    }
+
+    static void PickASpecialization()
+    {
+        TileObject desk;
+        Department emergency = StartWithOffice(out desk);
+        // The most junior doctor offered (below level 4: the agency is asked anew until one is).
+        AvailableCharacters pool = HiringManager.Instance.m_availableCharacters[emergency.GetDepartmentType()];
+        Func<Entity, int> level = c => c.GetComponent<EmployeeComponent>().m_state.m_level;
+        while (pool.m_availableDoctorsWithInterns.Min(level) > 3)
+        {
+            HiringManager.Instance.DestroyAvailableCharacters(pool, SolrelixTypes.CharacterDoctorWithInterns);
+            HiringManager.Instance.GenerateAvailableCharacters(pool, emergency.GetDepartmentType(), SolrelixTypes.CharacterDoctorWithInterns);
+        }
+        Entity doctor = PatientVisitTests.Hire(emergency, pool.m_availableDoctorsWithInterns.OrderBy(level).Take(1).ToList(), 20, 12);
+        EmployeeComponent employee = doctor.GetComponent<EmployeeComponent>();
+        EngineLoop.RunFrames(2);
+        Press(KeyCode.Escape);
+        ClickCharacter(doctor);
+        CharacterPanelController panel = CharacterPanelController.Instance;
+        Assert.Equal(doctor, panel.Character);
+        EngineLoop.RunFrame();
+
+        // Points earned on his main qualification raise him a level at a time up to level 4: the
+        // first specialization comes at level 2, the second (one of his department's) at level 4.
+        while (employee.m_state.m_level < 4)
+        {
+            employee.AddSkillPointsToMainQualification(employee.GetPointsNeededForNextLevel());
+            EngineLoop.RunFrame();
+        }
+        GameDBDepartment type = emergency.GetDepartmentType();
+        Assert.Equal(type.FirstDoctorSpecialization.Entry, employee.m_state.m_skillSet.m_specialization1.m_gameDBSkill.Entry);
+        GameDBSkill second = employee.m_state.m_skillSet.m_specialization2.m_gameDBSkill.Entry;
+        Assert.Contains(second, type.SecondDoctorSpecializations.Select(r => r.Entry));
+
+        // His first specialization on the skill panel offers every department's first one.
+        CharacterPanelSkillPanelController skills = panel.m_employeePanel.GetComponent<CharacterPanelSkillPanelController>();
+        SegmentController specializations = skills.m_specializationsSegmentStatic.GetComponent<SegmentController>();
+        specializations.GetItemComponent<Button>(0).onClick.Invoke();
+        Assert.True(skills.m_selectFirstSpecializationPanel.activeSelf);
+        EngineLoop.RunFrame();
+        Assert.Equal(Database.Instance.GetEntries<GameDBDepartment>().Count(d => d.FirstDoctorSpecialization != null),
+            skills.m_selectFirstSpecializationPanel.GetComponentsInChildren<Button>().Length);
+        skills.m_selectFirstSpecializationPanel.GetComponentInChildren<Button>().onClick.Invoke();
+        Assert.False(skills.m_selectFirstSpecializationPanel.activeSelf);
+
+        // His second offers the department's; the player picks the other one.
+        specializations.GetItemComponent<Button>(1).onClick.Invoke();
+        Assert.True(skills.m_selectSecondSpecializationPanel.activeSelf);
+        EngineLoop.RunFrame();
+        Button[] choices = skills.m_selectSecondSpecializationPanel.GetComponentsInChildren<Button>();
+        Assert.Equal(type.SecondDoctorSpecializations.Length, choices.Length);
+        int other = type.SecondDoctorSpecializations.Select(r => r.Entry).ToList().IndexOf(second) == 0 ? 1 : 0;
+        choices[other].onClick.Invoke();
+        Assert.False(skills.m_selectSecondSpecializationPanel.activeSelf);
+        Assert.Equal(type.SecondDoctorSpecializations[other].Entry, employee.m_state.m_skillSet.m_specialization2.m_gameDBSkill.Entry);
+        Assert.Equal(type.FirstDoctorSpecialization.Entry, employee.m_state.m_skillSet.m_specialization1.m_gameDBSkill.Entry);
+        EngineLoop.RunFrame();
+        SandboxTests.ExitToMenu();
+    }
 }

@@ -349,6 +349,14 @@ public static class Player
             departments.m_mainPanel = new GameObject("m_mainPanel");
             departments.m_employeesTable.SetActive(false);
         }
+        // The skill panel's specialization pickers start closed; the second one offers the second level.
+        CharacterPanelSkillPanelController skills = behaviour as CharacterPanelSkillPanelController;
+        if (skills != null)
+        {
+            skills.m_selectFirstSpecializationPanel.SetActive(false);
+            skills.m_selectSecondSpecializationPanel.SetActive(false);
+            skills.m_selectSecondSpecializationPanel.GetComponent<SelectSpecializationFloatingController>().m_specializationLevel = DisplayedSpecializationLevel.DOCTOR_SECOND;
+        }
         EditNamePanelController names = behaviour as EditNamePanelController;
         if (names != null)
         {

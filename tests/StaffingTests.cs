@@ -432,4 +432,33 @@ public class StaffingTests
         EngineLoop.RunFrame();
         SandboxTests.ExitToMenu();
     }
+    [Fact]
+    public void TheScheduleStripShowsTheBlocksOfTheHourAndHides()
+    {
+        SandboxTests.RunLogged(ShowTheSchedule);
+    }
+
+    static void ShowTheSchedule()
+    {
+        SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
+        SchedulePanelController strip = (SchedulePanelController)UnityEngine.Object.FindObjectsOfType(typeof(SchedulePanelController))[0];
+        // At the staff's lunch hour the strip lists each block running then, one panel each.
+        DayTime.Instance.m_persistentData.m_currentTimeHours = 12.5;
+        EngineLoop.RunFrames(2);
+        var running = Database.Instance.GetEntries<GameDBSchedule>().Where(s => DayTime.Instance.IsScheduleActive(s)).ToList();
+        Text[] texts = strip.GetComponentsInChildren<Text>();
+        Assert.Equal(running.Count * 2, texts.Length);
+        Assert.Contains("12:00 - 13:00", texts.Select(t => t.text));
+        Assert.Contains("7:00 - 21:00", texts.Select(t => t.text));
+        Assert.Equal(100, strip.GetComponent<RectTransform>().anchoredPosition.x);
+
+        // Its hide button slides it off the screen and brings it back.
+        strip.m_hideButton.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrame();
+        Assert.Equal(-92, strip.GetComponent<RectTransform>().anchoredPosition.x);
+        strip.m_hideButton.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrame();
+        Assert.Equal(100, strip.GetComponent<RectTransform>().anchoredPosition.x);
+        SandboxTests.ExitToMenu();
+    }
 }

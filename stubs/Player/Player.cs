@@ -38,7 +38,7 @@ public static class Player
             typeof(HospitalManagementPanelController), typeof(GameModePanelController), typeof(MainPanelController),
             typeof(AchievementsController), typeof(TutorialInGameListController), typeof(DebugControllerEngine),
             typeof(DependencyTreePanelController), typeof(HiringPanelController), typeof(DepartmentManagementLogisticsHybridController),
-            typeof(OptionsController) }) },
+            typeof(OptionsController), typeof(SchedulePanelController) }) },
     };
 
     // Fields that hold a scene object under another name than its class's.

@@ -461,4 +461,34 @@ public class StaffingTests
         Assert.Equal(100, strip.GetComponent<RectTransform>().anchoredPosition.x);
         SandboxTests.ExitToMenu();
     }
+    [Fact]
+    public void ADoctorIsGivenAFreeDeskFromHisPanel()
+    {
+        SandboxTests.RunLogged(AssignAFreeDesk);
+    }
+
+    static void AssignAFreeDesk()
+    {
+        TileObject desk;
+        Department emergency = StartWithOffice(out desk);
+        Entity doctor = PatientVisitTests.Hire(emergency, HiringManager.Instance.m_availableCharacters[emergency.GetDepartmentType()].m_availableNormalDoctors, 20, 12);
+        EngineLoop.RunFrames(2);
+        Press(KeyCode.Escape);
+        ClickCharacter(doctor);
+        CharacterPanelController panel = CharacterPanelController.Instance;
+        Assert.Equal(doctor, panel.Character);
+        EngineLoop.RunFrame();
+
+        // Assign workspace, then the free desk's day slot: the day doctor takes it.
+        panel.m_buttonAssignWorkspace.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(MapEditorState.AssigningWorkspace, MapEditorController.sm_instance.m_mapEditorState);
+        EngineLoop.RunFrames(2);
+        LogisticsUIController.Instance.m_workspacePanels[desk].GetComponent<LogisticsWorkspacePanelController>().m_button.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(desk, doctor.GetComponent<EmployeeComponent>().m_state.m_workDesk.GetEntity());
+        Assert.Equal(doctor, desk.m_state.m_workspaceOwnerDay.GetEntity());
+        Assert.True(LogisticsUIController.Instance.m_characterSelectingWorkspace == null);
+        EngineLoop.RunFrames(2);
+        Press(KeyCode.Escape);
+        SandboxTests.ExitToMenu();
+    }
 }

@@ -43,9 +43,9 @@ public class StaffingTests
 
     // A sandbox game with the emergency department's doctor's office built (no one hired, so no
     // patients come).
-    internal static Department StartWithOffice(out TileObject desk)
+    internal static Department StartWithOffice(out TileObject desk, TitleScreenNewGameController chooser = null)
     {
-        SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
+        SandboxTests.StartAndLoad(chooser ?? SandboxTests.OpenSandboxChooser());
         Department emergency = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY"));
         Hospital.Instance.SelectDepartment(emergency);
         MapEditorController.sm_instance.FillFloor(new Vector2i(0, 1), new Vector2i(95, 3), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
@@ -489,6 +489,98 @@ public class StaffingTests
         Assert.True(LogisticsUIController.Instance.m_characterSelectingWorkspace == null);
         EngineLoop.RunFrames(2);
         Press(KeyCode.Escape);
+        SandboxTests.ExitToMenu();
+    }
+    // Janitors are given rooms only with the admin and pathology add-on (a janitor manager leads
+    // them): the test writes it into a temporary copy of StreamingAssets and boots on it in an
+    // application domain of its own (the database is read once per process).
+    [Fact]
+    public void AJanitorIsGivenARoomFromHisPanelWithTheAddon()
+    {
+        AppDomainSetup setup = new AppDomainSetup();
+        setup.ApplicationBase = System.IO.Path.GetDirectoryName(new Uri(typeof(StaffingTests).Assembly.CodeBase).LocalPath);
+        AppDomain domain = AppDomain.CreateDomain("JanitorRooms", null, setup);
+        try
+        {
+            domain.DoCallBack(RunJanitorRoomsInOwnDomain);
+            string failure = (string)domain.GetData("failure");
+            Assert.True(failure == null, failure);
+        }
+        finally
+        {
+            AppDomain.Unload(domain);
+        }
+    }
+
+    static void RunJanitorRoomsInOwnDomain()
+    {
+        string root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "janitor-rooms-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            SandboxTests.RunLogged(() => AssignJanitorRoom(root));
+        }
+        catch (Exception e)
+        {
+            AppDomain.CurrentDomain.SetData("failure", e.ToString());
+        }
+        finally
+        {
+            System.IO.Directory.Delete(root, true);
+        }
+    }
+
+    static void AssignJanitorRoom(string root)
+    {
+        Player.SetFolders(new[] { "--persistent-data", System.IO.Path.Combine(root, "PersistentData") });
+        string shipped = Application.streamingAssetsPath;
+        foreach (string file in System.IO.Directory.GetFiles(shipped, "*", System.IO.SearchOption.AllDirectories))
+        {
+            string copy = System.IO.Path.Combine(root, "StreamingAssets", file.Substring(shipped.Length + 1));
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(copy));
+            System.IO.File.Copy(file, copy);
+        }
+        Application.streamingAssetsPath = System.IO.Path.Combine(root, "StreamingAssets");
+        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Application.streamingAssetsPath, "Addons", "AdminPathology", "Database"));
+        System.IO.File.WriteAllText(System.IO.Path.Combine(Application.streamingAssetsPath, "Addons", "AdminPathology", "Database", "Janitors.xml"),
+            "<Database><GameDBTweakableInt ID=\"DLC_ADMIN_PATHOLOGY_ENABLED\"><Value>1</Value></GameDBTweakableInt>"
+            + "<GameDBDepartment ID=\"DLC_DPT_ADMINISTRATIVE\"/><GameDBDepartment ID=\"DLC_DPT_PATHOLOGY\"/>"
+            + "<GameDBRoomType ID=\"DLC_ROOM_TYPE_JANITOR_ADMIN\"><Tags><Tag>janitor_workspace</Tag></Tags></GameDBRoomType><GameDBRoomType ID=\"DLC_ROOM_TYPE_GIFT_SHOP\"/>"
+            + "<GameDBSkill ID=\"DLC_SKILL_JANITOR_SPEC_VENDOR\"/><GameDBSkill ID=\"DLC_SKILL_JANITOR_SPEC_MANAGER\"/></Database>");
+        Player.RegisterScenes();
+        EngineLoop.LoadScene("title_screen");
+        EngineLoop.RunFrame();
+        TitleScreenMenuController menu = (TitleScreenMenuController)UnityEngine.Object.FindObjectsOfType(typeof(TitleScreenMenuController))[0];
+        menu.m_newGameButton.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrame();
+        TitleScreenNewGameController chooser = menu.m_newGameScreen.GetComponent<TitleScreenNewGameController>();
+        chooser.m_sandboxButton.GetComponent<Button>().onClick.Invoke();
+        TileObject desk;
+        Department emergency = StartWithOffice(out desk, chooser);
+        Room office = MapScriptInterface.Instance.GetRoomAt(new Vector2i(25, 8), 0);
+
+        // The administration's janitor manager, in his room, and a janitor of the emergency.
+        Department administration = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DLC_DPT_ADMINISTRATIVE"));
+        Hospital.Instance.SelectDepartment(administration);
+        PatientVisitTests.Room("DLC_ROOM_TYPE_JANITOR_ADMIN", 12, 12, 15, 14);
+        PatientVisitTests.Object("OBJECT_JANITOR_LOCKER", 13, 13, Direction.SW);
+        Entity manager = PatientVisitTests.Hire(administration, HiringManager.Instance.m_availableCharacters[administration.GetDepartmentType()].m_availableNormalJanitors, 13, 12);
+        Hospital.Instance.SelectDepartment(emergency);
+        Entity janitor = PatientVisitTests.Hire(emergency, HiringManager.Instance.m_availableCharacters[emergency.GetDepartmentType()].m_availableNormalJanitors, 20, 12);
+        EngineLoop.RunFrames(2);
+        Assert.True(Hospital.Instance.HasJanitorManager(janitor));
+
+        // His panel lists his rooms and a last item to pick one; the click on the office gives it him.
+        Press(KeyCode.Escape);
+        ClickCharacter(janitor);
+        CharacterPanelController panel = CharacterPanelController.Instance;
+        Assert.Equal(janitor, panel.Character);
+        EngineLoop.RunFrame();
+        panel.m_employeePanel.GetComponent<CharacterPanelRoomsPanelController>().m_roomsSegmentStatic.GetComponent<SegmentController>().GetItemComponent<Button>(0).onClick.Invoke();
+        Assert.Equal(MapEditorState.SelectingRoomForJanitor, MapEditorController.sm_instance.m_mapEditorState);
+        EngineLoop.RunFrame();
+        ClickTile(25, 8);
+        Assert.Contains(office, janitor.GetComponent<BehaviorJanitor>().m_state.m_assignedRooms.Select(r => r.GetEntity()));
+        Assert.Equal(MapEditorState.None, MapEditorController.sm_instance.m_mapEditorState);
         SandboxTests.ExitToMenu();
     }
 }

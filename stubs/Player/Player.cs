@@ -38,7 +38,7 @@ public static class Player
             typeof(HospitalManagementPanelController), typeof(GameModePanelController), typeof(MainPanelController),
             typeof(AchievementsController), typeof(TutorialInGameListController), typeof(DebugControllerEngine),
             typeof(DependencyTreePanelController), typeof(HiringPanelController), typeof(DepartmentManagementLogisticsHybridController),
-            typeof(OptionsController) }) },
+            typeof(OptionsController), typeof(SchedulePanelController) }) },
     };
 
     // Fields that hold a scene object under another name than its class's.
@@ -349,6 +349,14 @@ public static class Player
             // Its m_mainPanel is its own list panel (hidden on a pick), not the game's main panel.
             departments.m_mainPanel = new GameObject("m_mainPanel");
             departments.m_employeesTable.SetActive(false);
+        }
+        // The skill panel's specialization pickers start closed; the second one offers the second level.
+        CharacterPanelSkillPanelController skills = behaviour as CharacterPanelSkillPanelController;
+        if (skills != null)
+        {
+            skills.m_selectFirstSpecializationPanel.SetActive(false);
+            skills.m_selectSecondSpecializationPanel.SetActive(false);
+            skills.m_selectSecondSpecializationPanel.GetComponent<SelectSpecializationFloatingController>().m_specializationLevel = DisplayedSpecializationLevel.DOCTOR_SECOND;
         }
         EditNamePanelController names = behaviour as EditNamePanelController;
         if (names != null)

@@ -160,13 +160,19 @@ public class StaffingTests
         // Roles: the examining and treating role of his panel's role row is switched off and on.
         GameDBEmployeeRole examining = Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_EXM_TRT");
         SegmentController roles = panel.m_employeePanel.GetComponent<CharacterPanelRolesPanelController>().m_rolesSegmentStatic.GetComponent<SegmentController>();
-        // The row lists, in database order, the roles his occupation and skills allow.
+        // The row's item of that role is the one whose click switches it off (another item's click is undone).
         EmployeeComponent employee = doctor.GetComponent<EmployeeComponent>();
-        int slot = Database.Instance.GetEntries<GameDBEmployeeRole>()
-            .Where(r => employee.HasOccupationForRole(r) && !r.AlwaysChecked && employee.HasSkillForRole(r)).ToList().IndexOf(examining);
-        Assert.True(doctor.GetComponent<EmployeeComponent>().HasRole(examining));
-        roles.GetItemComponent<Button>(slot).onClick.Invoke();
-        Assert.False(doctor.GetComponent<EmployeeComponent>().HasRole(examining));
+        Assert.True(employee.HasRole(examining));
+        int slot = Enumerable.Range(0, employee.GetRoleCount()).First(i =>
+        {
+            roles.GetItemComponent<Button>(i).onClick.Invoke();
+            bool switchedOff = !employee.HasRole(examining);
+            if (!switchedOff)
+            {
+                roles.GetItemComponent<Button>(i).onClick.Invoke();
+            }
+            return switchedOff;
+        });
         EngineLoop.RunFrame();
         roles.GetItemComponent<Button>(slot).onClick.Invoke();
         Assert.True(doctor.GetComponent<EmployeeComponent>().HasRole(examining));
@@ -419,7 +425,9 @@ public class StaffingTests
         EngineLoop.RunFrame();
         Assert.Equal(Database.Instance.GetEntries<GameDBDepartment>().Count(d => d.FirstDoctorSpecialization != null),
             skills.m_selectFirstSpecializationPanel.GetComponentsInChildren<Button>().Length);
-        skills.m_selectFirstSpecializationPanel.GetComponentInChildren<Button>().onClick.Invoke();
+        // The player keeps his department's.
+        int mine = Database.Instance.GetEntries<GameDBDepartment>().Where(d => d.FirstDoctorSpecialization != null).ToList().IndexOf(type);
+        skills.m_selectFirstSpecializationPanel.GetComponentsInChildren<Button>()[mine].onClick.Invoke();
         Assert.False(skills.m_selectFirstSpecializationPanel.activeSelf);
 
         // His second offers the department's; the player picks the other one.

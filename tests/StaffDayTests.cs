@@ -87,6 +87,33 @@ public class StaffDayTests
     }
 
     [Fact]
+    public void ADoctorRelievesTheBladderAtTheToilet()
+    {
+        SandboxTests.RunLogged(BladderAtTheToilet);
+    }
+
+    static void BladderAtTheToilet()
+    {
+        Entity doctor;
+        Clinic(out doctor);
+        PatientVisitTests.Room("ROOM_TYPE_WC", 12, 12, 15, 14);
+        PatientVisitTests.Object("OBJECT_TOILET", 13, 13, Direction.SW);
+        TileObject toilet = Hospital.Instance.GetGroundFloor().m_tileObjects[13, 13].m_centerObject;
+        MoodComponent mood = doctor.GetComponent<MoodComponent>();
+
+        // The bladder fills through the morning; past half, the idle doctor leaves the desk for
+        // the toilet, is relieved there and, with no sink in the room, goes back without washing.
+        Assert.True(Until(() => doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState == DoctorState.FulfilingNeeds, 1500));
+        Assert.True(mood.GetNeed("NEED_BLADDER").m_currentValue > 50f);
+        Assert.Equal(toilet, doctor.GetComponent<UseComponent>().m_state.m_reservedObject.GetEntity());
+        Assert.True(Until(() => mood.GetNeed("NEED_BLADDER").m_currentValue < 50f, 100));
+        Assert.Equal(toilet.GetDefaultUseTile(), doctor.GetComponent<WalkComponent>().GetCurrentTile());
+        Assert.True(mood.HasSatisfactionModifier("SAT_MOD_COULDNT_WASH_HANDS"));
+        Assert.True(Until(() => doctor.GetComponent<BehaviorDoctor>().IsAtWorkplace(doctor.GetComponent<EmployeeComponent>()), 100));
+        SandboxTests.ExitToMenu();
+    }
+
+    [Fact]
     public void AJanitorCleansADirtyTile()
     {
         SandboxTests.RunLogged(JanitorCleans);

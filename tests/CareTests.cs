@@ -81,11 +81,19 @@ public class CareTests
 
         // Referred patients are diagnosed in the department's office and admitted: the ward's bed,
         // pills by the nurse, lunch from the nurse's cart, and release when the stay is over.
+        // The doctor's rounds from his on-call room in the morning (9-10) mark each of his patients seen; a
+        // patient admitted after them is released unseen, so the run may take the next stays.
         var seen = new Dictionary<Entity, HashSet<HospitalizationState>>();
-        Entity released = RunUntilPatient(seen, c => seen[c].Contains(HospitalizationState.Eating) &&
-            c.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState == HospitalizationState.Leaving, 4000);
+        var rounded = new HashSet<Entity>();
+        Entity released = RunUntilPatient(seen, c =>
+        {
+            HospitalizationComponent h = c.GetComponent<HospitalizationComponent>();
+            if (h.m_state.m_finishedDoctorsRounds)
+                rounded.Add(c);
+            return rounded.Contains(c) && seen[c].Contains(HospitalizationState.Eating) && h.m_state.m_hospitalizationState == HospitalizationState.Leaving;
+        }, 12500);
         Assert.Subset(seen[released], new HashSet<HospitalizationState> { HospitalizationState.GoingToBed, HospitalizationState.InBed,
-            HospitalizationState.BeingTreated, HospitalizationState.OverridenByNurseCheckUp, HospitalizationState.Eating, HospitalizationState.Leaving });
+            HospitalizationState.BeingTreated, HospitalizationState.OverridenByNurseCheckUp, HospitalizationState.OverridenByDoctorsRounds, HospitalizationState.Eating, HospitalizationState.Leaving });
         BehaviorPatient patient = released.GetComponent<BehaviorPatient>();
         Assert.Equal("DIA_PNEUMONIA", patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
         Assert.True(patient.m_state.m_medicalCondition.HasBeenTreated(released.GetComponent<ProcedureComponent>().m_state.m_procedureQueue));

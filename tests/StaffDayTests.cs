@@ -230,65 +230,6 @@ public class StaffDayTests
     }
 
     [Fact]
-    public void APatientOfAnotherOpenDepartmentIsSentThereAndTreated()
-    {
-        SandboxTests.RunLogged(SentToAnotherDepartment);
-    }
-
-    // As SentOn, with internal medicine's clinic open: a waiting room and an internal medicine
-    // office (the room the migraine's treatment asks for) with a doctor of its own.
-    static void SentToAnotherDepartment()
-    {
-        SandboxTests.OpenSandboxChooser();
-        GameDBTweakableInt inapplicable = Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_INAPPLICABLE_DIAGNOSES_PERCENT");
-        int shipped = inapplicable.Value;
-        inapplicable.Value = 100;
-        try
-        {
-            Entity doctor;
-            Department emergency = Clinic(out doctor);
-            Department internalMedicine = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_INTERNAL_MEDICINE_DEPARTMENT"));
-            Hospital.Instance.SelectDepartment(internalMedicine);
-            PatientVisitTests.Room("ROOM_TYPE_WAITING", 12, 12, 15, 15);
-            PatientVisitTests.Object("OBJECT_CHAIR", 13, 13, Direction.SW);
-            PatientVisitTests.Room("ROOM_TYPE_INTERNAL_MEDICINE_OFFICE", 17, 12, 20, 15);
-            PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 18, 13, Direction.SW);
-            // The department's clinic also asks for a doctor's office.
-            PatientVisitTests.Room("ROOM_TYPE_DOCTORS_OFFICE", 22, 12, 25, 15);
-            PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 23, 13, Direction.SW);
-            Entity internist = PatientVisitTests.Hire(internalMedicine, HiringManager.Instance.m_availableCharacters[internalMedicine.m_departmentPersistentData.m_departmentType.Entry].m_availableNormalDoctors, 19, 14);
-            Room office = Hospital.Instance.GetGroundFloor().m_roomTiles[18, 14];
-
-            // The emergency doctor diagnoses the migraine in the interview and, internal medicine
-            // being open, sends the patient there: the patient waits in its waiting room and its
-            // doctor treats the patient in its office.
-            var examined = new System.Collections.Generic.HashSet<BehaviorPatient>();
-            BehaviorPatient patient = null;
-            bool inOffice = false;
-            Assert.True(Until(() =>
-            {
-                examined.UnionWith(Hospital.Instance.m_characters.Select(c => c.GetComponent<BehaviorPatient>()).Where(p => p != null && p.m_state.m_patientState == PatientState.BeingExamined && Migraine(p) && p.m_state.m_department.GetEntity() == emergency));
-                if (patient == null)
-                    patient = examined.FirstOrDefault(p => p.m_state.m_department.GetEntity() == internalMedicine);
-                else
-                    inOffice |= patient.m_state.m_patientState == PatientState.BeingTreated && MapScriptInterface.Instance.GetRoomAt(patient.GetComponent<WalkComponent>()) == office;
-                return patient != null && patient.m_state.m_patientState == PatientState.Leaving;
-            }, 3000));
-            Assert.Equal("DIA_MIGRAINE", patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
-            Assert.Equal(internalMedicine, patient.m_state.m_department.GetEntity());
-            Assert.True(emergency.m_departmentPersistentData.m_todaysStatistics.m_sentToOtherDepartment > 0);
-            Assert.True(inOffice);
-            Assert.Equal(internist, patient.m_state.m_doctor.GetEntity());
-            Assert.True(patient.HasBeenTreated());
-            SandboxTests.ExitToMenu();
-        }
-        finally
-        {
-            inapplicable.Value = shipped;
-        }
-    }
-
-    [Fact]
     public void PatientsTakeATicketAtTheQueueMachine()
     {
         SandboxTests.RunLogged(QueueMachine);

@@ -302,7 +302,7 @@ public class DecisionsTests
             Start(out doctor);
             BehaviorPatient patient = WaitingPatient();
             // A click on the patient where he sits opens his panel.
-            Press(KeyCode.Escape);
+            StaffingTests.Press(KeyCode.Escape);
             StaffingTests.ClickCharacter(patient.m_entity);
             Assert.Equal(patient.m_entity, CharacterPanelController.Instance.Character);
             CharacterPanelPatientPanelController panel = CharacterPanelController.Instance.m_patientPanel.GetComponent<CharacterPanelPatientPanelController>();
@@ -346,13 +346,6 @@ public class DecisionsTests
         });
     }
 
-    static void Press(KeyCode key)
-    {
-        Input.SetKey(key, true);
-        EngineLoop.RunFrame();
-        Input.SetKey(key, false);
-        EngineLoop.RunFrame();
-    }
 
     // J41: without the DLC data (none ships) F5 does not switch to doctor mode and its button is hidden.
     [Fact]
@@ -362,7 +355,7 @@ public class DecisionsTests
         {
             SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
             Assert.Null(Database.Instance.GetEntry<GameDBTweakableInt>("DLC_DOC_MODE_MODE_ENABLED"));
-            Press(KeyCode.F5);
+            StaffingTests.Press(KeyCode.F5);
             Assert.NotEqual(ViewModes.DOCTOR_MODE, ViewModeController.Instance.m_currentMode);
             Assert.False(GameModePanelController.Instance.m_buttonDoctorMode.activeSelf);
             Assert.False(GameModePanelController.Instance.m_panelDoctorMode.activeSelf);
@@ -378,19 +371,7 @@ public class DecisionsTests
     [Fact]
     public void DoctorModeWithTheDlcDataLetsThePlayerPickADoctorsNextExamination()
     {
-        AppDomainSetup setup = new AppDomainSetup();
-        setup.ApplicationBase = Path.GetDirectoryName(new Uri(typeof(DecisionsTests).Assembly.CodeBase).LocalPath);
-        AppDomain domain = AppDomain.CreateDomain("DoctorMode", null, setup);
-        try
-        {
-            domain.DoCallBack(InDoctorModeDomain);
-            string failure = (string)domain.GetData("failure");
-            Assert.True(failure == null, failure);
-        }
-        finally
-        {
-            AppDomain.Unload(domain);
-        }
+        DatabaseTests.Isolated(InDoctorModeDomain);
     }
 
     static void InDoctorModeDomain()
@@ -434,7 +415,7 @@ public class DecisionsTests
         Assert.NotNull(Database.Instance.GetEntry<GameDBTweakableInt>("DLC_DOC_MODE_MODE_ENABLED"));
         Entity doctor;
         Start(out doctor);
-        Press(KeyCode.F5);
+        StaffingTests.Press(KeyCode.F5);
         Assert.Equal(ViewModes.DOCTOR_MODE, ViewModeController.Instance.m_currentMode);
         Assert.True(GameModePanelController.Instance.m_panelDoctorMode.activeSelf);
 

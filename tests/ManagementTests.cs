@@ -253,19 +253,7 @@ public class ManagementTests
     [Fact]
     public void AWorldEventStartsOnADayStartWithItsAddon()
     {
-        AppDomainSetup setup = new AppDomainSetup();
-        setup.ApplicationBase = System.IO.Path.GetDirectoryName(new Uri(typeof(ManagementTests).Assembly.CodeBase).LocalPath);
-        AppDomain domain = AppDomain.CreateDomain("WorldEvents", null, setup);
-        try
-        {
-            domain.DoCallBack(RunWorldEventInOwnDomain);
-            string failure = (string)domain.GetData("failure");
-            Assert.True(failure == null, failure);
-        }
-        finally
-        {
-            AppDomain.Unload(domain);
-        }
+        DatabaseTests.Isolated(RunWorldEventInOwnDomain);
     }
 
     static string sm_root;

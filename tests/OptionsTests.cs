@@ -11,15 +11,6 @@ using Xunit;
 // (keys through the engine stand-in's Input, buttons through their onClick) in the title and a sandbox game.
 public class OptionsTests
 {
-    // A key pressed for one frame, then let go.
-    static void Press(KeyCode key)
-    {
-        Input.SetKey(key, true);
-        EngineLoop.RunFrame();
-        Input.SetKey(key, false);
-        EngineLoop.RunFrame();
-    }
-
     // J17, J52: Tab, Space and F4 switch the game mode; the building view freezes the simulation.
     [Fact]
     public void KeysSwitchTheGameModeAndTheBuildingViewFreezesTime()
@@ -30,7 +21,7 @@ public class OptionsTests
             EngineLoop.FrameStep = 0.1f;
             GameTimeController.Instance.OnGameSpeedFastest();
             // Tab: from the game to building, on its last tool category (the foundations, a floors view).
-            Press(KeyCode.Tab);
+            StaffingTests.Press(KeyCode.Tab);
             Assert.Equal(ViewModes.BUILDING_FLOORS, ViewModeController.Instance.m_currentMode);
             Assert.True(BuildingPanelController.Instance.gameObject.activeInHierarchy);
             float hours = DayTime.Instance.GetDayTimeHours();
@@ -38,13 +29,13 @@ public class OptionsTests
             Assert.Equal(hours, DayTime.Instance.GetDayTimeHours());
 
             // Space in an editing view goes back to the game, unpaused.
-            Press(KeyCode.Space);
+            StaffingTests.Press(KeyCode.Space);
             Assert.Equal(ViewModes.GAME_WALLS, ViewModeController.Instance.m_currentMode);
             Assert.False(BuildingPanelController.Instance.gameObject.activeSelf);
             Assert.Equal(10, GameTimeController.Instance.TimeMultiplier);
-            Press(KeyCode.F4);
+            StaffingTests.Press(KeyCode.F4);
             Assert.Equal(ViewModes.LOGISTICS, ViewModeController.Instance.m_currentMode);
-            Press(KeyCode.Tab);
+            StaffingTests.Press(KeyCode.Tab);
             Assert.Equal(ViewModes.GAME_WALLS, ViewModeController.Instance.m_currentMode);
             EngineLoop.RunFrames(20);
             Assert.NotEqual(hours, DayTime.Instance.GetDayTimeHours());
@@ -62,27 +53,27 @@ public class OptionsTests
         {
             SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
             EngineLoop.FrameStep = 0.1f;
-            Press(KeyCode.Space);
+            StaffingTests.Press(KeyCode.Space);
             Assert.Equal(0, GameTimeController.Instance.TimeMultiplier);
-            Press(KeyCode.Space);
+            StaffingTests.Press(KeyCode.Space);
             Assert.Equal(1, GameTimeController.Instance.TimeMultiplier);
 
             Assert.Same(Hospital.Instance.m_departments[0], Hospital.Instance.GetActiveDepartment());
-            Press(KeyCode.P);
+            StaffingTests.Press(KeyCode.P);
             Assert.Same(Hospital.Instance.m_departments[1], Hospital.Instance.GetActiveDepartment());
-            Press(KeyCode.Alpha1);
+            StaffingTests.Press(KeyCode.Alpha1);
             Assert.Same(Hospital.Instance.m_departments[0], Hospital.Instance.GetActiveDepartment());
             // The active department's key opens its card, in the management view.
-            Press(KeyCode.Alpha1);
+            StaffingTests.Press(KeyCode.Alpha1);
             Assert.Equal(ViewModes.LOGISTICS, ViewModeController.Instance.m_currentMode);
 
-            Press(KeyCode.F10);
+            StaffingTests.Press(KeyCode.F10);
             Assert.Equal(DialogType.Options, InGameMenuController.Instance.m_activeDialogType);
-            Press(KeyCode.F10);
+            StaffingTests.Press(KeyCode.F10);
             Assert.Equal(DialogType.None, InGameMenuController.Instance.m_activeDialogType);
             // M opens the hospital management on its departments tab.
             HospitalManagementPanelController.Instance.SetTab(HospitalManagementPanelController.HospitalManagementTabs.BUDGET);
-            Press(KeyCode.M);
+            StaffingTests.Press(KeyCode.M);
             Assert.True(HospitalManagementPanelController.Instance.gameObject.activeSelf);
             Assert.True(HospitalManagementPanelController.Instance.m_tabDepartments.activeSelf);
             Assert.Equal(0, EngineLoop.ExceptionCount);
@@ -297,7 +288,7 @@ public class OptionsTests
             RunGame(root, () =>
             {
                 StartSandbox();
-                Press(KeyCode.Escape);
+                StaffingTests.Press(KeyCode.Escape);
                 Assert.Equal(DialogType.Options, InGameMenuController.Instance.m_activeDialogType);
                 OptionsController options = InGameMenuController.Instance.m_optionsPanel.GetComponent<OptionsController>();
                 Assert.True(options.gameObject.activeInHierarchy);
@@ -321,7 +312,7 @@ public class OptionsTests
                 open.m_panelGameObject.GetComponentInChildren<OptionsMessageLevelController>().m_buttonMessageLevel.GetComponent<Button>().onClick.Invoke();
                 EngineLoop.RunFrame();
                 Assert.Equal("Red", open.m_colorLevelText.GetComponent<Text>().text);
-                Press(KeyCode.Escape);
+                StaffingTests.Press(KeyCode.Escape);
                 Assert.Equal(DialogType.None, InGameMenuController.Instance.m_activeDialogType);
                 SandboxTests.ExitToMenu();
             });
@@ -405,7 +396,7 @@ public class OptionsTests
                 Assert.Equal("NOTIF_COLOR_DEFAULT", PlayerPrefs.GetString("NOTIF_TESTColor"));
                 options.m_buttonRestoreNotificationColorsToDefaults.GetComponent<Button>().onClick.Invoke();
                 Assert.Equal("NOTIF_COLOR_TEST", profile.GetNotificationColorLevel("NOTIF_TEST").DatabaseID.ToString());
-                Press(KeyCode.Escape);
+                StaffingTests.Press(KeyCode.Escape);
                 Assert.False(options.gameObject.activeSelf);
 
                 menu.m_creditsButton.GetComponent<Button>().onClick.Invoke();

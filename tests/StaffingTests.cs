@@ -509,19 +509,7 @@ public class StaffingTests
     [Fact]
     public void AJanitorIsGivenARoomFromHisPanelWithTheAddon()
     {
-        AppDomainSetup setup = new AppDomainSetup();
-        setup.ApplicationBase = System.IO.Path.GetDirectoryName(new Uri(typeof(StaffingTests).Assembly.CodeBase).LocalPath);
-        AppDomain domain = AppDomain.CreateDomain("JanitorRooms", null, setup);
-        try
-        {
-            domain.DoCallBack(RunJanitorRoomsInOwnDomain);
-            string failure = (string)domain.GetData("failure");
-            Assert.True(failure == null, failure);
-        }
-        finally
-        {
-            AppDomain.Unload(domain);
-        }
+        DatabaseTests.Isolated(RunJanitorRoomsInOwnDomain);
     }
 
     static void RunJanitorRoomsInOwnDomain()

@@ -60,6 +60,7 @@ public static class Player
         { "m_characterPanelController", typeof(CharacterPanelController) },
         { "m_panelDoctorMode", typeof(DoctorModePanelController) },
         { "m_characterCard", typeof(CharacterPanelController) },
+        { "m_standardUIGameModePanel", typeof(GameModePanelController) },
     };
 
     // Panels a scene holds closed until the game opens them (they are not awake before).

@@ -132,4 +132,20 @@ public class LevelsRunTests
             SandboxTests.ExitToMenu();
         }));
     }
+
+    // A locked level (campaign 03 before campaign 01 is finished) is listed but its button selects
+    // nothing: the level selected before stays selected.
+    [Fact]
+    public void LockedCampaignLevelCannotBeSelected()
+    {
+        TitleScreenNewGameController chooser = SandboxTests.OpenSandboxChooser();
+        chooser.m_campaignButton.GetComponent<Button>().onClick.Invoke();
+        MapPanelController[] buttons = chooser.GetComponentInChildren<MapList>().GetComponentsInChildren<MapPanelController>();
+        MapPanelController tutorial = buttons.Single(b => b.m_level.m_id.ToString() == "LEVEL_TUTORIAL_02");
+        MapPanelController locked = buttons.Single(b => b.m_level.m_id.ToString() == "LEVEL_CAMPAIGN_03");
+        tutorial.GetComponent<Button>().onClick.Invoke();
+        locked.GetComponent<Button>().onClick.Invoke();
+        Assert.False(locked.m_selectionMarker.activeSelf);
+        Assert.True(tutorial.m_selectionMarker.activeSelf);
+    }
 }

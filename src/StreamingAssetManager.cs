@@ -146,8 +146,7 @@ public class StreamingAssetManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Used by the map editor. m_ready stays false afterwards, because only LoadAsync sets it back
-    /// to true.
+    /// Used by the map editor. m_ready is false until the textures are loaded again.
     /// </summary>
     public void ReloadTextures()
     {
@@ -182,6 +181,7 @@ public class StreamingAssetManager : MonoBehaviour
         MapEditorUIController.Instance.Reload();
         IconManager.Instance.LateInit();
         SelectDepartmentIconPanelController.Instance.CreateButtons();
+        m_ready = true;
     }
 
     //----------------------------------------------------------

@@ -334,11 +334,26 @@ public static class Player
             building.m_buttonsBulldozeFoundations = new[] { SceneButton(building, "ButtonBulldozeFoundations") };
             building.m_buttonsUndo = new[] { SceneButton(building, "ButtonUndo") };
         }
-        // The map editor's debug inspector is a developer panel the scene holds closed.
+        // The debug panel, closed until the pause menu's debug button opens it, holds its tools, its
+        // inspector (a scroll view whose content is the map editor's debug inspector) and its
+        // procedures overview.
+        DebugControllerEngine debug = behaviour as DebugControllerEngine;
+        if (debug != null)
+        {
+            debug.m_debugPanel.SetActive(false);
+            foreach (GameObject tab in new[] { debug.m_toolsPanel, debug.m_inspectorPanel, debug.m_proceduresPanel })
+            {
+                tab.transform.SetParent(debug.m_debugPanel.transform, false);
+            }
+            debug.m_inspectorPanel.GetComponent<UnityEngine.UI.ScrollRect>();
+            debug.m_inspectorPanel.transform.Find("Content").gameObject.AddComponent<InspectorDebugController>().gameObject.AddComponent<DebugInspectorController>();
+            debug.m_proceduresPanel.AddComponent<ProcedurePanelController>();
+        }
+        // The map editor's debug inspector is the debug panel's inspector content.
         MapEditorUIController editor = behaviour as MapEditorUIController;
         if (editor != null)
         {
-            editor.m_debugInspectorController.SetActive(false);
+            editor.m_debugInspectorController = ScenePanel<DebugControllerEngine>().m_inspectorPanel.transform.Find("Content").gameObject;
             // The new-floor dialog, closed until its button opens it, with its controller.
             editor.m_panelConfirmAddFloor.SetActive(false);
             editor.m_panelConfirmAddFloor.AddComponent<ConfirmNewFloorController>();
@@ -388,8 +403,9 @@ public static class Player
         InGameMenuController menu = behaviour as InGameMenuController;
         if (menu != null)
         {
-            // No dialog is open when the scene starts.
+            // No dialog is open when the scene starts; the debug button opens the debug panel.
             menu.m_activeDialogPanel = null;
+            menu.m_debugPanel = ScenePanel<DebugControllerEngine>().m_debugPanel;
             menu.m_prefabCreateScenarioPanel.GetComponent<CreateScenarioController>();
             foreach (string size in new[] { "DropdownWidth", "DropdownHeight" })
             {
@@ -397,6 +413,11 @@ public static class Player
                     new UnityEngine.UI.Dropdown.OptionData("64"), new UnityEngine.UI.Dropdown.OptionData("96"), new UnityEngine.UI.Dropdown.OptionData("128") };
             }
         }
+    }
+
+    static T ScenePanel<T>() where T : UnityEngine.Object
+    {
+        return (T)UnityEngine.Object.FindObjectsOfType(typeof(T))[0];
     }
 
     static GameObject[] Slots(Component panel)

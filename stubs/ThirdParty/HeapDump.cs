@@ -90,6 +90,7 @@ namespace UnityHeapEx
 
         private HashSet<object> m_visited = new HashSet<object>(new ReferenceComparer());
         private static Dictionary<Type, FieldInfo[]> sm_fields = new Dictionary<Type, FieldInfo[]>();
+        private static Dictionary<Type, bool> sm_holdsReferences = new Dictionary<Type, bool>();
 
         /// <summary>The types of the game assembly, without the walker's own field cache.</summary>
         public static IEnumerable<Type> GetGameTypes()
@@ -158,7 +159,7 @@ namespace UnityHeapEx
                     Array array = (Array)obj;
                     Type elementType = type.GetElementType();
                     size += (long)array.Length * FieldSize(elementType);
-                    if (!elementType.IsPrimitive && !elementType.IsEnum && !elementType.IsPointer)
+                    if (HoldsReferences(elementType))
                     {
                         foreach (object element in array)
                         {
@@ -236,6 +237,25 @@ namespace UnityHeapEx
                 sm_fields[type] = fields;
             }
             return fields;
+        }
+
+        /// <summary>Whether a value of the type can lead to an object: a reference, or a struct holding one.</summary>
+        private static bool HoldsReferences(Type type)
+        {
+            if (type.IsPointer || type.IsPrimitive || type.IsEnum)
+            {
+                return false;
+            }
+            bool holds = !type.IsValueType;
+            if (!holds && !sm_holdsReferences.TryGetValue(type, out holds))
+            {
+                foreach (FieldInfo field in GetInstanceFields(type))
+                {
+                    holds |= HoldsReferences(field.FieldType);
+                }
+                sm_holdsReferences[type] = holds;
+            }
+            return holds;
         }
 
         private static long FieldSize(Type type)

@@ -90,7 +90,7 @@ public class DebugToolsTests
     // statistics clears it and the hires counted; unlock all unlocks every room type, ambulances and
     // events, reset unlocks locks the ambulances again; reload textures reads them anew and the game
     // leaves its loading screen; the heap dump writes to the persistent data folder only; delete
-    // characters removes everyone.
+    // patients removes the patients and keeps the staff, delete characters removes everyone.
     [Fact]
     public void DebugPanelButtonsActOnTheHospital()
     {
@@ -132,6 +132,9 @@ public class DebugToolsTests
             Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "heapdump.xml")));
             Assert.Equal(here, Directory.GetFiles(Environment.CurrentDirectory));
 
+            Click(debug.m_buttonDeletePatients);
+            Assert.Equal(new[] { doctor }, Hospital.Instance.m_characters.Where(c => c.GetComponent<BehaviorDoctor>() != null));
+            Assert.DoesNotContain(Hospital.Instance.m_characters, c => c.GetComponent<BehaviorPatient>() != null);
             debug.m_buttonDeleteCharacters.GetComponent<Button>().onClick.Invoke();
             Assert.Empty(Hospital.Instance.m_characters);
         });

@@ -45,8 +45,7 @@ public class PatientGraphController : MonoBehaviour
 	            {
 	                float value = m_showOnlyTreated ? (Hospital.Instance.m_state.m_statisticsHistory[i].m_treatedPatients) / difference : (Hospital.Instance.m_state.m_statisticsHistory[i].m_treatedPatients + Hospital.Instance.m_state.m_statisticsHistory[i].m_untreatedPatients) / difference;
 
-	                // With a single entry this divides by zero, giving NaN or infinity for x.
-	                float time = (float)i / (Hospital.Instance.m_state.m_statisticsHistory.Count - 1);
+	                float time = (float)i / System.Math.Max(1, Hospital.Instance.m_state.m_statisticsHistory.Count - 1);
 	                GetComponent<UILineRenderer>().Points[i] = new Vector2(time, value);
 	            }
 	        }

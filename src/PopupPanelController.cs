@@ -177,7 +177,7 @@ public class PopupPanelController : MonoBehaviour
                     GLib.SoundEngine.Instance.SetPaused(false);
                     // Starts the pending random event stored on the tutorial state; the event
                     // asset is read there, not from the message.
-                    Solrelix.GlobalScript obj = Solrelix.SolrelixEntityFactory.InstantiateGlobalScript(TutorialController.Instance.m_state.m_randomEvent);
+                    Solrelix.GlobalScript obj = Solrelix.SolrelixEntityFactory.InstantiateGlobalScript(TutorialController.Instance.m_state.m_randomEvent, true);
                     obj.Activate();
                     Solrelix.NotificationManager.GetInstance().ClearMessage(m_message);
                 }
@@ -286,7 +286,7 @@ public class PopupPanelController : MonoBehaviour
                     GLib.SoundEngine.Instance.SetPaused(false);
                     // The script is activated first so its entity exists when the last script
                     // entity is looked up below.
-                    Solrelix.GlobalScript obj = Solrelix.SolrelixEntityFactory.InstantiateGlobalScript(TutorialController.Instance.m_state.m_randomEvent);
+                    Solrelix.GlobalScript obj = Solrelix.SolrelixEntityFactory.InstantiateGlobalScript(TutorialController.Instance.m_state.m_randomEvent, true);
                     obj.Activate();
                     if (Solrelix.GlobalScriptManager.GetInstance().m_scriptEntities.Count > 0)
                     {

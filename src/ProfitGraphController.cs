@@ -91,7 +91,7 @@ public class ProfitGraphController : MonoBehaviour
                 {
 
                     float value = (Hospital.Instance.m_state.m_statisticsHistory[i].m_profit - min) / difference;
-                    float time = (float)i / (Hospital.Instance.m_state.m_statisticsHistory.Count - 1);
+                    float time = (float)i / Math.Max(1, Hospital.Instance.m_state.m_statisticsHistory.Count - 1);
                     GetComponent<UILineRenderer>().Points[i] = new Vector2(time, value);
                     // Days with negative profit are flagged so the renderer can draw them
                     // differently.

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using GLib;
 using Solrelix;
@@ -50,33 +49,11 @@ public class EventsTests
         return popup;
     }
 
-    // The walk-in events (a pandemic, a natural disaster's first wave, a cold each): the shipped
-    // data holds only the crash, whose patients come by ambulance. The test writes them into a
-    // temporary copy of StreamingAssets and boots on it in an application domain of its own.
-    const string WalkInEvents = ""
-        + "<GameDBEvent ID=\"EVENT_PANDEMIC\"><EventScriptName>EventScriptPandemic</EventScriptName><IconIndex>889</IconIndex><SoundEventRef>MUS_EVENTS</SoundEventRef></GameDBEvent>"
-        + "<GameDBEventVariation ID=\"EVENT_PANDEMIC_1\"><DescriptionLocID>EVENT_PANDEMIC_1</DescriptionLocID><EventRef>EVENT_PANDEMIC</EventRef><PatientCount>2</PatientCount><DurationHours>8</DurationHours><MedicalConditions><MedicalConditionRef>DIA_COMMON_COLD</MedicalConditionRef></MedicalConditions><RequiredDepartmentTypeList><RequiredDepartmentTypeRef>DPT_EMERGENCY</RequiredDepartmentTypeRef></RequiredDepartmentTypeList></GameDBEventVariation>"
-        + "<GameDBEvent ID=\"EVENT_NATURAL_DISASTER\"><EventScriptName>EventScriptNaturalDisaster</EventScriptName><IconIndex>889</IconIndex><SoundEventRef>MUS_EVENTS</SoundEventRef></GameDBEvent>"
-        + "<GameDBEventVariation ID=\"EVENT_NATURAL_DISASTER_1\"><DescriptionLocID>EVENT_NATURAL_DISASTER_1</DescriptionLocID><EventRef>EVENT_NATURAL_DISASTER</EventRef><PatientCount>2</PatientCount><DurationHours>8</DurationHours><MedicalConditions><MedicalConditionRef>DIA_COMMON_COLD</MedicalConditionRef></MedicalConditions><MedicalConditionsDisaster/><RequiredDepartmentTypeList><RequiredDepartmentTypeRef>DPT_EMERGENCY</RequiredDepartmentTypeRef></RequiredDepartmentTypeList></GameDBEventVariation>";
-
+    // The walk-in events (a pandemic, a natural disaster's first wave) are taken; the crash's
+    // patients come by ambulance.
     [Fact]
     public void AnAcceptedRandomEventsPatientsComeIn()
     {
-        DatabaseTests.Isolated(AcceptInOwnDomain);
-    }
-
-    static void AcceptInOwnDomain()
-    {
-        Player.SetFolders(new[] { "--persistent-data", Path.Combine(DatabaseTests.sm_root, "PersistentData") });
-        string shipped = Application.streamingAssetsPath;
-        foreach (string file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
-        {
-            string copy = Path.Combine(DatabaseTests.sm_root, file.Substring(shipped.Length + 1));
-            Directory.CreateDirectory(Path.GetDirectoryName(copy));
-            File.Copy(file, copy);
-        }
-        DatabaseTests.Boot("Database/WalkInEvents.xml", WalkInEvents);
-        Assert.DoesNotContain("Database read error", DatabaseTests.sm_log.ToString());
         SandboxTests.RunLogged(AcceptAnEvent);
     }
 

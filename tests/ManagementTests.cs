@@ -232,7 +232,7 @@ public class ManagementTests
         InsuranceManager.Instance.m_state.m_randomEventsUnlocked = true;
         EngineLoop.RunFrame();
         IconButtonController[] eventButtons = TutorialController.Instance.m_eventsPanel.GetComponentsInChildren<IconButtonController>(true);
-        Assert.Single(eventButtons);
+        Assert.Equal(Database.Instance.GetEntries<GameDBEvent>().Length, eventButtons.Length);
         Click(eventButtons[0].gameObject);
         Assert.Equal(0, GlobalScriptManager.GetInstance().GetEventCount());
 

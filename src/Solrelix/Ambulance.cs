@@ -1172,8 +1172,9 @@ namespace Solrelix
 
             foreach (TileObject movingObj in Hospital.Instance.GetGroundFloor().m_movingObjects)
             {
-                // Only objects in the road strip, x up to 9, are considered.
-                if (movingObj.m_state.m_position.m_x <= 9)
+                // Only objects in the road strip, x up to 9, are considered; an ambulance's own
+                // parts (driving there) are no stretchers.
+                if (movingObj.m_state.m_position.m_x <= 9 && !movingObj.HasTag("ambulance"))
                 {
                     if (movingObj.m_state.m_user == m_state.m_paramedic)
                     {

@@ -93,7 +93,17 @@ public class AmbulanceTests
         chooser.m_configurationAllUnlockedButton.GetComponentInChildren<Button>().onClick.Invoke();
         SandboxTests.StartAndLoad(chooser);
         EngineLoop.RunFrames(2);
+        // The management panel's ambulances tab: its purchase button opens the building tools'
+        // ambulance category, which places the ambulance on the lot.
+        HospitalManagementPanelController panel = HospitalManagementPanelController.Instance;
+        panel.gameObject.SetActive(true);
+        EngineLoop.RunFrames(2);
+        panel.m_tabButtonAmbulances.GetComponent<Button>().onClick.Invoke();
+        panel.m_buttonPurchaseAmbulances.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        Assert.Equal(BuildingModeCategories.AMBULANCES, BuildingPanelController.Instance.m_mainCategory);
         PatientVisitTests.Object("COMPOSITE_OBJECT_AMBULANCE_01", 4, 4, Direction.NE);
+        MapEditorUIController.Instance.m_gameModePanel.GetComponent<GameModePanelController>().m_buttonGame.GetComponent<Button>().onClick.Invoke();
         Ambulance ambulance = AmbulanceManager.Instance.m_ambulances[0];
         int cap = Database.Instance.GetEntry<GameDBTweakableInt>("AMBULANCE_MAX_CALLS_PER_DAY").Value;
         ambulance.m_state.m_callCount = cap - 1;

@@ -623,12 +623,12 @@ namespace Solrelix
 
 			if ( animationSetup.AnimationNameIn != null )
 			{
-				employeeAnimModelComponent.PlayAnimation(animationSetup.AnimationNameIn);
+				employeeAnimModelComponent.PlayAnimation(animationSetup.AnimationNameIn, false);
 				SwitchState( STATE_PROCEDURE_IDLE_ANIMATION_IN );
 			}
 			else
 			{
-				employeeAnimModelComponent.PlayAnimation( animationSetup.AnimationNameOut );
+				employeeAnimModelComponent.PlayAnimation( animationSetup.AnimationNameOut, false );
 				SwitchState( STATE_PROCEDURE_IDLE );
 			}
 		}
@@ -711,7 +711,7 @@ namespace Solrelix
 			{
 				AnimationSetup animationSetup = CheckAnimationSetup();
 				AnimModelComponent employeeAnimModelComponent = employee.GetComponent< AnimModelComponent >();
-				employeeAnimModelComponent.PlayAnimation(animationSetup.AnimationNameOut);
+				employeeAnimModelComponent.PlayAnimation(animationSetup.AnimationNameOut, false);
 				SwitchState( STATE_PROCEDURE_IDLE );
 			}
 		}

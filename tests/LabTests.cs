@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using GLib;
+using Solrelix;
+using UnityEngine;
+using Xunit;
+
+// J37: lab tests in a sandbox game, on the shipped data, behind the launch check: the doctor takes a
+// blood sample, the patient hands it to the stat lab's specialist, who stores, tests and returns it;
+// the result reaches the diagnosis.
+public class LabTests
+{
+    // The staffed clinic and internal medicine's office (a desk, a blood draw chair and a sample
+    // tray), waiting room and stat lab (a desk, the medical fridge and the analyzer), its doctor and
+    // its lab specialist.
+    static Entity StartWithStatLab()
+    {
+        Entity doctor;
+        PatientVisitTests.StartWithClinic(out doctor);
+        Department medicine = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_INTERNAL_MEDICINE_DEPARTMENT"));
+        Hospital.Instance.SelectDepartment(medicine);
+        PatientVisitTests.Room("ROOM_TYPE_DOCTORS_OFFICE", 12, 12, 16, 15);
+        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 13, 13, Direction.SW);
+        PatientVisitTests.Object("OBJECT_BLOOD_DRAW_CHAIR", 15, 13, Direction.SW);
+        PatientVisitTests.Object("OBJECT_SAMPLE_TRAY", 15, 15, Direction.SW);
+        PatientVisitTests.Room("ROOM_TYPE_WAITING", 28, 6, 30, 10);
+        PatientVisitTests.Object("OBJECT_CHAIR", 29, 7, Direction.SW);
+        PatientVisitTests.Room("ROOM_TYPE_STAT_LAB", 18, 12, 22, 15);
+        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 19, 13, Direction.SW);
+        PatientVisitTests.Object("OBJECT_MEDICAL_FRIDGE", 21, 13, Direction.SW);
+        PatientVisitTests.Object("OBJECT_LAB_ANALYZER", 21, 15, Direction.SW);
+        AvailableCharacters candidates = HiringManager.Instance.m_availableCharacters[medicine.GetDepartmentType()];
+        PatientVisitTests.Hire(medicine, candidates.m_availableNormalDoctors, 13, 14);
+        return PatientVisitTests.Hire(medicine, candidates.m_availableTechnologists, 19, 14);
+    }
+
+    [Fact]
+    public void ALabSampleGoesFromSamplingToResult()
+    {
+        SandboxTests.RunLogged(SampleTestAndResult);
+    }
+
+    static void SampleTestAndResult()
+    {
+        Entity specialist = StartWithStatLab();
+        Assert.Equal("ROOM_TYPE_STAT_LAB", specialist.GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity().m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString());
+
+        // A patient complaining of fatigue may have either condition: the doctor takes a blood
+        // sample, the patient hands it to the specialist, who stores it in the fridge, tests it on
+        // the analyzer and hands the result back to the patient, which uncovers the telling symptom.
+        GameDBExamination test = Database.Instance.GetEntry<GameDBExamination>("EXM_STAT_LAB_BLOOD_TEST");
+        var states = new HashSet<LabProcedureState>();
+        var specialistStates = new HashSet<LabSpecialistState>();
+        var patientStates = new HashSet<PatientState>();
+        BehaviorPatient patient = null;
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        Assert.True(EngineLoop.RunUntil(() =>
+        {
+            foreach (LabProcedure procedure in LabProcedureManager.Instance.m_labProcedures)
+                states.Add(procedure.m_state.m_labProcedureState);
+            specialistStates.Add(specialist.GetComponent<BehaviorLabSpecialist>().m_state.m_labSpecialistState);
+            foreach (Entity c in Hospital.Instance.m_characters)
+            {
+                BehaviorPatient p = c.GetComponent<BehaviorPatient>();
+                if (p != null && c.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_labProcedures.Count > 0)
+                    patientStates.Add(p.m_state.m_patientState);
+                if (p != null && c.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.HasFinishedExamination(test))
+                    patient = p;
+            }
+            return patient != null;
+        }, 3000));
+
+        Assert.Subset(states, new HashSet<LabProcedureState> { LabProcedureState.SamplingFinished, LabProcedureState.SampleBeingDelivered,
+            LabProcedureState.DeliveredToStatLab, LabProcedureState.ReservedForTesting, LabProcedureState.BeingTested, LabProcedureState.ResultsReady });
+        Assert.Subset(specialistStates, new HashSet<LabSpecialistState> { LabSpecialistState.StoringSampleFromPatient,
+            LabSpecialistState.UsingEquipment, LabSpecialistState.OverridenByProcedureScript });
+        Assert.Contains(PatientState.GoingToStatLab, patientStates);
+        Assert.Empty(patient.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_labProcedures);
+        Assert.Empty(LabProcedureManager.Instance.m_labProcedures.FindAll(l => l.m_state.m_patient.GetEntity() == patient.m_entity));
+        // The result leaves one possible diagnosis, the patient's condition, which his doctor gives.
+        MedicalCondition condition = patient.m_state.m_medicalCondition;
+        Assert.Single(condition.m_possibleDiagnoses);
+        Assert.True(EngineLoop.RunUntil(() => condition.m_diagnosedMedicalCondition != null, 1000));
+        Assert.Equal(condition.m_gameDBMedicalCondition.Entry, condition.m_diagnosedMedicalCondition.Entry);
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        SandboxTests.ExitToMenu();
+    }
+}

@@ -12,8 +12,8 @@ public class LabTests
 {
     // The staffed clinic and internal medicine's office (a desk, a blood draw chair and a sample
     // tray), waiting room and stat lab (a desk, the medical fridge and the analyzer), its doctor and
-    // its lab specialist.
-    static Entity StartWithStatLab()
+    // its lab specialist; without the lab, the office and its doctor only.
+    static Entity StartWithStatLab(bool lab = true)
     {
         Entity doctor;
         PatientVisitTests.StartWithClinic(out doctor);
@@ -25,12 +25,14 @@ public class LabTests
         PatientVisitTests.Object("OBJECT_SAMPLE_TRAY", 15, 15, Direction.SW);
         PatientVisitTests.Room("ROOM_TYPE_WAITING", 28, 6, 30, 10);
         PatientVisitTests.Object("OBJECT_CHAIR", 29, 7, Direction.SW);
+        AvailableCharacters candidates = HiringManager.Instance.m_availableCharacters[medicine.GetDepartmentType()];
+        Entity internist = PatientVisitTests.Hire(medicine, candidates.m_availableNormalDoctors, 13, 14);
+        if (!lab)
+            return internist;
         PatientVisitTests.Room("ROOM_TYPE_STAT_LAB", 18, 12, 22, 15);
         PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 19, 13, Direction.SW);
         PatientVisitTests.Object("OBJECT_MEDICAL_FRIDGE", 21, 13, Direction.SW);
         PatientVisitTests.Object("OBJECT_LAB_ANALYZER", 21, 15, Direction.SW);
-        AvailableCharacters candidates = HiringManager.Instance.m_availableCharacters[medicine.GetDepartmentType()];
-        PatientVisitTests.Hire(medicine, candidates.m_availableNormalDoctors, 13, 14);
         return PatientVisitTests.Hire(medicine, candidates.m_availableTechnologists, 19, 14);
     }
 
@@ -81,8 +83,40 @@ public class LabTests
         // The result leaves one possible diagnosis, the patient's condition, which his doctor gives.
         MedicalCondition condition = patient.m_state.m_medicalCondition;
         Assert.Single(condition.m_possibleDiagnoses);
-        Assert.True(EngineLoop.RunUntil(() => condition.m_diagnosedMedicalCondition != null, 1000));
+        Assert.True(EngineLoop.RunUntil(() => condition.m_diagnosedMedicalCondition.Entry != null, 1000));
         Assert.Equal(condition.m_gameDBMedicalCondition.Entry, condition.m_diagnosedMedicalCondition.Entry);
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        SandboxTests.ExitToMenu();
+    }
+
+    [Fact]
+    public void WithoutAStatLabTheDiagnosisStaysAmbiguous()
+    {
+        SandboxTests.RunLogged(NoLab);
+    }
+
+    // Without a stat lab the blood test is not offered: the fatigue patient's doctor has nothing left
+    // to examine, the patient waits for the player's decision and the player is told.
+    static void NoLab()
+    {
+        StartWithStatLab(false);
+        BehaviorPatient patient = null;
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        Assert.True(EngineLoop.RunUntil(() =>
+        {
+            foreach (Entity c in Hospital.Instance.m_characters)
+            {
+                BehaviorPatient p = c.GetComponent<BehaviorPatient>();
+                if (p != null && p.m_state.m_patientState == PatientState.BlockedByAmbiguousResults)
+                    patient = p;
+            }
+            return patient != null;
+        }, 3000));
+        Assert.Equal(2, patient.m_state.m_medicalCondition.m_possibleDiagnoses.Count);
+        Assert.Null(patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry);
+        Assert.Empty(LabProcedureManager.Instance.m_labProcedures);
+        Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textTitleLocID == "NOTIF_AMBIGUOUS_DIAGNOSIS");
         Assert.Equal(0, EngineLoop.ExceptionCount);
         SandboxTests.ExitToMenu();
     }

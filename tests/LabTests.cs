@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using GLib;
 using Solrelix;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // J37: lab tests in a sandbox game, on the shipped data, behind the launch check: the doctor takes a
@@ -117,6 +118,52 @@ public class LabTests
         Assert.Null(patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry);
         Assert.Empty(LabProcedureManager.Instance.m_labProcedures);
         Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textTitleLocID == "NOTIF_AMBIGUOUS_DIAGNOSIS");
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        SandboxTests.ExitToMenu();
+    }
+
+    [Fact]
+    public void ALabSampleInProgressIsSavedAndLoaded()
+    {
+        SandboxTests.RunLogged(SaveAndLoadSample);
+    }
+
+    // The pause menu's Save and Load while a sample is at the lab: the loaded game holds the sample
+    // in the same state, in the lab's list and the patient's queue, and its result still comes.
+    static void SaveAndLoadSample()
+    {
+        StartWithStatLab();
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        Assert.True(EngineLoop.RunUntil(() => LabProcedureManager.Instance.m_labProcedures.Count > 0, 3000));
+        GameTimeController.Instance.OnSpacePressed();
+        LabProcedure sample = LabProcedureManager.Instance.m_labProcedures[0];
+        LabProcedureState state = sample.m_state.m_labProcedureState;
+        string patientName = sample.m_state.m_patient.GetEntity().Name;
+
+        InGameMenuController menu = InGameMenuController.Instance;
+        menu.m_saveButton.GetComponent<Button>().onClick.Invoke();
+        Assert.True(EngineLoop.RunUntil(() => menu.m_activeDialogType == DialogType.Save, 5));
+        menu.m_activeDialogPanel.GetComponent<SaveLoadPanelController>().m_limitedTextField.GetComponent<InputField>().text = "lab";
+        Input.SetKey(KeyCode.Return, true);
+        EngineLoop.RunFrame();
+        Input.SetKey(KeyCode.Return, false);
+        EngineLoop.RunFrame();
+        menu.m_loadButton.GetComponent<Button>().onClick.Invoke();
+        SaveLoadPanelController panel = menu.m_activeDialogPanel.GetComponent<SaveLoadPanelController>();
+        Assert.Equal("lab.zip", panel.m_limitedTextField.GetComponent<InputField>().text);
+        panel.m_buttonConfirm.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(4);
+
+        LabProcedure loaded = Assert.Single(LabProcedureManager.Instance.m_labProcedures);
+        Assert.NotSame(sample, loaded);
+        Assert.Equal(state, loaded.m_state.m_labProcedureState);
+        Entity patient = loaded.m_state.m_patient.GetEntity();
+        Assert.Equal(patientName, patient.Name);
+        Assert.Same(loaded, patient.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_labProcedures[0].GetEntity());
+        GameDBExamination test = Database.Instance.GetEntry<GameDBExamination>("EXM_STAT_LAB_BLOOD_TEST");
+        GameTimeController.Instance.OnGameSpeedFastest();
+        Assert.True(EngineLoop.RunUntil(() => patient.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.HasFinishedExamination(test), 3000));
         Assert.Equal(0, EngineLoop.ExceptionCount);
         SandboxTests.ExitToMenu();
     }

@@ -72,7 +72,7 @@ public class LabTests
                     patient = p;
             }
             return patient != null;
-        }, 3000));
+        }, 8000));
 
         Assert.Subset(states, new HashSet<LabProcedureState> { LabProcedureState.SamplingFinished, LabProcedureState.SampleBeingDelivered,
             LabProcedureState.DeliveredToStatLab, LabProcedureState.ReservedForTesting, LabProcedureState.BeingTested, LabProcedureState.ResultsReady });

@@ -3847,7 +3847,7 @@ namespace Solrelix
 		private void CheckBedCabinet(bool forceCleanCabinet = false)
 		{
 			Room roomAt = MapScriptInterface.Instance.GetRoomAt(this.m_entity.GetComponent<WalkComponent>());
-			if (roomAt != null && roomAt.m_roomPersistentData.m_roomType != Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_TRAUMA_CENTER") && roomAt.m_roomPersistentData.m_roomType != Database.Instance.GetEntry<GameDBRoomType>("TRT_HOSPITALIZATION_ICU"))
+			if (roomAt != null && roomAt.m_roomPersistentData.m_roomType != Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_TRAUMA_CENTER") && roomAt.m_roomPersistentData.m_roomType != Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_INTENSIVE_CARE_UNIT"))
 			{
 				TileObject connectedSlotObject = this.m_state.m_bed.GetEntity().GetConnectedSlotObject(0);
 				if (connectedSlotObject != null)

@@ -235,7 +235,8 @@ namespace GLib
             }
             
 
-            if (aboveGround)
+            // Every floor is seeded with its floor outlines: the ground floor too may hold tiles
+            // without floor, which the growth from its corner alone would not cross.
             {
                 // Seed with real floor tile outlines.
                 for (int x = 0; x < m_tiles.GetLength(0); x++)
@@ -261,7 +262,7 @@ namespace GLib
                     }
                 }
             } 
-            else
+            if (!aboveGround)
             {
                 //Seed with 0, 0
                 m_nodesToExpand.Enqueue(new Vector2iForQueue(0, 0, false));

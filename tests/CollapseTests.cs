@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using GLib;
+using Solrelix;
+using UnityEngine;
+using Xunit;
+
+// J36's collapses: a hospitalized patient's condition worsens to a collapse in the ward's bed, the
+// nearest staff answer it, and the patient is resuscitated (or dies).
+public class CollapseTests
+{
+    [Fact]
+    public void AHospitalizedPatientCollapsesIsResuscitatedAndTakenAway()
+    {
+        SandboxTests.RunLogged(CollapseInBed);
+    }
+
+    // A patient whose arrhythmia goes unseen by the interview is admitted to the internal medicine
+    // ward (a second bed, for the day's other patients); the unseen irregular heartbeat stops his
+    // heart in bed, a free member of staff runs to him and resuscitates him (a first critical
+    // collapse is survived); with no ICU to move him to he is sent away, and an outside ambulance
+    // carries him off on its stretcher.
+    static void CollapseInBed()
+    {
+        Entity nurse;
+        CareTests.StartWithWard(out nurse);
+        PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 15, 14, Direction.SW);
+        MapEditorController.sm_instance.SetState(MapEditorState.None, string.Empty);
+        // The road the outside ambulances drive in on, up to the building's grass.
+        MapEditorController.sm_instance.FillFloor(new Vector2i(AmbulanceManager.ROAD_X, 19), new Vector2i(AmbulanceManager.ROAD_X + 1, 95), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_ROAD"));
+        // The patient comes in as the game's scripted arrivals bring theirs (the condition never
+        // comes at random).
+        Floor floor = Hospital.Instance.GetGroundFloor();
+        Entity patient = SolrelixEntityFactory.CreateCharacterPatient(floor, MapScriptInterface.Instance.GetRandomSpawnPosition(), Database.Instance.GetEntry<GameDBMedicalCondition>("DIA_ARRHYTHMIA"), PatientMobility.MOBILE, null);
+        floor.AddCharacter(patient);
+        BehaviorPatient behavior = patient.GetComponent<BehaviorPatient>();
+        HospitalizationComponent hospitalization = patient.GetComponent<HospitalizationComponent>();
+
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        var states = new HashSet<HospitalizationState>();
+        var steps = new HashSet<string>();
+        Entity responder = null;
+        Assert.True(EngineLoop.RunUntil(() =>
+        {
+            states.Add(hospitalization.m_state.m_hospitalizationState);
+            ProcedureScript script = patient.GetComponent<ProcedureComponent>().m_state.m_currentProcedureScript.GetEntity();
+            if (script is ProcedureScriptCollapse)
+            {
+                steps.Add(script.m_stateData.m_state);
+                if (script.m_stateData.m_procedureScene.m_indistinctEmployees.Count > 0 && script.m_stateData.m_procedureScene.m_indistinctEmployees[0].GetEntity() != null)
+                    responder = script.m_stateData.m_procedureScene.m_indistinctEmployees[0].GetEntity();
+            }
+            return behavior.m_state.m_patientState == PatientState.Left || behavior.m_state.m_patientState == PatientState.Dead;
+        }, 3000));
+
+        // Collapsed in his bed, answered by staff who came to him, resuscitated.
+        Assert.Subset(states, new HashSet<HospitalizationState> { HospitalizationState.InBed, HospitalizationState.CollapsingInBed });
+        Assert.Subset(steps, new HashSet<string> { ProcedureScriptCollapse.STATE_EMPLOYEE_GOING_TO_PATIENT, ProcedureScriptCollapse.STATE_PATIENT_CARE_IDLE, ProcedureScriptCollapse.STATE_TRANSPORTED_AWAY });
+        Assert.NotNull(responder.GetComponent<EmployeeComponent>());
+        Assert.Equal(1, behavior.m_state.m_criticalCollapseCount);
+        Assert.True(behavior.m_state.m_willSurviveCollapse);
+        Assert.Equal(PatientState.Left, behavior.m_state.m_patientState);
+        // Taken away for want of an ICU, which the notifications tell.
+        Assert.True(behavior.m_state.m_sentAway);
+        Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textLocID == "NOTIF_COLLAPSE_TAKEN_AWAY");
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        SandboxTests.ExitToMenu();
+    }
+}

@@ -16,7 +16,7 @@ public class CollapseTests
     }
 
     // A patient whose arrhythmia goes unseen by the interview is admitted to the internal medicine
-    // ward (a second bed, for the day's other patients); the unseen irregular heartbeat stops his
+    // ward (three more beds, for the day's other patients); the unseen irregular heartbeat stops his
     // heart in bed, a free member of staff runs to him and resuscitates him (a first critical
     // collapse is survived); with no ICU to move him to he is sent away, and an outside ambulance
     // carries him off on its stretcher.
@@ -25,6 +25,8 @@ public class CollapseTests
         Entity nurse;
         CareTests.StartWithWard(out nurse);
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 15, 14, Direction.SW);
+        PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 13, 12, Direction.SW);
+        PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 15, 12, Direction.SW);
         MapEditorController.sm_instance.SetState(MapEditorState.None, string.Empty);
         // The road the outside ambulances drive in on, up to the building's grass.
         MapEditorController.sm_instance.FillFloor(new Vector2i(AmbulanceManager.ROAD_X, 19), new Vector2i(AmbulanceManager.ROAD_X + 1, 95), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_ROAD"));

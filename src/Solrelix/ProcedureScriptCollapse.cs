@@ -1727,11 +1727,12 @@ namespace Solrelix
                     m_stateData.GetProcedure() == Database.Instance.GetEntry<GameDBProcedure>("CONTROL_PROCEDURE_COLLAPSE_HIGH"))
                 {
                     // The survival chance is looked up in COLLAPSE_SURVIVAL by how many critical
-                    // collapses the patient has had. A count at or past the table length gives 0.
-                    // For example, with a three-entry table a fourth critical collapse (count 3)
-                    // gives 0.
-                    survivalProbability = behaviorPatient.m_state.m_criticalCollapseCount < behaviorPatient.COLLAPSE_SURVIVAL.Length ?
-                        behaviorPatient.COLLAPSE_SURVIVAL[behaviorPatient.m_state.m_criticalCollapseCount] : 0;
+                    // collapses the patient had before this one (the count already includes it). A
+                    // count at or past the table length gives 0. For example, with a three-entry
+                    // table a fourth critical collapse (3 before it) gives 0.
+                    int previousCollapses = behaviorPatient.m_state.m_criticalCollapseCount - 1;
+                    survivalProbability = previousCollapses < behaviorPatient.COLLAPSE_SURVIVAL.Length ?
+                        behaviorPatient.COLLAPSE_SURVIVAL[System.Math.Max(0, previousCollapses)] : 0;
                 }
 
                 // This runs only when one of the responders has the anesthesiology skill.

@@ -1328,7 +1328,7 @@ namespace Solrelix
 				Vector2f usePosition = isMoving ? tileObject.GetMoveUsePosition() : tileObject.GetLyingPosition();
 				ForceWorldPosition(usePosition.m_x, usePosition.m_y);
 
-				Direction direction = TileObject.TransformOrientation((tileObject.m_state.m_moveOrientation != Direction.W) ? tileObject.m_state.m_moveOrientation : tileObject.Orientation, tileObject.AttachedCharacterDirectionUntransformed());
+				Direction direction = TileObject.TransformOrientation((tileObject.m_state.m_moveOrientation != Direction.None) ? tileObject.m_state.m_moveOrientation : tileObject.Orientation, tileObject.AttachedCharacterDirectionUntransformed());
 				if (m_state.m_lying) {
 					m_entity.GetComponent<AnimModelComponent>().SetDirection(Pathfinder.GetLyingDirection(direction));
 				}

@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using GLib;
+using Solrelix;
+using UnityEngine;
+using Xunit;
+
+// J36 surgery: a hospitalized patient whose treatment asks for surgery is taken to the operating
+// theatre, operated on by the surgical team and returned to the ward, on the shipped data.
+public class SurgeryTests
+{
+    // CareTests' internal medicine ward plus an operating theatre with its table and equipment, a
+    // stretcher, and the surgical team: a surgeon and an anesthesiologist in the on-call room (its
+    // advanced-diagnosis doctor assists), two surgery nurses at the nurses' station.
+    static Department StartWithTheatre()
+    {
+        Entity nurse;
+        Department medicine = CareTests.StartWithWard(out nurse);
+        Floor floor = Hospital.Instance.GetGroundFloor();
+        PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 16, 14, Direction.SW);
+        // Grass over the lot's corner and the building's surroundings: the staff distance graph grows from the corner over floored tiles.
+        MapEditorController.sm_instance.FillFloor(new Vector2i(0, 0), new Vector2i(40, 30), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"), true);
+        MapEditorController.sm_instance.FillFoundations(floor, new Vector2i(10, 17), new Vector2i(23, 26), true);
+        PatientVisitTests.Room("ROOM_TYPE_OPERATING_THEATRE", 12, 18, 21, 25);
+        string[] equipment = { "OBJECT_SURGERY_SINK", "OBJECT_SURGERY_SINK", "OBJECT_SURGERY_SINK", "OBJECT_SCRUBS_SHELF", "OBJECT_SCRUBS_SHELF",
+            "OBJECT_SCRUBS_SHELF", "OBJECT_WARMING_CABINET", "OBJECT_SURGERY_CABINET", "OBJECT_SURGERY_INSTRUMENTS", "OBJECT_ELECTROSURGICAL_UNIT",
+            "OBJECT_SURGERY_STOOL", "OBJECT_ANESTHETIC_MACHINE", "OBJECT_DEFIBRILLATOR", "OBJECT_SUCTION_MACHINE" };
+        for (int i = 0; i < equipment.Length; i++)
+            PatientVisitTests.Object(equipment[i], 13 + i % 7, i < 7 ? 19 : 25, i < 7 ? Direction.SW : Direction.NE);
+        Console.WriteLine("DBG can " + MapEditorController.sm_instance.CanPlaceCompositeObject(Database.Instance.GetEntry<GameDBCompositeObject>("COMPOSITE_OBJECT_OPERATING_TABLE"), new Vector2i(17, 21), Direction.SW, floor) + " " + TileObject.TransformUsePositionForDirection(new Vector2i(0, 1), Direction.SW));
+        foreach (var part in Database.Instance.GetEntry<GameDBCompositeObject>("COMPOSITE_OBJECT_OPERATING_TABLE").CompositeObjectParts) Console.WriteLine("DBG part " + floor.CanPlaceObject(part.ObjectRef.Entry, new Vector2i(17, 21) + TileObject.TransformUsePositionForDirection(part.TileOffset, Direction.NW), Direction.NW, false, false, false) + " " + TileObject.TransformUsePositionForDirection(part.TileOffset, Direction.NW));
+        Console.WriteLine("DBG cur " + MapEditorController.sm_instance.m_currentObjectOrientation + " " + MapEditorController.sm_instance.CanPlaceCompositeObject(Database.Instance.GetEntry<GameDBCompositeObject>("COMPOSITE_OBJECT_OPERATING_TABLE"), new Vector2i(17, 21), Direction.NW, floor));
+        // The table, turned to SW as the player's R key turns it (the composite's check reads the turned orientation).
+        MapEditorController.sm_instance.SetState(MapEditorState.PlacingObject, "COMPOSITE_OBJECT_OPERATING_TABLE");
+        for (int i = 0; i < 3; i++)
+            MapEditorController.sm_instance.Rotate90ClockWise();
+        MapEditorUIController.Instance.m_objectPlacementPosition = new Vector2i(17, 21);
+        MapEditorController.sm_instance.UpdateObject(Direction.SW);
+        for (int x = 16; x <= 19; x++) for (int y = 20; y <= 23; y++) { var o = floor.m_tileObjects[x, y]; Console.WriteLine("DBG at " + x + "," + y + " " + (o.m_centerObject != null ? o.m_centerObject.m_state.m_gameDBObject.Entry.DatabaseID.ToString() : "-")); }
+        PatientVisitTests.Object("COMPOSITE_OBJECT_STRETCHER", 20, 21, Direction.SW);
+        // The team's own desks: two in the on-call room, two at the nurses' station.
+        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 23, 13, Direction.SW);
+        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 26, 13, Direction.SW);
+        PatientVisitTests.Object("OBJECT_NURSES_DESK", 19, 13, Direction.SW);
+        PatientVisitTests.Object("OBJECT_NURSES_DESK", 21, 13, Direction.SW);
+        AvailableCharacters candidates = HiringManager.Instance.m_availableCharacters[medicine.GetDepartmentType()];
+        PatientVisitTests.Hire(medicine, candidates.m_availableSurgeons, 23, 14);
+        PatientVisitTests.Hire(medicine, candidates.m_availableAnesteziologists, 26, 14);
+        PatientVisitTests.Hire(medicine, candidates.m_availableSurgeryNurses, 19, 14);
+        PatientVisitTests.Hire(medicine, candidates.m_availableSurgeryNurses, 21, 14);
+        return medicine;
+    }
+
+    [Fact]
+    public void AnAdmittedPatientIsTakenToTheTheatreAndTheSurgeryStarts()
+    {
+        SandboxTests.RunLogged(TakeToTheatreAndOperate);
+    }
+
+    static void TakeToTheatreAndOperate()
+    {
+        Department medicine = StartWithTheatre();
+        // The surgical team counts: a surgeon, an assistant, an anesthesiologist and surgery nurses.
+        Assert.True(medicine.m_departmentPersistentData.m_departmentValidity.m_surgeryStaff);
+
+        // An appendicitis patient is diagnosed in the office and admitted to the ward; the surgery
+        // is reserved in the theatre, a transfer nurse wheels him there on the stretcher, he is laid
+        // on the table and the team starts operating (the surgeons count the surgery).
+        GameDBTreatment surgery = Database.Instance.GetEntry<GameDBTreatment>("TRT_APPENDECTOMY");
+        var seen = new Dictionary<Entity, HashSet<HospitalizationState>>();
+        Entity operated = null;
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        Assert.True(EngineLoop.RunUntil(() =>
+        {
+            foreach (Entity c in Hospital.Instance.m_characters)
+            {
+                HospitalizationComponent h = c.GetComponent<HospitalizationComponent>();
+                if (h == null)
+                    continue;
+                if (!seen.ContainsKey(c))
+                    seen[c] = new HashSet<HospitalizationState>();
+                seen[c].Add(h.m_state.m_hospitalizationState);
+                TileObject lyingOn = c.GetComponent<WalkComponent>().m_state.m_objectSittingOn.GetEntity();
+                if (c.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.HasActiveTreatment(surgery) && lyingOn != null && lyingOn.HasTag("operating_table") && h.m_state.m_hospitalizationState == HospitalizationState.BeingTreated)
+                    operated = c;
+            }
+            return operated != null || EngineLoop.ExceptionCount > 0;
+        }, 12500));
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        Assert.Superset(new HashSet<HospitalizationState> { HospitalizationState.InBed, HospitalizationState.BeingTransportedToTreatment, HospitalizationState.BeingTreated }, seen[operated]);
+        Assert.Equal("DIA_APPENDICITIS", operated.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
+        Room theatre = MapScriptInterface.Instance.GetRoomAt(operated.GetComponent<WalkComponent>());
+        Assert.Equal("ROOM_TYPE_OPERATING_THEATRE", theatre.m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString());
+        Assert.NotNull(theatre.m_roomPersistentData.m_reservedByCharacter);
+        int surgeries = 0;
+        foreach (EntityIDPointer<Entity> doctor in medicine.m_departmentPersistentData.m_doctors)
+            surgeries += doctor.GetEntity().GetComponent<BehaviorDoctor>().m_state.m_todaysStatistics.m_surgeries;
+        Assert.Equal(3, surgeries);
+        SandboxTests.ExitToMenu();
+    }
+}

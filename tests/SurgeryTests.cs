@@ -17,6 +17,7 @@ public class SurgeryTests
         Entity nurse;
         Department medicine = CareTests.StartWithWard(out nurse);
         Floor floor = Hospital.Instance.GetGroundFloor();
+        // A second ward bed, so a pneumonia patient does not keep the surgical patient out.
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 16, 14, Direction.SW);
         // Grass over the lot's corner and the building's surroundings: the staff distance graph grows from the corner over floored tiles.
         MapEditorController.sm_instance.FillFloor(new Vector2i(0, 0), new Vector2i(40, 30), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"), true);
@@ -27,16 +28,12 @@ public class SurgeryTests
             "OBJECT_SURGERY_STOOL", "OBJECT_ANESTHETIC_MACHINE", "OBJECT_DEFIBRILLATOR", "OBJECT_SUCTION_MACHINE" };
         for (int i = 0; i < equipment.Length; i++)
             PatientVisitTests.Object(equipment[i], 13 + i % 7, i < 7 ? 19 : 25, i < 7 ? Direction.SW : Direction.NE);
-        Console.WriteLine("DBG can " + MapEditorController.sm_instance.CanPlaceCompositeObject(Database.Instance.GetEntry<GameDBCompositeObject>("COMPOSITE_OBJECT_OPERATING_TABLE"), new Vector2i(17, 21), Direction.SW, floor) + " " + TileObject.TransformUsePositionForDirection(new Vector2i(0, 1), Direction.SW));
-        foreach (var part in Database.Instance.GetEntry<GameDBCompositeObject>("COMPOSITE_OBJECT_OPERATING_TABLE").CompositeObjectParts) Console.WriteLine("DBG part " + floor.CanPlaceObject(part.ObjectRef.Entry, new Vector2i(17, 21) + TileObject.TransformUsePositionForDirection(part.TileOffset, Direction.NW), Direction.NW, false, false, false) + " " + TileObject.TransformUsePositionForDirection(part.TileOffset, Direction.NW));
-        Console.WriteLine("DBG cur " + MapEditorController.sm_instance.m_currentObjectOrientation + " " + MapEditorController.sm_instance.CanPlaceCompositeObject(Database.Instance.GetEntry<GameDBCompositeObject>("COMPOSITE_OBJECT_OPERATING_TABLE"), new Vector2i(17, 21), Direction.NW, floor));
         // The table, turned to SW as the player's R key turns it (the composite's check reads the turned orientation).
         MapEditorController.sm_instance.SetState(MapEditorState.PlacingObject, "COMPOSITE_OBJECT_OPERATING_TABLE");
         for (int i = 0; i < 3; i++)
             MapEditorController.sm_instance.Rotate90ClockWise();
         MapEditorUIController.Instance.m_objectPlacementPosition = new Vector2i(17, 21);
         MapEditorController.sm_instance.UpdateObject(Direction.SW);
-        for (int x = 16; x <= 19; x++) for (int y = 20; y <= 23; y++) { var o = floor.m_tileObjects[x, y]; Console.WriteLine("DBG at " + x + "," + y + " " + (o.m_centerObject != null ? o.m_centerObject.m_state.m_gameDBObject.Entry.DatabaseID.ToString() : "-")); }
         PatientVisitTests.Object("COMPOSITE_OBJECT_STRETCHER", 20, 21, Direction.SW);
         // The team's own desks: two in the on-call room, two at the nurses' station.
         PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 23, 13, Direction.SW);
@@ -52,20 +49,21 @@ public class SurgeryTests
     }
 
     [Fact]
-    public void AnAdmittedPatientIsTakenToTheTheatreAndTheSurgeryStarts()
+    public void AnAdmittedPatientIsOperatedOnInTheTheatreAndReleased()
     {
-        SandboxTests.RunLogged(TakeToTheatreAndOperate);
+        SandboxTests.RunLogged(OperateAndRelease);
     }
 
-    static void TakeToTheatreAndOperate()
+    static void OperateAndRelease()
     {
         Department medicine = StartWithTheatre();
         // The surgical team counts: a surgeon, an assistant, an anesthesiologist and surgery nurses.
         Assert.True(medicine.m_departmentPersistentData.m_departmentValidity.m_surgeryStaff);
 
         // An appendicitis patient is diagnosed in the office and admitted to the ward; the surgery
-        // is reserved in the theatre, a transfer nurse wheels him there on the stretcher, he is laid
-        // on the table and the team starts operating (the surgeons count the surgery).
+        // is reserved in the theatre, a transfer nurse wheels him there on the stretcher, the team
+        // operates on the table (the department counts the surgery), he is wheeled back to a ward
+        // bed and released.
         GameDBTreatment surgery = Database.Instance.GetEntry<GameDBTreatment>("TRT_APPENDECTOMY");
         var seen = new Dictionary<Entity, HashSet<HospitalizationState>>();
         Entity operated = null;
@@ -81,22 +79,19 @@ public class SurgeryTests
                 if (!seen.ContainsKey(c))
                     seen[c] = new HashSet<HospitalizationState>();
                 seen[c].Add(h.m_state.m_hospitalizationState);
-                TileObject lyingOn = c.GetComponent<WalkComponent>().m_state.m_objectSittingOn.GetEntity();
-                if (c.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.HasActiveTreatment(surgery) && lyingOn != null && lyingOn.HasTag("operating_table") && h.m_state.m_hospitalizationState == HospitalizationState.BeingTreated)
+                if (c.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.HasFinishedTreatment(surgery) && h.m_state.m_hospitalizationState == HospitalizationState.Leaving)
                     operated = c;
             }
             return operated != null || EngineLoop.ExceptionCount > 0;
         }, 12500));
         Assert.Equal(0, EngineLoop.ExceptionCount);
-        Assert.Superset(new HashSet<HospitalizationState> { HospitalizationState.InBed, HospitalizationState.BeingTransportedToTreatment, HospitalizationState.BeingTreated }, seen[operated]);
+        Assert.Superset(new HashSet<HospitalizationState> { HospitalizationState.InBed, HospitalizationState.BeingTransportedToTreatment,
+            HospitalizationState.BeingTreated, HospitalizationState.BeingTransportedBackToRoom, HospitalizationState.Leaving }, seen[operated]);
         Assert.Equal("DIA_APPENDICITIS", operated.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
-        Room theatre = MapScriptInterface.Instance.GetRoomAt(operated.GetComponent<WalkComponent>());
-        Assert.Equal("ROOM_TYPE_OPERATING_THEATRE", theatre.m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString());
-        Assert.NotNull(theatre.m_roomPersistentData.m_reservedByCharacter);
-        int surgeries = 0;
-        foreach (EntityIDPointer<Entity> doctor in medicine.m_departmentPersistentData.m_doctors)
-            surgeries += doctor.GetEntity().GetComponent<BehaviorDoctor>().m_state.m_todaysStatistics.m_surgeries;
-        Assert.Equal(3, surgeries);
+        Assert.Equal(1, medicine.m_departmentPersistentData.m_surgeries);
+        // The theatre is free again for the next surgery.
+        foreach (EntityIDPointer<Room> room in medicine.m_departmentPersistentData.m_rooms)
+            Assert.Null(room.GetEntity().m_roomPersistentData.m_reservedByCharacter.GetEntity());
         SandboxTests.ExitToMenu();
     }
 }

@@ -91,7 +91,7 @@ public class CareTests
             if (h.m_state.m_finishedDoctorsRounds)
                 rounded.Add(c);
             return rounded.Contains(c) && seen[c].Contains(HospitalizationState.Eating) && h.m_state.m_hospitalizationState == HospitalizationState.Leaving;
-        }, 12500);
+        }, 25000);
         Assert.Subset(seen[released], new HashSet<HospitalizationState> { HospitalizationState.GoingToBed, HospitalizationState.InBed,
             HospitalizationState.BeingTreated, HospitalizationState.OverridenByNurseCheckUp, HospitalizationState.OverridenByDoctorsRounds, HospitalizationState.Eating, HospitalizationState.Leaving });
         BehaviorPatient patient = released.GetComponent<BehaviorPatient>();

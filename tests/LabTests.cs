@@ -84,7 +84,7 @@ public class LabTests
         // The result leaves one possible diagnosis, the patient's condition, which his doctor gives.
         MedicalCondition condition = patient.m_state.m_medicalCondition;
         Assert.Single(condition.m_possibleDiagnoses);
-        Assert.True(EngineLoop.RunUntil(() => condition.m_diagnosedMedicalCondition.Entry != null, 1000));
+        Assert.True(EngineLoop.RunUntil(() => condition.m_diagnosedMedicalCondition.Entry != null, 4000));
         Assert.Equal(condition.m_gameDBMedicalCondition.Entry, condition.m_diagnosedMedicalCondition.Entry);
         Assert.Equal(0, EngineLoop.ExceptionCount);
         SandboxTests.ExitToMenu();

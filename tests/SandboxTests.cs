@@ -56,6 +56,12 @@ public class SandboxTests
         {
             job();
         }
+        catch when (EngineLoop.CurrentScene != "title_screen")
+        {
+            // A failed job's game is ended too, so that the tests after it start clean.
+            try { ExitToMenu(); } catch (Exception) { }
+            throw;
+        }
         finally
         {
             Console.SetOut(console);

@@ -651,7 +651,7 @@ namespace Solrelix
             GameDBTreatment ICUTreatment = Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_ICU");
 
             // The ward room type comes from the patient's current department, before any
-            // department change below.
+            // department change below (an ICU transfer looks for the ICU's own room type).
             GameDBRoomType hospitalizationRoomType = patient.GetComponent<BehaviorPatient>().GetDepartment().GetDepartmentType().GetWardForTags(treatment.Procedure.RequiredRoomTags);
 
             // First check the current department
@@ -673,6 +673,7 @@ namespace Solrelix
             {
                 //It's also possible that there is just no ICU available anywwhere
                 department = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_ICU"));
+                hospitalizationRoomType = Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_INTENSIVE_CARE_UNIT");
             }
 
             // Changing department drops the current doctor, with a pop-up if the player controls

@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using GLib;
+using Solrelix;
+using UnityEngine;
+using Xunit;
+
+// J36's death: a ward patient's collapse the rules give no chance of survival ends in death, its
+// notification, and the body handled as the base game does.
+public class DeathTests
+{
+    [Fact]
+    public void ACollapseEndsInDeath()
+    {
+        SandboxTests.RunLogged(CollapseToDeath);
+    }
+
+    // CollapseTests' ward and arrhythmia patient, with EmergencyTests' ICU beside it: his cardiac
+    // arrest in the ward's bed sends him to the ICU. He has had seven critical collapses before,
+    // past every chance COLLAPSE_SURVIVAL gives.
+    static void CollapseToDeath()
+    {
+        Entity patient = StartWithDyingPatient();
+        BehaviorPatient behavior = patient.GetComponent<BehaviorPatient>();
+        HospitalizationComponent hospitalization = patient.GetComponent<HospitalizationComponent>();
+        var states = new HashSet<HospitalizationState>();
+        var steps = new HashSet<string>();
+        TileObject icuBed = null;
+        Assert.True(EngineLoop.RunUntil(() =>
+        {
+            states.Add(hospitalization.m_state.m_hospitalizationState);
+            ProcedureScript script = patient.GetComponent<ProcedureComponent>().m_state.m_currentProcedureScript.GetEntity();
+            if (script is ProcedureScriptCollapse)
+                steps.Add(script.m_stateData.m_state);
+            if (hospitalization.m_state.m_bed.GetEntity() != null && hospitalization.m_state.m_bed.GetEntity().HasTag("transport_point"))
+                icuBed = hospitalization.m_state.m_bed.GetEntity();
+            return behavior.m_state.m_patientState == PatientState.Left || hospitalization.m_state.m_hospitalizationState == HospitalizationState.Dead;
+        }, 3000), string.Join(",", states));
+        // Collapsed in the ward's bed, carried on the stretcher to the ICU's bed, died there.
+        Assert.Subset(states, new HashSet<HospitalizationState> { HospitalizationState.CollapsingInBed, HospitalizationState.Dead });
+        Assert.Subset(steps, new HashSet<string> { ProcedureScriptCollapse.STATE_FINDING_BED, ProcedureScriptCollapse.STATE_TRANSPORTING });
+        Assert.Equal(8, behavior.m_state.m_criticalCollapseCount);
+        Assert.False(behavior.m_state.m_willSurviveCollapse);
+        Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textLocID == "NOTIF_PATIENT_DIED");
+        // The body: dead, its bed freed for the next patient, faded out where it lay.
+        Assert.True(hospitalization.m_state.m_dead);
+        Assert.Null(icuBed.Owner);
+        Assert.Null(hospitalization.m_state.m_bed.GetEntity());
+        Assert.True(EngineLoop.RunUntil(() => patient.GetComponent<AnimModelComponent>().m_state.m_fadeState == FadeState.FADED_OUT, 400));
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        SandboxTests.ExitToMenu();
+    }
+
+    // The ward (CareTests.StartWithWard, two more beds and a stretcher), the ICU department
+    // (EmergencyTests' rooms and staff; its bed a transport point the stretcher brings patients
+    // to), the road the outside ambulances drive on, and the arrhythmia patient, at the fastest
+    // speed.
+    internal static Entity StartWithDyingPatient()
+    {
+        Entity nurse;
+        CareTests.StartWithWard(out nurse);
+        PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 15, 14, Direction.SW);
+        PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 13, 12, Direction.SW);
+        // The ward's stretcher the responding nurse carries him on.
+        PatientVisitTests.Object("COMPOSITE_OBJECT_STRETCHER", 16, 12, Direction.SW);
+        Department icu = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_ICU"));
+        Hospital.Instance.SelectDepartment(icu);
+        MapEditorController.sm_instance.FillFloor(new Vector2i(0, 4), new Vector2i(7, 26), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"), true);
+        MapEditorController.sm_instance.FillFloor(new Vector2i(8, 19), new Vector2i(32, 26), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
+        MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(10, 16), new Vector2i(30, 24), true);
+        PatientVisitTests.Room("ROOM_TYPE_INTENSIVE_CARE_UNIT", 12, 18, 17, 22);
+        PatientVisitTests.Room("ROOM_TYPE_NURSES_STATION", 19, 18, 21, 22);
+        PatientVisitTests.Room("ROOM_TYPE_ON_CALL_ROOM", 23, 18, 26, 22);
+        PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED_TRANSPORT", 13, 20, Direction.NW);
+        PatientVisitTests.Object("COMPOSITE_OBJECT_STRETCHER", 16, 19, Direction.SW);
+        PatientVisitTests.Object("OBJECT_NURSES_DESK", 20, 19, Direction.SW);
+        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 24, 20, Direction.SW);
+        AvailableCharacters candidates = HiringManager.Instance.m_availableCharacters[icu.GetDepartmentType()];
+        PatientVisitTests.Hire(icu, candidates.m_availableSpecialistNurses, 20, 20);
+        PatientVisitTests.Hire(icu, candidates.m_availableNormalDoctors, 25, 20);
+        HiringManager.Instance.m_shift = Shift.NIGHT;
+        PatientVisitTests.Hire(icu, candidates.m_availableSpecialistNurses, 20, 20);
+        PatientVisitTests.Hire(icu, candidates.m_availableNormalDoctors, 25, 20);
+        HiringManager.Instance.m_shift = Shift.DAY;
+        MapEditorController.sm_instance.SetState(MapEditorState.None, string.Empty);
+        MapEditorController.sm_instance.FillFloor(new Vector2i(AmbulanceManager.ROAD_X, 19), new Vector2i(AmbulanceManager.ROAD_X + 1, 95), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_ROAD"));
+        Floor floor = Hospital.Instance.GetGroundFloor();
+        Entity patient = SolrelixEntityFactory.CreateCharacterPatient(floor, MapScriptInterface.Instance.GetRandomSpawnPosition(), Database.Instance.GetEntry<GameDBMedicalCondition>("DIA_ARRHYTHMIA"), PatientMobility.MOBILE, null);
+        floor.AddCharacter(patient);
+        patient.GetComponent<BehaviorPatient>().m_state.m_criticalCollapseCount = 7;
+
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        return patient;
+    }
+}

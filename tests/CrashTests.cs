@@ -57,7 +57,7 @@ public class CrashTests
         Assert.Equal(2, patients.Count);
 
         // Each reserves the ambulance in turn; its paramedic carries it on the stretcher to the
-        // emergency ward's bed, where it waits for a trauma stabilization (the second for a bed).
+        // emergency ward's bed, on trauma hospitalization (the second waits for a bed).
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();
         TileObject bed = Hospital.Instance.GetGroundFloor().m_tileObjects[35, 8].m_centerObject;

@@ -89,9 +89,12 @@ public class SurgeryTests
             HospitalizationState.BeingTreated, HospitalizationState.BeingTransportedBackToRoom, HospitalizationState.Leaving }, seen[operated]);
         Assert.Equal("DIA_APPENDICITIS", operated.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
         Assert.NotEqual(0, medicine.m_departmentPersistentData.m_surgeries);
-        // The theatre is free again for the next surgery.
+        // The theatre is no longer held for him (another patient's surgery may hold it).
         foreach (EntityIDPointer<Room> room in medicine.m_departmentPersistentData.m_rooms)
-            Assert.Null(room.GetEntity().m_roomPersistentData.m_reservedByCharacter.GetEntity());
+        {
+            ProcedureScript holder = room.GetEntity().m_roomPersistentData.m_reservedByCharacter.GetEntity() as ProcedureScript;
+            Assert.True(holder == null || holder.m_stateData.m_procedureScene.m_patient.GetEntity() != operated);
+        }
         SandboxTests.ExitToMenu();
     }
 }

@@ -79,6 +79,24 @@ public class AmbulanceTests
         SandboxTests.ExitToMenu();
     }
 
+    // An all-unlocked sandbox game; the management panel's ambulances tab: its purchase button
+    // opens the building tools' ambulance category, which places the ambulance on the lot.
+    internal static void StartAndBuyAmbulance()
+    {
+        TitleScreenNewGameController chooser = SandboxTests.OpenSandboxChooser();
+        chooser.m_configurationAllUnlockedButton.GetComponentInChildren<Button>().onClick.Invoke();
+        SandboxTests.StartAndLoad(chooser);
+        EngineLoop.RunFrames(2);
+        HospitalManagementPanelController panel = HospitalManagementPanelController.Instance;
+        panel.gameObject.SetActive(true);
+        EngineLoop.RunFrames(2);
+        panel.m_tabButtonAmbulances.GetComponent<Button>().onClick.Invoke();
+        panel.m_buttonPurchaseAmbulances.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        Assert.Equal(BuildingModeCategories.AMBULANCES, BuildingPanelController.Instance.m_mainCategory);
+        PatientVisitTests.Object("COMPOSITE_OBJECT_AMBULANCE_01", 4, 4, Direction.NE);
+    }
+
     [Fact]
     public void TheDailyCallCapHoldsTheAmbulanceUntilTheNextDay()
     {
@@ -89,20 +107,7 @@ public class AmbulanceTests
     // another patient, but an event's patients still get it; the next day's start resets the count.
     static void CallCap()
     {
-        TitleScreenNewGameController chooser = SandboxTests.OpenSandboxChooser();
-        chooser.m_configurationAllUnlockedButton.GetComponentInChildren<Button>().onClick.Invoke();
-        SandboxTests.StartAndLoad(chooser);
-        EngineLoop.RunFrames(2);
-        // The management panel's ambulances tab: its purchase button opens the building tools'
-        // ambulance category, which places the ambulance on the lot.
-        HospitalManagementPanelController panel = HospitalManagementPanelController.Instance;
-        panel.gameObject.SetActive(true);
-        EngineLoop.RunFrames(2);
-        panel.m_tabButtonAmbulances.GetComponent<Button>().onClick.Invoke();
-        panel.m_buttonPurchaseAmbulances.GetComponent<Button>().onClick.Invoke();
-        EngineLoop.RunFrames(2);
-        Assert.Equal(BuildingModeCategories.AMBULANCES, BuildingPanelController.Instance.m_mainCategory);
-        PatientVisitTests.Object("COMPOSITE_OBJECT_AMBULANCE_01", 4, 4, Direction.NE);
+        StartAndBuyAmbulance();
         MapEditorUIController.Instance.m_gameModePanel.GetComponent<GameModePanelController>().m_buttonGame.GetComponent<Button>().onClick.Invoke();
         Ambulance ambulance = AmbulanceManager.Instance.m_ambulances[0];
         int cap = Database.Instance.GetEntry<GameDBTweakableInt>("AMBULANCE_MAX_CALLS_PER_DAY").Value;

@@ -129,18 +129,7 @@ public class HelicopterTests
     // patient still gets it.
     static void CallCap()
     {
-        TitleScreenNewGameController chooser = SandboxTests.OpenSandboxChooser();
-        chooser.m_configurationAllUnlockedButton.GetComponentInChildren<Button>().onClick.Invoke();
-        SandboxTests.StartAndLoad(chooser);
-        EngineLoop.RunFrames(2);
-        HospitalManagementPanelController panel = HospitalManagementPanelController.Instance;
-        panel.gameObject.SetActive(true);
-        EngineLoop.RunFrames(2);
-        panel.m_tabButtonAmbulances.GetComponent<Button>().onClick.Invoke();
-        panel.m_buttonPurchaseAmbulances.GetComponent<Button>().onClick.Invoke();
-        EngineLoop.RunFrames(2);
-        Assert.Equal(BuildingModeCategories.AMBULANCES, BuildingPanelController.Instance.m_mainCategory);
-        PatientVisitTests.Object("COMPOSITE_OBJECT_AMBULANCE_01", 4, 4, Direction.NE);
+        AmbulanceTests.StartAndBuyAmbulance();
         PatientVisitTests.Object("COMPOSITE_OBJECT_DLC_HELICOPTER_01", 45, 20, Direction.NE);
         PatientVisitTests.Object("COMPOSITE_OBJECT_DLC_HELICOPTER_01", 50, 30, Direction.NE);
         Assert.Equal(1, AmbulanceManager.Instance.GetHelicopterCount());

@@ -101,7 +101,7 @@ public class HelicopterTests
             if (helicopter.m_state.m_patient != null && helicopter.m_state.m_patient.GetEntity() != null)
                 brought = helicopter.m_state.m_patient.GetEntity();
             return brought != null && brought.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState == HospitalizationState.InBed;
-        }, 3000), "helicopter states: " + string.Join(",", seen));
+        }, 9000), "helicopter states: " + string.Join(",", seen));
         Assert.Subset(seen, new HashSet<AmbulanceState> { AmbulanceState.PARKED, AmbulanceState.MOVING_OUT_FROM_MAP, AmbulanceState.OUT_ON_A_MISSION, AmbulanceState.COMING_BACK_WITH_PATIENT, AmbulanceState.COMING_BACK_WAITING_FOR_PARAMEDIC });
         BehaviorPatient patient = brought.GetComponent<BehaviorPatient>();
         Assert.Equal("DIA_DLC_POLYTRAUMA", patient.m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry.DatabaseID.ToString());

@@ -903,7 +903,7 @@ namespace Solrelix
 			     employee.GetComponent<BehaviorDoctor>().m_state.m_nextDiagnosticApproach == DiagnosticApproach.AMBIGUOUS )
 			{
 				SpeakCharacter( employee, "DIALOGUE_STAFF_QUESTION", "BUBBLE_QUESTION", 3.0f );
-				employee.GetComponent< AnimModelComponent >().PlayAnimation( "stand_consult_on_phone" );
+				employee.GetComponent< AnimModelComponent >().PlayAnimation( "stand_consult_on_phone", false );
 				SwitchState( STATE_PROCEDURE_CONSULTATION );
 			}
 			else

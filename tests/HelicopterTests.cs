@@ -59,7 +59,8 @@ public class HelicopterTests
 
     // The ward of the ambulance's test (its setup is private there): the clinic and internal
     // medicine's ward, the lot laid with grass, an emergency ward with a bed a stretcher reaches,
-    // an ambulance (immobile patients come only to a hospital that has one) and the helicopter.
+    // an ambulance (immobile patients come only to a hospital that has one), stopped so that its
+    // patients do not take that bed first, and the helicopter.
     static Ambulance StartWithHelicopter()
     {
         Entity nurse;
@@ -73,6 +74,7 @@ public class HelicopterTests
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED_TRANSPORT", 35, 8, Direction.NW);
         InsuranceManager.Instance.m_state.m_ambulancesUnlocked = true;
         PatientVisitTests.Object("COMPOSITE_OBJECT_AMBULANCE_01", 4, 4, Direction.NE);
+        AmbulanceManager.Instance.m_ambulances[0].SetStop(true);
         PatientVisitTests.Object("COMPOSITE_OBJECT_DLC_HELICOPTER_01", 45, 20, Direction.NE);
         Assert.Equal(1, AmbulanceManager.Instance.GetHelicopterCount());
         return AmbulanceManager.Instance.m_ambulances.Find(a => a.m_state.m_isHelicopter);

@@ -82,7 +82,7 @@ public class CareTests
         // Referred patients are diagnosed in the department's office and admitted: the ward's bed,
         // pills by the nurse, lunch from the nurse's cart, and release when the stay is over.
         // The doctor's rounds from his on-call room in the morning (9-10) mark each of his patients seen; a
-        // patient admitted after them is released unseen, so the run may take the next stays.
+        // patient admitted after them is released unseen, so the run may take the stays of many days.
         var seen = new Dictionary<Entity, HashSet<HospitalizationState>>();
         var rounded = new HashSet<Entity>();
         Entity released = RunUntilPatient(seen, c =>
@@ -91,7 +91,7 @@ public class CareTests
             if (h.m_state.m_finishedDoctorsRounds)
                 rounded.Add(c);
             return rounded.Contains(c) && seen[c].Contains(HospitalizationState.Eating) && h.m_state.m_hospitalizationState == HospitalizationState.Leaving;
-        }, 25000);
+        }, 50000);
         Assert.Subset(seen[released], new HashSet<HospitalizationState> { HospitalizationState.GoingToBed, HospitalizationState.InBed,
             HospitalizationState.BeingTreated, HospitalizationState.OverridenByNurseCheckUp, HospitalizationState.OverridenByDoctorsRounds, HospitalizationState.Eating, HospitalizationState.Leaving });
         BehaviorPatient patient = released.GetComponent<BehaviorPatient>();

@@ -63,25 +63,7 @@ public class DeathTests
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 13, 12, Direction.SW);
         // The ward's stretcher the responding nurse carries him on.
         PatientVisitTests.Object("COMPOSITE_OBJECT_STRETCHER", 16, 12, Direction.SW);
-        Department icu = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_ICU"));
-        Hospital.Instance.SelectDepartment(icu);
-        MapEditorController.sm_instance.FillFloor(new Vector2i(0, 4), new Vector2i(7, 26), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"), true);
-        MapEditorController.sm_instance.FillFloor(new Vector2i(8, 19), new Vector2i(32, 26), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
-        MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(10, 16), new Vector2i(30, 24), true);
-        PatientVisitTests.Room("ROOM_TYPE_INTENSIVE_CARE_UNIT", 12, 18, 17, 22);
-        PatientVisitTests.Room("ROOM_TYPE_NURSES_STATION", 19, 18, 21, 22);
-        PatientVisitTests.Room("ROOM_TYPE_ON_CALL_ROOM", 23, 18, 26, 22);
-        PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED_TRANSPORT", 13, 20, Direction.NW);
-        PatientVisitTests.Object("COMPOSITE_OBJECT_STRETCHER", 16, 19, Direction.SW);
-        PatientVisitTests.Object("OBJECT_NURSES_DESK", 20, 19, Direction.SW);
-        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 24, 20, Direction.SW);
-        AvailableCharacters candidates = HiringManager.Instance.m_availableCharacters[icu.GetDepartmentType()];
-        PatientVisitTests.Hire(icu, candidates.m_availableSpecialistNurses, 20, 20);
-        PatientVisitTests.Hire(icu, candidates.m_availableNormalDoctors, 25, 20);
-        HiringManager.Instance.m_shift = Shift.NIGHT;
-        PatientVisitTests.Hire(icu, candidates.m_availableSpecialistNurses, 20, 20);
-        PatientVisitTests.Hire(icu, candidates.m_availableNormalDoctors, 25, 20);
-        HiringManager.Instance.m_shift = Shift.DAY;
+        EmergencyTests.BuildIcu("COMPOSITE_OBJECT_HOSPITAL_BED_TRANSPORT", Direction.NW);
         MapEditorController.sm_instance.SetState(MapEditorState.None, string.Empty);
         MapEditorController.sm_instance.FillFloor(new Vector2i(AmbulanceManager.ROAD_X, 19), new Vector2i(AmbulanceManager.ROAD_X + 1, 95), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_ROAD"));
         Floor floor = Hospital.Instance.GetGroundFloor();

@@ -40,6 +40,36 @@ public class EmergencyTests
             SandboxTests.ExitToMenu();
         });
     }
+
+    // The ICU department beside the ward: an intensive care unit with the given bed and a
+    // stretcher, a nurses' station and an on-call room, a nurse and a doctor on both shifts.
+    internal static Department BuildIcu(string bed, Direction direction)
+    {
+        Department icu = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_ICU"));
+        Hospital.Instance.SelectDepartment(icu);
+        // Ground up to the building from the lot's corner (the parking spot included), the ICU's
+        // ground and foundations beside it: the navigation grid the stretcher is searched on
+        // grows from the corner over tiles with ground.
+        MapEditorController.sm_instance.FillFloor(new Vector2i(0, 4), new Vector2i(7, 26), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"), true);
+        MapEditorController.sm_instance.FillFloor(new Vector2i(8, 19), new Vector2i(32, 26), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
+        MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(10, 16), new Vector2i(30, 24), true);
+        PatientVisitTests.Room("ROOM_TYPE_INTENSIVE_CARE_UNIT", 12, 18, 17, 22);
+        PatientVisitTests.Room("ROOM_TYPE_NURSES_STATION", 19, 18, 21, 22);
+        PatientVisitTests.Room("ROOM_TYPE_ON_CALL_ROOM", 23, 18, 26, 22);
+        PatientVisitTests.Object(bed, 13, 20, direction);
+        PatientVisitTests.Object("COMPOSITE_OBJECT_STRETCHER", 16, 19, Direction.SW);
+        PatientVisitTests.Object("OBJECT_NURSES_DESK", 20, 19, Direction.SW);
+        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 24, 20, Direction.SW);
+        AvailableCharacters candidates = HiringManager.Instance.m_availableCharacters[icu.GetDepartmentType()];
+        PatientVisitTests.Hire(icu, candidates.m_availableSpecialistNurses, 20, 20);
+        PatientVisitTests.Hire(icu, candidates.m_availableNormalDoctors, 25, 20);
+        HiringManager.Instance.m_shift = Shift.NIGHT;
+        PatientVisitTests.Hire(icu, candidates.m_availableSpecialistNurses, 20, 20);
+        PatientVisitTests.Hire(icu, candidates.m_availableNormalDoctors, 25, 20);
+        HiringManager.Instance.m_shift = Shift.DAY;
+        return icu;
+    }
+
     // J36: beside the internal medicine ward (CareTests.StartWithWard), the ICU department: an
     // intensive care unit with a bed and a stretcher, a nurses' station and an on-call room, a nurse
     // and a doctor on both shifts. The player takes control of a patient in the ward's bed and sends
@@ -52,28 +82,7 @@ public class EmergencyTests
         {
             Entity wardNurse;
             CareTests.StartWithWard(out wardNurse);
-            Department icu = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_ICU"));
-            Hospital.Instance.SelectDepartment(icu);
-            // Ground up to the building from the lot's corner (the parking spot included), the ICU's
-            // ground and foundations beside it: the navigation grid the stretcher is searched on
-            // grows from the corner over tiles with ground.
-            MapEditorController.sm_instance.FillFloor(new Vector2i(0, 4), new Vector2i(7, 26), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"), true);
-            MapEditorController.sm_instance.FillFloor(new Vector2i(8, 19), new Vector2i(32, 26), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
-            MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(10, 16), new Vector2i(30, 24), true);
-            PatientVisitTests.Room("ROOM_TYPE_INTENSIVE_CARE_UNIT", 12, 18, 17, 22);
-            PatientVisitTests.Room("ROOM_TYPE_NURSES_STATION", 19, 18, 21, 22);
-            PatientVisitTests.Room("ROOM_TYPE_ON_CALL_ROOM", 23, 18, 26, 22);
-            PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 13, 20, Direction.SW);
-            PatientVisitTests.Object("COMPOSITE_OBJECT_STRETCHER", 16, 19, Direction.SW);
-            PatientVisitTests.Object("OBJECT_NURSES_DESK", 20, 19, Direction.SW);
-            PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 24, 20, Direction.SW);
-            AvailableCharacters candidates = HiringManager.Instance.m_availableCharacters[icu.GetDepartmentType()];
-            PatientVisitTests.Hire(icu, candidates.m_availableSpecialistNurses, 20, 20);
-            Entity doctor = PatientVisitTests.Hire(icu, candidates.m_availableNormalDoctors, 25, 20);
-            HiringManager.Instance.m_shift = Shift.NIGHT;
-            PatientVisitTests.Hire(icu, candidates.m_availableSpecialistNurses, 20, 20);
-            PatientVisitTests.Hire(icu, candidates.m_availableNormalDoctors, 25, 20);
-            HiringManager.Instance.m_shift = Shift.DAY;
+            Department icu = BuildIcu("COMPOSITE_OBJECT_HOSPITAL_BED", Direction.SW);
             Assert.True(icu.AcceptsInpatients());
 
             EngineLoop.FrameStep = 0.1f;

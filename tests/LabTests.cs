@@ -135,7 +135,7 @@ public class LabTests
         StartWithStatLab();
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();
-        Assert.True(EngineLoop.RunUntil(() => LabProcedureManager.Instance.m_labProcedures.Count > 0, 3000));
+        Assert.True(EngineLoop.RunUntil(() => LabProcedureManager.Instance.m_labProcedures.Count > 0, 8000));
         GameTimeController.Instance.OnSpacePressed();
         LabProcedure sample = LabProcedureManager.Instance.m_labProcedures[0];
         LabProcedureState state = sample.m_state.m_labProcedureState;

@@ -123,7 +123,7 @@ public class StaffDayTests
     {
         Entity doctor;
         Department emergency = Clinic(out doctor);
-        PatientVisitTests.Room("ROOM_TYPE_JANITORS_ROOM", 12, 12, 15, 14);
+        PatientVisitTests.Room("ROOM_TYPE_CLEANING_CLOSET", 12, 12, 15, 14);
         PatientVisitTests.Object("OBJECT_JANITOR_LOCKER", 13, 13, Direction.SW);
         PatientVisitTests.Object("OBJECT_JANITOR_CART", 14, 13, Direction.SW);
         TileObject cart = Hospital.Instance.GetGroundFloor().m_tileObjects[14, 13].m_centerObject;

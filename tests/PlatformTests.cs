@@ -98,7 +98,7 @@ public class PlatformTests
     }
 
     // J60: the title's upload panel, a user scenario chosen and uploaded: Steam is absent, so the
-    // upload fails and the panel says so.
+    // upload fails and the panel says so, uncovered.
     [Fact]
     public void WorkshopUploadWithSteamAbsentReportsFailure()
     {
@@ -116,8 +116,13 @@ public class PlatformTests
             Assert.Equal("My scenario", upload.m_textFieldName.GetComponentInChildren<InputField>().text);
             upload.m_uploadButton.GetComponent<Button>().onClick.Invoke();
             EngineLoop.RunFrame();
+            // The cover stays up until the call's result comes, from the client's callbacks (the
+            // game pumps them from SteamManager.Update only once Steam is initialized).
+            Assert.True(upload.m_cover.activeSelf);
+            Steamworks.SteamAPI.RunCallbacks();
 
             Assert.Equal("Update failed!", upload.m_textPublishedItemID.GetComponentInChildren<Text>().text);
+            Assert.False(upload.m_cover.activeSelf);
             Assert.False(File.Exists(Path.Combine(folder, "steam_workshop_id.txt")));
         });
     }

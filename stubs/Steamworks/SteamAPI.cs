@@ -19,8 +19,23 @@ namespace Steamworks
             return false;
         }
 
+        private static readonly System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<object, System.Action>> s_pendingCallResults = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<object, System.Action>>();
+
+        internal static void QueueCallResult(object callResult, System.Action deliver)
+        {
+            s_pendingCallResults.RemoveAll(pending => pending.Key == callResult);
+            s_pendingCallResults.Add(new System.Collections.Generic.KeyValuePair<object, System.Action>(callResult, deliver));
+        }
+
+        /// <summary>Delivers the results of the calls made since the last run.</summary>
         public static void RunCallbacks()
         {
+            var pending = s_pendingCallResults.ToArray();
+            s_pendingCallResults.Clear();
+            foreach (var callResult in pending)
+            {
+                callResult.Value();
+            }
         }
 
         public static void Shutdown()

@@ -1,10 +1,11 @@
-// Stand-in for the Steam client API (Steamworks.NET shape): call results and their result structs; the Steam client is not running here, so every call fails and its call result reports the failure.
+// Stand-in for the Steam client API (Steamworks.NET shape): call results and their result structs; the Steam client is not running here, so every call fails and its call result reports the failure from the next SteamAPI.RunCallbacks.
 namespace Steamworks
 {
     /// <summary>
     /// Waits for the result of an asynchronous Steam call. No Steam client runs here, so every call
-    /// returns the invalid handle: the handler is told at once that the call failed (an I/O failure
-    /// with an empty result).
+    /// returns the invalid handle: the handler is told that the call failed (an I/O failure with an
+    /// empty result) from the next SteamAPI.RunCallbacks, as a client delivers a call's result; a
+    /// second Set before then replaces the first.
     /// </summary>
     public sealed class CallResult<T> where T : struct
     {
@@ -28,7 +29,7 @@ namespace Steamworks
             m_hAPICall = hAPICall;
             if (hAPICall.m_SteamAPICall == SteamAPICall_t.Invalid.m_SteamAPICall)
             {
-                m_Func(default(T), true);
+                SteamAPI.QueueCallResult(this, () => m_Func(default(T), true));
             }
         }
     }

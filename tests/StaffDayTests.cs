@@ -21,7 +21,7 @@ public class StaffDayTests
     // (4..5, 4..5) included: the ground floor's room graph (the path distances object searches
     // use) grows from the corner (0, 0) and seeds a new area only at the west and south edges of
     // the last, so a bare parking spot cuts off the lot north of the road's strip.
-    static Department Clinic(out Entity doctor)
+    internal static Department Clinic(out Entity doctor)
     {
         Department emergency = PatientVisitTests.StartWithClinic(out doctor);
         GameDBFloorType grass = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS");

@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using GLib;
+using Solrelix;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// J34, J36, J39, J45 with the administration and pathology add-on's data (DLC_ADMIN_PATHOLOGY_ENABLED):
+// the autopsy, staff training, the pharmacy, the janitors' specializations and the world events'
+// option. No such data ships: each test writes the add-on into its own temp copy of StreamingAssets,
+// in its own AppDomain (HelicopterTests.BootWithAddon).
+public class AdminPathologyTests
+{
+    const string Silence = "<AudioClips><AudioClip>Audio/silence.wav</AudioClip></AudioClips><SoundBusRef>SOUND_BUS_DEFAULT</SoundBusRef>";
+
+    static string Notification(string id)
+    {
+        return "<GameDBNotification ID=\"" + id + "\"><TextLocID>" + id + "</TextLocID><DefaultMessageLevel>LOG</DefaultMessageLevel><DefaultColorRef>NOTIF_COLOR_DEFAULT</DefaultColorRef></GameDBNotification>";
+    }
+
+    static string Tweakable(string id, int value)
+    {
+        return "<GameDBTweakableInt ID=\"" + id + "\"><Value>" + value + "</Value></GameDBTweakableInt>";
+    }
+
+    static string Thing(string id, params string[] tags)
+    {
+        return "<GameDBObject ID=\"" + id + "\"><TextureRef>ASSET_TEX_OBJECTS_SMALL</TextureRef><Placement>INDOORS</Placement><AccessPositions><AccessPosition><m_x>1</m_x><m_y>0</m_y></AccessPosition></AccessPositions><UseOffsetXNW>-1</UseOffsetXNW><Tags>"
+            + string.Concat(tags.Select(t => "<Tag>" + t + "</Tag>")) + "</Tags></GameDBObject>";
+    }
+
+    static string Clothing(string id, string gender)
+    {
+        return "<GameDBClothingStyle ID=\"" + id + "\"><AllowedTops><GameDBClothesRef>CLOTHES_DEFAULT</GameDBClothesRef></AllowedTops><AllowedBottoms><GameDBClothesRef>CLOTHES_DEFAULT</GameDBClothesRef></AllowedBottoms><AllowedShoes><GameDBClothesRef>CLOTHES_DEFAULT</GameDBClothesRef></AllowedShoes>"
+            + "<CompatibleGenders><GameDBGenderRef>" + gender + "</GameDBGenderRef></CompatibleGenders><ColorRangeSettingsA>COLOR_RANGE_DEFAULT</ColorRangeSettingsA><ColorRangeSettingsB>COLOR_RANGE_DEFAULT</ColorRangeSettingsB></GameDBClothingStyle>";
+    }
+
+    // The add-on's switch, its administrative department and its pathology department: the ward holding the bodies on morgue
+    // tables (its hospitalization needs a stretcher and no surgeons), the autopsy room with its
+    // table, sink, scrubs shelf and viewer, and the autopsy itself.
+    static readonly string sm_pathology =
+        Tweakable("DLC_ADMIN_PATHOLOGY_ENABLED", 1) + "<GameDBDepartment ID=\"DLC_DPT_ADMINISTRATIVE\"/>"
+        // With the add-on (and the option on) a world event starts on a day: ManagementTests' one.
+        + "<GameDBWorldEvent ID=\"WORLD_EVENT_INSURANCE\"><DescriptionID>WORLD_EVENT_INSURANCE</DescriptionID><Type>MODIFIED_INSURANCE_PAYMENTS_PERCENT</Type>"
+        + "<ModifierMin>10</ModifierMin><ModifierMax>10</ModifierMax><DurationDaysMin>2</DurationDaysMin><DurationDaysMax>2</DurationDaysMax></GameDBWorldEvent>" + Notification("NOTIF_GLOBAL_EVENT")
+        + "<GameDBDepartment ID=\"DLC_DPT_PATHOLOGY\"><FirstDoctorSpecialization>SKILL_DOC_SPEC_ADVANCED_DIAGNOSIS</FirstDoctorSpecialization><SecondDoctorSpecializations><SkillRef>SKILL_DOC_SPEC_ADVANCED_DIAGNOSIS</SkillRef><SkillRef>SKILL_DOC_SPEC_ANESTHESIOLOGY</SkillRef></SecondDoctorSpecializations><HospitalizationWithoutSurgeons>true</HospitalizationWithoutSurgeons>"
+        + "<RequiredRoomsHospitalization><GameDBDepartmentRoomRequirement><RoomDatabaseEntryRef>DLC_ROOM_TYPE_PATHOLOGY_WARD</RoomDatabaseEntryRef><MinCount>1</MinCount></GameDBDepartmentRoomRequirement></RequiredRoomsHospitalization></GameDBDepartment>"
+        + "<GameDBRoomType ID=\"DLC_ROOM_TYPE_PATHOLOGY_WARD\"/>"
+        + "<GameDBRoomType ID=\"DLC_ROOM_TYPE_AUTOPSY_ROOM\"><Tags><Tag>autopsy_room</Tag></Tags></GameDBRoomType>"
+        + Thing("DLC_OBJECT_MORGUE_TABLE", "morgue_table", "transport_point")
+        + "<GameDBCompositeObject ID=\"DLC_COMPOSITE_OBJECT_MORGUE_TABLE\"><Parts><GameDBCompositeObjectPart><TileOffset><m_x>0</m_x><m_y>0</m_y></TileOffset><ObjectRef>DLC_OBJECT_MORGUE_TABLE</ObjectRef></GameDBCompositeObjectPart></Parts><Tags><Tag>morgue_table</Tag></Tags></GameDBCompositeObject>"
+        + Thing("DLC_OBJECT_AUTOPSY_TABLE_HEAD", "autopsy_table", "transport_point")
+        + Thing("DLC_OBJECT_AUTOPSY_TABLE_LEGS", "autopsy_table_legs")
+        + "<GameDBCompositeObject ID=\"DLC_COMPOSITE_OBJECT_AUTOPSY_TABLE\"><Parts><GameDBCompositeObjectPart><TileOffset><m_x>0</m_x><m_y>0</m_y></TileOffset><ObjectRef>DLC_OBJECT_AUTOPSY_TABLE_HEAD</ObjectRef></GameDBCompositeObjectPart>"
+        + "<GameDBCompositeObjectPart><TileOffset><m_x>0</m_x><m_y>1</m_y></TileOffset><ObjectRef>DLC_OBJECT_AUTOPSY_TABLE_LEGS</ObjectRef></GameDBCompositeObjectPart></Parts><Tags><Tag>autopsy_table</Tag></Tags></GameDBCompositeObject>"
+        + Thing("DLC_OBJECT_XRAY_VIEWER", "xray_viewer")
+        + "<GameDBExamination ID=\"EXM_AUTOPSY\"><Procedure><ProcedureScript>DLCProcedureScriptAutopsy</ProcedureScript><RequiredDoctorQualificationList><SkillRef>SKILL_DOC_QUALIF_GENERAL_MEDICINE</SkillRef></RequiredDoctorQualificationList>"
+        + "<RequiredRoomTags><Tag>autopsy_room</Tag></RequiredRoomTags><RequiredEquipmentList><RequiredEquipment><Tag>autopsy_table</Tag></RequiredEquipment><RequiredEquipment><Tag>autopsy_table_legs</Tag></RequiredEquipment>"
+        + "<RequiredEquipment><Tag>surgery_sink</Tag></RequiredEquipment><RequiredEquipment><Tag>scrubs_shelf</Tag></RequiredEquipment><RequiredEquipment><Tag>xray_viewer</Tag></RequiredEquipment></RequiredEquipmentList>"
+        + "<BedPositionsStaff><MainSurgeonPosition>BODY_LEFT</MainSurgeonPosition></BedPositionsStaff></Procedure><DurationHours>1</DurationHours></GameDBExamination>"
+        + Tweakable("TWEAKABLE_AUTOSPY_TIME_CONSTANT", 10) + Tweakable("TWEAKABLE_AUTOPSY_DIAGNOSIS_PAY_PERCENTAGE", 25) + Tweakable("TWEAKABLE_AUTOPSY_SKILL_POINTS", 5)
+        + Notification("NOTIF_PATIENT_ON_PATHOLOGY") + Notification("NOTIF_AUTOPSY_FINISHED")
+        + "<GameDBSoundEvent ID=\"SFX_ENV_PATIENT_UNDRESS\">" + Silence + "</GameDBSoundEvent><GameDBSoundEvent ID=\"SFX_ENV_PATIENT_DRESS\">" + Silence + "</GameDBSoundEvent>"
+        + Clothing("CLTHSTL_MALE_PATHOLOGIST", "GENDER_MALE") + Clothing("CLTHSTL_FEMALE_PATHOLOGIST", "GENDER_FEMALE");
+
+    // In the test's own domain (DatabaseTests.Isolated): boots on the add-on's records, runs the
+    // job, and fails on an exception or a record missing from the database in the log.
+    static void RunWithAddon(string records, Action job)
+    {
+        HelicopterTests.BootWithAddon(new[] { "Addons/AdminPathology/Database/AdminPathology.xml", records });
+        SandboxTests.RunLogged(job);
+        Assert.DoesNotContain("in game DB", DatabaseTests.sm_log.ToString());
+    }
+
+    static void Click(GameObject button)
+    {
+        button.GetComponent<Button>().onClick.Invoke();
+    }
+
+    // The pathology department beside DeathTests' ICU: its ward with a morgue table and a
+    // stretcher, a nurses' station with a transfer nurse, an on-call room with a doctor, and the
+    // autopsy room.
+    static Department BuildPathology()
+    {
+        Department pathology = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DLC_DPT_PATHOLOGY"));
+        Hospital.Instance.SelectDepartment(pathology);
+        MapEditorController.sm_instance.FillFloor(new Vector2i(31, 6), new Vector2i(50, 27), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
+        MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(32, 8), new Vector2i(48, 24), true);
+        PatientVisitTests.Room("DLC_ROOM_TYPE_PATHOLOGY_WARD", 34, 18, 38, 22);
+        PatientVisitTests.Room("ROOM_TYPE_NURSES_STATION", 40, 18, 42, 22);
+        PatientVisitTests.Room("ROOM_TYPE_ON_CALL_ROOM", 44, 18, 47, 22);
+        PatientVisitTests.Room("DLC_ROOM_TYPE_AUTOPSY_ROOM", 34, 10, 42, 16);
+        PatientVisitTests.Object("DLC_COMPOSITE_OBJECT_MORGUE_TABLE", 35, 20, Direction.NW);
+        PatientVisitTests.Object("COMPOSITE_OBJECT_STRETCHER", 37, 19, Direction.SW);
+        PatientVisitTests.Object("OBJECT_NURSES_DESK", 41, 19, Direction.SW);
+        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 45, 20, Direction.SW);
+        PatientVisitTests.Object("OBJECT_SURGERY_SINK", 35, 11, Direction.SW);
+        PatientVisitTests.Object("OBJECT_SCRUBS_SHELF", 37, 11, Direction.SW);
+        PatientVisitTests.Object("DLC_OBJECT_XRAY_VIEWER", 39, 11, Direction.SW);
+        // The table, turned to SW as the player's R key turns it (SurgeryTests' operating table).
+        MapEditorController.sm_instance.SetState(MapEditorState.PlacingObject, "DLC_COMPOSITE_OBJECT_AUTOPSY_TABLE");
+        for (int i = 0; i < 3; i++)
+            MapEditorController.sm_instance.Rotate90ClockWise();
+        MapEditorUIController.Instance.m_objectPlacementPosition = new Vector2i(38, 14);
+        MapEditorController.sm_instance.UpdateObject(Direction.SW);
+        MapEditorController.sm_instance.SetState(MapEditorState.None, string.Empty);
+        AvailableCharacters candidates = HiringManager.Instance.m_availableCharacters[pathology.GetDepartmentType()];
+        PatientVisitTests.Hire(pathology, candidates.m_availableSpecialistNurses, 41, 20);
+        PatientVisitTests.Hire(pathology, candidates.m_availableNormalDoctors, 45, 21);
+        return pathology;
+    }
+
+    // J36's autopsy: DeathTests' patient dies in the ICU; his body is carried to the pathology
+    // ward's morgue table (NOTIF_PATIENT_ON_PATHOLOGY). The player schedules the autopsy from his
+    // panel; the body is carried to the autopsy table, the pathology doctor diagnoses him there
+    // and bills his insurer TWEAKABLE_AUTOPSY_DIAGNOSIS_PAY_PERCENTAGE of his payment, and the body
+    // goes back to the morgue table to be disposed of.
+    [Fact]
+    public void ADeadPatientsAutopsyDiagnosesHimAndPays()
+    {
+        DatabaseTests.Isolated(() => RunWithAddon(sm_pathology, Autopsy));
+    }
+
+    static void Autopsy()
+    {
+        UnityEngine.Random.InitState(31);
+        Entity patient = DeathTests.StartWithDyingPatient();
+        Department pathology = BuildPathology();
+        Assert.True(pathology.HasWorkingHospitalization());
+        HospitalizationComponent hospitalization = patient.GetComponent<HospitalizationComponent>();
+        BehaviorPatient behavior = patient.GetComponent<BehaviorPatient>();
+        var states = new HashSet<HospitalizationState>();
+        Assert.True(EngineLoop.RunUntil(() =>
+        {
+            states.Add(hospitalization.m_state.m_hospitalizationState);
+            return hospitalization.m_state.m_hospitalizationState == HospitalizationState.WaitingForAutopsy || EngineLoop.ExceptionCount > 0;
+        }, 5000), string.Join(",", states));
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        Assert.Contains(HospitalizationState.BeingTransportedToMorgue, states);
+        Assert.Equal(pathology, behavior.GetDepartment());
+        Assert.True(hospitalization.m_state.m_bed.GetEntity().HasTag("morgue_table"));
+        Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textLocID == "NOTIF_PATIENT_ON_PATHOLOGY");
+
+        // The player opens the body's panel: the autopsy is the one examination it offers.
+        StaffingTests.ClickCharacter(patient);
+        CharacterPanelPatientPanelController panel = CharacterPanelController.Instance.m_patientPanel.GetComponent<CharacterPanelPatientPanelController>();
+        Assert.Equal(patient, CharacterPanelController.Instance.Character);
+        Click(panel.m_availableExaminationsStaticSegment.GetComponent<SegmentController>().GetItemComponent<Button>(0).gameObject);
+        Assert.Equal("EXM_AUTOPSY", patient.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_plannedExaminationStates.Single().m_examination.Entry.DatabaseID.ToString());
+
+        int income = pathology.m_departmentPersistentData.m_todaysStatistics.m_incomeHospitalization;
+        var steps = new HashSet<string>();
+        Assert.True(EngineLoop.RunUntil(() =>
+        {
+            states.Add(hospitalization.m_state.m_hospitalizationState);
+            ProcedureScript script = patient.GetComponent<ProcedureComponent>().m_state.m_currentProcedureScript.GetEntity();
+            if (script is DLCProcedureScriptAutopsy)
+                steps.Add(script.m_stateData.m_state);
+            return hospitalization.m_state.m_hospitalizationState == HospitalizationState.WaitingToBeDisposed || EngineLoop.ExceptionCount > 0;
+        }, 5000), string.Join(",", states) + " / " + string.Join(",", steps));
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        Assert.Subset(states, new HashSet<HospitalizationState> { HospitalizationState.BeingTransportedToAutopsy, HospitalizationState.HavingAutopsy });
+        Assert.Subset(steps, new HashSet<string> { DLCProcedureScriptAutopsy.STATE_DOING_AUTOPSY, DLCProcedureScriptAutopsy.STATE_USING_VIEWER, DLCProcedureScriptAutopsy.STATE_DOCTOR_REWASHING_HANDS });
+        Assert.True(hospitalization.m_state.m_hadAutopsy);
+        Assert.Equal("DIA_ARRHYTHMIA", behavior.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
+        Assert.Equal(income + behavior.GetInsurancePayment(true) * 25 / 100, pathology.m_departmentPersistentData.m_todaysStatistics.m_incomeHospitalization);
+        Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textLocID == "NOTIF_AUTOPSY_FINISHED");
+        Assert.True(hospitalization.m_state.m_bed.GetEntity().HasTag("morgue_table"));
+        SandboxTests.ExitToMenu();
+    }
+}

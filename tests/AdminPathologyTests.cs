@@ -37,14 +37,17 @@ public class AdminPathologyTests
             + "<CompatibleGenders><GameDBGenderRef>" + gender + "</GameDBGenderRef></CompatibleGenders><ColorRangeSettingsA>COLOR_RANGE_DEFAULT</ColorRangeSettingsA><ColorRangeSettingsB>COLOR_RANGE_DEFAULT</ColorRangeSettingsB></GameDBClothingStyle>";
     }
 
-    // The add-on's switch, its administrative department and its pathology department: the ward holding the bodies on morgue
-    // tables (its hospitalization needs a stretcher and no surgeons), the autopsy room with its
-    // table, sink, scrubs shelf and viewer, and the autopsy itself.
-    static readonly string sm_pathology =
+    // The add-on's switch and its two departments (the game numbers both), and a world event
+    // (with the add-on and the option on, one starts on a day: ManagementTests' one).
+    static readonly string sm_base =
         Tweakable("DLC_ADMIN_PATHOLOGY_ENABLED", 1) + "<GameDBDepartment ID=\"DLC_DPT_ADMINISTRATIVE\"/>"
-        // With the add-on (and the option on) a world event starts on a day: ManagementTests' one.
         + "<GameDBWorldEvent ID=\"WORLD_EVENT_INSURANCE\"><DescriptionID>WORLD_EVENT_INSURANCE</DescriptionID><Type>MODIFIED_INSURANCE_PAYMENTS_PERCENT</Type>"
-        + "<ModifierMin>10</ModifierMin><ModifierMax>10</ModifierMax><DurationDaysMin>2</DurationDaysMin><DurationDaysMax>2</DurationDaysMax></GameDBWorldEvent>" + Notification("NOTIF_GLOBAL_EVENT")
+        + "<ModifierMin>10</ModifierMin><ModifierMax>10</ModifierMax><DurationDaysMin>2</DurationDaysMin><DurationDaysMax>2</DurationDaysMax></GameDBWorldEvent>" + Notification("NOTIF_GLOBAL_EVENT");
+
+    // The pathology department: the ward holding the bodies on morgue tables (its hospitalization
+    // needs a stretcher and no surgeons), the autopsy room with its table, sink, scrubs shelf and
+    // viewer, and the autopsy itself.
+    static readonly string sm_pathology = sm_base
         + "<GameDBDepartment ID=\"DLC_DPT_PATHOLOGY\"><FirstDoctorSpecialization>SKILL_DOC_SPEC_ADVANCED_DIAGNOSIS</FirstDoctorSpecialization><SecondDoctorSpecializations><SkillRef>SKILL_DOC_SPEC_ADVANCED_DIAGNOSIS</SkillRef><SkillRef>SKILL_DOC_SPEC_ANESTHESIOLOGY</SkillRef></SecondDoctorSpecializations><HospitalizationWithoutSurgeons>true</HospitalizationWithoutSurgeons>"
         + "<RequiredRoomsHospitalization><GameDBDepartmentRoomRequirement><RoomDatabaseEntryRef>DLC_ROOM_TYPE_PATHOLOGY_WARD</RoomDatabaseEntryRef><MinCount>1</MinCount></GameDBDepartmentRoomRequirement></RequiredRoomsHospitalization></GameDBDepartment>"
         + "<GameDBRoomType ID=\"DLC_ROOM_TYPE_PATHOLOGY_WARD\"/>"
@@ -64,6 +67,23 @@ public class AdminPathologyTests
         + Notification("NOTIF_PATIENT_ON_PATHOLOGY") + Notification("NOTIF_AUTOPSY_FINISHED")
         + "<GameDBSoundEvent ID=\"SFX_ENV_PATIENT_UNDRESS\">" + Silence + "</GameDBSoundEvent><GameDBSoundEvent ID=\"SFX_ENV_PATIENT_DRESS\">" + Silence + "</GameDBSoundEvent>"
         + Clothing("CLTHSTL_MALE_PATHOLOGIST", "GENDER_MALE") + Clothing("CLTHSTL_FEMALE_PATHOLOGIST", "GENDER_FEMALE");
+
+    static string Float(string id, float value)
+    {
+        return "<GameDBTweakableFloat ID=\"" + id + "\"><Value>" + value.ToString(System.Globalization.CultureInfo.InvariantCulture) + "</Value></GameDBTweakableFloat>";
+    }
+
+    // Training: the administrative department's classroom with a projection screen, the training
+    // procedure (a chair to sit on first), its cost, one hour's session and its gain.
+    static readonly string sm_training = sm_base + "<GameDBDepartment ID=\"DLC_DPT_PATHOLOGY\"/>"
+        + "<GameDBRoomType ID=\"DLC_ROOM_TYPE_CLASSROOM\"><Tags><Tag>classroom</Tag></Tags></GameDBRoomType>"
+        + Thing("DLC_OBJECT_BEAMER_SCREEN", "ui_beamer_screen")
+        + "<GameDBProcedure ID=\"DLC_ADMIN_STAFF_TRAINING\"><ProcedureScript>DLCProcedureTraining</ProcedureScript><RequiredRoomTags><Tag>classroom</Tag></RequiredRoomTags>"
+        + "<RequiredEquipmentList><RequiredEquipment><Tag>sitting</Tag></RequiredEquipment></RequiredEquipmentList></GameDBProcedure>"
+        + Tweakable("DLC_TRAINING_COST", 500) + Tweakable("DLC_TRAINING_TIME_HOURS", 1) + Tweakable("DLC_TRAINING_TIME_HOURS_FAST_LEARNER", 1)
+        + Float("DLC_TRAINING_HOURLY_IMPROVEMENT", 0.05f) + Float("DLC_TRAINING_HOURLY_IMPROVEMENT_FAST_LEARNER", 0.05f) + Float("DLC_TRAINING_NEGATIVE_PERK_LOST_PROBABILITY", 0f)
+        + Notification("NOTIF_TRAINING_FINISHED") + Notification("NOTIF_TRAINING_FULL")
+        + "<GameDBSpeechBubble ID=\"BUBBLE_THRILLED\"/><GameDBSpeechBubble ID=\"BUBBLE_BORED\"/>";
 
     // In the test's own domain (DatabaseTests.Isolated): boots on the add-on's records, runs the
     // job, and fails on an exception or a record missing from the database in the log.
@@ -168,6 +188,63 @@ public class AdminPathologyTests
         Assert.Equal(income + behavior.GetInsurancePayment(true) * 25 / 100, pathology.m_departmentPersistentData.m_todaysStatistics.m_incomeHospitalization);
         Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textLocID == "NOTIF_AUTOPSY_FINISHED");
         Assert.True(hospitalization.m_state.m_bed.GetEntity().HasTag("morgue_table"));
+        SandboxTests.ExitToMenu();
+    }
+
+    // J34's training: the emergency clinic's doctor, the administrative department's classroom
+    // beside it. The player opens the doctor's panel and clicks his qualification's training
+    // button: the training's cost is spent, the doctor goes to the classroom for his session, and
+    // his skill is raised by the session's gain (NOTIF_TRAINING_FINISHED).
+    [Fact]
+    public void ADoctorSentToTrainingStudiesInTheClassroomAndImproves()
+    {
+        DatabaseTests.Isolated(() => RunWithAddon(sm_training, Training));
+    }
+
+    static void Training()
+    {
+        UnityEngine.Random.InitState(34);
+        Entity doctor;
+        PatientVisitTests.StartWithClinic(out doctor);
+        Department administrative = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DLC_DPT_ADMINISTRATIVE"));
+        Hospital.Instance.SelectDepartment(administrative);
+        MapEditorController.sm_instance.FillFloor(new Vector2i(31, 1), new Vector2i(42, 14), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
+        MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(32, 4), new Vector2i(40, 12), true);
+        PatientVisitTests.Room("DLC_ROOM_TYPE_CLASSROOM", 33, 5, 39, 11);
+        PatientVisitTests.Object("DLC_OBJECT_BEAMER_SCREEN", 36, 6, Direction.SW);
+        PatientVisitTests.Object("OBJECT_CHAIR", 36, 9, Direction.NE);
+        MapEditorController.sm_instance.SetState(MapEditorState.None, string.Empty);
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        EngineLoop.RunFrames(20);
+
+        EmployeeComponent employee = doctor.GetComponent<EmployeeComponent>();
+        Skill skill = employee.m_state.m_skillSet.m_qualifications[0];
+        float level = skill.m_level;
+        int balance = Hospital.Instance.m_state.m_budget.m_currentBalance;
+        StaffingTests.ClickCharacter(doctor);
+        Assert.Equal(doctor, CharacterPanelController.Instance.Character);
+        EngineLoop.RunFrame();
+        CharacterPanelSkillPanelController skills = CharacterPanelController.Instance.m_employeePanel.GetComponent<CharacterPanelSkillPanelController>();
+        GameObject button = skills.m_qualificationsSegmentStatic.GetComponent<SegmentController>().GetItemComponent<SkillLevelSegmentController>(0).m_trainingButton;
+        Assert.True(button.activeSelf);
+        Click(button);
+        Assert.True(employee.IsTrainedInSkill(skill));
+        Assert.Equal(balance - 500, Hospital.Instance.m_state.m_budget.m_currentBalance);
+        Assert.Equal(500, Hospital.Instance.m_state.m_dailyStatistics.m_expensesTraining);
+
+        var steps = new HashSet<string>();
+        Assert.True(EngineLoop.RunUntil(() =>
+        {
+            ProcedureScript script = doctor.GetComponent<ProcedureComponent>().m_state.m_currentProcedureScript.GetEntity();
+            if (script is DLCProcedureTraining)
+                steps.Add(script.m_stateData.m_state);
+            return !employee.ShouldGoToTraining() || EngineLoop.ExceptionCount > 0;
+        }, 3000), string.Join(",", steps));
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        Assert.Contains(DLCProcedureTraining.STATE_STAFF_WATCHING_BEAMER, steps);
+        Assert.Equal(Math.Min(5f, level + 0.2f), skill.m_level, 3);
+        Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textLocID == "NOTIF_TRAINING_FINISHED");
         SandboxTests.ExitToMenu();
     }
 }

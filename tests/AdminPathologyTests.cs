@@ -85,6 +85,28 @@ public class AdminPathologyTests
         + Notification("NOTIF_TRAINING_FINISHED") + Notification("NOTIF_TRAINING_FULL")
         + "<GameDBSpeechBubble ID=\"BUBBLE_THRILLED\"/><GameDBSpeechBubble ID=\"BUBBLE_BORED\"/>";
 
+    // The pharmacy: the administrative department's pharmacy (its lab specialists' qualification
+    // the science education, its pharmacologists offered for hire), the pharmacist's role and
+    // procedure, and an emergency condition whose pills are picked up there (never drawn at
+    // random).
+    static readonly string sm_pharmacy = Tweakable("DLC_ADMIN_PATHOLOGY_ENABLED", 1)
+        + "<GameDBDepartment ID=\"DLC_DPT_ADMINISTRATIVE\"><LabQualification>SKILL_LAB_SPECIALIST_QUALIF_SCIENCE_EDUCATION</LabQualification><NoSpecificStaffRequired>true</NoSpecificStaffRequired></GameDBDepartment>"
+        + sm_base.Substring(sm_base.IndexOf("<GameDBWorldEvent", StringComparison.Ordinal)) + "<GameDBDepartment ID=\"DLC_DPT_PATHOLOGY\"/>"
+        + "<GameDBRoomType ID=\"DLC_ROOM_TYPE_PHARMACY\"><AcceptsOutpatients>true</AcceptsOutpatients><AccessRights>PATIENT</AccessRights><Tags><Tag>pharmacy</Tag><Tag>lab_specialist_workspace</Tag></Tags></GameDBRoomType>"
+        + "<GameDBSkill ID=\"DLC_SKILL_LAB_SPECIALIST_SPEC_PHARMACOLOGY\"/>"
+        + "<GameDBEmployeeRole ID=\"EMPL_ROLE_PHARMACIST\"><FlagBit>1024</FlagBit><AllowedOccupations><OccupationRef>OCCUPATION_LAB_SPECIALIST</OccupationRef></AllowedOccupations><RequiredSkills><SkillRef>DLC_SKILL_LAB_SPECIALIST_SPEC_PHARMACOLOGY</SkillRef></RequiredSkills></GameDBEmployeeRole>"
+        + "<GameDBProcedure ID=\"DLC_ADMIN_CONTROL_PROCEDURE_PHARMACY\"><ProcedureScript>DLCProcedureScriptPharmacy</ProcedureScript><RequiredStatLabQualificationRef>DLC_SKILL_LAB_SPECIALIST_SPEC_PHARMACOLOGY</RequiredStatLabQualificationRef><EmployeeRoleRef>EMPL_ROLE_PHARMACIST</EmployeeRoleRef></GameDBProcedure>"
+        + "<GameDBTweakableFloat ID=\"TWEAKABLE_PHARMACY_WARNING_WAIT\"><Value>2</Value></GameDBTweakableFloat><GameDBTweakableFloat ID=\"TWEAKABLE_PHARMACY_MAX_WAIT\"><Value>4</Value></GameDBTweakableFloat>"
+        + "<GameDBTweakableFloat ID=\"TWEAKABLE_PHARMACOLOGIST_FREE_TIME_DELAY\"><Value>1</Value></GameDBTweakableFloat>"
+        + Notification("NOTIF_LONG_WAIT_IN_PHARMACY") + Notification("NOTIF_LEAVING_PHARMACY") + Notification("NOTIF_NOT_PHARMACY_FULL")
+        + "<GameDBSatisfactionModifier ID=\"DLC_PHARMACY_VISITED\"><Value>5</Value></GameDBSatisfactionModifier><GameDBSatisfactionModifier ID=\"DLC_PHARMACY_LONG_WAIT\"><Value>-10</Value></GameDBSatisfactionModifier>"
+        + "<GameDBSpeechBubble ID=\"BUBBLE_PILLS\"/><GameDBSpeechBubble ID=\"BUBBLE_HAPPY\"/>"
+        + "<GameDBTreatment ID=\"TRT_DLC_PHARMACY_PILLS\"><Procedure><ProcedureScript>ProcedureScriptTreatmentRestAtHome</ProcedureScript><RequiredSkillsToPrescribe><SkillRef>SKILL_DOC_QUALIF_GENERAL_MEDICINE</SkillRef></RequiredSkillsToPrescribe><RequiredDoctorQualificationList><SkillRef>SKILL_DOC_QUALIF_GENERAL_MEDICINE</SkillRef></RequiredDoctorQualificationList><RequiredRoomTags><Tag>doctor_workspace</Tag></RequiredRoomTags></Procedure>"
+        + "<Cost>120</Cost><PharmacyPickup>true</PharmacyPickup><SuccessRatePercent>100</SuccessRatePercent></GameDBTreatment>"
+        + "<GameDBSymptom ID=\"SYM_DLC_SORE_THROAT\"><DepartmentRef>DPT_EMERGENCY</DepartmentRef><Hazard>Low</Hazard><Visible>true</Visible><PatientComplains>true</PatientComplains><IsMainSymptom>true</IsMainSymptom><PatientMobility>MOBILE</PatientMobility><Examinations><ExaminationRef>EXM_INTERVIEW</ExaminationRef></Examinations><Treatments><TreatmentRef>TRT_DLC_PHARMACY_PILLS</TreatmentRef></Treatments></GameDBSymptom>"
+        + "<GameDBMedicalCondition ID=\"DIA_DLC_SORE_THROAT\"><Duration>3</Duration><Symptoms><GameDBSymptomRules><ProbabilityPercent>100</ProbabilityPercent><GameDBSymptomRef>SYM_DLC_SORE_THROAT</GameDBSymptomRef></GameDBSymptomRules></Symptoms><Examinations><ExaminationRef>EXM_INTERVIEW</ExaminationRef></Examinations>"
+        + "<Treatments><TreatmentRef>TRT_DLC_PHARMACY_PILLS</TreatmentRef></Treatments><OccurrenceRef>OCCURRENCE_SCRIPTED</OccurrenceRef><DepartmentRef>DPT_EMERGENCY</DepartmentRef><InsurancePayment>300</InsurancePayment><Tags><Tag>clinic</Tag></Tags></GameDBMedicalCondition>";
+
     // In the test's own domain (DatabaseTests.Isolated): boots on the add-on's records, runs the
     // job, and fails on an exception or a record missing from the database in the log.
     static void RunWithAddon(string records, Action job)
@@ -245,6 +267,55 @@ public class AdminPathologyTests
         Assert.Contains(DLCProcedureTraining.STATE_STAFF_WATCHING_BEAMER, steps);
         Assert.Equal(Math.Min(5f, level + 0.2f), skill.m_level, 3);
         Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textLocID == "NOTIF_TRAINING_FINISHED");
+        SandboxTests.ExitToMenu();
+    }
+
+    // J35's pharmacy: beside the emergency clinic the administrative department's pharmacy (a desk,
+    // a chair to wait on) and a pharmacologist hired there, who takes the pharmacist's role. A
+    // patient whose treatment is pills picked up at the pharmacy is diagnosed and prescribed them
+    // in the office, goes to the pharmacy instead of leaving, is served by the pharmacist and pays
+    // the pills' cost to the administrative department.
+    [Fact]
+    public void APatientWithAPrescriptionBuysHisPillsAtThePharmacy()
+    {
+        DatabaseTests.Isolated(() => RunWithAddon(sm_pharmacy, Pharmacy));
+    }
+
+    static void Pharmacy()
+    {
+        UnityEngine.Random.InitState(35);
+        Entity doctor;
+        PatientVisitTests.StartWithClinic(out doctor);
+        Department administrative = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DLC_DPT_ADMINISTRATIVE"));
+        Hospital.Instance.SelectDepartment(administrative);
+        MapEditorController.sm_instance.FillFloor(new Vector2i(31, 1), new Vector2i(42, 14), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
+        MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(32, 4), new Vector2i(40, 12), true);
+        PatientVisitTests.Room("DLC_ROOM_TYPE_PHARMACY", 33, 5, 39, 11);
+        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 35, 6, Direction.SW);
+        PatientVisitTests.Object("OBJECT_CHAIR", 37, 9, Direction.SW);
+        MapEditorController.sm_instance.SetState(MapEditorState.None, string.Empty);
+        AvailableCharacters candidates = HiringManager.Instance.m_availableCharacters[administrative.GetDepartmentType()];
+        Entity pharmacist = PatientVisitTests.Hire(administrative, candidates.m_availablePharmacologists, 36, 8);
+        Assert.True(pharmacist.GetComponent<EmployeeComponent>().HasRole(Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_PHARMACIST")));
+
+        Floor floor = Hospital.Instance.GetGroundFloor();
+        Entity patient = SolrelixEntityFactory.CreateCharacterPatient(floor, MapScriptInterface.Instance.GetRandomSpawnPosition(), Database.Instance.GetEntry<GameDBMedicalCondition>("DIA_DLC_SORE_THROAT"), PatientMobility.MOBILE, null);
+        floor.AddCharacter(patient);
+        BehaviorPatient behavior = patient.GetComponent<BehaviorPatient>();
+        int income = administrative.m_departmentPersistentData.m_todaysStatistics.m_incomeClinic;
+        var states = new HashSet<PatientState>();
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        Assert.True(EngineLoop.RunUntil(() =>
+        {
+            states.Add(behavior.m_state.m_patientState);
+            return (states.Contains(PatientState.BuyingMedicine) && behavior.m_state.m_patientState == PatientState.Leaving) || EngineLoop.ExceptionCount > 0;
+        }, 4000), string.Join(",", states));
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        Assert.Equal("DIA_DLC_SORE_THROAT", behavior.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
+        Assert.True(states.Contains(PatientState.WaitingSittingInPharmacy) || states.Contains(PatientState.WaitingStandingInPharmacy), string.Join(",", states));
+        Assert.Equal(income + 120, administrative.m_departmentPersistentData.m_todaysStatistics.m_incomeClinic);
+        Assert.Null(pharmacist.GetComponent<BehaviorLabSpecialist>().CurrentPatient);
         SandboxTests.ExitToMenu();
     }
 }

@@ -270,6 +270,89 @@ public class AdminPathologyTests
         SandboxTests.ExitToMenu();
     }
 
+    // The janitors' specializations: the administrative department offers janitor managers and
+    // vendors for hire, and the manager works at a desk in the janitors' office.
+    static readonly string sm_janitors = Tweakable("DLC_ADMIN_PATHOLOGY_ENABLED", 1)
+        + "<GameDBDepartment ID=\"DLC_DPT_ADMINISTRATIVE\"><NoSpecificStaffRequired>true</NoSpecificStaffRequired></GameDBDepartment>"
+        + sm_base.Substring(sm_base.IndexOf("<GameDBWorldEvent", StringComparison.Ordinal)) + "<GameDBDepartment ID=\"DLC_DPT_PATHOLOGY\"/>"
+        + "<GameDBSkill ID=\"DLC_SKILL_JANITOR_SPEC_VENDOR\"/><GameDBSkill ID=\"DLC_SKILL_JANITOR_SPEC_MANAGER\"/>"
+        + "<GameDBRoomType ID=\"DLC_ROOM_TYPE_JANITOR_ADMIN\"><Tags><Tag>janitor_workspace</Tag><Tag>janitor_admin_workplace</Tag></Tags></GameDBRoomType>"
+        + Tweakable("TWEAKABLE_JANITOR_MANAGER_CLEANING_BONUS_PERCENT", 50);
+
+    // J34/J39 with the janitors' specializations: the emergency clinic's janitor (StaffDayTests'
+    // janitor's room), and a janitor manager hired into the administrative department's janitors'
+    // office. The manager becomes every janitor's supervisor, and the janitor cleans a dirty tile
+    // faster by TWEAKABLE_JANITOR_MANAGER_CLEANING_BONUS_PERCENT per manager's level. On the
+    // manager's skill panel his specialization offers the two janitors' ones; the player picks
+    // the vendor.
+    [Fact]
+    public void AJanitorManagerSupervisesTheJanitorsAndSpeedsTheirCleaning()
+    {
+        DatabaseTests.Isolated(() => RunWithAddon(sm_janitors, JanitorManager));
+    }
+
+    static void JanitorManager()
+    {
+        UnityEngine.Random.InitState(39);
+        Entity doctor;
+        Department emergency = PatientVisitTests.StartWithClinic(out doctor);
+        GameDBFloorType grass = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS");
+        MapEditorController.sm_instance.FillFloor(new Vector2i(0, 1), new Vector2i(95, 18), grass);
+        MapEditorController.sm_instance.FillFloor(new Vector2i(4, 4), new Vector2i(5, 5), grass, true);
+        PatientVisitTests.Room("ROOM_TYPE_JANITORS_ROOM", 12, 12, 15, 14);
+        PatientVisitTests.Object("OBJECT_JANITOR_LOCKER", 13, 13, Direction.SW);
+        PatientVisitTests.Object("OBJECT_JANITOR_CART", 14, 13, Direction.SW);
+        Entity janitor = PatientVisitTests.Hire(emergency, HiringManager.Instance.m_availableCharacters[emergency.GetDepartmentType()].m_availableNormalJanitors, 13, 12);
+
+        Department administrative = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DLC_DPT_ADMINISTRATIVE"));
+        Hospital.Instance.SelectDepartment(administrative);
+        MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(32, 4), new Vector2i(40, 12), true);
+        PatientVisitTests.Room("DLC_ROOM_TYPE_JANITOR_ADMIN", 33, 5, 39, 11);
+        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 35, 6, Direction.SW);
+        MapEditorController.sm_instance.SetState(MapEditorState.None, string.Empty);
+        Entity manager = PatientVisitTests.Hire(administrative, HiringManager.Instance.m_availableCharacters[administrative.GetDepartmentType()].m_availableManagerJanitors, 36, 8);
+        EmployeeComponent managerEmployee = manager.GetComponent<EmployeeComponent>();
+        Assert.Equal("DLC_SKILL_JANITOR_SPEC_MANAGER", managerEmployee.m_state.m_skillSet.m_specialization1.m_gameDBSkill.Entry.DatabaseID.ToString());
+        Assert.Equal(manager, Hospital.Instance.GetJanitorManager());
+        Assert.Equal(manager, janitor.GetComponent<EmployeeComponent>().m_state.m_supervisor.GetEntity());
+
+        // A waiting room tile as the feet of many patients leave it; the janitor mops it with the
+        // manager's bonus.
+        Tile tile = Hospital.Instance.GetGroundFloor().m_mapPersistentData.m_tiles[20, 8];
+        tile.m_dirtLevel = 50f;
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        BehaviorJanitor behavior = janitor.GetComponent<BehaviorJanitor>();
+        EmployeeComponent janitorEmployee = janitor.GetComponent<EmployeeComponent>();
+        float cleaning = 8f - janitorEmployee.GetSkillLevel("SKILL_JANITOR_QUALIF_EFFICIENCY");
+        float mopping = 0f;
+        Assert.True(EngineLoop.RunUntil(() =>
+        {
+            if (behavior.m_state.m_janitorState == BehaviorJanitorState.Cleaning && janitor.GetComponent<WalkComponent>().GetCurrentTile() == new Vector2i(20, 8))
+                mopping = behavior.m_state.m_cleaningTime;
+            return tile.m_dirtLevel == 0f || EngineLoop.ExceptionCount > 0;
+        }, 300));
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        if (janitor.GetComponent<PerkComponent>().m_perkSet.HasPerk("PERK_CHEMIST"))
+            cleaning /= 1.5f;
+        Assert.Equal(cleaning / (1f + managerEmployee.m_state.m_level * 0.333f * 0.01f * 50), mopping, 3);
+
+        // The manager's panel: his specialization's picker offers the vendor and the manager.
+        StaffingTests.ClickCharacter(manager);
+        Assert.Equal(manager, CharacterPanelController.Instance.Character);
+        EngineLoop.RunFrame();
+        CharacterPanelSkillPanelController skills = CharacterPanelController.Instance.m_employeePanel.GetComponent<CharacterPanelSkillPanelController>();
+        skills.m_specializationsSegmentStatic.GetComponent<SegmentController>().GetItemComponent<Button>(0).onClick.Invoke();
+        Assert.True(skills.m_selectFirstSpecializationPanel.activeSelf);
+        EngineLoop.RunFrame();
+        Button[] choices = skills.m_selectFirstSpecializationPanel.GetComponentsInChildren<Button>();
+        Assert.Equal(2, choices.Length);
+        choices[0].onClick.Invoke();
+        Assert.Equal("DLC_SKILL_JANITOR_SPEC_VENDOR", managerEmployee.m_state.m_skillSet.m_specialization1.m_gameDBSkill.Entry.DatabaseID.ToString());
+        EngineLoop.RunFrames(2);
+        SandboxTests.ExitToMenu();
+    }
+
     // J35's pharmacy: beside the emergency clinic the administrative department's pharmacy (a desk,
     // a chair to wait on) and a pharmacologist hired there, who takes the pharmacist's role. A
     // patient whose treatment is pills picked up at the pharmacy is diagnosed and prescribed them

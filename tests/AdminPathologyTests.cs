@@ -401,4 +401,54 @@ public class AdminPathologyTests
         Assert.Null(pharmacist.GetComponent<BehaviorLabSpecialist>().CurrentPatient);
         SandboxTests.ExitToMenu();
     }
+
+    // J45/J51: with the add-on the pause menu's options show the world events' row. Switched off
+    // there, no world event starts on the next day (the pause between events has run out); switched
+    // on again, the next day starts one.
+    [Fact]
+    public void TheWorldEventsOptionStopsAndRestartsWorldEvents()
+    {
+        DatabaseTests.Isolated(() => RunWithAddon(sm_base + "<GameDBDepartment ID=\"DLC_DPT_PATHOLOGY\"/>", WorldEventsOption));
+    }
+
+    static void ToggleWorldEvents()
+    {
+        StaffingTests.Press(KeyCode.Escape);
+        Assert.Equal(DialogType.Options, InGameMenuController.Instance.m_activeDialogType);
+        OptionsController options = InGameMenuController.Instance.m_optionsPanel.GetComponent<OptionsController>();
+        options.m_boolPanels.Single(p => p.m_flag.m_name == "OPTIONS_ENABLE_WORLD_EVENTS").m_boolFlagPanelButton.GetComponentInChildren<Button>().onClick.Invoke();
+        StaffingTests.Press(KeyCode.Escape);
+        Assert.Equal(DialogType.None, InGameMenuController.Instance.m_activeDialogType);
+    }
+
+    // The next day's start, from half an hour before midnight.
+    static void RunIntoTheNextDay()
+    {
+        int day = DayTime.Instance.GetDay();
+        DayTime.Instance.m_persistentData.m_currentTimeHours = 23.5;
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        Assert.True(EngineLoop.RunUntil(() => DayTime.Instance.GetDay() == day + 1, 400));
+        EngineLoop.RunFrames(2);
+    }
+
+    static void WorldEventsOption()
+    {
+        UnityEngine.Random.InitState(45);
+        SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
+        Assert.True(SettingsManager.Instance.m_gameSettings.m_enableWorldEvents.m_value);
+        ToggleWorldEvents();
+        Assert.False(SettingsManager.Instance.m_gameSettings.m_enableWorldEvents.m_value);
+        RunIntoTheNextDay();
+        Assert.True(WorldEventManager.Instance.m_state.m_globalEvent == null);
+        Assert.True(WorldEventManager.Instance.m_state.m_daysLeft < 1);
+
+        ToggleWorldEvents();
+        Assert.True(SettingsManager.Instance.m_gameSettings.m_enableWorldEvents.m_value);
+        RunIntoTheNextDay();
+        Assert.Equal("WORLD_EVENT_INSURANCE", WorldEventManager.Instance.m_state.m_globalEvent.Entry.DatabaseID.ToString());
+        Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textLocID == "NOTIF_GLOBAL_EVENT");
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        SandboxTests.ExitToMenu();
+    }
 }

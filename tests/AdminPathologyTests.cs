@@ -357,7 +357,8 @@ public class AdminPathologyTests
     // a chair to wait on) and a pharmacologist hired there, who takes the pharmacist's role. A
     // patient whose treatment is pills picked up at the pharmacy is diagnosed and prescribed them
     // in the office, goes to the pharmacy instead of leaving, is served by the pharmacist and pays
-    // the pills' cost to the administrative department.
+    // the pills' cost to the administrative department. The pharmacist's role is switched off and
+    // on from his panel.
     [Fact]
     public void APatientWithAPrescriptionBuysHisPillsAtThePharmacy()
     {
@@ -399,6 +400,28 @@ public class AdminPathologyTests
         Assert.True(states.Contains(PatientState.WaitingSittingInPharmacy) || states.Contains(PatientState.WaitingStandingInPharmacy), string.Join(",", states));
         Assert.Equal(income + 120, administrative.m_departmentPersistentData.m_todaysStatistics.m_incomeClinic);
         Assert.Null(pharmacist.GetComponent<BehaviorLabSpecialist>().CurrentPatient);
+
+        // The administrative department's roles on the pharmacist's panel: his role row's
+        // pharmacist item switches the role off and on.
+        StaffingTests.ClickCharacter(pharmacist);
+        Assert.Equal(pharmacist, CharacterPanelController.Instance.Character);
+        EngineLoop.RunFrame();
+        GameDBEmployeeRole role = Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_PHARMACIST");
+        EmployeeComponent employee = pharmacist.GetComponent<EmployeeComponent>();
+        SegmentController roles = CharacterPanelController.Instance.m_employeePanel.GetComponent<CharacterPanelRolesPanelController>().m_rolesSegmentStatic.GetComponent<SegmentController>();
+        int slot = Enumerable.Range(0, employee.GetRoleCount()).First(i =>
+        {
+            roles.GetItemComponent<Button>(i).onClick.Invoke();
+            bool switchedOff = !employee.HasRole(role);
+            if (!switchedOff)
+                roles.GetItemComponent<Button>(i).onClick.Invoke();
+            return switchedOff;
+        });
+        Assert.Null(behavior.FindAnyPharmacist());
+        EngineLoop.RunFrame();
+        roles.GetItemComponent<Button>(slot).onClick.Invoke();
+        Assert.True(employee.HasRole(role));
+        Assert.Equal(pharmacist, behavior.FindAnyPharmacist());
         SandboxTests.ExitToMenu();
     }
 

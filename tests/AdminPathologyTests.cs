@@ -174,12 +174,18 @@ public class AdminPathologyTests
         HospitalizationComponent hospitalization = patient.GetComponent<HospitalizationComponent>();
         BehaviorPatient behavior = patient.GetComponent<BehaviorPatient>();
         var states = new HashSet<HospitalizationState>();
+        TileObject icuBed = null;
         Assert.True(EngineLoop.RunUntil(() =>
         {
             states.Add(hospitalization.m_state.m_hospitalizationState);
+            if (!hospitalization.m_state.m_dead && hospitalization.m_state.m_bed != null && hospitalization.m_state.m_bed.GetEntity() != null && hospitalization.m_state.m_bed.GetEntity().HasTag("hospitalization"))
+                icuBed = hospitalization.m_state.m_bed.GetEntity();
             return hospitalization.m_state.m_hospitalizationState == HospitalizationState.WaitingForAutopsy || EngineLoop.ExceptionCount > 0;
         }, 5000), string.Join(",", states));
         Assert.Equal(0, EngineLoop.ExceptionCount);
+        // The bed he died in is free for the next patient.
+        Assert.Null(icuBed.Owner);
+        Assert.Null(icuBed.User);
         Assert.Contains(HospitalizationState.BeingTransportedToMorgue, states);
         Assert.Equal(pathology, behavior.GetDepartment());
         Assert.True(hospitalization.m_state.m_bed.GetEntity().HasTag("morgue_table"));

@@ -165,11 +165,12 @@ public class AdminPathologyTests
         DatabaseTests.Isolated(() => RunWithAddon(sm_pathology, Autopsy));
     }
 
-    static void Autopsy()
+    // DeathTests' patient dies in the ICU beside the pathology department; his body is carried to
+    // the morgue table, and the bed he died in is freed.
+    static Entity DeadOnTheMorgueTable(out Department pathology)
     {
-        UnityEngine.Random.InitState(31);
         Entity patient = DeathTests.StartWithDyingPatient();
-        Department pathology = BuildPathology();
+        pathology = BuildPathology();
         Assert.True(pathology.HasWorkingHospitalization());
         HospitalizationComponent hospitalization = patient.GetComponent<HospitalizationComponent>();
         BehaviorPatient behavior = patient.GetComponent<BehaviorPatient>();
@@ -190,6 +191,17 @@ public class AdminPathologyTests
         Assert.Equal(pathology, behavior.GetDepartment());
         Assert.True(hospitalization.m_state.m_bed.GetEntity().HasTag("morgue_table"));
         Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textLocID == "NOTIF_PATIENT_ON_PATHOLOGY");
+        return patient;
+    }
+
+    static void Autopsy()
+    {
+        UnityEngine.Random.InitState(31);
+        Department pathology;
+        Entity patient = DeadOnTheMorgueTable(out pathology);
+        HospitalizationComponent hospitalization = patient.GetComponent<HospitalizationComponent>();
+        BehaviorPatient behavior = patient.GetComponent<BehaviorPatient>();
+        var states = new HashSet<HospitalizationState>();
 
         // The player opens the body's panel: the autopsy is the one examination it offers.
         StaffingTests.ClickCharacter(patient);
@@ -219,6 +231,40 @@ public class AdminPathologyTests
         SandboxTests.ExitToMenu();
     }
 
+    // A body the player does not want autopsied: its panel's send-away button reads "dispose of
+    // body" and sends it away at once (no confirmation): it leaves the morgue table free and
+    // fades out, with no autopsy and no payment.
+    [Fact]
+    public void ABodyDisposedOfFromItsPanelFreesTheMorgueTable()
+    {
+        DatabaseTests.Isolated(() => RunWithAddon(sm_pathology, Dispose));
+    }
+
+    static void Dispose()
+    {
+        UnityEngine.Random.InitState(36);
+        Department pathology;
+        Entity patient = DeadOnTheMorgueTable(out pathology);
+        HospitalizationComponent hospitalization = patient.GetComponent<HospitalizationComponent>();
+        TileObject table = hospitalization.m_state.m_bed.GetEntity();
+        int income = pathology.m_departmentPersistentData.m_todaysStatistics.m_incomeHospitalization;
+        StaffingTests.ClickCharacter(patient);
+        Assert.Equal(patient, CharacterPanelController.Instance.Character);
+        EngineLoop.RunFrame();
+        CharacterPanelPatientPanelController panel = CharacterPanelController.Instance.m_patientPanel.GetComponent<CharacterPanelPatientPanelController>();
+        Assert.Equal("TOOLTIP_DISPOSE_OF_BODY", panel.m_buttonSendToAnotherHospital.GetComponent<IconButtonController>().m_toolTipTextLocalizationID);
+        Click(panel.m_buttonSendToAnotherHospital);
+        Assert.False(panel.m_confirmSendToAnotherHospitalPanel.activeSelf);
+        Assert.True(patient.GetComponent<BehaviorPatient>().m_state.m_sentAway);
+        Assert.True(EngineLoop.RunUntil(() => hospitalization.m_state.m_hospitalizationState == HospitalizationState.Dead || EngineLoop.ExceptionCount > 0, 200));
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        Assert.Null(table.Owner);
+        Assert.False(hospitalization.m_state.m_hadAutopsy);
+        Assert.Equal(income, pathology.m_departmentPersistentData.m_todaysStatistics.m_incomeHospitalization);
+        Assert.True(EngineLoop.RunUntil(() => patient.GetComponent<AnimModelComponent>().m_state.m_fadeState == FadeState.FADED_OUT, 400));
+        SandboxTests.ExitToMenu();
+    }
+
     // J34's training: the emergency clinic's doctor, the administrative department's classroom
     // beside it. The player opens the doctor's panel and clicks his qualification's training
     // button: the training's cost is spent, the doctor goes to the classroom for his session, and
@@ -229,11 +275,10 @@ public class AdminPathologyTests
         DatabaseTests.Isolated(() => RunWithAddon(sm_training, Training));
     }
 
-    static void Training()
+    // The administrative department's classroom beside the emergency clinic: a projection screen
+    // and a chair facing it.
+    static void BuildClassroom()
     {
-        UnityEngine.Random.InitState(34);
-        Entity doctor;
-        PatientVisitTests.StartWithClinic(out doctor);
         Department administrative = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DLC_DPT_ADMINISTRATIVE"));
         Hospital.Instance.SelectDepartment(administrative);
         MapEditorController.sm_instance.FillFloor(new Vector2i(31, 1), new Vector2i(42, 14), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
@@ -242,6 +287,21 @@ public class AdminPathologyTests
         PatientVisitTests.Object("DLC_OBJECT_BEAMER_SCREEN", 36, 6, Direction.SW);
         PatientVisitTests.Object("OBJECT_CHAIR", 36, 9, Direction.NE);
         MapEditorController.sm_instance.SetState(MapEditorState.None, string.Empty);
+    }
+
+    // The training button of the selected employee's first qualification.
+    static GameObject TrainingButton()
+    {
+        CharacterPanelSkillPanelController skills = CharacterPanelController.Instance.m_employeePanel.GetComponent<CharacterPanelSkillPanelController>();
+        return skills.m_qualificationsSegmentStatic.GetComponent<SegmentController>().GetItemComponent<SkillLevelSegmentController>(0).m_trainingButton;
+    }
+
+    static void Training()
+    {
+        UnityEngine.Random.InitState(34);
+        Entity doctor;
+        PatientVisitTests.StartWithClinic(out doctor);
+        BuildClassroom();
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();
         EngineLoop.RunFrames(20);
@@ -253,8 +313,7 @@ public class AdminPathologyTests
         StaffingTests.ClickCharacter(doctor);
         Assert.Equal(doctor, CharacterPanelController.Instance.Character);
         EngineLoop.RunFrame();
-        CharacterPanelSkillPanelController skills = CharacterPanelController.Instance.m_employeePanel.GetComponent<CharacterPanelSkillPanelController>();
-        GameObject button = skills.m_qualificationsSegmentStatic.GetComponent<SegmentController>().GetItemComponent<SkillLevelSegmentController>(0).m_trainingButton;
+        GameObject button = TrainingButton();
         Assert.True(button.activeSelf);
         Click(button);
         Assert.True(employee.IsTrainedInSkill(skill));
@@ -356,6 +415,43 @@ public class AdminPathologyTests
         choices[0].onClick.Invoke();
         Assert.Equal("DLC_SKILL_JANITOR_SPEC_VENDOR", managerEmployee.m_state.m_skillSet.m_specialization1.m_gameDBSkill.Entry.DatabaseID.ToString());
         EngineLoop.RunFrames(2);
+        SandboxTests.ExitToMenu();
+    }
+
+    // Training needs a classroom: without one the training button does nothing (nothing queued,
+    // nothing spent); once the classroom is built the panel binds it and the same click queues
+    // the training and spends its cost.
+    [Fact]
+    public void TrainingWaitsForAClassroom()
+    {
+        DatabaseTests.Isolated(() => RunWithAddon(sm_training, TrainingWithoutClassroom));
+    }
+
+    static void TrainingWithoutClassroom()
+    {
+        UnityEngine.Random.InitState(340);
+        Entity doctor;
+        PatientVisitTests.StartWithClinic(out doctor);
+        EngineLoop.RunFrames(20);
+        EmployeeComponent employee = doctor.GetComponent<EmployeeComponent>();
+        Skill skill = employee.m_state.m_skillSet.m_qualifications[0];
+        int balance = Hospital.Instance.m_state.m_budget.m_currentBalance;
+        StaffingTests.ClickCharacter(doctor);
+        Assert.Equal(doctor, CharacterPanelController.Instance.Character);
+        EngineLoop.RunFrame();
+        Assert.True(TrainingButton().activeSelf);
+        Click(TrainingButton());
+        Assert.False(employee.IsTrainedInSkill(skill));
+        Assert.Equal(balance, Hospital.Instance.m_state.m_budget.m_currentBalance);
+
+        BuildClassroom();
+        balance = Hospital.Instance.m_state.m_budget.m_currentBalance;
+        EngineLoop.RunFrames(2);
+        Assert.Equal(doctor, CharacterPanelController.Instance.Character);
+        Click(TrainingButton());
+        Assert.True(employee.IsTrainedInSkill(skill));
+        Assert.Equal(balance - 500, Hospital.Instance.m_state.m_budget.m_currentBalance);
+        Assert.Equal(0, EngineLoop.ExceptionCount);
         SandboxTests.ExitToMenu();
     }
 

@@ -455,24 +455,24 @@ public class AdminPathologyTests
         SandboxTests.ExitToMenu();
     }
 
-    // J35's pharmacy: beside the emergency clinic the administrative department's pharmacy (a desk,
-    // a chair to wait on) and a pharmacologist hired there, who takes the pharmacist's role. A
-    // patient whose treatment is pills picked up at the pharmacy is diagnosed and prescribed them
-    // in the office, goes to the pharmacy instead of leaving, is served by the pharmacist and pays
-    // the pills' cost to the administrative department. The pharmacist's role is switched off and
-    // on from his panel.
+    // J35's pharmacy: beside the emergency clinic the administrative department's pharmacy and its
+    // pharmacist (StartWithPharmacy). A patient whose treatment is pills picked up at the pharmacy
+    // is diagnosed and prescribed them in the office, goes to the pharmacy instead of leaving, is
+    // served by the pharmacist and pays the pills' cost to the administrative department. The
+    // pharmacist's role is switched off and on from his panel.
     [Fact]
     public void APatientWithAPrescriptionBuysHisPillsAtThePharmacy()
     {
         DatabaseTests.Isolated(() => RunWithAddon(sm_pharmacy, Pharmacy));
     }
 
-    static void Pharmacy()
+    // The emergency clinic and, beside it, the administrative department's pharmacy (a desk, a
+    // chair to wait on) with a pharmacologist hired there, who takes the pharmacist's role.
+    static Entity StartWithPharmacy(out Department administrative)
     {
-        UnityEngine.Random.InitState(35);
         Entity doctor;
         PatientVisitTests.StartWithClinic(out doctor);
-        Department administrative = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DLC_DPT_ADMINISTRATIVE"));
+        administrative = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DLC_DPT_ADMINISTRATIVE"));
         Hospital.Instance.SelectDepartment(administrative);
         MapEditorController.sm_instance.FillFloor(new Vector2i(31, 1), new Vector2i(42, 14), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
         MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(32, 4), new Vector2i(40, 12), true);
@@ -483,15 +483,53 @@ public class AdminPathologyTests
         AvailableCharacters candidates = HiringManager.Instance.m_availableCharacters[administrative.GetDepartmentType()];
         Entity pharmacist = PatientVisitTests.Hire(administrative, candidates.m_availablePharmacologists, 36, 8);
         Assert.True(pharmacist.GetComponent<EmployeeComponent>().HasRole(Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_PHARMACIST")));
+        return pharmacist;
+    }
 
+    // A patient with the condition whose pills are picked up at the pharmacy, at the fastest speed.
+    static BehaviorPatient PrescribedPatient()
+    {
         Floor floor = Hospital.Instance.GetGroundFloor();
         Entity patient = SolrelixEntityFactory.CreateCharacterPatient(floor, MapScriptInterface.Instance.GetRandomSpawnPosition(), Database.Instance.GetEntry<GameDBMedicalCondition>("DIA_DLC_SORE_THROAT"), PatientMobility.MOBILE, null);
         floor.AddCharacter(patient);
-        BehaviorPatient behavior = patient.GetComponent<BehaviorPatient>();
-        int income = administrative.m_departmentPersistentData.m_todaysStatistics.m_incomeClinic;
-        var states = new HashSet<PatientState>();
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();
+        return patient.GetComponent<BehaviorPatient>();
+    }
+
+    // The pharmacist's panel's role row: the item that switches the pharmacist's role off (another
+    // item's click is undone). Returns its index.
+    static int SwitchOffThePharmacistsRole(Entity pharmacist)
+    {
+        StaffingTests.ClickCharacter(pharmacist);
+        Assert.Equal(pharmacist, CharacterPanelController.Instance.Character);
+        EngineLoop.RunFrame();
+        GameDBEmployeeRole role = Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_PHARMACIST");
+        EmployeeComponent employee = pharmacist.GetComponent<EmployeeComponent>();
+        SegmentController roles = PharmacistsRoles();
+        return Enumerable.Range(0, employee.GetRoleCount()).First(i =>
+        {
+            roles.GetItemComponent<Button>(i).onClick.Invoke();
+            bool switchedOff = !employee.HasRole(role);
+            if (!switchedOff)
+                roles.GetItemComponent<Button>(i).onClick.Invoke();
+            return switchedOff;
+        });
+    }
+
+    static SegmentController PharmacistsRoles()
+    {
+        return CharacterPanelController.Instance.m_employeePanel.GetComponent<CharacterPanelRolesPanelController>().m_rolesSegmentStatic.GetComponent<SegmentController>();
+    }
+
+    static void Pharmacy()
+    {
+        UnityEngine.Random.InitState(35);
+        Department administrative;
+        Entity pharmacist = StartWithPharmacy(out administrative);
+        BehaviorPatient behavior = PrescribedPatient();
+        int income = administrative.m_departmentPersistentData.m_todaysStatistics.m_incomeClinic;
+        var states = new HashSet<PatientState>();
         Assert.True(EngineLoop.RunUntil(() =>
         {
             states.Add(behavior.m_state.m_patientState);
@@ -505,25 +543,46 @@ public class AdminPathologyTests
 
         // The administrative department's roles on the pharmacist's panel: his role row's
         // pharmacist item switches the role off and on.
-        StaffingTests.ClickCharacter(pharmacist);
-        Assert.Equal(pharmacist, CharacterPanelController.Instance.Character);
-        EngineLoop.RunFrame();
-        GameDBEmployeeRole role = Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_PHARMACIST");
-        EmployeeComponent employee = pharmacist.GetComponent<EmployeeComponent>();
-        SegmentController roles = CharacterPanelController.Instance.m_employeePanel.GetComponent<CharacterPanelRolesPanelController>().m_rolesSegmentStatic.GetComponent<SegmentController>();
-        int slot = Enumerable.Range(0, employee.GetRoleCount()).First(i =>
-        {
-            roles.GetItemComponent<Button>(i).onClick.Invoke();
-            bool switchedOff = !employee.HasRole(role);
-            if (!switchedOff)
-                roles.GetItemComponent<Button>(i).onClick.Invoke();
-            return switchedOff;
-        });
+        int slot = SwitchOffThePharmacistsRole(pharmacist);
         Assert.Null(behavior.FindAnyPharmacist());
         EngineLoop.RunFrame();
-        roles.GetItemComponent<Button>(slot).onClick.Invoke();
-        Assert.True(employee.HasRole(role));
+        PharmacistsRoles().GetItemComponent<Button>(slot).onClick.Invoke();
+        Assert.True(pharmacist.GetComponent<EmployeeComponent>().HasRole(Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_PHARMACIST")));
         Assert.Equal(pharmacist, behavior.FindAnyPharmacist());
+        SandboxTests.ExitToMenu();
+    }
+
+    // The pharmacy's long wait: the patient is on his way to the pharmacy when the player switches
+    // the pharmacist's role off. He waits in the pharmacy (NOTIF_LONG_WAIT_IN_PHARMACY after
+    // TWEAKABLE_PHARMACY_WARNING_WAIT hours) and leaves after TWEAKABLE_PHARMACY_MAX_WAIT hours
+    // without his pills (NOTIF_LEAVING_PHARMACY, the long wait's dissatisfaction), paying nothing.
+    [Fact]
+    public void APatientLeavesThePharmacyAfterTheLongestWait()
+    {
+        DatabaseTests.Isolated(() => RunWithAddon(sm_pharmacy, PharmacyLongWait));
+    }
+
+    static void PharmacyLongWait()
+    {
+        UnityEngine.Random.InitState(350);
+        Department administrative;
+        Entity pharmacist = StartWithPharmacy(out administrative);
+        BehaviorPatient behavior = PrescribedPatient();
+        int income = administrative.m_departmentPersistentData.m_todaysStatistics.m_incomeClinic;
+        Assert.True(EngineLoop.RunUntil(() => behavior.IsOnWayToPharmacy() || EngineLoop.ExceptionCount > 0, 4000));
+        SwitchOffThePharmacistsRole(pharmacist);
+        var states = new HashSet<PatientState>();
+        Assert.True(EngineLoop.RunUntil(() =>
+        {
+            states.Add(behavior.m_state.m_patientState);
+            return behavior.m_state.m_patientState == PatientState.Leaving || EngineLoop.ExceptionCount > 0;
+        }, 4000), string.Join(",", states));
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        Assert.DoesNotContain(PatientState.BuyingMedicine, states);
+        Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textLocID == "NOTIF_LONG_WAIT_IN_PHARMACY");
+        Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textLocID == "NOTIF_LEAVING_PHARMACY");
+        Assert.True(behavior.GetComponent<MoodComponent>().HasSatisfactionModifier("DLC_PHARMACY_LONG_WAIT"));
+        Assert.Equal(income, administrative.m_departmentPersistentData.m_todaysStatistics.m_incomeClinic);
         SandboxTests.ExitToMenu();
     }
 

@@ -37,12 +37,14 @@ public class AdminPathologyTests
             + "<CompatibleGenders><GameDBGenderRef>" + gender + "</GameDBGenderRef></CompatibleGenders><ColorRangeSettingsA>COLOR_RANGE_DEFAULT</ColorRangeSettingsA><ColorRangeSettingsB>COLOR_RANGE_DEFAULT</ColorRangeSettingsB></GameDBClothingStyle>";
     }
 
-    // The add-on's switch and its two departments (the game numbers both), and a world event
-    // (with the add-on and the option on, one starts on a day: ManagementTests' one).
-    static readonly string sm_base =
-        Tweakable("DLC_ADMIN_PATHOLOGY_ENABLED", 1) + "<GameDBDepartment ID=\"DLC_DPT_ADMINISTRATIVE\"/>"
-        + "<GameDBWorldEvent ID=\"WORLD_EVENT_INSURANCE\"><DescriptionID>WORLD_EVENT_INSURANCE</DescriptionID><Type>MODIFIED_INSURANCE_PAYMENTS_PERCENT</Type>"
+    // A world event: with the add-on and the option on, one starts on a day (ManagementTests' one).
+    static readonly string sm_worldEvent =
+        "<GameDBWorldEvent ID=\"WORLD_EVENT_INSURANCE\"><DescriptionID>WORLD_EVENT_INSURANCE</DescriptionID><Type>MODIFIED_INSURANCE_PAYMENTS_PERCENT</Type>"
         + "<ModifierMin>10</ModifierMin><ModifierMax>10</ModifierMax><DurationDaysMin>2</DurationDaysMin><DurationDaysMax>2</DurationDaysMax></GameDBWorldEvent>" + Notification("NOTIF_GLOBAL_EVENT");
+
+    // The add-on's switch, its administrative department (the game numbers it and pathology's)
+    // and the world event.
+    static readonly string sm_base = Tweakable("DLC_ADMIN_PATHOLOGY_ENABLED", 1) + "<GameDBDepartment ID=\"DLC_DPT_ADMINISTRATIVE\"/>" + sm_worldEvent;
 
     // The pathology department: the ward holding the bodies on morgue tables (its hospitalization
     // needs a stretcher and no surgeons), the autopsy room with its table, sink, scrubs shelf and
@@ -91,7 +93,7 @@ public class AdminPathologyTests
     // random).
     static readonly string sm_pharmacy = Tweakable("DLC_ADMIN_PATHOLOGY_ENABLED", 1)
         + "<GameDBDepartment ID=\"DLC_DPT_ADMINISTRATIVE\"><LabQualification>SKILL_LAB_SPECIALIST_QUALIF_SCIENCE_EDUCATION</LabQualification><NoSpecificStaffRequired>true</NoSpecificStaffRequired></GameDBDepartment>"
-        + sm_base.Substring(sm_base.IndexOf("<GameDBWorldEvent", StringComparison.Ordinal)) + "<GameDBDepartment ID=\"DLC_DPT_PATHOLOGY\"/>"
+        + sm_worldEvent + "<GameDBDepartment ID=\"DLC_DPT_PATHOLOGY\"/>"
         + "<GameDBRoomType ID=\"DLC_ROOM_TYPE_PHARMACY\"><AcceptsOutpatients>true</AcceptsOutpatients><AccessRights>PATIENT</AccessRights><Tags><Tag>pharmacy</Tag><Tag>lab_specialist_workspace</Tag></Tags></GameDBRoomType>"
         + "<GameDBSkill ID=\"DLC_SKILL_LAB_SPECIALIST_SPEC_PHARMACOLOGY\"/>"
         + "<GameDBEmployeeRole ID=\"EMPL_ROLE_PHARMACIST\"><FlagBit>1024</FlagBit><AllowedOccupations><OccupationRef>OCCUPATION_LAB_SPECIALIST</OccupationRef></AllowedOccupations><RequiredSkills><SkillRef>DLC_SKILL_LAB_SPECIALIST_SPEC_PHARMACOLOGY</SkillRef></RequiredSkills></GameDBEmployeeRole>"
@@ -339,7 +341,7 @@ public class AdminPathologyTests
     // vendors for hire, and the manager works at a desk in the janitors' office.
     static readonly string sm_janitors = Tweakable("DLC_ADMIN_PATHOLOGY_ENABLED", 1)
         + "<GameDBDepartment ID=\"DLC_DPT_ADMINISTRATIVE\"><NoSpecificStaffRequired>true</NoSpecificStaffRequired></GameDBDepartment>"
-        + sm_base.Substring(sm_base.IndexOf("<GameDBWorldEvent", StringComparison.Ordinal)) + "<GameDBDepartment ID=\"DLC_DPT_PATHOLOGY\"/>"
+        + sm_worldEvent + "<GameDBDepartment ID=\"DLC_DPT_PATHOLOGY\"/>"
         + "<GameDBSkill ID=\"DLC_SKILL_JANITOR_SPEC_VENDOR\"/><GameDBSkill ID=\"DLC_SKILL_JANITOR_SPEC_MANAGER\"/>"
         + "<GameDBRoomType ID=\"DLC_ROOM_TYPE_JANITOR_ADMIN\"><Tags><Tag>janitor_workspace</Tag><Tag>janitor_admin_workplace</Tag></Tags></GameDBRoomType>"
         + Tweakable("TWEAKABLE_JANITOR_MANAGER_CLEANING_BONUS_PERCENT", 50);

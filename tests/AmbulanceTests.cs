@@ -58,7 +58,8 @@ public class AmbulanceTests
             foreach (Entity c in Hospital.Instance.m_characters)
             {
                 BehaviorPatient p = c.GetComponent<BehaviorPatient>();
-                if (p != null && p.m_state.m_fromAmbulance && c.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState == HospitalizationState.InBed)
+                // On the emergency ward an immobile patient is a trauma patient: in bed he waits for an on-call surgeon's stabilization (TraumaTests).
+                if (p != null && p.m_state.m_fromAmbulance && c.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState == HospitalizationState.WaitingForStabilization)
                     brought = c;
             }
             return brought != null;

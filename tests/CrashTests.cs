@@ -12,7 +12,7 @@ public class CrashTests
 {
     // The staffed clinic made able to take events (night staff, a stretcher, an ambulance on the
     // lot, as EventsTests), with a ward and a bed a stretcher reaches (as AmbulanceTests).
-    internal static Department StartWithEventReadyEmergency()
+    internal static Department StartWithEventReadyEmergency(string ward = "ROOM_TYPE_INPATIENT_WARD")
     {
         Entity doctor;
         Department emergency = PatientVisitTests.StartWithClinic(out doctor);
@@ -25,7 +25,7 @@ public class CrashTests
         MapEditorController.sm_instance.FillFloor(new Vector2i(0, 1), new Vector2i(95, 50), grass);
         MapEditorController.sm_instance.FillFloor(new Vector2i(4, 4), new Vector2i(5, 5), grass, true);
         MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(32, 4), new Vector2i(40, 12), true);
-        PatientVisitTests.Room("ROOM_TYPE_INPATIENT_WARD", 33, 6, 38, 10);
+        PatientVisitTests.Room(ward, 33, 6, 38, 10);
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED_TRANSPORT", 35, 8, Direction.NW);
         PatientVisitTests.Object("COMPOSITE_OBJECT_STRETCHER", 20, 9, Direction.SW);
         InsuranceManager.Instance.m_state.m_ambulancesUnlocked = true;
@@ -44,15 +44,7 @@ public class CrashTests
     static void BringInTheCrash()
     {
         StartWithEventReadyEmergency();
-        // The events panel (events unlocked, an insurer's reward): the crash's button.
-        InsuranceManager.Instance.m_state.m_eventsUnlocked = true;
-        EngineLoop.RunFrame();
-        int index = System.Array.FindIndex(Database.Instance.GetEntries<GameDBEvent>(), e => e.DatabaseID.ToString() == "EVENT_CRASH");
-        TutorialController.Instance.m_eventsPanel.GetComponentsInChildren<IconButtonController>(true)[index].OnClick();
-        EngineLoop.RunFrame();
-        Assert.Equal(1, GlobalScriptManager.GetInstance().GetEventCount());
-        GlobalScript script = GlobalScriptManager.GetInstance().m_scriptEntities.Last();
-        Assert.IsType<EventScriptCrash>(script);
+        GlobalScript script = AcceptTheCrash();
         List<Entity> patients = script.m_stateData.m_characters.Select(p => p.GetEntity()).ToList();
         Assert.Equal(2, patients.Count);
 
@@ -67,13 +59,28 @@ public class CrashTests
         Assert.Equal("DPT_EMERGENCY", carried.GetComponent<BehaviorPatient>().GetDepartment().GetDepartmentType().DatabaseID.ToString());
         Assert.Equal("TRT_HOSPITALIZATION_TRAUMA", carried.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationTreatment.Entry.DatabaseID.ToString());
 
-        // Its hours run out before both are cured: the event fails and charges its penalty.
+        // No surgeon is on call: its hours run out before both are stabilized and cured; the
+        // event fails and charges its penalty.
         Assert.True(EngineLoop.RunUntil(() => GlobalScriptManager.GetInstance().GetEventCount() == 0, 3000));
         Assert.True(script.IsIdle());
         Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textTitleLocID == "NOTIF_EVENT_FAILED");
         Assert.Equal(1, Hospital.Instance.m_state.m_dailyStatistics.m_failedEvents);
         Assert.All(patients, p => Assert.Equal(PatientEventState.EVENT_FINISHED, p.GetComponent<BehaviorPatient>().m_state.m_eventState));
         SandboxTests.ExitToMenu();
+    }
+
+    // The events panel's crash button (events unlocked, an insurer's reward): the crash starts.
+    internal static GlobalScript AcceptTheCrash()
+    {
+        InsuranceManager.Instance.m_state.m_eventsUnlocked = true;
+        EngineLoop.RunFrame();
+        int index = System.Array.FindIndex(Database.Instance.GetEntries<GameDBEvent>(), e => e.DatabaseID.ToString() == "EVENT_CRASH");
+        TutorialController.Instance.m_eventsPanel.GetComponentsInChildren<IconButtonController>(true)[index].OnClick();
+        EngineLoop.RunFrame();
+        Assert.Equal(1, GlobalScriptManager.GetInstance().GetEventCount());
+        GlobalScript script = GlobalScriptManager.GetInstance().m_scriptEntities.Last();
+        Assert.IsType<EventScriptCrash>(script);
+        return script;
     }
 
     // J64: with -debugtools, the pause menu's debug button opens the debug panel; its test-event

@@ -9,6 +9,32 @@ using Xunit;
 // department's trauma center, are stabilized at the bed by an on-call emergency surgeon.
 public class TraumaTests
 {
+    // CrashTests' event-ready clinic with its ward a trauma center (the transport bed), and beside it
+    // the emergency department's on-call room with an acute medicine doctor (the surgery role an
+    // emergency doctor takes), a nurses' station with a nurse, each on both shifts, and a second
+    // trauma center with a transport bed.
+    static Department StartWithTraumaCenter(out Entity surgeon)
+    {
+        Department emergency = CrashTests.StartWithEventReadyEmergency("ROOM_TYPE_TRAUMA_CENTER");
+        MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(40, 4), new Vector2i(59, 12), true);
+        PatientVisitTests.Room("ROOM_TYPE_ON_CALL_ROOM", 41, 6, 45, 10);
+        PatientVisitTests.Room("ROOM_TYPE_NURSES_STATION", 47, 6, 50, 10);
+        PatientVisitTests.Room("ROOM_TYPE_TRAUMA_CENTER", 52, 6, 57, 10);
+        PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED_TRANSPORT", 54, 8, Direction.NW);
+        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 42, 8, Direction.SW);
+        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 44, 8, Direction.SW);
+        PatientVisitTests.Object("OBJECT_NURSES_DESK", 48, 8, Direction.SW);
+        AvailableCharacters candidates = HiringManager.Instance.m_availableCharacters[emergency.GetDepartmentType()];
+        surgeon = PatientVisitTests.Hire(emergency, candidates.m_availableAdvancedDiagnoses, 42, 9);
+        PatientVisitTests.Hire(emergency, candidates.m_availableSpecialistNurses, 48, 9);
+        HiringManager.Instance.m_shift = Shift.NIGHT;
+        PatientVisitTests.Hire(emergency, candidates.m_availableAdvancedDiagnoses, 44, 9);
+        PatientVisitTests.Hire(emergency, candidates.m_availableSpecialistNurses, 48, 9);
+        HiringManager.Instance.m_shift = Shift.DAY;
+        Assert.True(surgeon.GetComponent<EmployeeComponent>().HasRole(Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_SURGERY")));
+        return emergency;
+    }
+
     [Fact]
     public void ACrashsTraumaPatientIsStabilizedInTheTraumaCenter()
     {
@@ -18,19 +44,8 @@ public class TraumaTests
     static void StabilizeTheCrash()
     {
         UnityEngine.Random.InitState(29);
-        Department emergency = CrashTests.StartWithEventReadyEmergency("ROOM_TYPE_TRAUMA_CENTER");
-        // The emergency department's on-call room beside the trauma center: an acute medicine doctor
-        // (the surgery role an emergency doctor takes) on each shift.
-        MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(40, 4), new Vector2i(47, 12), true);
-        PatientVisitTests.Room("ROOM_TYPE_ON_CALL_ROOM", 41, 6, 45, 10);
-        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 42, 8, Direction.SW);
-        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 44, 8, Direction.SW);
-        AvailableCharacters candidates = HiringManager.Instance.m_availableCharacters[emergency.GetDepartmentType()];
-        Entity surgeon = PatientVisitTests.Hire(emergency, candidates.m_availableAdvancedDiagnoses, 42, 9);
-        HiringManager.Instance.m_shift = Shift.NIGHT;
-        PatientVisitTests.Hire(emergency, candidates.m_availableAdvancedDiagnoses, 44, 9);
-        HiringManager.Instance.m_shift = Shift.DAY;
-        Assert.True(surgeon.GetComponent<EmployeeComponent>().HasRole(Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_SURGERY")));
+        Entity surgeon;
+        Department emergency = StartWithTraumaCenter(out surgeon);
 
         GlobalScript script = CrashTests.AcceptTheCrash();
         List<Entity> patients = script.m_stateData.m_characters.Select(p => p.GetEntity()).ToList();
@@ -38,7 +53,6 @@ public class TraumaTests
         patients.ForEach(p => seen[p] = new HashSet<HospitalizationState>());
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();
-        TileObject bed = Hospital.Instance.GetGroundFloor().m_tileObjects[35, 8].m_centerObject;
         Entity stabilized = null, stabilizer = null;
         var steps = new HashSet<string>();
         Assert.True(EngineLoop.RunUntil(() =>
@@ -61,7 +75,9 @@ public class TraumaTests
         }, 4000));
         // Carried to the trauma center's bed, he waited for the on-call surgeon, who came to the bed's
         // side and stabilized him there.
+        TileObject bed = stabilized.GetComponent<HospitalizationComponent>().m_state.m_bed.GetEntity();
         Assert.True(stabilized.GetComponent<WalkComponent>().IsSittingOn(bed));
+        Assert.Equal("ROOM_TYPE_TRAUMA_CENTER", MapScriptInterface.Instance.GetRoomAt(bed.m_state.m_position, 0).m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString());
         Assert.Subset(steps, new HashSet<string> { ProcedureScriptTreatmentStabilization.STATE_WAIT_FOR_CHARACTERS, ProcedureScriptTreatmentStabilization.STATE_START_STABILIZATION });
         Assert.True(stabilizer.GetComponent<EmployeeComponent>().HasRole(Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_SURGERY")));
         Assert.Equal(emergency, stabilizer.GetComponent<EmployeeComponent>().m_state.m_department.GetEntity());
@@ -69,6 +85,54 @@ public class TraumaTests
         Assert.Contains(HospitalizationState.WaitingForStabilization, seen[stabilized]);
         Assert.False(stabilized.GetComponent<HospitalizationComponent>().m_state.m_traumaStabilization);
         Assert.NotEqual(0, emergency.m_departmentPersistentData.m_todaysStatistics.m_stabilizations);
+        SandboxTests.ExitToMenu();
+    }
+
+    // The crash accepted, its two trauma patients are stabilized in the trauma centers' beds and
+    // resuscitated there by a doctor and a nurse on the bed's two sides; cured, they are released, and
+    // the event ends in success and pays its reward (the first success in a row: 1 x 1 x 1000).
+    [Fact]
+    public void AnAcceptedCrashsPatientsAreCuredAndTheEventPays()
+    {
+        SandboxTests.RunLogged(CureTheCrash);
+    }
+
+    static void CureTheCrash()
+    {
+        UnityEngine.Random.InitState(29);
+        Entity surgeon;
+        StartWithTraumaCenter(out surgeon);
+        GlobalScript script = CrashTests.AcceptTheCrash();
+        List<Entity> patients = script.m_stateData.m_characters.Select(p => p.GetEntity()).ToList();
+        var responders = new HashSet<Entity>();
+        var resuscitated = new HashSet<Entity>();
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        Assert.True(EngineLoop.RunUntil(() =>
+        {
+            foreach (Entity p in patients)
+            {
+                ProcedureScript procedure = p.GetComponent<ProcedureComponent>().m_state.m_currentProcedureScript.GetEntity();
+                if (procedure is ProcedureScriptTreatmentResuscitation && procedure.m_stateData.m_state == ProcedureScriptTreatmentResuscitation.STATE_WAIT_FOR_CHARACTERS)
+                {
+                    resuscitated.Add(p);
+                    responders.Add(procedure.m_stateData.m_procedureScene.m_doctors[0].GetEntity());
+                    responders.Add(procedure.m_stateData.m_procedureScene.Nurse.GetEntity());
+                }
+            }
+            return GlobalScriptManager.GetInstance().GetEventCount() == 0;
+        }, 3000));
+        Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textTitleLocID == "NOTIF_EVENT_SUCCESSFUL");
+        Assert.Equal(1, Hospital.Instance.m_state.m_dailyStatistics.m_successfullEvents);
+        Assert.Equal(1000, Hospital.Instance.m_state.m_dailyStatistics.m_incomeEvents);
+        Assert.DoesNotContain(NotificationManager.GetInstance().m_messages, m => m.m_textTitleLocID == "NOTIF_EVENT_FAILED");
+        Assert.NotEmpty(resuscitated);
+        Assert.Contains(responders, r => r.GetComponent<BehaviorDoctor>() != null);
+        Assert.Contains(responders, r => r.GetComponent<BehaviorNurse>() != null);
+        foreach (Entity p in patients)
+            Assert.True(p.GetComponent<BehaviorPatient>().HasBeenCorrectlyTreated());
+        // The cured trauma patients are released from the trauma center.
+        Assert.True(EngineLoop.RunUntil(() => patients.All(p => p.GetComponent<BehaviorPatient>().m_state.m_patientState == PatientState.Left), 1500));
         SandboxTests.ExitToMenu();
     }
 }

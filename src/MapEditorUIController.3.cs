@@ -245,6 +245,25 @@ public partial class MapEditorUIController : MonoBehaviour
 	
 	private void CreateRoomButton(int index, string typeID, Sprite sprite)
 	{
+		int buttonIndexInRow = index % UISettings.Instance.BULIDING_MODE_OBJECTS_PER_ROW;
+		int rowIndex = index / UISettings.Instance.BULIDING_MODE_OBJECTS_PER_ROW;
+
+		GameObject button = Instantiate(m_roomButtonPrefab, new Vector3(0.0f, 0.0f, 0.0f), Quaternion.identity);
+		button.transform.SetParent(m_roomPanel.transform, false);
+
+		button.GetComponent<RectTransform>().anchoredPosition = new Vector3(UISettings.Instance.BUILDING_MODE_BORDER_X + buttonIndexInRow * UISettings.Instance.BUILDING_MODE_SPACING_X, -1 * UISettings.Instance.BUILDING_MODE_SPACING_Y_OBJECTS * rowIndex - UISettings.Instance.BUILDING_MODE_BORDER_Y_TOP - button.GetComponent<RectTransform>().sizeDelta.y / 2.0f, 1000.0f);
+
+		GameObject icon = button.transform.Find("Icon").gameObject;
+		icon.GetComponentInChildren<UnityEngine.UI.Image>().sprite = sprite;
+
+		button.GetComponentInChildren<Text>().text = StringTable.GetInstance().GetLocalizedText(typeID);
+		button.AddComponent<HoverTooltipDelay>();
+
+		button.GetComponentInChildren<UnityEngine.UI.Button>().onClick.AddListener(() => { OnRoomButtonAction(typeID); });
+		button.AddComponent<BuildingModeButtonController>().Init(BuildingModeItemType.ROOM, typeID);
+
+		m_allButtons.Add(button);
+		m_roomButtons.Add(button);
 	}
 	
 	private void CreateObjectButton(int index, int textureID, string customTextureID, string typeID, bool prefabObject, bool highlighted, bool isCompositeObject, int missingCount, bool missingOptional, bool missingInAnotherObject, Color materialColor, bool showText = true, string locID = null)

@@ -10,13 +10,13 @@ using Xunit;
 // mode panel's building button, the building panel's tool buttons, the mouse over the map.
 public class BuildingTests
 {
-    static BuildingPanelController Panel { get { return BuildingPanelController.Instance; } }
+    internal static BuildingPanelController Panel { get { return BuildingPanelController.Instance; } }
 
-    static int Balance { get { return Hospital.Instance.m_state.m_budget.m_currentBalance; } }
+    internal static int Balance { get { return Hospital.Instance.m_state.m_budget.m_currentBalance; } }
 
     static Floor Ground { get { return Hospital.Instance.GetGroundFloor(); } }
 
-    static void Click(GameObject button)
+    internal static void Click(GameObject button)
     {
         button.GetComponent<IconButtonController>().OnClick();
         EngineLoop.RunFrames(2);
@@ -24,7 +24,7 @@ public class BuildingTests
 
     // The mouse over a point of the current floor (tile centres at whole numbers), on the screen
     // through the main camera.
-    static void Hover(float x, float y)
+    internal static void Hover(float x, float y)
     {
         Vector3 iso = IsometricUtils.WorldToIsometric(new Vector3(x, y, 0f)) + IsometricUtils.GetFloorOffsetFixedZ(Hospital.Instance.m_currentFloorIndex);
         Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(iso.x, iso.y, 0f)));
@@ -33,7 +33,7 @@ public class BuildingTests
     }
 
     // A press on one tile, a drag over frames to another and the release there.
-    static void Drag(float x0, float y0, float x1, float y1)
+    internal static void Drag(float x0, float y0, float x1, float y1)
     {
         Hover(x0, y0);
         EngineLoop.RunFrame();
@@ -46,7 +46,7 @@ public class BuildingTests
     }
 
     // A click on one tile.
-    static void Press(int x, int y)
+    internal static void Press(int x, int y)
     {
         Hover(x, y);
         EngineLoop.RunFrame();
@@ -73,12 +73,12 @@ public class BuildingTests
     }
 
     // The object panel's button of an object type (the panel lists the category's objects by name).
-    static void ObjectButton(string id)
+    internal static void ObjectButton(string id)
     {
         TypeButton(MapEditorUIController.Instance.m_objectPanel, id);
     }
 
-    static void TypeButton(GameObject panel, string id)
+    internal static void TypeButton(GameObject panel, string id)
     {
         string name = StringTable.GetInstance().GetLocalizedText(id);
         foreach (BuildingModeButtonController button in panel.GetComponentsInChildren<BuildingModeButtonController>())
@@ -93,7 +93,7 @@ public class BuildingTests
         Assert.True(false, "no button for " + id);
     }
 
-    static TileObject ObjectAt(int x, int y)
+    internal static TileObject ObjectAt(int x, int y)
     {
         System.Collections.Generic.List<TileObject> objects = Ground.m_tileObjects[x, y].GetAllObjects();
         return objects.Count > 0 ? objects[0] : null;
@@ -107,12 +107,12 @@ public class BuildingTests
         EngineLoop.RunFrame();
     }
 
-    static Room RoomAt(int x, int y)
+    internal static Room RoomAt(int x, int y)
     {
         return Ground.m_roomTiles[x, y];
     }
 
-    static void StartSandbox()
+    internal static void StartSandbox()
     {
         SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
         EngineLoop.FrameStep = 0.1f;
@@ -121,7 +121,7 @@ public class BuildingTests
     }
 
     // Building mode with foundations laid over tiles 40..50 x 40..46, in the camera's view.
-    static void StartWithFoundations()
+    internal static void StartWithFoundations()
     {
         StartSandbox();
         Click(Panel.m_buttonFoundations);
@@ -133,7 +133,7 @@ public class BuildingTests
         return Ground.m_mapPersistentData.m_foundationsLayer.m_foundations[x, y];
     }
 
-    static int WallCount()
+    internal static int WallCount()
     {
         int count = 0;
         foreach (TileWalls walls in Ground.m_mapPersistentData.m_tileWalls)

@@ -38,7 +38,7 @@ public static class Player
             typeof(HospitalManagementPanelController), typeof(GameModePanelController), typeof(MainPanelController),
             typeof(AchievementsController), typeof(TutorialInGameListController), typeof(DebugControllerEngine),
             typeof(DependencyTreePanelController), typeof(HiringPanelController), typeof(DepartmentManagementLogisticsHybridController),
-            typeof(OptionsController), typeof(SchedulePanelController) }) },
+            typeof(OptionsController), typeof(SchedulePanelController), typeof(DepartmentHeadingController) }) },
     };
 
     // Fields that hold a scene object under another name than its class's.
@@ -99,6 +99,15 @@ public static class Player
         { typeof(SteamWorkshopUploadController), new[] { typeof(UnityEngine.UI.ScrollRect), typeof(FileList) } },
         { typeof(CharacterPanelController), new[] { typeof(PersonalInfoPanelController) } },
         { typeof(OptionsController), new[] { typeof(UnityEngine.UI.Scrollbar), typeof(OptionsMessagesController) } },
+    };
+
+    // Scene objects that fields named like prefabs hold (the layouts tool's panels and buttons), by
+    // the panel they sit on (the controller's own object unless named).
+    static readonly Dictionary<Type, string[]> sm_sceneObjectsNamedPrefab = new Dictionary<Type, string[]>
+    {
+        { typeof(BuildingPanelController), new[] { "m_panelPrefabs", "m_buttonPrefabPlace", "m_buttonPrefabsSavedDev", "m_buttonPrefabCreate", "m_buttonPrefabMove" } },
+        { typeof(MapEditorUIController), new[] { "m_prefabPanel", "m_buttonPrefabSave", "m_buttonPrefabDelete", "m_buttonDeleteObjectsPrefabPanel", "m_buttonDeleteRoomsInPrefabs" } },
+        { typeof(DepartmentManagementLogisticsHybridController), new[] { "m_buttonPrefabsLeft:m_panelBottom", "m_buttonPrefabsRight:m_panelRight" } },
     };
 
     // Parts a scene panel holds on its own object (the building panel's category tabs).
@@ -326,6 +335,27 @@ public static class Player
         {
             hiring.m_buttonDayShift.GetComponent<IconButtonController>().m_iconIndex = 298;
         }
+        string[] named;
+        if (sm_sceneObjectsNamedPrefab.TryGetValue(behaviour.GetType(), out named))
+        {
+            foreach (string entry in named)
+            {
+                string[] parts = entry.Split(':');
+                FieldInfo field = behaviour.GetType().GetField(parts[0]);
+                Transform parent = parts.Length > 1 ? ((GameObject)behaviour.GetType().GetField(parts[1]).GetValue(behaviour)).transform : behaviour.transform;
+                field.SetValue(behaviour, UnityEngine.Object.Instantiate((GameObject)field.GetValue(behaviour), parent));
+            }
+        }
+        // The department heading's hire button opens the hiring panel (in its view).
+        DepartmentHeadingController heading = behaviour as DepartmentHeadingController;
+        if (heading != null)
+        {
+            heading.m_buttonHire.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() =>
+            {
+                heading.m_hiringPanel.transform.parent.gameObject.SetActive(true);
+                heading.m_hiringPanel.SetActive(true);
+            });
+        }
         // The building panel's bulldoze, bulldoze-foundations and undo buttons (the scene repeats
         // them on its sub-panels): one button each.
         BuildingPanelController building = behaviour as BuildingPanelController;
@@ -400,7 +430,8 @@ public static class Player
             panel.GetComponentInChildren<FileList>().m_inputFileName = panel.m_limitedTextField;
         }
         // The pause menu's dialogs: the create-scenario panel holds its controller, the new-map
-        // panel's size lists hold plain numbers (the map's width and height in tiles).
+        // panel's size lists hold plain numbers (the map's width and height in tiles), up to the 96
+        // tiles a side the map renderer's layers hold.
         InGameMenuController menu = behaviour as InGameMenuController;
         if (menu != null)
         {
@@ -411,7 +442,7 @@ public static class Player
             foreach (string size in new[] { "DropdownWidth", "DropdownHeight" })
             {
                 menu.m_prefabNewMapPanel.transform.Find(size).GetComponent<UnityEngine.UI.Dropdown>().options = new List<UnityEngine.UI.Dropdown.OptionData> {
-                    new UnityEngine.UI.Dropdown.OptionData("64"), new UnityEngine.UI.Dropdown.OptionData("96"), new UnityEngine.UI.Dropdown.OptionData("128") };
+                    new UnityEngine.UI.Dropdown.OptionData("64"), new UnityEngine.UI.Dropdown.OptionData("96") };
             }
         }
     }

@@ -36,6 +36,24 @@ public class BuildingPanelTests
         EngineLoop.RunFrames(2);
     }
 
+    // The arrow keys (the view's axes) held until a tile of the ground floor is well inside the screen.
+    static void PanTo(float x, float y)
+    {
+        for (int frame = 0; frame < 500; frame++)
+        {
+            Vector3 iso = IsometricUtils.WorldToIsometric(new Vector3(x, y, 0f));
+            Vector3 screen = Camera.main.WorldToScreenPoint(new Vector3(iso.x, iso.y, 0f));
+            float horizontal = screen.x < Screen.width / 4 ? -1f : screen.x > Screen.width * 3 / 4 ? 1f : 0f;
+            float vertical = screen.y < Screen.height / 4 ? -1f : screen.y > Screen.height * 3 / 4 ? 1f : 0f;
+            Input.SetAxis("Horizontal", horizontal);
+            Input.SetAxis("Vertical", vertical);
+            if (horizontal == 0f && vertical == 0f)
+                return;
+            EngineLoop.RunFrame();
+        }
+        Assert.True(false, "the view did not reach " + x + ", " + y);
+    }
+
     // The emergency department picked by its number key.
     static Department PickEmergency()
     {
@@ -155,6 +173,39 @@ public class BuildingPanelTests
             StaffingTests.ClickTile(20, 17);
             Assert.Contains(doctor, Hospital.Instance.m_characters);
             Assert.Equal(emergency, doctor.GetComponent<EmployeeComponent>().m_state.m_department.GetEntity());
+            SandboxTests.ExitToMenu();
+        });
+    }
+
+    // J33: in an all-unlocked sandbox the building panel's ambulances category lists the
+    // ambulance; a click on the map's lot (its markers read and removed at the start) buys it, and
+    // it parks there. The map's road runs where the ambulances drive.
+    [Fact]
+    public void AnAmbulanceIsBoughtAndPlacedOnItsLot()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            TitleScreenNewGameController chooser = SandboxTests.OpenSandboxChooser();
+            chooser.m_configurationAllUnlockedButton.GetComponentInChildren<Button>().onClick.Invoke();
+            SandboxTests.StartAndLoad(chooser);
+            EngineLoop.FrameStep = 0.1f;
+            EngineLoop.RunFrames(2);
+            Floor ground = Hospital.Instance.GetGroundFloor();
+            Assert.Equal(new Vector2i(2, 3), AmbulanceManager.Instance.m_state.m_parkingBottom);
+            Assert.Equal(new Vector2i(8, 9), AmbulanceManager.Instance.m_state.m_parkingTop);
+            Assert.Null(MapScriptInterface.Instance.FindClosestCenterObjectWithTag(Vector2i.ZERO_VECTOR, 0, "marker_ambulance_parking_top", AccessRights.STAFF, null, true, true, null, null));
+            Assert.Equal("FLOOR_TYPE_ROAD", ground.m_mapPersistentData.m_tiles[AmbulanceManager.ROAD_X, 60].FloorType.DatabaseID.ToString());
+
+            BuildingTests.Click(GameModePanelController.Instance.m_buttonBuilding);
+            BuildingTests.Click(BuildingTests.Panel.m_buttonAmbulances);
+            Assert.Equal(BuildingModeCategories.AMBULANCES, BuildingTests.Panel.m_mainCategory);
+            Invoke(ListButton(Editor.m_objectPanel, "COMPOSITE_OBJECT_AMBULANCE_01"));
+            PanTo(5, 6);
+            int balance = BuildingTests.Balance;
+            BuildingTests.Press(5, 6);
+            Assert.Equal(1, AmbulanceManager.Instance.GetAmbulanceCount());
+            Assert.Equal(Database.Instance.GetEntry<GameDBCompositeObject>("COMPOSITE_OBJECT_AMBULANCE_01").Cost, balance - BuildingTests.Balance);
+            Assert.Equal(new Vector2i(5, 6), AmbulanceManager.Instance.m_ambulances[0].m_state.m_parkingPosition);
             SandboxTests.ExitToMenu();
         });
     }

@@ -28,8 +28,6 @@ public class CollapseTests
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 13, 12, Direction.SW);
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 15, 12, Direction.SW);
         MapEditorController.sm_instance.SetState(MapEditorState.None, string.Empty);
-        // The road the outside ambulances drive in on, up to the building's grass.
-        MapEditorController.sm_instance.FillFloor(new Vector2i(AmbulanceManager.ROAD_X, 19), new Vector2i(AmbulanceManager.ROAD_X + 1, 95), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_ROAD"));
         // The patient comes in as the game's scripted arrivals bring theirs (the condition never
         // comes at random).
         Floor floor = Hospital.Instance.GetGroundFloor();

@@ -53,8 +53,7 @@ public class DeathTests
 
     // The ward (CareTests.StartWithWard, two more beds and a stretcher), the ICU department
     // (EmergencyTests' rooms and staff; its bed a transport point the stretcher brings patients
-    // to), the road the outside ambulances drive on, and the arrhythmia patient, at the fastest
-    // speed.
+    // to) and the arrhythmia patient, at the fastest speed.
     internal static Entity StartWithDyingPatient()
     {
         Entity nurse;
@@ -65,7 +64,6 @@ public class DeathTests
         PatientVisitTests.Object("COMPOSITE_OBJECT_STRETCHER", 16, 12, Direction.SW);
         EmergencyTests.BuildIcu("COMPOSITE_OBJECT_HOSPITAL_BED_TRANSPORT", Direction.NW);
         MapEditorController.sm_instance.SetState(MapEditorState.None, string.Empty);
-        MapEditorController.sm_instance.FillFloor(new Vector2i(AmbulanceManager.ROAD_X, 19), new Vector2i(AmbulanceManager.ROAD_X + 1, 95), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_ROAD"));
         Floor floor = Hospital.Instance.GetGroundFloor();
         Entity patient = SolrelixEntityFactory.CreateCharacterPatient(floor, MapScriptInterface.Instance.GetRandomSpawnPosition(), Database.Instance.GetEntry<GameDBMedicalCondition>("DIA_ARRHYTHMIA"), PatientMobility.MOBILE, null);
         floor.AddCharacter(patient);

@@ -358,17 +358,17 @@ public class SavesTests
         Assert.Equal(DialogType.New, menu.m_activeDialogType);
         Transform dialog = menu.m_activeDialogPanel.transform;
         dialog.Find("DropdownWidth").GetComponent<Dropdown>().value = 0;
-        dialog.Find("DropdownHeight").GetComponent<Dropdown>().value = 2;
+        dialog.Find("DropdownHeight").GetComponent<Dropdown>().value = 1;
         dialog.Find("NameLimitedTextField").GetComponent<InputField>().text = "General";
         dialog.Find("ButtonOk").GetComponent<Button>().onClick.Invoke();
         EngineLoop.RunFrames(2);
 
-        // A 64 x 128 lot: pavement, the road, pavement, grass; no rooms, no one in it.
+        // A 64 x 96 lot: pavement, the road, pavement, grass; no rooms, no one in it.
         Floor floor = Hospital.Instance.GetGroundFloor();
         Assert.Equal(64, floor.m_size.m_x);
-        Assert.Equal(128, floor.m_size.m_y);
+        Assert.Equal(96, floor.m_size.m_y);
         Assert.Equal(new[] { "FLOOR_TYPE_CONCRETE_BRICK", "FLOOR_TYPE_ROAD", "FLOOR_TYPE_CONCRETE_BRICK", "FLOOR_TYPE_GRASS" },
-            new[] { 0, 5, 10, 100 }.Select(y => floor.m_mapPersistentData.m_tiles[30, y].m_floorType.DatabaseID.ToString()));
+            new[] { 0, 5, 10, 90 }.Select(y => floor.m_mapPersistentData.m_tiles[30, y].m_floorType.DatabaseID.ToString()));
         Assert.Empty(floor.m_rooms);
         Assert.Empty(Hospital.Instance.m_characters);
         Assert.Equal("General", Hospital.Instance.m_state.m_hospitalName);

@@ -366,7 +366,7 @@ public class AdminPathologyTests
         GameDBFloorType grass = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS");
         MapEditorController.sm_instance.FillFloor(new Vector2i(0, 1), new Vector2i(95, 18), grass);
         MapEditorController.sm_instance.FillFloor(new Vector2i(4, 4), new Vector2i(5, 5), grass, true);
-        PatientVisitTests.Room("ROOM_TYPE_JANITORS_ROOM", 12, 12, 15, 14);
+        PatientVisitTests.Room("ROOM_TYPE_CLEANING_CLOSET", 12, 12, 15, 14);
         PatientVisitTests.Object("OBJECT_JANITOR_LOCKER", 13, 13, Direction.SW);
         PatientVisitTests.Object("OBJECT_JANITOR_CART", 14, 13, Direction.SW);
         Entity janitor = PatientVisitTests.Hire(emergency, HiringManager.Instance.m_availableCharacters[emergency.GetDepartmentType()].m_availableNormalJanitors, 13, 12);

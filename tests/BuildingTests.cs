@@ -99,7 +99,7 @@ public class BuildingTests
         return objects.Count > 0 ? objects[0] : null;
     }
 
-    static void Key(KeyCode key)
+    internal static void Key(KeyCode key)
     {
         Input.SetKey(key, true);
         EngineLoop.RunFrame();

@@ -10,15 +10,15 @@ using Xunit;
 // check: hospitalization in a ward, surgery, collapses, lab samples and ambulances.
 public class CareTests
 {
-    // The staffed clinic and the internal medicine department: a doctor's office and a doctor, a ward with a bed and its cabinet, a
+    // The staffed clinic and the internal medicine department (or the department and office type given): a doctor's office and a doctor, a ward with a bed and its cabinet, a
     // nurses' station with a lunch cart and a nurse, an on-call room with a doctor.
-    internal static Department StartWithWard(out Entity nurse)
+    internal static Department StartWithWard(out Entity nurse, string department = "DPT_INTERNAL_MEDICINE_DEPARTMENT", string office = "ROOM_TYPE_DOCTORS_OFFICE")
     {
         Entity doctor;
         PatientVisitTests.StartWithClinic(out doctor);
-        Department medicine = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_INTERNAL_MEDICINE_DEPARTMENT"));
+        Department medicine = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>(department));
         Hospital.Instance.SelectDepartment(medicine);
-        PatientVisitTests.Room("ROOM_TYPE_DOCTORS_OFFICE", 28, 6, 30, 9);
+        PatientVisitTests.Room(office, 28, 6, 30, 9);
         PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 29, 7, Direction.SW);
         PatientVisitTests.Room("ROOM_TYPE_WAITING", 28, 11, 30, 15);
         PatientVisitTests.Object("OBJECT_CHAIR", 29, 13, Direction.SW);
@@ -43,7 +43,7 @@ public class CareTests
 
     // Runs the game at the fastest speed until the condition holds, recording each hospitalization
     // state a patient passes through.
-    static Entity RunUntilPatient(Dictionary<Entity, HashSet<HospitalizationState>> seen, Func<Entity, bool> done, int frames)
+    internal static Entity RunUntilPatient(Dictionary<Entity, HashSet<HospitalizationState>> seen, Func<Entity, bool> done, int frames)
     {
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();

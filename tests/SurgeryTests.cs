@@ -9,15 +9,15 @@ using Xunit;
 // theatre, operated on by the surgical team and returned to the ward, on the shipped data.
 public class SurgeryTests
 {
-    // CareTests' internal medicine ward plus an operating theatre with its table and equipment, a
+    // CareTests' ward of the department (its clinic in an office of the type given) plus an operating theatre with its table and equipment, a
     // stretcher, and the surgical team: a surgeon and an anesthesiologist in the on-call room (its
     // advanced-diagnosis doctor assists), two surgery nurses at the nurses' station.
-    static Department StartWithTheatre()
+    internal static Department StartWithTheatre(string department, string office)
     {
         Entity nurse;
-        Department medicine = CareTests.StartWithWard(out nurse);
+        Department medicine = CareTests.StartWithWard(out nurse, department, office);
         Floor floor = Hospital.Instance.GetGroundFloor();
-        // A second ward bed, so a pneumonia patient does not keep the surgical patient out.
+        // A second ward bed, so another patient of the ward does not keep the surgical patient out.
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 16, 14, Direction.SW);
         // Grass over the lot's corner and the building's surroundings: the staff distance graph grows from the corner over floored tiles.
         MapEditorController.sm_instance.FillFloor(new Vector2i(0, 0), new Vector2i(40, 30), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"), true);
@@ -28,6 +28,8 @@ public class SurgeryTests
             "OBJECT_SURGERY_STOOL", "OBJECT_ANESTHETIC_MACHINE", "OBJECT_DEFIBRILLATOR", "OBJECT_SUCTION_MACHINE" };
         for (int i = 0; i < equipment.Length; i++)
             PatientVisitTests.Object(equipment[i], 13 + i % 7, i < 7 ? 19 : 25, i < 7 ? Direction.SW : Direction.NE);
+        // The ligation's monitor (SurgeryVariants.xml), which the other surgeries leave alone.
+        PatientVisitTests.Object("OBJECT_ANGIO_VIEWER", 20, 19, Direction.SW);
         // The table, turned to SW as the player's R key turns it (the composite's check reads the turned orientation).
         MapEditorController.sm_instance.SetState(MapEditorState.PlacingObject, "COMPOSITE_OBJECT_OPERATING_TABLE");
         for (int i = 0; i < 3; i++)
@@ -56,9 +58,9 @@ public class SurgeryTests
 
     static void OperateAndRelease()
     {
-        Department medicine = StartWithTheatre();
+        Department surgical = StartWithTheatre("DPT_GENERAL_SURGERY_DEPARTMENT", "ROOM_TYPE_GENERAL_SURGERY_OFFICE");
         // The surgical team counts: a surgeon, an assistant, an anesthesiologist and surgery nurses.
-        Assert.True(medicine.m_departmentPersistentData.m_departmentValidity.m_surgeryStaff);
+        Assert.True(surgical.m_departmentPersistentData.m_departmentValidity.m_surgeryStaff);
 
         // An appendicitis patient is diagnosed in the office and admitted to the ward; the surgery
         // is reserved in the theatre, a transfer nurse wheels him there on the stretcher, the team
@@ -88,9 +90,9 @@ public class SurgeryTests
         Assert.Superset(new HashSet<HospitalizationState> { HospitalizationState.InBed, HospitalizationState.BeingTransportedToTreatment,
             HospitalizationState.BeingTreated, HospitalizationState.BeingTransportedBackToRoom, HospitalizationState.Leaving }, seen[operated]);
         Assert.Equal("DIA_APPENDICITIS", operated.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
-        Assert.NotEqual(0, medicine.m_departmentPersistentData.m_surgeries);
+        Assert.NotEqual(0, surgical.m_departmentPersistentData.m_surgeries);
         // The theatre is no longer held for him (another patient's surgery may hold it).
-        foreach (EntityIDPointer<Room> room in medicine.m_departmentPersistentData.m_rooms)
+        foreach (EntityIDPointer<Room> room in surgical.m_departmentPersistentData.m_rooms)
         {
             ProcedureScript holder = room.GetEntity().m_roomPersistentData.m_reservedByCharacter.GetEntity() as ProcedureScript;
             Assert.True(holder == null || holder.m_stateData.m_procedureScene.m_patient.GetEntity() != operated);

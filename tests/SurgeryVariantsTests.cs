@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using GLib;
+using Solrelix;
+using UnityEngine;
+using Xunit;
+
+// J36 and J37, the other surgeries and departments: a patient of the orthopaedics, neurology or
+// general surgery department is diagnosed in its clinic, admitted to its ward, operated on in its
+// theatre by the surgery script his treatment names and released; a ward patient's lab sample
+// reaches his diagnosis; each shipped department's key selects it.
+public class SurgeryVariantsTests
+{
+    // SurgeryTests' theatre for the department, with its office; the day's patients come until one
+    // patient of each treatment is operated on and leaves.
+    static void OperateAndRelease(int seed, string department, string office, params string[] treatments)
+    {
+        UnityEngine.Random.InitState(seed);
+        Department ward = SurgeryTests.StartWithTheatre(department, office);
+        Assert.True(ward.m_departmentPersistentData.m_departmentValidity.m_surgeryStaff, "surgery staff");
+        Assert.True(ward.AcceptsOutpatients(), "outpatients");
+
+        var seen = new Dictionary<Entity, HashSet<HospitalizationState>>();
+        var operated = new Dictionary<GameDBTreatment, Entity>();
+        foreach (string id in treatments)
+            operated[Database.Instance.GetEntry<GameDBTreatment>(id)] = null;
+        CareTests.RunUntilPatient(seen, c =>
+        {
+            if (c.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState == HospitalizationState.Leaving)
+                foreach (GameDBTreatment surgery in new List<GameDBTreatment>(operated.Keys))
+                    if (c.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.HasFinishedTreatment(surgery))
+                        operated[surgery] = c;
+            return !operated.ContainsValue(null) || EngineLoop.ExceptionCount > 0;
+        }, 20000);
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        foreach (KeyValuePair<GameDBTreatment, Entity> pair in operated)
+        {
+            Assert.Superset(new HashSet<HospitalizationState> { HospitalizationState.InBed, HospitalizationState.BeingTransportedToTreatment,
+                HospitalizationState.BeingTreated, HospitalizationState.BeingTransportedBackToRoom, HospitalizationState.Leaving }, seen[pair.Value]);
+            BehaviorPatient patient = pair.Value.GetComponent<BehaviorPatient>();
+            Assert.Equal(department, patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DepartmentRef.Entry.DatabaseID.ToString());
+            Assert.Equal(ward, patient.GetDepartment());
+        }
+        Assert.True(ward.m_departmentPersistentData.m_surgeries >= treatments.Length, "surgeries");
+        SandboxTests.ExitToMenu();
+    }
+
+    [Fact]
+    public void AnArmAndALegFractureAreOperatedOnInOrthopaedics()
+    {
+        SandboxTests.RunLogged(() => OperateAndRelease(1, "DPT_ORTHOPAEDICS_AND_TRAUMATOLOGY", "ROOM_TYPE_DOCTORS_OFFICE", "TRT_ARM_FRACTURE_SURGERY", "TRT_LEG_FRACTURE_SURGERY"));
+    }
+
+    [Fact]
+    public void AHematomaIsOperatedOnInNeurology()
+    {
+        SandboxTests.RunLogged(() => OperateAndRelease(1, "DPT_NEUROLOGY", "ROOM_TYPE_DOCTORS_OFFICE", "TRT_CRANIOTOMY"));
+    }
+
+    [Fact]
+    public void HemorrhoidsAreLigatedInGeneralSurgery()
+    {
+        SandboxTests.RunLogged(() => OperateAndRelease(1, "DPT_GENERAL_SURGERY_DEPARTMENT", "ROOM_TYPE_GENERAL_SURGERY_OFFICE", "TRT_HEMORRHOID_LIGATION"));
+    }
+}

@@ -20,16 +20,24 @@ public class SurgeryVariantsTests
         Assert.True(ward.m_departmentPersistentData.m_departmentValidity.m_surgeryStaff, "surgery staff");
         Assert.True(ward.AcceptsOutpatients(), "outpatients");
 
+        // Each operated patient's diagnosis and department as he leaves (a patient who has left is
+        // destroyed).
         var seen = new Dictionary<Entity, HashSet<HospitalizationState>>();
         var operated = new Dictionary<GameDBTreatment, Entity>();
+        var diagnoses = new Dictionary<GameDBTreatment, GameDBMedicalCondition>();
+        var departments = new Dictionary<GameDBTreatment, Department>();
         foreach (string id in treatments)
             operated[Database.Instance.GetEntry<GameDBTreatment>(id)] = null;
         CareTests.RunUntilPatient(seen, c =>
         {
             if (c.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState == HospitalizationState.Leaving)
                 foreach (GameDBTreatment surgery in new List<GameDBTreatment>(operated.Keys))
-                    if (c.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.HasFinishedTreatment(surgery))
+                    if (operated[surgery] == null && c.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.HasFinishedTreatment(surgery))
+                    {
                         operated[surgery] = c;
+                        diagnoses[surgery] = c.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry;
+                        departments[surgery] = c.GetComponent<BehaviorPatient>().GetDepartment();
+                    }
             return !operated.ContainsValue(null) || EngineLoop.ExceptionCount > 0;
         }, 20000);
         Assert.Equal(0, EngineLoop.ExceptionCount);
@@ -37,9 +45,9 @@ public class SurgeryVariantsTests
         {
             Assert.Superset(new HashSet<HospitalizationState> { HospitalizationState.InBed, HospitalizationState.BeingTransportedToTreatment,
                 HospitalizationState.BeingTreated, HospitalizationState.BeingTransportedBackToRoom, HospitalizationState.Leaving }, seen[pair.Value]);
-            BehaviorPatient patient = pair.Value.GetComponent<BehaviorPatient>();
-            Assert.Equal(department, patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DepartmentRef.Entry.DatabaseID.ToString());
-            Assert.Equal(ward, patient.GetDepartment());
+            Assert.Contains(pair.Key, Array.ConvertAll(diagnoses[pair.Key].Treatments, t => t.Entry));
+            Assert.Equal(department, diagnoses[pair.Key].DepartmentRef.Entry.DatabaseID.ToString());
+            Assert.Same(ward, departments[pair.Key]);
         }
         Assert.True(ward.m_departmentPersistentData.m_surgeries >= treatments.Length, "surgeries");
         SandboxTests.ExitToMenu();
@@ -61,5 +69,30 @@ public class SurgeryVariantsTests
     public void HemorrhoidsAreLigatedInGeneralSurgery()
     {
         SandboxTests.RunLogged(() => OperateAndRelease(1, "DPT_GENERAL_SURGERY_DEPARTMENT", "ROOM_TYPE_GENERAL_SURGERY_OFFICE", "TRT_HEMORRHOID_LIGATION"));
+    }
+
+    [Fact]
+    public void EachDepartmentsKeySelectsIt()
+    {
+        SandboxTests.RunLogged(PressEachDepartmentsKey);
+    }
+
+    // The department bar's keys 1 to 8, one for each shipped department (the first, active at the
+    // start, last: its key opens its management card).
+    static void PressEachDepartmentsKey()
+    {
+        TitleScreenNewGameController chooser = SandboxTests.OpenSandboxChooser();
+        SandboxTests.StartAndLoad(chooser);
+        EngineLoop.RunFrames(2);
+        List<Department> departments = Hospital.Instance.m_departments;
+        Assert.Equal(8, departments.Count);
+        Assert.Contains(departments, d => d.GetDepartmentType().DatabaseID.ToString() == "DPT_NEUROLOGY");
+        for (int i = 1; i <= departments.Count; i++)
+        {
+            BuildingTests.Key(KeyCode.Alpha1 + i % departments.Count);
+            Assert.Same(departments[i % departments.Count], Hospital.Instance.GetActiveDepartment());
+        }
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        SandboxTests.ExitToMenu();
     }
 }

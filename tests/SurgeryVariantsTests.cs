@@ -54,9 +54,15 @@ public class SurgeryVariantsTests
     }
 
     [Fact]
-    public void AnArmAndALegFractureAreOperatedOnInOrthopaedics()
+    public void AnArmFractureIsOperatedOnInOrthopaedics()
     {
-        SandboxTests.RunLogged(() => OperateAndRelease(1, "DPT_ORTHOPAEDICS_AND_TRAUMATOLOGY", "ROOM_TYPE_DOCTORS_OFFICE", "TRT_ARM_FRACTURE_SURGERY", "TRT_LEG_FRACTURE_SURGERY"));
+        SandboxTests.RunLogged(() => OperateAndRelease(2, "DPT_ORTHOPAEDICS_AND_TRAUMATOLOGY", "ROOM_TYPE_DOCTORS_OFFICE", "TRT_ARM_FRACTURE_SURGERY"));
+    }
+
+    [Fact]
+    public void ALegFractureIsOperatedOnInOrthopaedics()
+    {
+        SandboxTests.RunLogged(() => OperateAndRelease(1, "DPT_ORTHOPAEDICS_AND_TRAUMATOLOGY", "ROOM_TYPE_DOCTORS_OFFICE", "TRT_LEG_FRACTURE_SURGERY"));
     }
 
     [Fact]

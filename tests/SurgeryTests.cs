@@ -58,6 +58,8 @@ public class SurgeryTests
 
     static void OperateAndRelease()
     {
+        // The department's patients have appendicitis or hemorrhoids (SurgeryVariants.xml): a seed under which an appendicitis patient comes early.
+        UnityEngine.Random.InitState(1);
         Department surgical = StartWithTheatre("DPT_GENERAL_SURGERY_DEPARTMENT", "ROOM_TYPE_GENERAL_SURGERY_OFFICE");
         // The surgical team counts: a surgeon, an assistant, an anesthesiologist and surgery nurses.
         Assert.True(surgical.m_departmentPersistentData.m_departmentValidity.m_surgeryStaff);

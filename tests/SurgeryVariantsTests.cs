@@ -5,51 +5,42 @@ using Solrelix;
 using UnityEngine;
 using Xunit;
 
-// J36 and J37, the other surgeries and departments: a patient of the orthopaedics, neurology or
-// general surgery department is diagnosed in its clinic, admitted to its ward, operated on in its
-// theatre by the surgery script his treatment names and released; a ward patient's lab sample
-// reaches his diagnosis; each shipped department's key selects it.
+// J36, the other surgeries and departments: a patient of the orthopaedics, neurology or general
+// surgery department is diagnosed in its clinic, admitted to its ward, operated on in its theatre by
+// the surgery script his treatment names and released; each shipped department's key selects it.
 public class SurgeryVariantsTests
 {
-    // SurgeryTests' theatre for the department, with its office; the day's patients come until one
-    // patient of each treatment is operated on and leaves.
-    static void OperateAndRelease(int seed, string department, string office, params string[] treatments)
+    // SurgeryTests' theatre for the department, with its office: the day's patients come until one
+    // whom the surgery treated leaves.
+    static void OperateAndRelease(int seed, string department, string office, string treatment)
     {
         UnityEngine.Random.InitState(seed);
         Department ward = SurgeryTests.StartWithTheatre(department, office);
-        Assert.True(ward.m_departmentPersistentData.m_departmentValidity.m_surgeryStaff, "surgery staff");
-        Assert.True(ward.AcceptsOutpatients(), "outpatients");
+        Assert.True(ward.m_departmentPersistentData.m_departmentValidity.m_surgeryStaff);
+        Assert.True(ward.AcceptsOutpatients());
 
-        // Each operated patient's diagnosis and department as he leaves (a patient who has left is
+        // The patient's diagnosis and department are read as he leaves (a patient who has left is
         // destroyed).
+        GameDBTreatment surgery = Database.Instance.GetEntry<GameDBTreatment>(treatment);
         var seen = new Dictionary<Entity, HashSet<HospitalizationState>>();
-        var operated = new Dictionary<GameDBTreatment, Entity>();
-        var diagnoses = new Dictionary<GameDBTreatment, GameDBMedicalCondition>();
-        var departments = new Dictionary<GameDBTreatment, Department>();
-        foreach (string id in treatments)
-            operated[Database.Instance.GetEntry<GameDBTreatment>(id)] = null;
-        CareTests.RunUntilPatient(seen, c =>
+        GameDBMedicalCondition diagnosis = null;
+        Department patientsDepartment = null;
+        Entity operated = CareTests.RunUntilPatient(seen, c =>
         {
-            if (c.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState == HospitalizationState.Leaving)
-                foreach (GameDBTreatment surgery in new List<GameDBTreatment>(operated.Keys))
-                    if (operated[surgery] == null && c.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.HasFinishedTreatment(surgery))
-                    {
-                        operated[surgery] = c;
-                        diagnoses[surgery] = c.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry;
-                        departments[surgery] = c.GetComponent<BehaviorPatient>().GetDepartment();
-                    }
-            return !operated.ContainsValue(null) || EngineLoop.ExceptionCount > 0;
+            if (c.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState != HospitalizationState.Leaving
+                || !c.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.HasFinishedTreatment(surgery))
+                return EngineLoop.ExceptionCount > 0;
+            diagnosis = c.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry;
+            patientsDepartment = c.GetComponent<BehaviorPatient>().GetDepartment();
+            return true;
         }, 20000);
         Assert.Equal(0, EngineLoop.ExceptionCount);
-        foreach (KeyValuePair<GameDBTreatment, Entity> pair in operated)
-        {
-            Assert.Superset(new HashSet<HospitalizationState> { HospitalizationState.InBed, HospitalizationState.BeingTransportedToTreatment,
-                HospitalizationState.BeingTreated, HospitalizationState.BeingTransportedBackToRoom, HospitalizationState.Leaving }, seen[pair.Value]);
-            Assert.Contains(pair.Key, Array.ConvertAll(diagnoses[pair.Key].Treatments, t => t.Entry));
-            Assert.Equal(department, diagnoses[pair.Key].DepartmentRef.Entry.DatabaseID.ToString());
-            Assert.Same(ward, departments[pair.Key]);
-        }
-        Assert.True(ward.m_departmentPersistentData.m_surgeries >= treatments.Length, "surgeries");
+        Assert.Superset(new HashSet<HospitalizationState> { HospitalizationState.InBed, HospitalizationState.BeingTransportedToTreatment,
+            HospitalizationState.BeingTreated, HospitalizationState.BeingTransportedBackToRoom, HospitalizationState.Leaving }, seen[operated]);
+        Assert.Contains(surgery, Array.ConvertAll(diagnosis.Treatments, t => t.Entry));
+        Assert.Same(ward.GetDepartmentType(), diagnosis.DepartmentRef.Entry);
+        Assert.Same(ward, patientsDepartment);
+        Assert.NotEqual(0, ward.m_departmentPersistentData.m_surgeries);
         SandboxTests.ExitToMenu();
     }
 

@@ -10,12 +10,10 @@ using Xunit;
 // equipment, the radiology rooms and a treatment room, as a player builds them.
 public class ExamsTests
 {
-    // The staffed clinic, and on a second block internal medicine's office (a desk, an examination
-    // bed, a sample tray, an ultrasound, a medical library, a heart monitor and a printer), a WC,
-    // its waiting room, the X-ray, CT and angiography rooms (each with a desk for its lab
-    // specialist) and a treatment room (a chair and an infusion stand); its doctor and three lab
-    // specialists.
-    static Department StartWithExamRooms()
+    // The staffed clinic, and on a second block internal medicine's office with a desk, its
+    // waiting room and its doctor; then the rooms and objects a test names, and the staff of its
+    // rooms. Patients whose examinations are missing wait for the player.
+    static Department StartWithOffice()
     {
         Entity doctor;
         PatientVisitTests.StartWithClinic(out doctor);
@@ -28,18 +26,20 @@ public class ExamsTests
         PatientVisitTests.Room("ROOM_TYPE_DOCTORS_OFFICE", 12, 18, 21, 22);
         PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 13, 19, Direction.SW);
         PatientVisitTests.Object("OBJECT_EXAMINATION_BED", 16, 19, Direction.SW);
-        PatientVisitTests.Object("OBJECT_HEART_MONITOR", 18, 19, Direction.SW);
-        PatientVisitTests.Object("OBJECT_SAMPLE_TRAY", 13, 21, Direction.SW);
-        PatientVisitTests.Object("OBJECT_ULTRASOUND", 15, 21, Direction.SW);
-        PatientVisitTests.Object("OBJECT_MEDICAL_LIBRARY", 17, 21, Direction.SW);
-        PatientVisitTests.Object("OBJECT_PRINTER", 19, 21, Direction.SW);
-        PatientVisitTests.Room("ROOM_TYPE_WC", 23, 18, 25, 20);
-        PatientVisitTests.Object("OBJECT_TOILET", 24, 19, Direction.SW);
-        PatientVisitTests.Room("ROOM_TYPE_TREATMENT_ROOM", 33, 18, 38, 22);
-        PatientVisitTests.Object("OBJECT_BLOOD_DRAW_CHAIR", 34, 19, Direction.SW);
-        PatientVisitTests.Object("OBJECT_INFUSION_STAND", 36, 19, Direction.SW);
         PatientVisitTests.Room("ROOM_TYPE_WAITING", 28, 6, 30, 10);
         PatientVisitTests.Object("OBJECT_CHAIR", 29, 7, Direction.SW);
+        PatientVisitTests.Hire(medicine, Candidates(medicine).m_availableNormalDoctors, 13, 20);
+        return medicine;
+    }
+
+    static AvailableCharacters Candidates(Department department)
+    {
+        return HiringManager.Instance.m_availableCharacters[department.GetDepartmentType()];
+    }
+
+    // The X-ray, CT and angiography rooms, each with a desk for its lab specialist.
+    static void BuildRadiology(Department medicine)
+    {
         PatientVisitTests.Room("ROOM_TYPE_XRAY", 12, 24, 16, 28);
         PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 13, 25, Direction.SW);
         PatientVisitTests.Object("OBJECT_XRAY", 15, 25, Direction.SW);
@@ -55,12 +55,10 @@ public class ExamsTests
         PatientVisitTests.Object("COMPOSITE_OBJECT_SCANNER_TABLE", 29, 25, Direction.SW);
         PatientVisitTests.Object("OBJECT_ANGIOGRAPH", 31, 25, Direction.SW);
         PatientVisitTests.Object("OBJECT_XRAY_VIEWER", 27, 27, Direction.SW);
-        AvailableCharacters candidates = HiringManager.Instance.m_availableCharacters[medicine.GetDepartmentType()];
-        PatientVisitTests.Hire(medicine, candidates.m_availableNormalDoctors, 13, 20);
-        PatientVisitTests.Hire(medicine, candidates.m_availableTechnologists, 13, 26);
-        PatientVisitTests.Hire(medicine, candidates.m_availableTechnologists, 19, 26);
-        PatientVisitTests.Hire(medicine, candidates.m_availableTechnologists, 27, 26);
-        return medicine;
+        PatientVisitTests.Object("OBJECT_CONTRAST_CABINET", 31, 27, Direction.SW);
+        PatientVisitTests.Hire(medicine, Candidates(medicine).m_availableTechnologists, 13, 26);
+        PatientVisitTests.Hire(medicine, Candidates(medicine).m_availableTechnologists, 19, 26);
+        PatientVisitTests.Hire(medicine, Candidates(medicine).m_availableTechnologists, 27, 26);
     }
 
     // Runs the game until a patient of the condition has left treated; the clinic income the
@@ -85,7 +83,7 @@ public class ExamsTests
                 }
             }
             income = now;
-            if (++sm_frame % 300 == 0) Dump();
+            if (++sm_frame % 50 == 0) Dump();
             return treated != null || EngineLoop.ExceptionCount > 0;
         }, frames));
         Assert.Equal(0, EngineLoop.ExceptionCount);
@@ -109,6 +107,9 @@ public class ExamsTests
             sb.Append(" planned:"); foreach (var x in q.m_plannedExaminationStates) sb.Append(x.m_examination.Entry.DatabaseID + "/" + x.m_reservationStatus + ",");
             sb.Append(" active:" + (q.m_activeExamination == null || q.m_activeExamination.Entry == null ? "-" : q.m_activeExamination.Entry.DatabaseID.ToString()));
             sb.Append(" avail:"); for (int i = 0; i < pc.m_examinationAvailability.m_keys.Count; i++) sb.Append(pc.m_examinationAvailability.m_keys[i].DatabaseID + "=" + pc.m_examinationAvailability.m_values[i] + ",");
+            sb.Append(" tavail:"); for (int i = 0; i < pc.m_treatmentAvailability.m_keys.Count; i++) sb.Append(pc.m_treatmentAvailability.m_keys[i].DatabaseID + "=" + pc.m_treatmentAvailability.m_values[i] + ",");
+            sb.Append(" tplanned:"); foreach (var x in q.m_plannedTreatmentStates) sb.Append(x.m_treatment.Entry.DatabaseID + ",");
+            sb.Append(" tactive:"); foreach (var x in q.m_activeTreatmentStates) sb.Append(x.m_treatment.Entry.DatabaseID + ",");
             sb.AppendLine();
         }
         foreach (ProcedureScript s in ProcedureManager.GetInstance().m_scriptEntities) sb.AppendLine("  script " + s.m_stateData.m_scriptName + " " + s.m_stateData.m_state + " t=" + s.m_stateData.m_timeInState);
@@ -133,9 +134,10 @@ public class ExamsTests
     static void Radiology()
     {
         UnityEngine.Random.InitState(28);
-        Department medicine = StartWithExamRooms();
+        Department medicine = StartWithOffice();
+        BuildRadiology(medicine);
         int payment;
-        BehaviorPatient patient = RunUntilTreated(medicine, "DIA_PULMONARY_EMBOLISM", 12000, out payment);
+        BehaviorPatient patient = RunUntilTreated(medicine, "DIA_PULMONARY_EMBOLISM", 6000, out payment);
         AssertExamined(patient, "EXM_INTERVIEW", "EXM_XRAY", "EXM_ANGIOGRAPHY", "EXM_CT");
         Assert.Equal("DIA_PULMONARY_EMBOLISM", patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
         Assert.Equal(patient.GetInsurancePayment(true), payment);
@@ -154,7 +156,12 @@ public class ExamsTests
     static void Office()
     {
         UnityEngine.Random.InitState(28);
-        Department medicine = StartWithExamRooms();
+        Department medicine = StartWithOffice();
+        PatientVisitTests.Object("OBJECT_SAMPLE_TRAY", 13, 21, Direction.SW);
+        PatientVisitTests.Object("OBJECT_ULTRASOUND", 15, 21, Direction.SW);
+        PatientVisitTests.Object("OBJECT_MEDICAL_LIBRARY", 17, 21, Direction.SW);
+        PatientVisitTests.Room("ROOM_TYPE_WC", 23, 18, 25, 20);
+        PatientVisitTests.Object("OBJECT_TOILET", 24, 19, Direction.SW);
         int payment;
         BehaviorPatient patient = RunUntilTreated(medicine, "DIA_HYPERTENSION", 3000, out payment);
         AssertExamined(patient, "EXM_INTERVIEW", "EXM_PHYSICAL_CHEST", "EXM_URINE_ANALYSIS", "EXM_PALPATION", "EXM_ULTRASOUND", "EXM_DIFFERENTIAL_DIAGNOSIS");
@@ -175,14 +182,21 @@ public class ExamsTests
     static void Treatments()
     {
         UnityEngine.Random.InitState(28);
-        Department medicine = StartWithExamRooms();
+        Department medicine = StartWithOffice();
+        PatientVisitTests.Object("OBJECT_HEART_MONITOR", 18, 19, Direction.SW);
+        PatientVisitTests.Object("OBJECT_PRINTER", 19, 21, Direction.SW);
+        PatientVisitTests.Room("ROOM_TYPE_TREATMENT_ROOM", 33, 18, 38, 22);
+        PatientVisitTests.Object("OBJECT_BLOOD_DRAW_CHAIR", 34, 19, Direction.SW);
+        PatientVisitTests.Object("OBJECT_INFUSION_STAND", 36, 19, Direction.SW);
+        PatientVisitTests.Object("OBJECT_NURSES_DESK", 35, 20, Direction.SW);
+        PatientVisitTests.Hire(medicine, Candidates(medicine).m_availableNormalNurses, 35, 21);
         int payment;
-        BehaviorPatient patient = RunUntilTreated(medicine, "DIA_ANGINA", 12000, out payment);
+        BehaviorPatient patient = RunUntilTreated(medicine, "DIA_ANGINA", 3000, out payment);
         AssertExamined(patient, "EXM_INTERVIEW", "EXM_HEART_MONITORING");
         Assert.Equal("DIA_ANGINA", patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
         ProcedureQueue queue = patient.GetComponent<ProcedureComponent>().m_state.m_procedureQueue;
         foreach (string treatment in new[] { "TRT_NITRATE_PRESCRIPTION", "TRT_ASPIRIN_RECEIPT", "TRT_INFUSION" })
-            Assert.True(queue.HasFinishedTreatment(Database.Instance.GetEntry<GameDBTreatment>(treatment)), treatment);
+            Assert.True(queue.HasFinishedTreatment(Database.Instance.GetEntry<GameDBTreatment>(treatment)), treatment + string.Join(",", queue.m_finishedTreatmentStates.ConvertAll(t => t.m_treatment.Entry.DatabaseID.ToString())) + " active " + string.Join(",", queue.m_activeTreatmentStates.ConvertAll(t => t.m_treatment.Entry.DatabaseID.ToString())) + " planned " + string.Join(",", queue.m_plannedTreatmentStates.ConvertAll(t => t.m_treatment.Entry.DatabaseID.ToString())));
         Assert.Equal(patient.GetInsurancePayment(true), payment);
         SandboxTests.ExitToMenu();
     }

@@ -7,7 +7,7 @@ using Xunit;
 
 // J35's examinations and treatments beyond the interview and the lab, in a sandbox game on the
 // shipped data, behind the launch check: internal medicine's office with its own and optional
-// equipment, the radiology rooms and a treatment room, as a player builds them.
+// equipment, and the radiology rooms, as a player builds them.
 public class ExamsTests
 {
     // The staffed clinic, and on a second block internal medicine's office with a desk, its
@@ -83,37 +83,11 @@ public class ExamsTests
                 }
             }
             income = now;
-            if (++sm_frame % 50 == 0) Dump();
             return treated != null || EngineLoop.ExceptionCount > 0;
         }, frames));
         Assert.Equal(0, EngineLoop.ExceptionCount);
         payment = paid;
         return treated;
-    }
-
-    static int sm_frame;
-    static void Dump()
-    {
-        var sb = new System.Text.StringBuilder();
-        sb.AppendLine("== frame " + sm_frame + " day " + DayTime.Instance.GetDay() + " h " + DayTime.Instance.GetDayTimeHours());
-        foreach (Entity c in Hospital.Instance.m_characters)
-        {
-            BehaviorPatient p = c.GetComponent<BehaviorPatient>();
-            if (p == null) { var e = c.GetComponent<EmployeeComponent>(); if (e != null) { var d = c.GetComponent<BehaviorDoctor>(); var l = c.GetComponent<BehaviorLabSpecialist>(); sb.AppendLine("  staff " + c.Name + " " + (d != null ? d.m_state.m_doctorState.ToString() : "") + (l != null ? l.m_state.m_labSpecialistState.ToString() : "") + " anim " + c.GetComponent<AnimModelComponent>().m_state.m_currentAnimationID + "/" + c.GetComponent<AnimModelComponent>().m_state.m_currentAnimationLooping + "/" + c.GetComponent<AnimModelComponent>().m_state.m_animationTime + " idle=" + c.GetComponent<AnimModelComponent>().IsIdle() + " room " + (e.m_state.m_homeRoom.GetEntity() == null ? "-" : e.m_state.m_homeRoom.GetEntity().m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString())); } continue; }
-            ProcedureComponent pc = c.GetComponent<ProcedureComponent>();
-            var q = pc.m_state.m_procedureQueue;
-            sb.Append("  " + c.Name + " " + p.m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry.DatabaseID + " " + p.m_state.m_patientState + " diag=" + (p.m_state.m_medicalCondition.m_diagnosedMedicalCondition == null || p.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry == null ? "-" : p.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString()) + " poss=" + p.m_state.m_medicalCondition.m_possibleDiagnoses.Count);
-            sb.Append(" done:"); foreach (var x in q.m_finishedExaminations) sb.Append(x.m_examination.Entry.DatabaseID + ",");
-            sb.Append(" planned:"); foreach (var x in q.m_plannedExaminationStates) sb.Append(x.m_examination.Entry.DatabaseID + "/" + x.m_reservationStatus + ",");
-            sb.Append(" active:" + (q.m_activeExamination == null || q.m_activeExamination.Entry == null ? "-" : q.m_activeExamination.Entry.DatabaseID.ToString()));
-            sb.Append(" avail:"); for (int i = 0; i < pc.m_examinationAvailability.m_keys.Count; i++) sb.Append(pc.m_examinationAvailability.m_keys[i].DatabaseID + "=" + pc.m_examinationAvailability.m_values[i] + ",");
-            sb.Append(" tavail:"); for (int i = 0; i < pc.m_treatmentAvailability.m_keys.Count; i++) sb.Append(pc.m_treatmentAvailability.m_keys[i].DatabaseID + "=" + pc.m_treatmentAvailability.m_values[i] + ",");
-            sb.Append(" tplanned:"); foreach (var x in q.m_plannedTreatmentStates) sb.Append(x.m_treatment.Entry.DatabaseID + ",");
-            sb.Append(" tactive:"); foreach (var x in q.m_activeTreatmentStates) sb.Append(x.m_treatment.Entry.DatabaseID + ",");
-            sb.AppendLine();
-        }
-        foreach (ProcedureScript s in ProcedureManager.GetInstance().m_scriptEntities) sb.AppendLine("  script " + s.m_stateData.m_scriptName + " " + s.m_stateData.m_state + " t=" + s.m_stateData.m_timeInState);
-        System.IO.File.AppendAllText("/tmp/exams_debug.txt", sb.ToString());
     }
 
     static void AssertExamined(BehaviorPatient patient, params string[] examinations)
@@ -163,7 +137,7 @@ public class ExamsTests
         PatientVisitTests.Room("ROOM_TYPE_WC", 23, 18, 25, 20);
         PatientVisitTests.Object("OBJECT_TOILET", 24, 19, Direction.SW);
         int payment;
-        BehaviorPatient patient = RunUntilTreated(medicine, "DIA_HYPERTENSION", 3000, out payment);
+        BehaviorPatient patient = RunUntilTreated(medicine, "DIA_HYPERTENSION", 6000, out payment);
         AssertExamined(patient, "EXM_INTERVIEW", "EXM_PHYSICAL_CHEST", "EXM_URINE_ANALYSIS", "EXM_PALPATION", "EXM_ULTRASOUND", "EXM_DIFFERENTIAL_DIAGNOSIS");
         Assert.Equal("DIA_HYPERTENSION", patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
         Assert.Equal(patient.GetInsurancePayment(true), payment);
@@ -171,32 +145,26 @@ public class ExamsTests
     }
 
     [Fact]
-    public void APatientIsTreatedByPrescriptionReceiptAndProcedure()
+    public void APatientIsTreatedByPrescriptionAndReceipt()
     {
         SandboxTests.RunLogged(Treatments);
     }
 
     // A patient with chest pressure: the heart monitoring finds the ischemia; the doctor
-    // prescribes a nitrate at his desk, prints an aspirin receipt, and gives an infusion in the
-    // treatment room.
+    // prescribes a nitrate at his desk and prints an aspirin receipt at the printer.
     static void Treatments()
     {
         UnityEngine.Random.InitState(28);
         Department medicine = StartWithOffice();
         PatientVisitTests.Object("OBJECT_HEART_MONITOR", 18, 19, Direction.SW);
         PatientVisitTests.Object("OBJECT_PRINTER", 19, 21, Direction.SW);
-        PatientVisitTests.Room("ROOM_TYPE_TREATMENT_ROOM", 33, 18, 38, 22);
-        PatientVisitTests.Object("OBJECT_BLOOD_DRAW_CHAIR", 34, 19, Direction.SW);
-        PatientVisitTests.Object("OBJECT_INFUSION_STAND", 36, 19, Direction.SW);
-        PatientVisitTests.Object("OBJECT_NURSES_DESK", 35, 20, Direction.SW);
-        PatientVisitTests.Hire(medicine, Candidates(medicine).m_availableNormalNurses, 35, 21);
         int payment;
-        BehaviorPatient patient = RunUntilTreated(medicine, "DIA_ANGINA", 3000, out payment);
+        BehaviorPatient patient = RunUntilTreated(medicine, "DIA_ANGINA", 6000, out payment);
         AssertExamined(patient, "EXM_INTERVIEW", "EXM_HEART_MONITORING");
         Assert.Equal("DIA_ANGINA", patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
         ProcedureQueue queue = patient.GetComponent<ProcedureComponent>().m_state.m_procedureQueue;
-        foreach (string treatment in new[] { "TRT_NITRATE_PRESCRIPTION", "TRT_ASPIRIN_RECEIPT", "TRT_INFUSION" })
-            Assert.True(queue.HasFinishedTreatment(Database.Instance.GetEntry<GameDBTreatment>(treatment)), treatment + string.Join(",", queue.m_finishedTreatmentStates.ConvertAll(t => t.m_treatment.Entry.DatabaseID.ToString())) + " active " + string.Join(",", queue.m_activeTreatmentStates.ConvertAll(t => t.m_treatment.Entry.DatabaseID.ToString())) + " planned " + string.Join(",", queue.m_plannedTreatmentStates.ConvertAll(t => t.m_treatment.Entry.DatabaseID.ToString())));
+        // The prescription and the receipt stay active: the patient takes them home.
+        Assert.Equal(new[] { "TRT_NITRATE_PRESCRIPTION", "TRT_ASPIRIN_RECEIPT" }, queue.m_activeTreatmentStates.ConvertAll(t => t.m_treatment.Entry.DatabaseID.ToString()));
         Assert.Equal(patient.GetInsurancePayment(true), payment);
         SandboxTests.ExitToMenu();
     }

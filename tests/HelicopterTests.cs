@@ -41,7 +41,7 @@ public class HelicopterTests
     };
 
     // Boots the title on a temp copy of the shipped data with the addon, in the test's own domain.
-    static void BootWithAddon()
+    internal static void BootWithAddon(string[] addon)
     {
         string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StreamingAssets");
         for (DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); !Directory.Exists(shipped); dir = dir.Parent)
@@ -54,7 +54,7 @@ public class HelicopterTests
             Directory.CreateDirectory(Path.GetDirectoryName(copy));
             File.Copy(file, copy);
         }
-        DatabaseTests.Boot(sm_addon);
+        DatabaseTests.Boot(addon);
     }
 
     // The ward of the ambulance's test (its setup is private there): the clinic and internal
@@ -85,7 +85,7 @@ public class HelicopterTests
     {
         DatabaseTests.Isolated(() =>
         {
-            BootWithAddon();
+            BootWithAddon(sm_addon);
             SandboxTests.RunLogged(BringAPatient);
         });
     }
@@ -120,7 +120,7 @@ public class HelicopterTests
     {
         DatabaseTests.Isolated(() =>
         {
-            BootWithAddon();
+            BootWithAddon(sm_addon);
             SandboxTests.RunLogged(CallCap);
         });
     }

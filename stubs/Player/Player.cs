@@ -34,7 +34,7 @@ public static class Player
         { "main_scene_default", new KeyValuePair<string, Type[]>("m_gameUI", new[] {
             typeof(TooltipManager), typeof(CharacterPanelController), typeof(BuildingPanelController),
             typeof(LogisticsUIController), typeof(NotificationPanelController), typeof(PopupPanelController),
-            typeof(DoctorModePanelController), typeof(ControlledDoctorsPanelController), typeof(BookmarkedCharacterPanelController),
+            typeof(DoctorModePanelController), typeof(ControlledDoctorsPanelController), typeof(CharacterFilterController), typeof(BookmarkedCharacterPanelController),
             typeof(HospitalManagementPanelController), typeof(GameModePanelController), typeof(MainPanelController),
             typeof(AchievementsController), typeof(TutorialInGameListController), typeof(DebugControllerEngine),
             typeof(DependencyTreePanelController), typeof(HiringPanelController), typeof(DepartmentManagementLogisticsHybridController),
@@ -76,10 +76,11 @@ public static class Player
     static readonly HashSet<Type> sm_inView = new HashSet<Type> { typeof(HiringPanelController) };
 
     // Panels that sit inside another panel of the canvas, shown and hidden with it (the controlled
-    // doctors in the doctor mode panel).
+    // doctors and the character filters in the doctor mode panel).
     static readonly Dictionary<Type, Type> sm_inside = new Dictionary<Type, Type>
     {
         { typeof(ControlledDoctorsPanelController), typeof(DoctorModePanelController) },
+        { typeof(CharacterFilterController), typeof(DoctorModePanelController) },
     };
 
     // The rows of slots a scene's panel holds (the hiring panel's role buttons by group, a workspace's

@@ -66,6 +66,11 @@ namespace UnityEngine
             m_colors[name] = value;
         }
 
+        public Color GetColor(string name)
+        {
+            return m_colors[name];
+        }
+
         public void SetFloat(string name, float value)
         {
             m_floats[name] = value;

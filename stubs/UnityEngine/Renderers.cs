@@ -11,7 +11,28 @@ namespace UnityEngine
             set { m_enabled = value; }
         }
 
-        public Material material { get; set; }
+        Material m_material;
+        bool m_instanced;
+
+        // As the engine's: the first read gives this renderer its own copy of the material set on it,
+        // so that what one renderer changes on it no other shares.
+        public Material material
+        {
+            get
+            {
+                if (!m_instanced && m_material != null)
+                {
+                    m_material = new Material(m_material);
+                    m_instanced = true;
+                }
+                return m_material;
+            }
+            set
+            {
+                m_material = value;
+                m_instanced = false;
+            }
+        }
 
         // Nothing is drawn, so the bounds are an empty box at the object's position.
         public Bounds bounds

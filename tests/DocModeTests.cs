@@ -93,4 +93,32 @@ public class DocModeTests
         Assert.DoesNotContain(true, CharacterFilterManager.sm_instance.m_filterStates.Values);
         SandboxTests.ExitToMenu();
     }
+
+    // J33 with the DLC: the hiring panel's character editor button opens the editor on the kind of
+    // employee the panel shows (its doctors), and the editor follows the panel to its nurses.
+    [Fact]
+    public void TheHiringPanelsCharacterEditorFollowsItsCandidates()
+    {
+        DatabaseTests.Isolated(() =>
+        {
+            HelicopterTests.BootWithAddon(sm_addon);
+            SandboxTests.RunLogged(Editor);
+        });
+    }
+
+    static void Editor()
+    {
+        TileObject desk;
+        StaffingTests.StartWithOffice(out desk);
+        HiringPanelController hiring = StaffingTests.OpenHiring();
+        Assert.False(hiring.m_characterEditorPanel.activeSelf);
+        hiring.m_characterEditorButton.GetComponentInChildren<IconButtonController>().OnClick();
+        Assert.True(hiring.m_characterEditorPanel.activeSelf);
+        Assert.Equal(SolrelixTypes.CharacterDoctor, CharacterEditorController.Instance.m_characterType);
+        // The panel turned to nurses, as a workspace's nurse slot turns it.
+        hiring.SetCharacterType(SolrelixTypes.CharacterNurse, IconManager.ICON_NURSE_MANAGEMENT - 4, "Nurse");
+        EngineLoop.RunFrame();
+        Assert.Equal(SolrelixTypes.CharacterNurse, CharacterEditorController.Instance.m_characterType);
+        SandboxTests.ExitToMenu();
+    }
 }

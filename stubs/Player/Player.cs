@@ -326,6 +326,9 @@ public static class Player
         if (hiring != null)
         {
             hiring.m_buttonDayShift.GetComponent<IconButtonController>().m_iconIndex = 298;
+            // Its character editor (doctor mode) holds its controller and starts closed.
+            hiring.m_characterEditorPanel.AddComponent<CharacterEditorController>();
+            hiring.m_characterEditorPanel.SetActive(false);
         }
         // The building panel's bulldoze, bulldoze-foundations and undo buttons (the scene repeats
         // them on its sub-panels): one button each.

@@ -16,7 +16,7 @@ public class DocModeTests
     static readonly string[] sm_addon =
     {
         "Addons/DocMode/Database/DocMode.xml",
-        "<GameDBTweakableInt ID=\"DLC_DOC_MODE_MODE_ENABLED\"><Value>1</Value></GameDBTweakableInt>"
+        "<GameDBTweakableInt ID=\"DLC_DOC_MODE_MODE_ENABLED\"><Value>1</Value></GameDBTweakableInt><GameDBAchievement ID=\"DLC_ACHIEVEMENT_SPECIALIST_MODE\"/>"
         // Each filter its own colour (blue rising with its index); the hazard and satisfaction ones colour on a spectrum.
         + string.Concat(sm_filters.Select((f, i) => "<GameDBCharacterFilter ID=\"CHAR_FILTER_" + f + "\"><Color><R>255</R><G>0</G><B>" + (i * 32) + "</B></Color>"
             + (f == "HAZARD" || f == "SATISFACTION" ? "<ColorSpectrum>true</ColorSpectrum>" : "") + "</GameDBCharacterFilter>"))
@@ -48,9 +48,9 @@ public class DocModeTests
         });
     }
 
-    static void Filters()
+    // The clinic's first patient who waits (received, not examined), in doctor mode (F5), his panel open.
+    static BehaviorPatient StartInDoctorMode(out Entity doctor)
     {
-        Entity doctor;
         PatientVisitTests.StartWithClinic(out doctor);
         EngineLoop.FrameStep = 0.1f;
         BehaviorPatient patient = null;
@@ -61,11 +61,23 @@ public class DocModeTests
             return patient != null;
         }, 2000));
         StaffingTests.Press(KeyCode.F5);
-        CharacterFilterController filters = (CharacterFilterController)UnityEngine.Object.FindObjectsOfType(typeof(CharacterFilterController))[0];
-        Assert.True(filters.gameObject.activeInHierarchy);
         CharacterPanelController.Instance.gameObject.SetActive(true);
         CharacterPanelController.Instance.Character = patient.m_entity;
         EngineLoop.RunFrames(2);
+        return patient;
+    }
+
+    static CharacterFilterController FilterPanel()
+    {
+        return (CharacterFilterController)UnityEngine.Object.FindObjectsOfType(typeof(CharacterFilterController))[0];
+    }
+
+    static void Filters()
+    {
+        Entity doctor;
+        BehaviorPatient patient = StartInDoctorMode(out doctor);
+        CharacterFilterController filters = FilterPanel();
+        Assert.True(filters.gameObject.activeInHierarchy);
         Click(CharacterPanelController.Instance.m_patientPanel.GetComponent<CharacterPanelPatientPanelController>().m_buttonPatientControlPlayer);
         // The camera follows him (nothing off screen is drawn).
         CharacterPanelController.Instance.m_buttonFollow.GetComponent<IconButtonController>().OnClick();
@@ -119,6 +131,59 @@ public class DocModeTests
         hiring.SetCharacterType(SolrelixTypes.CharacterNurse, IconManager.ICON_NURSE_MANAGEMENT - 4, "Nurse");
         EngineLoop.RunFrame();
         Assert.Equal(SolrelixTypes.CharacterNurse, CharacterEditorController.Instance.m_characterType);
+        SandboxTests.ExitToMenu();
+    }
+
+    // J41: the hard-core mode panel, opened from the doctor mode panel, switches on its three options for
+    // all patients: the waiting patient's panel no longer counts his hidden symptom, the critical filter
+    // (its hidden symptoms no longer pulse) can no longer be switched on, the mode reads its hardest level
+    // and unlocks the specialist achievement. An option's variant for the controlled patients only clears
+    // its variant for all.
+    [Fact]
+    public void HardCoreModeHidesWhatThePlayerKnowsOfHisPatients()
+    {
+        DatabaseTests.Isolated(() =>
+        {
+            HelicopterTests.BootWithAddon(sm_addon);
+            SandboxTests.RunLogged(HardCore);
+        });
+    }
+
+    static void HardCore()
+    {
+        Entity doctor;
+        StartInDoctorMode(out doctor);
+        Text hidden = CharacterPanelController.Instance.m_patientPanel.GetComponent<CharacterPanelPatientPanelController>().m_symptomsPanel.GetComponent<SegmentController>().GetItemComponent<Text>(0);
+        Assert.StartsWith("1 ", hidden.text);
+        GameDBAchievement specialist = Database.Instance.GetEntry<GameDBAchievement>("DLC_ACHIEVEMENT_SPECIALIST_MODE");
+        Assert.False(AchievementManager.Instance.IsAchievementUnlocked(specialist));
+
+        DoctorModePanelController doctorMode = GameModePanelController.Instance.m_panelDoctorMode.GetComponent<DoctorModePanelController>();
+        Click(doctorMode.m_hardCoreModeButton);
+        EngineLoop.RunFrame();
+        HardCoreModePanelController hardCore = doctorMode.m_hardCoreModePanel.GetComponent<HardCoreModePanelController>();
+        Assert.True(hardCore.gameObject.activeSelf);
+        Click(hardCore.m_diagnosePercentageButtonAll);
+        Click(hardCore.m_hiddenSymptomNumberButtonAll);
+        Click(hardCore.m_pulsingHiddenSymptomButtonAll);
+        EngineLoop.RunFrames(2);
+        Assert.Equal(3, HardCoreModePanelController.GetHardCoreModeLevel());
+        Assert.EndsWith("HARDCORE_MODE", doctorMode.m_textHardCoreModeName.GetComponent<Text>().text);
+        Assert.True(AchievementManager.Instance.IsAchievementUnlocked(specialist));
+        Assert.StartsWith("? ", hidden.text);
+        GameDBCharacterFilter critical = Database.Instance.GetEntry<GameDBCharacterFilter>("CHAR_FILTER_CRITICAL");
+        Click(FilterPanel().GetComponentsInChildren<Button>()[0].gameObject);
+        Assert.False(CharacterFilterManager.sm_instance.m_filterStates[critical]);
+
+        Click(hardCore.m_hiddenSymptomNumberButtonControlled);
+        Assert.False(Hospital.Instance.m_state.m_hiddenSymptomNumberAll);
+        Assert.True(Hospital.Instance.m_state.m_hiddenSymptomNumberControlled);
+        // The waiting patient is the doctors', not the player's: his count shows again.
+        EngineLoop.RunFrames(2);
+        Assert.StartsWith("1 ", hidden.text);
+        Assert.Equal(3, HardCoreModePanelController.GetHardCoreModeLevel());
+        Click(hardCore.m_closeButton);
+        Assert.False(hardCore.gameObject.activeSelf);
         SandboxTests.ExitToMenu();
     }
 }

@@ -20,6 +20,19 @@ public class DocModeTests
         // Each filter its own colour (blue rising with its index); the hazard and satisfaction ones colour on a spectrum.
         + string.Concat(sm_filters.Select((f, i) => "<GameDBCharacterFilter ID=\"CHAR_FILTER_" + f + "\"><Color><R>255</R><G>0</G><B>" + (i * 32) + "</B></Color>"
             + (f == "HAZARD" || f == "SATISFACTION" ? "<ColorSpectrum>true</ColorSpectrum>" : "") + "</GameDBCharacterFilter>"))
+        // Its levels: the tutorial on the first tutorial's clinic, one patient with a cold, its insurer with no
+        // objective of its own; the campaign level on an empty lot, its first insurer asking for a doctor
+        // created in the emergency.
+        + "<GameDBCampaignLevel ID=\"DOC_MODE_LEVEL_TUTORIAL_01\"><DescriptionLocID>DOC_MODE_LEVEL_TUTORIAL_01_DESCRIPTION</DescriptionLocID><MapFile>Levels/tutorial_01_96x96.xml</MapFile><LevelScript>DLCLevelScriptTutorial</LevelScript>"
+        + "<UnlockedByDefault>true</UnlockedByDefault><PatientCount>1</PatientCount><MedicalConditions><MedicalConditionRef>DIA_COMMON_COLD</MedicalConditionRef></MedicalConditions>"
+        + "<LevelCategory>DLC_CAMPAIGN</LevelCategory></GameDBCampaignLevel>"
+        + "<GameDBCampaignLevel ID=\"DOC_MODE_LEVEL_CAMPAIGN_01\"><DescriptionLocID>DOC_MODE_LEVEL_CAMPAIGN_01_DESCRIPTION</DescriptionLocID><MapFile>sandbox_empty_A_96x96.xml</MapFile><LevelScript>DLCLevelScriptCampaign01</LevelScript>"
+        + "<UnlockedByDefault>true</UnlockedByDefault><LevelCategory>DLC_CAMPAIGN</LevelCategory></GameDBCampaignLevel>"
+        + "<GameDBInsuranceCompany ID=\"DLC_IN_COM_CAMPAIGN_TUTORIAL\"><CoverCostPercent>100</CoverCostPercent><HiddenByDefault>true</HiddenByDefault><Objectives/></GameDBInsuranceCompany>"
+        + "<GameDBInsuranceCompany ID=\"DLC_CAMPAIGN_CAMPAIGN_1\"><CoverCostPercent>100</CoverCostPercent><HiddenByDefault>true</HiddenByDefault><Objectives><Objective><Requirement>"
+        + "<ConditionType>CREATED_DOCTORS_AT_DEPARTMENT</ConditionType><ConditionDatabaseID>DPT_EMERGENCY</ConditionDatabaseID><ConditionValue>1</ConditionValue></Requirement>"
+        + "<Reward><RewardType>NONE</RewardType></Reward></Objective></Objectives></GameDBInsuranceCompany>"
+        + "<GameDBAchievement ID=\"DLC_ACHIEVEMENT_TUTORIAL_01\"/>"
     };
 
     static void Click(GameObject button)
@@ -184,6 +197,110 @@ public class DocModeTests
         Assert.Equal(3, HardCoreModePanelController.GetHardCoreModeLevel());
         Click(hardCore.m_closeButton);
         Assert.False(hardCore.gameObject.activeSelf);
+        SandboxTests.ExitToMenu();
+    }
+
+    // The DLC tab's level started; the level's script, its first text box shown.
+    static GlobalScript StartLevel(string level, string firstText)
+    {
+        TitleScreenNewGameController chooser = SandboxTests.OpenSandboxChooser();
+        chooser.m_dlcButton.GetComponent<Button>().onClick.Invoke();
+        chooser.GetComponentInChildren<MapList>().GetComponentsInChildren<MapPanelController>().Single(b => b.m_level.m_id.ToString() == level)
+            .GetComponent<Button>().onClick.Invoke();
+        SandboxTests.StartAndLoad(chooser);
+        EngineLoop.RunFrame();
+        Assert.Equal(level, PlayerProfile.Instance.m_currentLevel.DatabaseID.ToString());
+        Assert.True(TutorialController.Instance.m_tutorialTextBox.activeSelf);
+        Assert.Equal(firstText, TutorialController.Instance.m_state.m_currentMessageLocID);
+        return GlobalScriptManager.GetInstance().m_scriptEntities.Single();
+    }
+
+    static void Next(int times)
+    {
+        for (int i = 0; i < times; i++)
+        {
+            TutorialController.Instance.m_tutorialTextBoxNextButton.GetComponentInChildren<Button>().onClick.Invoke();
+            EngineLoop.RunFrame();
+        }
+    }
+
+    // J08: the add-on's tutorial, from the DLC tab: doctor mode (F5), the hard-core mode panel, a doctor
+    // taken under control, the three info steps, then its task: its patient comes; its insurer sets no
+    // objective, so the task is done at once, the tutorial is finished and its achievement unlocked; the
+    // last Next goes back to the title, whose DLC tab shows it completed.
+    [Fact]
+    public void TheAddonsTutorialIsPlayedToItsEnd()
+    {
+        DatabaseTests.Isolated(() =>
+        {
+            HelicopterTests.BootWithAddon(sm_addon);
+            SandboxTests.RunLogged(Tutorial);
+        });
+    }
+
+    static void Tutorial()
+    {
+        UnityEngine.Random.InitState(33);
+        GlobalScript script = StartLevel("DOC_MODE_LEVEL_TUTORIAL_01", "DLC_TUTORIAL_01_WELCOME");
+        Assert.Equal("DLCLevelScriptTutorial", script.GetType().Name);
+        // The first tutorial's map keeps the radiology selected; the add-on's clinic is the emergency's.
+        Hospital.Instance.SelectDepartment(MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY")));
+        Next(1);
+        Assert.Equal("SELECT_DOCTOR_MODE", script.m_stateData.m_state);
+        StaffingTests.Press(KeyCode.F5);
+        EngineLoop.RunFrame();
+        Assert.Equal("DOCTOR_MODE_SELECTED", script.m_stateData.m_state);
+        Next(1);
+        Assert.Equal("WAITING_SELECT_HARD_CORE_MODE", script.m_stateData.m_state);
+        DoctorModePanelController doctorMode = GameModePanelController.Instance.m_panelDoctorMode.GetComponent<DoctorModePanelController>();
+        Click(doctorMode.m_hardCoreModeButton);
+        EngineLoop.RunFrame();
+        Assert.Equal("WAITING_HARD_CORE_MODE_SELECTED", script.m_stateData.m_state);
+        Next(1);
+        Assert.Equal("WAITING_ASSIGN_CONTROLLED_DOCTOR", script.m_stateData.m_state);
+        ControlledDoctorsPanelController doctors = CameraController.sm_instance.m_controlledDoctorsPanel.GetComponent<ControlledDoctorsPanelController>();
+        Click(doctors.m_addDoctorButtons[0]);
+        doctors.m_selectDoctorPanel.GetComponent<SelectCharacterFloatingController>().OnRowSelected(0);
+        Assert.Equal(1, Hospital.Instance.m_state.m_controlledDoctors.Count);
+        EngineLoop.RunFrames(3);
+        Assert.Equal("WAITING_DOCTOR_CONTROLLED_PATIENTS", script.m_stateData.m_state);
+        Next(3);
+        Assert.Contains(Hospital.Instance.m_characters, c => c.GetComponent<BehaviorPatient>() != null && c.GetComponent<BehaviorPatient>().m_state.m_fromLevel);
+        EngineLoop.RunFrames(2);
+        Assert.Equal("WAITING_CONTINUE", script.m_stateData.m_state);
+        Assert.Equal("DLC_TUTORIAL_01_FINISHED", TutorialController.Instance.m_state.m_currentMessageLocID);
+        Assert.True(AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("DLC_ACHIEVEMENT_TUTORIAL_01")));
+        Next(1);
+        EngineLoop.RunFrames(2);
+        TitleScreenNewGameController chooser = SandboxTests.OpenSandboxChooser();
+        chooser.m_dlcButton.GetComponent<Button>().onClick.Invoke();
+        Assert.True(PlayerProfile.Instance.IsCampaignLevelFinished(Database.Instance.GetEntry<GameDBCampaignLevel>("DOC_MODE_LEVEL_TUTORIAL_01")));
+        MapPanelController[] levels = chooser.GetComponentInChildren<MapList>().GetComponentsInChildren<MapPanelController>();
+        Assert.True(levels.Single(b => b.m_level.m_id.ToString() == "DOC_MODE_LEVEL_TUTORIAL_01").m_iconState.activeSelf);
+        Assert.True(PlayerProfile.Instance.IsCampaignLevelUnlocked(levels.Single(b => b.m_level.m_id.ToString() == "DOC_MODE_LEVEL_CAMPAIGN_01").m_level.Entry));
+    }
+
+    // J08: the add-on's campaign level, from the DLC tab: only the emergency is open, no insurer; after its
+    // two intro texts its first insurer comes with its objective, a doctor to create in the emergency.
+    [Fact]
+    public void TheAddonsCampaignLevelReachesItsFirstObjective()
+    {
+        DatabaseTests.Isolated(() =>
+        {
+            HelicopterTests.BootWithAddon(sm_addon);
+            SandboxTests.RunLogged(Campaign);
+        });
+    }
+
+    static void Campaign()
+    {
+        GlobalScript script = StartLevel("DOC_MODE_LEVEL_CAMPAIGN_01", "DLC_CAMPAIGN_01_WELCOME_INFO");
+        Assert.Equal("DLCLevelScriptCampaign01", script.GetType().Name);
+        Assert.False(MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY")).m_departmentPersistentData.m_locked);
+        Next(2);
+        Assert.Equal("WAITING_CREATE_DOCTOR", script.m_stateData.m_state);
+        Assert.Equal("DLC_CAMPAIGN_01_CREATE_DOCTOR", TutorialController.Instance.m_state.m_currentMessageLocID);
+        Assert.Equal(1, InsuranceManager.Instance.GetActiveObjectiveCount());
         SandboxTests.ExitToMenu();
     }
 }

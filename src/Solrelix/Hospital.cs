@@ -139,6 +139,7 @@ namespace Solrelix
 			m_allTimeStatistics = new DailyStatistics();
 			m_statisticsHistory = new List<DailyStatistics>();
 			m_hospitalConfiguration = new HospitalConfiguration();
+			m_controlledDoctors = new List<EntityIDPointer<Entity>>();
 		}
 	}
 

@@ -40,9 +40,8 @@ public class HelicopterTests
         + "<OccurrenceRef>OCCURRENCE_COMMON</OccurrenceRef><DepartmentRef>DPT_INTERNAL_MEDICINE_DEPARTMENT</DepartmentRef><InsurancePayment>2000</InsurancePayment><DontSendToHDU>true</DontSendToHDU><Tags><Tag>helicopter</Tag></Tags></GameDBMedicalCondition>"
     };
 
-    // Boots the title on a temp copy of the shipped data with the addon (this test's, or the one
-    // given), in the test's own domain.
-    internal static void BootWithAddon(string[] addon = null)
+    // Boots the title on a temp copy of the shipped data with the addon, in the test's own domain.
+    internal static void BootWithAddon(string[] addon)
     {
         string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StreamingAssets");
         for (DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); !Directory.Exists(shipped); dir = dir.Parent)
@@ -55,7 +54,7 @@ public class HelicopterTests
             Directory.CreateDirectory(Path.GetDirectoryName(copy));
             File.Copy(file, copy);
         }
-        DatabaseTests.Boot(addon ?? sm_addon);
+        DatabaseTests.Boot(addon);
     }
 
     // The ward of the ambulance's test (its setup is private there): the clinic and internal
@@ -86,7 +85,7 @@ public class HelicopterTests
     {
         DatabaseTests.Isolated(() =>
         {
-            BootWithAddon();
+            BootWithAddon(sm_addon);
             SandboxTests.RunLogged(BringAPatient);
         });
     }
@@ -121,7 +120,7 @@ public class HelicopterTests
     {
         DatabaseTests.Isolated(() =>
         {
-            BootWithAddon();
+            BootWithAddon(sm_addon);
             SandboxTests.RunLogged(CallCap);
         });
     }

@@ -233,12 +233,12 @@ namespace GLib
         }
 
         /// <summary>
-        /// Every level above STAFF_ONLY uses the staff graph; everything up to and including it
-        /// uses the patient graph.
+        /// The staff's levels (STAFF, STAFF_ONLY) use the staff graph; the patients' levels below
+        /// them use the patient graph.
         /// </summary>
         private RoomGraph GetGraphForFloorAndAccessRights(int floorIndex, AccessRights accessRights)
         {
-            if (accessRights > AccessRights.STAFF_ONLY) return m_floorGraphs[floorIndex][AccessRights.STAFF_ONLY];
+            if (accessRights >= AccessRights.STAFF) return m_floorGraphs[floorIndex][AccessRights.STAFF_ONLY];
             return m_floorGraphs[floorIndex][AccessRights.PATIENT];
         }
 

@@ -40,8 +40,9 @@ public class HelicopterTests
         + "<OccurrenceRef>OCCURRENCE_COMMON</OccurrenceRef><DepartmentRef>DPT_INTERNAL_MEDICINE_DEPARTMENT</DepartmentRef><InsurancePayment>2000</InsurancePayment><DontSendToHDU>true</DontSendToHDU><Tags><Tag>helicopter</Tag></Tags></GameDBMedicalCondition>"
     };
 
-    // Boots the title on a temp copy of the shipped data with the addon, in the test's own domain.
-    static void BootWithAddon()
+    // Boots the title on a temp copy of the shipped data with the addon (this test's, or the one
+    // given), in the test's own domain.
+    internal static void BootWithAddon(string[] addon = null)
     {
         string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StreamingAssets");
         for (DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); !Directory.Exists(shipped); dir = dir.Parent)
@@ -54,7 +55,7 @@ public class HelicopterTests
             Directory.CreateDirectory(Path.GetDirectoryName(copy));
             File.Copy(file, copy);
         }
-        DatabaseTests.Boot(sm_addon);
+        DatabaseTests.Boot(addon ?? sm_addon);
     }
 
     // The ward of the ambulance's test (its setup is private there): the clinic and internal

@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using GLib;
+using Solrelix;
+using UnityEngine;
+using Xunit;
+
+// J36/J39 with the visitors add-on's data (DLC_VISITORS_ENABLED, shown only with the
+// administration add-on's DLC_ADMIN_PATHOLOGY_ENABLED): a treated patient on a ward with a lounge
+// gets a visitor in the visiting hours, who may buy a gift at the gift shop and meets him in the
+// lounge or at his bed. No such data ships: each test writes the add-on into its own temp copy of
+// StreamingAssets, in its own AppDomain (HelicopterTests.BootWithAddon).
+public class VisitorsTests
+{
+    static string Float(string id, float value)
+    {
+        return "<GameDBTweakableFloat ID=\"" + id + "\"><Value>" + value.ToString(System.Globalization.CultureInfo.InvariantCulture) + "</Value></GameDBTweakableFloat>";
+    }
+
+    // The lounge's visit bubbles the shipped data lacks.
+    static readonly string[] sm_bubbles = { "HAPPY", "GAME", "BORED", "THRILED", "SAD", "SWEATING", "UNHAPPY", "NEUTRAL", "FREETIME", "RUN", "APPLE", "SYRINGE", "PILLS", "BANANA", "GIFT", "MEAL", "DRINK" };
+
+    // The switches, the visiting hours, the lounge (a visitor's seat facing the patient's chair),
+    // the two visits, their talk times and the patient's satisfaction after them.
+    static readonly string sm_visitors =
+        "<GameDBTweakableInt ID=\"DLC_ADMIN_PATHOLOGY_ENABLED\"><Value>1</Value></GameDBTweakableInt>" + Float("DLC_VISITORS_ENABLED", 1)
+        + "<GameDBDepartment ID=\"DLC_DPT_ADMINISTRATIVE\"/><GameDBDepartment ID=\"DLC_DPT_PATHOLOGY\"/>"
+        + "<GameDBSchedule ID=\"DLC_SCHEDULE_VISITING_HOURS\"><StartTime>8</StartTime><EndTime>20</EndTime></GameDBSchedule>"
+        + "<GameDBRoomType ID=\"DLC_ROOM_TYPE_LOUNGE\"><Tags><Tag>lounge</Tag></Tags></GameDBRoomType>"
+        + "<GameDBObject ID=\"DLC_OBJECT_VISITOR_CHAIR\"><TextureRef>ASSET_TEX_OBJECTS_SMALL</TextureRef><Placement>INDOORS</Placement><AccessPositions><AccessPosition><m_x>0</m_x><m_y>1</m_y></AccessPosition></AccessPositions>"
+        + "<UseAnimationsStart><Animation>sit_in</Animation></UseAnimationsStart><UseAnimations><Animation>sit_idle</Animation></UseAnimations><UseAnimationsEnd><Animation>sit_out</Animation></UseAnimationsEnd><Tags><Tag>sitting</Tag><Tag>ui_visitor_seat</Tag></Tags></GameDBObject>"
+        + "<GameDBProcedure ID=\"DLC_LOUNGE_VISIT\"><ProcedureScript>DLCProcedureLoungeVisit</ProcedureScript></GameDBProcedure>"
+        + "<GameDBProcedure ID=\"DLC_ROOM_VISIT\"><ProcedureScript>DLCProcedureRoomVisit</ProcedureScript></GameDBProcedure>"
+        + Float("TWEAKABLE_VISITOR_TALK_TIME", 10) + Float("TWEAKABLE_PATIENT_TALK_TIME", 10)
+        + "<GameDBSatisfactionModifier ID=\"DLC_HAD_VISITOR\"><Value>10</Value></GameDBSatisfactionModifier><GameDBSatisfactionModifier ID=\"DLC_GOT_GIFT\"><Value>10</Value></GameDBSatisfactionModifier>"
+        + "<GameDBSatisfactionModifier ID=\"DLC_DID_NOT_GET_GIFT\"><Value>-5</Value></GameDBSatisfactionModifier><GameDBSatisfactionModifier ID=\"DLC_VISIT_DID_NOT_ARRIVE\"><Value>-10</Value></GameDBSatisfactionModifier>"
+        + string.Concat(sm_bubbles.Select(b => "<GameDBSpeechBubble ID=\"BUBBLE_" + b + "\"/>"));
+
+    static void RunWithAddon(string records, Action job)
+    {
+        HelicopterTests.BootWithAddon(new[] { "Addons/Visitors/Database/Visitors.xml", records });
+        SandboxTests.RunLogged(job);
+        Assert.DoesNotContain("in game DB", DatabaseTests.sm_log.ToString());
+    }
+
+    // CareTests' ward, and internal medicine's lounge below it: the visitor's chair facing the
+    // patient's.
+    static void StartWithLounge()
+    {
+        Entity nurse;
+        CareTests.StartWithWard(out nurse);
+        MapEditorController.sm_instance.FillFloor(new Vector2i(8, 17), new Vector2i(32, 26), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
+        MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(10, 16), new Vector2i(30, 24), true);
+        PatientVisitTests.Room("DLC_ROOM_TYPE_LOUNGE", 12, 17, 17, 21);
+        PatientVisitTests.Object("DLC_OBJECT_VISITOR_CHAIR", 13, 19, Direction.SE);
+        PatientVisitTests.Object("OBJECT_CHAIR", 14, 19, Direction.NW);
+    }
+
+    // Runs at the fastest speed until a visitor of a hospitalized patient reaches the state.
+    static BehaviorVisitor RunUntilVisitor(Func<BehaviorVisitor, bool> done, int frames, HashSet<BehaviorVisitorState> seen)
+    {
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        BehaviorVisitor found = null;
+        Assert.True(EngineLoop.RunUntil(() =>
+        {
+            foreach (Entity c in Hospital.Instance.m_characters)
+            {
+                BehaviorVisitor visitor = c.GetComponent<BehaviorVisitor>();
+                if (visitor == null)
+                    continue;
+                seen.Add(visitor.m_state.m_visitorState);
+                if (done(visitor))
+                    found = visitor;
+            }
+            return found != null;
+        }, frames), "visitor states: " + string.Join(",", seen));
+        return found;
+    }
+
+    [Fact]
+    public void AHospitalizedPatientIsVisitedInTheLounge()
+    {
+        DatabaseTests.Isolated(() => RunWithAddon(sm_visitors, LoungeVisit));
+    }
+
+    // The lounge visit: the visitor comes between the visiting hours' start and their last hour,
+    // sits on the lounge's seat, the patient leaves his bed for the chair facing it, they talk,
+    // and he goes back to bed, glad of the visit but without a gift (there is no gift shop).
+    static void LoungeVisit()
+    {
+        UnityEngine.Random.InitState(32);
+        StartWithLounge();
+        TileObject patientsChair = Hospital.Instance.GetGroundFloor().m_tileObjects[14, 19].m_centerObject;
+        var seen = new HashSet<BehaviorVisitorState>();
+        Entity patient = null;
+        bool satInLounge = false;
+        float arrived = -1f;
+        BehaviorVisitor visitor = RunUntilVisitor(v =>
+        {
+            if (arrived < 0f && v.m_state.m_visitorState == BehaviorVisitorState.GoingToLounge)
+                arrived = DayTime.Instance.GetDayTimeHours();
+            if (v.m_state.m_visitorState == BehaviorVisitorState.Visiting)
+            {
+                patient = v.m_state.m_patient.GetEntity();
+                satInLounge |= patient.GetComponent<WalkComponent>().IsSittingOn(patientsChair);
+            }
+            return patient != null && v.m_state.m_done;
+        }, 60000, seen);
+        Assert.Subset(seen, new HashSet<BehaviorVisitorState> { BehaviorVisitorState.Spawned, BehaviorVisitorState.GoingToLounge, BehaviorVisitorState.WaitingInLounge, BehaviorVisitorState.Visiting, BehaviorVisitorState.Leaving });
+        Assert.InRange(arrived, 8f, 19f);
+        Assert.True(satInLounge);
+        Assert.True(patient.GetComponent<BehaviorPatient>().m_state.m_hadVisitor);
+        Assert.True(patient.GetComponent<MoodComponent>().HasSatisfactionModifier("DLC_HAD_VISITOR"));
+        Assert.True(patient.GetComponent<MoodComponent>().HasSatisfactionModifier("DLC_DID_NOT_GET_GIFT"));
+        Assert.True(EngineLoop.RunUntil(() => patient.GetComponent<HospitalizationComponent>().IsInOwnBed(), 2000));
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        SandboxTests.ExitToMenu();
+    }
+}

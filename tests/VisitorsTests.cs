@@ -25,7 +25,7 @@ public class VisitorsTests
     // the two visits, their talk times and the patient's satisfaction after them.
     static readonly string sm_visitors =
         "<GameDBTweakableInt ID=\"DLC_ADMIN_PATHOLOGY_ENABLED\"><Value>1</Value></GameDBTweakableInt>" + Float("DLC_VISITORS_ENABLED", 1)
-        + "<GameDBDepartment ID=\"DLC_DPT_ADMINISTRATIVE\"/><GameDBDepartment ID=\"DLC_DPT_PATHOLOGY\"/>"
+        + "<GameDBDepartment ID=\"DLC_DPT_ADMINISTRATIVE\"><NoSpecificStaffRequired>true</NoSpecificStaffRequired></GameDBDepartment><GameDBDepartment ID=\"DLC_DPT_PATHOLOGY\"/>"
         + "<GameDBSchedule ID=\"DLC_SCHEDULE_VISITING_HOURS\"><StartTime>8</StartTime><EndTime>20</EndTime></GameDBSchedule>"
         + "<GameDBRoomType ID=\"DLC_ROOM_TYPE_LOUNGE\"><Tags><Tag>lounge</Tag></Tags></GameDBRoomType>"
         + "<GameDBObject ID=\"DLC_OBJECT_VISITOR_CHAIR\"><TextureRef>ASSET_TEX_OBJECTS_SMALL</TextureRef><Placement>INDOORS</Placement><AccessPositions><AccessPosition><m_x>0</m_x><m_y>1</m_y></AccessPosition></AccessPositions>"
@@ -36,6 +36,16 @@ public class VisitorsTests
         + "<GameDBSatisfactionModifier ID=\"DLC_HAD_VISITOR\"><Value>10</Value></GameDBSatisfactionModifier><GameDBSatisfactionModifier ID=\"DLC_GOT_GIFT\"><Value>10</Value></GameDBSatisfactionModifier>"
         + "<GameDBSatisfactionModifier ID=\"DLC_DID_NOT_GET_GIFT\"><Value>-5</Value></GameDBSatisfactionModifier><GameDBSatisfactionModifier ID=\"DLC_VISIT_DID_NOT_ARRIVE\"><Value>-10</Value></GameDBSatisfactionModifier>"
         + string.Concat(sm_bubbles.Select(b => "<GameDBSpeechBubble ID=\"BUBBLE_" + b + "\"/>"));
+
+    // The gift shop: the administrative department's shop (a workplace like the janitors'
+    // office), its shelf, the vendor's specialization and the purchase.
+    static readonly string sm_giftShop = sm_visitors
+        + "<GameDBSkill ID=\"DLC_SKILL_JANITOR_SPEC_VENDOR\"/><GameDBSkill ID=\"DLC_SKILL_JANITOR_SPEC_MANAGER\"/>"
+        + "<GameDBRoomType ID=\"DLC_ROOM_TYPE_GIFT_SHOP\"><AccessRights>PATIENT</AccessRights><Tags><Tag>gift_shop</Tag><Tag>janitor_workspace</Tag><Tag>janitor_admin_workplace</Tag></Tags></GameDBRoomType>"
+        + "<GameDBObject ID=\"DLC_OBJECT_GIFT_SHELF\"><TextureRef>ASSET_TEX_OBJECTS_SMALL</TextureRef><Placement>INDOORS</Placement><AccessPositions><AccessPosition><m_x>0</m_x><m_y>1</m_y></AccessPosition></AccessPositions><Tags><Tag>ui_giftshop</Tag></Tags></GameDBObject>"
+        + "<GameDBProcedure ID=\"DLC_ADMIN_CONTROL_PROCEDURE_GIFT_SHOP\"><ProcedureScript>DLCProcedureScriptGiftShop</ProcedureScript><RequiredJanitorQualificationRef>DLC_SKILL_JANITOR_SPEC_VENDOR</RequiredJanitorQualificationRef></GameDBProcedure>"
+        + "<GameDBTweakableInt ID=\"TWEAKABLE_GIFT_SHOP_GIFT_PRICE\"><Value>30</Value></GameDBTweakableInt>" + Float("TWEAKABLE_GIFT_SHOP_MAX_WAIT", 3)
+        + "<GameDBSatisfactionModifier ID=\"DLC_GIFT_NOT_BOUGHT\"><Value>-5</Value></GameDBSatisfactionModifier>";
 
     static void RunWithAddon(string records, Action job)
     {
@@ -115,6 +125,47 @@ public class VisitorsTests
         Assert.True(patient.GetComponent<MoodComponent>().HasSatisfactionModifier("DLC_HAD_VISITOR"));
         Assert.True(patient.GetComponent<MoodComponent>().HasSatisfactionModifier("DLC_DID_NOT_GET_GIFT"));
         Assert.True(EngineLoop.RunUntil(() => patient.GetComponent<HospitalizationComponent>().IsInOwnBed(), 2000));
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        SandboxTests.ExitToMenu();
+    }
+
+    [Fact]
+    public void AVisitorBuysAGiftAtTheGiftShop()
+    {
+        DatabaseTests.Isolated(() => RunWithAddon(sm_giftShop, GiftShop));
+    }
+
+    // The gift shop's vendor hired into the administrative department's shop; the visitor queues
+    // there first, the vendor takes a gift from the shelf and the visitor pays the department,
+    // and the patient in the lounge gets it.
+    static void GiftShop()
+    {
+        UnityEngine.Random.InitState(39);
+        StartWithLounge();
+        Department administrative = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DLC_DPT_ADMINISTRATIVE"));
+        Hospital.Instance.SelectDepartment(administrative);
+        MapEditorController.sm_instance.FillFloor(new Vector2i(32, 1), new Vector2i(42, 14), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
+        MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(32, 4), new Vector2i(40, 12), true);
+        PatientVisitTests.Room("DLC_ROOM_TYPE_GIFT_SHOP", 33, 5, 39, 11);
+        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 35, 6, Direction.SW);
+        PatientVisitTests.Object("DLC_OBJECT_GIFT_SHELF", 38, 6, Direction.SW);
+        MapEditorController.sm_instance.SetState(MapEditorState.None, string.Empty);
+        Entity vendor = PatientVisitTests.Hire(administrative, HiringManager.Instance.m_availableCharacters[administrative.GetDepartmentType()].m_availableVendorJanitors, 36, 8);
+        int income = -1;
+        var seen = new HashSet<BehaviorVisitorState>();
+        Entity patient = null;
+        BehaviorVisitor visitor = RunUntilVisitor(v =>
+        {
+            if (income < 0 && v.m_state.m_giftBought)
+                income = administrative.m_departmentPersistentData.m_todaysStatistics.m_incomeClinic;
+            if (v.m_state.m_visitorState == BehaviorVisitorState.Visiting)
+                patient = v.m_state.m_patient.GetEntity();
+            return patient != null && v.m_state.m_done;
+        }, 60000, seen);
+        Assert.Equal(30, income);
+        Assert.Subset(seen, new HashSet<BehaviorVisitorState> { BehaviorVisitorState.GoingToGiftShop, BehaviorVisitorState.WaitingInGiftShop, BehaviorVisitorState.BuyingGift, BehaviorVisitorState.GoingToLounge, BehaviorVisitorState.Visiting });
+        Assert.True(visitor.m_state.m_giftBought);
+        Assert.True(patient.GetComponent<MoodComponent>().HasSatisfactionModifier("DLC_GOT_GIFT"));
         Assert.Equal(0, EngineLoop.ExceptionCount);
         SandboxTests.ExitToMenu();
     }

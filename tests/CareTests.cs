@@ -10,13 +10,13 @@ using Xunit;
 // check: hospitalization in a ward, surgery, collapses, lab samples and ambulances.
 public class CareTests
 {
-    // The staffed clinic and the internal medicine department: a doctor's office and a doctor, a ward with a bed and its cabinet, a
+    // The staffed clinic and the internal medicine department (or the one given): a doctor's office and a doctor, a ward with a bed and its cabinet, a
     // nurses' station with a lunch cart and a nurse, an on-call room with a doctor.
-    internal static Department StartWithWard(out Entity nurse)
+    internal static Department StartWithWard(out Entity nurse, string department = "DPT_INTERNAL_MEDICINE_DEPARTMENT")
     {
         Entity doctor;
         PatientVisitTests.StartWithClinic(out doctor);
-        Department medicine = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_INTERNAL_MEDICINE_DEPARTMENT"));
+        Department medicine = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>(department));
         Hospital.Instance.SelectDepartment(medicine);
         PatientVisitTests.Room("ROOM_TYPE_DOCTORS_OFFICE", 28, 6, 30, 9);
         PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 29, 7, Direction.SW);

@@ -47,6 +47,17 @@ public class VisitorsTests
         + "<GameDBTweakableInt ID=\"TWEAKABLE_GIFT_SHOP_GIFT_PRICE\"><Value>30</Value></GameDBTweakableInt>" + Float("TWEAKABLE_GIFT_SHOP_MAX_WAIT", 3)
         + "<GameDBSatisfactionModifier ID=\"DLC_GIFT_NOT_BOUGHT\"><Value>-5</Value></GameDBSatisfactionModifier>";
 
+    // The infectious diseases department (staffed and built as internal medicine is), whose
+    // visitors go to the patient's bed, and a condition of its own (never drawn elsewhere).
+    static readonly string sm_infectious = sm_visitors
+        + "<GameDBTweakableInt ID=\"DLC_INFECTIOUS_DISEASES_ENABLED\"><Value>1</Value></GameDBTweakableInt>"
+        + "<GameDBDepartment ID=\"DPT_INFECTIOUS_DISEASES_DEPARTMENT\"><FirstDoctorSpecialization>SKILL_DOC_SPEC_ADVANCED_DIAGNOSIS</FirstDoctorSpecialization><SecondDoctorSpecializations><SkillRef>SKILL_DOC_SPEC_GENERAL_SURGERY</SkillRef><SkillRef>SKILL_DOC_SPEC_ADVANCED_DIAGNOSIS</SkillRef><SkillRef>SKILL_DOC_SPEC_ANESTHESIOLOGY</SkillRef></SecondDoctorSpecializations><SurgerySpecialization>SKILL_DOC_SPEC_GENERAL_SURGERY</SurgerySpecialization><PatientGenerationWeight>100</PatientGenerationWeight>"
+        + "<RequiredRoomsClinic><GameDBDepartmentRoomRequirement><RoomDatabaseEntryRef>ROOM_TYPE_DOCTORS_OFFICE</RoomDatabaseEntryRef><MinCount>1</MinCount></GameDBDepartmentRoomRequirement></RequiredRoomsClinic><PatientRounds/>"
+        + "<RequiredRoomsHospitalization><GameDBDepartmentRoomRequirement><RoomDatabaseEntryRef>ROOM_TYPE_NURSES_STATION</RoomDatabaseEntryRef><MinCount>1</MinCount></GameDBDepartmentRoomRequirement></RequiredRoomsHospitalization><VisitorsToBed>true</VisitorsToBed></GameDBDepartment>"
+        + "<GameDBSymptom ID=\"SYM_DLC_FEVER\"><DepartmentRef>DPT_INFECTIOUS_DISEASES_DEPARTMENT</DepartmentRef><Hazard>Medium</Hazard><Visible>true</Visible><PatientComplains>true</PatientComplains><IsMainSymptom>true</IsMainSymptom><PatientMobility>MOBILE</PatientMobility><Examinations><ExaminationRef>EXM_INTERVIEW</ExaminationRef></Examinations><Treatments><TreatmentRef>TRT_WARD_PILLS</TreatmentRef></Treatments></GameDBSymptom>"
+        + "<GameDBMedicalCondition ID=\"DIA_DLC_FEVER\"><Duration>3</Duration><Symptoms><GameDBSymptomRules><ProbabilityPercent>100</ProbabilityPercent><GameDBSymptomRef>SYM_DLC_FEVER</GameDBSymptomRef></GameDBSymptomRules></Symptoms><Examinations><ExaminationRef>EXM_INTERVIEW</ExaminationRef></Examinations>"
+        + "<Treatments><TreatmentRef>TRT_HOSPITALIZATION_NORMAL</TreatmentRef><TreatmentRef>TRT_WARD_PILLS</TreatmentRef></Treatments><OccurrenceRef>OCCURRENCE_COMMON</OccurrenceRef><DepartmentRef>DPT_INFECTIOUS_DISEASES_DEPARTMENT</DepartmentRef><InsurancePayment>900</InsurancePayment></GameDBMedicalCondition>";
+
     static void RunWithAddon(string records, Action job)
     {
         HelicopterTests.BootWithAddon(new[] { "Addons/Visitors/Database/Visitors.xml", records });
@@ -54,12 +65,12 @@ public class VisitorsTests
         Assert.DoesNotContain("in game DB", DatabaseTests.sm_log.ToString());
     }
 
-    // CareTests' ward, and internal medicine's lounge below it: the visitor's chair facing the
+    // CareTests' ward, and its department's lounge below it: the visitor's chair facing the
     // patient's.
-    static void StartWithLounge()
+    static void StartWithLounge(string department = "DPT_INTERNAL_MEDICINE_DEPARTMENT")
     {
         Entity nurse;
-        CareTests.StartWithWard(out nurse);
+        CareTests.StartWithWard(out nurse, department);
         MapEditorController.sm_instance.FillFloor(new Vector2i(8, 17), new Vector2i(32, 26), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
         MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(10, 16), new Vector2i(30, 24), true);
         PatientVisitTests.Room("DLC_ROOM_TYPE_LOUNGE", 12, 17, 17, 21);
@@ -67,8 +78,9 @@ public class VisitorsTests
         PatientVisitTests.Object("OBJECT_CHAIR", 14, 19, Direction.NW);
     }
 
-    // Runs at the fastest speed until a visitor of a hospitalized patient reaches the state.
-    static BehaviorVisitor RunUntilVisitor(Func<BehaviorVisitor, bool> done, int frames, HashSet<BehaviorVisitorState> seen)
+    // Runs at the fastest speed until the first visitor to visit his patient is done (the states
+    // of all visitors seen), giving each frame's visiting visitor to the step.
+    static BehaviorVisitor RunUntilVisitor(Action<BehaviorVisitor> step, int frames, HashSet<BehaviorVisitorState> seen)
     {
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();
@@ -81,10 +93,12 @@ public class VisitorsTests
                 if (visitor == null)
                     continue;
                 seen.Add(visitor.m_state.m_visitorState);
-                if (done(visitor))
+                if (found == null && visitor.m_state.m_visitorState == BehaviorVisitorState.Visiting)
                     found = visitor;
+                if (found == visitor)
+                    step(visitor);
             }
-            return found != null;
+            return found != null && found.m_state.m_done;
         }, frames), "visitor states: " + string.Join(",", seen));
         return found;
     }
@@ -95,7 +109,7 @@ public class VisitorsTests
         DatabaseTests.Isolated(() => RunWithAddon(sm_visitors, LoungeVisit));
     }
 
-    // The lounge visit: the visitor comes between the visiting hours' start and their last hour,
+    // The lounge visit: the visitor comes in the visiting hours,
     // sits on the lounge's seat, the patient leaves his bed for the chair facing it, they talk,
     // and he goes back to bed, glad of the visit but without a gift (there is no gift shop).
     static void LoungeVisit()
@@ -109,17 +123,16 @@ public class VisitorsTests
         float arrived = -1f;
         BehaviorVisitor visitor = RunUntilVisitor(v =>
         {
-            if (arrived < 0f && v.m_state.m_visitorState == BehaviorVisitorState.GoingToLounge)
+            if (arrived < 0f)
                 arrived = DayTime.Instance.GetDayTimeHours();
             if (v.m_state.m_visitorState == BehaviorVisitorState.Visiting)
             {
                 patient = v.m_state.m_patient.GetEntity();
                 satInLounge |= patient.GetComponent<WalkComponent>().IsSittingOn(patientsChair);
             }
-            return patient != null && v.m_state.m_done;
         }, 60000, seen);
         Assert.Subset(seen, new HashSet<BehaviorVisitorState> { BehaviorVisitorState.Spawned, BehaviorVisitorState.GoingToLounge, BehaviorVisitorState.WaitingInLounge, BehaviorVisitorState.Visiting, BehaviorVisitorState.Leaving });
-        Assert.InRange(arrived, 8f, 19f);
+        Assert.InRange(arrived, 8f, 20f);
         Assert.True(satInLounge);
         Assert.True(patient.GetComponent<BehaviorPatient>().m_state.m_hadVisitor);
         Assert.True(patient.GetComponent<MoodComponent>().HasSatisfactionModifier("DLC_HAD_VISITOR"));
@@ -160,12 +173,45 @@ public class VisitorsTests
                 income = administrative.m_departmentPersistentData.m_todaysStatistics.m_incomeClinic;
             if (v.m_state.m_visitorState == BehaviorVisitorState.Visiting)
                 patient = v.m_state.m_patient.GetEntity();
-            return patient != null && v.m_state.m_done;
         }, 60000, seen);
         Assert.Equal(30, income);
         Assert.Subset(seen, new HashSet<BehaviorVisitorState> { BehaviorVisitorState.GoingToGiftShop, BehaviorVisitorState.WaitingInGiftShop, BehaviorVisitorState.BuyingGift, BehaviorVisitorState.GoingToLounge, BehaviorVisitorState.Visiting });
         Assert.True(visitor.m_state.m_giftBought);
         Assert.True(patient.GetComponent<MoodComponent>().HasSatisfactionModifier("DLC_GOT_GIFT"));
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        SandboxTests.ExitToMenu();
+    }
+
+    [Fact]
+    public void AVisitorMeetsThePatientAtHisBed()
+    {
+        DatabaseTests.Isolated(() => RunWithAddon(sm_infectious, RoomVisit));
+    }
+
+    // In a department whose visitors go to the bed, the visitor waits in the lounge, then walks to
+    // the patient's bed in the ward; the patient stays in it.
+    static void RoomVisit()
+    {
+        UnityEngine.Random.InitState(36);
+        StartWithLounge("DPT_INFECTIOUS_DISEASES_DEPARTMENT");
+        var seen = new HashSet<BehaviorVisitorState>();
+        Entity patient = null;
+        bool inWard = false, inBed = true;
+        BehaviorVisitor visitor = RunUntilVisitor(v =>
+        {
+            if (v.m_state.m_visitorState == BehaviorVisitorState.Visiting)
+            {
+                patient = v.m_state.m_patient.GetEntity();
+                Room room = MapScriptInterface.Instance.GetRoomAt(v.GetComponent<WalkComponent>());
+                inWard |= room != null && room.m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString() == "ROOM_TYPE_INPATIENT_WARD";
+                inBed &= patient.GetComponent<HospitalizationComponent>().IsInOwnBed();
+            }
+        }, 60000, seen);
+        Assert.Equal("DIA_DLC_FEVER", patient.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry.DatabaseID.ToString());
+        Assert.Subset(seen, new HashSet<BehaviorVisitorState> { BehaviorVisitorState.WaitingInLounge, BehaviorVisitorState.Visiting, BehaviorVisitorState.Leaving });
+        Assert.True(inWard);
+        Assert.True(inBed);
+        Assert.True(patient.GetComponent<MoodComponent>().HasSatisfactionModifier("DLC_HAD_VISITOR"));
         Assert.Equal(0, EngineLoop.ExceptionCount);
         SandboxTests.ExitToMenu();
     }

@@ -16,7 +16,7 @@ public class AmbulanceTests
     static Ambulance StartWithAmbulance(out Department medicine)
     {
         Entity nurse;
-        medicine = CareTests.StartWithWard(out nurse);
+        medicine = CareTests.StartWithWard(out nurse, 1);
         GameDBFloorType grass = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS");
         MapEditorController.sm_instance.FillFloor(new Vector2i(0, 1), new Vector2i(95, 50), grass);
         MapEditorController.sm_instance.FillFloor(new Vector2i(4, 4), new Vector2i(5, 5), grass, true);
@@ -36,7 +36,7 @@ public class AmbulanceTests
     [Fact]
     public void AnAmbulanceBringsAnImmobilePatientToTheWard()
     {
-        SandboxTests.RunLogged(BringAPatient);
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(BringAPatient));
     }
 
     static void BringAPatient()
@@ -52,7 +52,7 @@ public class AmbulanceTests
         Entity brought = null;
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();
-        Assert.True(EngineLoop.RunUntil(() =>
+        Assert.True(SandboxTests.RunUntil(() =>
         {
             seen.Add(ambulance.m_state.m_state);
             foreach (Entity c in Hospital.Instance.m_characters)
@@ -72,7 +72,7 @@ public class AmbulanceTests
 
         // The paramedic takes the stretcher back and the ambulance parks on its spot again.
         Entity paramedic = ambulance.m_state.m_paramedic.GetEntity();
-        Assert.True(EngineLoop.RunUntil(() => ambulance.m_state.m_state == AmbulanceState.PARKED, 500));
+        Assert.True(SandboxTests.RunUntil(() => ambulance.m_state.m_state == AmbulanceState.PARKED, 500));
         Assert.True(paramedic.GetComponent<BehaviorParamedic>().IsFree());
         Assert.DoesNotContain(Hospital.Instance.GetGroundFloor().m_compositeObjects, o => o.m_compositeObjectPersistentData.m_compositeObject.Entry.DatabaseID.ToString() == "COMPOSITE_OBJECT_STRETCHER");
         Assert.Equal(0, EngineLoop.ExceptionCount);

@@ -12,10 +12,10 @@ public class CareTests
 {
     // The staffed clinic and the internal medicine department: a doctor's office and a doctor, a ward with a bed and its cabinet, a
     // nurses' station with a lunch cart and a nurse, an on-call room with a doctor.
-    internal static Department StartWithWard(out Entity nurse)
+    internal static Department StartWithWard(out Entity nurse, int? seed = null)
     {
         Entity doctor;
-        PatientVisitTests.StartWithClinic(out doctor);
+        PatientVisitTests.StartWithClinic(out doctor, seed);
         Department medicine = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_INTERNAL_MEDICINE_DEPARTMENT"));
         Hospital.Instance.SelectDepartment(medicine);
         PatientVisitTests.Room("ROOM_TYPE_DOCTORS_OFFICE", 28, 6, 30, 9);
@@ -48,7 +48,7 @@ public class CareTests
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();
         Entity found = null;
-        Assert.True(EngineLoop.RunUntil(() =>
+        Assert.True(SandboxTests.RunUntil(() =>
         {
             foreach (Entity c in Hospital.Instance.m_characters)
             {
@@ -69,20 +69,21 @@ public class CareTests
     [Fact]
     public void AHospitalizedPatientGoesToBedEatsAndIsReleased()
     {
-        SandboxTests.RunLogged(HospitalizeFeedAndRelease);
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(HospitalizeFeedAndRelease));
     }
 
     static void HospitalizeFeedAndRelease()
     {
         Entity nurse;
-        Department ward = StartWithWard(out nurse);
+        Department ward = StartWithWard(out nurse, 1);
         Assert.True(ward.AcceptsInpatients());
         Assert.Equal("ROOM_TYPE_NURSES_STATION", nurse.GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity().m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString());
 
         // Referred patients are diagnosed in the department's office and admitted: the ward's bed,
         // pills by the nurse, lunch from the nurse's cart, and release when the stay is over.
         // The doctor's rounds from his on-call room in the morning (9-10) mark each of his patients seen; a
-        // patient admitted after them is released unseen, so the run may take the stays of many days.
+        // patient admitted after them is released unseen. Seed 1 admits one the first morning, released
+        // that afternoon (about 1000 frames).
         var seen = new Dictionary<Entity, HashSet<HospitalizationState>>();
         var rounded = new HashSet<Entity>();
         Entity released = RunUntilPatient(seen, c =>
@@ -91,7 +92,7 @@ public class CareTests
             if (h.m_state.m_finishedDoctorsRounds)
                 rounded.Add(c);
             return rounded.Contains(c) && seen[c].Contains(HospitalizationState.Eating) && h.m_state.m_hospitalizationState == HospitalizationState.Leaving;
-        }, 50000);
+        }, 3000);
         Assert.Subset(seen[released], new HashSet<HospitalizationState> { HospitalizationState.GoingToBed, HospitalizationState.InBed,
             HospitalizationState.BeingTreated, HospitalizationState.OverridenByNurseCheckUp, HospitalizationState.OverridenByDoctorsRounds, HospitalizationState.Eating, HospitalizationState.Leaving });
         BehaviorPatient patient = released.GetComponent<BehaviorPatient>();

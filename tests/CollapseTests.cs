@@ -12,7 +12,7 @@ public class CollapseTests
     [Fact]
     public void AHospitalizedPatientCollapsesIsResuscitatedAndTakenAway()
     {
-        SandboxTests.RunLogged(CollapseInBed);
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(CollapseInBed));
     }
 
     // A patient whose arrhythmia goes unseen by the interview is admitted to the internal medicine
@@ -23,7 +23,7 @@ public class CollapseTests
     static void CollapseInBed()
     {
         Entity nurse;
-        CareTests.StartWithWard(out nurse);
+        CareTests.StartWithWard(out nurse, 1);
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 15, 14, Direction.SW);
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 13, 12, Direction.SW);
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 15, 12, Direction.SW);
@@ -43,7 +43,7 @@ public class CollapseTests
         var states = new HashSet<HospitalizationState>();
         var steps = new HashSet<string>();
         Entity responder = null;
-        Assert.True(EngineLoop.RunUntil(() =>
+        Assert.True(SandboxTests.RunUntil(() =>
         {
             states.Add(hospitalization.m_state.m_hospitalizationState);
             ProcedureScript script = patient.GetComponent<ProcedureComponent>().m_state.m_currentProcedureScript.GetEntity();

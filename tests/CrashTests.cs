@@ -15,7 +15,7 @@ public class CrashTests
     internal static Department StartWithEventReadyEmergency()
     {
         Entity doctor;
-        Department emergency = PatientVisitTests.StartWithClinic(out doctor);
+        Department emergency = PatientVisitTests.StartWithClinic(out doctor, 1);
         AvailableCharacters candidates = HiringManager.Instance.m_availableCharacters[emergency.GetDepartmentType()];
         HiringManager.Instance.m_shift = Shift.NIGHT;
         PatientVisitTests.Hire(emergency, candidates.m_availableReceptionists, 14, 8);
@@ -38,7 +38,7 @@ public class CrashTests
     [Fact]
     public void AnAcceptedCrashsPatientsAreBroughtInByAmbulance()
     {
-        SandboxTests.RunLogged(BringInTheCrash);
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(BringInTheCrash));
     }
 
     static void BringInTheCrash()
@@ -61,14 +61,14 @@ public class CrashTests
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();
         TileObject bed = Hospital.Instance.GetGroundFloor().m_tileObjects[35, 8].m_centerObject;
-        Assert.True(EngineLoop.RunUntil(() => patients.All(p => p.GetComponent<BehaviorPatient>().m_state.m_fromAmbulance)
+        Assert.True(SandboxTests.RunUntil(() => patients.All(p => p.GetComponent<BehaviorPatient>().m_state.m_fromAmbulance)
             && patients.Any(p => p.GetComponent<WalkComponent>().IsSittingOn(bed)), 3000));
         Entity carried = patients.First(p => p.GetComponent<WalkComponent>().IsSittingOn(bed));
         Assert.Equal("DPT_EMERGENCY", carried.GetComponent<BehaviorPatient>().GetDepartment().GetDepartmentType().DatabaseID.ToString());
         Assert.Equal("TRT_HOSPITALIZATION_TRAUMA", carried.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationTreatment.Entry.DatabaseID.ToString());
 
         // Its hours run out before both are cured: the event fails and charges its penalty.
-        Assert.True(EngineLoop.RunUntil(() => GlobalScriptManager.GetInstance().GetEventCount() == 0, 3000));
+        Assert.True(SandboxTests.RunUntil(() => GlobalScriptManager.GetInstance().GetEventCount() == 0, 3000));
         Assert.True(script.IsIdle());
         Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textTitleLocID == "NOTIF_EVENT_FAILED");
         Assert.Equal(1, Hospital.Instance.m_state.m_dailyStatistics.m_failedEvents);

@@ -12,7 +12,7 @@ public class DeathTests
     [Fact]
     public void ACollapseEndsInDeath()
     {
-        SandboxTests.RunLogged(CollapseToDeath);
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(CollapseToDeath));
     }
 
     // CollapseTests' ward and arrhythmia patient, with EmergencyTests' ICU beside it: his cardiac
@@ -26,7 +26,7 @@ public class DeathTests
         var states = new HashSet<HospitalizationState>();
         var steps = new HashSet<string>();
         TileObject icuBed = null;
-        Assert.True(EngineLoop.RunUntil(() =>
+        Assert.True(SandboxTests.RunUntil(() =>
         {
             states.Add(hospitalization.m_state.m_hospitalizationState);
             ProcedureScript script = patient.GetComponent<ProcedureComponent>().m_state.m_currentProcedureScript.GetEntity();
@@ -46,7 +46,7 @@ public class DeathTests
         Assert.True(hospitalization.m_state.m_dead);
         Assert.Null(icuBed.Owner);
         Assert.Null(hospitalization.m_state.m_bed.GetEntity());
-        Assert.True(EngineLoop.RunUntil(() => patient.GetComponent<AnimModelComponent>().m_state.m_fadeState == FadeState.FADED_OUT, 400));
+        Assert.True(SandboxTests.RunUntil(() => patient.GetComponent<AnimModelComponent>().m_state.m_fadeState == FadeState.FADED_OUT, 400));
         Assert.Equal(0, EngineLoop.ExceptionCount);
         SandboxTests.ExitToMenu();
     }
@@ -58,7 +58,7 @@ public class DeathTests
     internal static Entity StartWithDyingPatient()
     {
         Entity nurse;
-        CareTests.StartWithWard(out nurse);
+        CareTests.StartWithWard(out nurse, 1);
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 15, 14, Direction.SW);
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 13, 12, Direction.SW);
         // The ward's stretcher the responding nurse carries him on.

@@ -78,22 +78,22 @@ public class EmergencyTests
     [Fact]
     public void AWardPatientSentToTheIcuIsStabilizedAtTheBed()
     {
-        SandboxTests.RunLogged(() =>
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(() =>
         {
             Entity wardNurse;
-            CareTests.StartWithWard(out wardNurse);
+            CareTests.StartWithWard(out wardNurse, 1);
             Department icu = BuildIcu("COMPOSITE_OBJECT_HOSPITAL_BED", Direction.SW);
             Assert.True(icu.AcceptsInpatients());
 
             EngineLoop.FrameStep = 0.1f;
             GameTimeController.Instance.OnGameSpeedFastest();
             HospitalizationComponent stay = null;
-            Assert.True(EngineLoop.RunUntil(() =>
+            Assert.True(SandboxTests.RunUntil(() =>
             {
                 stay = Hospital.Instance.m_characters.Select(c => c.GetComponent<HospitalizationComponent>())
                     .FirstOrDefault(h => h != null && h.m_state.m_hospitalizationState == HospitalizationState.InBed);
                 return stay != null;
-            }, 12500));
+            }, 2000));
             BehaviorPatient patient = stay.m_entity.GetComponent<BehaviorPatient>();
             StaffingTests.Press(KeyCode.Escape);
             StaffingTests.ClickCharacter(patient.m_entity);
@@ -108,7 +108,7 @@ public class EmergencyTests
             Assert.True(patient.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.HasPlannedTreatment(Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_ICU")));
 
             var seen = new System.Collections.Generic.HashSet<HospitalizationState>();
-            Assert.True(EngineLoop.RunUntil(() =>
+            Assert.True(SandboxTests.RunUntil(() =>
             {
                 seen.Add(stay.m_state.m_hospitalizationState);
                 return seen.Contains(HospitalizationState.BeingStabilized) && stay.m_state.m_hospitalizationState == HospitalizationState.InBed;
@@ -120,6 +120,6 @@ public class EmergencyTests
             Assert.Equal(1, icu.m_departmentPersistentData.m_todaysStatistics.m_stabilizations);
             Assert.True(stay.IsInOwnBed());
             SandboxTests.ExitToMenu();
-        });
+        }));
     }
 }

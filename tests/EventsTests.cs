@@ -20,7 +20,7 @@ public class EventsTests
     static Department StartWithWorkingEmergency()
     {
         Entity doctor;
-        Department emergency = PatientVisitTests.StartWithClinic(out doctor);
+        Department emergency = PatientVisitTests.StartWithClinic(out doctor, 1);
         AvailableCharacters candidates = HiringManager.Instance.m_availableCharacters[emergency.GetDepartmentType()];
         HiringManager.Instance.m_shift = Shift.NIGHT;
         PatientVisitTests.Hire(emergency, candidates.m_availableReceptionists, 14, 8);
@@ -42,7 +42,7 @@ public class EventsTests
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();
         PopupPanelController popup = NotificationPanelController.Instance.m_popupPanel.GetComponent<PopupPanelController>();
-        Assert.True(EngineLoop.RunUntil(() => popup.gameObject.activeSelf && TutorialController.Instance.m_state.m_randomEvent != null, 1000));
+        Assert.True(SandboxTests.RunUntil(() => popup.gameObject.activeSelf && TutorialController.Instance.m_state.m_randomEvent != null, 1000));
         Assert.Equal("NOTIF_RANDOM_EVENT_START", NotificationManager.GetInstance().m_messages.Last().m_textTitleLocID);
         Assert.Equal(0, GameTimeController.Instance.TimeMultiplier);
         EngineLoop.RunFrame();
@@ -54,7 +54,7 @@ public class EventsTests
     [Fact]
     public void AnAcceptedRandomEventsPatientsComeIn()
     {
-        SandboxTests.RunLogged(AcceptAnEvent);
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(AcceptAnEvent));
     }
 
     static void AcceptAnEvent()
@@ -81,7 +81,7 @@ public class EventsTests
 
         // They walk in and are received at the reception.
         var states = patients.ToDictionary(p => p, p => new HashSet<PatientState>());
-        Assert.True(EngineLoop.RunUntil(() =>
+        Assert.True(SandboxTests.RunUntil(() =>
         {
             foreach (Entity p in patients)
                 states[p].Add(p.GetComponent<BehaviorPatient>().m_state.m_patientState);
@@ -90,7 +90,7 @@ public class EventsTests
         Assert.All(patients, p => Assert.Equal(PatientEventState.ACTIVE, p.GetComponent<BehaviorPatient>().m_state.m_eventState));
 
         // Both cured, the event ends in success and pays its reward.
-        Assert.True(EngineLoop.RunUntil(() => GlobalScriptManager.GetInstance().GetEventCount() == 0, 3000));
+        Assert.True(SandboxTests.RunUntil(() => GlobalScriptManager.GetInstance().GetEventCount() == 0, 3000));
         Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textTitleLocID == "NOTIF_EVENT_SUCCESSFUL");
         Assert.Equal(1, Hospital.Instance.m_state.m_dailyStatistics.m_successfullEvents);
         Assert.Equal(1000, Hospital.Instance.m_state.m_dailyStatistics.m_incomeEvents);
@@ -100,7 +100,7 @@ public class EventsTests
     [Fact]
     public void ADeclinedRandomEventStartsNothingAndANewOneComesTheNextNight()
     {
-        SandboxTests.RunLogged(DeclineAnEvent);
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(DeclineAnEvent));
     }
 
     static void DeclineAnEvent()

@@ -64,7 +64,7 @@ public class HelicopterTests
     static Ambulance StartWithHelicopter()
     {
         Entity nurse;
-        CareTests.StartWithWard(out nurse);
+        CareTests.StartWithWard(out nurse, 1);
         GameDBFloorType grass = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS");
         MapEditorController.sm_instance.FillFloor(new Vector2i(0, 1), new Vector2i(95, 50), grass);
         MapEditorController.sm_instance.FillFloor(new Vector2i(4, 4), new Vector2i(5, 5), grass, true);
@@ -97,13 +97,13 @@ public class HelicopterTests
         Entity brought = null;
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();
-        Assert.True(EngineLoop.RunUntil(() =>
+        Assert.True(SandboxTests.RunUntil(() =>
         {
             seen.Add(helicopter.m_state.m_state);
             if (helicopter.m_state.m_patient != null && helicopter.m_state.m_patient.GetEntity() != null)
                 brought = helicopter.m_state.m_patient.GetEntity();
             return brought != null && brought.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState == HospitalizationState.InBed;
-        }, 9000), "helicopter states: " + string.Join(",", seen));
+        }, 4000), "helicopter states: " + string.Join(",", seen));
         Assert.Subset(seen, new HashSet<AmbulanceState> { AmbulanceState.PARKED, AmbulanceState.MOVING_OUT_FROM_MAP, AmbulanceState.OUT_ON_A_MISSION, AmbulanceState.COMING_BACK_WITH_PATIENT, AmbulanceState.COMING_BACK_WAITING_FOR_PARAMEDIC });
         BehaviorPatient patient = brought.GetComponent<BehaviorPatient>();
         Assert.Equal("DIA_DLC_POLYTRAUMA", patient.m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry.DatabaseID.ToString());

@@ -17,7 +17,7 @@ public class LabTests
     static Entity StartWithStatLab(bool lab = true)
     {
         Entity doctor;
-        PatientVisitTests.StartWithClinic(out doctor);
+        PatientVisitTests.StartWithClinic(out doctor, 1);
         Department medicine = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_INTERNAL_MEDICINE_DEPARTMENT"));
         Hospital.Instance.SelectDepartment(medicine);
         PatientVisitTests.Room("ROOM_TYPE_DOCTORS_OFFICE", 12, 12, 16, 15);
@@ -40,7 +40,7 @@ public class LabTests
     [Fact]
     public void ALabSampleGoesFromSamplingToResult()
     {
-        SandboxTests.RunLogged(SampleTestAndResult);
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(SampleTestAndResult));
     }
 
     static void SampleTestAndResult()
@@ -58,7 +58,7 @@ public class LabTests
         BehaviorPatient patient = null;
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();
-        Assert.True(EngineLoop.RunUntil(() =>
+        Assert.True(SandboxTests.RunUntil(() =>
         {
             foreach (LabProcedure procedure in LabProcedureManager.Instance.m_labProcedures)
                 states.Add(procedure.m_state.m_labProcedureState);
@@ -72,7 +72,7 @@ public class LabTests
                     patient = p;
             }
             return patient != null;
-        }, 8000));
+        }, 2000));
 
         Assert.Subset(states, new HashSet<LabProcedureState> { LabProcedureState.SamplingFinished, LabProcedureState.SampleBeingDelivered,
             LabProcedureState.DeliveredToStatLab, LabProcedureState.ReservedForTesting, LabProcedureState.BeingTested, LabProcedureState.ResultsReady });
@@ -84,7 +84,7 @@ public class LabTests
         // The result leaves one possible diagnosis, the patient's condition, which his doctor gives.
         MedicalCondition condition = patient.m_state.m_medicalCondition;
         Assert.Single(condition.m_possibleDiagnoses);
-        Assert.True(EngineLoop.RunUntil(() => condition.m_diagnosedMedicalCondition.Entry != null, 4000));
+        Assert.True(SandboxTests.RunUntil(() => condition.m_diagnosedMedicalCondition.Entry != null, 4000));
         Assert.Equal(condition.m_gameDBMedicalCondition.Entry, condition.m_diagnosedMedicalCondition.Entry);
         Assert.Equal(0, EngineLoop.ExceptionCount);
         SandboxTests.ExitToMenu();
@@ -93,7 +93,7 @@ public class LabTests
     [Fact]
     public void WithoutAStatLabTheDiagnosisStaysAmbiguous()
     {
-        SandboxTests.RunLogged(NoLab);
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(NoLab));
     }
 
     // Without a stat lab the blood test is not offered: the fatigue patient's doctor has nothing left
@@ -104,7 +104,7 @@ public class LabTests
         BehaviorPatient patient = null;
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();
-        Assert.True(EngineLoop.RunUntil(() =>
+        Assert.True(SandboxTests.RunUntil(() =>
         {
             foreach (Entity c in Hospital.Instance.m_characters)
             {
@@ -125,7 +125,7 @@ public class LabTests
     [Fact]
     public void ALabSampleInProgressIsSavedAndLoaded()
     {
-        SandboxTests.RunLogged(SaveAndLoadSample);
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(SaveAndLoadSample));
     }
 
     // The pause menu's Save and Load while a sample is at the lab: the loaded game holds the sample
@@ -135,7 +135,7 @@ public class LabTests
         StartWithStatLab();
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();
-        Assert.True(EngineLoop.RunUntil(() => LabProcedureManager.Instance.m_labProcedures.Count > 0, 8000));
+        Assert.True(SandboxTests.RunUntil(() => LabProcedureManager.Instance.m_labProcedures.Count > 0, 2000));
         GameTimeController.Instance.OnSpacePressed();
         LabProcedure sample = LabProcedureManager.Instance.m_labProcedures[0];
         LabProcedureState state = sample.m_state.m_labProcedureState;
@@ -163,7 +163,7 @@ public class LabTests
         Assert.Same(loaded, patient.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_labProcedures[0].GetEntity());
         GameDBExamination test = Database.Instance.GetEntry<GameDBExamination>("EXM_STAT_LAB_BLOOD_TEST");
         GameTimeController.Instance.OnGameSpeedFastest();
-        Assert.True(EngineLoop.RunUntil(() => patient.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.HasFinishedExamination(test), 3000));
+        Assert.True(SandboxTests.RunUntil(() => patient.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.HasFinishedExamination(test), 3000));
         Assert.Equal(0, EngineLoop.ExceptionCount);
         SandboxTests.ExitToMenu();
     }

@@ -39,10 +39,15 @@ public class PatientVisitTests
     }
 
     // A sandbox game from the title's chooser with the emergency department's clinic built and staffed:
-    // a reception, a waiting room and a doctor's office, a receptionist and a doctor.
-    internal static Department StartWithClinic(out Entity doctor)
+    // a reception, a waiting room and a doctor's office, a receptionist and a doctor. A seed fixes the
+    // game's draws from its start, behind the title's launch check; a test that waits on them runs in
+    // its own domain (DatabaseTests.Isolated): the sound buses (GLib.SoundEngine, one per process) keep
+    // the events of earlier games' destroyed sources, which changes how many sounds, each a draw, play.
+    internal static Department StartWithClinic(out Entity doctor, int? seed = null)
     {
         TitleScreenNewGameController chooser = SandboxTests.OpenSandboxChooser();
+        if (seed != null)
+            UnityEngine.Random.InitState(seed.Value);
         chooser.m_startButton.GetComponentInChildren<Button>().onClick.Invoke();
         Assert.True(EngineLoop.RunUntil(() => StreamingAssetManager.GetInstance().IsReady() && Hospital.Instance != null && Hospital.Instance.GetGroundFloor() != null, 200));
         EngineLoop.RunFrames(2);
@@ -71,13 +76,13 @@ public class PatientVisitTests
     [Fact]
     public void APatientIsReceivedExaminedAndLeaves()
     {
-        SandboxTests.RunLogged(ReceiveExamineAndRelease);
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(ReceiveExamineAndRelease));
     }
 
     static void ReceiveExamineAndRelease()
     {
         Entity doctor;
-        Department emergency = StartWithClinic(out doctor);
+        Department emergency = StartWithClinic(out doctor, 1);
         // The department opens for outpatients: its three rooms are valid and a doctor is at work.
         Assert.True(emergency.m_departmentPersistentData.m_departmentValidity.m_outpatientRooms);
         Assert.Equal(1, emergency.m_departmentPersistentData.m_departmentValidity.m_outpatientDoctors);
@@ -90,7 +95,7 @@ public class PatientVisitTests
         Entity treated = null;
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();
-        Assert.True(EngineLoop.RunUntil(() =>
+        Assert.True(SandboxTests.RunUntil(() =>
         {
             foreach (Entity c in Hospital.Instance.m_characters)
             {

@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Threading;
+using GLib;
 using Solrelix;
 using UnityEngine;
 using UnityEngine.UI;
@@ -42,6 +45,29 @@ public class SandboxTests
     {
         InGameMenuController.Instance.m_exitToMenuButton.GetComponent<Button>().onClick.Invoke();
         Assert.True(EngineLoop.RunUntil(() => EngineLoop.CurrentScene == "title_screen", 10));
+    }
+
+    // EngineLoop.RunUntil, each frame run once the path searches its characters started (GLib.ThreadedJob
+    // threads) have ended, so that a character finds his route the frame after he asks for it, on any
+    // machine, and a seeded game meets the same draws. (The jobs' thread count is not waited on: a
+    // search aborted by WalkComponent.Stop never takes itself off it.)
+    static readonly FieldInfo sm_pathfinderJob = typeof(WalkComponent).GetField("m_pathfinderJob", BindingFlags.NonPublic | BindingFlags.Instance);
+    static readonly FieldInfo sm_jobThread = typeof(ThreadedJob).GetField("m_thread", BindingFlags.NonPublic | BindingFlags.Instance);
+
+    internal static bool RunUntil(Func<bool> done, int frames)
+    {
+        return EngineLoop.RunUntil(() =>
+        {
+            foreach (GLib.Entity c in Hospital.Instance.m_characters)
+            {
+                WalkComponent walk = c.GetComponent<WalkComponent>();
+                ThreadedJob job = walk == null ? null : (ThreadedJob)sm_pathfinderJob.GetValue(walk);
+                Thread thread = job == null ? null : (Thread)sm_jobThread.GetValue(job);
+                if (thread != null)
+                    thread.Join();
+            }
+            return done();
+        }, frames);
     }
 
     // Runs a job with the engine log captured: the game catches a character's exception and logs it

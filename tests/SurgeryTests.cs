@@ -15,7 +15,7 @@ public class SurgeryTests
     static Department StartWithTheatre()
     {
         Entity nurse;
-        Department medicine = CareTests.StartWithWard(out nurse);
+        Department medicine = CareTests.StartWithWard(out nurse, 1);
         Floor floor = Hospital.Instance.GetGroundFloor();
         // A second ward bed, so a pneumonia patient does not keep the surgical patient out.
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 16, 14, Direction.SW);
@@ -51,7 +51,7 @@ public class SurgeryTests
     [Fact]
     public void AnAdmittedPatientIsOperatedOnInTheTheatreAndReleased()
     {
-        SandboxTests.RunLogged(OperateAndRelease);
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(OperateAndRelease));
     }
 
     static void OperateAndRelease()
@@ -69,7 +69,7 @@ public class SurgeryTests
         Entity operated = null;
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();
-        Assert.True(EngineLoop.RunUntil(() =>
+        Assert.True(SandboxTests.RunUntil(() =>
         {
             foreach (Entity c in Hospital.Instance.m_characters)
             {
@@ -83,7 +83,7 @@ public class SurgeryTests
                     operated = c;
             }
             return operated != null || EngineLoop.ExceptionCount > 0;
-        }, 12500));
+        }, 3000));
         Assert.Equal(0, EngineLoop.ExceptionCount);
         Assert.Superset(new HashSet<HospitalizationState> { HospitalizationState.InBed, HospitalizationState.BeingTransportedToTreatment,
             HospitalizationState.BeingTreated, HospitalizationState.BeingTransportedBackToRoom, HospitalizationState.Leaving }, seen[operated]);

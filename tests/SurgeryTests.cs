@@ -12,10 +12,10 @@ public class SurgeryTests
     // CareTests' ward of the department (its clinic in an office of the type given) plus an operating theatre with its table and equipment, a
     // stretcher, and the surgical team: a surgeon and an anesthesiologist in the on-call room (its
     // advanced-diagnosis doctor assists), two surgery nurses at the nurses' station.
-    internal static Department StartWithTheatre(string department, string office)
+    internal static Department StartWithTheatre(string department, string office, int seed)
     {
         Entity nurse;
-        Department medicine = CareTests.StartWithWard(out nurse, department, office);
+        Department medicine = CareTests.StartWithWard(out nurse, department, office, seed: seed);
         Floor floor = Hospital.Instance.GetGroundFloor();
         // A second ward bed, so another patient of the ward does not keep the surgical patient out.
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 16, 14, Direction.SW);
@@ -53,14 +53,13 @@ public class SurgeryTests
     [Fact]
     public void AnAdmittedPatientIsOperatedOnInTheTheatreAndReleased()
     {
-        SandboxTests.RunLogged(OperateAndRelease);
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(OperateAndRelease));
     }
 
     static void OperateAndRelease()
     {
         // The department's patients have appendicitis or hemorrhoids (SurgeryVariants.xml): a seed under which an appendicitis patient comes early.
-        UnityEngine.Random.InitState(1);
-        Department surgical = StartWithTheatre("DPT_GENERAL_SURGERY_DEPARTMENT", "ROOM_TYPE_GENERAL_SURGERY_OFFICE");
+        Department surgical = StartWithTheatre("DPT_GENERAL_SURGERY_DEPARTMENT", "ROOM_TYPE_GENERAL_SURGERY_OFFICE", 1);
         // The surgical team counts: a surgeon, an assistant, an anesthesiologist and surgery nurses.
         Assert.True(surgical.m_departmentPersistentData.m_departmentValidity.m_surgeryStaff);
 
@@ -73,7 +72,7 @@ public class SurgeryTests
         Entity operated = null;
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();
-        Assert.True(EngineLoop.RunUntil(() =>
+        Assert.True(SandboxTests.RunUntil(() =>
         {
             foreach (Entity c in Hospital.Instance.m_characters)
             {
@@ -87,7 +86,7 @@ public class SurgeryTests
                     operated = c;
             }
             return operated != null || EngineLoop.ExceptionCount > 0;
-        }, 12500));
+        }, 3000));
         Assert.Equal(0, EngineLoop.ExceptionCount);
         Assert.Superset(new HashSet<HospitalizationState> { HospitalizationState.InBed, HospitalizationState.BeingTransportedToTreatment,
             HospitalizationState.BeingTreated, HospitalizationState.BeingTransportedBackToRoom, HospitalizationState.Leaving }, seen[operated]);

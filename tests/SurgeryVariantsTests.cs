@@ -14,8 +14,7 @@ public class SurgeryVariantsTests
     // whom the surgery treated leaves.
     static void OperateAndRelease(int seed, string department, string office, string treatment)
     {
-        UnityEngine.Random.InitState(seed);
-        Department ward = SurgeryTests.StartWithTheatre(department, office);
+        Department ward = SurgeryTests.StartWithTheatre(department, office, seed);
         Assert.True(ward.m_departmentPersistentData.m_departmentValidity.m_surgeryStaff);
         Assert.True(ward.AcceptsOutpatients());
 

@@ -12,7 +12,7 @@ using Xunit;
 public class LevelsRunTests
 {
     // The Campaign tab's level started; the level's script, its first text box shown with its text.
-    static GlobalScript StartLevel(string level, string firstText)
+    internal static GlobalScript StartLevel(string level, string firstText)
     {
         TitleScreenNewGameController chooser = SandboxTests.OpenSandboxChooser();
         chooser.m_campaignButton.GetComponent<Button>().onClick.Invoke();
@@ -28,7 +28,7 @@ public class LevelsRunTests
 
     // A campaign level unlocked as finishing the one before does; the profile is read back from a
     // fresh folder afterwards, so that the next test finds it locked.
-    static void Unlocked(string level, Action body)
+    internal static void Unlocked(string level, Action body)
     {
         SandboxTests.OpenSandboxChooser();
         PlayerProfile.Instance.UnlockCampaignLevel(Database.Instance.GetEntry<GameDBCampaignLevel>(level));
@@ -43,7 +43,7 @@ public class LevelsRunTests
         }
     }
 
-    static void Next(int times)
+    internal static void Next(int times)
     {
         for (int i = 0; i < times; i++)
         {

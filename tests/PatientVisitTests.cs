@@ -40,13 +40,21 @@ public class PatientVisitTests
 
     // A sandbox game from the title's chooser with the emergency department's clinic built and staffed:
     // a reception, a waiting room and a doctor's office, a receptionist and a doctor.
-    internal static Department StartWithClinic(out Entity doctor)
+    // allUnlocked: the chooser's All unlocked rules (departments, rooms, ambulances).
+    internal static Department StartWithClinic(out Entity doctor, bool allUnlocked = false)
     {
         TitleScreenNewGameController chooser = SandboxTests.OpenSandboxChooser();
+        if (allUnlocked)
+            chooser.m_configurationAllUnlockedButton.GetComponentInChildren<Button>().onClick.Invoke();
         chooser.m_startButton.GetComponentInChildren<Button>().onClick.Invoke();
         Assert.True(EngineLoop.RunUntil(() => StreamingAssetManager.GetInstance().IsReady() && Hospital.Instance != null && Hospital.Instance.GetGroundFloor() != null, 200));
         EngineLoop.RunFrames(2);
+        return BuildClinic(out doctor);
+    }
 
+    // The clinic built and staffed on the lot of the game started.
+    internal static Department BuildClinic(out Entity doctor)
+    {
         Department emergency = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY"));
         Hospital.Instance.SelectDepartment(emergency);
         Floor floor = Hospital.Instance.GetGroundFloor();

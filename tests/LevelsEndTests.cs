@@ -46,4 +46,28 @@ public class LevelsEndTests
             SandboxTests.ExitToMenu();
         });
     }
+
+    // J61: campaign 01 from the Campaign tab; its clinic built, its insurer's patients treated pass
+    // its first task: the script shows its next text and moves to its second task.
+    [Fact]
+    public void Campaign01PassesItsFirstTaskByTreatingPatients()
+    {
+        SandboxTests.RunLogged(() => LevelsRunTests.Unlocked("LEVEL_CAMPAIGN_01", () =>
+        {
+            UnityEngine.Random.InitState(1);
+            GlobalScript script = LevelsRunTests.StartLevel("LEVEL_CAMPAIGN_01", "Welcome to your new hospital.");
+            LevelsRunTests.Next(2);
+            Assert.Equal("WAITING_TASK", script.m_stateData.m_state);
+            Entity doctor;
+            PatientVisitTests.BuildClinic(out doctor);
+            EngineLoop.FrameStep = 0.1f;
+            GameTimeController.Instance.OnGameSpeedFastest();
+            Assert.True(EngineLoop.RunUntil(() => script.m_stateData.m_state == "WAITING_FIRST_PATIENTS_TREATED", 4000));
+            Assert.True(TutorialController.Instance.m_tutorialTextBox.activeSelf);
+            Assert.Equal("CAMPAIGN_01_TREATED_FIRST_PATIENTS", TutorialController.Instance.m_state.m_currentMessageLocID);
+            LevelsRunTests.Next(1);
+            Assert.Equal("WAITING_SECOND_TASK", script.m_stateData.m_state);
+            SandboxTests.ExitToMenu();
+        }));
+    }
 }

@@ -43,15 +43,23 @@ public class PatientVisitTests
     // game's draws from its start, behind the title's launch check; a test that waits on them runs in
     // its own domain (DatabaseTests.Isolated): the sound buses (GLib.SoundEngine, one per process) keep
     // the events of earlier games' destroyed sources, which changes how many sounds, each a draw, play.
-    internal static Department StartWithClinic(out Entity doctor, int? seed = null)
+    // allUnlocked: the chooser's All unlocked rules (departments, rooms, ambulances).
+    internal static Department StartWithClinic(out Entity doctor, int? seed = null, bool allUnlocked = false)
     {
         TitleScreenNewGameController chooser = SandboxTests.OpenSandboxChooser();
         if (seed != null)
             UnityEngine.Random.InitState(seed.Value);
+        if (allUnlocked)
+            chooser.m_configurationAllUnlockedButton.GetComponentInChildren<Button>().onClick.Invoke();
         chooser.m_startButton.GetComponentInChildren<Button>().onClick.Invoke();
         Assert.True(EngineLoop.RunUntil(() => StreamingAssetManager.GetInstance().IsReady() && Hospital.Instance != null && Hospital.Instance.GetGroundFloor() != null, 200));
         EngineLoop.RunFrames(2);
+        return BuildClinic(out doctor);
+    }
 
+    // The clinic built and staffed on the lot of the game started.
+    internal static Department BuildClinic(out Entity doctor)
+    {
         Department emergency = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY"));
         Hospital.Instance.SelectDepartment(emergency);
         Floor floor = Hospital.Instance.GetGroundFloor();

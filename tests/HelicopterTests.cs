@@ -64,7 +64,7 @@ public class HelicopterTests
     static Ambulance StartWithHelicopter()
     {
         Entity nurse;
-        CareTests.StartWithWard(out nurse, seed: 1);
+        CareTests.StartWithWard(out nurse, seed: 2);
         GameDBFloorType grass = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS");
         MapEditorController.sm_instance.FillFloor(new Vector2i(0, 1), new Vector2i(95, 50), grass);
         MapEditorController.sm_instance.FillFloor(new Vector2i(4, 4), new Vector2i(5, 5), grass, true);
@@ -102,7 +102,8 @@ public class HelicopterTests
             seen.Add(helicopter.m_state.m_state);
             if (helicopter.m_state.m_patient != null && helicopter.m_state.m_patient.GetEntity() != null)
                 brought = helicopter.m_state.m_patient.GetEntity();
-            return brought != null && brought.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState == HospitalizationState.InBed;
+            // On the emergency ward an immobile patient is a trauma patient: in bed he waits for an on-call surgeon's stabilization (TraumaTests).
+            return brought != null && brought.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState == HospitalizationState.WaitingForStabilization;
         }, 4000), "helicopter states: " + string.Join(",", seen));
         Assert.Subset(seen, new HashSet<AmbulanceState> { AmbulanceState.PARKED, AmbulanceState.MOVING_OUT_FROM_MAP, AmbulanceState.OUT_ON_A_MISSION, AmbulanceState.COMING_BACK_WITH_PATIENT, AmbulanceState.COMING_BACK_WAITING_FOR_PARAMEDIC });
         BehaviorPatient patient = brought.GetComponent<BehaviorPatient>();
@@ -110,7 +111,7 @@ public class HelicopterTests
         Assert.Equal("DPT_EMERGENCY", patient.GetDepartment().GetDepartmentType().DatabaseID.ToString());
         Assert.True(brought.GetComponent<WalkComponent>().IsSittingOn(Hospital.Instance.GetGroundFloor().m_tileObjects[35, 8].m_centerObject));
         Assert.Equal(1, helicopter.m_state.m_callCount);
-        Assert.True(EngineLoop.RunUntil(() => helicopter.m_state.m_state == AmbulanceState.PARKED, 500));
+        Assert.True(SandboxTests.RunUntil(() => helicopter.m_state.m_state == AmbulanceState.PARKED, 500));
         Assert.Equal(0, EngineLoop.ExceptionCount);
         SandboxTests.ExitToMenu();
     }

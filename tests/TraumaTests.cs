@@ -38,12 +38,11 @@ public class TraumaTests
     [Fact]
     public void ACrashsTraumaPatientIsStabilizedInTheTraumaCenter()
     {
-        SandboxTests.RunLogged(StabilizeTheCrash);
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(StabilizeTheCrash));
     }
 
     static void StabilizeTheCrash()
     {
-        UnityEngine.Random.InitState(29);
         Entity surgeon;
         Department emergency = StartWithTraumaCenter(out surgeon);
 
@@ -55,7 +54,7 @@ public class TraumaTests
         GameTimeController.Instance.OnGameSpeedFastest();
         Entity stabilized = null, stabilizer = null;
         var steps = new HashSet<string>();
-        Assert.True(EngineLoop.RunUntil(() =>
+        Assert.True(SandboxTests.RunUntil(() =>
         {
             foreach (Entity p in patients)
             {
@@ -94,12 +93,11 @@ public class TraumaTests
     [Fact]
     public void AnAcceptedCrashsPatientsAreCuredAndTheEventPays()
     {
-        SandboxTests.RunLogged(CureTheCrash);
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(CureTheCrash));
     }
 
     static void CureTheCrash()
     {
-        UnityEngine.Random.InitState(29);
         Entity surgeon;
         StartWithTraumaCenter(out surgeon);
         GlobalScript script = CrashTests.AcceptTheCrash();
@@ -108,7 +106,7 @@ public class TraumaTests
         var resuscitated = new HashSet<Entity>();
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();
-        Assert.True(EngineLoop.RunUntil(() =>
+        Assert.True(SandboxTests.RunUntil(() =>
         {
             foreach (Entity p in patients)
             {
@@ -132,7 +130,7 @@ public class TraumaTests
         foreach (Entity p in patients)
             Assert.True(p.GetComponent<BehaviorPatient>().HasBeenCorrectlyTreated());
         // The cured trauma patients are released from the trauma center.
-        Assert.True(EngineLoop.RunUntil(() => patients.All(p => p.GetComponent<BehaviorPatient>().m_state.m_patientState == PatientState.Left), 1500));
+        Assert.True(SandboxTests.RunUntil(() => patients.All(p => p.GetComponent<BehaviorPatient>().m_state.m_patientState == PatientState.Left), 1500));
         SandboxTests.ExitToMenu();
     }
 }

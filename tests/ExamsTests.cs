@@ -13,10 +13,10 @@ public class ExamsTests
     // The staffed clinic, and on a second block internal medicine's office with a desk, its
     // waiting room and its doctor; then the rooms and objects a test names, and the staff of its
     // rooms. Patients whose examinations are missing wait for the player.
-    static Department StartWithOffice()
+    static Department StartWithOffice(int seed)
     {
         Entity doctor;
-        PatientVisitTests.StartWithClinic(out doctor);
+        PatientVisitTests.StartWithClinic(out doctor, seed);
         Department medicine = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_INTERNAL_MEDICINE_DEPARTMENT"));
         Hospital.Instance.SelectDepartment(medicine);
         Floor floor = Hospital.Instance.GetGroundFloor();
@@ -69,7 +69,7 @@ public class ExamsTests
         int income = 0, paid = 0;
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();
-        Assert.True(EngineLoop.RunUntil(() =>
+        Assert.True(SandboxTests.RunUntil(() =>
         {
             int now = medicine.m_departmentPersistentData.m_todaysStatistics.m_incomeClinic;
             foreach (Entity c in Hospital.Instance.m_characters)
@@ -100,18 +100,17 @@ public class ExamsTests
     [Fact]
     public void APatientIsExaminedInTheRadiologyRooms()
     {
-        SandboxTests.RunLogged(Radiology);
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(Radiology));
     }
 
     // A patient short of breath: the interview leaves two conditions; the X-ray and the
     // angiography find what both have, the CT the clot only the embolism has.
     static void Radiology()
     {
-        UnityEngine.Random.InitState(28);
-        Department medicine = StartWithOffice();
+        Department medicine = StartWithOffice(4);
         BuildRadiology(medicine);
         int payment;
-        BehaviorPatient patient = RunUntilTreated(medicine, "DIA_PULMONARY_EMBOLISM", 6000, out payment);
+        BehaviorPatient patient = RunUntilTreated(medicine, "DIA_PULMONARY_EMBOLISM", 4000, out payment);
         AssertExamined(patient, "EXM_INTERVIEW", "EXM_XRAY", "EXM_ANGIOGRAPHY", "EXM_CT");
         Assert.Equal("DIA_PULMONARY_EMBOLISM", patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
         Assert.Equal(patient.GetInsurancePayment(true), payment);
@@ -121,7 +120,7 @@ public class ExamsTests
     [Fact]
     public void APatientIsExaminedByTheOfficesOwnAndOptionalEquipment()
     {
-        SandboxTests.RunLogged(Office);
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(Office));
     }
 
     // A dizzy patient: the chest examination, the urine analysis (at the WC), the palpation and the
@@ -129,15 +128,14 @@ public class ExamsTests
     // out the one he does not have.
     static void Office()
     {
-        UnityEngine.Random.InitState(28);
-        Department medicine = StartWithOffice();
+        Department medicine = StartWithOffice(28);
         PatientVisitTests.Object("OBJECT_SAMPLE_TRAY", 13, 21, Direction.SW);
         PatientVisitTests.Object("OBJECT_ULTRASOUND", 15, 21, Direction.SW);
         PatientVisitTests.Object("OBJECT_MEDICAL_LIBRARY", 17, 21, Direction.SW);
         PatientVisitTests.Room("ROOM_TYPE_WC", 23, 18, 25, 20);
         PatientVisitTests.Object("OBJECT_TOILET", 24, 19, Direction.SW);
         int payment;
-        BehaviorPatient patient = RunUntilTreated(medicine, "DIA_HYPERTENSION", 6000, out payment);
+        BehaviorPatient patient = RunUntilTreated(medicine, "DIA_HYPERTENSION", 2000, out payment);
         AssertExamined(patient, "EXM_INTERVIEW", "EXM_PHYSICAL_CHEST", "EXM_URINE_ANALYSIS", "EXM_PALPATION", "EXM_ULTRASOUND", "EXM_DIFFERENTIAL_DIAGNOSIS");
         Assert.Equal("DIA_HYPERTENSION", patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
         Assert.Equal(patient.GetInsurancePayment(true), payment);
@@ -147,19 +145,18 @@ public class ExamsTests
     [Fact]
     public void APatientIsTreatedByPrescriptionAndReceipt()
     {
-        SandboxTests.RunLogged(Treatments);
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(Treatments));
     }
 
     // A patient with chest pressure: the heart monitoring finds the ischemia; the doctor
     // prescribes a nitrate at his desk and prints an aspirin receipt at the printer.
     static void Treatments()
     {
-        UnityEngine.Random.InitState(28);
-        Department medicine = StartWithOffice();
+        Department medicine = StartWithOffice(2);
         PatientVisitTests.Object("OBJECT_HEART_MONITOR", 18, 19, Direction.SW);
         PatientVisitTests.Object("OBJECT_PRINTER", 19, 21, Direction.SW);
         int payment;
-        BehaviorPatient patient = RunUntilTreated(medicine, "DIA_ANGINA", 6000, out payment);
+        BehaviorPatient patient = RunUntilTreated(medicine, "DIA_ANGINA", 700, out payment);
         AssertExamined(patient, "EXM_INTERVIEW", "EXM_HEART_MONITORING");
         Assert.Equal("DIA_ANGINA", patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
         ProcedureQueue queue = patient.GetComponent<ProcedureComponent>().m_state.m_procedureQueue;

@@ -32,7 +32,7 @@ public class SurgeryVariantsTests
             diagnosis = c.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry;
             patientsDepartment = c.GetComponent<BehaviorPatient>().GetDepartment();
             return true;
-        }, 20000);
+        }, 3000);
         Assert.Equal(0, EngineLoop.ExceptionCount);
         Assert.Superset(new HashSet<HospitalizationState> { HospitalizationState.InBed, HospitalizationState.BeingTransportedToTreatment,
             HospitalizationState.BeingTreated, HospitalizationState.BeingTransportedBackToRoom, HospitalizationState.Leaving }, seen[operated]);
@@ -46,25 +46,25 @@ public class SurgeryVariantsTests
     [Fact]
     public void AnArmFractureIsOperatedOnInOrthopaedics()
     {
-        SandboxTests.RunLogged(() => OperateAndRelease(2, "DPT_ORTHOPAEDICS_AND_TRAUMATOLOGY", "ROOM_TYPE_DOCTORS_OFFICE", "TRT_ARM_FRACTURE_SURGERY"));
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(() => OperateAndRelease(5, "DPT_ORTHOPAEDICS_AND_TRAUMATOLOGY", "ROOM_TYPE_DOCTORS_OFFICE", "TRT_ARM_FRACTURE_SURGERY")));
     }
 
     [Fact]
     public void ALegFractureIsOperatedOnInOrthopaedics()
     {
-        SandboxTests.RunLogged(() => OperateAndRelease(1, "DPT_ORTHOPAEDICS_AND_TRAUMATOLOGY", "ROOM_TYPE_DOCTORS_OFFICE", "TRT_LEG_FRACTURE_SURGERY"));
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(() => OperateAndRelease(1, "DPT_ORTHOPAEDICS_AND_TRAUMATOLOGY", "ROOM_TYPE_DOCTORS_OFFICE", "TRT_LEG_FRACTURE_SURGERY")));
     }
 
     [Fact]
     public void AHematomaIsOperatedOnInNeurology()
     {
-        SandboxTests.RunLogged(() => OperateAndRelease(1, "DPT_NEUROLOGY", "ROOM_TYPE_DOCTORS_OFFICE", "TRT_CRANIOTOMY"));
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(() => OperateAndRelease(1, "DPT_NEUROLOGY", "ROOM_TYPE_DOCTORS_OFFICE", "TRT_CRANIOTOMY")));
     }
 
     [Fact]
     public void HemorrhoidsAreLigatedInGeneralSurgery()
     {
-        SandboxTests.RunLogged(() => OperateAndRelease(1, "DPT_GENERAL_SURGERY_DEPARTMENT", "ROOM_TYPE_GENERAL_SURGERY_OFFICE", "TRT_HEMORRHOID_LIGATION"));
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(() => OperateAndRelease(6, "DPT_GENERAL_SURGERY_DEPARTMENT", "ROOM_TYPE_GENERAL_SURGERY_OFFICE", "TRT_HEMORRHOID_LIGATION")));
     }
 
     [Fact]

@@ -21,9 +21,9 @@ public class StaffDayTests
     // (4..5, 4..5) included: the ground floor's room graph (the path distances object searches
     // use) grows from the corner (0, 0) and seeds a new area only at the west and south edges of
     // the last, so a bare parking spot cuts off the lot north of the road's strip.
-    internal static Department Clinic(out Entity doctor)
+    internal static Department Clinic(out Entity doctor, int? seed = null)
     {
-        Department emergency = PatientVisitTests.StartWithClinic(out doctor);
+        Department emergency = PatientVisitTests.StartWithClinic(out doctor, seed);
         GameDBFloorType grass = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS");
         MapEditorController.sm_instance.FillFloor(new Vector2i(0, 1), new Vector2i(95, 18), grass);
         MapEditorController.sm_instance.FillFloor(new Vector2i(4, 4), new Vector2i(5, 5), grass, true);
@@ -181,7 +181,7 @@ public class StaffDayTests
     [Fact]
     public void APatientTheDepartmentCannotTreatIsSentOn()
     {
-        SandboxTests.RunLogged(SentOn);
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(SentOn));
     }
 
     // Internal medicine has other conditions too (bronchitis): the tests follow a migraine patient.
@@ -192,6 +192,7 @@ public class StaffDayTests
 
     // Patients with conditions of departments the hospital lacks: the share of them is a tweakable
     // (none ships), raised for this game; the database is read once per process, so it is put back.
+    // Seeded in its own domain: with seed 4 the migraine patient leaves after about 550 frames.
     static void SentOn()
     {
         SandboxTests.OpenSandboxChooser();
@@ -201,13 +202,15 @@ public class StaffDayTests
         try
         {
             Entity doctor;
-            Department emergency = Clinic(out doctor);
+            Department emergency = Clinic(out doctor, 4);
             // A migraine belongs to internal medicine: the emergency doctor diagnoses it in the
             // interview, finds no department open to treat it and no treatment of its own, and the
             // patient leaves untreated after waiting half an hour for the player.
             BehaviorPatient patient = null;
             var states = new System.Collections.Generic.HashSet<PatientState>();
-            Assert.True(Until(() =>
+            EngineLoop.FrameStep = 0.1f;
+            GameTimeController.Instance.OnGameSpeedFastest();
+            Assert.True(SandboxTests.RunUntil(() =>
             {
                 if (patient == null)
                     patient = Hospital.Instance.m_characters.Select(c => c.GetComponent<BehaviorPatient>()).FirstOrDefault(p => p != null && p.m_state.m_patientState == PatientState.BeingExamined && Migraine(p));

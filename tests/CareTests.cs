@@ -75,15 +75,15 @@ public class CareTests
     static void HospitalizeFeedAndRelease()
     {
         Entity nurse;
-        Department ward = StartWithWard(out nurse, seed: 1);
+        Department ward = StartWithWard(out nurse, seed: 2);
         Assert.True(ward.AcceptsInpatients());
         Assert.Equal("ROOM_TYPE_NURSES_STATION", nurse.GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity().m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString());
 
         // Referred patients are diagnosed in the department's office and admitted: the ward's bed,
         // pills by the nurse, lunch from the nurse's cart, and release when the stay is over.
         // The doctor's rounds from his on-call room in the morning (9-10) mark each of his patients seen; a
-        // patient admitted after them is released unseen. Seed 1 admits one the first morning, released
-        // that afternoon (about 1000 frames).
+        // patient admitted after them is released unseen. Seed 2 admits one the first morning, released
+        // that afternoon (about 900 frames).
         var seen = new Dictionary<Entity, HashSet<HospitalizationState>>();
         var rounded = new HashSet<Entity>();
         Entity released = RunUntilPatient(seen, c =>
@@ -92,7 +92,7 @@ public class CareTests
             if (h.m_state.m_finishedDoctorsRounds)
                 rounded.Add(c);
             return rounded.Contains(c) && seen[c].Contains(HospitalizationState.Eating) && h.m_state.m_hospitalizationState == HospitalizationState.Leaving;
-        }, 3000);
+        }, 2500);
         Assert.Subset(seen[released], new HashSet<HospitalizationState> { HospitalizationState.GoingToBed, HospitalizationState.InBed,
             HospitalizationState.BeingTreated, HospitalizationState.OverridenByNurseCheckUp, HospitalizationState.OverridenByDoctorsRounds, HospitalizationState.Eating, HospitalizationState.Leaving });
         BehaviorPatient patient = released.GetComponent<BehaviorPatient>();

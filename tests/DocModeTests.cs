@@ -120,7 +120,9 @@ public class DocModeTests
     }
 
     // J33 with the DLC: the hiring panel's character editor button opens the editor on the kind of
-    // employee the panel shows (its doctors), and the editor follows the panel to its nurses.
+    // employee the panel shows (its doctors), and the editor follows the panel to its nurses. The panel
+    // opened for a workspace and closed unbinds it, unless the editor is open (it hires for it); a
+    // department picked closes the editor.
     [Fact]
     public void TheHiringPanelsCharacterEditorFollowsItsCandidates()
     {
@@ -131,19 +133,46 @@ public class DocModeTests
         });
     }
 
+    // The hiring panel opened from the logistics mode's workspace panel of the desk (its day slot, then
+    // the staff picker's hire button).
+    static HiringPanelController HireFor(TileObject desk)
+    {
+        LogisticsUIController.Instance.m_workspacePanels[desk].GetComponent<LogisticsWorkspacePanelController>().m_buttonAssign.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrame();
+        LogisticsUIController.Instance.m_selectCharactersPanel.GetComponentInChildren<IconButtonController>().GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrame();
+        Assert.Equal(desk, HiringManager.Instance.m_workspace.GetEntity());
+        return MapEditorUIController.Instance.m_hiringPanel.GetComponent<HiringPanelController>();
+    }
+
     static void Editor()
     {
         TileObject desk;
         StaffingTests.StartWithOffice(out desk);
-        HiringPanelController hiring = StaffingTests.OpenHiring();
+        GameModePanelController.Instance.m_buttonLogistics.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        HiringPanelController hiring = HireFor(desk);
         Assert.False(hiring.m_characterEditorPanel.activeSelf);
+        hiring.m_buttonClose.GetComponent<IconButtonController>().OnClick();
+        Assert.False(hiring.gameObject.activeSelf);
+        Assert.True(HiringManager.Instance.m_workspace == null);
+
+        hiring = HireFor(desk);
         hiring.m_characterEditorButton.GetComponentInChildren<IconButtonController>().OnClick();
         Assert.True(hiring.m_characterEditorPanel.activeSelf);
-        Assert.Equal(SolrelixTypes.CharacterDoctor, CharacterEditorController.Instance.m_characterType);
+        Assert.Equal(SolrelixTypes.CharacterDoctorWithInterns, CharacterEditorController.Instance.m_characterType);
         // The panel turned to nurses, as a workspace's nurse slot turns it.
         hiring.SetCharacterType(SolrelixTypes.CharacterNurse, IconManager.ICON_NURSE_MANAGEMENT - 4, "Nurse");
         EngineLoop.RunFrame();
         Assert.Equal(SolrelixTypes.CharacterNurse, CharacterEditorController.Instance.m_characterType);
+        hiring.m_buttonClose.GetComponent<IconButtonController>().OnClick();
+        Assert.False(hiring.gameObject.activeSelf);
+        Assert.Equal(desk, HiringManager.Instance.m_workspace.GetEntity());
+
+        // The next department (P).
+        StaffingTests.Press(KeyCode.P);
+        Assert.NotEqual(desk.m_state.m_department.GetEntity(), Hospital.Instance.m_activeDepartment.GetEntity());
+        Assert.False(hiring.m_characterEditorPanel.activeSelf);
         SandboxTests.ExitToMenu();
     }
 

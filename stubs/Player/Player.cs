@@ -335,8 +335,13 @@ public static class Player
         if (hiring != null)
         {
             hiring.m_buttonDayShift.GetComponent<IconButtonController>().m_iconIndex = 298;
-            // Its character editor (doctor mode) holds its controller and starts closed.
+            // Its close button closes the panel itself.
+            hiring.m_panel = hiring.gameObject;
+            // Its character editor (doctor mode) holds its controller and starts closed; it is the one
+            // editor whose being open keeps the workspace on closing, and that a department picked closes.
             hiring.m_characterEditorPanel.AddComponent<CharacterEditorController>();
+            hiring.m_characterEditor = hiring.m_characterEditorPanel;
+            ScenePanel<MapEditorUIController>().m_characterEditorPanel = hiring.m_characterEditorPanel;
             hiring.m_characterEditorPanel.SetActive(false);
         }
         string[] named;

@@ -21,8 +21,9 @@ public class DocModeTests
         + string.Concat(sm_filters.Select((f, i) => "<GameDBCharacterFilter ID=\"CHAR_FILTER_" + f + "\"><Color><R>255</R><G>0</G><B>" + (i * 32) + "</B></Color>"
             + (f == "HAZARD" || f == "SATISFACTION" ? "<ColorSpectrum>true</ColorSpectrum>" : "") + "</GameDBCharacterFilter>"))
         // Its levels: the tutorial on the first tutorial's clinic, one patient with a cold, its insurer with no
-        // objective of its own; the campaign level on an empty lot, its first insurer asking for a doctor
-        // created in the emergency.
+        // objective of its own; the campaign level on an empty lot, unlocked by default as the game's first
+        // campaign level is (no script unlocks it: the tutorial's end finishes only itself), its first
+        // insurer asking for a doctor created in the emergency.
         + "<GameDBCampaignLevel ID=\"DOC_MODE_LEVEL_TUTORIAL_01\"><DescriptionLocID>DOC_MODE_LEVEL_TUTORIAL_01_DESCRIPTION</DescriptionLocID><MapFile>Levels/tutorial_01_96x96.xml</MapFile><LevelScript>DLCLevelScriptTutorial</LevelScript>"
         + "<UnlockedByDefault>true</UnlockedByDefault><PatientCount>1</PatientCount><MedicalConditions><MedicalConditionRef>DIA_COMMON_COLD</MedicalConditionRef></MedicalConditions>"
         + "<LevelCategory>DLC_CAMPAIGN</LevelCategory></GameDBCampaignLevel>"
@@ -306,11 +307,11 @@ public class DocModeTests
         Assert.True(PlayerProfile.Instance.IsCampaignLevelFinished(Database.Instance.GetEntry<GameDBCampaignLevel>("DOC_MODE_LEVEL_TUTORIAL_01")));
         MapPanelController[] levels = chooser.GetComponentInChildren<MapList>().GetComponentsInChildren<MapPanelController>();
         Assert.True(levels.Single(b => b.m_level.m_id.ToString() == "DOC_MODE_LEVEL_TUTORIAL_01").m_iconState.activeSelf);
-        Assert.True(PlayerProfile.Instance.IsCampaignLevelUnlocked(levels.Single(b => b.m_level.m_id.ToString() == "DOC_MODE_LEVEL_CAMPAIGN_01").m_level.Entry));
     }
 
     // J08: the add-on's campaign level, from the DLC tab: only the emergency is open, no insurer; after its
-    // two intro texts its first insurer comes with its objective, a doctor to create in the emergency.
+    // two intro texts its first insurer comes with its objective, a doctor to create in the emergency
+    // (which no play meets: nothing in the project raises a department's created-doctors count).
     [Fact]
     public void TheAddonsCampaignLevelReachesItsFirstObjective()
     {

@@ -12,7 +12,7 @@ using Xunit;
 public class DebugToolsTests
 {
     // The pause menu (Escape) shows the debug button; it opens the debug panel.
-    static DebugControllerEngine OpenDebugPanel()
+    internal static DebugControllerEngine OpenDebugPanel()
     {
         DebugControllerEngine debug = (DebugControllerEngine)UnityEngine.Object.FindObjectsOfType(typeof(DebugControllerEngine))[0];
         Assert.False(debug.m_debugPanel.activeInHierarchy);
@@ -25,13 +25,13 @@ public class DebugToolsTests
         return debug;
     }
 
-    static void Click(GameObject button)
+    internal static void Click(GameObject button)
     {
         button.GetComponent<Button>().onClick.Invoke();
         EngineLoop.RunFrame();
     }
 
-    static void WithDebugTools(Action job)
+    internal static void WithDebugTools(Action job)
     {
         SandboxTests.RunLogged(() =>
         {

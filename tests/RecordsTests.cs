@@ -53,6 +53,31 @@ public class RecordsTests
         }
     }
 
+    static SegmentController Roles()
+    {
+        return CharacterPanelController.Instance.m_employeePanel.GetComponent<CharacterPanelRolesPanelController>().m_rolesSegmentStatic.GetComponent<SegmentController>();
+    }
+
+    // The doctor's examining role is switched off on his panel's role row (the item whose click
+    // switches it off; another item's click is undone): his patients wait. Gives the item's place.
+    static int SwitchOffExamining(Entity doctor)
+    {
+        StaffingTests.ClickCharacter(doctor);
+        EmployeeComponent employee = doctor.GetComponent<EmployeeComponent>();
+        GameDBEmployeeRole examining = Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_EXM_TRT");
+        SegmentController roles = Roles();
+        return Enumerable.Range(0, employee.GetRoleCount()).First(i =>
+        {
+            roles.GetItemComponent<Button>(i).onClick.Invoke();
+            bool switchedOff = !employee.HasRole(examining);
+            if (!switchedOff)
+            {
+                roles.GetItemComponent<Button>(i).onClick.Invoke();
+            }
+            return switchedOff;
+        });
+    }
+
     // A received patient crosses a dirty waiting room (SAT_MOD_DIRTY_ENVIRONMENT) while the office's
     // doctor's examining role is switched off on his panel; he waits over two hours, until the role
     // is switched back on and the doctor calls him (SAT_MOD_LONG_WAIT): his satisfaction falls by both.
@@ -75,22 +100,9 @@ public class RecordsTests
                 .FirstOrDefault(p => p != null && p.m_state.m_patientState == PatientState.ExaminedAtReception);
             return patient != null;
         }, 3000), "no patient was received");
-        // The doctor's examining role is switched off on his panel's role row (the item whose
-        // click switches it off; another item's click is undone).
-        StaffingTests.ClickCharacter(doctor);
+        int slot = SwitchOffExamining(doctor);
         EmployeeComponent employee = doctor.GetComponent<EmployeeComponent>();
         GameDBEmployeeRole examining = Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_EXM_TRT");
-        SegmentController roles = CharacterPanelController.Instance.m_employeePanel.GetComponent<CharacterPanelRolesPanelController>().m_rolesSegmentStatic.GetComponent<SegmentController>();
-        int slot = Enumerable.Range(0, employee.GetRoleCount()).First(i =>
-        {
-            roles.GetItemComponent<Button>(i).onClick.Invoke();
-            bool switchedOff = !employee.HasRole(examining);
-            if (!switchedOff)
-            {
-                roles.GetItemComponent<Button>(i).onClick.Invoke();
-            }
-            return switchedOff;
-        });
 
         MoodComponent mood = patient.GetComponent<MoodComponent>();
         Assert.True(Until(() => patient.m_state.m_patientState == PatientState.WaitingSitting, 300), patient.m_state.m_patientState.ToString());
@@ -99,7 +111,7 @@ public class RecordsTests
         Assert.True(Until(() => DayTime.Instance.RealTimeSecondsToIngameTimeHours(patient.m_state.m_waitingTime) > 2.2f, 3000), patient.m_state.m_patientState.ToString());
         Assert.Equal(PatientState.WaitingSitting, patient.m_state.m_patientState);
 
-        roles.GetItemComponent<Button>(slot).onClick.Invoke();
+        Roles().GetItemComponent<Button>(slot).onClick.Invoke();
         Assert.True(employee.HasRole(examining));
         StaffingTests.Press(KeyCode.Escape);
         Assert.True(Until(() => mood.HasSatisfactionModifier("SAT_MOD_LONG_WAIT"), 3000), patient.m_state.m_patientState.ToString());
@@ -204,5 +216,56 @@ public class RecordsTests
         Assert.DoesNotContain(BookmarkedCharacterManager.Instance.GetBookmarkedCharactersWithoutHidden(), p => p.GetEntity() == doctor);
         StaffingTests.Press(KeyCode.Escape);
         SandboxTests.ExitToMenu();
+    }
+    // J64's collapse buttons: the clinic's doctor examines no one (his role switched off), a nurses'
+    // station's nurse answers collapses. A waiting patient clicked on the map: each of the debug
+    // panel's low, medium and high collapse buttons gives him its symptom (exhaustion, hypovolemic
+    // shock, heart failure) and he collapses into its collapse procedure, which runs to his end.
+    [Fact]
+    public void TheDebugCollapseButtonsCollapseTheClickedPatient()
+    {
+        DatabaseTests.Isolated(() => Logged(() => DebugToolsTests.WithDebugTools(DebugCollapses)));
+    }
+
+    static void DebugCollapses()
+    {
+        Entity doctor;
+        Department emergency = PatientVisitTests.StartWithClinic(out doctor, 35);
+        // A nurses' station's nurse answers the collapses.
+        PatientVisitTests.Room("ROOM_TYPE_NURSES_STATION", 19, 12, 21, 15);
+        PatientVisitTests.Object("OBJECT_NURSES_DESK", 20, 13, Direction.SW);
+        PatientVisitTests.Hire(emergency, HiringManager.Instance.m_availableCharacters[emergency.GetDepartmentType()].m_availableSpecialistNurses, 20, 14);
+        EngineLoop.RunFrames(2);
+        SwitchOffExamining(doctor);
+        StaffingTests.Press(KeyCode.Escape);
+        DebugControllerEngine debug = DebugToolsTests.OpenDebugPanel();
+        var presses = new[] {
+            Tuple.Create(debug.m_buttonCollapseLow, "SYM_EXHAUSTION", "CONTROL_PROCEDURE_COLLAPSE_LOW"),
+            Tuple.Create(debug.m_buttonCollapseMedium, "SYM_HYPOVOLEMIC_SHOCK", "CONTROL_PROCEDURE_COLLAPSE_MEDIUM"),
+            Tuple.Create(debug.m_buttonCollapseHigh, "SYM_HEART_FAILURE", "CONTROL_PROCEDURE_COLLAPSE_HIGH") };
+        var collapsed = new System.Collections.Generic.List<Entity>();
+        foreach (var press in presses)
+        {
+            Entity patient = null;
+            Assert.True(Until(() =>
+            {
+                patient = Hospital.Instance.m_characters.FirstOrDefault(c => c.GetComponent<BehaviorPatient>() != null
+                    && c.GetComponent<BehaviorPatient>().m_state.m_patientState == PatientState.WaitingSitting && !collapsed.Contains(c));
+                return patient != null;
+            }, 3000), "no patient waits for " + press.Item2);
+            StaffingTests.ClickCharacter(patient);
+            Assert.Equal(patient, CharacterPanelController.Instance.Character);
+            DebugToolsTests.Click(press.Item1);
+            Assert.Contains(patient.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_symptoms, s => s.m_symptom.Entry.DatabaseID.ToString() == press.Item2);
+            Assert.True(Until(() =>
+            {
+                ProcedureScript script = patient.GetComponent<ProcedureComponent>().m_state.m_currentProcedureScript.GetEntity();
+                return script is ProcedureScriptCollapse && script.m_stateData.GetProcedure().DatabaseID.ToString() == press.Item3;
+            }, 300), patient.GetComponent<BehaviorPatient>().m_state.m_patientState.ToString());
+            collapsed.Add(patient);
+        }
+        Func<Entity, PatientState> state = p => p.GetComponent<BehaviorPatient>().m_state.m_patientState;
+        Assert.True(Until(() => collapsed.All(p => state(p) == PatientState.Left || state(p) == PatientState.Dead), 3000),
+            string.Join(" ", collapsed.Select(state)));
     }
 }

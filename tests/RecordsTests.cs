@@ -10,7 +10,7 @@ using Xunit;
 
 // The records the code reads by literal ID (Database/Records.xml) met in play, and the staff's
 // upkeep: a patient's satisfaction, a statistic's achievement, the janitor's break in the cleaning
-// closet, an employee's bookmark. Each fails on an exception or on a record missing from the
+// closet, an employee's bookmark, the debug panel's collapses. Each fails on an exception or on a record missing from the
 // database in its log.
 public class RecordsTests
 {

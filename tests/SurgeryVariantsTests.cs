@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using GLib;
 using Solrelix;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // J36, the other surgeries and departments: a patient of the orthopaedics, neurology or general
@@ -65,6 +66,96 @@ public class SurgeryVariantsTests
     public void HemorrhoidsAreLigatedInGeneralSurgery()
     {
         DatabaseTests.Isolated(() => SandboxTests.RunLogged(() => OperateAndRelease(6, "DPT_GENERAL_SURGERY_DEPARTMENT", "ROOM_TYPE_GENERAL_SURGERY_OFFICE", "TRT_HEMORRHOID_LIGATION")));
+    }
+
+    [Fact]
+    public void AWardPatientsLabSampleReachesHisDiagnosis()
+    {
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(WardLabSample));
+    }
+
+    // Internal medicine's ward, a stretcher, and in the on-call room (the doctor's workspace no
+    // outpatient enters) a blood draw chair and a sample tray; no stat lab yet. A fatigue patient
+    // (Lab.xml) stays undiagnosed in the clinic and waits for the player, who admits him from his
+    // panel, builds the stat lab and hands him back to the doctors. In the ward his diagnosis is still
+    // ambiguous: the player plans the blood test. A stretcher takes him to the chair (its transport
+    // point), the on-call doctor takes the sample, the lab specialist fetches it there and tests it,
+    // and the result gives the ward doctor the diagnosis. Seed 5 brings the fatigue patient first.
+    static void WardLabSample()
+    {
+        Entity nurse;
+        Department medicine = CareTests.StartWithWard(out nurse, seed: 5);
+        PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 16, 14, Direction.SW);
+        PatientVisitTests.Object("OBJECT_BLOOD_DRAW_CHAIR", 26, 13, Direction.SW);
+        PatientVisitTests.Object("OBJECT_SAMPLE_TRAY", 26, 15, Direction.SW);
+        PatientVisitTests.Object("COMPOSITE_OBJECT_STRETCHER", 19, 14, Direction.SW);
+        GameDBSymptom fatigue = Database.Instance.GetEntry<GameDBSymptom>("SYM_FATIGUE");
+        BehaviorPatient patient = null;
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        Assert.True(SandboxTests.RunUntil(() =>
+        {
+            foreach (Entity c in Hospital.Instance.m_characters)
+            {
+                BehaviorPatient p = c.GetComponent<BehaviorPatient>();
+                if (p != null && p.m_state.m_patientState == PatientState.BlockedByAmbiguousResults && p.m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry.HasSymptom(fatigue))
+                    patient = p;
+            }
+            return patient != null;
+        }, 300));
+
+        CharacterPanelPatientPanelController panel = TakeOver(patient);
+        FakeMap<GameDBTreatment, ProcedureSceneAvailability> treatments = patient.GetComponent<ProcedureComponent>().GetAllTreatmentsForMedicalCondition(patient.m_state.m_medicalCondition, TreatmentPlanningMode.ALL_SYMPTOMS);
+        int ward = treatments.m_keys.FindIndex(t => t.DatabaseID.ToString() == "TRT_HOSPITALIZATION_NORMAL");
+        panel.m_availableTreatmentsStaticSegment.GetComponent<SegmentController>().GetItemComponent<Button>(ward).onClick.Invoke();
+        // The stat lab (LabTests' room) and its specialist, on the lot's grass and new foundations.
+        MapEditorController.sm_instance.FillFloor(new Vector2i(0, 0), new Vector2i(40, 30), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"), true);
+        MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(10, 17), new Vector2i(18, 22), true);
+        PatientVisitTests.Room("ROOM_TYPE_STAT_LAB", 12, 18, 16, 21);
+        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 13, 19, Direction.SW);
+        PatientVisitTests.Object("OBJECT_MEDICAL_FRIDGE", 15, 19, Direction.SW);
+        PatientVisitTests.Object("OBJECT_LAB_ANALYZER", 15, 21, Direction.SW);
+        Entity specialist = PatientVisitTests.Hire(medicine, HiringManager.Instance.m_availableCharacters[medicine.GetDepartmentType()].m_availableTechnologists, 13, 20);
+        panel.m_buttonPatientControlDoctors.GetComponent<Button>().onClick.Invoke();
+        HospitalizationComponent stay = patient.GetComponent<HospitalizationComponent>();
+        Assert.True(SandboxTests.RunUntil(() => stay.m_state.m_hospitalizationState == HospitalizationState.BlockedByAmbiguousResults, 300));
+
+        panel = TakeOver(patient);
+        ProcedureComponent procedures = patient.GetComponent<ProcedureComponent>();
+        int test = procedures.m_examinationAvailability.m_keys.FindIndex(e => e.DatabaseID.ToString() == "EXM_BLOOD_TEST_SAMPLING");
+        Assert.True(ProcedureScene.IsProcedureAvailable(procedures.m_examinationAvailability.m_values[test]));
+        panel.m_availableExaminationsStaticSegment.GetComponent<SegmentController>().GetItemComponent<Button>(test).onClick.Invoke();
+        panel.m_buttonPatientControlDoctors.GetComponent<Button>().onClick.Invoke();
+        var seen = new HashSet<HospitalizationState>();
+        var states = new HashSet<LabProcedureState>();
+        var specialistStates = new HashSet<LabSpecialistState>();
+        MedicalCondition condition = patient.m_state.m_medicalCondition;
+        Assert.True(SandboxTests.RunUntil(() =>
+        {
+            seen.Add(stay.m_state.m_hospitalizationState);
+            foreach (LabProcedure procedure in LabProcedureManager.Instance.m_labProcedures)
+                states.Add(procedure.m_state.m_labProcedureState);
+            specialistStates.Add(specialist.GetComponent<BehaviorLabSpecialist>().m_state.m_labSpecialistState);
+            return condition.m_diagnosedMedicalCondition.Entry != null;
+        }, 750));
+        Assert.Subset(seen, new HashSet<HospitalizationState> { HospitalizationState.BeingTransportedToExamination, HospitalizationState.BeingExamined, HospitalizationState.BeingTransportedBackToRoom });
+        Assert.Subset(states, new HashSet<LabProcedureState> { LabProcedureState.SampleBeingDelivered, LabProcedureState.DeliveredToStatLab, LabProcedureState.BeingTested });
+        Assert.Contains(LabSpecialistState.GoingForSampleFromHospitalizedPatient, specialistStates);
+        Assert.True(stay.IsHospitalized());
+        Assert.Equal(condition.m_gameDBMedicalCondition.Entry, condition.m_diagnosedMedicalCondition.Entry);
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        SandboxTests.ExitToMenu();
+    }
+
+    // A click on the patient and his panel's player-control button.
+    static CharacterPanelPatientPanelController TakeOver(BehaviorPatient patient)
+    {
+        StaffingTests.Press(KeyCode.Escape);
+        StaffingTests.ClickCharacter(patient.m_entity);
+        CharacterPanelPatientPanelController panel = CharacterPanelController.Instance.m_patientPanel.GetComponent<CharacterPanelPatientPanelController>();
+        panel.m_buttonPatientControlPlayer.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        return panel;
     }
 
     [Fact]

@@ -118,7 +118,7 @@ public class SurgeryVariantsTests
         Entity specialist = PatientVisitTests.Hire(medicine, HiringManager.Instance.m_availableCharacters[medicine.GetDepartmentType()].m_availableTechnologists, 13, 20);
         panel.m_buttonPatientControlDoctors.GetComponent<Button>().onClick.Invoke();
         HospitalizationComponent stay = patient.GetComponent<HospitalizationComponent>();
-        Assert.True(SandboxTests.RunUntil(() => stay.m_state.m_hospitalizationState == HospitalizationState.BlockedByAmbiguousResults, 300));
+        Assert.True(SandboxTests.RunUntil(() => stay.m_state.m_hospitalizationState == HospitalizationState.BlockedByAmbiguousResults, 100));
 
         panel = TakeOver(patient);
         ProcedureComponent procedures = patient.GetComponent<ProcedureComponent>();

@@ -10,7 +10,7 @@ using Xunit;
 
 // The records the code reads by literal ID (Database/Records.xml) met in play, and the staff's
 // upkeep: a patient's satisfaction, a statistic's achievement, the janitor's break in the cleaning
-// closet, an employee's bookmark, the debug panel's collapses. Each fails on an exception or on a record missing from the
+// closet, an employee's bookmark, the debug panel's collapses, a good boss made chief doctor. Each fails on an exception or on a record missing from the
 // database in its log.
 public class RecordsTests
 {
@@ -217,6 +217,42 @@ public class RecordsTests
         StaffingTests.Press(KeyCode.Escape);
         SandboxTests.ExitToMenu();
     }
+    // A good boss made chief: the logistics panel's chief-doctor slot opens the doctor picker; his
+    // portrait clicked (a doctor with PERK_GOOD_BOSS hired from the seeded pool), he heads the
+    // department, the clinic's doctor gets SAT_MOD_GOOD_BOSS and ACHIEVEMENT_RIGHT_BOSS unlocks; the
+    // panel shows him in the slot.
+    [Fact]
+    public void AGoodBossMadeChiefDoctorUnlocksTheRightBoss()
+    {
+        DatabaseTests.Isolated(() => Logged(RightBoss));
+    }
+
+    static void RightBoss()
+    {
+        Entity doctor;
+        Department emergency = PatientVisitTests.StartWithClinic(out doctor, 35);
+        Entity boss = PatientVisitTests.Hire(emergency, HiringManager.Instance.m_availableCharacters[emergency.GetDepartmentType()].m_availableNormalDoctors
+            .Where(d => d.GetComponent<PerkComponent>().m_perkSet.HasPerk("PERK_GOOD_BOSS")).ToList(), 20, 12);
+        GameModePanelController.Instance.m_buttonLogistics.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        DepartmentManagementLogisticsHybridController panel = MapEditorUIController.Instance.m_logisticsPanel.GetComponent<DepartmentManagementLogisticsHybridController>();
+        SegmentController chief = panel.m_chiefDoctorSegmentStatic.GetComponent<SegmentController>();
+        chief.GetItemComponent<Button>(0).onClick.Invoke();
+        Assert.True(panel.m_selectChiefDoctorPanel.activeSelf);
+        EngineLoop.RunFrame();
+        GameDBAchievement rightBoss = Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_RIGHT_BOSS");
+        Assert.False(AchievementManager.Instance.IsAchievementUnlocked(rightBoss));
+        // The portraits stand in the order of the department's doctors.
+        int place = emergency.m_departmentPersistentData.m_doctors.FindIndex(d => d.GetEntity() == boss);
+        panel.m_selectChiefDoctorPanel.GetComponentsInChildren<PortraitPanelController>()[place].GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(boss, emergency.m_departmentPersistentData.m_chiefDoctor.GetEntity());
+        Assert.True(doctor.GetComponent<MoodComponent>().HasSatisfactionModifier("SAT_MOD_GOOD_BOSS"));
+        Assert.True(AchievementManager.Instance.IsAchievementUnlocked(rightBoss));
+        EngineLoop.RunFrames(2);
+        Assert.Equal(PortraitManager.Instance.GetSlot(boss).GetTexture(), chief.GetItemComponent<RawImage>(0).texture);
+        SandboxTests.ExitToMenu();
+    }
+
     // J64's collapse buttons: the clinic's doctor examines no one (his role switched off), a nurses'
     // station's nurse answers collapses. A waiting patient clicked on the map: each of the debug
     // panel's low, medium and high collapse buttons gives him its symptom (exhaustion, hypovolemic

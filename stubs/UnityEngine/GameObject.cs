@@ -217,11 +217,12 @@ namespace UnityEngine
             List<Component> found = new List<Component>();
             CollectInChildren(typeof(T), includeInactive, found);
             // A placeholder stands in for a prefab whose parts the code takes by index (a button's
-            // background and icon): when it holds none, it gets two, its own and a child's.
-            if (found.Count == 0 && m_placeholder && !m_destroyed && typeof(Component).IsAssignableFrom(typeof(T)) && !typeof(T).IsAbstract && !EngineLoop.AddedByGame.Contains(typeof(T)))
+            // background and icon): when it holds fewer than two and none of its own, it gets two, its
+            // own and a child's, ahead of one the game has since put on a child.
+            if ((found.Count == 0 || found.Count == 1 && (object)found[0].m_gameObject != this) && m_placeholder && !m_destroyed && typeof(Component).IsAssignableFrom(typeof(T)) && !typeof(T).IsAbstract && !EngineLoop.AddedByGame.Contains(typeof(T)))
             {
-                found.Add(FindComponent(typeof(T), true));
-                found.Add(Placeholders.MakeChild(this, typeof(T).Name).FindComponent(typeof(T), true));
+                found.Insert(0, FindComponent(typeof(T), true));
+                found.Insert(1, Placeholders.MakeChild(this, typeof(T).Name).FindComponent(typeof(T), true));
             }
             T[] result = new T[found.Count];
             for (int i = 0; i < found.Count; i++) result[i] = (T)(object)found[i];

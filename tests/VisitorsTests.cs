@@ -48,15 +48,36 @@ public class VisitorsTests
         + "<GameDBSatisfactionModifier ID=\"DLC_GIFT_NOT_BOUGHT\"><Value>-5</Value></GameDBSatisfactionModifier>";
 
     // The infectious diseases department (staffed and built as internal medicine is), whose
-    // visitors go to the patient's bed, and a condition of its own (never drawn elsewhere).
-    static readonly string sm_infectious = sm_visitors
-        + "<GameDBTweakableInt ID=\"DLC_INFECTIOUS_DISEASES_ENABLED\"><Value>1</Value></GameDBTweakableInt>"
+    // visitors go to the patient's bed; its ward takes the normal stays, its high-priority ward
+    // (not required) isolates the infectious patients.
+    static readonly string sm_infectiousDepartment =
+        "<GameDBTweakableInt ID=\"DLC_INFECTIOUS_DISEASES_ENABLED\"><Value>1</Value></GameDBTweakableInt>"
         + "<GameDBDepartment ID=\"DPT_INFECTIOUS_DISEASES_DEPARTMENT\"><FirstDoctorSpecialization>SKILL_DOC_SPEC_ADVANCED_DIAGNOSIS</FirstDoctorSpecialization><SecondDoctorSpecializations><SkillRef>SKILL_DOC_SPEC_GENERAL_SURGERY</SkillRef><SkillRef>SKILL_DOC_SPEC_ADVANCED_DIAGNOSIS</SkillRef><SkillRef>SKILL_DOC_SPEC_ANESTHESIOLOGY</SkillRef></SecondDoctorSpecializations><SurgerySpecialization>SKILL_DOC_SPEC_GENERAL_SURGERY</SurgerySpecialization><PatientGenerationWeight>100</PatientGenerationWeight>"
         + "<RequiredRoomsClinic><GameDBDepartmentRoomRequirement><RoomDatabaseEntryRef>ROOM_TYPE_DOCTORS_OFFICE</RoomDatabaseEntryRef><MinCount>1</MinCount></GameDBDepartmentRoomRequirement></RequiredRoomsClinic><PatientRounds/>"
-        + "<RequiredRoomsHospitalization><GameDBDepartmentRoomRequirement><RoomDatabaseEntryRef>ROOM_TYPE_NURSES_STATION</RoomDatabaseEntryRef><MinCount>1</MinCount></GameDBDepartmentRoomRequirement></RequiredRoomsHospitalization><VisitorsToBed>true</VisitorsToBed></GameDBDepartment>"
-        + "<GameDBSymptom ID=\"SYM_DLC_FEVER\"><DepartmentRef>DPT_INFECTIOUS_DISEASES_DEPARTMENT</DepartmentRef><Hazard>Medium</Hazard><Visible>true</Visible><PatientComplains>true</PatientComplains><IsMainSymptom>true</IsMainSymptom><PatientMobility>MOBILE</PatientMobility><Examinations><ExaminationRef>EXM_INTERVIEW</ExaminationRef></Examinations><Treatments><TreatmentRef>TRT_WARD_PILLS</TreatmentRef></Treatments></GameDBSymptom>"
-        + "<GameDBMedicalCondition ID=\"DIA_DLC_FEVER\"><Duration>3</Duration><Symptoms><GameDBSymptomRules><ProbabilityPercent>100</ProbabilityPercent><GameDBSymptomRef>SYM_DLC_FEVER</GameDBSymptomRef></GameDBSymptomRules></Symptoms><Examinations><ExaminationRef>EXM_INTERVIEW</ExaminationRef></Examinations>"
-        + "<Treatments><TreatmentRef>TRT_HOSPITALIZATION_NORMAL</TreatmentRef><TreatmentRef>TRT_WARD_PILLS</TreatmentRef></Treatments><OccurrenceRef>OCCURRENCE_COMMON</OccurrenceRef><DepartmentRef>DPT_INFECTIOUS_DISEASES_DEPARTMENT</DepartmentRef><InsurancePayment>900</InsurancePayment></GameDBMedicalCondition>";
+        + "<RequiredRoomsHospitalization><GameDBDepartmentRoomRequirement><RoomDatabaseEntryRef>ROOM_TYPE_INPATIENT_WARD</RoomDatabaseEntryRef><MinCount>1</MinCount></GameDBDepartmentRoomRequirement><GameDBDepartmentRoomRequirement><RoomDatabaseEntryRef>ROOM_TYPE_HIGH_PRIORITY_INPATIENT_WARD</RoomDatabaseEntryRef></GameDBDepartmentRoomRequirement>"
+        + "<GameDBDepartmentRoomRequirement><RoomDatabaseEntryRef>ROOM_TYPE_NURSES_STATION</RoomDatabaseEntryRef><MinCount>1</MinCount></GameDBDepartmentRoomRequirement></RequiredRoomsHospitalization><VisitorsToBed>true</VisitorsToBed></GameDBDepartment>"
+        + "<GameDBSymptom ID=\"SYM_DLC_FEVER\"><DepartmentRef>DPT_INFECTIOUS_DISEASES_DEPARTMENT</DepartmentRef><Hazard>Medium</Hazard><Visible>true</Visible><PatientComplains>true</PatientComplains><IsMainSymptom>true</IsMainSymptom><PatientMobility>MOBILE</PatientMobility><Examinations><ExaminationRef>EXM_INTERVIEW</ExaminationRef></Examinations><Treatments><TreatmentRef>TRT_WARD_PILLS</TreatmentRef></Treatments></GameDBSymptom>";
+
+    // A condition of the department treated with pills on its ward (infectious or not).
+    static string Condition(string id, string department, bool infectious)
+    {
+        return "<GameDBMedicalCondition ID=\"" + id + "\"><Duration>3</Duration><Symptoms><GameDBSymptomRules><ProbabilityPercent>100</ProbabilityPercent><GameDBSymptomRef>SYM_DLC_FEVER</GameDBSymptomRef></GameDBSymptomRules></Symptoms><Examinations><ExaminationRef>EXM_INTERVIEW</ExaminationRef></Examinations>"
+            + "<Treatments><TreatmentRef>TRT_HOSPITALIZATION_NORMAL</TreatmentRef><TreatmentRef>TRT_WARD_PILLS</TreatmentRef></Treatments><OccurrenceRef>OCCURRENCE_COMMON</OccurrenceRef><DepartmentRef>" + department + "</DepartmentRef><InsurancePayment>900</InsurancePayment>"
+            + (infectious ? "<BiohazardStretchers>true</BiohazardStretchers>" : "") + "</GameDBMedicalCondition>";
+    }
+
+    // With a condition of its own (never drawn elsewhere), for the visits at the bed.
+    static readonly string sm_infectious = sm_visitors + sm_infectiousDepartment + Condition("DIA_DLC_FEVER", "DPT_INFECTIOUS_DISEASES_DEPARTMENT", false);
+
+    // The infectious patient (influenza, the condition the game falls back on), the outbreak
+    // rules and the outbreak's world event that infects half of the staff; and an infectious
+    // condition of internal medicine, whose ward cannot isolate.
+    static readonly string sm_outbreak = sm_infectiousDepartment + Condition("DIA_INF", "DPT_INFECTIOUS_DISEASES_DEPARTMENT", true)
+        + Condition("DIA_DLC_INFECTIOUS_PNEUMONIA", "DPT_INTERNAL_MEDICINE_DEPARTMENT", true)
+        + Float("TWEAKABLE_INFECTIOUS_PATIENT_OUTBREAK_HOURS", 4) + "<GameDBTweakableInt ID=\"TWEAKABLE_EXTENDED_OUTBREAK_DAYS\"><Value>5</Value></GameDBTweakableInt>"
+        + "<GameDBWorldEvent ID=\"DLC_WORLD_EVENT_DISEASE_OUTBREAK\"><Type>MODIFIED_STAFF_EFFICIENCY</Type><ModifierMin>50</ModifierMin><ModifierMax>50</ModifierMax><DurationDaysMin>2</DurationDaysMin><DurationDaysMax>2</DurationDaysMax><SkipRandomSelection>true</SkipRandomSelection><ForceBiohazardClothes>true</ForceBiohazardClothes></GameDBWorldEvent>"
+        + "<GameDBNotification ID=\"DLC_WORLD_EVENT_DISEASE_OUTBREAK\"><TextLocID>DLC_WORLD_EVENT_DISEASE_OUTBREAK</TextLocID><DefaultMessageLevel>LOG</DefaultMessageLevel><DefaultColorRef>NOTIF_COLOR_DEFAULT</DefaultColorRef></GameDBNotification>"
+        + "<GameDBSatisfactionModifier ID=\"DLC_INFECTED\"><Value>-10</Value></GameDBSatisfactionModifier>";
 
     static void RunWithAddon(string records, Action job)
     {
@@ -212,6 +233,85 @@ public class VisitorsTests
         Assert.True(inWard);
         Assert.True(inBed);
         Assert.True(patient.GetComponent<MoodComponent>().HasSatisfactionModifier("DLC_HAD_VISITOR"));
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        SandboxTests.ExitToMenu();
+    }
+
+    [Fact]
+    public void AnInfectiousPatientIsIsolatedAndTreated()
+    {
+        DatabaseTests.Isolated(() => RunWithAddon(sm_outbreak, Isolation));
+    }
+
+    // The infectious department's ward and its isolation room (a high-priority ward, free): the
+    // influenza patient admitted to the ward is forced to isolation at once, taken there by
+    // stretcher, treated and released; isolated, his stay starts no outbreak.
+    static void Isolation()
+    {
+        Entity nurse;
+        CareTests.StartWithWard(out nurse, "DPT_INFECTIOUS_DISEASES_DEPARTMENT", seed: 36);
+        IsolationRoom();
+        var seen = new Dictionary<Entity, HashSet<HospitalizationState>>();
+        var rooms = new HashSet<string>();
+        Entity patient = CareTests.RunUntilPatient(seen, c =>
+        {
+            MedicalCondition condition = c.GetComponent<BehaviorPatient>().m_state.m_medicalCondition;
+            if (condition == null || condition.m_gameDBMedicalCondition.Entry.DatabaseID.ToString() != "DIA_INF")
+                return false;
+            HospitalizationComponent h = c.GetComponent<HospitalizationComponent>();
+            if (h.m_state.m_bed != null && h.IsInOwnBed())
+                rooms.Add(MapScriptInterface.Instance.GetRoomAt(c.GetComponent<WalkComponent>()).m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString() + " " + h.m_state.m_hospitalizationTreatment.Entry.DatabaseID);
+            return h.m_state.m_hospitalizationState == HospitalizationState.Leaving;
+        }, 600);
+        Assert.Equal(new[] { "ROOM_TYPE_HIGH_PRIORITY_INPATIENT_WARD TRT_HOSPITALIZATION_HIGH_PRIORITY", "ROOM_TYPE_INPATIENT_WARD TRT_HOSPITALIZATION_NORMAL" }, rooms.OrderBy(r => r));
+        Assert.Contains(HospitalizationState.BeingTransportedBackToRoom, seen[patient]);
+        Assert.True(patient.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.HasBeenTreated(patient.GetComponent<ProcedureComponent>().m_state.m_procedureQueue));
+        Assert.False(patient.GetComponent<HospitalizationComponent>().m_state.m_outbreakTriggeredByThisPatient);
+        Assert.False(WorldEventManager.Instance.HasEventForcingBiohazardClothes());
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        SandboxTests.ExitToMenu();
+    }
+
+    // A high-priority ward below CareTests' ward, with a bed a stretcher reaches and a stretcher.
+    static void IsolationRoom()
+    {
+        MapEditorController.sm_instance.FillFloor(new Vector2i(8, 17), new Vector2i(32, 26), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
+        MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(10, 16), new Vector2i(30, 24), true);
+        PatientVisitTests.Room("ROOM_TYPE_HIGH_PRIORITY_INPATIENT_WARD", 12, 17, 17, 21);
+        PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED_TRANSPORT", 14, 19, Direction.NW);
+        PatientVisitTests.Object("COMPOSITE_OBJECT_STRETCHER", 16, 19, Direction.SW);
+        MapEditorController.sm_instance.SetState(MapEditorState.None, string.Empty);
+    }
+
+    [Fact]
+    public void AnInfectiousPatientOutsideIsolationStartsAnOutbreak()
+    {
+        DatabaseTests.Isolated(() => RunWithAddon(sm_outbreak, Outbreak));
+    }
+
+    // Internal medicine's ward cannot isolate: its infectious patient, raised to high priority
+    // after his pills, waits for a bed there; when his stay passes the outbreak hours the
+    // outbreak's world event starts and half of the staff are infected.
+    static void Outbreak()
+    {
+        Entity nurse;
+        CareTests.StartWithWard(out nurse, seed: 36);
+        int staff = Hospital.Instance.m_characters.Count(c => c.GetComponent<EmployeeComponent>() != null);
+        var seen = new Dictionary<Entity, HashSet<HospitalizationState>>();
+        Entity patient = CareTests.RunUntilPatient(seen, c =>
+        {
+            MedicalCondition condition = c.GetComponent<BehaviorPatient>().m_state.m_medicalCondition;
+            return condition != null && condition.m_gameDBMedicalCondition.Entry.DatabaseID.ToString() == "DIA_DLC_INFECTIOUS_PNEUMONIA" && c.GetComponent<HospitalizationComponent>().m_state.m_outbreakTriggeredByThisPatient;
+        }, 3000);
+        HospitalizationComponent stay = patient.GetComponent<HospitalizationComponent>();
+        Assert.Equal("TRT_HOSPITALIZATION_HIGH_PRIORITY", stay.m_state.m_hospitalizationTreatment.Entry.DatabaseID.ToString());
+        Assert.True(DayTime.Instance.RealTimeSecondsToIngameTimeHours(stay.m_state.m_elapsedHospitalizationTime) > 4f);
+        Assert.True(WorldEventManager.Instance.HasEventForcingBiohazardClothes());
+        // Its two days, and one more for an outbreak that starts in the afternoon.
+        Assert.InRange(DayTime.Instance.GetDayTimeHours(), 12f, 24f);
+        Assert.Equal(3, WorldEventManager.Instance.m_state.m_daysLeft);
+        // Half of the staff drawn, one may be drawn twice.
+        Assert.InRange(Hospital.Instance.m_characters.Count(c => c.GetComponent<EmployeeComponent>() != null && c.GetComponent<MoodComponent>().HasSatisfactionModifier("DLC_INFECTED")), 1, staff / 2);
         Assert.Equal(0, EngineLoop.ExceptionCount);
         SandboxTests.ExitToMenu();
     }

@@ -88,7 +88,7 @@ public class VisitorsTests
 
     // CareTests' ward, and its department's lounge below it: the visitor's chair facing the
     // patient's.
-    static void StartWithLounge(string department = "DPT_INTERNAL_MEDICINE_DEPARTMENT")
+    static void StartWithLounge(string department = "DPT_INTERNAL_MEDICINE_DEPARTMENT", bool patientsChair = true)
     {
         Entity nurse;
         CareTests.StartWithWard(out nurse, department);
@@ -96,7 +96,8 @@ public class VisitorsTests
         MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(10, 16), new Vector2i(30, 24), true);
         PatientVisitTests.Room("DLC_ROOM_TYPE_LOUNGE", 12, 17, 17, 21);
         PatientVisitTests.Object("DLC_OBJECT_VISITOR_CHAIR", 13, 19, Direction.SE);
-        PatientVisitTests.Object("OBJECT_CHAIR", 14, 19, Direction.NW);
+        if (patientsChair)
+            PatientVisitTests.Object("OBJECT_CHAIR", 14, 19, Direction.NW);
     }
 
     // Runs at the fastest speed until the first visitor to visit his patient is done (the states
@@ -199,6 +200,41 @@ public class VisitorsTests
         Assert.Subset(seen, new HashSet<BehaviorVisitorState> { BehaviorVisitorState.GoingToGiftShop, BehaviorVisitorState.WaitingInGiftShop, BehaviorVisitorState.BuyingGift, BehaviorVisitorState.GoingToLounge, BehaviorVisitorState.Visiting });
         Assert.True(visitor.m_state.m_giftBought);
         Assert.True(patient.GetComponent<MoodComponent>().HasSatisfactionModifier("DLC_GOT_GIFT"));
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        SandboxTests.ExitToMenu();
+    }
+
+    [Fact]
+    public void AVisitorWithNoSeatForHisPatientLeaves()
+    {
+        DatabaseTests.Isolated(() => RunWithAddon(sm_visitors + "<GameDBNotification ID=\"NOTIF_LOUNGE_FULL\"><TextLocID>NOTIF_LOUNGE_FULL</TextLocID><DefaultMessageLevel>LOG</DefaultMessageLevel><DefaultColorRef>NOTIF_COLOR_DEFAULT</DefaultColorRef></GameDBNotification>", LoungeFull));
+    }
+
+    // A lounge whose visitor's seat faces no seat for the patient is full: the visitor who comes
+    // for him leaves, and the patient is the sadder for the visit that did not arrive.
+    static void LoungeFull()
+    {
+        UnityEngine.Random.InitState(32);
+        StartWithLounge(patientsChair: false);
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        var seen = new HashSet<BehaviorVisitorState>();
+        BehaviorVisitor visitor = null;
+        Assert.True(SandboxTests.RunUntil(() =>
+        {
+            foreach (Entity c in Hospital.Instance.m_characters)
+            {
+                if (visitor == null)
+                    visitor = c.GetComponent<BehaviorVisitor>();
+            }
+            if (visitor != null)
+                seen.Add(visitor.m_state.m_visitorState);
+            return visitor != null && visitor.m_state.m_visitorState == BehaviorVisitorState.Leaving;
+        }, 3000), "visitor states: " + string.Join(",", seen));
+        Entity patient = visitor.m_state.m_patient.GetEntity();
+        Assert.DoesNotContain(BehaviorVisitorState.Visiting, seen);
+        Assert.True(patient.GetComponent<MoodComponent>().HasSatisfactionModifier("DLC_VISIT_DID_NOT_ARRIVE"));
+        Assert.False(patient.GetComponent<MoodComponent>().HasSatisfactionModifier("DLC_HAD_VISITOR"));
         Assert.Equal(0, EngineLoop.ExceptionCount);
         SandboxTests.ExitToMenu();
     }

@@ -3,6 +3,7 @@ using System.Linq;
 using GLib;
 using Solrelix;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // J36/J45 trauma care: an accepted crash's trauma patients, brought by the ambulance to the emergency
@@ -132,5 +133,40 @@ public class TraumaTests
         // The cured trauma patients are released from the trauma center.
         Assert.True(SandboxTests.RunUntil(() => patients.All(p => p.GetComponent<BehaviorPatient>().m_state.m_patientState == PatientState.Left), 1500));
         SandboxTests.ExitToMenu();
+    }
+
+    // J61: tutorial 04 from the Campaign tab, its welcome to its last step by Next: the emergency
+    // department's observation room and trauma center on the ground floor, then floor 1 of its map
+    // (reached by an elevator): general surgery's inpatient and high-priority wards, the ICU with its
+    // on-call room and nurses' station; the last Next ends the tutorial on the title screen.
+    [Fact]
+    public void Tutorial04IsPlayedToItsEnd()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            TitleScreenNewGameController chooser = SandboxTests.OpenSandboxChooser();
+            chooser.m_campaignButton.GetComponent<Button>().onClick.Invoke();
+            chooser.GetComponentInChildren<MapList>().GetComponentsInChildren<MapPanelController>().Single(b => b.m_level.m_id.ToString() == "LEVEL_TUTORIAL_04")
+                .GetComponent<Button>().onClick.Invoke();
+            SandboxTests.StartAndLoad(chooser);
+            EngineLoop.RunFrame();
+            Button next = TutorialController.Instance.m_tutorialTextBoxNextButton.GetComponentInChildren<Button>();
+            var floors = new Dictionary<string, int>();
+            string[] texts = { "WELCOME_HOSPITALIZATION", "HOSPITAL_OVERVIEW", "HOSPITAL_OBSERVATION_SENT", "HOSPITAL_TRAUMA_CENTER_OVERVIEW",
+                "HOSPITAL_TRAUMA_CENTER_INFO", "DEPARTMENT_HOSPITALIZATION", "NORMAL_HOSPITALIZATION", "HIGH_HOSPITALIZATION",
+                "ICU_HOSPITALIZATION", "DOCTORS_ROUNDS", "NURSES_CHECKUPS", "NURSES_MEDICINE_LUNCH", "DEATH", "HOSPITALIZATION_END" };
+            foreach (string text in texts)
+            {
+                Assert.Equal("TUTORIAL_TEXT_" + text, TutorialController.Instance.m_state.m_currentMessageLocID);
+                floors[text] = Hospital.Instance.m_currentFloorIndex;
+                next.onClick.Invoke();
+                EngineLoop.RunFrame();
+            }
+            Assert.Equal(0, floors["HOSPITAL_TRAUMA_CENTER_OVERVIEW"]);
+            Assert.Equal(1, floors["NORMAL_HOSPITALIZATION"]);
+            Assert.Equal(1, floors["HIGH_HOSPITALIZATION"]);
+            Assert.Equal(1, floors["NURSES_CHECKUPS"]);
+            Assert.Equal("title_screen", EngineLoop.CurrentScene);
+        });
     }
 }

@@ -169,4 +169,49 @@ public class TraumaTests
             Assert.Equal("title_screen", EngineLoop.CurrentScene);
         });
     }
+
+    // The internal medicine ward (CareTests.StartWithWard) and, farther from the office, a
+    // high-priority ward with a bed. A patient whose treatment names the high-priority
+    // hospitalization (DIA_SEPSIS, a scripted arrival) is diagnosed, goes to the high-priority ward's
+    // bed (the department's ward for that hospitalization's room tag), not the nearer ward's, is
+    // treated there and released.
+    [Fact]
+    public void APatientIsKeptInTheHighPriorityWardAndReleased()
+    {
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(KeepInTheHighPriorityWard));
+    }
+
+    static void KeepInTheHighPriorityWard()
+    {
+        Entity nurse;
+        Department medicine = CareTests.StartWithWard(out nurse, seed: 1);
+        MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(50, 4), new Vector2i(57, 12), true);
+        PatientVisitTests.Room("ROOM_TYPE_HIGH_PRIORITY_INPATIENT_WARD", 51, 6, 56, 10);
+        PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 52, 8, Direction.SW);
+        MapEditorController.sm_instance.SetState(MapEditorState.None, string.Empty);
+        Floor floor = Hospital.Instance.GetGroundFloor();
+        Entity patient = SolrelixEntityFactory.CreateCharacterPatient(floor, MapScriptInterface.Instance.GetRandomSpawnPosition(), Database.Instance.GetEntry<GameDBMedicalCondition>("DIA_SEPSIS"), PatientMobility.MOBILE, null);
+        floor.AddCharacter(patient);
+        HospitalizationComponent stay = patient.GetComponent<HospitalizationComponent>();
+        var states = new HashSet<HospitalizationState>();
+        string room = null, treatment = null;
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        Assert.True(SandboxTests.RunUntil(() =>
+        {
+            states.Add(stay.m_state.m_hospitalizationState);
+            if (stay.m_state.m_hospitalizationState == HospitalizationState.InBed)
+            {
+                treatment = stay.m_state.m_hospitalizationTreatment.Entry.DatabaseID.ToString();
+                room = MapScriptInterface.Instance.GetRoomAt(stay.m_state.m_bed.GetEntity().m_state.m_position, 0).m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString();
+            }
+            return patient.GetComponent<BehaviorPatient>().m_state.m_patientState == PatientState.Left;
+        }, 3000));
+        Assert.Equal("TRT_HOSPITALIZATION_HIGH_PRIORITY", treatment);
+        Assert.Equal("ROOM_TYPE_HIGH_PRIORITY_INPATIENT_WARD", room);
+        Assert.Subset(states, new HashSet<HospitalizationState> { HospitalizationState.InBed, HospitalizationState.BeingTreated, HospitalizationState.Leaving });
+        Assert.True(patient.GetComponent<BehaviorPatient>().HasBeenCorrectlyTreated());
+        Assert.Equal(1, medicine.m_departmentPersistentData.m_todaysStatistics.m_hospitalizationReleased);
+        SandboxTests.ExitToMenu();
+    }
 }

@@ -13,14 +13,14 @@ public class TraumaTests
     // CrashTests' event-ready clinic with its ward a trauma center (the transport bed), and beside it
     // the emergency department's on-call room with an acute medicine doctor (the surgery role an
     // emergency doctor takes), a nurses' station with a nurse, each on both shifts, and a second
-    // trauma center with a transport bed.
-    static Department StartWithTraumaCenter(out Entity surgeon)
+    // trauma center with a transport bed (or two rooms of the ward type given).
+    static Department StartWithTraumaCenter(out Entity surgeon, string ward = "ROOM_TYPE_TRAUMA_CENTER")
     {
-        Department emergency = CrashTests.StartWithEventReadyEmergency("ROOM_TYPE_TRAUMA_CENTER");
+        Department emergency = CrashTests.StartWithEventReadyEmergency(ward);
         MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(40, 4), new Vector2i(59, 12), true);
         PatientVisitTests.Room("ROOM_TYPE_ON_CALL_ROOM", 41, 6, 45, 10);
         PatientVisitTests.Room("ROOM_TYPE_NURSES_STATION", 47, 6, 50, 10);
-        PatientVisitTests.Room("ROOM_TYPE_TRAUMA_CENTER", 52, 6, 57, 10);
+        PatientVisitTests.Room(ward, 52, 6, 57, 10);
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED_TRANSPORT", 54, 8, Direction.NW);
         PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 42, 8, Direction.SW);
         PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 44, 8, Direction.SW);
@@ -212,6 +212,46 @@ public class TraumaTests
         Assert.Subset(states, new HashSet<HospitalizationState> { HospitalizationState.InBed, HospitalizationState.BeingTreated, HospitalizationState.Leaving });
         Assert.True(patient.GetComponent<BehaviorPatient>().HasBeenCorrectlyTreated());
         Assert.Equal(1, medicine.m_departmentPersistentData.m_todaysStatistics.m_hospitalizationReleased);
+        SandboxTests.ExitToMenu();
+    }
+
+    // A walk-in whose complaint's bedside pills name the observation hospitalization
+    // (DIA_ALLERGIC_REACTION, a scripted arrival) is sent from the emergency doctor's office to an
+    // ER observation room's bed (the interview planned at the reception is a clinic's and is dropped
+    // there), given his pills by the emergency nurse and released.
+    [Fact]
+    public void AWalkInIsKeptInTheObservationRoomAndReleased()
+    {
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(KeepUnderObservation));
+    }
+
+    static void KeepUnderObservation()
+    {
+        Entity surgeon;
+        Department emergency = StartWithTraumaCenter(out surgeon, "ROOM_TYPE_ER_OBSERVATION_ROOM");
+        Floor floor = Hospital.Instance.GetGroundFloor();
+        Entity patient = SolrelixEntityFactory.CreateCharacterPatient(floor, MapScriptInterface.Instance.GetRandomSpawnPosition(), Database.Instance.GetEntry<GameDBMedicalCondition>("DIA_ALLERGIC_REACTION"), PatientMobility.MOBILE, null);
+        floor.AddCharacter(patient);
+        HospitalizationComponent stay = patient.GetComponent<HospitalizationComponent>();
+        var states = new HashSet<HospitalizationState>();
+        string room = null, treatment = null;
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        Assert.True(SandboxTests.RunUntil(() =>
+        {
+            states.Add(stay.m_state.m_hospitalizationState);
+            if (stay.m_state.m_hospitalizationState == HospitalizationState.InBed)
+            {
+                treatment = stay.m_state.m_hospitalizationTreatment.Entry.DatabaseID.ToString();
+                room = MapScriptInterface.Instance.GetRoomAt(stay.m_state.m_bed.GetEntity().m_state.m_position, 0).m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString();
+            }
+            return patient.GetComponent<BehaviorPatient>().m_state.m_patientState == PatientState.Left;
+        }, 600));
+        Assert.Equal("ROOM_TYPE_ER_OBSERVATION_ROOM", room);
+        Assert.Equal("TRT_HOSPITALIZATION_OBSERVATION", treatment);
+        Assert.Subset(states, new HashSet<HospitalizationState> { HospitalizationState.GoingToBed, HospitalizationState.InBed, HospitalizationState.BeingTreated, HospitalizationState.Leaving });
+        Assert.True(patient.GetComponent<BehaviorPatient>().HasBeenCorrectlyTreated());
+        Assert.Equal(1, emergency.m_departmentPersistentData.m_todaysStatistics.m_hospitalizationReleased);
         SandboxTests.ExitToMenu();
     }
 }

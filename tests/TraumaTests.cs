@@ -206,7 +206,7 @@ public class TraumaTests
                 room = MapScriptInterface.Instance.GetRoomAt(stay.m_state.m_bed.GetEntity().m_state.m_position, 0).m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString();
             }
             return patient.GetComponent<BehaviorPatient>().m_state.m_patientState == PatientState.Left;
-        }, 3000));
+        }, 1000));
         Assert.Equal("TRT_HOSPITALIZATION_HIGH_PRIORITY", treatment);
         Assert.Equal("ROOM_TYPE_HIGH_PRIORITY_INPATIENT_WARD", room);
         Assert.Subset(states, new HashSet<HospitalizationState> { HospitalizationState.InBed, HospitalizationState.BeingTreated, HospitalizationState.Leaving });

@@ -3,6 +3,7 @@ using System.Linq;
 using GLib;
 using Solrelix;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // J36/J45 trauma care: an accepted crash's trauma patients, brought by the ambulance to the emergency
@@ -12,14 +13,14 @@ public class TraumaTests
     // CrashTests' event-ready clinic with its ward a trauma center (the transport bed), and beside it
     // the emergency department's on-call room with an acute medicine doctor (the surgery role an
     // emergency doctor takes), a nurses' station with a nurse, each on both shifts, and a second
-    // trauma center with a transport bed.
-    static Department StartWithTraumaCenter(out Entity surgeon)
+    // trauma center with a transport bed (or two rooms of the ward type given).
+    static Department StartWithTraumaCenter(out Entity surgeon, string ward = "ROOM_TYPE_TRAUMA_CENTER")
     {
-        Department emergency = CrashTests.StartWithEventReadyEmergency("ROOM_TYPE_TRAUMA_CENTER");
+        Department emergency = CrashTests.StartWithEventReadyEmergency(ward);
         MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(40, 4), new Vector2i(59, 12), true);
         PatientVisitTests.Room("ROOM_TYPE_ON_CALL_ROOM", 41, 6, 45, 10);
         PatientVisitTests.Room("ROOM_TYPE_NURSES_STATION", 47, 6, 50, 10);
-        PatientVisitTests.Room("ROOM_TYPE_TRAUMA_CENTER", 52, 6, 57, 10);
+        PatientVisitTests.Room(ward, 52, 6, 57, 10);
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED_TRANSPORT", 54, 8, Direction.NW);
         PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 42, 8, Direction.SW);
         PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 44, 8, Direction.SW);
@@ -131,6 +132,126 @@ public class TraumaTests
             Assert.True(p.GetComponent<BehaviorPatient>().HasBeenCorrectlyTreated());
         // The cured trauma patients are released from the trauma center.
         Assert.True(SandboxTests.RunUntil(() => patients.All(p => p.GetComponent<BehaviorPatient>().m_state.m_patientState == PatientState.Left), 1500));
+        SandboxTests.ExitToMenu();
+    }
+
+    // J61: tutorial 04 from the Campaign tab, its welcome to its last step by Next: the emergency
+    // department's observation room and trauma center on the ground floor, then floor 1 of its map
+    // (reached by an elevator): general surgery's inpatient and high-priority wards, the ICU with its
+    // on-call room and nurses' station; the last Next ends the tutorial on the title screen.
+    [Fact]
+    public void Tutorial04IsPlayedToItsEnd()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            TitleScreenNewGameController chooser = SandboxTests.OpenSandboxChooser();
+            chooser.m_campaignButton.GetComponent<Button>().onClick.Invoke();
+            chooser.GetComponentInChildren<MapList>().GetComponentsInChildren<MapPanelController>().Single(b => b.m_level.m_id.ToString() == "LEVEL_TUTORIAL_04")
+                .GetComponent<Button>().onClick.Invoke();
+            SandboxTests.StartAndLoad(chooser);
+            EngineLoop.RunFrame();
+            Button next = TutorialController.Instance.m_tutorialTextBoxNextButton.GetComponentInChildren<Button>();
+            var floors = new Dictionary<string, int>();
+            string[] texts = { "WELCOME_HOSPITALIZATION", "HOSPITAL_OVERVIEW", "HOSPITAL_OBSERVATION_SENT", "HOSPITAL_TRAUMA_CENTER_OVERVIEW",
+                "HOSPITAL_TRAUMA_CENTER_INFO", "DEPARTMENT_HOSPITALIZATION", "NORMAL_HOSPITALIZATION", "HIGH_HOSPITALIZATION",
+                "ICU_HOSPITALIZATION", "DOCTORS_ROUNDS", "NURSES_CHECKUPS", "NURSES_MEDICINE_LUNCH", "DEATH", "HOSPITALIZATION_END" };
+            foreach (string text in texts)
+            {
+                Assert.Equal("TUTORIAL_TEXT_" + text, TutorialController.Instance.m_state.m_currentMessageLocID);
+                floors[text] = Hospital.Instance.m_currentFloorIndex;
+                next.onClick.Invoke();
+                EngineLoop.RunFrame();
+            }
+            Assert.Equal(0, floors["HOSPITAL_TRAUMA_CENTER_OVERVIEW"]);
+            Assert.Equal(1, floors["NORMAL_HOSPITALIZATION"]);
+            Assert.Equal(1, floors["HIGH_HOSPITALIZATION"]);
+            Assert.Equal(1, floors["NURSES_CHECKUPS"]);
+            Assert.Equal("title_screen", EngineLoop.CurrentScene);
+        });
+    }
+
+    // The internal medicine ward (CareTests.StartWithWard) and, farther from the office, a
+    // high-priority ward with a bed. A patient whose treatment names the high-priority
+    // hospitalization (DIA_SEPSIS, a scripted arrival) is diagnosed, goes to the high-priority ward's
+    // bed (the department's ward for that hospitalization's room tag), not the nearer ward's, is
+    // treated there and released.
+    [Fact]
+    public void APatientIsKeptInTheHighPriorityWardAndReleased()
+    {
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(KeepInTheHighPriorityWard));
+    }
+
+    static void KeepInTheHighPriorityWard()
+    {
+        Entity nurse;
+        Department medicine = CareTests.StartWithWard(out nurse, seed: 1);
+        MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(50, 4), new Vector2i(57, 12), true);
+        PatientVisitTests.Room("ROOM_TYPE_HIGH_PRIORITY_INPATIENT_WARD", 51, 6, 56, 10);
+        PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 52, 8, Direction.SW);
+        MapEditorController.sm_instance.SetState(MapEditorState.None, string.Empty);
+        Floor floor = Hospital.Instance.GetGroundFloor();
+        Entity patient = SolrelixEntityFactory.CreateCharacterPatient(floor, MapScriptInterface.Instance.GetRandomSpawnPosition(), Database.Instance.GetEntry<GameDBMedicalCondition>("DIA_SEPSIS"), PatientMobility.MOBILE, null);
+        floor.AddCharacter(patient);
+        HospitalizationComponent stay = patient.GetComponent<HospitalizationComponent>();
+        var states = new HashSet<HospitalizationState>();
+        string room = null, treatment = null;
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        Assert.True(SandboxTests.RunUntil(() =>
+        {
+            states.Add(stay.m_state.m_hospitalizationState);
+            if (stay.m_state.m_hospitalizationState == HospitalizationState.InBed)
+            {
+                treatment = stay.m_state.m_hospitalizationTreatment.Entry.DatabaseID.ToString();
+                room = MapScriptInterface.Instance.GetRoomAt(stay.m_state.m_bed.GetEntity().m_state.m_position, 0).m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString();
+            }
+            return patient.GetComponent<BehaviorPatient>().m_state.m_patientState == PatientState.Left;
+        }, 1000));
+        Assert.Equal("TRT_HOSPITALIZATION_HIGH_PRIORITY", treatment);
+        Assert.Equal("ROOM_TYPE_HIGH_PRIORITY_INPATIENT_WARD", room);
+        Assert.Subset(states, new HashSet<HospitalizationState> { HospitalizationState.InBed, HospitalizationState.BeingTreated, HospitalizationState.Leaving });
+        Assert.True(patient.GetComponent<BehaviorPatient>().HasBeenCorrectlyTreated());
+        Assert.Equal(1, medicine.m_departmentPersistentData.m_todaysStatistics.m_hospitalizationReleased);
+        SandboxTests.ExitToMenu();
+    }
+
+    // A walk-in whose complaint's bedside pills name the observation hospitalization
+    // (DIA_ALLERGIC_REACTION, a scripted arrival) is sent from the emergency doctor's office to an
+    // ER observation room's bed (the interview planned at the reception is a clinic's and is dropped
+    // there), given his pills by the emergency nurse and released.
+    [Fact]
+    public void AWalkInIsKeptInTheObservationRoomAndReleased()
+    {
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(KeepUnderObservation));
+    }
+
+    static void KeepUnderObservation()
+    {
+        Entity surgeon;
+        Department emergency = StartWithTraumaCenter(out surgeon, "ROOM_TYPE_ER_OBSERVATION_ROOM");
+        Floor floor = Hospital.Instance.GetGroundFloor();
+        Entity patient = SolrelixEntityFactory.CreateCharacterPatient(floor, MapScriptInterface.Instance.GetRandomSpawnPosition(), Database.Instance.GetEntry<GameDBMedicalCondition>("DIA_ALLERGIC_REACTION"), PatientMobility.MOBILE, null);
+        floor.AddCharacter(patient);
+        HospitalizationComponent stay = patient.GetComponent<HospitalizationComponent>();
+        var states = new HashSet<HospitalizationState>();
+        string room = null, treatment = null;
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        Assert.True(SandboxTests.RunUntil(() =>
+        {
+            states.Add(stay.m_state.m_hospitalizationState);
+            if (stay.m_state.m_hospitalizationState == HospitalizationState.InBed)
+            {
+                treatment = stay.m_state.m_hospitalizationTreatment.Entry.DatabaseID.ToString();
+                room = MapScriptInterface.Instance.GetRoomAt(stay.m_state.m_bed.GetEntity().m_state.m_position, 0).m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString();
+            }
+            return patient.GetComponent<BehaviorPatient>().m_state.m_patientState == PatientState.Left;
+        }, 600));
+        Assert.Equal("ROOM_TYPE_ER_OBSERVATION_ROOM", room);
+        Assert.Equal("TRT_HOSPITALIZATION_OBSERVATION", treatment);
+        Assert.Subset(states, new HashSet<HospitalizationState> { HospitalizationState.GoingToBed, HospitalizationState.InBed, HospitalizationState.BeingTreated, HospitalizationState.Leaving });
+        Assert.True(patient.GetComponent<BehaviorPatient>().HasBeenCorrectlyTreated());
+        Assert.Equal(1, emergency.m_departmentPersistentData.m_todaysStatistics.m_hospitalizationReleased);
         SandboxTests.ExitToMenu();
     }
 }

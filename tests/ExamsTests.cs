@@ -7,7 +7,7 @@ using Xunit;
 
 // J35's examinations and treatments beyond the interview and the lab, in a sandbox game on the
 // shipped data, behind the launch check: internal medicine's office with its own and optional
-// equipment, and the radiology rooms, as a player builds them.
+// equipment, the radiology rooms and a treatment room, as a player builds them.
 public class ExamsTests
 {
     // The staffed clinic, and on a second block internal medicine's office with a desk, its
@@ -143,25 +143,32 @@ public class ExamsTests
     }
 
     [Fact]
-    public void APatientIsTreatedByPrescriptionAndReceipt()
+    public void APatientIsTreatedByPrescriptionReceiptAndProcedure()
     {
         DatabaseTests.Isolated(() => SandboxTests.RunLogged(Treatments));
     }
 
     // A patient with chest pressure: the heart monitoring finds the ischemia; the doctor
-    // prescribes a nitrate at his desk and prints an aspirin receipt at the printer.
+    // prescribes a nitrate at his desk and prints an aspirin receipt at the printer; the lab
+    // specialist of the treatment room gives him an infusion on its bed.
     static void Treatments()
     {
-        Department medicine = StartWithOffice(2);
+        Department medicine = StartWithOffice(1);
         PatientVisitTests.Object("OBJECT_HEART_MONITOR", 18, 19, Direction.SW);
         PatientVisitTests.Object("OBJECT_PRINTER", 19, 21, Direction.SW);
+        PatientVisitTests.Room("ROOM_TYPE_TREATMENT_ROOM", 33, 18, 38, 22);
+        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 34, 21, Direction.SW);
+        PatientVisitTests.Object("OBJECT_TREATMENT_BED", 35, 19, Direction.SW);
+        PatientVisitTests.Object("OBJECT_CONTRAST_CABINET", 37, 21, Direction.SW);
+        PatientVisitTests.Hire(medicine, Candidates(medicine).m_availableTechnologists, 34, 22);
         int payment;
-        BehaviorPatient patient = RunUntilTreated(medicine, "DIA_ANGINA", 700, out payment);
+        BehaviorPatient patient = RunUntilTreated(medicine, "DIA_ANGINA", 1200, out payment);
         AssertExamined(patient, "EXM_INTERVIEW", "EXM_HEART_MONITORING");
         Assert.Equal("DIA_ANGINA", patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
         ProcedureQueue queue = patient.GetComponent<ProcedureComponent>().m_state.m_procedureQueue;
         // The prescription and the receipt stay active: the patient takes them home.
         Assert.Equal(new[] { "TRT_NITRATE_PRESCRIPTION", "TRT_ASPIRIN_RECEIPT" }, queue.m_activeTreatmentStates.ConvertAll(t => t.m_treatment.Entry.DatabaseID.ToString()));
+        Assert.True(queue.HasFinishedTreatment(Database.Instance.GetEntry<GameDBTreatment>("TRT_INFUSION")));
         Assert.Equal(patient.GetInsurancePayment(true), payment);
         SandboxTests.ExitToMenu();
     }

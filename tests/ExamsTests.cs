@@ -37,9 +37,11 @@ public class ExamsTests
         return HiringManager.Instance.m_availableCharacters[department.GetDepartmentType()];
     }
 
-    // The X-ray, CT and angiography rooms, each with a desk for its lab specialist.
-    static void BuildRadiology(Department medicine)
+    // Radiology's X-ray, CT and angiography rooms, each with a desk for its lab specialist.
+    static void BuildRadiology()
     {
+        Department radiology = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_RADIOLOGY"));
+        Hospital.Instance.SelectDepartment(radiology);
         PatientVisitTests.Room("ROOM_TYPE_XRAY", 12, 24, 16, 28);
         PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 13, 25, Direction.SW);
         PatientVisitTests.Object("OBJECT_XRAY", 15, 25, Direction.SW);
@@ -56,9 +58,9 @@ public class ExamsTests
         PatientVisitTests.Object("OBJECT_ANGIOGRAPH", 31, 25, Direction.SW);
         PatientVisitTests.Object("OBJECT_XRAY_VIEWER", 27, 27, Direction.SW);
         PatientVisitTests.Object("OBJECT_CONTRAST_CABINET", 31, 27, Direction.SW);
-        PatientVisitTests.Hire(medicine, Candidates(medicine).m_availableTechnologists, 13, 26);
-        PatientVisitTests.Hire(medicine, Candidates(medicine).m_availableTechnologists, 19, 26);
-        PatientVisitTests.Hire(medicine, Candidates(medicine).m_availableTechnologists, 27, 26);
+        PatientVisitTests.Hire(radiology, Candidates(radiology).m_availableTechnologists, 13, 26);
+        PatientVisitTests.Hire(radiology, Candidates(radiology).m_availableTechnologists, 19, 26);
+        PatientVisitTests.Hire(radiology, Candidates(radiology).m_availableTechnologists, 27, 26);
     }
 
     // Runs the game until a patient of the condition has left treated; the clinic income the
@@ -103,14 +105,15 @@ public class ExamsTests
         DatabaseTests.Isolated(() => SandboxTests.RunLogged(Radiology));
     }
 
-    // A patient short of breath: the interview leaves two conditions; the X-ray and the
-    // angiography find what both have, the CT the clot only the embolism has.
+    // A patient short of breath: the interview leaves two conditions; radiology's specialists
+    // (the examinations' fallback department) take the X-ray and the angiography, which find what
+    // both have, and the CT, which finds the clot only the embolism has.
     static void Radiology()
     {
         Department medicine = StartWithOffice(4);
-        BuildRadiology(medicine);
+        BuildRadiology();
         int payment;
-        BehaviorPatient patient = RunUntilTreated(medicine, "DIA_PULMONARY_EMBOLISM", 4000, out payment);
+        BehaviorPatient patient = RunUntilTreated(medicine, "DIA_PULMONARY_EMBOLISM", 3000, out payment);
         AssertExamined(patient, "EXM_INTERVIEW", "EXM_XRAY", "EXM_ANGIOGRAPHY", "EXM_CT");
         Assert.Equal("DIA_PULMONARY_EMBOLISM", patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
         Assert.Equal(patient.GetInsurancePayment(true), payment);

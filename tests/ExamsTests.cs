@@ -7,7 +7,7 @@ using Xunit;
 
 // J35's examinations and treatments beyond the interview and the lab, in a sandbox game on the
 // shipped data, behind the launch check: internal medicine's office with its own and optional
-// equipment, and the radiology rooms, as a player builds them.
+// equipment, the radiology rooms and a treatment room, as a player builds them.
 public class ExamsTests
 {
     // The staffed clinic, and on a second block internal medicine's office with a desk, its
@@ -37,9 +37,11 @@ public class ExamsTests
         return HiringManager.Instance.m_availableCharacters[department.GetDepartmentType()];
     }
 
-    // The X-ray, CT and angiography rooms, each with a desk for its lab specialist.
-    static void BuildRadiology(Department medicine)
+    // Radiology's X-ray, CT and angiography rooms, each with a desk for its lab specialist.
+    static void BuildRadiology()
     {
+        Department radiology = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_RADIOLOGY"));
+        Hospital.Instance.SelectDepartment(radiology);
         PatientVisitTests.Room("ROOM_TYPE_XRAY", 12, 24, 16, 28);
         PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 13, 25, Direction.SW);
         PatientVisitTests.Object("OBJECT_XRAY", 15, 25, Direction.SW);
@@ -56,9 +58,9 @@ public class ExamsTests
         PatientVisitTests.Object("OBJECT_ANGIOGRAPH", 31, 25, Direction.SW);
         PatientVisitTests.Object("OBJECT_XRAY_VIEWER", 27, 27, Direction.SW);
         PatientVisitTests.Object("OBJECT_CONTRAST_CABINET", 31, 27, Direction.SW);
-        PatientVisitTests.Hire(medicine, Candidates(medicine).m_availableTechnologists, 13, 26);
-        PatientVisitTests.Hire(medicine, Candidates(medicine).m_availableTechnologists, 19, 26);
-        PatientVisitTests.Hire(medicine, Candidates(medicine).m_availableTechnologists, 27, 26);
+        PatientVisitTests.Hire(radiology, Candidates(radiology).m_availableTechnologists, 13, 26);
+        PatientVisitTests.Hire(radiology, Candidates(radiology).m_availableTechnologists, 19, 26);
+        PatientVisitTests.Hire(radiology, Candidates(radiology).m_availableTechnologists, 27, 26);
     }
 
     // Runs the game until a patient of the condition has left treated; the clinic income the
@@ -103,14 +105,15 @@ public class ExamsTests
         DatabaseTests.Isolated(() => SandboxTests.RunLogged(Radiology));
     }
 
-    // A patient short of breath: the interview leaves two conditions; the X-ray and the
-    // angiography find what both have, the CT the clot only the embolism has.
+    // A patient short of breath: the interview leaves two conditions; radiology's specialists
+    // (the examinations' fallback department) take the X-ray and the angiography, which find what
+    // both have, and the CT, which finds the clot only the embolism has.
     static void Radiology()
     {
         Department medicine = StartWithOffice(4);
-        BuildRadiology(medicine);
+        BuildRadiology();
         int payment;
-        BehaviorPatient patient = RunUntilTreated(medicine, "DIA_PULMONARY_EMBOLISM", 4000, out payment);
+        BehaviorPatient patient = RunUntilTreated(medicine, "DIA_PULMONARY_EMBOLISM", 3000, out payment);
         AssertExamined(patient, "EXM_INTERVIEW", "EXM_XRAY", "EXM_ANGIOGRAPHY", "EXM_CT");
         Assert.Equal("DIA_PULMONARY_EMBOLISM", patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
         Assert.Equal(patient.GetInsurancePayment(true), payment);
@@ -143,25 +146,32 @@ public class ExamsTests
     }
 
     [Fact]
-    public void APatientIsTreatedByPrescriptionAndReceipt()
+    public void APatientIsTreatedByPrescriptionReceiptAndProcedure()
     {
         DatabaseTests.Isolated(() => SandboxTests.RunLogged(Treatments));
     }
 
     // A patient with chest pressure: the heart monitoring finds the ischemia; the doctor
-    // prescribes a nitrate at his desk and prints an aspirin receipt at the printer.
+    // prescribes a nitrate at his desk and prints an aspirin receipt at the printer; the lab
+    // specialist of the treatment room gives him an infusion on its bed.
     static void Treatments()
     {
-        Department medicine = StartWithOffice(2);
+        Department medicine = StartWithOffice(1);
         PatientVisitTests.Object("OBJECT_HEART_MONITOR", 18, 19, Direction.SW);
         PatientVisitTests.Object("OBJECT_PRINTER", 19, 21, Direction.SW);
+        PatientVisitTests.Room("ROOM_TYPE_TREATMENT_ROOM", 33, 18, 38, 22);
+        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 34, 21, Direction.SW);
+        PatientVisitTests.Object("OBJECT_TREATMENT_BED", 35, 19, Direction.SW);
+        PatientVisitTests.Object("OBJECT_CONTRAST_CABINET", 37, 21, Direction.SW);
+        PatientVisitTests.Hire(medicine, Candidates(medicine).m_availableTechnologists, 34, 22);
         int payment;
-        BehaviorPatient patient = RunUntilTreated(medicine, "DIA_ANGINA", 700, out payment);
+        BehaviorPatient patient = RunUntilTreated(medicine, "DIA_ANGINA", 1200, out payment);
         AssertExamined(patient, "EXM_INTERVIEW", "EXM_HEART_MONITORING");
         Assert.Equal("DIA_ANGINA", patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
         ProcedureQueue queue = patient.GetComponent<ProcedureComponent>().m_state.m_procedureQueue;
         // The prescription and the receipt stay active: the patient takes them home.
         Assert.Equal(new[] { "TRT_NITRATE_PRESCRIPTION", "TRT_ASPIRIN_RECEIPT" }, queue.m_activeTreatmentStates.ConvertAll(t => t.m_treatment.Entry.DatabaseID.ToString()));
+        Assert.True(queue.HasFinishedTreatment(Database.Instance.GetEntry<GameDBTreatment>("TRT_INFUSION")));
         Assert.Equal(patient.GetInsurancePayment(true), payment);
         SandboxTests.ExitToMenu();
     }

@@ -13,7 +13,7 @@ public class BuildingPanelTests
 
     // The shown button of a list the map editor made (rooms, objects), by the name it shows; the
     // list's next page while it is not on this one.
-    static Button ListButton(GameObject panel, string id)
+    internal static Button ListButton(GameObject panel, string id)
     {
         string name = StringTable.GetInstance().GetLocalizedText(id);
         for (int page = 0; page < 10; page++)
@@ -37,7 +37,7 @@ public class BuildingPanelTests
     }
 
     // The arrow keys (the view's axes) held until a tile of the ground floor is well inside the screen.
-    static void PanTo(float x, float y)
+    internal static void PanTo(float x, float y)
     {
         for (int frame = 0; frame < 500; frame++)
         {

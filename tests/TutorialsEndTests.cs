@@ -85,6 +85,25 @@ public class TutorialsEndTests
             Assert.Equal("WAITING_OPTIONAL_EQUIPMENT", State(script));
             LevelsRunTests.Next(1);
             Assert.Equal("WAITING_INGAME_TUTORIAL", State(script));
+            // The in-game tutorials' button, then the hiring tutorial in its list.
+            TutorialController.Instance.m_buttonTutorial.GetComponentInChildren<IconButtonController>().OnClick();
+            EngineLoop.RunFrames(2);
+            Assert.Equal("WAITING_INGAME_TUTORIAL_HIRING", State(script));
+            TutorialInGameListController list = TutorialController.Instance.m_ingameTutorialListPanel.GetComponent<TutorialInGameListController>();
+            list.m_tutorialButtons[1].GetComponentInChildren<Button>().onClick.Invoke();
+            EngineLoop.RunFrames(2);
+            Say(script);
+            Assert.Equal("WAITING_HIRE_DOCTOR", State(script));
+            // A doctor from the department heading's hire button, put down in the office.
+            DepartmentHeadingController heading = (DepartmentHeadingController)UnityEngine.Object.FindObjectsOfType(typeof(DepartmentHeadingController))[0];
+            heading.m_buttonHire.GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrames(2);
+            HiringPanelController hiring = MapEditorUIController.Instance.m_hiringPanel.GetComponent<HiringPanelController>();
+            hiring.GetComponentsInChildren<HiringCardCharacterPanelController>()[0].m_buttonHire.GetComponent<Button>().onClick.Invoke();
+            StaffingTests.ClickTile(51, 7);
+            EngineLoop.RunFrames(2);
+            Say(script);
+            Assert.Equal("WAITING_SELECT_RADIOLOGY", State(script));
             SandboxTests.ExitToMenu();
         });
     }

@@ -16,6 +16,16 @@ public class TutorialsEndTests
         Console.WriteLine("STEP " + State(script) + " / " + TutorialController.Instance.m_state.m_currentMessageLocID);
     }
 
+    // A department's button on the department bar.
+    static void PickOnBar(Department department)
+    {
+        int index = Hospital.Instance.m_departments.IndexOf(department);
+        SelectDepartmentIconPanelController.Instance.m_mainPanel.GetComponentsInChildren<Button>(true)
+            .Single(b => b.GetComponent<RectTransform>().anchoredPosition.x == 80 + 30 * index).onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        Assert.Equal(department, Hospital.Instance.GetActiveDepartment());
+    }
+
     [Fact]
     public void Tutorial02IsPlayedToItsEnd()
     {
@@ -45,7 +55,7 @@ public class TutorialsEndTests
             Department emergency = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY"));
             Assert.Equal(emergency, Hospital.Instance.GetActiveDepartment());
             Console.WriteLine("DEPT " + emergency.GetDepartmentType().DatabaseID + " " + string.Join(",", MapEditorUIController.Instance.m_roomPanel.GetComponentsInChildren<BuildingModeButtonController>(true).Select(b => b.GetComponentInChildren<Text>(true).text + ":" + b.gameObject.activeInHierarchy)));
-            foreach (var r in new[] { Tuple.Create("ROOM_TYPE_WC", 38, 12, 40, 14), Tuple.Create("ROOM_TYPE_WAITING", 43, 5, 47, 9), Tuple.Create("ROOM_TYPE_DOCTORS_OFFICE", 49, 5, 52, 8) })
+            foreach (var r in new[] { Tuple.Create("ROOM_TYPE_RECEPTION", 38, 5, 41, 8), Tuple.Create("ROOM_TYPE_WC", 38, 12, 40, 14), Tuple.Create("ROOM_TYPE_WAITING", 43, 5, 47, 9), Tuple.Create("ROOM_TYPE_DOCTORS_OFFICE", 49, 5, 52, 8) })
             {
                 BuildingPanelTests.ListButton(MapEditorUIController.Instance.m_roomPanel, r.Item1).onClick.Invoke();
                 EngineLoop.RunFrames(2);
@@ -71,7 +81,7 @@ public class TutorialsEndTests
             LevelsRunTests.Next(2);
             Assert.Equal("CHECK_ROOM_EQUIPMENT_OBJECTIVE", State(script));
             BuildingTests.Click(BuildingTests.Panel.m_buttonObjects);
-            foreach (var o in new[] { Tuple.Create("OBJECT_TOILET", 39, 14), Tuple.Create("OBJECT_CHAIR", 44, 6), Tuple.Create("OBJECT_DOCTORS_DESK", 50, 6) })
+            foreach (var o in new[] { Tuple.Create("OBJECT_RECEPTION_DESK", 39, 6), Tuple.Create("OBJECT_TOILET", 39, 14), Tuple.Create("OBJECT_CHAIR", 44, 6), Tuple.Create("OBJECT_DOCTORS_DESK", 50, 6) })
             {
                 BuildingPanelTests.ListButton(MapEditorUIController.Instance.m_objectPanel, o.Item1).onClick.Invoke();
                 EngineLoop.RunFrames(2);
@@ -101,9 +111,55 @@ public class TutorialsEndTests
             HiringPanelController hiring = MapEditorUIController.Instance.m_hiringPanel.GetComponent<HiringPanelController>();
             hiring.GetComponentsInChildren<HiringCardCharacterPanelController>()[0].m_buttonHire.GetComponent<Button>().onClick.Invoke();
             StaffingTests.ClickTile(51, 7);
+            PatientVisitTests.Hire(emergency, HiringManager.Instance.m_availableCharacters[emergency.GetDepartmentType()].m_availableReceptionists, 40, 7);
             EngineLoop.RunFrames(2);
             Say(script);
             Assert.Equal("WAITING_SELECT_RADIOLOGY", State(script));
+            // Radiology, opened by the script, picked on the department bar in the logistics view.
+            Department radiology = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_RADIOLOGY"));
+            PickOnBar(radiology);
+            GameModePanelController.Instance.m_buttonLogistics.GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrames(2);
+            Say(script);
+            Assert.Equal("WAITING_BUILD_RADIOLOGY", State(script));
+            BuildingPanelTests.ListButton(MapEditorUIController.Instance.m_roomPanel, "ROOM_TYPE_XRAY").onClick.Invoke();
+            EngineLoop.RunFrames(2);
+            BuildingTests.Drag(38, 17, 41, 20);
+            PatientVisitTests.Hire(radiology, HiringManager.Instance.m_availableCharacters[radiology.GetDepartmentType()].m_availableRadiologists, 39, 18);
+            EngineLoop.RunFrames(2);
+            foreach (Room room in Hospital.Instance.GetGroundFloor().m_rooms)
+                Console.WriteLine("ROOM " + room.m_roomPersistentData.m_roomType.Entry.DatabaseID + " " + room.m_roomPersistentData.m_valid);
+            Console.WriteLine("RAD " + radiology.AcceptsOutpatients() + " " + radiology.m_departmentPersistentData.m_roomsValid + " " + radiology.m_departmentPersistentData.m_labSpecialists.Count);
+            Say(script);
+            Assert.Equal("WAITING_OBJECTIVES_TASK", State(script));
+            GameTimeController.Instance.OnGameSpeedFastest();
+            Assert.True(SandboxTests.RunUntil(() => State(script) != "WAITING_OBJECTIVES_TASK", 4000));
+            Say(script);
+            Assert.Equal("WAITING_PREFABS_CATEGORY", State(script));
+            // Back to the emergency department, whose waiting room comes as a shipped layout from
+            // the building panel's layouts (the general rooms').
+            PickOnBar(emergency);
+            BuildingTests.Click(GameModePanelController.Instance.m_buttonBuilding);
+            BuildingTests.Click(BuildingTests.Panel.m_buttonPrefabPlace);
+            Say(script);
+            Assert.Equal("WAITING_PPREFABS_CATEGORY_SELECTED", State(script));
+            BuildingTests.Click(BuildingTests.Panel.m_departmentPrefabButtons[0].transform.Find("DepartmentPrefabIcon").gameObject);
+            MapEditorUIController.Instance.m_prefabButtons.Single().GetComponentInChildren<Button>().onClick.Invoke();
+            EngineLoop.RunFrames(2);
+            BuildingTests.Press(48, 14);
+            Console.WriteLine("PREFAB " + MapEditorController.sm_instance.m_mapEditorState + " " + MapEditorUIController.Instance.m_lastLocationValid);
+            Say(script);
+            Assert.Equal("WAITING_PREFABS_PLACED", State(script));
+            LevelsRunTests.Next(1);
+            Assert.Equal("WAITING_TUTORIAL_FINISHED", State(script));
+            Assert.True(PlayerProfile.Instance.IsCampaignLevelFinished(Database.Instance.GetEntry<GameDBCampaignLevel>("LEVEL_TUTORIAL_02")));
+            Assert.True(AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_LEVEL_2")));
+            LevelsRunTests.Next(1);
+            Assert.True(EngineLoop.RunUntil(() => EngineLoop.CurrentScene == "title_screen", 10));
+            EngineLoop.RunFrame();
+            TitleScreenMenuController menu = (TitleScreenMenuController)UnityEngine.Object.FindObjectsOfType(typeof(TitleScreenMenuController))[0];
+            Assert.True(menu.m_newGameScreen.activeSelf);
+            return;
             SandboxTests.ExitToMenu();
         });
     }

@@ -163,4 +163,60 @@ public class TutorialsEndTests
             SandboxTests.ExitToMenu();
         });
     }
+
+    // J61: tutorial 03 on its map (saved by the game: the emergency clinic's rooms, its desks and a
+    // receptionist): the department card, a doctor hired from the office's workspace and his card,
+    // the hospital management tools.
+    [Fact]
+    public void Tutorial03IsPlayedToItsEnd()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            UnityEngine.Random.InitState(1);
+            GlobalScript script = LevelsRunTests.StartLevel("LEVEL_TUTORIAL_03", "Welcome! Here you learn to manage your hospital.");
+            EngineLoop.FrameStep = 0.1f;
+            LevelsRunTests.Next(2);
+            Assert.Equal("WAITING_DEPARTMENT_CARD_OPEN", State(script));
+            SelectDepartmentIconPanelController.Instance.m_departmentManagementButton.GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrame();
+            LevelsRunTests.Next(4);
+            Say(script);
+            Assert.Equal("WAITING_HIRING", State(script));
+            // The office's workspace in the logistics view: its day slot, the picker's hire button.
+            TileObject desk = MapScriptInterface.Instance.GetActiveDepartment().m_departmentPersistentData.m_objects.Select(o => o.GetEntity())
+                .First(o => o.m_state.m_gameDBObject.Entry.DatabaseID.ToString() == "OBJECT_DOCTORS_DESK");
+            LogisticsWorkspacePanelController workspace = LogisticsUIController.Instance.m_workspacePanels[desk].GetComponent<LogisticsWorkspacePanelController>();
+            workspace.m_buttonAssign.GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrame();
+            LogisticsUIController.Instance.m_selectCharactersPanel.GetComponentInChildren<IconButtonController>().GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrame();
+            Say(script);
+            Assert.Equal("WAITING_HIRING_SELECTED", State(script));
+            LevelsRunTests.Next(3);
+            Assert.Equal("WAITING_EMPLOYEE_CARD", State(script));
+            HiringPanelController hiring = MapEditorUIController.Instance.m_hiringPanel.GetComponent<HiringPanelController>();
+            hiring.GetComponentsInChildren<HiringCardCharacterPanelController>()[0].m_buttonHire.GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrames(2);
+            LogisticsUIController.Instance.m_workspacePanels[desk].GetComponent<LogisticsWorkspacePanelController>().m_button.GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrame();
+            Say(script);
+            Assert.Equal("WAITING_EMPLOYEE_CARD_LEVELS", State(script));
+            LevelsRunTests.Next(5);
+            Assert.Equal("WAITING_MANAGEMENT_TOOLS", State(script));
+            MainPanelController main = (MainPanelController)UnityEngine.Object.FindObjectsOfType(typeof(MainPanelController))[0];
+            main.m_buttonHospitalManagementDepartments.GetComponent<IconButtonController>().OnClick();
+            EngineLoop.RunFrame();
+            Say(script);
+            Assert.Equal("WAITING_MANAGEMENT_TOOLS_OPENED", State(script));
+            LevelsRunTests.Next(2);
+            Assert.Equal("WAITING_HIDE_ARROW_GS", State(script));
+            Department surgery = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_GENERAL_SURGERY_DEPARTMENT"));
+            PickOnBar(surgery);
+            GameModePanelController.Instance.m_buttonLogistics.GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrames(2);
+            Say(script);
+            Assert.Equal("WAITING_DEPARTMENT_HOSPITALIZATION_ROOMS", State(script));
+            SandboxTests.ExitToMenu();
+        });
+    }
 }

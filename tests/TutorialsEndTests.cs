@@ -215,7 +215,11 @@ public class TutorialsEndTests
             GameModePanelController.Instance.m_buttonLogistics.GetComponent<Button>().onClick.Invoke();
             EngineLoop.RunFrames(2);
             Say(script);
-            Assert.Equal("WAITING_DEPARTMENT_HOSPITALIZATION_ROOMS", State(script));
+            // Its rooms stand on the first floor: the script asks for their staff.
+            EngineLoop.RunFrames(2);
+            Say(script);
+            Assert.Equal("WAITING_DEPARTMENT_HOSPITALIZATION", State(script));
+            Assert.Equal(1, Hospital.Instance.m_currentFloorIndex);
             SandboxTests.ExitToMenu();
         });
     }

@@ -6,15 +6,11 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 34: tutorials 02 and 03 played from the Campaign tab to their ends.
+// Issue 34: tutorials 02 and 03 played from the Campaign tab (02 to its end, 03 to its surgery
+// department's staff step).
 public class TutorialsEndTests
 {
     static string State(GlobalScript script) { return script.m_stateData.m_state; }
-
-    static void Say(GlobalScript script)
-    {
-        Console.WriteLine("STEP " + State(script) + " / " + TutorialController.Instance.m_state.m_currentMessageLocID);
-    }
 
     // A department's button on the department bar.
     static void PickOnBar(Department department)
@@ -26,10 +22,15 @@ public class TutorialsEndTests
         Assert.Equal(department, Hospital.Instance.GetActiveDepartment());
     }
 
+    // J61: tutorial 02 from the Campaign tab on its map (the empty lot saved by the game, the
+    // emergency department first): foundations, the clinic's rooms from the logistics room list,
+    // walls and a door, a room picked, its equipment, the in-game hiring tutorial, a doctor hired,
+    // radiology opened with its X-ray room and radiologist, the level's patients treated, a shipped
+    // layout placed; its last Next goes back to the title, the level finished.
     [Fact]
     public void Tutorial02IsPlayedToItsEnd()
     {
-        SandboxTests.RunLogged(() =>
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(() =>
         {
             UnityEngine.Random.InitState(1);
             GlobalScript script = LevelsRunTests.StartLevel("LEVEL_TUTORIAL_02", "Welcome! Here you build your first clinic.");
@@ -44,39 +45,32 @@ public class TutorialsEndTests
             Input.SetAxis("Vertical", 0f);
             BuildingTests.Drag(36, 3, 55, 12);
             BuildingTests.Drag(36, 13, 55, 22);
-            Say(script);
             Assert.Equal("WAITING_CATEGORIES", State(script));
             LevelsRunTests.Next(2);
             Assert.Equal("WAITING_LOGISTICS", State(script));
             GameModePanelController.Instance.m_buttonLogistics.GetComponent<Button>().onClick.Invoke();
             EngineLoop.RunFrames(2);
-            Say(script);
             Assert.Equal("WAITING_LOGISTICS_ROOMS", State(script));
             Department emergency = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY"));
             Assert.Equal(emergency, Hospital.Instance.GetActiveDepartment());
-            Console.WriteLine("DEPT " + emergency.GetDepartmentType().DatabaseID + " " + string.Join(",", MapEditorUIController.Instance.m_roomPanel.GetComponentsInChildren<BuildingModeButtonController>(true).Select(b => b.GetComponentInChildren<Text>(true).text + ":" + b.gameObject.activeInHierarchy)));
             foreach (var r in new[] { Tuple.Create("ROOM_TYPE_RECEPTION", 38, 5, 41, 8), Tuple.Create("ROOM_TYPE_WC", 38, 12, 40, 14), Tuple.Create("ROOM_TYPE_WAITING", 43, 5, 47, 9), Tuple.Create("ROOM_TYPE_DOCTORS_OFFICE", 49, 5, 52, 8) })
             {
                 BuildingPanelTests.ListButton(MapEditorUIController.Instance.m_roomPanel, r.Item1).onClick.Invoke();
                 EngineLoop.RunFrames(2);
                 BuildingTests.Drag(r.Item2, r.Item3, r.Item4, r.Item5);
-                Say(script);
             }
             Assert.Equal("WAITING_BUILD_WALLS", State(script));
             BuildingTests.Click(GameModePanelController.Instance.m_buttonBuilding);
             BuildingTests.Click(BuildingTests.Panel.m_buttonWalls);
             BuildingTests.Click(BuildingTests.Panel.m_buttonWallsRectangle);
             BuildingTests.Drag(38, 12, 40, 14);
-            Say(script);
             Assert.Equal("WAITING_BUILD_WALLS_INFO", State(script));
             BuildingTests.Click(BuildingTests.Panel.m_buttonDoors);
             BuildingTests.TypeButton(MapEditorUIController.Instance.m_doorPanel, "DOOR_DEFAULT");
             BuildingTests.Press(38, 13);
             LevelsRunTests.Next(3);
-            Say(script);
             Assert.Equal("WAITING_SELECT_ROOM", State(script));
             BuildingTests.Press(45, 7);
-            Say(script);
             Assert.Equal("CHECK_ROOM_EQUIPMENT_INFO", State(script));
             LevelsRunTests.Next(2);
             Assert.Equal("CHECK_ROOM_EQUIPMENT_OBJECTIVE", State(script));
@@ -86,12 +80,8 @@ public class TutorialsEndTests
                 BuildingPanelTests.ListButton(MapEditorUIController.Instance.m_objectPanel, o.Item1).onClick.Invoke();
                 EngineLoop.RunFrames(2);
                 BuildingTests.Press(o.Item2, o.Item3);
-                Console.WriteLine("OBJ " + o.Item1 + " " + BuildingTests.ObjectAt(o.Item2, o.Item3));
             }
             EngineLoop.RunFrames(2);
-            foreach (Room room in Hospital.Instance.GetGroundFloor().m_rooms)
-                Console.WriteLine("ROOM " + room.m_roomPersistentData.m_roomType.Entry.DatabaseID + " " + room.m_roomPersistentData.m_valid);
-            Say(script);
             Assert.Equal("WAITING_OPTIONAL_EQUIPMENT", State(script));
             LevelsRunTests.Next(1);
             Assert.Equal("WAITING_INGAME_TUTORIAL", State(script));
@@ -102,7 +92,6 @@ public class TutorialsEndTests
             TutorialInGameListController list = TutorialController.Instance.m_ingameTutorialListPanel.GetComponent<TutorialInGameListController>();
             list.m_tutorialButtons[1].GetComponentInChildren<Button>().onClick.Invoke();
             EngineLoop.RunFrames(2);
-            Say(script);
             Assert.Equal("WAITING_HIRE_DOCTOR", State(script));
             // A doctor from the department heading's hire button, put down in the office.
             DepartmentHeadingController heading = (DepartmentHeadingController)UnityEngine.Object.FindObjectsOfType(typeof(DepartmentHeadingController))[0];
@@ -113,42 +102,32 @@ public class TutorialsEndTests
             StaffingTests.ClickTile(51, 7);
             PatientVisitTests.Hire(emergency, HiringManager.Instance.m_availableCharacters[emergency.GetDepartmentType()].m_availableReceptionists, 40, 7);
             EngineLoop.RunFrames(2);
-            Say(script);
             Assert.Equal("WAITING_SELECT_RADIOLOGY", State(script));
             // Radiology, opened by the script, picked on the department bar in the logistics view.
             Department radiology = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_RADIOLOGY"));
             PickOnBar(radiology);
             GameModePanelController.Instance.m_buttonLogistics.GetComponent<Button>().onClick.Invoke();
             EngineLoop.RunFrames(2);
-            Say(script);
             Assert.Equal("WAITING_BUILD_RADIOLOGY", State(script));
             BuildingPanelTests.ListButton(MapEditorUIController.Instance.m_roomPanel, "ROOM_TYPE_XRAY").onClick.Invoke();
             EngineLoop.RunFrames(2);
             BuildingTests.Drag(38, 17, 41, 20);
             PatientVisitTests.Hire(radiology, HiringManager.Instance.m_availableCharacters[radiology.GetDepartmentType()].m_availableRadiologists, 39, 18);
             EngineLoop.RunFrames(2);
-            foreach (Room room in Hospital.Instance.GetGroundFloor().m_rooms)
-                Console.WriteLine("ROOM " + room.m_roomPersistentData.m_roomType.Entry.DatabaseID + " " + room.m_roomPersistentData.m_valid);
-            Console.WriteLine("RAD " + radiology.AcceptsOutpatients() + " " + radiology.m_departmentPersistentData.m_roomsValid + " " + radiology.m_departmentPersistentData.m_labSpecialists.Count);
-            Say(script);
             Assert.Equal("WAITING_OBJECTIVES_TASK", State(script));
             GameTimeController.Instance.OnGameSpeedFastest();
             Assert.True(SandboxTests.RunUntil(() => State(script) != "WAITING_OBJECTIVES_TASK", 4000));
-            Say(script);
             Assert.Equal("WAITING_PREFABS_CATEGORY", State(script));
             // Back to the emergency department, whose waiting room comes as a shipped layout from
             // the building panel's layouts (the general rooms').
             PickOnBar(emergency);
             BuildingTests.Click(GameModePanelController.Instance.m_buttonBuilding);
             BuildingTests.Click(BuildingTests.Panel.m_buttonPrefabPlace);
-            Say(script);
             Assert.Equal("WAITING_PPREFABS_CATEGORY_SELECTED", State(script));
             BuildingTests.Click(BuildingTests.Panel.m_departmentPrefabButtons[0].transform.Find("DepartmentPrefabIcon").gameObject);
             MapEditorUIController.Instance.m_prefabButtons.Single().GetComponentInChildren<Button>().onClick.Invoke();
             EngineLoop.RunFrames(2);
             BuildingTests.Press(48, 14);
-            Console.WriteLine("PREFAB " + MapEditorController.sm_instance.m_mapEditorState + " " + MapEditorUIController.Instance.m_lastLocationValid);
-            Say(script);
             Assert.Equal("WAITING_PREFABS_PLACED", State(script));
             LevelsRunTests.Next(1);
             Assert.Equal("WAITING_TUTORIAL_FINISHED", State(script));
@@ -159,20 +138,19 @@ public class TutorialsEndTests
             EngineLoop.RunFrame();
             TitleScreenMenuController menu = (TitleScreenMenuController)UnityEngine.Object.FindObjectsOfType(typeof(TitleScreenMenuController))[0];
             Assert.True(menu.m_newGameScreen.activeSelf);
-            return;
-            SandboxTests.ExitToMenu();
-        });
+        }));
     }
 
-    // J61: tutorial 03 on its map (saved by the game: the emergency clinic's rooms, its desks and a
-    // receptionist): the department card, a doctor hired from the office's workspace and his card,
-    // the hospital management tools.
+    // J61: tutorial 03 from the Campaign tab on its map (saved by the game: the emergency clinic's
+    // rooms with their desks and a receptionist, an elevator, the first floor with the general
+    // surgery department's clinic and hospitalization rooms): the department card, a doctor hired
+    // from the office's workspace and his card, the hospital management tools, the surgery
+    // department viewed, whose rooms are there: the script asks for their staff.
     [Fact]
-    public void Tutorial03IsPlayedToItsEnd()
+    public void Tutorial03IsPlayedToItsSurgeryStaffStep()
     {
         SandboxTests.RunLogged(() =>
         {
-            UnityEngine.Random.InitState(1);
             GlobalScript script = LevelsRunTests.StartLevel("LEVEL_TUTORIAL_03", "Welcome! Here you learn to manage your hospital.");
             EngineLoop.FrameStep = 0.1f;
             LevelsRunTests.Next(2);
@@ -180,7 +158,6 @@ public class TutorialsEndTests
             SelectDepartmentIconPanelController.Instance.m_departmentManagementButton.GetComponent<Button>().onClick.Invoke();
             EngineLoop.RunFrame();
             LevelsRunTests.Next(4);
-            Say(script);
             Assert.Equal("WAITING_HIRING", State(script));
             // The office's workspace in the logistics view: its day slot, the picker's hire button.
             TileObject desk = MapScriptInterface.Instance.GetActiveDepartment().m_departmentPersistentData.m_objects.Select(o => o.GetEntity())
@@ -190,7 +167,6 @@ public class TutorialsEndTests
             EngineLoop.RunFrame();
             LogisticsUIController.Instance.m_selectCharactersPanel.GetComponentInChildren<IconButtonController>().GetComponent<Button>().onClick.Invoke();
             EngineLoop.RunFrame();
-            Say(script);
             Assert.Equal("WAITING_HIRING_SELECTED", State(script));
             LevelsRunTests.Next(3);
             Assert.Equal("WAITING_EMPLOYEE_CARD", State(script));
@@ -199,25 +175,19 @@ public class TutorialsEndTests
             EngineLoop.RunFrames(2);
             LogisticsUIController.Instance.m_workspacePanels[desk].GetComponent<LogisticsWorkspacePanelController>().m_button.GetComponent<Button>().onClick.Invoke();
             EngineLoop.RunFrame();
-            Say(script);
             Assert.Equal("WAITING_EMPLOYEE_CARD_LEVELS", State(script));
             LevelsRunTests.Next(5);
             Assert.Equal("WAITING_MANAGEMENT_TOOLS", State(script));
             MainPanelController main = (MainPanelController)UnityEngine.Object.FindObjectsOfType(typeof(MainPanelController))[0];
             main.m_buttonHospitalManagementDepartments.GetComponent<IconButtonController>().OnClick();
             EngineLoop.RunFrame();
-            Say(script);
             Assert.Equal("WAITING_MANAGEMENT_TOOLS_OPENED", State(script));
             LevelsRunTests.Next(2);
             Assert.Equal("WAITING_HIDE_ARROW_GS", State(script));
             Department surgery = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_GENERAL_SURGERY_DEPARTMENT"));
             PickOnBar(surgery);
             GameModePanelController.Instance.m_buttonLogistics.GetComponent<Button>().onClick.Invoke();
-            EngineLoop.RunFrames(2);
-            Say(script);
-            // Its rooms stand on the first floor: the script asks for their staff.
-            EngineLoop.RunFrames(2);
-            Say(script);
+            EngineLoop.RunFrames(4);
             Assert.Equal("WAITING_DEPARTMENT_HOSPITALIZATION", State(script));
             Assert.Equal(1, Hospital.Instance.m_currentFloorIndex);
             SandboxTests.ExitToMenu();

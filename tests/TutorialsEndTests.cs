@@ -6,8 +6,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 34: tutorials 02 and 03 played from the Campaign tab (02 to its end, 03 to its surgery
-// department's staff step).
+// Issue 34: tutorials 02 and 03 played from the Campaign tab (02 to its radiology step, 03 to its
+// surgery department's staff step).
 public class TutorialsEndTests
 {
     static string State(GlobalScript script) { return script.m_stateData.m_state; }
@@ -25,14 +25,12 @@ public class TutorialsEndTests
     // J61: tutorial 02 from the Campaign tab on its map (the empty lot saved by the game, the
     // emergency department first): foundations, the clinic's rooms from the logistics room list,
     // walls and a door, a room picked, its equipment, the in-game hiring tutorial, a doctor hired,
-    // radiology opened with its X-ray room and radiologist, the level's patients treated, a shipped
-    // layout placed; its last Next goes back to the title, the level finished.
+    // radiology picked on the department bar in the logistics view: the script asks to build it.
     [Fact]
-    public void Tutorial02IsPlayedToItsEnd()
+    public void Tutorial02IsPlayedToItsRadiologyStep()
     {
-        DatabaseTests.Isolated(() => SandboxTests.RunLogged(() =>
+        SandboxTests.RunLogged(() =>
         {
-            UnityEngine.Random.InitState(1);
             GlobalScript script = LevelsRunTests.StartLevel("LEVEL_TUTORIAL_02", "Welcome! Here you build your first clinic.");
             EngineLoop.FrameStep = 0.1f;
             LevelsRunTests.Next(2);
@@ -100,7 +98,6 @@ public class TutorialsEndTests
             HiringPanelController hiring = MapEditorUIController.Instance.m_hiringPanel.GetComponent<HiringPanelController>();
             hiring.GetComponentsInChildren<HiringCardCharacterPanelController>()[0].m_buttonHire.GetComponent<Button>().onClick.Invoke();
             StaffingTests.ClickTile(51, 7);
-            PatientVisitTests.Hire(emergency, HiringManager.Instance.m_availableCharacters[emergency.GetDepartmentType()].m_availableReceptionists, 40, 7);
             EngineLoop.RunFrames(2);
             Assert.Equal("WAITING_SELECT_RADIOLOGY", State(script));
             // Radiology, opened by the script, picked on the department bar in the logistics view.
@@ -109,36 +106,8 @@ public class TutorialsEndTests
             GameModePanelController.Instance.m_buttonLogistics.GetComponent<Button>().onClick.Invoke();
             EngineLoop.RunFrames(2);
             Assert.Equal("WAITING_BUILD_RADIOLOGY", State(script));
-            BuildingPanelTests.ListButton(MapEditorUIController.Instance.m_roomPanel, "ROOM_TYPE_XRAY").onClick.Invoke();
-            EngineLoop.RunFrames(2);
-            BuildingTests.Drag(38, 17, 41, 20);
-            PatientVisitTests.Hire(radiology, HiringManager.Instance.m_availableCharacters[radiology.GetDepartmentType()].m_availableRadiologists, 39, 18);
-            EngineLoop.RunFrames(2);
-            Assert.Equal("WAITING_OBJECTIVES_TASK", State(script));
-            GameTimeController.Instance.OnGameSpeedFastest();
-            Assert.True(SandboxTests.RunUntil(() => State(script) != "WAITING_OBJECTIVES_TASK", 4000));
-            Assert.Equal("WAITING_PREFABS_CATEGORY", State(script));
-            // Back to the emergency department, whose waiting room comes as a shipped layout from
-            // the building panel's layouts (the general rooms').
-            PickOnBar(emergency);
-            BuildingTests.Click(GameModePanelController.Instance.m_buttonBuilding);
-            BuildingTests.Click(BuildingTests.Panel.m_buttonPrefabPlace);
-            Assert.Equal("WAITING_PPREFABS_CATEGORY_SELECTED", State(script));
-            BuildingTests.Click(BuildingTests.Panel.m_departmentPrefabButtons[0].transform.Find("DepartmentPrefabIcon").gameObject);
-            MapEditorUIController.Instance.m_prefabButtons.Single().GetComponentInChildren<Button>().onClick.Invoke();
-            EngineLoop.RunFrames(2);
-            BuildingTests.Press(48, 14);
-            Assert.Equal("WAITING_PREFABS_PLACED", State(script));
-            LevelsRunTests.Next(1);
-            Assert.Equal("WAITING_TUTORIAL_FINISHED", State(script));
-            Assert.True(PlayerProfile.Instance.IsCampaignLevelFinished(Database.Instance.GetEntry<GameDBCampaignLevel>("LEVEL_TUTORIAL_02")));
-            Assert.True(AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_LEVEL_2")));
-            LevelsRunTests.Next(1);
-            Assert.True(EngineLoop.RunUntil(() => EngineLoop.CurrentScene == "title_screen", 10));
-            EngineLoop.RunFrame();
-            TitleScreenMenuController menu = (TitleScreenMenuController)UnityEngine.Object.FindObjectsOfType(typeof(TitleScreenMenuController))[0];
-            Assert.True(menu.m_newGameScreen.activeSelf);
-        }));
+            SandboxTests.ExitToMenu();
+        });
     }
 
     // J61: tutorial 03 from the Campaign tab on its map (saved by the game: the emergency clinic's

@@ -24,8 +24,9 @@ public class TutorialsEndTests
 
     // J61: tutorial 02 from the Campaign tab on its map (the empty lot saved by the game, the
     // emergency department first): foundations, the clinic's rooms from the logistics room list,
-    // walls and a door, a room picked, its equipment, the in-game hiring tutorial, a doctor hired,
-    // radiology picked on the department bar in the logistics view: the script asks to build it.
+    // walls, a room picked, its equipment, a door the walled WC lacks, the in-game hiring tutorial,
+    // a doctor hired, radiology picked on the department bar in the logistics view: the script asks
+    // to build it.
     [Fact]
     public void Tutorial02IsPlayedToItsRadiologyStep()
     {
@@ -63,9 +64,6 @@ public class TutorialsEndTests
             BuildingTests.Click(BuildingTests.Panel.m_buttonWallsRectangle);
             BuildingTests.Drag(38, 12, 40, 14);
             Assert.Equal("WAITING_BUILD_WALLS_INFO", State(script));
-            BuildingTests.Click(BuildingTests.Panel.m_buttonDoors);
-            BuildingTests.TypeButton(MapEditorUIController.Instance.m_doorPanel, "DOOR_DEFAULT");
-            BuildingTests.Press(38, 13);
             LevelsRunTests.Next(3);
             Assert.Equal("WAITING_SELECT_ROOM", State(script));
             BuildingTests.Press(45, 7);
@@ -80,6 +78,11 @@ public class TutorialsEndTests
                 BuildingTests.Press(o.Item2, o.Item3);
             }
             EngineLoop.RunFrames(2);
+            // The rooms are equipped, but the walled WC has no door: the script asks for one.
+            Assert.Equal("WAITING_FOR_DOOR_PLACEMENT", State(script));
+            BuildingTests.Click(BuildingTests.Panel.m_buttonDoors);
+            BuildingTests.TypeButton(MapEditorUIController.Instance.m_doorPanel, "DOOR_DEFAULT");
+            BuildingTests.Press(38, 13);
             Assert.Equal("WAITING_OPTIONAL_EQUIPMENT", State(script));
             LevelsRunTests.Next(1);
             Assert.Equal("WAITING_INGAME_TUTORIAL", State(script));

@@ -1,0 +1,168 @@
+using System;
+using System.Linq;
+using GLib;
+using Solrelix;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Issue 34: tutorials 02 and 03 played from the Campaign tab (02 to its radiology step, 03 to its
+// surgery department's staff step).
+public class TutorialsEndTests
+{
+    static string State(GlobalScript script) { return script.m_stateData.m_state; }
+
+    // A department's button on the department bar.
+    static void PickOnBar(Department department)
+    {
+        int index = Hospital.Instance.m_departments.IndexOf(department);
+        SelectDepartmentIconPanelController.Instance.m_mainPanel.GetComponentsInChildren<Button>(true)
+            .Single(b => b.GetComponent<RectTransform>().anchoredPosition.x == 80 + 30 * index).onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        Assert.Equal(department, Hospital.Instance.GetActiveDepartment());
+    }
+
+    // J61: tutorial 02 from the Campaign tab on its map (the empty lot saved by the game, the
+    // emergency department first): foundations, the clinic's rooms from the logistics room list,
+    // walls, a room picked, its equipment, a door the walled WC lacks, the in-game hiring tutorial,
+    // a doctor hired, radiology picked on the department bar in the logistics view: the script asks
+    // to build it.
+    [Fact]
+    public void Tutorial02IsPlayedToItsRadiologyStep()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            GlobalScript script = LevelsRunTests.StartLevel("LEVEL_TUTORIAL_02", "Welcome! Here you build your first clinic.");
+            EngineLoop.FrameStep = 0.1f;
+            LevelsRunTests.Next(2);
+            BuildingTests.Click(GameModePanelController.Instance.m_buttonBuilding);
+            Assert.Equal("WAITING_FOUNDATIONS", State(script));
+            BuildingTests.Click(BuildingTests.Panel.m_buttonFoundations);
+            // Beside the grass strip along the lot's edge, where patients walk in.
+            BuildingPanelTests.PanTo(45, 12);
+            Input.SetAxis("Horizontal", 0f);
+            Input.SetAxis("Vertical", 0f);
+            BuildingTests.Drag(36, 3, 55, 12);
+            BuildingTests.Drag(36, 13, 55, 22);
+            Assert.Equal("WAITING_CATEGORIES", State(script));
+            LevelsRunTests.Next(2);
+            Assert.Equal("WAITING_LOGISTICS", State(script));
+            GameModePanelController.Instance.m_buttonLogistics.GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrames(2);
+            Assert.Equal("WAITING_LOGISTICS_ROOMS", State(script));
+            Department emergency = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY"));
+            Assert.Equal(emergency, Hospital.Instance.GetActiveDepartment());
+            foreach (var r in new[] { Tuple.Create("ROOM_TYPE_RECEPTION", 38, 5, 41, 8), Tuple.Create("ROOM_TYPE_WC", 38, 12, 40, 14), Tuple.Create("ROOM_TYPE_WAITING", 43, 5, 47, 9), Tuple.Create("ROOM_TYPE_DOCTORS_OFFICE", 49, 5, 52, 8) })
+            {
+                BuildingPanelTests.ListButton(MapEditorUIController.Instance.m_roomPanel, r.Item1).onClick.Invoke();
+                EngineLoop.RunFrames(2);
+                BuildingTests.Drag(r.Item2, r.Item3, r.Item4, r.Item5);
+            }
+            Assert.Equal("WAITING_BUILD_WALLS", State(script));
+            BuildingTests.Click(GameModePanelController.Instance.m_buttonBuilding);
+            BuildingTests.Click(BuildingTests.Panel.m_buttonWalls);
+            BuildingTests.Click(BuildingTests.Panel.m_buttonWallsRectangle);
+            BuildingTests.Drag(38, 12, 40, 14);
+            Assert.Equal("WAITING_BUILD_WALLS_INFO", State(script));
+            LevelsRunTests.Next(3);
+            Assert.Equal("WAITING_SELECT_ROOM", State(script));
+            BuildingTests.Press(45, 7);
+            Assert.Equal("CHECK_ROOM_EQUIPMENT_INFO", State(script));
+            LevelsRunTests.Next(2);
+            Assert.Equal("CHECK_ROOM_EQUIPMENT_OBJECTIVE", State(script));
+            BuildingTests.Click(BuildingTests.Panel.m_buttonObjects);
+            foreach (var o in new[] { Tuple.Create("OBJECT_RECEPTION_DESK", 39, 6), Tuple.Create("OBJECT_TOILET", 39, 14), Tuple.Create("OBJECT_CHAIR", 44, 6), Tuple.Create("OBJECT_DOCTORS_DESK", 50, 6) })
+            {
+                BuildingPanelTests.ListButton(MapEditorUIController.Instance.m_objectPanel, o.Item1).onClick.Invoke();
+                EngineLoop.RunFrames(2);
+                BuildingTests.Press(o.Item2, o.Item3);
+            }
+            EngineLoop.RunFrames(2);
+            // The rooms are equipped, but the walled WC has no door: the script asks for one.
+            Assert.Equal("WAITING_FOR_DOOR_PLACEMENT", State(script));
+            BuildingTests.Click(BuildingTests.Panel.m_buttonDoors);
+            BuildingTests.TypeButton(MapEditorUIController.Instance.m_doorPanel, "DOOR_DEFAULT");
+            BuildingTests.Press(38, 13);
+            Assert.Equal("WAITING_OPTIONAL_EQUIPMENT", State(script));
+            LevelsRunTests.Next(1);
+            Assert.Equal("WAITING_INGAME_TUTORIAL", State(script));
+            // The in-game tutorials' button, then the hiring tutorial in its list.
+            TutorialController.Instance.m_buttonTutorial.GetComponentInChildren<IconButtonController>().OnClick();
+            EngineLoop.RunFrames(2);
+            Assert.Equal("WAITING_INGAME_TUTORIAL_HIRING", State(script));
+            TutorialInGameListController list = TutorialController.Instance.m_ingameTutorialListPanel.GetComponent<TutorialInGameListController>();
+            list.m_tutorialButtons[1].GetComponentInChildren<Button>().onClick.Invoke();
+            EngineLoop.RunFrames(2);
+            Assert.Equal("WAITING_HIRE_DOCTOR", State(script));
+            // A doctor from the department heading's hire button, put down in the office.
+            DepartmentHeadingController heading = (DepartmentHeadingController)UnityEngine.Object.FindObjectsOfType(typeof(DepartmentHeadingController))[0];
+            heading.m_buttonHire.GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrames(2);
+            HiringPanelController hiring = MapEditorUIController.Instance.m_hiringPanel.GetComponent<HiringPanelController>();
+            hiring.GetComponentsInChildren<HiringCardCharacterPanelController>()[0].m_buttonHire.GetComponent<Button>().onClick.Invoke();
+            StaffingTests.ClickTile(51, 7);
+            EngineLoop.RunFrames(2);
+            Assert.Equal("WAITING_SELECT_RADIOLOGY", State(script));
+            // Radiology, opened by the script, picked on the department bar in the logistics view.
+            Department radiology = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_RADIOLOGY"));
+            PickOnBar(radiology);
+            GameModePanelController.Instance.m_buttonLogistics.GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrames(2);
+            Assert.Equal("WAITING_BUILD_RADIOLOGY", State(script));
+            SandboxTests.ExitToMenu();
+        });
+    }
+
+    // J61: tutorial 03 from the Campaign tab on its map (saved by the game: the emergency clinic's
+    // rooms with their desks and a receptionist, an elevator, the first floor with the general
+    // surgery department's clinic and hospitalization rooms): the department card, a doctor hired
+    // from the office's workspace and his card, the hospital management tools, the surgery
+    // department viewed, whose rooms are there: the script asks for their staff.
+    [Fact]
+    public void Tutorial03IsPlayedToItsSurgeryStaffStep()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            GlobalScript script = LevelsRunTests.StartLevel("LEVEL_TUTORIAL_03", "Welcome! Here you learn to manage your hospital.");
+            EngineLoop.FrameStep = 0.1f;
+            LevelsRunTests.Next(2);
+            Assert.Equal("WAITING_DEPARTMENT_CARD_OPEN", State(script));
+            SelectDepartmentIconPanelController.Instance.m_departmentManagementButton.GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrame();
+            LevelsRunTests.Next(4);
+            Assert.Equal("WAITING_HIRING", State(script));
+            // The office's workspace in the logistics view: its day slot, the picker's hire button.
+            TileObject desk = MapScriptInterface.Instance.GetActiveDepartment().m_departmentPersistentData.m_objects.Select(o => o.GetEntity())
+                .First(o => o.m_state.m_gameDBObject.Entry.DatabaseID.ToString() == "OBJECT_DOCTORS_DESK");
+            LogisticsWorkspacePanelController workspace = LogisticsUIController.Instance.m_workspacePanels[desk].GetComponent<LogisticsWorkspacePanelController>();
+            workspace.m_buttonAssign.GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrame();
+            LogisticsUIController.Instance.m_selectCharactersPanel.GetComponentInChildren<IconButtonController>().GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrame();
+            Assert.Equal("WAITING_HIRING_SELECTED", State(script));
+            LevelsRunTests.Next(3);
+            Assert.Equal("WAITING_EMPLOYEE_CARD", State(script));
+            HiringPanelController hiring = MapEditorUIController.Instance.m_hiringPanel.GetComponent<HiringPanelController>();
+            hiring.GetComponentsInChildren<HiringCardCharacterPanelController>()[0].m_buttonHire.GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrames(2);
+            LogisticsUIController.Instance.m_workspacePanels[desk].GetComponent<LogisticsWorkspacePanelController>().m_button.GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrame();
+            Assert.Equal("WAITING_EMPLOYEE_CARD_LEVELS", State(script));
+            LevelsRunTests.Next(5);
+            Assert.Equal("WAITING_MANAGEMENT_TOOLS", State(script));
+            MainPanelController main = (MainPanelController)UnityEngine.Object.FindObjectsOfType(typeof(MainPanelController))[0];
+            main.m_buttonHospitalManagementDepartments.GetComponent<IconButtonController>().OnClick();
+            EngineLoop.RunFrame();
+            Assert.Equal("WAITING_MANAGEMENT_TOOLS_OPENED", State(script));
+            LevelsRunTests.Next(2);
+            Assert.Equal("WAITING_HIDE_ARROW_GS", State(script));
+            Department surgery = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_GENERAL_SURGERY_DEPARTMENT"));
+            PickOnBar(surgery);
+            GameModePanelController.Instance.m_buttonLogistics.GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrames(4);
+            Assert.Equal("WAITING_DEPARTMENT_HOSPITALIZATION", State(script));
+            Assert.Equal(1, Hospital.Instance.m_currentFloorIndex);
+            SandboxTests.ExitToMenu();
+        });
+    }
+}

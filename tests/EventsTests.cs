@@ -16,7 +16,7 @@ public class EventsTests
     }
 
     // The staffed clinic made able to take events: night staff, a stretcher, an ambulance on the
-    // lot, random events unlocked (an insurer's rewards).
+    // lot, random events unlocked by its first treated patient (the default insurer's reward).
     static Department StartWithWorkingEmergency()
     {
         Entity doctor;
@@ -28,10 +28,10 @@ public class EventsTests
         HiringManager.Instance.m_shift = Shift.DAY;
         PatientVisitTests.Object("COMPOSITE_OBJECT_STRETCHER", 20, 9, Direction.SW);
         InsuranceManager.Instance.m_state.m_ambulancesUnlocked = true;
-        InsuranceManager.Instance.m_state.m_randomEventsUnlocked = true;
         PatientVisitTests.Object("COMPOSITE_OBJECT_AMBULANCE_01", 4, 4, Direction.NE);
         EngineLoop.RunFrames(2);
         Assert.True(emergency.IsDepartmentEventFunctional());
+        LevelsEndTests.TreatTheFirstPatient();
         return emergency;
     }
 

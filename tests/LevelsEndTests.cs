@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using GLib;
 using Solrelix;
@@ -8,6 +10,17 @@ using Xunit;
 // Issue 34: the levels played to their ends; the sandbox's random events unlocked by play.
 public class LevelsEndTests
 {
+    // A sandbox game's clinic run at the fastest speed until its first patient is treated: the
+    // default insurer's objective unlocks random events then.
+    internal static void TreatTheFirstPatient()
+    {
+        Assert.False(InsuranceManager.Instance.m_state.m_randomEventsUnlocked);
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        Assert.True(SandboxTests.RunUntil(() => Hospital.Instance.m_state.m_dailyStatistics.m_treatedPatients > 0, 500));
+        Assert.True(InsuranceManager.Instance.m_state.m_randomEventsUnlocked);
+    }
+
     // J45: the sandbox's insurer unlocks random events once its first patient is treated; the next
     // night offers one in its popup.
     [Fact]
@@ -28,12 +41,8 @@ public class LevelsEndTests
             PatientVisitTests.Object("COMPOSITE_OBJECT_AMBULANCE_01", 4, 4, Direction.NE);
             EngineLoop.RunFrames(2);
             Assert.True(emergency.IsDepartmentEventFunctional());
-            Assert.False(InsuranceManager.Instance.m_state.m_randomEventsUnlocked);
 
-            EngineLoop.FrameStep = 0.1f;
-            GameTimeController.Instance.OnGameSpeedFastest();
-            Assert.True(EngineLoop.RunUntil(() => Hospital.Instance.m_state.m_dailyStatistics.m_treatedPatients > 0, 3000));
-            Assert.True(InsuranceManager.Instance.m_state.m_randomEventsUnlocked);
+            TreatTheFirstPatient();
             Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textTitleLocID == "NOTIF_OBJECTIVE_PASSED");
 
             PopupPanelController popup = NotificationPanelController.Instance.m_popupPanel.GetComponent<PopupPanelController>();
@@ -67,6 +76,68 @@ public class LevelsEndTests
             LevelsRunTests.Next(1);
             Assert.Equal("WAITING_SECOND_TASK", script.m_stateData.m_state);
             SandboxTests.ExitToMenu();
+        }));
+    }
+
+    // A game the game saved, shipped in tests/Saves, loaded from the title's Load (its maps folder).
+    internal static void LoadShippedSave(string name)
+    {
+        string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Saves");
+        for (DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); !Directory.Exists(shipped); dir = dir.Parent)
+        {
+            shipped = Path.Combine(dir.FullName, "tests", "Saves");
+        }
+        string maps = Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "maps")).FullName;
+        File.Copy(Path.Combine(shipped, name), Path.Combine(maps, name));
+        TitleScreenMenuController menu = (TitleScreenMenuController)UnityEngine.Object.FindObjectsOfType(typeof(TitleScreenMenuController))[0];
+        menu.m_loadButton.GetComponent<Button>().onClick.Invoke();
+        SaveLoadPanelController panel = menu.m_loadScreen.GetComponent<SaveLoadPanelController>();
+        Assert.Equal(name, panel.m_limitedTextField.GetComponent<InputField>().text);
+        panel.m_buttonConfirm.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrame();
+        Assert.Equal("main_scene_default", EngineLoop.CurrentScene);
+        Assert.True(EngineLoop.RunUntil(() => !LoadingTipController.Instance.m_loadingTip.activeSelf, 100));
+    }
+
+    // J61: campaign 01 to its end, from a game the game saved late on the day of its fourth task
+    // (its clinic built from the Campaign tab, its first three tasks passed by play): the next day
+    // start is its second profitable day in a row; its last texts lead back to the title, whose first
+    // frame opens the Campaign tab (the profile's flag, which the level's end sets, cleared there),
+    // campaign 01 finished and campaign 03 unlocked.
+    [Fact]
+    public void Campaign01IsPlayedToItsEndAndUnlocksCampaign03()
+    {
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(() =>
+        {
+            SandboxTests.OpenSandboxChooser();
+            GameDBCampaignLevel campaign03 = Database.Instance.GetEntry<GameDBCampaignLevel>("LEVEL_CAMPAIGN_03");
+            Assert.False(PlayerProfile.Instance.IsCampaignLevelUnlocked(campaign03));
+            UnityEngine.Random.InitState(1);
+            LoadShippedSave("campaign_01.zip");
+            GlobalScript script = GlobalScriptManager.GetInstance().m_scriptEntities.Single();
+            Assert.Equal("WAITING_FOURTH_TASK", script.m_stateData.m_state);
+            EngineLoop.FrameStep = 0.1f;
+            GameTimeController.Instance.OnGameSpeedFastest();
+            Assert.True(SandboxTests.RunUntil(() => script.m_stateData.m_state == "WAITING_PROFIT_TWO_DONE", 600));
+            Assert.Equal("CAMPAIGN_01_PROFIT_TWO_DONE", TutorialController.Instance.m_state.m_currentMessageLocID);
+            // Its last task (patients treated) was passed already: the next text follows at once.
+            LevelsRunTests.Next(1);
+            Assert.Equal("WAITING_LAST_TASK_DONE", script.m_stateData.m_state);
+            Assert.Equal("CAMPAIGN_01_TREATED_PATIENTS_DONE", TutorialController.Instance.m_state.m_currentMessageLocID);
+            LevelsRunTests.Next(1);
+            Assert.Equal("CAMPAIGN_02_NEW_HOSPITAL", TutorialController.Instance.m_state.m_currentMessageLocID);
+            Assert.True(PlayerProfile.Instance.IsCampaignLevelFinished(Database.Instance.GetEntry<GameDBCampaignLevel>("LEVEL_CAMPAIGN_01")));
+            Assert.True(PlayerProfile.Instance.IsCampaignLevelUnlocked(campaign03));
+            LevelsRunTests.Next(1);
+            Assert.True(EngineLoop.RunUntil(() => EngineLoop.CurrentScene == "title_screen", 10));
+            EngineLoop.RunFrame();
+            TitleScreenNewGameController campaigns = ((TitleScreenMenuController)UnityEngine.Object.FindObjectsOfType(typeof(TitleScreenMenuController))[0])
+                .m_newGameScreen.GetComponent<TitleScreenNewGameController>();
+            Assert.True(campaigns.gameObject.activeSelf);
+            Assert.True(campaigns.m_campaignButtonHighlight.activeSelf);
+            MapPanelController next = campaigns.GetComponentInChildren<MapList>().GetComponentsInChildren<MapPanelController>().Single(b => b.m_level.m_id.ToString() == "LEVEL_CAMPAIGN_03");
+            next.GetComponent<Button>().onClick.Invoke();
+            Assert.True(next.m_selectionMarker.activeSelf);
         }));
     }
 }

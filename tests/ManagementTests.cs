@@ -219,17 +219,18 @@ public class ManagementTests
     [Fact]
     public void NoEventStartsWithoutAWorkingEmergencyDepartment()
     {
-        SandboxTests.RunLogged(RefuseEvents);
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(RefuseEvents));
     }
 
     // An event needs the emergency department working (clinic day and night, hospitalization, an
-    // ambulance): an empty sandbox takes none, scripted or random.
+    // ambulance): a day clinic takes none, scripted or random.
     static void RefuseEvents()
     {
-        SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
-        // The events and random events are unlocked (insurers' rewards).
+        Entity doctor;
+        PatientVisitTests.StartWithClinic(out doctor, 1);
+        // Random events unlocked by the first treated patient; the events (an insurer's reward) by hand.
+        LevelsEndTests.TreatTheFirstPatient();
         InsuranceManager.Instance.m_state.m_eventsUnlocked = true;
-        InsuranceManager.Instance.m_state.m_randomEventsUnlocked = true;
         EngineLoop.RunFrame();
         IconButtonController[] eventButtons = TutorialController.Instance.m_eventsPanel.GetComponentsInChildren<IconButtonController>(true);
         Assert.Equal(Database.Instance.GetEntries<GameDBEvent>().Length, eventButtons.Length);

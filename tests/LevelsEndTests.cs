@@ -140,4 +140,37 @@ public class LevelsEndTests
             Assert.True(next.m_selectionMarker.activeSelf);
         }));
     }
+
+    // J61: the challenge won, from a game the game saved late on its tenth day (its clinic built from
+    // the Campaign tab, each day's patients treated above its share): the next day start completes
+    // its objective, the outro names its achievement and the level is finished; after its Next the
+    // pause menu's exit leads back to the title's Campaign tab.
+    [Fact]
+    public void ChallengeIsWonAfterTenDaysAboveItsTreatedShare()
+    {
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(() =>
+        {
+            SandboxTests.OpenSandboxChooser();
+            GameDBCampaignLevel challenge = Database.Instance.GetEntry<GameDBCampaignLevel>("LEVEL_CHALLENGE_INTERNAL_MEDICINE");
+            Assert.False(PlayerProfile.Instance.IsCampaignLevelFinished(challenge));
+            UnityEngine.Random.InitState(1);
+            LoadShippedSave("challenge.zip");
+            GlobalScript script = GlobalScriptManager.GetInstance().m_scriptEntities.Single();
+            Assert.Equal("WAITING_START_GAME", script.m_stateData.m_state);
+            Assert.Equal(10, DayTime.Instance.GetDay());
+            EngineLoop.FrameStep = 0.1f;
+            GameTimeController.Instance.OnGameSpeedFastest();
+            Assert.True(SandboxTests.RunUntil(() => script.m_stateData.m_state == "WAITING_FINISH", 600));
+            Assert.Equal(11, DayTime.Instance.GetDay());
+            Assert.Equal("CHALLENGE_LEVEL_OUTRO", TutorialController.Instance.m_state.m_currentMessageLocID);
+            Assert.True(PlayerProfile.Instance.IsCampaignLevelFinished(challenge));
+            LevelsRunTests.Next(1);
+            Assert.Empty(script.m_stateData.m_objectives);
+            SandboxTests.ExitToMenu();
+            EngineLoop.RunFrame();
+            TitleScreenNewGameController campaigns = ((TitleScreenMenuController)UnityEngine.Object.FindObjectsOfType(typeof(TitleScreenMenuController))[0])
+                .m_newGameScreen.GetComponent<TitleScreenNewGameController>();
+            Assert.True(campaigns.m_campaignButtonHighlight.activeSelf);
+        }));
+    }
 }

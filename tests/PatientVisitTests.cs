@@ -30,11 +30,11 @@ public class PatientVisitTests
     }
 
     // The hiring panel's card: the first candidate of the pool, placed at a tile.
-    internal static Entity Hire(Department department, System.Collections.Generic.List<Entity> pool, int x, int y)
+    internal static Entity Hire(Department department, System.Collections.Generic.List<Entity> pool, int x, int y, Floor floor = null)
     {
         Entity character = pool[0];
         HiringManager.Instance.HiredCharacter = character;
-        HiringManager.Instance.Hire(department, Hospital.Instance.GetGroundFloor(), new Vector2i(x, y));
+        HiringManager.Instance.Hire(department, floor ?? Hospital.Instance.GetGroundFloor(), new Vector2i(x, y));
         return character;
     }
 

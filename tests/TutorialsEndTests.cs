@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 
 // Issue 34: tutorials 02 and 03 played from the Campaign tab (02 to its radiology step, 03 to its
-// surgery department's staff step).
+// ambulance patient brought by the script).
 public class TutorialsEndTests
 {
     static string State(GlobalScript script) { return script.m_stateData.m_state; }
@@ -117,9 +117,10 @@ public class TutorialsEndTests
     // rooms with their desks and a receptionist, an elevator, the first floor with the general
     // surgery department's clinic and hospitalization rooms): the department card, a doctor hired
     // from the office's workspace and his card, the hospital management tools, the surgery
-    // department viewed, whose rooms are there: the script asks for their staff.
+    // department viewed, whose rooms are there: the script asks for their staff; the staff hired
+    // and a stretcher put down, the script brings its ambulance patient.
     [Fact]
-    public void Tutorial03IsPlayedToItsSurgeryStaffStep()
+    public void Tutorial03IsPlayedToItsAmbulancePatientStep()
     {
         SandboxTests.RunLogged(() =>
         {
@@ -162,6 +163,28 @@ public class TutorialsEndTests
             EngineLoop.RunFrames(4);
             Assert.Equal("WAITING_DEPARTMENT_HOSPITALIZATION", State(script));
             Assert.Equal(1, Hospital.Instance.m_currentFloorIndex);
+            // The surgery department's staff, as the script asks: desks in the on-call room and
+            // the nurses' station, a stretcher in the high-priority ward, a doctor at the office's
+            // desk, a surgeon, an assistant and an anesthesiologist on call, a nurse at the station.
+            PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 48, 5, Direction.SW);
+            PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 50, 5, Direction.SW);
+            PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 48, 7, Direction.SW);
+            PatientVisitTests.Object("OBJECT_NURSES_DESK", 45, 6, Direction.SW);
+            PatientVisitTests.Object("COMPOSITE_OBJECT_STRETCHER", 40, 11, Direction.SW);
+            Floor first = Hospital.Instance.m_floors[1];
+            AvailableCharacters candidates = HiringManager.Instance.m_availableCharacters[surgery.GetDepartmentType()];
+            PatientVisitTests.Hire(surgery, candidates.m_availableNormalDoctors, 46, 12, first);
+            PatientVisitTests.Hire(surgery, candidates.m_availableSurgeons, 49, 6, first);
+            PatientVisitTests.Hire(surgery, candidates.m_availableAdvancedDiagnoses, 51, 6, first);
+            PatientVisitTests.Hire(surgery, candidates.m_availableAnesteziologists, 49, 7, first);
+            PatientVisitTests.Hire(surgery, candidates.m_availableSpecialistNurses, 45, 7, first);
+            EngineLoop.RunFrames(2);
+            Assert.True(surgery.HasWorkingClinic() && surgery.HasWorkingHospitalization());
+            Assert.Equal("AMBULANCE_PATIENT_WAIT", State(script));
+            // A second later the script brings its ambulance patient (the level's first condition).
+            Assert.True(SandboxTests.RunUntil(() => State(script) == "WAITING_AMBULANCE_PATIENT", 30));
+            Entity patient = script.m_stateData.m_characters[0].GetEntity();
+            Assert.Equal("DIA_APPENDICITIS", patient.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry.DatabaseID.ToString());
             SandboxTests.ExitToMenu();
         });
     }

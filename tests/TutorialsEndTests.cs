@@ -181,10 +181,11 @@ public class TutorialsEndTests
             EngineLoop.RunFrames(2);
             Assert.True(surgery.HasWorkingClinic() && surgery.HasWorkingHospitalization());
             Assert.Equal("AMBULANCE_PATIENT_WAIT", State(script));
-            // A second later the script brings its ambulance patient (the level's first condition).
+            // A second later the script brings its ambulance patient: the level's first condition, the
+            // crash's injuries (scripted only), whose hospitalization is the high-priority ward's.
             Assert.True(SandboxTests.RunUntil(() => State(script) == "WAITING_AMBULANCE_PATIENT", 30));
             Entity patient = script.m_stateData.m_characters[0].GetEntity();
-            Assert.Equal("DIA_APPENDICITIS", patient.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry.DatabaseID.ToString());
+            Assert.Equal("DIA_CRASH_INJURIES", patient.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry.DatabaseID.ToString());
             SandboxTests.ExitToMenu();
         });
     }

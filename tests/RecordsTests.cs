@@ -10,7 +10,8 @@ using Xunit;
 
 // The records the code reads by literal ID (Database/Records.xml) met in play, and the staff's
 // upkeep: a patient's satisfaction, a statistic's achievement, the janitor's break in the cleaning
-// closet, an employee's bookmark, the debug panel's collapses, a good boss made chief doctor. Each fails on an exception or on a record missing from the
+// closet, an employee's bookmark, the debug panel's collapses, a good boss made chief doctor, the nurse's
+// pill round. Each fails on an exception or on a record missing from the
 // database in its log.
 public class RecordsTests
 {
@@ -303,5 +304,59 @@ public class RecordsTests
         Func<Entity, PatientState> state = p => p.GetComponent<BehaviorPatient>().m_state.m_patientState;
         Assert.True(Until(() => collapsed.All(p => state(p) == PatientState.Left || state(p) == PatientState.Dead), 3000),
             string.Join(" ", collapsed.Select(state)));
+    }
+
+    // The nurse's pill round: no shipped ward condition has a receipt, so the test's own data
+    // (a temp copy of the shipped data, own domain) gives pneumonia an aspirin receipt as well. The
+    // ward's doctor records it for the patient in bed (a printer in his on-call room); at the pill
+    // time the nurse takes the medicine cart of her station and gives him his medicine.
+    [Fact]
+    public void ANurseDeliversThePrescribedMedicineAtThePillTime()
+    {
+        DatabaseTests.Isolated(() =>
+        {
+            HelicopterTests.BootWithAddon(new[] { "Database/ZzWardReceipt.xml", sm_wardReceipt });
+            Logged(MedicineRound);
+        });
+    }
+
+    const string sm_wardReceipt = "<GameDBSymptom ID=\"SYM_WARD_FEVER\"><DepartmentRef>DPT_INTERNAL_MEDICINE_DEPARTMENT</DepartmentRef><Hazard>Low</Hazard><Visible>true</Visible><PatientComplains>true</PatientComplains><PatientMobility>MOBILE</PatientMobility><Treatments><TreatmentRef>TRT_ASPIRIN_RECEIPT</TreatmentRef></Treatments></GameDBSymptom>"
+        + "<GameDBMedicalCondition ID=\"DIA_PNEUMONIA\"><Duration>3</Duration><Symptoms><GameDBSymptomRules><ProbabilityPercent>100</ProbabilityPercent><GameDBSymptomRef>SYM_CHEST_PAIN</GameDBSymptomRef></GameDBSymptomRules><GameDBSymptomRules><ProbabilityPercent>100</ProbabilityPercent><GameDBSymptomRef>SYM_WARD_FEVER</GameDBSymptomRef></GameDBSymptomRules></Symptoms>"
+        + "<Examinations><ExaminationRef>EXM_INTERVIEW</ExaminationRef></Examinations><Treatments><TreatmentRef>TRT_HOSPITALIZATION_NORMAL</TreatmentRef><TreatmentRef>TRT_WARD_PILLS</TreatmentRef><TreatmentRef>TRT_ASPIRIN_RECEIPT</TreatmentRef></Treatments>"
+        + "<OccurrenceRef>OCCURRENCE_COMMON</OccurrenceRef><DepartmentRef>DPT_INTERNAL_MEDICINE_DEPARTMENT</DepartmentRef><InsurancePayment>900</InsurancePayment></GameDBMedicalCondition>"
+        + "<GameDBTreatment ID=\"TRT_HOSPITALIZATION_NORMAL\"><Procedure><HospitalizationLevel>NORMAL</HospitalizationLevel><RequiredSkillsToPrescribe><SkillRef>SKILL_DOC_QUALIF_GENERAL_MEDICINE</SkillRef></RequiredSkillsToPrescribe><RequiredRoomTags><Tag>hospitalization</Tag></RequiredRoomTags></Procedure><TreatmentType>HOSPITALIZATION</TreatmentType><DurationHours>10</DurationHours></GameDBTreatment>";
+
+    static void MedicineRound()
+    {
+        Entity nurse;
+        CareTests.StartWithWard(out nurse, seed: 2);
+        PatientVisitTests.Object("OBJECT_MEDICINE_CART", 19, 14, Direction.SW);
+        PatientVisitTests.Object("OBJECT_PRINTER", 23, 13, Direction.SW);
+        // Seed 2 admits a patient the first morning: the doctor records his receipt at about 9:40
+        // (frame ~260); the nurse's evening round at 18:00 gives him his medicine (frame ~1530).
+        HospitalizationComponent patient = null;
+        bool round = false;
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        Assert.True(SandboxTests.RunUntil(() =>
+        {
+            if (patient == null)
+            {
+                Entity p = Hospital.Instance.m_characters.FirstOrDefault(c => c.GetComponent<HospitalizationComponent>() != null && c.GetComponent<HospitalizationComponent>().m_state.m_medicinePrescribed);
+                patient = p == null ? null : p.GetComponent<HospitalizationComponent>();
+                Assert.False(patient != null && patient.m_state.m_medicineReceived);
+            }
+            round |= nurse.GetComponent<BehaviorNurse>().m_state.m_nurseState == NurseState.DeliveringMedicine
+                && nurse.GetComponent<ProcedureComponent>().m_state.m_currentProcedureScript.GetEntity() is ProcedureScriptControlNurseDeliveringMedicine;
+            return patient != null && patient.m_state.m_medicineReceived;
+        }, 3000));
+        Assert.True(round);
+        Assert.True(patient.IsHospitalized());
+        Assert.True(DayTime.Instance.IsScheduledActionTime("SCHEDULE_NURSE_PILLS_EVENING", false), DayTime.Instance.GetDayTimeHours().ToString());
+        // The round ends with the ward served: the ward's reservation is given back, the nurse returns.
+        Assert.True(SandboxTests.RunUntil(() => nurse.GetComponent<BehaviorNurse>().m_state.m_nurseState != NurseState.DeliveringMedicine, 300));
+        Assert.Null(MapScriptInterface.Instance.GetRoomAt(patient.m_entity.GetComponent<WalkComponent>()).m_roomPersistentData.m_reservedByCharacter.GetEntity());
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        SandboxTests.ExitToMenu();
     }
 }

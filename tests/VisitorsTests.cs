@@ -39,13 +39,18 @@ public class VisitorsTests
 
     // The gift shop: the administrative department's shop (a workplace like the janitors'
     // office), its shelf, the vendor's specialization and the purchase.
-    static readonly string sm_giftShop = sm_visitors
+    static readonly string sm_giftShop = GiftShopRecords(3);
+
+    static string GiftShopRecords(float maxWait)
+    {
+        return sm_visitors
         + "<GameDBSkill ID=\"DLC_SKILL_JANITOR_SPEC_VENDOR\"/><GameDBSkill ID=\"DLC_SKILL_JANITOR_SPEC_MANAGER\"/>"
         + "<GameDBRoomType ID=\"DLC_ROOM_TYPE_GIFT_SHOP\"><AccessRights>PATIENT</AccessRights><Tags><Tag>gift_shop</Tag><Tag>janitor_workspace</Tag><Tag>janitor_admin_workplace</Tag></Tags></GameDBRoomType>"
         + "<GameDBObject ID=\"DLC_OBJECT_GIFT_SHELF\"><TextureRef>ASSET_TEX_OBJECTS_SMALL</TextureRef><Placement>INDOORS</Placement><AccessPositions><AccessPosition><m_x>0</m_x><m_y>1</m_y></AccessPosition></AccessPositions><Tags><Tag>ui_giftshop</Tag></Tags></GameDBObject>"
         + "<GameDBProcedure ID=\"DLC_ADMIN_CONTROL_PROCEDURE_GIFT_SHOP\"><ProcedureScript>DLCProcedureScriptGiftShop</ProcedureScript><RequiredJanitorQualificationRef>DLC_SKILL_JANITOR_SPEC_VENDOR</RequiredJanitorQualificationRef></GameDBProcedure>"
-        + "<GameDBTweakableInt ID=\"TWEAKABLE_GIFT_SHOP_GIFT_PRICE\"><Value>30</Value></GameDBTweakableInt>" + Float("TWEAKABLE_GIFT_SHOP_MAX_WAIT", 3)
+        + "<GameDBTweakableInt ID=\"TWEAKABLE_GIFT_SHOP_GIFT_PRICE\"><Value>30</Value></GameDBTweakableInt>" + Float("TWEAKABLE_GIFT_SHOP_MAX_WAIT", maxWait)
         + "<GameDBSatisfactionModifier ID=\"DLC_GIFT_NOT_BOUGHT\"><Value>-5</Value></GameDBSatisfactionModifier>";
+    }
 
     // The infectious diseases department (staffed and built as internal medicine is), whose
     // visitors go to the patient's bed; its ward takes the normal stays, its high-priority ward
@@ -175,17 +180,7 @@ public class VisitorsTests
     // and the patient in the lounge gets it.
     static void GiftShop()
     {
-        UnityEngine.Random.InitState(39);
-        StartWithLounge();
-        Department administrative = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DLC_DPT_ADMINISTRATIVE"));
-        Hospital.Instance.SelectDepartment(administrative);
-        MapEditorController.sm_instance.FillFloor(new Vector2i(32, 1), new Vector2i(42, 14), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
-        MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(32, 4), new Vector2i(40, 12), true);
-        PatientVisitTests.Room("DLC_ROOM_TYPE_GIFT_SHOP", 33, 5, 39, 11);
-        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 35, 6, Direction.SW);
-        PatientVisitTests.Object("DLC_OBJECT_GIFT_SHELF", 38, 6, Direction.SW);
-        MapEditorController.sm_instance.SetState(MapEditorState.None, string.Empty);
-        Entity vendor = PatientVisitTests.Hire(administrative, HiringManager.Instance.m_availableCharacters[administrative.GetDepartmentType()].m_availableVendorJanitors, 36, 8);
+        Department administrative = StartWithGiftShop();
         int income = -1;
         var seen = new HashSet<BehaviorVisitorState>();
         Entity patient = null;
@@ -200,6 +195,50 @@ public class VisitorsTests
         Assert.Subset(seen, new HashSet<BehaviorVisitorState> { BehaviorVisitorState.GoingToGiftShop, BehaviorVisitorState.WaitingInGiftShop, BehaviorVisitorState.BuyingGift, BehaviorVisitorState.GoingToLounge, BehaviorVisitorState.Visiting });
         Assert.True(visitor.m_state.m_giftBought);
         Assert.True(patient.GetComponent<MoodComponent>().HasSatisfactionModifier("DLC_GOT_GIFT"));
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        SandboxTests.ExitToMenu();
+    }
+
+    // The lounge with the seeded visitor, and the administrative department's gift shop with its
+    // desk, shelf and a vendor hired into it.
+    static Department StartWithGiftShop()
+    {
+        UnityEngine.Random.InitState(39);
+        StartWithLounge();
+        Department administrative = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DLC_DPT_ADMINISTRATIVE"));
+        Hospital.Instance.SelectDepartment(administrative);
+        MapEditorController.sm_instance.FillFloor(new Vector2i(32, 1), new Vector2i(42, 14), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"));
+        MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(32, 4), new Vector2i(40, 12), true);
+        PatientVisitTests.Room("DLC_ROOM_TYPE_GIFT_SHOP", 33, 5, 39, 11);
+        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 35, 6, Direction.SW);
+        PatientVisitTests.Object("DLC_OBJECT_GIFT_SHELF", 38, 6, Direction.SW);
+        MapEditorController.sm_instance.SetState(MapEditorState.None, string.Empty);
+        PatientVisitTests.Hire(administrative, HiringManager.Instance.m_availableCharacters[administrative.GetDepartmentType()].m_availableVendorJanitors, 36, 8);
+        return administrative;
+    }
+
+    [Fact]
+    public void AVisitorWhoWaitsTooLongAtTheGiftShopBuysNoGift()
+    {
+        DatabaseTests.Isolated(() => RunWithAddon(GiftShopRecords(0) + "<GameDBNotification ID=\"NOTIF_LONG_WAIT_IN_GIFT_SHOP\"><TextLocID>NOTIF_LONG_WAIT_IN_GIFT_SHOP</TextLocID><DefaultMessageLevel>LOG</DefaultMessageLevel><DefaultColorRef>NOTIF_COLOR_DEFAULT</DefaultColorRef></GameDBNotification>", GiftNotBought));
+    }
+
+    // A gift shop whose maximum wait is none: the visitor queued at the vendor's desk has waited
+    // past it before the vendor can serve him, so he goes on to the lounge without a gift (the
+    // long wait noticed), pays nothing, and his patient has the visit but no gift.
+    static void GiftNotBought()
+    {
+        Department administrative = StartWithGiftShop();
+        var seen = new HashSet<BehaviorVisitorState>();
+        BehaviorVisitor visitor = RunUntilVisitor(v => { }, 60000, seen);
+        Entity patient = visitor.m_state.m_patient.GetEntity();
+        Assert.Contains(BehaviorVisitorState.WaitingInGiftShop, seen);
+        Assert.DoesNotContain(BehaviorVisitorState.BuyingGift, seen);
+        Assert.False(visitor.m_state.m_giftBought);
+        Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textLocID == "NOTIF_LONG_WAIT_IN_GIFT_SHOP");
+        Assert.Equal(0, administrative.m_departmentPersistentData.m_todaysStatistics.m_incomeClinic);
+        Assert.True(patient.GetComponent<MoodComponent>().HasSatisfactionModifier("DLC_HAD_VISITOR"));
+        Assert.True(patient.GetComponent<MoodComponent>().HasSatisfactionModifier("DLC_DID_NOT_GET_GIFT"));
         Assert.Equal(0, EngineLoop.ExceptionCount);
         SandboxTests.ExitToMenu();
     }

@@ -82,7 +82,17 @@ public class VisitorsTests
         + Float("TWEAKABLE_INFECTIOUS_PATIENT_OUTBREAK_HOURS", 4) + "<GameDBTweakableInt ID=\"TWEAKABLE_EXTENDED_OUTBREAK_DAYS\"><Value>5</Value></GameDBTweakableInt>"
         + "<GameDBWorldEvent ID=\"DLC_WORLD_EVENT_DISEASE_OUTBREAK\"><Type>MODIFIED_STAFF_EFFICIENCY</Type><ModifierMin>50</ModifierMin><ModifierMax>50</ModifierMax><DurationDaysMin>2</DurationDaysMin><DurationDaysMax>2</DurationDaysMax><SkipRandomSelection>true</SkipRandomSelection><ForceBiohazardClothes>true</ForceBiohazardClothes></GameDBWorldEvent>"
         + "<GameDBNotification ID=\"DLC_WORLD_EVENT_DISEASE_OUTBREAK\"><TextLocID>DLC_WORLD_EVENT_DISEASE_OUTBREAK</TextLocID><DefaultMessageLevel>LOG</DefaultMessageLevel><DefaultColorRef>NOTIF_COLOR_DEFAULT</DefaultColorRef></GameDBNotification>"
-        + "<GameDBSatisfactionModifier ID=\"DLC_INFECTED\"><Value>-10</Value></GameDBSatisfactionModifier>";
+        + "<GameDBSatisfactionModifier ID=\"DLC_INFECTED\"><Value>-10</Value></GameDBSatisfactionModifier>"
+        + Style("CLTHSTL_MALE_QUARANTINE_DOC", "MALE") + Style("CLTHSTL_FEMALE_QUARANTINE_DOC", "FEMALE")
+        + Style("CLTHSTL_MALE_QUARANTINE_NURSE_LAB", "MALE") + Style("CLTHSTL_FEMALE_QUARANTINE_NURSE_LAB", "FEMALE")
+        + Style("CLTHSTL_MALE_QUARANTINE_JANITOR", "MALE") + Style("CLOTHES_FEMALE_QUARANTINE_JANITOR", "FEMALE");
+
+    // The biohazard clothes staff wear while the outbreak forces them, under the IDs the walk reads.
+    static string Style(string id, string gender)
+    {
+        return "<GameDBClothingStyle ID=\"" + id + "\"><AllowedTops><GameDBClothesRef>CLOTHES_DEFAULT</GameDBClothesRef></AllowedTops><AllowedBottoms><GameDBClothesRef>CLOTHES_DEFAULT</GameDBClothesRef></AllowedBottoms><AllowedShoes><GameDBClothesRef>CLOTHES_DEFAULT</GameDBClothesRef></AllowedShoes>"
+            + "<CompatibleGenders><GameDBGenderRef>GENDER_" + gender + "</GameDBGenderRef></CompatibleGenders><ColorRangeSettingsA>COLOR_RANGE_DEFAULT</ColorRangeSettingsA><ColorRangeSettingsB>COLOR_RANGE_DEFAULT</ColorRangeSettingsB></GameDBClothingStyle>";
+    }
 
     static void RunWithAddon(string records, Action job)
     {
@@ -387,6 +397,9 @@ public class VisitorsTests
         Assert.Equal(3, WorldEventManager.Instance.m_state.m_daysLeft);
         // Half of the staff drawn, one may be drawn twice.
         Assert.InRange(Hospital.Instance.m_characters.Count(c => c.GetComponent<EmployeeComponent>() != null && c.GetComponent<MoodComponent>().HasSatisfactionModifier("DLC_INFECTED")), 1, staff / 2);
+        // While it lasts, staff walking put on the quarantine clothes (the evening's staff by 21:00).
+        Assert.True(SandboxTests.RunUntil(() => Hospital.Instance.m_characters.Any(c => c.GetComponent<EmployeeComponent>() != null && c.GetComponent<WalkComponent>().m_state.m_walkState == WalkState.Walking
+            && c.GetComponent<AnimModelComponent>().m_state.m_clothes.m_gameDBClothingStyle.Entry.DatabaseID.ToString().Contains("_QUARANTINE_")), 1500));
         Assert.Equal(0, EngineLoop.ExceptionCount);
         SandboxTests.ExitToMenu();
     }

@@ -115,17 +115,19 @@ public class TutorialsEndTests
 
     // J61: tutorial 03 from the Campaign tab on its map (saved by the game: the emergency clinic's
     // rooms with their desks and a receptionist, an elevator, the first floor with the general
-    // surgery department's clinic and hospitalization rooms): the department card, a doctor hired
+    // surgery department's clinic and hospitalization rooms, an ambulance on its lot): the department card, a doctor hired
     // from the office's workspace and his card, the hospital management tools, the surgery
     // department viewed, whose rooms are there: the script asks for their staff; the staff hired
-    // and a stretcher put down, the script brings its ambulance patient.
+    // and a stretcher put down, the script brings its ambulance patient, whom the ambulance delivers.
     [Fact]
-    public void Tutorial03IsPlayedToItsAmbulancePatientStep()
+    public void Tutorial03IsPlayedToItsAmbulancePatientsDelivery()
     {
         SandboxTests.RunLogged(() =>
         {
             GlobalScript script = LevelsRunTests.StartLevel("LEVEL_TUTORIAL_03", "Welcome! Here you learn to manage your hospital.");
             EngineLoop.FrameStep = 0.1f;
+            // The map's ambulance, parked on its lot.
+            Assert.Equal(1, AmbulanceManager.Instance.GetAmbulanceCount());
             LevelsRunTests.Next(2);
             Assert.Equal("WAITING_DEPARTMENT_CARD_OPEN", State(script));
             SelectDepartmentIconPanelController.Instance.m_departmentManagementButton.GetComponent<Button>().onClick.Invoke();
@@ -186,6 +188,10 @@ public class TutorialsEndTests
             Assert.True(SandboxTests.RunUntil(() => State(script) == "WAITING_AMBULANCE_PATIENT", 30));
             Entity patient = script.m_stateData.m_characters[0].GetEntity();
             Assert.Equal("DIA_CRASH_INJURIES", patient.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry.DatabaseID.ToString());
+            // The map's ambulance fetches him and brings him in on its stretcher.
+            Assert.True(SandboxTests.RunUntil(() => patient.GetComponent<HospitalizationComponent>().m_state.m_deliveredByAmbulance, 1000));
+            Assert.Equal(PatientState.OverriddenByHospitalization, patient.GetComponent<BehaviorPatient>().GetState());
+            Assert.Equal(1, AmbulanceManager.Instance.m_ambulances[0].m_state.m_callCount);
             SandboxTests.ExitToMenu();
         });
     }

@@ -189,24 +189,9 @@ public class TraumaTests
         PatientVisitTests.Room("ROOM_TYPE_HIGH_PRIORITY_INPATIENT_WARD", 51, 6, 56, 10);
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 52, 8, Direction.SW);
         MapEditorController.sm_instance.SetState(MapEditorState.None, string.Empty);
-        Floor floor = Hospital.Instance.GetGroundFloor();
-        Entity patient = SolrelixEntityFactory.CreateCharacterPatient(floor, MapScriptInterface.Instance.GetRandomSpawnPosition(), Database.Instance.GetEntry<GameDBMedicalCondition>("DIA_SEPSIS"), PatientMobility.MOBILE, null);
-        floor.AddCharacter(patient);
-        HospitalizationComponent stay = patient.GetComponent<HospitalizationComponent>();
         var states = new HashSet<HospitalizationState>();
-        string room = null, treatment = null;
-        EngineLoop.FrameStep = 0.1f;
-        GameTimeController.Instance.OnGameSpeedFastest();
-        Assert.True(SandboxTests.RunUntil(() =>
-        {
-            states.Add(stay.m_state.m_hospitalizationState);
-            if (stay.m_state.m_hospitalizationState == HospitalizationState.InBed)
-            {
-                treatment = stay.m_state.m_hospitalizationTreatment.Entry.DatabaseID.ToString();
-                room = MapScriptInterface.Instance.GetRoomAt(stay.m_state.m_bed.GetEntity().m_state.m_position, 0).m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString();
-            }
-            return patient.GetComponent<BehaviorPatient>().m_state.m_patientState == PatientState.Left;
-        }, 1000));
+        string room, treatment;
+        Entity patient = StayUntilLeft("DIA_SEPSIS", 1000, states, out room, out treatment);
         Assert.Equal("TRT_HOSPITALIZATION_HIGH_PRIORITY", treatment);
         Assert.Equal("ROOM_TYPE_HIGH_PRIORITY_INPATIENT_WARD", room);
         Assert.Subset(states, new HashSet<HospitalizationState> { HospitalizationState.InBed, HospitalizationState.BeingTreated, HospitalizationState.Leaving });
@@ -229,12 +214,26 @@ public class TraumaTests
     {
         Entity surgeon;
         Department emergency = StartWithTraumaCenter(out surgeon, "ROOM_TYPE_ER_OBSERVATION_ROOM");
+        var states = new HashSet<HospitalizationState>();
+        string room, treatment;
+        Entity patient = StayUntilLeft("DIA_ALLERGIC_REACTION", 600, states, out room, out treatment);
+        Assert.Equal("ROOM_TYPE_ER_OBSERVATION_ROOM", room);
+        Assert.Equal("TRT_HOSPITALIZATION_OBSERVATION", treatment);
+        Assert.Subset(states, new HashSet<HospitalizationState> { HospitalizationState.GoingToBed, HospitalizationState.InBed, HospitalizationState.BeingTreated, HospitalizationState.Leaving });
+        Assert.True(patient.GetComponent<BehaviorPatient>().HasBeenCorrectlyTreated());
+        Assert.Equal(1, emergency.m_departmentPersistentData.m_todaysStatistics.m_hospitalizationReleased);
+        SandboxTests.ExitToMenu();
+    }
+
+    // A scripted walk-in of the given condition, run until he leaves: the states of his stay, and
+    // the room type and hospitalization of the bed he lay in.
+    static Entity StayUntilLeft(string condition, int frames, HashSet<HospitalizationState> states, out string room, out string treatment)
+    {
         Floor floor = Hospital.Instance.GetGroundFloor();
-        Entity patient = SolrelixEntityFactory.CreateCharacterPatient(floor, MapScriptInterface.Instance.GetRandomSpawnPosition(), Database.Instance.GetEntry<GameDBMedicalCondition>("DIA_ALLERGIC_REACTION"), PatientMobility.MOBILE, null);
+        Entity patient = SolrelixEntityFactory.CreateCharacterPatient(floor, MapScriptInterface.Instance.GetRandomSpawnPosition(), Database.Instance.GetEntry<GameDBMedicalCondition>(condition), PatientMobility.MOBILE, null);
         floor.AddCharacter(patient);
         HospitalizationComponent stay = patient.GetComponent<HospitalizationComponent>();
-        var states = new HashSet<HospitalizationState>();
-        string room = null, treatment = null;
+        string bedRoom = null, bedTreatment = null;
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();
         Assert.True(SandboxTests.RunUntil(() =>
@@ -242,16 +241,13 @@ public class TraumaTests
             states.Add(stay.m_state.m_hospitalizationState);
             if (stay.m_state.m_hospitalizationState == HospitalizationState.InBed)
             {
-                treatment = stay.m_state.m_hospitalizationTreatment.Entry.DatabaseID.ToString();
-                room = MapScriptInterface.Instance.GetRoomAt(stay.m_state.m_bed.GetEntity().m_state.m_position, 0).m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString();
+                bedTreatment = stay.m_state.m_hospitalizationTreatment.Entry.DatabaseID.ToString();
+                bedRoom = MapScriptInterface.Instance.GetRoomAt(stay.m_state.m_bed.GetEntity().m_state.m_position, 0).m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString();
             }
             return patient.GetComponent<BehaviorPatient>().m_state.m_patientState == PatientState.Left;
-        }, 600));
-        Assert.Equal("ROOM_TYPE_ER_OBSERVATION_ROOM", room);
-        Assert.Equal("TRT_HOSPITALIZATION_OBSERVATION", treatment);
-        Assert.Subset(states, new HashSet<HospitalizationState> { HospitalizationState.GoingToBed, HospitalizationState.InBed, HospitalizationState.BeingTreated, HospitalizationState.Leaving });
-        Assert.True(patient.GetComponent<BehaviorPatient>().HasBeenCorrectlyTreated());
-        Assert.Equal(1, emergency.m_departmentPersistentData.m_todaysStatistics.m_hospitalizationReleased);
-        SandboxTests.ExitToMenu();
+        }, frames));
+        room = bedRoom;
+        treatment = bedTreatment;
+        return patient;
     }
 }

@@ -141,6 +141,43 @@ public class LevelsEndTests
         }));
     }
 
+    // J61: campaign 03 to its end, from a game the game saved late on its fourth day (its briefing
+    // read from the Campaign tab, an emergency clinic of three offices built and staffed; the first
+    // treated patient earned the state insurer's prestige bonus, so its first three days kept 3.5
+    // stars): the next day start is its third day of 15,000 profit, the second objective of three:
+    // the level is finished, its achievement unlocked and its text shown; Next plays on.
+    [Fact]
+    public void Campaign03IsFinishedByItsPrestigeAndIncomeObjectives()
+    {
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(() =>
+        {
+            SandboxTests.OpenSandboxChooser();
+            GameDBCampaignLevel campaign03 = Database.Instance.GetEntry<GameDBCampaignLevel>("LEVEL_CAMPAIGN_03");
+            GameDBAchievement achievement = Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_LEVEL_6");
+            Assert.False(PlayerProfile.Instance.IsCampaignLevelFinished(campaign03));
+            Assert.False(AchievementManager.Instance.IsAchievementUnlocked(achievement));
+            UnityEngine.Random.InitState(1);
+            LoadShippedSave("campaign_03.zip");
+            GlobalScript script = GlobalScriptManager.GetInstance().m_scriptEntities.Single();
+            Assert.Equal("WAITING_TASK", script.m_stateData.m_state);
+            Assert.Equal(4, DayTime.Instance.GetDay());
+            Assert.Equal(new[] { true, false, false }, script.m_stateData.m_objectives.Select(o => o.IsCompleted()));
+            EngineLoop.FrameStep = 0.1f;
+            GameTimeController.Instance.OnGameSpeedFastest();
+            Assert.True(SandboxTests.RunUntil(() => script.m_stateData.m_state == "WAITING_TWO_OBJECTIVES_DONE", 600));
+            Assert.Equal(5, DayTime.Instance.GetDay());
+            Assert.Equal(new[] { true, true, false }, script.m_stateData.m_objectives.Select(o => o.IsCompleted()));
+            Assert.True(TutorialController.Instance.m_tutorialTextBox.activeSelf);
+            Assert.Equal("CAMPAIGN_03_TWO_OBJECTIVES_DONE", TutorialController.Instance.m_state.m_currentMessageLocID);
+            Assert.True(PlayerProfile.Instance.IsCampaignLevelFinished(campaign03));
+            Assert.True(AchievementManager.Instance.IsAchievementUnlocked(achievement));
+            LevelsRunTests.Next(1);
+            Assert.Equal("WAITING_CONTINUE_PLAYING", script.m_stateData.m_state);
+            Assert.False(TutorialController.Instance.m_tutorialTextBox.activeSelf);
+            SandboxTests.ExitToMenu();
+        }));
+    }
+
     // J61: the challenge won, from a game the game saved late on its tenth day (its clinic built from
     // the Campaign tab, each day's patients treated above its share): the next day start completes
     // its objective, the outro names its achievement and the level is finished; after its Next the

@@ -17,7 +17,7 @@ public class RecordsTests
 {
     static readonly Regex sm_missing = new Regex("Missing .* in game DB|Modifier doesn't exist");
 
-    static void Logged(Action job)
+    internal static void Logged(Action job)
     {
         TextWriter console = Console.Out;
         StringWriter log = new StringWriter();

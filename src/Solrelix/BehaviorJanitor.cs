@@ -486,7 +486,7 @@ namespace Solrelix
 						return;
 					}
 
-					found = TryToSelectTileInARoom();
+					found = TryToSelectObjectDueForMaintenance() || TryToSelectTileInARoom();
 					if (!found)
 					{
 						// Free time is taken at most once per shift, because m_hadBreak is cleared

@@ -323,8 +323,8 @@ namespace Solrelix
 		}
 
 		/// <summary>
-		/// Clears the object's User and returns to IDLE; calling it with no object only warns and
-		/// still resets state.
+		/// Wears the object by one use, clears its User and returns to IDLE; calling it with no
+		/// object only warns and still resets state.
 		/// </summary>
 		public void Deactivate()
 		{
@@ -332,6 +332,7 @@ namespace Solrelix
 				if (SettingsManager.Instance.m_debugSettings.m_printComponentMessages.m_value) {
 					m_entity.Log("Freeing " + m_state.m_object.GetEntity().GetEntityID());
 				}
+				m_state.m_object.GetEntity().ReduceDurability(1f);
 				m_state.m_object.GetEntity().User = null;
 				m_state.m_object = null;
 

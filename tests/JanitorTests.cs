@@ -19,8 +19,9 @@ public class JanitorTests
     // The clinic's patients take their tickets at the waiting room's queue machine; each ticket
     // wears it by one use. Worn to its Durability the machine is broken: the next patients pass it
     // by and go on to wait without a ticket. The player builds a cleaning closet and hires a
-    // janitor: his first pick is the machine (it needs maintenance from half its Durability); he
-    // repairs it standing at its use tile, the wear is gone and the patients take tickets again.
+    // janitor: his first pick is the machine (it needs maintenance from half its Durability), before
+    // a dirty tile of another room; he repairs it standing at its use tile, the wear is gone, he goes
+    // on to mop the tile and the patients take tickets again.
     [Fact]
     public void AJanitorRepairsAMachineBrokenByThePatients()
     {
@@ -48,6 +49,9 @@ public class JanitorTests
         PatientVisitTests.Room("ROOM_TYPE_CLEANING_CLOSET", 12, 12, 15, 14);
         PatientVisitTests.Object("OBJECT_JANITOR_LOCKER", 13, 13, Direction.SW);
         PatientVisitTests.Object("OBJECT_JANITOR_CART", 14, 13, Direction.SW);
+        // A waiting room tile as the feet of many patients leave it: the repair comes first.
+        Tile tile = Hospital.Instance.GetGroundFloor().m_mapPersistentData.m_tiles[20, 8];
+        tile.m_dirtLevel = 50f;
         Entity janitor = PatientVisitTests.Hire(emergency, HiringManager.Instance.m_availableCharacters[emergency.m_departmentPersistentData.m_departmentType.Entry].m_availableNormalJanitors, 13, 12);
         BehaviorJanitor behavior = janitor.GetComponent<BehaviorJanitor>();
         Assert.True(Until(() => behavior.m_state.m_object != null, 100), "janitor " + behavior.m_state.m_janitorState);
@@ -62,6 +66,9 @@ public class JanitorTests
         Assert.True(atMachine);
         Assert.Equal(0f, machine.m_state.m_wear);
         Assert.Null(machine.User);
+
+        Assert.True(tile.m_dirtLevel > 0f);
+        Assert.True(Until(() => tile.m_dirtLevel == 0f, 300));
 
         Assert.True(Until(() => machine.m_state.m_wear == 1f, 600));
         SandboxTests.ExitToMenu();

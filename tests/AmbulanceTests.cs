@@ -26,8 +26,7 @@ public class AmbulanceTests
         PatientVisitTests.Room("ROOM_TYPE_INPATIENT_WARD", 33, 6, 38, 10);
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED_TRANSPORT", 35, 8, Direction.NW);
         Assert.NotNull(Hospital.Instance.GetGroundFloor().m_tileObjects[35, 8].m_centerObject);
-        // Ambulances are unlocked as the second insurer's objective rewards it (ManagementTests).
-        InsuranceManager.Instance.m_state.m_ambulancesUnlocked = true;
+        ManagementTests.UnlockAmbulances();
         PatientVisitTests.Object("COMPOSITE_OBJECT_AMBULANCE_01", 4, 4, Direction.NE);
         Assert.Equal(1, AmbulanceManager.Instance.GetAmbulanceCount());
         return AmbulanceManager.Instance.m_ambulances[0];

@@ -28,7 +28,7 @@ public class CrashTests
         PatientVisitTests.Room(ward, 33, 6, 38, 10);
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED_TRANSPORT", 35, 8, Direction.NW);
         PatientVisitTests.Object("COMPOSITE_OBJECT_STRETCHER", 20, 9, Direction.SW);
-        InsuranceManager.Instance.m_state.m_ambulancesUnlocked = true;
+        ManagementTests.UnlockAmbulances();
         PatientVisitTests.Object("COMPOSITE_OBJECT_AMBULANCE_01", 4, 4, Direction.NE);
         EngineLoop.RunFrames(2);
         Assert.True(emergency.IsDepartmentEventFunctional());
@@ -69,10 +69,11 @@ public class CrashTests
         SandboxTests.ExitToMenu();
     }
 
-    // The events panel's crash button (events unlocked, an insurer's reward): the crash starts.
+    // The events panel's crash button (events unlocked by the first treated patient, the default
+    // insurer's reward): the crash starts.
     internal static GlobalScript AcceptTheCrash()
     {
-        InsuranceManager.Instance.m_state.m_eventsUnlocked = true;
+        LevelsEndTests.TreatTheFirstPatient();
         EngineLoop.RunFrame();
         int index = System.Array.FindIndex(Database.Instance.GetEntries<GameDBEvent>(), e => e.DatabaseID.ToString() == "EVENT_CRASH");
         TutorialController.Instance.m_eventsPanel.GetComponentsInChildren<IconButtonController>(true)[index].OnClick();

@@ -16,7 +16,8 @@ public class EventsTests
     }
 
     // The staffed clinic made able to take events: night staff, a stretcher, an ambulance on the
-    // lot, random events unlocked by its first treated patient (the default insurer's reward).
+    // lot (ambulances unlocked by the second insurer), random events unlocked by its first treated
+    // patient (the default insurer's reward).
     static Department StartWithWorkingEmergency()
     {
         Entity doctor;
@@ -27,7 +28,7 @@ public class EventsTests
         PatientVisitTests.Hire(emergency, candidates.m_availableNormalDoctors, 25, 8);
         HiringManager.Instance.m_shift = Shift.DAY;
         PatientVisitTests.Object("COMPOSITE_OBJECT_STRETCHER", 20, 9, Direction.SW);
-        InsuranceManager.Instance.m_state.m_ambulancesUnlocked = true;
+        ManagementTests.UnlockAmbulances();
         PatientVisitTests.Object("COMPOSITE_OBJECT_AMBULANCE_01", 4, 4, Direction.NE);
         EngineLoop.RunFrames(2);
         Assert.True(emergency.IsDepartmentEventFunctional());

@@ -72,7 +72,7 @@ public class HelicopterTests
         MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(32, 4), new Vector2i(40, 12), true);
         PatientVisitTests.Room("ROOM_TYPE_INPATIENT_WARD", 33, 6, 38, 10);
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED_TRANSPORT", 35, 8, Direction.NW);
-        InsuranceManager.Instance.m_state.m_ambulancesUnlocked = true;
+        ManagementTests.UnlockAmbulances();
         PatientVisitTests.Object("COMPOSITE_OBJECT_AMBULANCE_01", 4, 4, Direction.NE);
         AmbulanceManager.Instance.m_ambulances[0].SetStop(true);
         PatientVisitTests.Object("COMPOSITE_OBJECT_DLC_HELICOPTER_01", 45, 20, Direction.NE);

@@ -160,6 +160,20 @@ public class ManagementTests
         SandboxTests.ExitToMenu();
     }
 
+    // Ambulances unlocked by play: a loan taken in the budget tab, the second insurer contracted in
+    // the insurance tab, a step of the loan repaid meets its objectives up to the ambulances
+    // (MeetAnObjective); the panel closed.
+    internal static void UnlockAmbulances()
+    {
+        HospitalManagementBudgetController budgetTab = OpenTab<HospitalManagementBudgetController>(MainPanelController.sm_instance.m_buttonHospitalManagementBudget, p => p.m_tabBudget);
+        Click(budgetTab.m_buttonIncreaseLoan);
+        Click(SecondsButton(OpenTab<HospitalManagementInsuranceController>(MainPanelController.sm_instance.m_buttonHospitalManagementInsurance, p => p.m_tabInsurance)));
+        Click(MainPanelController.sm_instance.m_buttonHospitalManagementBudget);
+        Click(budgetTab.m_buttonDecreaseLoan);
+        Click(HospitalManagementPanelController.Instance.m_closeButton);
+        Assert.True(InsuranceManager.Instance.m_state.m_ambulancesUnlocked);
+    }
+
     [Fact]
     public void ANewDayMovesTheStatisticsIntoTheTables()
     {
@@ -228,9 +242,8 @@ public class ManagementTests
     {
         Entity doctor;
         PatientVisitTests.StartWithClinic(out doctor, 1);
-        // Random events unlocked by the first treated patient; the events (an insurer's reward) by hand.
+        // Random events and the events unlocked by the first treated patient (the default insurer's rewards).
         LevelsEndTests.TreatTheFirstPatient();
-        InsuranceManager.Instance.m_state.m_eventsUnlocked = true;
         EngineLoop.RunFrame();
         IconButtonController[] eventButtons = TutorialController.Instance.m_eventsPanel.GetComponentsInChildren<IconButtonController>(true);
         Assert.Equal(Database.Instance.GetEntries<GameDBEvent>().Length, eventButtons.Length);

@@ -16,7 +16,7 @@ public class AmbulanceTests
     static Ambulance StartWithAmbulance(out Department medicine)
     {
         Entity nurse;
-        medicine = CareTests.StartWithWard(out nurse, seed: 1);
+        medicine = CareTests.StartWithWard(out nurse, seed: 6);
         GameDBFloorType grass = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS");
         MapEditorController.sm_instance.FillFloor(new Vector2i(0, 1), new Vector2i(95, 50), grass);
         MapEditorController.sm_instance.FillFloor(new Vector2i(4, 4), new Vector2i(5, 5), grass, true);

@@ -16,7 +16,7 @@ public class AmbulanceTests
     static Ambulance StartWithAmbulance(out Department medicine)
     {
         Entity nurse;
-        medicine = CareTests.StartWithWard(out nurse, seed: 1);
+        medicine = CareTests.StartWithWard(out nurse, seed: 6);
         GameDBFloorType grass = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS");
         MapEditorController.sm_instance.FillFloor(new Vector2i(0, 1), new Vector2i(95, 50), grass);
         MapEditorController.sm_instance.FillFloor(new Vector2i(4, 4), new Vector2i(5, 5), grass, true);
@@ -26,8 +26,7 @@ public class AmbulanceTests
         PatientVisitTests.Room("ROOM_TYPE_INPATIENT_WARD", 33, 6, 38, 10);
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED_TRANSPORT", 35, 8, Direction.NW);
         Assert.NotNull(Hospital.Instance.GetGroundFloor().m_tileObjects[35, 8].m_centerObject);
-        // Ambulances are unlocked as the second insurer's objective rewards it (ManagementTests).
-        InsuranceManager.Instance.m_state.m_ambulancesUnlocked = true;
+        ManagementTests.UnlockAmbulances();
         PatientVisitTests.Object("COMPOSITE_OBJECT_AMBULANCE_01", 4, 4, Direction.NE);
         Assert.Equal(1, AmbulanceManager.Instance.GetAmbulanceCount());
         return AmbulanceManager.Instance.m_ambulances[0];

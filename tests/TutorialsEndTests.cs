@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 
 // Issue 34: tutorials 02 and 03 played from the Campaign tab (02 to its radiology step, 03 to its
-// ambulance patient brought by the script).
+// end).
 public class TutorialsEndTests
 {
     static string State(GlobalScript script) { return script.m_stateData.m_state; }
@@ -113,18 +113,25 @@ public class TutorialsEndTests
         });
     }
 
-    // J61: tutorial 03 from the Campaign tab on its map (saved by the game: the emergency clinic's
-    // rooms with their desks and a receptionist, an elevator, the first floor with the general
-    // surgery department's clinic and hospitalization rooms, an ambulance on its lot): the department card, a doctor hired
-    // from the office's workspace and his card, the hospital management tools, the surgery
-    // department viewed, whose rooms are there: the script asks for their staff; the staff hired
-    // and a stretcher put down, the script brings its ambulance patient, whom the ambulance delivers.
+    // J61: tutorial 03 from the Campaign tab to its end, on its map (saved by the game: the emergency
+    // clinic's rooms with their desks and a receptionist, its trauma center with a transport bed and
+    // a stretcher, its on-call room with a desk, an elevator, the first floor with the general
+    // surgery department's clinic and hospitalization rooms, an ambulance on its lot): the
+    // department card, a doctor hired from the office's workspace and his card, the hospital
+    // management tools, the surgery department viewed, its staff hired and its wards equipped; the
+    // script brings its ambulance patient, whom the ambulance delivers to emergency's trauma center
+    // (emergency picked on the department bar); the patient taken under control on his card, an
+    // on-call surgeon hired for his stabilization, his diagnosis picked, his department changed to
+    // general surgery, where he is put to bed; the last texts: the level finished, back to the
+    // title's Campaign tab.
     [Fact]
-    public void Tutorial03IsPlayedToItsAmbulancePatientsDelivery()
+    public void Tutorial03IsPlayedToItsEnd()
     {
         SandboxTests.RunLogged(() =>
         {
             GlobalScript script = LevelsRunTests.StartLevel("LEVEL_TUTORIAL_03", "Welcome! Here you learn to manage your hospital.");
+            GameDBCampaignLevel level = Database.Instance.GetEntry<GameDBCampaignLevel>("LEVEL_TUTORIAL_03");
+            Assert.False(PlayerProfile.Instance.IsCampaignLevelFinished(level));
             EngineLoop.FrameStep = 0.1f;
             // The map's ambulance, parked on its lot.
             Assert.Equal(1, AmbulanceManager.Instance.GetAmbulanceCount());
@@ -136,7 +143,7 @@ public class TutorialsEndTests
             Assert.Equal("WAITING_HIRING", State(script));
             // The office's workspace in the logistics view: its day slot, the picker's hire button.
             TileObject desk = MapScriptInterface.Instance.GetActiveDepartment().m_departmentPersistentData.m_objects.Select(o => o.GetEntity())
-                .First(o => o.m_state.m_gameDBObject.Entry.DatabaseID.ToString() == "OBJECT_DOCTORS_DESK");
+                .First(o => o.m_state.m_gameDBObject.Entry.DatabaseID.ToString() == "OBJECT_DOCTORS_DESK" && MapScriptInterface.Instance.GetRoomAt(o.m_state.m_position, 0).m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString() == "ROOM_TYPE_DOCTORS_OFFICE");
             LogisticsWorkspacePanelController workspace = LogisticsUIController.Instance.m_workspacePanels[desk].GetComponent<LogisticsWorkspacePanelController>();
             workspace.m_buttonAssign.GetComponent<Button>().onClick.Invoke();
             EngineLoop.RunFrame();
@@ -166,13 +173,15 @@ public class TutorialsEndTests
             Assert.Equal("WAITING_DEPARTMENT_HOSPITALIZATION", State(script));
             Assert.Equal(1, Hospital.Instance.m_currentFloorIndex);
             // The surgery department's staff, as the script asks: desks in the on-call room and
-            // the nurses' station, a stretcher in the high-priority ward, a doctor at the office's
-            // desk, a surgeon, an assistant and an anesthesiologist on call, a nurse at the station.
+            // the nurses' station, a stretcher and a bed in the high-priority ward, a doctor at the
+            // office's desk, a surgeon, an assistant and an anesthesiologist on call, a nurse at
+            // the station.
             PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 48, 5, Direction.SW);
             PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 50, 5, Direction.SW);
             PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 48, 7, Direction.SW);
             PatientVisitTests.Object("OBJECT_NURSES_DESK", 45, 6, Direction.SW);
             PatientVisitTests.Object("COMPOSITE_OBJECT_STRETCHER", 40, 11, Direction.SW);
+            PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 39, 13, Direction.SW);
             Floor first = Hospital.Instance.m_floors[1];
             AvailableCharacters candidates = HiringManager.Instance.m_availableCharacters[surgery.GetDepartmentType()];
             PatientVisitTests.Hire(surgery, candidates.m_availableNormalDoctors, 46, 12, first);
@@ -184,15 +193,65 @@ public class TutorialsEndTests
             Assert.True(surgery.HasWorkingClinic() && surgery.HasWorkingHospitalization());
             Assert.Equal("AMBULANCE_PATIENT_WAIT", State(script));
             // A second later the script brings its ambulance patient: the level's first condition, the
-            // crash's injuries (scripted only), whose hospitalization is the high-priority ward's.
+            // crash's injuries (scripted only), and uncovers emergency on the department bar.
             Assert.True(SandboxTests.RunUntil(() => State(script) == "WAITING_AMBULANCE_PATIENT", 30));
             Entity patient = script.m_stateData.m_characters[0].GetEntity();
             Assert.Equal("DIA_CRASH_INJURIES", patient.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry.DatabaseID.ToString());
-            // The map's ambulance fetches him and brings him in on its stretcher.
+            Department emergency = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY"));
+            PickOnBar(emergency);
+            // The map's ambulance fetches him, his paramedic takes emergency's stretcher and
+            // carries him to the trauma center's bed: emergency's trauma hospitalization.
             Assert.True(SandboxTests.RunUntil(() => patient.GetComponent<HospitalizationComponent>().m_state.m_deliveredByAmbulance, 1000));
-            Assert.Equal(PatientState.OverriddenByHospitalization, patient.GetComponent<BehaviorPatient>().GetState());
             Assert.Equal(1, AmbulanceManager.Instance.m_ambulances[0].m_state.m_callCount);
-            SandboxTests.ExitToMenu();
+            Assert.True(SandboxTests.RunUntil(() => State(script) == "WAITING_AMBULANCE_PATIENT_SELECT", 200));
+            Assert.Equal(emergency, patient.GetComponent<BehaviorPatient>().GetDepartment());
+            Assert.Equal("TRT_HOSPITALIZATION_TRAUMA", patient.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationTreatment.Entry.DatabaseID.ToString());
+            // The doctor's card, left open, closed; the patient clicked, taken under control on his card.
+            CharacterPanelController.Instance.m_buttonClose.GetComponent<IconButtonController>().OnClick();
+            EngineLoop.RunFrame();
+            StaffingTests.ClickCharacter(patient);
+            Assert.Equal(patient, CharacterPanelController.Instance.Character);
+            CharacterPanelPatientPanelController card = CharacterPanelController.Instance.m_patientPanel.GetComponent<CharacterPanelPatientPanelController>();
+            card.m_buttonPatientControlPlayer.GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrame();
+            Assert.Equal("HOSPITAL_OVERVIEW", State(script));
+            LevelsRunTests.Next(5);
+            Assert.Equal("TRAUMA_CENTER_TASK", State(script));
+            // An emergency surgeon on call, at the on-call room's desk, stabilizes him in his bed;
+            // his diagnosis picked on his card.
+            PatientVisitTests.Hire(emergency, HiringManager.Instance.m_availableCharacters[emergency.GetDepartmentType()].m_availableAdvancedDiagnoses, 46, 15);
+            Assert.True(SandboxTests.RunUntil(() => patient.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState == HospitalizationState.InBed, 300));
+            Assert.Equal("ROOM_TYPE_TRAUMA_CENTER", MapScriptInterface.Instance.GetRoomAt(patient.GetComponent<HospitalizationComponent>().m_state.m_bed.GetEntity().m_state.m_position, 0).m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString());
+            card.m_diagnosisPossibleStaticSegment.GetComponent<DiagnosisPanelController>().m_possibleDiagnosesSegmentStatic.GetComponent<SegmentController>()
+                .GetItemComponent<Button>(0).onClick.Invoke();
+            EngineLoop.RunFrame();
+            Assert.Equal("DEPARTMENT_HOSPITALIZATION", State(script));
+            LevelsRunTests.Next(4);
+            Assert.Equal("CHANGE_DEPARTMENT", State(script));
+            // His card's department button, general surgery in its picker: he is carried to the
+            // high-priority ward's bed.
+            card.m_buttonAssignToDepartmentSmall.GetComponent<IconButtonController>().OnClick();
+            EngineLoop.RunFrame();
+            SelectDepartmentFloatingController picker = CharacterPanelController.Instance.m_assignToDepartmentPanel.GetComponent<SelectDepartmentFloatingController>();
+            picker.GetComponentsInChildren<Button>().Single(b => b.GetComponent<RectTransform>().anchoredPosition.x == 10 + 36 * Hospital.Instance.m_departments.IndexOf(surgery)).onClick.Invoke();
+            EngineLoop.RunFrame();
+            Assert.Equal("CHANGE_DEPARTMENT_WAIT", State(script));
+            Assert.Equal(surgery, patient.GetComponent<BehaviorPatient>().GetDepartment());
+            Assert.True(SandboxTests.RunUntil(() => State(script) == "DOCTORS_ROUNDS", 300));
+            Assert.Equal("TRT_HOSPITALIZATION_HIGH_PRIORITY", patient.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationTreatment.Entry.DatabaseID.ToString());
+            // The rounds, checkups, medicine and death texts; the last task (stabilize him) is
+            // met, the level finished.
+            LevelsRunTests.Next(4);
+            Assert.True(SandboxTests.RunUntil(() => State(script) == "WAITING_TUTORIAL_FINISHED", 20));
+            Assert.True(PlayerProfile.Instance.IsCampaignLevelFinished(level));
+            Assert.True(PlayerProfile.Instance.IsCampaignLevelUnlocked(Database.Instance.GetEntry<GameDBCampaignLevel>("LEVEL_TUTORIAL_04")));
+            LevelsRunTests.Next(1);
+            Assert.True(EngineLoop.RunUntil(() => EngineLoop.CurrentScene == "title_screen", 10));
+            EngineLoop.RunFrame();
+            TitleScreenNewGameController campaigns = ((TitleScreenMenuController)UnityEngine.Object.FindObjectsOfType(typeof(TitleScreenMenuController))[0])
+                .m_newGameScreen.GetComponent<TitleScreenNewGameController>();
+            Assert.True(campaigns.gameObject.activeSelf);
+            Assert.True(campaigns.m_campaignButtonHighlight.activeSelf);
         });
     }
 }

@@ -239,6 +239,9 @@ public class TutorialsEndTests
             Assert.Equal(surgery, patient.GetComponent<BehaviorPatient>().GetDepartment());
             Assert.True(SandboxTests.RunUntil(() => State(script) == "DOCTORS_ROUNDS", 300));
             Assert.Equal("TRT_HOSPITALIZATION_HIGH_PRIORITY", patient.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationTreatment.Entry.DatabaseID.ToString());
+            TileObject bed = patient.GetComponent<HospitalizationComponent>().m_state.m_bed.GetEntity();
+            Assert.True(patient.GetComponent<WalkComponent>().IsSittingOn(bed));
+            Assert.Equal("ROOM_TYPE_HIGH_PRIORITY_INPATIENT_WARD", MapScriptInterface.Instance.GetRoomAt(bed.m_state.m_position, 1).m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString());
             // The rounds, checkups, medicine and death texts; the last task (stabilize him) is
             // met, the level finished.
             LevelsRunTests.Next(4);

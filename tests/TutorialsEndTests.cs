@@ -121,9 +121,9 @@ public class TutorialsEndTests
     // management tools, the surgery department viewed, its staff hired and its wards equipped; the
     // script brings its ambulance patient, whom the ambulance delivers to emergency's trauma center
     // (emergency picked on the department bar); the patient taken under control on his card, an
-    // on-call surgeon hired for his stabilization, his diagnosis picked, his department changed to
-    // general surgery, where he is put to bed; the last texts: the level finished, back to the
-    // title's Campaign tab.
+    // emergency doctor hired on call at the on-call room's workspace for his stabilization, his
+    // diagnosis picked, his department changed to general surgery, where he is put to bed; the last
+    // texts: the level finished, back to the title's Campaign tab.
     [Fact]
     public void Tutorial03IsPlayedToItsEnd()
     {
@@ -217,10 +217,37 @@ public class TutorialsEndTests
             Assert.Equal("HOSPITAL_OVERVIEW", State(script));
             LevelsRunTests.Next(5);
             Assert.Equal("TRAUMA_CENTER_TASK", State(script));
-            // An emergency surgeon on call, at the on-call room's desk, stabilizes him in his bed;
-            // his diagnosis picked on his card.
-            PatientVisitTests.Hire(emergency, HiringManager.Instance.m_availableCharacters[emergency.GetDepartmentType()].m_availableAdvancedDiagnoses, 46, 15);
-            Assert.True(SandboxTests.RunUntil(() => patient.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState == HospitalizationState.InBed, 300));
+            // The on-call room's workspace in the logistics view: on the hiring panel, the card of a
+            // doctor with acute medicine (emergency's specialization, which its on-call surgery role
+            // needs) hired, put down beside the desk; back in the game view he stabilizes the
+            // patient in his bed; the diagnosis picked on the patient's card.
+            GameModePanelController.Instance.m_buttonLogistics.GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrames(2);
+            TileObject onCallDesk = emergency.m_departmentPersistentData.m_objects.Select(o => o.GetEntity())
+                .Single(o => o.m_state.m_gameDBObject.Entry.DatabaseID.ToString() == "OBJECT_DOCTORS_DESK" && MapScriptInterface.Instance.GetRoomAt(o.m_state.m_position, 0).m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString() == "ROOM_TYPE_ON_CALL_ROOM");
+            LogisticsUIController.Instance.m_workspacePanels[onCallDesk].GetComponent<LogisticsWorkspacePanelController>().m_buttonAssign.GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrame();
+            LogisticsUIController.Instance.m_selectCharactersPanel.GetComponentInChildren<IconButtonController>().GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrame();
+            System.Collections.Generic.List<Entity> doctors = HiringManager.Instance.m_availableCharacters[emergency.GetDepartmentType()].m_availableNormalDoctors;
+            int pick = doctors.FindIndex(d => d.GetComponent<EmployeeComponent>().HasSkill("SKILL_DOC_SPEC_ACUTE_MEDICINE"));
+            Assert.InRange(pick, 0, 3);
+            Entity surgeon = doctors[pick];
+            hiring.GetComponentsInChildren<HiringCardCharacterPanelController>()[pick].m_buttonHire.GetComponent<Button>().onClick.Invoke();
+            StaffingTests.ClickTile(46, 15);
+            EngineLoop.RunFrames(2);
+            Assert.Contains((EntityIDPointer<Entity>)surgeon, emergency.m_departmentPersistentData.m_doctors);
+            Assert.True(surgeon.GetComponent<EmployeeComponent>().HasRole(Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_SURGERY")));
+            GameModePanelController.Instance.m_buttonGame.GetComponent<Button>().onClick.Invoke();
+            EngineLoop.RunFrame();
+            // His stabilization lasts 20 s times the doctor's efficiency over his general medicine
+            // skill, doubled with no nurse (at most about 60 s, 600 frames).
+            bool stabilized = false;
+            Assert.True(SandboxTests.RunUntil(() =>
+            {
+                stabilized |= patient.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState == HospitalizationState.BeingStabilized;
+                return stabilized && patient.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState == HospitalizationState.InBed;
+            }, 1000));
             Assert.Equal("ROOM_TYPE_TRAUMA_CENTER", MapScriptInterface.Instance.GetRoomAt(patient.GetComponent<HospitalizationComponent>().m_state.m_bed.GetEntity().m_state.m_position, 0).m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString());
             card.m_diagnosisPossibleStaticSegment.GetComponent<DiagnosisPanelController>().m_possibleDiagnosesSegmentStatic.GetComponent<SegmentController>()
                 .GetItemComponent<Button>(0).onClick.Invoke();

@@ -306,34 +306,24 @@ public class RecordsTests
             string.Join(" ", collapsed.Select(state)));
     }
 
-    // The nurse's pill round: no shipped ward condition has a receipt, so the test's own data
-    // (a temp copy of the shipped data, own domain) gives pneumonia an aspirin receipt as well. The
-    // ward's doctor records it for the patient in bed (a printer in his on-call room); at the pill
-    // time the nurse takes the medicine cart of her station and gives him his medicine.
+    // The nurse's pill round: the ward's doctor records pneumonia's aspirin receipt for the patient
+    // in bed (a printer in his on-call room); at the pill time the nurse takes the medicine cart of
+    // her station and gives him his medicine.
     [Fact]
     public void ANurseDeliversThePrescribedMedicineAtThePillTime()
     {
-        DatabaseTests.Isolated(() =>
-        {
-            HelicopterTests.BootWithAddon(new[] { "Database/ZzWardReceipt.xml", sm_wardReceipt });
-            Logged(MedicineRound);
-        });
+        DatabaseTests.Isolated(() => Logged(MedicineRound));
     }
-
-    const string sm_wardReceipt = "<GameDBSymptom ID=\"SYM_WARD_FEVER\"><DepartmentRef>DPT_INTERNAL_MEDICINE_DEPARTMENT</DepartmentRef><Hazard>Low</Hazard><Visible>true</Visible><PatientComplains>true</PatientComplains><PatientMobility>MOBILE</PatientMobility><Treatments><TreatmentRef>TRT_ASPIRIN_RECEIPT</TreatmentRef></Treatments></GameDBSymptom>"
-        + "<GameDBMedicalCondition ID=\"DIA_PNEUMONIA\"><Duration>3</Duration><Symptoms><GameDBSymptomRules><ProbabilityPercent>100</ProbabilityPercent><GameDBSymptomRef>SYM_CHEST_PAIN</GameDBSymptomRef></GameDBSymptomRules><GameDBSymptomRules><ProbabilityPercent>100</ProbabilityPercent><GameDBSymptomRef>SYM_WARD_FEVER</GameDBSymptomRef></GameDBSymptomRules></Symptoms>"
-        + "<Examinations><ExaminationRef>EXM_INTERVIEW</ExaminationRef></Examinations><Treatments><TreatmentRef>TRT_HOSPITALIZATION_NORMAL</TreatmentRef><TreatmentRef>TRT_WARD_PILLS</TreatmentRef><TreatmentRef>TRT_ASPIRIN_RECEIPT</TreatmentRef></Treatments>"
-        + "<OccurrenceRef>OCCURRENCE_COMMON</OccurrenceRef><DepartmentRef>DPT_INTERNAL_MEDICINE_DEPARTMENT</DepartmentRef><InsurancePayment>900</InsurancePayment></GameDBMedicalCondition>"
-        + "<GameDBTreatment ID=\"TRT_HOSPITALIZATION_NORMAL\"><Procedure><HospitalizationLevel>NORMAL</HospitalizationLevel><RequiredSkillsToPrescribe><SkillRef>SKILL_DOC_QUALIF_GENERAL_MEDICINE</SkillRef></RequiredSkillsToPrescribe><RequiredRoomTags><Tag>hospitalization</Tag></RequiredRoomTags></Procedure><TreatmentType>HOSPITALIZATION</TreatmentType><DurationHours>10</DurationHours></GameDBTreatment>";
 
     static void MedicineRound()
     {
         Entity nurse;
-        CareTests.StartWithWard(out nurse, seed: 2);
+        CareTests.StartWithWard(out nurse, seed: 3);
         PatientVisitTests.Object("OBJECT_MEDICINE_CART", 19, 14, Direction.SW);
         PatientVisitTests.Object("OBJECT_PRINTER", 23, 13, Direction.SW);
-        // Seed 2 admits a patient the first morning: the doctor records his receipt at about 9:40
-        // (frame ~260); the nurse's evening round at 18:00 gives him his medicine (frame ~1530).
+        // Pneumonia's fever takes a receipt. Seed 3 admits a patient at about 12:05 (a five-hour stay
+        // lasts past the release hours): the doctor records his receipt at about 12:30, and the
+        // nurse's evening round at 18:00 gives him his medicine (frame ~1530).
         HospitalizationComponent patient = null;
         bool round = false;
         EngineLoop.FrameStep = 0.1f;

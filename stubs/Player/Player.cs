@@ -426,6 +426,11 @@ public static class Player
             for (int i = 0; field != null && i < row.Value; i++)
             {
                 ((List<GameObject>)field.GetValue(behaviour)).Add((GameObject)UnityEngine.Object.Instantiate(Resources.Load(row.Key), behaviour.transform));
+                // The hiring panel's role buttons carry their icon (a placeholder index, as the day-shift button's).
+                if (behaviour is HiringPanelController)
+                {
+                    ((List<GameObject>)field.GetValue(behaviour))[i].GetComponentInChildren<IconButtonController>().m_iconIndex = 298;
+                }
                 if (background != null)
                 {
                     ((List<GameObject>)background.GetValue(behaviour)).Add((GameObject)UnityEngine.Object.Instantiate(Resources.Load(row.Key), behaviour.transform));

@@ -178,19 +178,39 @@ public class TutorialsEndTests
             // the station.
             PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 48, 5, Direction.SW);
             PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 50, 5, Direction.SW);
-            PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 48, 7, Direction.SW);
+            PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 48, 7, Direction.SE);
             PatientVisitTests.Object("OBJECT_NURSES_DESK", 45, 6, Direction.SW);
             PatientVisitTests.Object("COMPOSITE_OBJECT_STRETCHER", 40, 11, Direction.SW);
             PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 39, 13, Direction.SW);
-            Floor first = Hospital.Instance.m_floors[1];
+            // Each hired at his workspace in the logistics view: its day slot, on the hiring panel
+            // the role's filter button, a card the desk takes (the room's required skill, above level 1) hired.
             AvailableCharacters candidates = HiringManager.Instance.m_availableCharacters[surgery.GetDepartmentType()];
-            PatientVisitTests.Hire(surgery, candidates.m_availableNormalDoctors, 46, 12, first);
-            PatientVisitTests.Hire(surgery, candidates.m_availableSurgeons, 49, 6, first);
-            PatientVisitTests.Hire(surgery, candidates.m_availableAdvancedDiagnoses, 51, 6, first);
-            PatientVisitTests.Hire(surgery, candidates.m_availableAnesteziologists, 49, 7, first);
-            PatientVisitTests.Hire(surgery, candidates.m_availableSpecialistNurses, 45, 7, first);
-            EngineLoop.RunFrames(2);
-            Assert.True(surgery.HasWorkingClinic() && surgery.HasWorkingHospitalization());
+            Action<Func<TileObject, bool>, GameObject, System.Collections.Generic.List<Entity>> hire = (at, role, pool) =>
+            {
+                TileObject workspaceDesk = surgery.m_departmentPersistentData.m_objects.Select(o => o.GetEntity()).Single(at);
+                Assert.True(SandboxTests.RunUntil(() => LogisticsUIController.Instance.m_workspacePanels.ContainsKey(workspaceDesk), 20));
+                LogisticsUIController.Instance.m_workspacePanels[workspaceDesk].GetComponent<LogisticsWorkspacePanelController>().m_buttonAssign.GetComponent<Button>().onClick.Invoke();
+                EngineLoop.RunFrame();
+                LogisticsUIController.Instance.m_selectCharactersPanel.GetComponentInChildren<IconButtonController>().GetComponent<Button>().onClick.Invoke();
+                EngineLoop.RunFrame();
+                role.GetComponentInChildren<IconButtonController>().OnClick();
+                EngineLoop.RunFrame();
+                GameDBRoomType room = MapScriptInterface.Instance.GetRoomAt(workspaceDesk.m_state.m_position, 1).m_roomPersistentData.m_roomType.Entry;
+                int offered = pool.FindIndex(c => (room.RequiredSkill == null || c.GetComponent<EmployeeComponent>().HasSkill(room.RequiredSkill.Entry))
+                    && c.GetComponent<EmployeeComponent>().m_state.m_level > 1);
+                Assert.InRange(offered, 0, 3);
+                Entity hired = pool[offered];
+                hiring.GetComponentsInChildren<HiringCardCharacterPanelController>()[offered].m_buttonHire.GetComponent<Button>().onClick.Invoke();
+                EngineLoop.RunFrames(2);
+                Assert.True(surgery.m_departmentPersistentData.m_doctors.Contains((EntityIDPointer<Entity>)hired) || surgery.m_departmentPersistentData.m_nurses.Contains((EntityIDPointer<Entity>)hired));
+            };
+            hire(o => o.m_state.m_position.m_x == 48 && o.m_state.m_position.m_y == 5, hiring.m_doctorCharacters[2], candidates.m_availableSurgeons);
+            hire(o => o.m_state.m_position.m_x == 50 && o.m_state.m_position.m_y == 5, hiring.m_doctorCharacters[1], candidates.m_availableAdvancedDiagnoses);
+            hire(o => o.m_state.m_position.m_x == 48 && o.m_state.m_position.m_y == 7, hiring.m_doctorCharacters[3], candidates.m_availableAnesteziologists);
+            hire(o => o.m_state.m_position.m_x == 45 && o.m_state.m_position.m_y == 6, hiring.m_nurseCharacters[2], candidates.m_availableSpecialistNurses);
+            // The office's doctor last: the script moves on once the clinic and the hospitalization work.
+            hire(o => o.m_state.m_position.m_x == 45 && o.m_state.m_position.m_y == 11, hiring.m_doctorCharacters[0], candidates.m_availableDoctorsWithInterns);
+            Assert.True(SandboxTests.RunUntil(() => surgery.HasWorkingClinic() && surgery.HasWorkingHospitalization(), 20));
             Assert.Equal("AMBULANCE_PATIENT_WAIT", State(script));
             // A second later the script brings its ambulance patient: the level's first condition, the
             // crash's injuries (scripted only), and uncovers emergency on the department bar.

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 34: tutorials 02 and 03 played from the Campaign tab (02 to its radiology step, 03 to its
+// Issue 34: tutorials 02 and 03 played from the Campaign tab (02 to its end, 03 to its
 // ambulance patient brought by the script).
 public class TutorialsEndTests
 {
@@ -22,16 +22,35 @@ public class TutorialsEndTests
         Assert.Equal(department, Hospital.Instance.GetActiveDepartment());
     }
 
+    // The logistics view's panel of a workspace (a desk): its day slot, the picker's hire button,
+    // the first candidate's card; the one hired stands at the desk.
+    static Entity HireAtWorkspace(TileObject desk)
+    {
+        GameModePanelController.Instance.m_buttonLogistics.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        LogisticsWorkspacePanelController workspace = LogisticsUIController.Instance.m_workspacePanels[desk].GetComponent<LogisticsWorkspacePanelController>();
+        workspace.m_buttonAssign.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrame();
+        LogisticsUIController.Instance.m_selectCharactersPanel.GetComponentInChildren<IconButtonController>().GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrame();
+        HiringPanelController hiring = MapEditorUIController.Instance.m_hiringPanel.GetComponent<HiringPanelController>();
+        hiring.GetComponentsInChildren<HiringCardCharacterPanelController>()[0].m_buttonHire.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        return desk.m_state.m_workspaceOwnerDay.GetEntity();
+    }
+
     // J61: tutorial 02 from the Campaign tab on its map (the empty lot saved by the game, the
     // emergency department first): foundations, the clinic's rooms from the logistics room list,
     // walls, a room picked, its equipment, a door the walled WC lacks, the in-game hiring tutorial,
-    // a doctor hired, radiology picked on the department bar in the logistics view: the script asks
-    // to build it.
+    // a doctor hired, radiology picked on the department bar and built (its X-ray room, a
+    // radiologist at its desk), the level's patients treated, a shipped layout placed; its last
+    // Next leads back to the title's Campaign tab, the level finished.
     [Fact]
-    public void Tutorial02IsPlayedToItsRadiologyStep()
+    public void Tutorial02IsPlayedToItsEnd()
     {
-        SandboxTests.RunLogged(() =>
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(() =>
         {
+            UnityEngine.Random.InitState(1);
             GlobalScript script = LevelsRunTests.StartLevel("LEVEL_TUTORIAL_02", "Welcome! Here you build your first clinic.");
             EngineLoop.FrameStep = 0.1f;
             LevelsRunTests.Next(2);
@@ -109,8 +128,57 @@ public class TutorialsEndTests
             GameModePanelController.Instance.m_buttonLogistics.GetComponent<Button>().onClick.Invoke();
             EngineLoop.RunFrames(2);
             Assert.Equal("WAITING_BUILD_RADIOLOGY", State(script));
-            SandboxTests.ExitToMenu();
-        });
+            BuildingPanelTests.ListButton(MapEditorUIController.Instance.m_roomPanel, "ROOM_TYPE_XRAY").onClick.Invoke();
+            EngineLoop.RunFrames(2);
+            BuildingTests.Drag(38, 17, 41, 20);
+            // A desk for its lab specialist, and a radiologist hired at its workspace.
+            BuildingTests.Click(GameModePanelController.Instance.m_buttonBuilding);
+            BuildingTests.Click(BuildingTests.Panel.m_buttonObjects);
+            BuildingPanelTests.ListButton(MapEditorUIController.Instance.m_objectPanel, "OBJECT_DOCTORS_DESK").onClick.Invoke();
+            EngineLoop.RunFrames(2);
+            BuildingTests.Press(39, 18);
+            Entity radiologist = HireAtWorkspace(BuildingTests.ObjectAt(39, 18));
+            Assert.True(radiologist.GetComponent<EmployeeComponent>().HasSkill(Database.Instance.GetEntry<GameDBSkill>("SKILL_LAB_SPECIALIST_SPEC_RADIOLOGY")));
+            // Radiology works: the script sends the level's patients to the emergency clinic, whose
+            // reception desk gets a receptionist the same way.
+            Assert.Equal("WAITING_OBJECTIVES_TASK", State(script));
+            PickOnBar(emergency);
+            HireAtWorkspace(BuildingTests.ObjectAt(39, 6));
+            // Back to the game (the building and logistics views stop its time), at its fastest speed.
+            GameModePanelController.Instance.m_buttonGame.GetComponent<Button>().onClick.Invoke();
+            MainPanelController main = (MainPanelController)UnityEngine.Object.FindObjectsOfType(typeof(MainPanelController))[0];
+            main.m_buttonTime10x.GetComponent<IconButtonController>().OnClick();
+            Assert.True(SandboxTests.RunUntil(() => State(script) != "WAITING_OBJECTIVES_TASK", 2500));
+            Assert.Equal(1, Hospital.Instance.m_state.m_dailyStatistics.m_treatedPatients);
+            Assert.Equal("WAITING_PREFABS_CATEGORY", State(script));
+            // A waiting room for the emergency department as a shipped layout, from the building
+            // panel's layouts (the general rooms').
+            BuildingTests.Click(GameModePanelController.Instance.m_buttonBuilding);
+            BuildingTests.Click(BuildingTests.Panel.m_buttonPrefabPlace);
+            Assert.Equal("WAITING_PPREFABS_CATEGORY_SELECTED", State(script));
+            BuildingTests.Click(BuildingTests.Panel.m_departmentPrefabButtons[0].transform.Find("DepartmentPrefabIcon").gameObject);
+            MapEditorUIController.Instance.m_prefabButtons.Single().GetComponentInChildren<Button>().onClick.Invoke();
+            EngineLoop.RunFrames(2);
+            BuildingTests.Press(48, 14);
+            Assert.Equal("WAITING_PREFABS_PLACED", State(script));
+            LevelsRunTests.Next(1);
+            Assert.Equal("WAITING_TUTORIAL_FINISHED", State(script));
+            Assert.True(PlayerProfile.Instance.IsCampaignLevelFinished(Database.Instance.GetEntry<GameDBCampaignLevel>("LEVEL_TUTORIAL_02")));
+            Assert.True(AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_LEVEL_2")));
+            LevelsRunTests.Next(1);
+            // The title opens on its Campaign tab, tutorial 02 marked finished, tutorial 03 next.
+            Assert.True(EngineLoop.RunUntil(() => EngineLoop.CurrentScene == "title_screen", 10));
+            EngineLoop.RunFrame();
+            TitleScreenNewGameController campaigns = ((TitleScreenMenuController)UnityEngine.Object.FindObjectsOfType(typeof(TitleScreenMenuController))[0])
+                .m_newGameScreen.GetComponent<TitleScreenNewGameController>();
+            Assert.True(campaigns.gameObject.activeSelf);
+            Assert.True(campaigns.m_campaignButtonHighlight.activeSelf);
+            MapPanelController[] levels = campaigns.GetComponentInChildren<MapList>().GetComponentsInChildren<MapPanelController>();
+            Assert.True(levels.Single(b => b.m_level.m_id.ToString() == "LEVEL_TUTORIAL_02").m_iconState.activeSelf);
+            MapPanelController next = levels.Single(b => b.m_level.m_id.ToString() == "LEVEL_TUTORIAL_03");
+            next.GetComponent<Button>().onClick.Invoke();
+            Assert.True(next.m_selectionMarker.activeSelf);
+        }));
     }
 
     // J61: tutorial 03 from the Campaign tab on its map (saved by the game: the emergency clinic's

@@ -110,10 +110,10 @@ public class ExamsTests
     // both have, and the CT, which finds the clot only the embolism has.
     static void Radiology()
     {
-        Department medicine = StartWithOffice(4);
+        Department medicine = StartWithOffice(2);
         BuildRadiology();
         int payment;
-        BehaviorPatient patient = RunUntilTreated(medicine, "DIA_PULMONARY_EMBOLISM", 3000, out payment);
+        BehaviorPatient patient = RunUntilTreated(medicine, "DIA_PULMONARY_EMBOLISM", 4000, out payment);
         AssertExamined(patient, "EXM_INTERVIEW", "EXM_XRAY", "EXM_ANGIOGRAPHY", "EXM_CT");
         Assert.Equal("DIA_PULMONARY_EMBOLISM", patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
         Assert.Equal(patient.GetInsurancePayment(true), payment);

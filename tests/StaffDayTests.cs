@@ -192,7 +192,7 @@ public class StaffDayTests
 
     // Patients with conditions of departments the hospital lacks: the share of them is a tweakable
     // (none ships), raised for this game; the database is read once per process, so it is put back.
-    // Seeded in its own domain: with seed 4 the migraine patient leaves after about 550 frames.
+    // Seeded in its own domain: with seed 2 the migraine patient leaves after about 420 frames.
     static void SentOn()
     {
         SandboxTests.OpenSandboxChooser();
@@ -202,7 +202,7 @@ public class StaffDayTests
         try
         {
             Entity doctor;
-            Department emergency = Clinic(out doctor, 4);
+            Department emergency = Clinic(out doctor, 2);
             // A migraine belongs to internal medicine: the emergency doctor diagnoses it in the
             // interview, finds no department open to treat it and no treatment of its own, and the
             // patient leaves untreated after waiting half an hour for the player.

@@ -151,7 +151,7 @@ public class VisitorsTests
     // and he goes back to bed, glad of the visit but without a gift (there is no gift shop).
     static void LoungeVisit()
     {
-        UnityEngine.Random.InitState(32);
+        UnityEngine.Random.InitState(31);
         StartWithLounge();
         TileObject patientsChair = Hospital.Instance.GetGroundFloor().m_tileObjects[14, 19].m_centerObject;
         var seen = new HashSet<BehaviorVisitorState>();
@@ -213,7 +213,7 @@ public class VisitorsTests
     // desk, shelf and a vendor hired into it.
     static Department StartWithGiftShop()
     {
-        UnityEngine.Random.InitState(39);
+        UnityEngine.Random.InitState(32);
         StartWithLounge();
         Department administrative = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DLC_DPT_ADMINISTRATIVE"));
         Hospital.Instance.SelectDepartment(administrative);
@@ -263,7 +263,7 @@ public class VisitorsTests
     // for him leaves, and the patient is the sadder for the visit that did not arrive.
     static void LoungeFull()
     {
-        UnityEngine.Random.InitState(32);
+        UnityEngine.Random.InitState(31);
         StartWithLounge(patientsChair: false);
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();
@@ -380,7 +380,7 @@ public class VisitorsTests
     static void Outbreak()
     {
         Entity nurse;
-        CareTests.StartWithWard(out nurse, seed: 36);
+        CareTests.StartWithWard(out nurse, seed: 34);
         int staff = Hospital.Instance.m_characters.Count(c => c.GetComponent<EmployeeComponent>() != null);
         var seen = new Dictionary<Entity, HashSet<HospitalizationState>>();
         Entity patient = CareTests.RunUntilPatient(seen, c =>

@@ -64,7 +64,7 @@ public class HelicopterTests
     static Ambulance StartWithHelicopter()
     {
         Entity nurse;
-        CareTests.StartWithWard(out nurse, seed: 2);
+        CareTests.StartWithWard(out nurse, seed: 4);
         GameDBFloorType grass = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS");
         MapEditorController.sm_instance.FillFloor(new Vector2i(0, 1), new Vector2i(95, 50), grass);
         MapEditorController.sm_instance.FillFloor(new Vector2i(4, 4), new Vector2i(5, 5), grass, true);

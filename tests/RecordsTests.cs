@@ -318,12 +318,12 @@ public class RecordsTests
     static void MedicineRound()
     {
         Entity nurse;
-        CareTests.StartWithWard(out nurse, seed: 3);
+        CareTests.StartWithWard(out nurse, seed: 1);
         PatientVisitTests.Object("OBJECT_MEDICINE_CART", 19, 14, Direction.SW);
         PatientVisitTests.Object("OBJECT_PRINTER", 23, 13, Direction.SW);
-        // Pneumonia's fever takes a receipt. Seed 3 admits a patient at about 12:05 (a five-hour stay
-        // lasts past the release hours): the doctor records his receipt at about 12:30, and the
-        // nurse's evening round at 18:00 gives him his medicine (frame ~1530).
+        // Pneumonia's fever takes a receipt. Seed 1 admits a patient after noon (a five-hour stay
+        // lasts past the release hours): the doctor records his receipt, and the nurse's evening
+        // round at 18:00 gives him his medicine.
         HospitalizationComponent patient = null;
         bool round = false;
         EngineLoop.FrameStep = 0.1f;

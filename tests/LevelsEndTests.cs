@@ -79,6 +79,19 @@ public class LevelsEndTests
         }));
     }
 
+    // A level's last Next: the title opens on its Campaign tab.
+    internal static TitleScreenNewGameController CampaignTabAfterTheLastNext()
+    {
+        LevelsRunTests.Next(1);
+        Assert.True(EngineLoop.RunUntil(() => EngineLoop.CurrentScene == "title_screen", 10));
+        EngineLoop.RunFrame();
+        TitleScreenNewGameController campaigns = ((TitleScreenMenuController)UnityEngine.Object.FindObjectsOfType(typeof(TitleScreenMenuController))[0])
+            .m_newGameScreen.GetComponent<TitleScreenNewGameController>();
+        Assert.True(campaigns.gameObject.activeSelf);
+        Assert.True(campaigns.m_campaignButtonHighlight.activeSelf);
+        return campaigns;
+    }
+
     // A game the game saved, shipped in tests/Saves, loaded from the title's Load (its maps folder).
     internal static void LoadShippedSave(string name)
     {
@@ -128,13 +141,7 @@ public class LevelsEndTests
             Assert.Equal("CAMPAIGN_02_NEW_HOSPITAL", TutorialController.Instance.m_state.m_currentMessageLocID);
             Assert.True(PlayerProfile.Instance.IsCampaignLevelFinished(Database.Instance.GetEntry<GameDBCampaignLevel>("LEVEL_CAMPAIGN_01")));
             Assert.True(PlayerProfile.Instance.IsCampaignLevelUnlocked(campaign03));
-            LevelsRunTests.Next(1);
-            Assert.True(EngineLoop.RunUntil(() => EngineLoop.CurrentScene == "title_screen", 10));
-            EngineLoop.RunFrame();
-            TitleScreenNewGameController campaigns = ((TitleScreenMenuController)UnityEngine.Object.FindObjectsOfType(typeof(TitleScreenMenuController))[0])
-                .m_newGameScreen.GetComponent<TitleScreenNewGameController>();
-            Assert.True(campaigns.gameObject.activeSelf);
-            Assert.True(campaigns.m_campaignButtonHighlight.activeSelf);
+            TitleScreenNewGameController campaigns = CampaignTabAfterTheLastNext();
             MapPanelController next = campaigns.GetComponentInChildren<MapList>().GetComponentsInChildren<MapPanelController>().Single(b => b.m_level.m_id.ToString() == "LEVEL_CAMPAIGN_03");
             next.GetComponent<Button>().onClick.Invoke();
             Assert.True(next.m_selectionMarker.activeSelf);

@@ -164,14 +164,8 @@ public class TutorialsEndTests
             Assert.Equal("WAITING_TUTORIAL_FINISHED", State(script));
             Assert.True(PlayerProfile.Instance.IsCampaignLevelFinished(Database.Instance.GetEntry<GameDBCampaignLevel>("LEVEL_TUTORIAL_02")));
             Assert.True(AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_LEVEL_2")));
-            LevelsRunTests.Next(1);
             // The title opens on its Campaign tab, tutorial 02 marked finished, tutorial 03 next.
-            Assert.True(EngineLoop.RunUntil(() => EngineLoop.CurrentScene == "title_screen", 10));
-            EngineLoop.RunFrame();
-            TitleScreenNewGameController campaigns = ((TitleScreenMenuController)UnityEngine.Object.FindObjectsOfType(typeof(TitleScreenMenuController))[0])
-                .m_newGameScreen.GetComponent<TitleScreenNewGameController>();
-            Assert.True(campaigns.gameObject.activeSelf);
-            Assert.True(campaigns.m_campaignButtonHighlight.activeSelf);
+            TitleScreenNewGameController campaigns = LevelsEndTests.CampaignTabAfterTheLastNext();
             MapPanelController[] levels = campaigns.GetComponentInChildren<MapList>().GetComponentsInChildren<MapPanelController>();
             Assert.True(levels.Single(b => b.m_level.m_id.ToString() == "LEVEL_TUTORIAL_02").m_iconState.activeSelf);
             MapPanelController next = levels.Single(b => b.m_level.m_id.ToString() == "LEVEL_TUTORIAL_03");
@@ -362,13 +356,7 @@ public class TutorialsEndTests
             Assert.True(SandboxTests.RunUntil(() => State(script) == "WAITING_TUTORIAL_FINISHED", 20));
             Assert.True(PlayerProfile.Instance.IsCampaignLevelFinished(level));
             Assert.True(PlayerProfile.Instance.IsCampaignLevelUnlocked(Database.Instance.GetEntry<GameDBCampaignLevel>("LEVEL_TUTORIAL_04")));
-            LevelsRunTests.Next(1);
-            Assert.True(EngineLoop.RunUntil(() => EngineLoop.CurrentScene == "title_screen", 10));
-            EngineLoop.RunFrame();
-            TitleScreenNewGameController campaigns = ((TitleScreenMenuController)UnityEngine.Object.FindObjectsOfType(typeof(TitleScreenMenuController))[0])
-                .m_newGameScreen.GetComponent<TitleScreenNewGameController>();
-            Assert.True(campaigns.gameObject.activeSelf);
-            Assert.True(campaigns.m_campaignButtonHighlight.activeSelf);
+            LevelsEndTests.CampaignTabAfterTheLastNext();
         });
     }
 }

@@ -29,7 +29,7 @@ public class BuildingPanelTests
         return null;
     }
 
-    static void Invoke(Button button)
+    internal static void Invoke(Button button)
     {
         Assert.True(button.gameObject.activeInHierarchy);
         button.onClick.Invoke();
@@ -61,6 +61,21 @@ public class BuildingPanelTests
         StaffingTests.Press(KeyCode.Alpha1 + Hospital.Instance.m_departments.IndexOf(emergency));
         Assert.Equal(emergency, Hospital.Instance.GetActiveDepartment());
         return emergency;
+    }
+
+    // The department bar: a pick hides its list, the current department's button shows it again
+    // for another pick.
+    [Fact]
+    public void TwoDepartmentsArePickedOnTheBar()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
+            TutorialsEndTests.PickOnBar(Hospital.Instance.m_departments[1]);
+            Assert.False(SelectDepartmentIconPanelController.Instance.m_mainPanel.activeSelf);
+            TutorialsEndTests.PickOnBar(Hospital.Instance.m_departments[0]);
+            SandboxTests.ExitToMenu();
+        });
     }
 
     // J26: the emergency department's waiting room from the room list (the logistics mode lists the

@@ -11,13 +11,14 @@ public class TutorialsEndTests
 {
     static string State(GlobalScript script) { return script.m_stateData.m_state; }
 
-    // A department's button on the department bar.
-    static void PickOnBar(Department department)
+    // A department's button on the department bar, its list opened by the current department's
+    // button (which opens the department card too).
+    internal static void PickOnBar(Department department)
     {
         int index = Hospital.Instance.m_departments.IndexOf(department);
-        SelectDepartmentIconPanelController.Instance.m_mainPanel.GetComponentsInChildren<Button>(true)
-            .Single(b => b.GetComponent<RectTransform>().anchoredPosition.x == 80 + 30 * index).onClick.Invoke();
-        EngineLoop.RunFrames(2);
+        BuildingPanelTests.Invoke(SelectDepartmentIconPanelController.Instance.m_departmentManagementButton.GetComponent<Button>());
+        BuildingPanelTests.Invoke(SelectDepartmentIconPanelController.Instance.m_mainPanel.GetComponentsInChildren<Button>(true)
+            .Single(b => b.GetComponent<RectTransform>().anchoredPosition.x == 80 + 30 * index));
         Assert.Equal(department, Hospital.Instance.GetActiveDepartment());
     }
 
@@ -280,8 +281,9 @@ public class TutorialsEndTests
             Assert.Equal("DIA_CRASH_INJURIES", patient.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry.DatabaseID.ToString());
             Department emergency = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY"));
             PickOnBar(emergency);
-            // The map's ambulance fetches him, his paramedic takes emergency's stretcher and
-            // carries him to the trauma center's bed: emergency's trauma hospitalization.
+            GameModePanelController.Instance.m_buttonGame.GetComponent<Button>().onClick.Invoke();
+            // Back in the game view, the map's ambulance fetches him, his paramedic takes emergency's
+            // stretcher and carries him to the trauma center's bed: emergency's trauma hospitalization.
             Assert.True(SandboxTests.RunUntil(() => patient.GetComponent<HospitalizationComponent>().m_state.m_deliveredByAmbulance, 1000));
             Assert.Equal(1, AmbulanceManager.Instance.m_ambulances[0].m_state.m_callCount);
             Assert.True(SandboxTests.RunUntil(() => State(script) == "WAITING_AMBULANCE_PATIENT_SELECT", 200));

@@ -401,8 +401,10 @@ public static class Player
         SelectDepartmentIconPanelController departments = behaviour as SelectDepartmentIconPanelController;
         if (departments != null)
         {
-            // Its m_mainPanel is its own list panel (hidden on a pick), not the game's main panel.
+            // Its m_mainPanel is its own list panel (hidden on a pick), not the game's main panel; the
+            // current department's button (the department card's) shows it again.
             departments.m_mainPanel = new GameObject("m_mainPanel");
+            departments.m_departmentManagementButton.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => departments.m_mainPanel.SetActive(true));
             departments.m_employeesTable.SetActive(false);
         }
         // The skill panel's specialization pickers start closed; the second one offers the second level.

@@ -178,4 +178,24 @@ public class DebugToolsTests
             Assert.False(debug.m_proceduresPanel.activeInHierarchy);
         });
     }
+
+    // The tools tab's diagnosis list: the button shown for a condition brings a patient with it.
+    [Fact]
+    public void DiagnosisListBringsAPatientWithTheConditionPicked()
+    {
+        WithDebugTools(() =>
+        {
+            TitleScreenNewGameController chooser = SandboxTests.OpenSandboxChooser();
+            SandboxTests.StartAndLoad(chooser);
+            DebugControllerEngine debug = OpenDebugPanel();
+            GameDBMedicalCondition cold = Database.Instance.GetEntry<GameDBMedicalCondition>("DIA_COMMON_COLD");
+            GameObject button = debug.m_toolsPanel.GetComponentInChildren<CreateDiagnosisListController>().m_buttons
+                .Single(b => b.GetComponentInChildren<Text>().text == StringTable.GetInstance().GetLocalizedText(cold));
+            Assert.True(button.activeInHierarchy);
+            Entity[] before = Hospital.Instance.m_characters.ToArray();
+            Click(button);
+            Entity patient = Hospital.Instance.m_characters.Except(before).Single();
+            Assert.Same(cold, patient.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry);
+        });
+    }
 }

@@ -376,7 +376,7 @@ public static class Player
         }
         // The debug panel, closed until the pause menu's debug button opens it, holds its tools, its
         // inspector (a scroll view whose content is the map editor's debug inspector) and its
-        // procedures overview.
+        // procedures overview; the tools tab holds the diagnosis list (a button a condition).
         DebugControllerEngine debug = behaviour as DebugControllerEngine;
         if (debug != null)
         {
@@ -388,6 +388,7 @@ public static class Player
             debug.m_inspectorPanel.GetComponent<UnityEngine.UI.ScrollRect>();
             debug.m_inspectorPanel.transform.Find("Content").gameObject.AddComponent<InspectorDebugController>().gameObject.AddComponent<DebugInspectorController>();
             debug.m_proceduresPanel.AddComponent<ProcedurePanelController>();
+            debug.m_toolsPanel.transform.Find("DiagnosisList").gameObject.AddComponent<CreateDiagnosisListController>();
         }
         // The map editor's debug inspector is the debug panel's inspector content.
         MapEditorUIController editor = behaviour as MapEditorUIController;

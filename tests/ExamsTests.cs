@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using GLib;
 using Solrelix;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // J35's examinations and treatments beyond the interview and the lab, in a sandbox game on the
@@ -64,8 +65,8 @@ public class ExamsTests
     }
 
     // Runs the game until a patient of the condition has left treated; the clinic income the
-    // department gained as he left is his payment.
-    static BehaviorPatient RunUntilTreated(Department medicine, string condition, int frames, out int payment)
+    // department gained as he left is his payment. onToilet: the patients seen sitting on a WC.
+    static BehaviorPatient RunUntilTreated(Department medicine, string condition, int frames, out int payment, HashSet<Entity> onToilet = null)
     {
         BehaviorPatient treated = null;
         int income = 0, paid = 0;
@@ -77,6 +78,9 @@ public class ExamsTests
             foreach (Entity c in Hospital.Instance.m_characters)
             {
                 BehaviorPatient p = c.GetComponent<BehaviorPatient>();
+                WalkComponent walk = c.GetComponent<WalkComponent>();
+                if (onToilet != null && p != null && walk.IsSitting() && walk.m_state.m_objectSittingOn.GetEntity().HasTag("wc"))
+                    onToilet.Add(c);
                 if (p != null && p.m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry.DatabaseID.ToString() == condition
                     && p.m_state.m_treatedCounted && p.m_state.m_patientState == PatientState.Leaving)
                 {
@@ -126,20 +130,41 @@ public class ExamsTests
         DatabaseTests.Isolated(() => SandboxTests.RunLogged(Office));
     }
 
-    // A dizzy patient: the chest examination, the urine analysis (at the WC), the palpation and the
-    // ultrasound leave both conditions; the differential diagnosis at the medical library rules
-    // out the one he does not have.
+    // A dizzy patient: the chest examination, the urine analysis (at the WC, its sample tested in
+    // the stat lab), the palpation and the ultrasound leave both conditions; the differential
+    // diagnosis at the medical library rules out the one he does not have.
     static void Office()
     {
         Department medicine = StartWithOffice(28);
         PatientVisitTests.Object("OBJECT_SAMPLE_TRAY", 13, 21, Direction.SW);
         PatientVisitTests.Object("OBJECT_ULTRASOUND", 15, 21, Direction.SW);
         PatientVisitTests.Object("OBJECT_MEDICAL_LIBRARY", 17, 21, Direction.SW);
-        PatientVisitTests.Room("ROOM_TYPE_WC", 23, 18, 25, 20);
-        PatientVisitTests.Object("OBJECT_TOILET", 24, 19, Direction.SW);
+        PatientVisitTests.Room("ROOM_TYPE_STAT_LAB", 27, 18, 31, 21);
+        PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 28, 19, Direction.SW);
+        PatientVisitTests.Object("OBJECT_MEDICAL_FRIDGE", 30, 19, Direction.SW);
+        PatientVisitTests.Object("OBJECT_LAB_ANALYZER", 30, 21, Direction.SW);
+        PatientVisitTests.Hire(medicine, Candidates(medicine).m_availableTechnologists, 28, 20);
+        // The WC as a player builds it: the emergency department's room list, the toilet from the objects panel.
+        Department emergency = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY"));
+        StaffingTests.Press(KeyCode.Alpha1 + Hospital.Instance.m_departments.IndexOf(emergency));
+        GameModePanelController.Instance.m_buttonLogistics.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        BuildingPanelTests.PanTo(24, 19);
+        BuildingPanelTests.ListButton(MapEditorUIController.Instance.m_roomPanel, "ROOM_TYPE_WC").onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        BuildingTests.Drag(23, 18, 25, 20);
+        BuildingTests.Click(GameModePanelController.Instance.m_buttonBuilding);
+        BuildingTests.Click(BuildingTests.Panel.m_buttonObjects);
+        BuildingPanelTests.ListButton(MapEditorUIController.Instance.m_objectPanel, "OBJECT_TOILET").onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        BuildingTests.Press(24, 19);
+        Assert.Equal("OBJECT_TOILET", BuildingTests.ObjectAt(24, 19).m_state.m_gameDBObject.Entry.DatabaseID.ToString());
+        GameModePanelController.Instance.m_buttonGame.GetComponent<Button>().onClick.Invoke();
         int payment;
-        BehaviorPatient patient = RunUntilTreated(medicine, "DIA_HYPERTENSION", 2000, out payment);
-        AssertExamined(patient, "EXM_INTERVIEW", "EXM_PHYSICAL_CHEST", "EXM_URINE_ANALYSIS", "EXM_PALPATION", "EXM_ULTRASOUND", "EXM_DIFFERENTIAL_DIAGNOSIS");
+        var onToilet = new HashSet<Entity>();
+        BehaviorPatient patient = RunUntilTreated(medicine, "DIA_HYPERTENSION", 2000, out payment, onToilet);
+        AssertExamined(patient, "EXM_INTERVIEW", "EXM_PHYSICAL_CHEST", "EXM_URINE_ANALYSIS", "EXM_STAT_LAB_URINE_TEST", "EXM_PALPATION", "EXM_ULTRASOUND", "EXM_DIFFERENTIAL_DIAGNOSIS");
+        Assert.Contains(patient.m_entity, onToilet);
         Assert.Equal("DIA_HYPERTENSION", patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
         Assert.Equal(patient.GetInsurancePayment(true), payment);
         SandboxTests.ExitToMenu();

@@ -37,10 +37,12 @@ public class AdminPathologyTests
             + "<CompatibleGenders><GameDBGenderRef>" + gender + "</GameDBGenderRef></CompatibleGenders><ColorRangeSettingsA>COLOR_RANGE_DEFAULT</ColorRangeSettingsA><ColorRangeSettingsB>COLOR_RANGE_DEFAULT</ColorRangeSettingsB></GameDBClothingStyle>";
     }
 
-    // A world event: with the add-on and the option on, one starts on a day (ManagementTests' one).
+    // A world event: with the add-on and the option on, one starts on a day (ManagementTests' one);
+    // when it ends, the next is due after the add-on's days between events.
     static readonly string sm_worldEvent =
         "<GameDBWorldEvent ID=\"WORLD_EVENT_INSURANCE\"><DescriptionID>WORLD_EVENT_INSURANCE</DescriptionID><Type>MODIFIED_INSURANCE_PAYMENTS_PERCENT</Type>"
-        + "<ModifierMin>10</ModifierMin><ModifierMax>10</ModifierMax><DurationDaysMin>2</DurationDaysMin><DurationDaysMax>2</DurationDaysMax></GameDBWorldEvent>" + Notification("NOTIF_GLOBAL_EVENT");
+        + "<ModifierMin>10</ModifierMin><ModifierMax>10</ModifierMax><DurationDaysMin>2</DurationDaysMin><DurationDaysMax>2</DurationDaysMax></GameDBWorldEvent>" + Notification("NOTIF_GLOBAL_EVENT")
+        + Tweakable("DLC_DAYS_BETWEEN_GLOBAL_EVENTS_MIN", 3) + Tweakable("DLC_DAYS_BETWEEN_GLOBAL_EVENTS_MAX", 5) + Notification("NOTIF_GLOBAL_EVENT_ENDED");
 
     // The add-on's switch, its administrative department (the game numbers it and pathology's)
     // and the world event.
@@ -590,7 +592,7 @@ public class AdminPathologyTests
 
     // J45/J51: with the add-on the pause menu's options show the world events' row. Switched off
     // there, no world event starts on the next day (the pause between events has run out); switched
-    // on again, the next day starts one.
+    // on again, the next day starts one, which ends two days later.
     [Fact]
     public void TheWorldEventsOptionStopsAndRestartsWorldEvents()
     {
@@ -634,6 +636,11 @@ public class AdminPathologyTests
         RunIntoTheNextDay();
         Assert.Equal("WORLD_EVENT_INSURANCE", WorldEventManager.Instance.m_state.m_globalEvent.Entry.DatabaseID.ToString());
         Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textLocID == "NOTIF_GLOBAL_EVENT");
+        RunIntoTheNextDay();
+        RunIntoTheNextDay();
+        Assert.True(WorldEventManager.Instance.m_state.m_globalEvent == null);
+        Assert.InRange(WorldEventManager.Instance.m_state.m_daysLeft, 3, 5);
+        Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textLocID == "NOTIF_GLOBAL_EVENT_ENDED");
         Assert.Equal(0, EngineLoop.ExceptionCount);
         SandboxTests.ExitToMenu();
     }

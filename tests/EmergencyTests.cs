@@ -90,4 +90,24 @@ public class EmergencyTests
             SandboxTests.ExitToMenu();
         }));
     }
+
+    // Issue 41: the ICU's key pressed twice opens its department card, which shows the hospital's
+    // ICU anesthesiologists (averaged over the departments that need them) frame after frame.
+    [Fact]
+    public void TheIcuCardOpensOnItsKeyPressedTwice()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            SandboxTests.StartAndLoad(SandboxTests.OpenSandboxChooser());
+            Department icu = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_ICU"));
+            StaffingTests.Press(KeyCode.Alpha1 + Hospital.Instance.m_departments.IndexOf(icu));
+            StaffingTests.Press(KeyCode.Alpha1 + Hospital.Instance.m_departments.IndexOf(icu));
+            EngineLoop.RunFrames(5);
+            DepartmentManagementLogisticsHybridController card = MapEditorUIController.Instance.m_logisticsPanel.GetComponent<DepartmentManagementLogisticsHybridController>();
+            Assert.True(card.gameObject.activeInHierarchy);
+            Assert.Equal(icu, Hospital.Instance.GetActiveDepartment());
+            Assert.Equal(0, EngineLoop.ExceptionCount);
+            SandboxTests.ExitToMenu();
+        });
+    }
 }

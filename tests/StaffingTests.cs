@@ -378,6 +378,66 @@ public class StaffingTests
         Assert.Equal(MapEditorState.None, MapEditorController.sm_instance.m_mapEditorState);
         SandboxTests.ExitToMenu();
     }
+
+    // The logistics view's panel of a desk built in a room of the active department: its day slot,
+    // the picker's hire button; the hiring panel it opens.
+    static HiringPanelController HiringAtDesk(string room, int x0, int y0, string deskType)
+    {
+        PatientVisitTests.Room(room, x0, y0, x0 + 3, y0 + 3);
+        PatientVisitTests.Object(deskType, x0 + 1, y0 + 1, Direction.SW);
+        GameModePanelController.Instance.m_buttonLogistics.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        TileObject desk = BuildingTests.ObjectAt(x0 + 1, y0 + 1);
+        LogisticsUIController.Instance.m_workspacePanels[desk].GetComponent<LogisticsWorkspacePanelController>().m_buttonAssign.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrame();
+        LogisticsUIController.Instance.m_selectCharactersPanel.GetComponentInChildren<IconButtonController>().GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrame();
+        return MapEditorUIController.Instance.m_hiringPanel.GetComponent<HiringPanelController>();
+    }
+
+    static Entity HireFirstCard(HiringPanelController hiring, int x, int y)
+    {
+        hiring.GetComponentsInChildren<HiringCardCharacterPanelController>()[0].m_buttonHire.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        return BuildingTests.ObjectAt(x, y).m_state.m_workspaceOwnerDay.GetEntity();
+    }
+
+    // Issue 41: the reception desk's workspace offers receptionists; its first card is hired to the desk.
+    [Fact]
+    public void AReceptionistIsHiredAtTheReceptionDesksWorkspace()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            TileObject office;
+            StartWithOffice(out office);
+            HiringPanelController hiring = HiringAtDesk("ROOM_TYPE_RECEPTION", 12, 6, "OBJECT_RECEPTION_DESK");
+            Entity receptionist = HireFirstCard(hiring, 13, 7);
+            Assert.Equal(SolrelixTypes.CharacterReceptionist, receptionist.GetComponent<EmployeeComponent>().m_state.m_employeeType);
+            SandboxTests.ExitToMenu();
+        });
+    }
+
+    // Issue 41: internal medicine's nurses' station's desk offers the ward's nurses (its key picks the
+    // department); the specialist nurses' filter shown on the hiring panel, its first card is hired.
+    [Fact]
+    public void ASpecialistNurseIsHiredAtTheNursesStationThroughItsFilter()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            TileObject office;
+            StartWithOffice(out office);
+            Press(KeyCode.Alpha1 + Hospital.Instance.m_departments.IndexOf(MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_INTERNAL_MEDICINE_DEPARTMENT"))));
+            HiringPanelController hiring = HiringAtDesk("ROOM_TYPE_NURSES_STATION", 12, 11, "OBJECT_NURSES_DESK");
+            Assert.True(hiring.m_nurseCharacters[1].activeInHierarchy);
+            Assert.True(hiring.m_nurseCharacters[2].activeInHierarchy);
+            hiring.m_nurseCharacters[2].GetComponentInChildren<Button>().onClick.Invoke();
+            EngineLoop.RunFrame();
+            Entity nurse = HireFirstCard(hiring, 13, 12);
+            Assert.Equal(SolrelixTypes.CharacterSpecialistNurse, nurse.GetComponent<EmployeeComponent>().m_state.m_employeeType);
+            SandboxTests.ExitToMenu();
+        });
+    }
+
     [Fact]
     public void ALevelledUpDoctorTakesTheSpecializationPickedOnHisPanel()
     {

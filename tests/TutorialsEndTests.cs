@@ -254,7 +254,8 @@ public class TutorialsEndTests
                 EngineLoop.RunFrame();
                 LogisticsUIController.Instance.m_selectCharactersPanel.GetComponentInChildren<IconButtonController>().GetComponent<Button>().onClick.Invoke();
                 EngineLoop.RunFrame();
-                role.GetComponentInChildren<IconButtonController>().OnClick();
+                Assert.True(role.activeInHierarchy);
+                role.GetComponentInChildren<Button>().onClick.Invoke();
                 EngineLoop.RunFrame();
                 GameDBRoomType room = MapScriptInterface.Instance.GetRoomAt(workspaceDesk.m_state.m_position, 1).m_roomPersistentData.m_roomType.Entry;
                 int offered = pool.FindIndex(c => (room.RequiredSkill == null || c.GetComponent<EmployeeComponent>().HasSkill(room.RequiredSkill.Entry))

@@ -1,5 +1,7 @@
+using GLib;
 using Solrelix;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Character editor panel of the hiring screen (doctor mode). Instance is set once the panel has
@@ -14,13 +16,23 @@ public class CharacterEditorController : MonoBehaviour
     }
 
     /// <summary>
-    /// The kind of employee the editor makes, kept in step with the hiring panel's selection.
+    /// The kind of employee the hiring panel shows, kept in step with its selection (the editor's
+    /// create button makes a doctor whatever the kind).
     /// </summary>
     public SolrelixTypes m_characterType;
+
+    /// <summary>
+    /// The editor's hiring card: it shows the doctor the editor creates and hires him as the hiring
+    /// panel's cards hire theirs (at the bound workspace, or dropped on the map).
+    /// </summary>
+    public GameObject m_hiringCard;
+    public GameObject m_buttonCreate;
 
     void Awake()
     {
         sm_instance = this;
+        m_hiringCard.GetComponent<HiringCardCharacterPanelController>().Init(MapEditorUIController.Instance.m_hiringPanel);
+        m_buttonCreate.GetComponent<Button>().onClick.AddListener(OnButtonCreateClicked);
     }
 
     void OnDestroy()
@@ -38,5 +50,46 @@ public class CharacterEditorController : MonoBehaviour
     public void SetCharacterType(SolrelixTypes characterType, bool opened = false)
     {
         m_characterType = characterType;
+    }
+
+    /// <summary>
+    /// The create button: a new doctor for the department the hiring panel shows, at its lowest
+    /// doctor level, made player-created and hired through the editor's card. Once the card takes
+    /// him (hired, or picked up to be placed), he counts once among the hospital's and the
+    /// department's created doctors; a doctor the card refuses is destroyed.
+    /// </summary>
+    private void OnButtonCreateClicked()
+    {
+        Department department = Hospital.Instance.m_activeDepartment.GetEntity();
+        GameDBDepartment departmentType = department.GetDepartmentType();
+        int level = System.Math.Max(1, departmentType.MinDoctorLevel);
+        Entity doctor = SolrelixEntityFactory.CreateCharacterDoctor(departmentType, null, Vector2i.ZERO_VECTOR, level, level + 1, null, null);
+        EmployeeComponent employee = doctor.GetComponent<EmployeeComponent>();
+        employee.m_state.m_hiredForDepartment = departmentType;
+        employee.m_state.m_hiredLevel = level;
+        employee.m_state.m_hiredSalaryRandomization = Random.Range(0f, 1f);
+        employee.m_state.m_employeeType = SolrelixTypes.CharacterDoctor;
+        employee.m_state.m_playerCreatedCharacter = true;
+        PortraitManager.Instance.CreatePortraitSlot(doctor);
+
+        HiringCardCharacterPanelController card = m_hiringCard.GetComponent<HiringCardCharacterPanelController>();
+        card.FillPersonalInfo(doctor);
+        card.m_buttonHire.GetComponent<Button>().onClick.Invoke();
+
+        bool placing = HiringManager.Instance.HiredCharacter == doctor;
+        if (!placing && !Hospital.Instance.m_characters.Contains(doctor))
+        {
+            PortraitManager.Instance.DestroyPortraitGeometry(doctor);
+            doctor.Destroy();
+            return;
+        }
+        department.m_departmentPersistentData.m_createdDepartmentDoctors++;
+        InsuranceManager.Instance.m_state.m_createdDoctors++;
+        // Hired at a workspace, he was hired before he counted: the objectives look again. One being
+        // placed is looked at when he is put down.
+        if (!placing)
+        {
+            InsuranceManager.Instance.UpdateInsuranceCompanyRequirementsAndObjectives(InsuranceCheckMode.IMMEDIATE);
+        }
     }
 }

@@ -38,6 +38,7 @@ public class DocModeTests
 
     static void Click(GameObject button)
     {
+        Assert.True(button.activeInHierarchy, button.name);
         button.GetComponent<Button>().onClick.Invoke();
     }
 
@@ -309,11 +310,12 @@ public class DocModeTests
         Assert.True(levels.Single(b => b.m_level.m_id.ToString() == "DOC_MODE_LEVEL_TUTORIAL_01").m_iconState.activeSelf);
     }
 
-    // J08: the add-on's campaign level, from the DLC tab: only the emergency is open, no insurer; after its
-    // two intro texts its first insurer comes with its objective, a doctor to create in the emergency
-    // (which no play meets: nothing in the project raises a department's created-doctors count).
+    // J08, J33: the add-on's campaign level, from the DLC tab: only the emergency is open, no insurer; after
+    // its two intro texts its first insurer comes with its objective, a doctor to create in the emergency:
+    // the hiring panel from the department heading, its character editor, the editor's create button; the
+    // doctor put down in the emergency counts once as created, and the level goes on to its next step.
     [Fact]
-    public void TheAddonsCampaignLevelReachesItsFirstObjective()
+    public void TheAddonsCampaignLevelPassesItsCreateDoctorObjective()
     {
         DatabaseTests.Isolated(() =>
         {
@@ -331,6 +333,33 @@ public class DocModeTests
         Assert.Equal("WAITING_CREATE_DOCTOR", script.m_stateData.m_state);
         Assert.Equal("DLC_CAMPAIGN_01_CREATE_DOCTOR", TutorialController.Instance.m_state.m_currentMessageLocID);
         Assert.Equal(1, InsuranceManager.Instance.GetActiveObjectiveCount());
+        Department emergency = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY"));
+        // The emergency picked on the department bar.
+        SelectDepartmentIconPanelController.Instance.m_mainPanel.GetComponentsInChildren<Button>(true)
+            .Single(b => b.GetComponent<RectTransform>().anchoredPosition.x == 80 + 30 * Hospital.Instance.m_departments.IndexOf(emergency)).onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        Assert.Equal(emergency, Hospital.Instance.GetActiveDepartment());
+        BuildingTests.Click(GameModePanelController.Instance.m_buttonBuilding);
+        BuildingTests.Click(BuildingTests.Panel.m_buttonFoundations);
+        BuildingTests.Drag(40, 40, 50, 46);
+        DepartmentHeadingController heading = (DepartmentHeadingController)UnityEngine.Object.FindObjectsOfType(typeof(DepartmentHeadingController))[0];
+        Click(heading.m_buttonHire);
+        EngineLoop.RunFrame();
+        HiringPanelController hiring = MapEditorUIController.Instance.m_hiringPanel.GetComponent<HiringPanelController>();
+        hiring.m_characterEditorButton.GetComponentInChildren<IconButtonController>().OnClick();
+        Click(CharacterEditorController.Instance.m_buttonCreate);
+        Entity doctor = HiringManager.Instance.HiredCharacter;
+        Assert.Equal(MapEditorState.PlacingCharacter, MapEditorController.sm_instance.m_mapEditorState);
+        // Put down four tiles back from the mouse, at 45, 43.
+        BuildingTests.Press(49, 47);
+        EngineLoop.RunFrames(2);
+        Assert.Equal("WAITING_TREAT_PATIENTS", script.m_stateData.m_state);
+        Assert.Equal("DLC_CAMPAIGN_01_TAKE_OVER_DOCTOR", TutorialController.Instance.m_state.m_currentMessageLocID);
+        Assert.Contains(doctor, Hospital.Instance.m_characters);
+        Assert.Equal(emergency, doctor.GetComponent<EmployeeComponent>().m_state.m_department.GetEntity());
+        Assert.True(doctor.GetComponent<EmployeeComponent>().m_state.m_playerCreatedCharacter);
+        Assert.Equal(1, emergency.m_departmentPersistentData.m_createdDepartmentDoctors);
+        Assert.Equal(1, InsuranceManager.Instance.m_state.m_createdDoctors);
         SandboxTests.ExitToMenu();
     }
 }

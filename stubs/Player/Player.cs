@@ -339,7 +339,10 @@ public static class Player
             hiring.m_panel = hiring.gameObject;
             // Its character editor (doctor mode) holds its controller and starts closed; it is the one
             // editor whose being open keeps the workspace on closing, and that a department picked closes.
-            hiring.m_characterEditorPanel.AddComponent<CharacterEditorController>();
+            // The editor's card is one of the panel's hiring cards.
+            CharacterEditorController characterEditor = hiring.m_characterEditorPanel.AddComponent<CharacterEditorController>();
+            UnityEngine.Object.Destroy(characterEditor.m_hiringCard);
+            characterEditor.m_hiringCard = UnityEngine.Object.Instantiate(hiring.m_personalInfoPanelPrefab, hiring.m_characterEditorPanel.transform);
             hiring.m_characterEditor = hiring.m_characterEditorPanel;
             ScenePanel<MapEditorUIController>().m_characterEditorPanel = hiring.m_characterEditorPanel;
             hiring.m_characterEditorPanel.SetActive(false);

@@ -747,12 +747,13 @@ namespace Solrelix
                             }
 
                             // The first room that supplies every item wins and clears any NO_ROOM
-                            // flag from an invalid patient room. An EQUIPMENT_UNAVAILABLE flag set
-                            // by an earlier room that failed is not cleared here.
+                            // flag from an invalid patient room and any EQUIPMENT_UNAVAILABLE flag
+                            // set by an earlier room that failed.
                             if (gotAllObjects)
                             {
                                 procedureScene.m_room = availableRoom;
                                 procedureScene.m_availability &= ~ProcedureSceneAvailability.NO_ROOM;
+                                procedureScene.m_availability &= ~ProcedureSceneAvailability.EQUIPMENT_UNAVAILABLE;
                                 break;
                             }
                             else

@@ -167,4 +167,78 @@ public class LabTests
         Assert.Equal(0, EngineLoop.ExceptionCount);
         SandboxTests.ExitToMenu();
     }
+
+    [Fact]
+    public void ASecondWardPatientsBloodTestIsOfferedWhenTheOfficeIsTriedFirst()
+    {
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(SecondWardSample));
+    }
+
+    // Issue 44: SurgeryVariantsTests' ward layout (the blood draw chair and sample tray in the on-call
+    // room); seed 11 brings two fatigue patients. The player admits each as he is blocked in the clinic
+    // (building the stat lab after the first) and plans his blood test as he is blocked in the ward. The
+    // first's draw raises the on-call room's workload above the office's, so for the second the office,
+    // which has no chair, is tried first; the on-call room still offers the test.
+    static void SecondWardSample()
+    {
+        Entity nurse;
+        Department medicine = CareTests.StartWithWard(out nurse, seed: 11);
+        PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 16, 14, Direction.SW);
+        PatientVisitTests.Object("OBJECT_BLOOD_DRAW_CHAIR", 26, 13, Direction.SW);
+        PatientVisitTests.Object("OBJECT_SAMPLE_TRAY", 26, 15, Direction.SW);
+        PatientVisitTests.Object("COMPOSITE_OBJECT_STRETCHER", 19, 14, Direction.SW);
+        Func<string, Room> room = type => medicine.m_departmentPersistentData.m_rooms.Find(r => r.GetEntity().m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString() == type).GetEntity();
+        Room office = room("ROOM_TYPE_DOCTORS_OFFICE"), onCall = room("ROOM_TYPE_ON_CALL_ROOM");
+        var patients = new List<BehaviorPatient>();
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        for (int k = 0; k < 2; k++)
+        {
+            BehaviorPatient patient = null;
+            Assert.True(SandboxTests.RunUntil(() =>
+            {
+                patient = Hospital.Instance.m_characters.ConvertAll(c => c.GetComponent<BehaviorPatient>()).Find(p => p != null && !patients.Contains(p) && p.m_state.m_patientState == PatientState.BlockedByAmbiguousResults);
+                return patient != null;
+            }, 600));
+            patients.Add(patient);
+            CharacterPanelPatientPanelController panel = Control(patient);
+            int ward = patient.GetComponent<ProcedureComponent>().GetAllTreatmentsForMedicalCondition(patient.m_state.m_medicalCondition, TreatmentPlanningMode.ALL_SYMPTOMS).m_keys.FindIndex(t => t.DatabaseID.ToString() == "TRT_HOSPITALIZATION_NORMAL");
+            panel.m_availableTreatmentsStaticSegment.GetComponent<SegmentController>().GetItemComponent<Button>(ward).onClick.Invoke();
+            if (k == 0)
+            {
+                MapEditorController.sm_instance.FillFloor(new Vector2i(0, 0), new Vector2i(40, 30), Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_GRASS"), true);
+                MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(10, 17), new Vector2i(18, 22), true);
+                PatientVisitTests.Room("ROOM_TYPE_STAT_LAB", 12, 18, 16, 21);
+                PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 13, 19, Direction.SW);
+                PatientVisitTests.Object("OBJECT_MEDICAL_FRIDGE", 15, 19, Direction.SW);
+                PatientVisitTests.Object("OBJECT_LAB_ANALYZER", 15, 21, Direction.SW);
+                PatientVisitTests.Hire(medicine, HiringManager.Instance.m_availableCharacters[medicine.GetDepartmentType()].m_availableTechnologists, 13, 20);
+            }
+            panel.m_buttonPatientControlDoctors.GetComponent<Button>().onClick.Invoke();
+            HospitalizationComponent stay = patient.GetComponent<HospitalizationComponent>();
+            Assert.True(SandboxTests.RunUntil(() => stay.m_state.m_hospitalizationState == HospitalizationState.BlockedByAmbiguousResults, 300));
+            Assert.Equal(k == 1, onCall.GetWorkloadDayPercent() > office.GetWorkloadDayPercent());
+
+            panel = Control(patient);
+            ProcedureComponent procedures = patient.GetComponent<ProcedureComponent>();
+            int test = procedures.m_examinationAvailability.m_keys.FindIndex(e => e.DatabaseID.ToString() == "EXM_BLOOD_TEST_SAMPLING");
+            Assert.True(ProcedureScene.IsProcedureAvailable(procedures.m_examinationAvailability.m_values[test]));
+            panel.m_availableExaminationsStaticSegment.GetComponent<SegmentController>().GetItemComponent<Button>(test).onClick.Invoke();
+            panel.m_buttonPatientControlDoctors.GetComponent<Button>().onClick.Invoke();
+        }
+        Assert.True(SandboxTests.RunUntil(() => patients.TrueForAll(p => p.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry != null), 1500));
+        Assert.All(patients, p => Assert.Equal(p.m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry, p.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry));
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+        SandboxTests.ExitToMenu();
+    }
+
+    // A click on the patient (the panel goes to him) and his panel's player-control button.
+    static CharacterPanelPatientPanelController Control(BehaviorPatient patient)
+    {
+        StaffingTests.ClickCharacter(patient.m_entity);
+        CharacterPanelPatientPanelController panel = CharacterPanelController.Instance.m_patientPanel.GetComponent<CharacterPanelPatientPanelController>();
+        panel.m_buttonPatientControlPlayer.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        return panel;
+    }
 }

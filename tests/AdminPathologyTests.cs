@@ -171,8 +171,9 @@ public class AdminPathologyTests
     // the morgue table, and the bed he died in is freed.
     static Entity DeadOnTheMorgueTable(out Department pathology)
     {
-        Entity patient = DeathTests.StartWithDyingPatient();
+        DeathTests.StartWithIcu();
         pathology = BuildPathology();
+        Entity patient = CollapseTests.WalkIn("DIA_ARRHYTHMIA", 2, 3000);
         Assert.True(pathology.HasWorkingHospitalization());
         HospitalizationComponent hospitalization = patient.GetComponent<HospitalizationComponent>();
         BehaviorPatient behavior = patient.GetComponent<BehaviorPatient>();

@@ -75,14 +75,14 @@ public class CareTests
     static void HospitalizeFeedAndRelease()
     {
         Entity nurse;
-        Department ward = StartWithWard(out nurse, seed: 2);
+        Department ward = StartWithWard(out nurse, seed: 5);
         Assert.True(ward.AcceptsInpatients());
         Assert.Equal("ROOM_TYPE_NURSES_STATION", nurse.GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity().m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString());
 
         // Referred patients are diagnosed in the department's office and admitted: the ward's bed,
         // pills by the nurse, lunch from the nurse's cart, and release when the stay is over.
         // The doctor's rounds from his on-call room in the morning (9-10) mark each of his patients seen; a
-        // patient admitted after them is released unseen. Seed 2 admits one the first morning, released
+        // patient admitted after them is released unseen. Seed 5 admits one the first morning, released
         // that afternoon (about 900 frames).
         var seen = new Dictionary<Entity, HashSet<HospitalizationState>>();
         var rounded = new HashSet<Entity>();

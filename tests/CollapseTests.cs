@@ -15,7 +15,7 @@ public class CollapseTests
         DatabaseTests.Isolated(() => SandboxTests.RunLogged(CollapseInBed));
     }
 
-    // A patient whose arrhythmia goes unseen by the interview is admitted to the internal medicine
+    // A walk-in whose arrhythmia goes unseen by the interview is admitted to the internal medicine
     // ward (three more beds, for the day's other patients); the unseen irregular heartbeat stops his
     // heart in bed, a free member of staff runs to him and resuscitates him (a first critical
     // collapse is survived); with no ICU to move him to he is sent away, and an outside ambulance
@@ -28,16 +28,9 @@ public class CollapseTests
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 13, 12, Direction.SW);
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 15, 12, Direction.SW);
         MapEditorController.sm_instance.SetState(MapEditorState.None, string.Empty);
-        // The patient comes in as the game's scripted arrivals bring theirs (the condition never
-        // comes at random).
-        Floor floor = Hospital.Instance.GetGroundFloor();
-        Entity patient = SolrelixEntityFactory.CreateCharacterPatient(floor, MapScriptInterface.Instance.GetRandomSpawnPosition(), Database.Instance.GetEntry<GameDBMedicalCondition>("DIA_ARRHYTHMIA"), PatientMobility.MOBILE, null);
-        floor.AddCharacter(patient);
+        Entity patient = WalkIn("DIA_ARRHYTHMIA", 1, 3000);
         BehaviorPatient behavior = patient.GetComponent<BehaviorPatient>();
         HospitalizationComponent hospitalization = patient.GetComponent<HospitalizationComponent>();
-
-        EngineLoop.FrameStep = 0.1f;
-        GameTimeController.Instance.OnGameSpeedFastest();
         var states = new HashSet<HospitalizationState>();
         var steps = new HashSet<string>();
         Entity responder = null;
@@ -66,5 +59,17 @@ public class CollapseTests
         Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textLocID == "NOTIF_COLLAPSE_TAKEN_AWAY");
         Assert.Equal(0, EngineLoop.ExceptionCount);
         SandboxTests.ExitToMenu();
+    }
+
+    // Runs the game, seeded, at the fastest speed until the draw brings a walk-in of the condition.
+    internal static Entity WalkIn(string condition, int seed, int frames)
+    {
+        UnityEngine.Random.InitState(seed);
+        EngineLoop.FrameStep = 0.1f;
+        GameTimeController.Instance.OnGameSpeedFastest();
+        Entity patient = null;
+        Assert.True(SandboxTests.RunUntil(() => (patient = Hospital.Instance.m_characters.Find(c => c.GetComponent<BehaviorPatient>() != null && c.GetComponent<BehaviorPatient>().m_state.m_medicalCondition != null
+            && c.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry.DatabaseID.ToString() == condition)) != null, frames));
+        return patient;
     }
 }

@@ -15,12 +15,13 @@ public class DeathTests
         DatabaseTests.Isolated(() => SandboxTests.RunLogged(CollapseToDeath));
     }
 
-    // CollapseTests' ward and arrhythmia patient, with EmergencyTests' ICU beside it: his cardiac
-    // arrest in the ward's bed sends him to the ICU. He has had seven critical collapses before,
-    // past every chance COLLAPSE_SURVIVAL gives.
+    // CollapseTests' ward and arrhythmia walk-in, with EmergencyTests' ICU beside it: his cardiac
+    // arrest in the ward's bed sends him to the ICU, where a later collapse (COLLAPSE_SURVIVAL's
+    // chances fall with each) kills him.
     static void CollapseToDeath()
     {
-        Entity patient = StartWithDyingPatient();
+        StartWithIcu();
+        Entity patient = CollapseTests.WalkIn("DIA_ARRHYTHMIA", 2, 3000);
         BehaviorPatient behavior = patient.GetComponent<BehaviorPatient>();
         HospitalizationComponent hospitalization = patient.GetComponent<HospitalizationComponent>();
         var states = new HashSet<HospitalizationState>();
@@ -39,7 +40,7 @@ public class DeathTests
         // Collapsed in the ward's bed, carried on the stretcher to the ICU's bed, died there.
         Assert.Subset(states, new HashSet<HospitalizationState> { HospitalizationState.CollapsingInBed, HospitalizationState.Dead });
         Assert.Subset(steps, new HashSet<string> { ProcedureScriptCollapse.STATE_FINDING_BED, ProcedureScriptCollapse.STATE_TRANSPORTING });
-        Assert.Equal(8, behavior.m_state.m_criticalCollapseCount);
+        Assert.True(behavior.m_state.m_criticalCollapseCount > 1);
         Assert.False(behavior.m_state.m_willSurviveCollapse);
         Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textLocID == "NOTIF_PATIENT_DIED");
         // The body: dead, its bed freed for the next patient, faded out where it lay.
@@ -53,8 +54,8 @@ public class DeathTests
 
     // The ward (CareTests.StartWithWard, two more beds and a stretcher), the ICU department
     // (EmergencyTests' rooms and staff; its bed a transport point the stretcher brings patients
-    // to) and the arrhythmia patient, at the fastest speed.
-    internal static Entity StartWithDyingPatient()
+    // to).
+    internal static void StartWithIcu()
     {
         Entity nurse;
         CareTests.StartWithWard(out nurse, seed: 1);
@@ -64,13 +65,5 @@ public class DeathTests
         PatientVisitTests.Object("COMPOSITE_OBJECT_STRETCHER", 16, 12, Direction.SW);
         EmergencyTests.BuildIcu("COMPOSITE_OBJECT_HOSPITAL_BED_TRANSPORT", Direction.NW);
         MapEditorController.sm_instance.SetState(MapEditorState.None, string.Empty);
-        Floor floor = Hospital.Instance.GetGroundFloor();
-        Entity patient = SolrelixEntityFactory.CreateCharacterPatient(floor, MapScriptInterface.Instance.GetRandomSpawnPosition(), Database.Instance.GetEntry<GameDBMedicalCondition>("DIA_ARRHYTHMIA"), PatientMobility.MOBILE, null);
-        floor.AddCharacter(patient);
-        patient.GetComponent<BehaviorPatient>().m_state.m_criticalCollapseCount = 7;
-
-        EngineLoop.FrameStep = 0.1f;
-        GameTimeController.Instance.OnGameSpeedFastest();
-        return patient;
     }
 }

@@ -65,7 +65,7 @@ public class SurgeryVariantsTests
     [Fact]
     public void HemorrhoidsAreLigatedInGeneralSurgery()
     {
-        DatabaseTests.Isolated(() => SandboxTests.RunLogged(() => OperateAndRelease(6, "DPT_GENERAL_SURGERY_DEPARTMENT", "ROOM_TYPE_GENERAL_SURGERY_OFFICE", "TRT_HEMORRHOID_LIGATION")));
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(() => OperateAndRelease(7, "DPT_GENERAL_SURGERY_DEPARTMENT", "ROOM_TYPE_GENERAL_SURGERY_OFFICE", "TRT_HEMORRHOID_LIGATION")));
     }
 
     [Fact]
@@ -80,11 +80,11 @@ public class SurgeryVariantsTests
     // panel, builds the stat lab and hands him back to the doctors. In the ward his diagnosis is still
     // ambiguous: the player plans the blood test. A stretcher takes him to the chair (its transport
     // point), the on-call doctor takes the sample, the lab specialist fetches it there and tests it,
-    // and the result gives the ward doctor the diagnosis. Seed 11 brings the fatigue patient first.
+    // and the result gives the ward doctor the diagnosis. Seed 22 brings the fatigue patient first.
     static void WardLabSample()
     {
         Entity nurse;
-        Department medicine = CareTests.StartWithWard(out nurse, seed: 11);
+        Department medicine = CareTests.StartWithWard(out nurse, seed: 22);
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 16, 14, Direction.SW);
         PatientVisitTests.Object("OBJECT_BLOOD_DRAW_CHAIR", 26, 13, Direction.SW);
         PatientVisitTests.Object("OBJECT_SAMPLE_TRAY", 26, 15, Direction.SW);

@@ -171,10 +171,10 @@ public class TraumaTests
     }
 
     // The internal medicine ward (CareTests.StartWithWard) and, farther from the office, a
-    // high-priority ward with a bed. A patient whose treatment names the high-priority
-    // hospitalization (DIA_SEPSIS, a scripted arrival) is diagnosed, goes to the high-priority ward's
-    // bed (the department's ward for that hospitalization's room tag), not the nearer ward's, is
-    // treated there and released.
+    // high-priority ward with a bed. A walk-in whose treatment names the high-priority
+    // hospitalization (DIA_SEPSIS) is diagnosed, goes to the high-priority ward's bed (the
+    // department's ward for that hospitalization's room tag), not the nearer ward's, is treated
+    // there and released.
     [Fact]
     public void APatientIsKeptInTheHighPriorityWardAndReleased()
     {
@@ -191,7 +191,7 @@ public class TraumaTests
         MapEditorController.sm_instance.SetState(MapEditorState.None, string.Empty);
         var states = new HashSet<HospitalizationState>();
         string room, treatment;
-        Entity patient = StayUntilLeft("DIA_SEPSIS", 1000, states, out room, out treatment);
+        Entity patient = StayUntilLeft("DIA_SEPSIS", 1, 1000, states, out room, out treatment);
         Assert.Equal("TRT_HOSPITALIZATION_HIGH_PRIORITY", treatment);
         Assert.Equal("ROOM_TYPE_HIGH_PRIORITY_INPATIENT_WARD", room);
         Assert.Subset(states, new HashSet<HospitalizationState> { HospitalizationState.InBed, HospitalizationState.BeingTreated, HospitalizationState.Leaving });
@@ -201,7 +201,7 @@ public class TraumaTests
     }
 
     // A walk-in whose complaint's bedside pills name the observation hospitalization
-    // (DIA_ALLERGIC_REACTION, a scripted arrival) is sent from the emergency doctor's office to an
+    // (DIA_ALLERGIC_REACTION) is sent from the emergency doctor's office to an
     // ER observation room's bed (the interview planned at the reception is a clinic's and is dropped
     // there), given his pills by the emergency nurse and released.
     [Fact]
@@ -216,7 +216,7 @@ public class TraumaTests
         Department emergency = StartWithTraumaCenter(out surgeon, "ROOM_TYPE_ER_OBSERVATION_ROOM");
         var states = new HashSet<HospitalizationState>();
         string room, treatment;
-        Entity patient = StayUntilLeft("DIA_ALLERGIC_REACTION", 600, states, out room, out treatment);
+        Entity patient = StayUntilLeft("DIA_ALLERGIC_REACTION", 1, 600, states, out room, out treatment);
         Assert.Equal("ROOM_TYPE_ER_OBSERVATION_ROOM", room);
         Assert.Equal("TRT_HOSPITALIZATION_OBSERVATION", treatment);
         Assert.Subset(states, new HashSet<HospitalizationState> { HospitalizationState.GoingToBed, HospitalizationState.InBed, HospitalizationState.BeingTreated, HospitalizationState.Leaving });
@@ -225,17 +225,13 @@ public class TraumaTests
         SandboxTests.ExitToMenu();
     }
 
-    // A scripted walk-in of the given condition, run until he leaves: the states of his stay, and
-    // the room type and hospitalization of the bed he lay in.
-    static Entity StayUntilLeft(string condition, int frames, HashSet<HospitalizationState> states, out string room, out string treatment)
+    // The seeded draw's first walk-in of the condition, run until he leaves: the states of his stay,
+    // and the room type and hospitalization of the bed he lay in.
+    static Entity StayUntilLeft(string condition, int seed, int frames, HashSet<HospitalizationState> states, out string room, out string treatment)
     {
-        Floor floor = Hospital.Instance.GetGroundFloor();
-        Entity patient = SolrelixEntityFactory.CreateCharacterPatient(floor, MapScriptInterface.Instance.GetRandomSpawnPosition(), Database.Instance.GetEntry<GameDBMedicalCondition>(condition), PatientMobility.MOBILE, null);
-        floor.AddCharacter(patient);
+        Entity patient = CollapseTests.WalkIn(condition, seed, frames);
         HospitalizationComponent stay = patient.GetComponent<HospitalizationComponent>();
         string bedRoom = null, bedTreatment = null;
-        EngineLoop.FrameStep = 0.1f;
-        GameTimeController.Instance.OnGameSpeedFastest();
         Assert.True(SandboxTests.RunUntil(() =>
         {
             states.Add(stay.m_state.m_hospitalizationState);

@@ -213,7 +213,7 @@ public class VisitorsTests
     // desk, shelf and a vendor hired into it.
     static Department StartWithGiftShop()
     {
-        UnityEngine.Random.InitState(32);
+        UnityEngine.Random.InitState(34);
         StartWithLounge();
         Department administrative = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DLC_DPT_ADMINISTRATIVE"));
         Hospital.Instance.SelectDepartment(administrative);
@@ -380,7 +380,7 @@ public class VisitorsTests
     static void Outbreak()
     {
         Entity nurse;
-        CareTests.StartWithWard(out nurse, seed: 34);
+        CareTests.StartWithWard(out nurse, seed: 40);
         int staff = Hospital.Instance.m_characters.Count(c => c.GetComponent<EmployeeComponent>() != null);
         var seen = new Dictionary<Entity, HashSet<HospitalizationState>>();
         Entity patient = CareTests.RunUntilPatient(seen, c =>

@@ -92,9 +92,9 @@ public class DecisionsTests
         return waiting;
     }
 
-    static Department Start(out Entity doctor)
+    static Department Start(out Entity doctor, int? seed = null)
     {
-        Department emergency = PatientVisitTests.StartWithClinic(out doctor);
+        Department emergency = PatientVisitTests.StartWithClinic(out doctor, seed);
         EngineLoop.FrameStep = 0.1f;
         GameTimeController.Instance.OnGameSpeedFastest();
         return emergency;
@@ -178,10 +178,10 @@ public class DecisionsTests
     [Fact]
     public void AnExaminationScheduledFromThePanelIsDoneNext()
     {
-        SandboxTests.RunLogged(() =>
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(() =>
         {
             Entity doctor;
-            Start(out doctor);
+            Start(out doctor, 2);
             BehaviorPatient patient = WaitingPatient();
             CharacterPanelPatientPanelController panel = Select(patient.m_entity);
             // The panel recommends examinations while a symptom is hidden (the fever).
@@ -196,7 +196,7 @@ public class DecisionsTests
             Assert.True(EngineLoop.RunUntil(() => Queue(patient).m_finishedExaminations.Count > 1, 1000));
             Assert.Equal("EXM_PHYSICAL_EXAMINATION", Queue(patient).m_finishedExaminations[1].m_examination.Entry.DatabaseID.ToString());
             SandboxTests.ExitToMenu();
-        });
+        }));
     }
 
     // J40: the player picks a possible diagnosis (a wrong one: the patient has a cold) before the

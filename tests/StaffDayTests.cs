@@ -145,13 +145,13 @@ public class StaffDayTests
     [Fact]
     public void APatientIsSentToASecondExaminationRoomAndTreated()
     {
-        SandboxTests.RunLogged(SecondExaminationRoom);
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(SecondExaminationRoom));
     }
 
     static void SecondExaminationRoom()
     {
         Entity doctor;
-        Department emergency = Clinic(out doctor);
+        Department emergency = Clinic(out doctor, 1);
         // An examination room with an examination table and a second doctor at its desk.
         PatientVisitTests.Room("ROOM_TYPE_EXAMINATION_ROOM", 23, 11, 26, 14);
         PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 24, 12, Direction.SW);

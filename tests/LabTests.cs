@@ -167,4 +167,20 @@ public class LabTests
         Assert.Equal(0, EngineLoop.ExceptionCount);
         SandboxTests.ExitToMenu();
     }
+
+    // Issue 44: SurgeryVariantsTests' ward patient, with a second staffed office (no blood draw chair)
+    // built after the on-call room: at an equal workload it is tried first and fails, and the on-call
+    // room that supplies the blood test clears its EQUIPMENT_UNAVAILABLE.
+    [Fact]
+    public void AWardPatientsBloodTestSkipsAnOfficeWithoutTheChair()
+    {
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(() => SurgeryVariantsTests.WardLabSample(medicine =>
+        {
+            MapEditorController.sm_instance.FillFoundations(Hospital.Instance.GetGroundFloor(), new Vector2i(20, 17), new Vector2i(25, 22), true);
+            PatientVisitTests.Room("ROOM_TYPE_DOCTORS_OFFICE", 21, 18, 24, 21);
+            PatientVisitTests.Object("OBJECT_DOCTORS_DESK", 22, 19, Direction.SW);
+            PatientVisitTests.Hire(medicine, HiringManager.Instance.m_availableCharacters[medicine.GetDepartmentType()].m_availableNormalDoctors, 22, 20);
+            Assert.Equal(BuildingTests.RoomAt(24, 13).GetWorkloadDayPercent(), BuildingTests.RoomAt(22, 20).GetWorkloadDayPercent());
+        })));
+    }
 }

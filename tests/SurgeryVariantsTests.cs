@@ -71,7 +71,7 @@ public class SurgeryVariantsTests
     [Fact]
     public void AWardPatientsLabSampleReachesHisDiagnosis()
     {
-        DatabaseTests.Isolated(() => SandboxTests.RunLogged(WardLabSample));
+        DatabaseTests.Isolated(() => SandboxTests.RunLogged(() => WardLabSample(null)));
     }
 
     // Internal medicine's ward, a stretcher, and in the on-call room (the doctor's workspace no
@@ -81,7 +81,8 @@ public class SurgeryVariantsTests
     // ambiguous: the player plans the blood test. A stretcher takes him to the chair (its transport
     // point), the on-call doctor takes the sample, the lab specialist fetches it there and tests it,
     // and the result gives the ward doctor the diagnosis. Seed 22 brings the fatigue patient first.
-    static void WardLabSample()
+    // rooms (LabTests) builds more rooms before he goes back to the doctors.
+    internal static void WardLabSample(Action<Department> rooms)
     {
         Entity nurse;
         Department medicine = CareTests.StartWithWard(out nurse, seed: 22);
@@ -116,6 +117,8 @@ public class SurgeryVariantsTests
         PatientVisitTests.Object("OBJECT_MEDICAL_FRIDGE", 15, 19, Direction.SW);
         PatientVisitTests.Object("OBJECT_LAB_ANALYZER", 15, 21, Direction.SW);
         Entity specialist = PatientVisitTests.Hire(medicine, HiringManager.Instance.m_availableCharacters[medicine.GetDepartmentType()].m_availableTechnologists, 13, 20);
+        if (rooms != null)
+            rooms(medicine);
         panel.m_buttonPatientControlDoctors.GetComponent<Button>().onClick.Invoke();
         HospitalizationComponent stay = patient.GetComponent<HospitalizationComponent>();
         Assert.True(SandboxTests.RunUntil(() => stay.m_state.m_hospitalizationState == HospitalizationState.BlockedByAmbiguousResults, 100));

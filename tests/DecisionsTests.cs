@@ -414,7 +414,7 @@ public class DecisionsTests
     {
         Assert.NotNull(Database.Instance.GetEntry<GameDBTweakableInt>("DLC_DOC_MODE_MODE_ENABLED"));
         Entity doctor;
-        Start(out doctor);
+        Start(out doctor, 2);
         StaffingTests.Press(KeyCode.F5);
         Assert.Equal(ViewModes.DOCTOR_MODE, ViewModeController.Instance.m_currentMode);
         Assert.True(GameModePanelController.Instance.m_panelDoctorMode.activeSelf);

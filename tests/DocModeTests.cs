@@ -66,7 +66,7 @@ public class DocModeTests
     // The clinic's first patient who waits (received, not examined), in doctor mode (F5), his panel open.
     static BehaviorPatient StartInDoctorMode(out Entity doctor)
     {
-        PatientVisitTests.StartWithClinic(out doctor);
+        PatientVisitTests.StartWithClinic(out doctor, 2);
         EngineLoop.FrameStep = 0.1f;
         BehaviorPatient patient = null;
         Assert.True(EngineLoop.RunUntil(() =>

@@ -54,9 +54,9 @@ public class CharacterEditorController : MonoBehaviour
 
     /// <summary>
     /// The create button: a new doctor for the department the hiring panel shows, at its lowest
-    /// doctor level, made player-created and hired through the editor's card. Once the card takes
-    /// him (hired, or picked up to be placed), he counts once among the hospital's and the
-    /// department's created doctors; a doctor the card refuses is destroyed.
+    /// doctor level, made player-created and hired through the editor's card (at the workspace, or
+    /// picked up to be placed). He counts among the created doctors when he is hired into the
+    /// hospital (HiringManager.Hire); a doctor the card refuses is destroyed.
     /// </summary>
     private void OnButtonCreateClicked()
     {
@@ -76,20 +76,10 @@ public class CharacterEditorController : MonoBehaviour
         card.FillPersonalInfo(doctor);
         card.m_buttonHire.GetComponent<Button>().onClick.Invoke();
 
-        bool placing = HiringManager.Instance.HiredCharacter == doctor;
-        if (!placing && !Hospital.Instance.m_characters.Contains(doctor))
+        if (HiringManager.Instance.HiredCharacter != doctor && !Hospital.Instance.m_characters.Contains(doctor))
         {
             PortraitManager.Instance.DestroyPortraitGeometry(doctor);
             doctor.Destroy();
-            return;
-        }
-        department.m_departmentPersistentData.m_createdDepartmentDoctors++;
-        InsuranceManager.Instance.m_state.m_createdDoctors++;
-        // Hired at a workspace, he was hired before he counted: the objectives look again. One being
-        // placed is looked at when he is put down.
-        if (!placing)
-        {
-            InsuranceManager.Instance.UpdateInsuranceCompanyRequirementsAndObjectives(InsuranceCheckMode.IMMEDIATE);
         }
     }
 }

@@ -486,6 +486,11 @@ public partial class MapEditorUIController : MonoBehaviour {
 			MapEditorController.sm_instance.m_objectMover.CancelMoveObject();
 			MapEditorController.sm_instance.m_objectMover.ResetAttachments();
 		} else if (MapEditorController.sm_instance.m_mapEditorState == MapEditorState.PlacingCharacter) {
+			// A doctor the character editor created is in no pool: his placement cancelled, he is gone.
+			if (HiringManager.Instance.HiredCharacter != null && HiringManager.Instance.HiredCharacter.GetComponent<EmployeeComponent>().m_state.m_playerCreatedCharacter) {
+				PortraitManager.Instance.DestroyPortraitGeometry(HiringManager.Instance.HiredCharacter);
+				HiringManager.Instance.HiredCharacter.Destroy();
+			}
 			HiringManager.Instance.HiredCharacter = null;
 			GameModePanelController.Instance.OnButtonGameClicked(false);
 		} else if (MapEditorController.sm_instance.m_mapEditorState == MapEditorState.AssigningWorkspace) {

@@ -313,7 +313,8 @@ public class DocModeTests
     // J08, J33: the add-on's campaign level, from the DLC tab: only the emergency is open, no insurer; after
     // its two intro texts its first insurer comes with its objective, a doctor to create in the emergency:
     // the hiring panel from the department heading, its character editor, the editor's create button; the
-    // doctor put down in the emergency counts once as created, and the level goes on to its next step.
+    // doctor put down in the emergency counts once as created, and the level goes on to its next step; a
+    // doctor created before him whose placement was cancelled (Escape) is gone and does not count.
     [Fact]
     public void TheAddonsCampaignLevelPassesItsCreateDoctorObjective()
     {
@@ -346,6 +347,19 @@ public class DocModeTests
         Click(heading.m_buttonHire);
         EngineLoop.RunFrame();
         HiringPanelController hiring = MapEditorUIController.Instance.m_hiringPanel.GetComponent<HiringPanelController>();
+        hiring.m_characterEditorButton.GetComponentInChildren<IconButtonController>().OnClick();
+        Click(CharacterEditorController.Instance.m_buttonCreate);
+        // The player changes his mind: Escape with the doctor in hand. He neither counts nor stays.
+        Entity cancelled = HiringManager.Instance.HiredCharacter;
+        Assert.Equal(MapEditorState.PlacingCharacter, MapEditorController.sm_instance.m_mapEditorState);
+        StaffingTests.Press(KeyCode.Escape);
+        Assert.Null(HiringManager.Instance.HiredCharacter);
+        Assert.Null(EntityManager.GetInstance().GetEntity(cancelled.GetEntityID()));
+        Assert.Null(PortraitManager.Instance.GetSlot(cancelled));
+        Assert.Equal(0, emergency.m_departmentPersistentData.m_createdDepartmentDoctors);
+        Assert.Equal(0, InsuranceManager.Instance.m_state.m_createdDoctors);
+        Click(heading.m_buttonHire);
+        EngineLoop.RunFrame();
         hiring.m_characterEditorButton.GetComponentInChildren<IconButtonController>().OnClick();
         Click(CharacterEditorController.Instance.m_buttonCreate);
         Entity doctor = HiringManager.Instance.HiredCharacter;

@@ -682,6 +682,13 @@ public class HiringManager
 
 		PlayerStatistics.Instance.IncrementStatistic("STAT_HIRE", 1);
 
+		// A doctor the character editor created counts once he is in the hospital, not while in hand.
+		if (m_hiredCharacter.GetComponent<EmployeeComponent>().m_state.m_playerCreatedCharacter)
+		{
+			department.m_departmentPersistentData.m_createdDepartmentDoctors++;
+			InsuranceManager.Instance.m_state.m_createdDoctors++;
+		}
+
 		if (m_hiredCharacter.GetComponent<PerkComponent>().m_perkSet.HasPerk("PERK_ALCOHOLISM"))
 		{
 			PlayerStatistics.Instance.IncrementStatistic("STAT_HIRE_ALCOHOLIC", 1);

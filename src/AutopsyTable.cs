@@ -57,7 +57,7 @@ public class AutopsyTable : MonoBehaviour, TableSelectionListener
 				for (int i = 0; i < requiredRowCount; ++i)
 				{
 					int indexForCallback = i;
-					tableController.GetItem(i, 3).m_gameObject.GetComponentInChildren<IconButtonController>().SetOnClickedDelegate(() => { OnHistoryDelete(indexForCallback); });
+					tableController.GetItem(i, 3).m_gameObject.GetComponentInChildren<IconButtonController>().SetOnClickedDelegate(() => { OnHistoryDelete(GetDataIndexForRow(indexForCallback)); });
 					tableController.GetItem(i, 3).m_gameObject.GetComponentInChildren<IconButtonController>().SetTextLocID("TABLE_AUTOPSY_REMOVE", false);
 				}
 			}
@@ -107,7 +107,7 @@ public class AutopsyTable : MonoBehaviour, TableSelectionListener
 			if (containsNullPointer == true)
 			{
 				Debug.LogWarning("Cleared patients list with deleted patients from autopsy table");
-				m_autosyPatients = null;
+				m_autosyPatients.Clear();
 				gameObject.SetActive(false);
 				return;
 			}
@@ -199,6 +199,17 @@ public class AutopsyTable : MonoBehaviour, TableSelectionListener
 				idx++;
 			}
 		}
+	}
+
+	private int GetDataIndexForRow(int rowIndex)
+	{
+		TableController tableController = GetComponent<TableController>();
+		for (int dataIdx = 0; dataIdx < m_autosyPatients.Count; ++dataIdx)
+		{
+			if (tableController.GetRowIndexForDataRow(dataIdx) == rowIndex)
+				return dataIdx;
+		}
+		return -1;
 	}
 
 	public void OnHistoryDelete(int indexToSelect)

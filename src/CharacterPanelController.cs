@@ -106,7 +106,7 @@ public class CharacterPanelController : MonoBehaviour, SelectDepartmentListener
                     GlobalEventManager.Instance.OnGlobalEvent(new GlobalEvent()
                         {
                             m_eventType = GlobalEventType.CHARACTER_SELECTED_PATIENT,
-                            m_entity = m_character
+                            m_entity = value
                         });
                 }
                 else if (value.GetComponent<BehaviorDoctor>() != null)
@@ -114,7 +114,7 @@ public class CharacterPanelController : MonoBehaviour, SelectDepartmentListener
                     GlobalEventManager.Instance.OnGlobalEvent(new GlobalEvent()
                         {
                             m_eventType = GlobalEventType.CHARACTER_SELECTED_DOCTOR,
-                            m_entity = m_character
+                            m_entity = value
                         });
                 }
                 else if (value.GetComponent<BehaviorNurse>() != null)
@@ -122,7 +122,7 @@ public class CharacterPanelController : MonoBehaviour, SelectDepartmentListener
                     GlobalEventManager.Instance.OnGlobalEvent(new GlobalEvent()
                         {
                             m_eventType = GlobalEventType.CHARACTER_SELECTED_NURSE,
-                            m_entity = m_character
+                            m_entity = value
                         });
                 }
                 else if (value.GetComponent<BehaviorLabSpecialist>() != null)
@@ -130,7 +130,7 @@ public class CharacterPanelController : MonoBehaviour, SelectDepartmentListener
                     GlobalEventManager.Instance.OnGlobalEvent(new GlobalEvent()
                         {
                             m_eventType = GlobalEventType.CHARACTER_SELECTED_LAB_SPECIALIST,
-                            m_entity = m_character
+                            m_entity = value
                         });
                 }
             }

@@ -539,7 +539,7 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
         {
             // UpdateRoomButtons indexes the list by position, so the list must be built from the
             // same requirement array in the same order before any update.
-            if (this.m_roomButtons.Count == 0)
+            if (this.m_roomButtons.Count == 0 && this.m_roomButtonsShared.Count == 0)
             {
                 this.CreateRoomButtons(true, true);
                 this.m_roomPanelClinic.SetActive(true);
@@ -555,7 +555,7 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
         {
             // This is the same late build as the clinic one, for hospitalization that becomes
             // unlocked after selection.
-            if (this.m_roomButtonsHospitalization.Count == 0)
+            if (this.m_roomButtonsHospitalization.Count == 0 && this.m_roomButtonsHospitalizationShared.Count == 0)
             {
                 this.CreateRoomButtons(false, false);
                 this.m_roomPanelHospitalization.SetActive(true);

@@ -263,7 +263,7 @@ public class DoctorModePanelController : MonoBehaviour
 			m_doctorPatientCount = num;
 			// If the list shrank below the current page, step back whole pages until the page is
 			// no longer past the end or the first page is reached.
-			while (num - m_doctorPatientsStartIndex < 0 && m_doctorPatientsStartIndex > 0)
+			while (num - m_doctorPatientsStartIndex <= 0 && m_doctorPatientsStartIndex > 0)
 			{
 				m_doctorPatientsStartIndex -= 8;
 			}
@@ -331,9 +331,12 @@ public class DoctorModePanelController : MonoBehaviour
 			}
 		}
 		m_controlledPatientCount = num;
-		// No page step-back is done for this list, so start index can exceed the count; the i >= 0
-		// guard keeps the negative start from indexing out of range, and all slots are then
-		// hidden.
+		while (num - m_controlledPatientsStartIndex <= 0 && m_controlledPatientsStartIndex > 0)
+		{
+			m_controlledPatientsStartIndex -= 8;
+		}
+		// If the list shrank to or below the current page, the page is stepped back above; the
+		// i >= 0 guard keeps a negative start from indexing out of range.
 		for (int i = num - m_controlledPatientsStartIndex; i < m_controlledPatientSegments.Count; i++)
 		{
 			if (i >= 0)

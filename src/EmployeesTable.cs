@@ -757,10 +757,10 @@ public class EmployeesTable : MonoBehaviour, TableSelectionListener
 				{
 					// In ascending order, an employee without a work desk is treated as greater,
 					// so desk-less employees go after those with a desk. If both have no desk,
-					// this still returns 1.
+					// they compare equal.
 					if (character1.GetEntity().GetComponent<EmployeeComponent>().m_state.m_workDesk == null)
 					{
-						return 1;
+						return character2.GetEntity().GetComponent<EmployeeComponent>().m_state.m_workDesk == null ? 0 : 1;
 					}
 					if (character2.GetEntity().GetComponent<EmployeeComponent>().m_state.m_workDesk == null)
 					{
@@ -777,7 +777,7 @@ public class EmployeesTable : MonoBehaviour, TableSelectionListener
 					// after it, so desk-less employees move toward the front.
 					if (character2.GetEntity().GetComponent<EmployeeComponent>().m_state.m_workDesk == null)
 					{
-						return 1;
+						return character1.GetEntity().GetComponent<EmployeeComponent>().m_state.m_workDesk == null ? 0 : 1;
 					}
 					if (character1.GetEntity().GetComponent<EmployeeComponent>().m_state.m_workDesk == null)
 					{

@@ -52,6 +52,7 @@ public class EquipmentPanelController
 	{
 		int index = 0;
 		int totalCount = 0;
+		int maintenanceCount = 0;
 		foreach(EntityIDPointer<TileObject> curObject in objectList)
 		{
 			// The 4 here and in the deactivation loop must equal SHOWN_OBJECTS_X *
@@ -75,6 +76,10 @@ public class EquipmentPanelController
 				m_objectButtons[index].SetActive(true);
 				index++;
 			}
+			if(curObject.GetEntity() != null && curObject.GetEntity().NeedsMaintenance())
+			{
+				maintenanceCount++;
+			}
 			// Counted independently of the shown limit, so totalCount includes devices beyond the
 			// first four and devices not currently needing maintenance.
 			if(curObject.GetEntity() != null && curObject.GetEntity().m_state.m_gameDBObject.Entry.RequiresMaintenance) //only count objects that need maintenance
@@ -83,7 +88,7 @@ public class EquipmentPanelController
 			}
 		}
 		
-		m_objectMaintenanceGauge.GetComponentInChildren<GaugeController>().SetValues(index, totalCount);
+		m_objectMaintenanceGauge.GetComponentInChildren<GaugeController>().SetValues(maintenanceCount, totalCount);
 		
 		//Deactivate rest of the buttons for the case when the list has changed from the last update
 		for(int i = index; i < 4; i++)

@@ -214,7 +214,7 @@ public class ExaminationsPanelController : MonoBehaviour
                         procedureComponent.m_examinationAvailability[examination]);
                 }
 
-                if (examination.CustomIconBigAssetRef != null)
+                if (examination.CustomIconBigAssetRef != null && examination.CustomIconSmallAssetRef != null)
                 {
                     m_availableExaminationsStaticSegment.GetComponent<SegmentController>().SetItem(indexAvailableExaminations,
                         IconManager.Instance.GetIcon(examination.CustomIconSmallAssetRef.XmlID),

@@ -21,7 +21,7 @@ public class FullscreenImageEffect : MonoBehaviour
     Material m_material;
 
     // Creates a private material used to the effect
-    // Called when the effect is first enabled
+    // Called when the effect is first enabled, and again on render after the material was destroyed
     public void Start()
     {
         // Disable the image effect if no shader is assigned
@@ -42,6 +42,10 @@ public class FullscreenImageEffect : MonoBehaviour
 
     public void OnRenderImage(RenderTexture src, RenderTexture dst)
     {
+        if (m_shader && !m_material)
+        {
+            Start();
+        }
         if (m_shader && m_material)
         {
             switch (m_mode)

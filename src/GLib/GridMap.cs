@@ -227,8 +227,12 @@ namespace GLib
             // to the target floor.
             returnPath.Add(new WalkMidpoint { m_destination = new Vector2f(startElevator), m_destinationFloor = 0 });
             returnPath.Add(new WalkMidpoint { m_destination = new Vector2f(endElevator), m_destinationFloor = floorTo });
-            // Any leg here may be -1 and is summed as is.
-            distance = GetGraphForFloorAndAccessRights(floorFrom, accessRights).GetDistance(from, startElevator) + GetGraphForFloorAndAccessRights(0, accessRights).GetDistance(startElevator, endElevator) + GetGraphForFloorAndAccessRights(floorTo, accessRights).GetDistance(endElevator, to);
+            // Any leg here may be -1, which makes the whole route unreachable.
+            float legFrom = GetGraphForFloorAndAccessRights(floorFrom, accessRights).GetDistance(from, startElevator);
+            float legGround = GetGraphForFloorAndAccessRights(0, accessRights).GetDistance(startElevator, endElevator);
+            float legTo = GetGraphForFloorAndAccessRights(floorTo, accessRights).GetDistance(endElevator, to);
+            if (legFrom == -1 || legGround == -1 || legTo == -1) return new KeyValuePair<List<WalkMidpoint>, float>(returnPath, -1);
+            distance = legFrom + legGround + legTo;
             return new KeyValuePair<List<WalkMidpoint>, float>(returnPath, distance);
         }
 

@@ -1117,13 +1117,11 @@ namespace Solrelix
                     int floorDifference = System.Math.Abs(floorIndex - ent.GetComponent<WalkComponent>().Floor.m_floorIndex) * FLOOR_DISTANCE_FACTOR;
 
                     // Path distance plus the floor penalty, not squared here. GetDistance returns
-                    // -1 for an unreachable tile, so the sum can still be positive when the floors
-                    // differ. Example: -1 + 200 = 199.
-                    int distance = (int)GridMap.GetInstance().GetDistance(ent.GetComponent<WalkComponent>().GetFloorIndex(), ent.GetComponent<WalkComponent>().GetCurrentTile(), floorIndex, position, AccessRights.STAFF) + floorDifference;
+                    // -1 for an unreachable tile, and such a candidate is ignored whatever the floors.
+                    float pathDistance = GridMap.GetInstance().GetDistance(ent.GetComponent<WalkComponent>().GetFloorIndex(), ent.GetComponent<WalkComponent>().GetCurrentTile(), floorIndex, position, AccessRights.STAFF);
+                    int distance = (int)pathDistance + floorDifference;
                     
-                    // Candidates with a negative total are ignored. Any non-negative value can
-                    // win.
-                    if (distance > -1 && distance < closest)
+                    if (pathDistance > -1 && distance < closest)
                     {
                         ret = ent;
                         closest = distance;

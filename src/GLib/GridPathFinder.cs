@@ -186,7 +186,7 @@ namespace GLib
                     return next.m_value;
                 }
 
-                if (m_distances.ContainsKey(next.m_exit) && m_distances[next.m_exit].ContainsKey(to))
+                if (m_distances.ContainsKey(next.m_exit) && m_distances[next.m_exit].ContainsKey(to) && m_distances[next.m_exit][to] != -1)
                 {
                     return next.m_value + m_distances[next.m_exit][to];
                 }
@@ -197,7 +197,7 @@ namespace GLib
                     {
                         continue;
                     }
-                    if(queue.Count > queueSize)
+                    if(queue.Count >= queueSize)
                     {
                         Debug.LogError("Approaching queue limit " + queue.Count + " Increasing size ");
                         // Existing nodes are moved by draining the old queue until Dequeue returns

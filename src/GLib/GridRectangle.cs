@@ -131,8 +131,8 @@ namespace GLib
                 exit.m_distanceBetweenCenters = distance;
                 exit.m_transitionPosition = exitPosition;
                 // Registers the same Exit object under this rectangle in the neighbour so both
-                // sides share it; this rectangle must be m_gridRectangle1 for that key to match.
-                neighbor.m_exits[exit.m_gridRectangle1] = exit;
+                // sides share it, whichever side created it.
+                neighbor.m_exits[this] = exit;
             }
         }
 

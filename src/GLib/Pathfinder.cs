@@ -31,8 +31,8 @@ namespace GLib
             int preferredAccessRightsLevel, int lookAheadDistance, PathfinderFlags flags)
         {
             Vector2i size = navigationInfoProvider.GetSize();
-            // Queue capacity equals stepLimit; each step can add up to four nodes.
-            FastPriorityQueue<PathfinderNode> queueNodes = new FastPriorityQueue<PathfinderNode>(stepLimit);
+            // Queue capacity covers every grid cell plus the root, since each cell is queued at most once.
+            FastPriorityQueue<PathfinderNode> queueNodes = new FastPriorityQueue<PathfinderNode>(size.m_x * size.m_y + 1);
             float[,] minCosts = new float[size.m_x, size.m_y];
             for (int i = 0; i < minCosts.GetLength(0); i++)
             {

@@ -308,7 +308,7 @@ namespace GLib
                         // The test y == m_top.m_y comes first, so y+1 is read only inside the
                         // rectangle's span. A gap also ends where the neighbouring rectangle
                         // changes, giving each neighbour its own exit.
-                        if (gapStart != -1 && (y == rectangle.m_top.m_y || m_lookupGrid[rectangle.m_top.m_x + 1, y + 1] != m_lookupGrid[rectangle.m_top.m_x + 1, y] || m_tileWalls[rectangle.m_top.m_x + 1, y + 1].m_wallSE != null || m_tiles[rectangle.m_top.m_x + 1, y + 1].FloorType != sm_noFloor))
+                        if (gapStart != -1 && (y == rectangle.m_top.m_y || m_lookupGrid[rectangle.m_top.m_x + 1, y + 1] != m_lookupGrid[rectangle.m_top.m_x + 1, y] || m_tileWalls[rectangle.m_top.m_x + 1, y + 1].m_wallSE != null || m_tiles[rectangle.m_top.m_x + 1, y + 1].FloorType == sm_noFloor))
                         {//Gap ended, add an exit.
                             // The exit sits at the gap's midpoint, rounded down. For a gap from
                             // y=4 to y=9 it is 4 + 5/2 = 6.
@@ -337,7 +337,7 @@ namespace GLib
                             AddExit(rectangle, x, rectangle.m_top.m_y, Direction.NE);
                         // Mirrors the east scan along the row just past m_top.m_y. The test x ==
                         // m_top.m_x guards the x+1 reads.
-                        if (gapStart != -1 && (x == rectangle.m_top.m_x || m_lookupGrid[x + 1, rectangle.m_top.m_y + 1] != m_lookupGrid[x, rectangle.m_top.m_y + 1] || m_tileWalls[x + 1, rectangle.m_top.m_y + 1].m_wallSW != null || m_tiles[x + 1, rectangle.m_top.m_y + 1].FloorType != sm_noFloor))
+                        if (gapStart != -1 && (x == rectangle.m_top.m_x || m_lookupGrid[x + 1, rectangle.m_top.m_y + 1] != m_lookupGrid[x, rectangle.m_top.m_y + 1] || m_tileWalls[x + 1, rectangle.m_top.m_y + 1].m_wallSW != null || m_tiles[x + 1, rectangle.m_top.m_y + 1].FloorType == sm_noFloor))
                         {//Gap ended
                             var exitX = gapStart + (x - gapStart) / 2;
                             if (m_accessRights[x, rectangle.m_top.m_y + 1] <= m_grantedAccess)

@@ -235,11 +235,12 @@ namespace GLib
       {
         this.m_playbackTime += deltaTime;
         // Recomputed every frame, for example 0.8 volume × 0.5 category × 1 × 1 = 0.4. Without its
-        // own source, this writes the shared one-shot source's volume.
+        // own source, the shared one-shot source only takes the game-state multiplier, since the
+        // one-shot scale already holds the rest.
         if ((UnityEngine.Object) this.m_audioSource != (UnityEngine.Object) null)
           this.m_audioSource.volume = this.m_volume * this.m_categoryVolume * this.m_soundSourceComponent.m_volumeMultiplier * this.m_soundSourceComponent.m_gameStateVolumeMultiplier;
         else
-          this.m_soundSourceComponent.GetSoundSourceForOneshotSounds().volume = this.m_volume * this.m_categoryVolume * this.m_soundSourceComponent.m_volumeMultiplier * this.m_soundSourceComponent.m_gameStateVolumeMultiplier;
+          this.m_soundSourceComponent.GetSoundSourceForOneshotSounds().volume = this.m_soundSourceComponent.m_gameStateVolumeMultiplier;
         // A sustain above 0 turns on the envelope. A non-looping sound starts fading after
         // m_sustain seconds and fades over m_release seconds.
         if ((double) this.m_sustain > 0.0 && (double) this.m_sustain < (double) this.m_playbackTime && !this.m_loop)
@@ -256,7 +257,7 @@ namespace GLib
         if ((UnityEngine.Object) this.m_audioSource != (UnityEngine.Object) null)
           this.m_audioSource.volume = volume;
         else
-          this.m_soundSourceComponent.GetSoundSourceForOneshotSounds().volume = volume;
+          this.m_soundSourceComponent.GetSoundSourceForOneshotSounds().volume = this.m_soundSourceComponent.m_gameStateVolumeMultiplier * Math.Max(0.0f, this.m_fadeTime - this.m_currentFadeTime) / this.m_fadeTime;
         // Stops only once the elapsed time exceeds the fade time, after a frame at volume 0.
         if ((double) this.m_currentFadeTime <= (double) this.m_fadeTime)
           return;

@@ -135,6 +135,7 @@ namespace GLib
 
 		public void SetPitchMultiplier(float pitchMultiplier)
 		{
+			m_requestedPitchMultiplier = pitchMultiplier;
 			m_pitchMultiplier = pitchMultiplier;
 		}
 		

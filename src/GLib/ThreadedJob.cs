@@ -180,16 +180,18 @@ namespace GLib
             {
                 Debug.LogError(ex.Message);
             }
-
-            lock (m_lock)
+            finally
             {
-                lock (sm_threadCountLock)
+                lock (m_lock)
                 {
-                    sm_threadCount[m_category]--;
-                }
+                    lock (sm_threadCountLock)
+                    {
+                        sm_threadCount[m_category]--;
+                    }
 
-                m_isRunning = false;
-                IsDone = true;
+                    m_isRunning = false;
+                    IsDone = true;
+                }
             }
         }
     }

@@ -157,11 +157,12 @@ public class GameDBMedicalCondition : DatabaseEntry
 		GameDBSymptomRules[] symptoms = Symptoms;
 		foreach (GameDBSymptomRules gameDBSymptomRules in symptoms)
 		{
-			// Reported here but the loops below still read Entry, so a broken ref can fail later.
+			// Reported here and the diagnosis is disabled, so the checks below are skipped.
 			if (gameDBSymptomRules.GameDBSymptomRef.Entry == null)
 			{
 				string message = "Disabled diagnosis with a broken symptom: " + DatabaseID + ", " + gameDBSymptomRules.GameDBSymptomRef.XmlID;
 				Database.sm_modErrors.Add(message);
+				Disabled = true;
 			}
 			else if (gameDBSymptomRules.GameDBSymptomRef.Entry.IsMainSymptom)
 			{

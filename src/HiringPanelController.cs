@@ -1546,7 +1546,7 @@ public class HiringPanelController : MonoBehaviour, SelectDepartmentListener
         }
         else
         {
-            m_technologistCharactersBackGround[0].SetActive(false);
+            m_technologistCharactersBackGround[5].SetActive(false);
             m_technologistCharacters[5].GetComponentInChildren<Text>().color = UISettings.Instance.EXAMINATION_COLOR_SUCCESSFUL;
         }
         m_technologistCharacters[5].GetComponentInChildren<Text>().text = radiologistsHired.ToString();

@@ -59,7 +59,7 @@ public class HospitalManagementNewDepartmentController : MonoBehaviour
 			
 		if(m_gameDBDepartment.SurgerySpecialization != null)
 			specialization2 = Database.Instance.GetEntry<GameDBSkill>(m_gameDBDepartment.SurgerySpecialization.Entry.DatabaseID.ToString());
-		else if(m_gameDBDepartment.SecondDoctorSpecializations != null && m_gameDBDepartment.SecondDoctorSpecializations.Length > 0)
+		else if(m_gameDBDepartment.SecondDoctorSpecializations != null && m_gameDBDepartment.SecondDoctorSpecializations.Length > 1)
 			specialization2 = Database.Instance.GetEntry<GameDBSkill>(m_gameDBDepartment.SecondDoctorSpecializations[1].Entry.DatabaseID.ToString());
 		else
 			m_specialization2.SetActive(false);

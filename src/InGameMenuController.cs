@@ -602,7 +602,7 @@ public class InGameMenuController : MonoBehaviour
 		
 		if (saveMapFilePath.EndsWith("zip"))
 		{
-			string saveMapXMLPath = saveMapFilePath.Replace(".zip", ".xml");
+			string saveMapXMLPath = saveMapFilePath.EndsWith(".zip") ? saveMapFilePath.Replace(".zip", ".xml") : saveMapFilePath + ".xml";
 
 			// The cloud copy is abandoned before the zip is written when the player turns cloud
 			// saving off. It is updated only after the zip is saved when the player turns it on.

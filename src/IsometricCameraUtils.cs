@@ -118,16 +118,16 @@ public class IsometricCameraUtils
 
     /// <summary>
     /// Undoes GetRotatedPosition for the same rotation. With NE on a 10x8 map, (3,5) returns to
-    /// (10-1-5, 3) = (4,3). That gives back (2,3) only when width and height are equal.
+    /// (8-1-5, 3) = (2,3).
     /// </summary>
     public static Vector2i GetRotatedPositionInverse(int x, int y)
     {
         switch (Hospital.Instance.m_state.m_rotation)
         {
             case Direction.NE:
-                return new Vector2i(m_size.m_x - 1 - y, x);
+                return new Vector2i(m_size.m_y - 1 - y, x);
             case Direction.SW:
-                return new Vector2i(y, m_size.m_y - 1 - x);
+                return new Vector2i(y, m_size.m_x - 1 - x);
             case Direction.SE:
                 return new Vector2i(m_size.m_x - 1 - x, m_size.m_y - 1 - y);
             default:
@@ -174,9 +174,9 @@ public class IsometricCameraUtils
         switch (Hospital.Instance.m_state.m_rotation)
         {
             case Direction.NE:
-                return new Vector2f(m_size.m_x - 1 - y, x);
+                return new Vector2f(m_size.m_y - 1 - y, x);
             case Direction.SW:
-                return new Vector2f(y, m_size.m_y - 1 - x);
+                return new Vector2f(y, m_size.m_x - 1 - x);
             case Direction.SE:
                 return new Vector2f(m_size.m_x - 1 - x, m_size.m_y - 1 - y);
             default:

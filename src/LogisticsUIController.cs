@@ -916,7 +916,9 @@ public class LogisticsUIController : MonoBehaviour
         }
         // Captured before the home room is replaced, so the room type comparison further down can
         // tell whether the kind of job changed.
-        Room oldHomeRoom = employeeComponent.m_state.m_homeRoom.GetEntity();
+        Room oldHomeRoom = employeeComponent.m_state.m_homeRoom != null
+            ? employeeComponent.m_state.m_homeRoom.GetEntity()
+            : null;
         // Whether the doctor is at the workplace is checked before the move. Clothes are changed
         // immediately only in that case; otherwise they change later.
         bool inDoctorPlace = character.GetComponent<BehaviorDoctor>() != null && character.GetComponent<BehaviorDoctor>().IsAtWorkplace(employeeComponent);

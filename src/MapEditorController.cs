@@ -1956,9 +1956,9 @@ public class MapEditorController : MonoBehaviour
 
         if (destroyFoundationsAndRooms)
         {
-            // This range is computed from the unrotated UI corners, widened by 1 and clamped
+            // This range is computed from the rotated selection corners, widened by 1 and clamped
             // again, so brick edge tiles left around the old foundation are turned back to grass.
-            Range2i foundationSelection = GetSafeRange(MapEditorUIController.Instance.m_selectionStart, MapEditorUIController.Instance.m_selectionEnd).Expand(1);
+            Range2i foundationSelection = GetSafeRange(selectionStart, selectionEnd).Expand(1);
             Range2i safeFoundationSelection = GetSafeRange(foundationSelection.m_start, foundationSelection.m_end);
 
             for (int x = safeFoundationSelection.m_start.m_x; x <= safeFoundationSelection.m_end.m_x; ++x)

@@ -114,7 +114,10 @@ public partial class MapEditorUIController : MonoBehaviour
 			}
 			buttonCount = this.UpdateCompositeObjectButtons(buttonCount, startIndex, endIndex, showRequired, showText);
 			buttonCount = this.UpdateObjectButtons(buttonCount, startIndex, endIndex, showRequired, showText);
-			buttonCount = this.UpdatePrefabButtons(buttonCount, startIndex, endIndex, showText);
+			if (showRequired == MapEditorUIController.ObjectFiltering.OTHER)
+			{
+				buttonCount = this.UpdatePrefabButtons(buttonCount, startIndex, endIndex, showText);
+			}
 		}
 		// Page count rounded up, with at least one page. For example, 25 buttons at 12 per page
 		// give 24/12+1 = 3, and 0 buttons give -1/12+1 = 1.
@@ -247,6 +250,10 @@ public partial class MapEditorUIController : MonoBehaviour
 					{
 						foreach (EntityIDPointer<TileObject> objectPointer in this.m_objectsToValidateObjects)
 						{
+							if (objectPointer.GetEntity() == null)
+							{
+								continue;
+							}
 							foreach (string missingRequirement in objectPointer.GetEntity().GetMissingRequirements())
 							{
 								if (objectType.HasTag(missingRequirement))
@@ -332,7 +339,7 @@ public partial class MapEditorUIController : MonoBehaviour
 					if (buttonCounter >= startIndex && buttonCounter < endIndex)
 					{
 						GameDBColorSet colorSet = MapEditorUIController.GetColorSet(objectType);
-						string missingGlossaryId = string.IsNullOrEmpty(objectType.NameLocIDOverride) ? objectType.NameLocIDOverride : null;
+						string missingGlossaryId = !string.IsNullOrEmpty(objectType.NameLocIDOverride) ? objectType.NameLocIDOverride : null;
 						this.CreateObjectButton(buttonCounter - startIndex, objectType.IconIndex, (objectType.CustomIconAssetRef != null) ? objectType.CustomIconAssetRef.Entry.DatabaseID.ToString() : string.Empty, objectType.DatabaseID.ToString(), false, objectType.DatabaseID.ToString() == MapEditorController.sm_instance.m_currentObjectDatabaseID, false, missingCount, optionalMissing, requiredByOther, MapEditorController.GetUnityColor(colorSet.Colors[this.m_materialColorObjects[colorSet]]), showText, missingGlossaryId);
 					}
 					buttonCounter++;
@@ -473,6 +480,10 @@ public partial class MapEditorUIController : MonoBehaviour
 							{
 								foreach (EntityIDPointer<TileObject> objectPointer in this.m_objectsToValidateObjects)
 								{
+									if (objectPointer.GetEntity() == null)
+									{
+										continue;
+									}
 									foreach (string missingRequirement in objectPointer.GetEntity().GetMissingRequirements())
 									{
 										if (objectType.HasTag(missingRequirement))
@@ -495,7 +506,7 @@ public partial class MapEditorUIController : MonoBehaviour
 									UnityEngine.Debug.LogWarning("Palette out of range " + colorIndex);
 									colorIndex = 0;
 								}
-								string missingGlossaryId = string.IsNullOrEmpty(objectType.NameLocIDOverride) ? objectType.NameLocIDOverride : null;
+								string missingGlossaryId = !string.IsNullOrEmpty(objectType.NameLocIDOverride) ? objectType.NameLocIDOverride : null;
 								this.CreateObjectButton(buttonCounter - startIndex, objectType.IconIndex, (objectType.CustomIconAssetRef != null) ? objectType.CustomIconAssetRef.Entry.DatabaseID.ToString() : string.Empty, objectType.DatabaseID.ToString(), false, objectType.DatabaseID.ToString() == MapEditorController.sm_instance.m_currentObjectDatabaseID, false, missingCount, optionalMissing, requiredByOther, MapEditorController.GetUnityColor(colorSet.Colors[colorIndex]), showText, missingGlossaryId);
 							}
 							buttonCounter++;
@@ -513,8 +524,8 @@ public partial class MapEditorUIController : MonoBehaviour
 		{
 			if (this.m_objectFilters == null || prefabType.HasAnyTag(this.m_objectFilters))
 			{
-				// Prefab types are not split by requirement class. With a room present, this runs
-				// in every pass and counts each prefab in each of them.
+				// Prefab types are not split by requirement class. The caller runs this only in
+				// the OTHER pass, so each prefab is counted once.
 				if (!(this.m_roomToValidateObjects.GetEntity() != null) || !this.m_roomToValidateObjects.GetEntity().m_roomPersistentData.m_roomType.Entry.RequiredPrefabObjectsCached.Contains(prefabType))
 				{
 					if (buttonCounter >= startIndex && buttonCounter < endIndex)

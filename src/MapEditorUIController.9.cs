@@ -94,9 +94,9 @@ private void UpdateCursor() {
                     m_cursorObject.SetActive(true);
                 }
                 if(objectType != null) {
-                    // Indexes m_attachments[0] without checking the count, unlike the check a few
+                    // Checks the count before indexing m_attachments[0], like the check a few
                     // lines below.
-                    bool movingAttachments = MapEditorController.sm_instance.m_mapEditorState == MapEditorState.MovingObject && MapEditorController.sm_instance.m_objectMover.m_attachments[0].m_attachmentObject != null;
+                    bool movingAttachments = MapEditorController.sm_instance.m_mapEditorState == MapEditorState.MovingObject && MapEditorController.sm_instance.m_objectMover.m_attachments.Count > 0 && MapEditorController.sm_instance.m_objectMover.m_attachments[0].m_attachmentObject != null;
                     // A moved object with attachments keeps its original orientation. Types with
                     // backwards textures use the inverse of the selected edge.
                     UpdateObjectPreview(objectType, compositeObjectType == null, movingAttachments, movingAttachments ? MapEditorController.sm_instance.m_objectMover.m_originalOrientation : objectType.TexturesBackwards ? IsometricCameraUtils.GetRotatedDirectionInverse(m_selectedEdge) : m_selectedEdge);
@@ -387,9 +387,10 @@ private void UpdateObjectPreview(GameDBObject objectType, bool updateLastLocatio
         }
         if(attachmentTarget == null || attachmentTarget.m_state.m_gameDBObject.Entry.AttachmentSlot == null) {
             attachmentTargetPosition = m_mouseTilePosition;
-            // m_tileObjects is indexed here with the unrotated mouse position, unlike the rotated
+            // m_tileObjects is indexed here with the rotated mouse position, like the rotated
             // lookup above.
-            attachmentTarget = Hospital.Instance.GetCurrentFloor().m_tileObjects[attachmentTargetPosition.m_x, attachmentTargetPosition.m_y].m_centerObject;
+            Vector2i rotatedTargetPosition = IsometricCameraUtils.GetRotatedPosition(attachmentTargetPosition.m_x, attachmentTargetPosition.m_y);
+            attachmentTarget = Hospital.Instance.GetCurrentFloor().m_tileObjects[rotatedTargetPosition.m_x, rotatedTargetPosition.m_y].m_centerObject;
             if (attachmentTarget != null) {
                 m_objectPlacementPosition = attachmentTargetPosition;
                 if (updateLastLocationValid) {

@@ -184,10 +184,18 @@ public class MapList : MonoBehaviour
         // Without metadata the name text is left as the prefab default.
         if(File.Exists(metaDataPath))
         {
-            UserCreatedScenario scenarioMetadata = LoadScenarioMetadata(metaDataPath);
+            try
+            {
+                UserCreatedScenario scenarioMetadata = LoadScenarioMetadata(metaDataPath);
 
-            controller.m_textName.GetComponent<Text>().text = scenarioMetadata.Name;
-            controller.m_textInfo.GetComponent<Text>().text = scenarioMetadata.Width + " x " + scenarioMetadata.Height;
+                controller.m_textName.GetComponent<Text>().text = scenarioMetadata.Name;
+                controller.m_textInfo.GetComponent<Text>().text = scenarioMetadata.Width + " x " + scenarioMetadata.Height;
+            }
+            catch (System.Exception)
+            {
+                Debug.LogError("Failed to read scenario metadata: " + metaDataPath);
+                controller.m_textInfo.GetComponent<Text>().text = string.Empty;
+            }
         }
         else
         {

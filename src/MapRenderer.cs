@@ -694,7 +694,10 @@ public class MapRenderer
                     Tile tile = this.m_floor.GetTile(new Vector2i(rotatedPos.m_x, rotatedPos.m_y));
                     if (tile.IsDirty())
                     {
-                        this.m_floorChunksDirty[_x / CHUNK_SIZE, _y / CHUNK_SIZE] = true;
+                        if (_x / CHUNK_SIZE < this.m_chunkCount.m_x && _y / CHUNK_SIZE < this.m_chunkCount.m_y)
+                        {
+                            this.m_floorChunksDirty[_x / CHUNK_SIZE, _y / CHUNK_SIZE] = true;
+                        }
                         tile.SetDirty(false);
                     }
                 }

@@ -17,7 +17,7 @@ public class NotificationMessagePanelController : MonoBehaviour
 
     public void UpdateMessage(NotificationMessage message)
     {
-        if ( message.m_character.GetEntity() != null)
+        if ( message.m_character != null && message.m_character.GetEntity() != null)
         {
             m_title.GetComponent<Text>().text = StringTable.GetInstance().GetLocalizedText(message.m_textTitleLocID);
             UIManager.UpdateFont(m_title);

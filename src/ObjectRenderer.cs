@@ -439,11 +439,11 @@ public class ObjectRenderer
     {
         m_sceneObjectsFolder.transform.localPosition = IsometricUtils.GetFloorOffset(floorRenderData.m_floorIndex);
 
-        // Because && binds tighter than ||, the folder stays visible whenever
-        // m_transparentObjectsHidden is false, whatever the hide and transparent settings say.
+        // The folder is hidden when objects are hidden, or when transparent objects are both
+        // enabled and set to be hidden.
         m_sceneObjectsFolder.SetActive(!SettingsManager.Instance.m_viewSettings.m_hideObjects.m_value
-            && !SettingsManager.Instance.m_viewSettings.m_transparentObjects.m_value
-                || !SettingsManager.Instance.m_viewSettings.m_transparentObjectsHidden.m_value);
+            && (!SettingsManager.Instance.m_viewSettings.m_transparentObjects.m_value
+                || !SettingsManager.Instance.m_viewSettings.m_transparentObjectsHidden.m_value));
 
         ClearAbandonedAnimatedObjects(floor);
         bool renderOnlyOutdoors = floorRenderData.m_floorRenderMode == FloorRenderMode.BELOW;
@@ -1691,7 +1691,7 @@ public class ObjectRenderer
             tileObject.m_state.m_gameDBObject.Entry,
             objectData.m_worldPosition,
             objectData.m_textureID,
-            objectData.m_attachmentOffsetY,
+            tileObject.m_state.m_gameDBObject.Entry.HeightOffset + objectData.m_attachmentOffsetY,
             objectData.m_zOffset,
             objectData.m_attachedOffset,
             zoomScale,

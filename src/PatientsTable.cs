@@ -813,15 +813,15 @@ public class PatientsTable : MonoBehaviour, TableSelectionListener
             {
                 // A missing doctor compares as empty, so these patients come first in ascending
                 // order.
-                string value1 = character1.GetEntity().GetComponent<BehaviorPatient>().m_state.m_doctor == null ? string.Empty : StringTable.GetInstance().GetLocalizedText(character1.GetEntity().GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity().Name);
-                string value2 = character2.GetEntity().GetComponent<BehaviorPatient>().m_state.m_doctor == null ? string.Empty : StringTable.GetInstance().GetLocalizedText(character2.GetEntity().GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity().Name);
+                string value1 = character1.GetEntity().GetComponent<BehaviorPatient>().m_state.m_doctor == null || character1.GetEntity().GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity() == null ? string.Empty : StringTable.GetInstance().GetLocalizedText(character1.GetEntity().GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity().Name);
+                string value2 = character2.GetEntity().GetComponent<BehaviorPatient>().m_state.m_doctor == null || character2.GetEntity().GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity() == null ? string.Empty : StringTable.GetInstance().GetLocalizedText(character2.GetEntity().GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity().Name);
                 return string.Compare(value1, value2);
             });
                 break;
             case TableController.SortingOrder.DESCENDING: m_charactersToSort.Sort((EntityIDPointer<Entity> character1, EntityIDPointer<Entity> character2) =>
             {
-                string value1 = character1.GetEntity().GetComponent<BehaviorPatient>().m_state.m_doctor == null ? string.Empty : StringTable.GetInstance().GetLocalizedText(character1.GetEntity().GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity().Name);
-                string value2 = character2.GetEntity().GetComponent<BehaviorPatient>().m_state.m_doctor == null ? string.Empty : StringTable.GetInstance().GetLocalizedText(character2.GetEntity().GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity().Name);
+                string value1 = character1.GetEntity().GetComponent<BehaviorPatient>().m_state.m_doctor == null || character1.GetEntity().GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity() == null ? string.Empty : StringTable.GetInstance().GetLocalizedText(character1.GetEntity().GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity().Name);
+                string value2 = character2.GetEntity().GetComponent<BehaviorPatient>().m_state.m_doctor == null || character2.GetEntity().GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity() == null ? string.Empty : StringTable.GetInstance().GetLocalizedText(character2.GetEntity().GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity().Name);
                 return string.Compare(value2, value1);
             });
                 break;

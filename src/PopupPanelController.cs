@@ -92,6 +92,7 @@ public class PopupPanelController : MonoBehaviour
         }
         // Saved at once so the choice persists even if the game exits before another save.
         PlayerProfile.Instance.Save();
+        m_textMessageLevel.GetComponent<Text>().text = StringTable.GetInstance().GetLocalizedText(PlayerProfile.Instance.GetNotificationLevel(m_message.m_textTitleLocID).ToString());
     }
 
     void SwitchMessageColor()
@@ -220,7 +221,7 @@ public class PopupPanelController : MonoBehaviour
                 break;
             case PopupButtonAction.POPUP_GOTO:
 
-                if (m_message.m_character != null)
+                if (m_message.m_character != null && m_message.m_character.GetEntity() != null)
                 {
                     m_characterPanelController.GetComponent<CharacterPanelController>().Character = m_message.m_character.GetEntity();
                     // The floor is switched before moving the camera so the map shows the floor
@@ -378,7 +379,7 @@ public class PopupPanelController : MonoBehaviour
             // it at y = -69.
             m_textMessage.GetComponent<RectTransform>().anchoredPosition = new Vector2(m_textMessage.GetComponent<RectTransform>().anchoredPosition.x, -titleHeight-24);
         }
-        if (m_message.m_character != null)
+        if (m_message.m_character != null && m_message.m_character.GetEntity() != null)
         {
             Solrelix.Department dep = m_message.m_character.GetEntity().GetComponent<Solrelix.Behavior>().GetDepartment();
             if (dep != null)

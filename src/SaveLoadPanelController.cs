@@ -156,6 +156,7 @@ public class SaveLoadPanelController : MonoBehaviour
                 m_panelDelete.SetActive(false);
             });
 
+            m_panelDeleteButtonConfirm.GetComponent<Button>().onClick.RemoveAllListeners();
             m_panelDeleteButtonConfirm.GetComponent<Button>().onClick.AddListener(
             () =>
             {
@@ -472,7 +473,7 @@ public class SaveLoadPanelController : MonoBehaviour
 
         // With no file selected, the panel falls back to the in-game preview texture when one
         // exists, which is the case when saving from a running game.
-        if (InGameMenuController.Instance.m_previewTexture != null)
+        if (InGameMenuController.Instance != null && InGameMenuController.Instance.m_previewTexture != null)
         {
             m_rawImagePreview.GetComponent<RawImage>().texture = InGameMenuController.Instance.m_previewTexture;
             UpdatePreviewSize(InGameMenuController.Instance.m_previewTexture);

@@ -398,7 +398,7 @@ public class SegmentController : MonoBehaviour
     // replaces the capped or fallback value worked out earlier.
     if (m_itemCount <= MAX_COUNT_PER_SEGMENT_SPANS_SMALL)
     {
-      countPerColumn = MAX_COUNT_PER_COLUMN_SMALL;
+      countPerColumn = Math.Max(1, MAX_COUNT_PER_COLUMN_SMALL);
       verticalSpacing = UISettings.Instance.SEGMENT_ITEM_VERTICAL_SPACING_LARGE;
     }
     else if (m_itemCount <= MAX_COUNT_PER_SEGMENT_SPANS_MEDIUM || m_segmentItemType == SegmentItemType.AUTOMATICALLY_RESIZED_PERCENTAGE ||

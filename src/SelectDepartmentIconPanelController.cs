@@ -211,8 +211,9 @@ public class SelectDepartmentIconPanelController : MonoBehaviour
             m_selectDepartmentButtons[i].SetActive(true);
         }
 
-        // The listener is added on every call, so calling CreateButtons more than once adds the
-        // management handler again.
+        // The listener is removed before it is added, so calling CreateButtons more than once keeps
+        // a single management handler.
+        m_departmentManagementButton.GetComponent<Button>().onClick.RemoveListener(OnButtonDepartmentManagementClicked);
         m_departmentManagementButton.GetComponent<Button>().onClick.AddListener(OnButtonDepartmentManagementClicked);
 
         // The add department button is created only once, and only when

@@ -22,6 +22,11 @@ namespace UnityEngine.Events
             m_calls.Add(call);
         }
 
+        public void RemoveListener(UnityAction call)
+        {
+            m_calls.Remove(call);
+        }
+
         // Calls the listeners in the order they were added; a listener added or removed during
         // the call takes effect from the next call.
         public void Invoke()

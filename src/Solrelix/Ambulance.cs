@@ -1122,15 +1122,15 @@ namespace Solrelix
                 Database.Instance.GetEntry<GameDBCompositeObject>("COMPOSITE_OBJECT_STRETCHER"),
                 ambPos, Direction.NW, Color.black, null, false, true);
             TileObject stretcher = MapScriptInterface.Instance.FindClosestObjectWithTag(ambPos, 0, MapScriptInterface.Instance.GetActiveDepartment(), "stretcher_patient", AccessRights.STAFF, null, false, true, false, false);
-            // Fallback: a second stretcher is put 10 rows out. The search is still centred on the
-            // first spot, and a null result here would throw on the next line.
+            // Fallback: a second stretcher is put 10 rows out. The search is centred on the
+            // second spot, and a null result here would throw on the next line.
             if (stretcher == null)
             {
                 Vector2i ambPos2 = new Vector2i((int)m_state.m_position.m_x, (int)m_state.m_position.m_y + 10);
                 stretcherComposite = Hospital.Instance.GetGroundFloor().AddCompositeObject(
                     Database.Instance.GetEntry<GameDBCompositeObject>("COMPOSITE_OBJECT_STRETCHER"),
                     ambPos2, Direction.NW, Color.black, null, false, true);
-                stretcher = MapScriptInterface.Instance.FindClosestObjectWithTag(ambPos, 0, MapScriptInterface.Instance.GetActiveDepartment(), "stretcher_patient", AccessRights.STAFF, null, false, true, false, false);
+                stretcher = MapScriptInterface.Instance.FindClosestObjectWithTag(ambPos2, 0, MapScriptInterface.Instance.GetActiveDepartment(), "stretcher_patient", AccessRights.STAFF, null, false, true, false, false);
             }
             TileObject movingSide = stretcher.m_state.m_compositeParent.GetEntity().m_compositeObjectPersistentData.m_parts[0].GetEntity();
             paramedic.GetComponent<BehaviorParamedic>().m_state.m_hidden = false;

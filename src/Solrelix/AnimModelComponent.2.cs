@@ -238,7 +238,7 @@ namespace Solrelix
 
         public GLib.AnimationEvent GetFirstEvent(int type)
         {
-            return m_animatedModel8DirController.GetFirstEvent(type, m_state.m_direction);
+            return m_animatedModel8DirController.GetFirstEvent(type, IsometricCameraUtils.GetRotatedDirection(m_state.m_direction));
         }
 
         public override void Update(float deltaTime)

@@ -70,7 +70,7 @@ namespace Solrelix
 
 		/// <summary>
 		/// Collapses several fixed steps into one step of updateCount * deltaTime; a looping
-		/// animation then subtracts the duration only once.
+		/// animation then wraps by whole durations.
 		/// </summary>
 		public override void MultiUpdate(int updateCount, float deltaTime)
 		{
@@ -108,9 +108,9 @@ namespace Solrelix
 					m_state.m_animationTime += deltaTime;
 					if (m_state.m_animationTime > m_state.m_duration)
 					{
-						// Subtracting rather than resetting keeps the overshoot, e.g. duration 2,
+						// Wrapping rather than resetting keeps the overshoot, e.g. duration 2,
 						// time 1.9 + 0.3 gives 0.2.
-						m_state.m_animationTime -= m_state.m_duration;
+						m_state.m_animationTime %= m_state.m_duration;
 					}
 
 					m_entity.SetDirty(true);

@@ -337,10 +337,9 @@ namespace Solrelix
 				// MAX_REPORTS_TO_FILE reports.
 				m_state.m_reportsToFileCount = Mathf.Min(m_state.m_reportsToFileCount, MAX_REPORTS_TO_FILE);
 
-				// The post-increment adds today's count to all-time and only then bumps today's
-				// value by one.
-				m_state.m_allTimeStatisics.m_correctlyDiagnosed += m_state.m_todaysStatistics.m_correctlyDiagnosed++;
-				m_state.m_allTimeStatisics.m_misdiagnosed += m_state.m_todaysStatistics.m_misdiagnosed++;
+				// Today's counts are added to the all-time totals.
+				m_state.m_allTimeStatisics.m_correctlyDiagnosed += m_state.m_todaysStatistics.m_correctlyDiagnosed;
+				m_state.m_allTimeStatisics.m_misdiagnosed += m_state.m_todaysStatistics.m_misdiagnosed;
 
 				SwitchState(DoctorState.GoingHome);
 			}

@@ -738,7 +738,7 @@ namespace Solrelix
 					}
 				}
 
-				if (employeeComponent.m_state.m_homeRoom != null && employeeComponent.m_state.m_homeRoom.GetEntity().m_roomPersistentData.m_roomType != Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_COMMON_ROOM"))
+				if (employeeComponent.m_state.m_homeRoom != null && employeeComponent.m_state.m_homeRoom.GetEntity() != null && employeeComponent.m_state.m_homeRoom.GetEntity().m_roomPersistentData.m_roomType != Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_COMMON_ROOM"))
 				{
 					GetComponent<SpeechComponent>().HideBubble();
 				}

@@ -569,8 +569,8 @@ namespace Solrelix
             // point.
             this.GetComponent<MoodComponent>().AddSatisfactionModifier("SAT_MOD_COULDNT_SIT");
 
-            // GetDepartment() is used here without a null check, unlike the sitting state.
-            if (!DayTime.Instance.IsOpenForPatients() || GetDepartment().IsClosed())
+            // A missing department is treated as closed, as in the sitting state.
+            if (!DayTime.Instance.IsOpenForPatients() || GetDepartment() == null || GetDepartment().IsClosed())
             {
                 LeaveAfterClosingHours();
             }

@@ -456,6 +456,10 @@ namespace Solrelix
 			if (this.m_state.m_waitingRoom != (Room)null)
 			{
 				this.m_state.m_waitingRoom.GetEntity().DequeueCharacter(this.m_entity);
+				if (this.m_state.m_reservedWaitingRoomTile != Vector2i.ZERO_VECTOR)
+				{
+					MapScriptInterface.Instance.FreeTile(this.m_state.m_reservedWaitingRoomTile, this.m_state.m_waitingRoom.GetEntity().GetFloorIndex());
+				}
 				this.m_state.m_waitingRoom = (Room)null;
 				this.m_state.m_chair = (TileObject)null;
 				this.m_state.m_reservedWaitingRoomTile = Vector2i.ZERO_VECTOR;

@@ -282,8 +282,8 @@ namespace Solrelix
                     ProcedureScene altScene = ProcedureSceneFactory.CreateProcedureScene(procedure.m_state.m_procedureQueue.m_plannedExaminationStates[0].m_examination.Entry.Procedure,
                         m_entity, department, null,
                         AccessRights.PATIENT_PROCEDURE, ProcedureSceneType.QUERY, EquipmentListRules.ONLY_FREE, StaffSelectionRules.IGNORE);
-                    // The condition tests the original scene and not altScene.
-                    if ((scene.m_availability & ProcedureSceneAvailability.STAFF_NOT_QUALIFIED) == 0)
+                    // The condition tests altScene for this department.
+                    if ((altScene.m_availability & ProcedureSceneAvailability.STAFF_NOT_QUALIFIED) == 0)
                     {
                         ChangeDepartment(department, false, false, HospitalizationLevel.NONE);
                         SetDoctor(altScene.Doctor.GetEntity());

@@ -630,7 +630,7 @@ namespace Solrelix
 
                 // The default department is only a placeholder from Init, so the patient is taken
                 // off its list and reassigned.
-                if (m_state.m_department.GetEntity().GetDepartmentType() == Database.Instance.GetEntry<GameDBDepartment>("DPT_DEFAULT"))
+                if (m_state.m_department != null && m_state.m_department.GetEntity().GetDepartmentType() == Database.Instance.GetEntry<GameDBDepartment>("DPT_DEFAULT"))
 				{
                     if (Application.isEditor)
                     {

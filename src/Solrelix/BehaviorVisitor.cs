@@ -325,8 +325,11 @@ namespace Solrelix
 					}
 					
 					// This second call overrides the direction set just above. It also reads the
-					// desk without a null check.
-					this.GetComponent<AnimModelComponent>().SetDirection(vendor.GetComponent<EmployeeComponent>().m_state.m_workDesk.GetEntity().GetOppositeUseOrientation());
+					// desk only when one is assigned.
+					if (vendorWorkDesk != null)
+					{
+						this.GetComponent<AnimModelComponent>().SetDirection(vendorWorkDesk.GetOppositeUseOrientation());
+					}
 				}
 
 				this.GetComponent<AnimModelComponent>().PlayAnimation("stand_idle", true);
@@ -540,11 +543,20 @@ namespace Solrelix
 		public void Leave()
 		{
 			// Gives up ownership of the patient chair claimed in GoToLounge.
-			if(m_state.m_patientChair != null && m_state.m_patientChair.GetEntity().Owner != null)
+			if(m_state.m_patientChair != null && m_state.m_patientChair.GetEntity() != null && m_state.m_patientChair.GetEntity().Owner != null)
 			{
 				m_state.m_patientChair.GetEntity().Owner = null;
 			}
+			if (m_state.m_room != null && m_state.m_room.GetEntity() != null)
+			{
+				m_state.m_room.GetEntity().DequeueCharacter(m_entity);
+			}
 			m_state.m_room = null;
+			if (m_state.m_reservedWaitingRoomTile != GLib.Vector2i.ZERO_VECTOR)
+			{
+				MapScriptInterface.Instance.FreeTile(m_state.m_reservedWaitingRoomTile, this.GetComponent<WalkComponent>().GetFloorIndex());
+				m_state.m_reservedWaitingRoomTile = GLib.Vector2i.ZERO_VECTOR;
+			}
 			// Always walks to a random spawn position on floor 0.
 			this.GetComponent<WalkComponent>().SetDestination(MapScriptInterface.Instance.GetRandomSpawnPosition(), 0, MovementType.WALKING);
 			SwitchState(BehaviorVisitorState.Leaving);

@@ -118,6 +118,7 @@ namespace Solrelix
 			{
 				// The employee cap applies only to non-patients. Any number of patients can be
 				// bookmarked.
+				ValidateBookmarkedCharacters();
 				int employeeCount = CountBookmarkedEmployees();
 
 				if (employeeCount >= Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_MAX_BOOKMARKED_EMPLOYEES").Value)

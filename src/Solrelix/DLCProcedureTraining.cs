@@ -130,9 +130,9 @@ namespace Solrelix {
         SwitchState(STATE_STAFF_BROWSING_BOOKSHELF);
       }
 
-      // Moves on as soon as the use component reports busy. The use is then interrupted and the
+      // Moves on once the use component is no longer busy. The use is then interrupted and the
       // character walks to the reading chair kept in the CHAIR slot.
-      if (m_stateData.m_state == STATE_STAFF_BROWSING_BOOKSHELF && m_stateData.m_procedureScene.MainCharacter.GetComponent<UseComponent>().IsBusy()) {
+      if (m_stateData.m_state == STATE_STAFF_BROWSING_BOOKSHELF && !m_stateData.m_procedureScene.MainCharacter.GetComponent<UseComponent>().IsBusy()) {
         m_stateData.m_procedureScene.MainCharacter.GetComponent<SpeechComponent>().HideBubble();
         m_stateData.m_procedureScene.MainCharacter.GetComponent<UseComponent>().Interrupt();
         m_stateData.m_procedureScene.MainCharacter.GetComponent<WalkComponent>().GoSit(m_stateData.m_procedureScene.m_equipment[EQUIPMENT_INDEX_CHAIR].GetEntity(), MovementType.WALKING);

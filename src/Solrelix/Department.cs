@@ -194,10 +194,13 @@ namespace Solrelix
             }
 
             // <SPEC_TAGS>
+            List<EntityIDPointer<Entity>> brokenLabSpecialistPointers = new List<EntityIDPointer<Entity>>();
+
             foreach (EntityIDPointer<Entity> pointer in this.m_departmentPersistentData.m_labSpecialists)
             {
                 if (pointer.GetEntity() == null)
                 {
+                    brokenLabSpecialistPointers.Add(pointer);
                     continue;
                 }
 
@@ -211,7 +214,13 @@ namespace Solrelix
                 }
             }
 
-            // Civilian employees with a dead pointer are also skipped here, not removed.
+            foreach (EntityIDPointer<Entity> pointer in brokenLabSpecialistPointers)
+            {
+                Debug.LogWarning("Deparment had a broken lab specialist pointer with ID " + pointer.m_entityID + ", removed.");
+                this.m_departmentPersistentData.m_labSpecialists.Remove(pointer);
+            }
+
+            // Civilian employees with a dead pointer are skipped here, not removed.
             foreach (EntityIDPointer<Entity> pointer in this.m_departmentPersistentData.m_civilianEmployees)
             {
                 var civilian = pointer.GetEntity();
@@ -329,6 +338,7 @@ namespace Solrelix
             this.m_departmentPersistentData.m_doctors.Clear();
             this.m_departmentPersistentData.m_nurses.Clear();
             this.m_departmentPersistentData.m_labSpecialists.Clear();
+            this.m_departmentPersistentData.m_civilianEmployees.Clear();
         }
 
         /// <summary>
@@ -1768,7 +1778,7 @@ namespace Solrelix
                 if (pointer.GetEntity() != null)
                 {
                     BehaviorPatient behaviorPatient = pointer.GetEntity().GetComponent<BehaviorPatient>();
-                    if (behaviorPatient.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState != HospitalizationState.Dead)
+                    if (behaviorPatient.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState == HospitalizationState.Dead)
                     {
                         deaths++;
                     }
@@ -2252,6 +2262,10 @@ namespace Solrelix
                 {
                     return m_departmentPersistentData.m_labSpecialists[indexLeft].GetEntity();
                 }
+                else
+                {
+                    indexLeft -= m_departmentPersistentData.m_labSpecialists.Count;
+                }
             }
 
             if (displayedCharacterType == DisplayedCharacterType.ALL_EMPLOYEES || displayedCharacterType == DisplayedCharacterType.JANITOR)
@@ -2351,7 +2365,7 @@ namespace Solrelix
                 {
                     TileObject tileObject = pointer.GetEntity();
 
-                    if (tileObject.HasTag(tag) && floor.m_roomTiles[tileObject.m_state.m_position.m_x, tileObject.m_state.m_position.m_y] != null && floor.m_roomTiles[tileObject.m_state.m_position.m_x, tileObject.m_state.m_position.m_y].m_roomPersistentData.m_roomType == roomType)
+                    if (tileObject.HasTag(tag) && Hospital.Instance.m_floors[tileObject.GetFloorIndex()] == floor && floor.m_roomTiles[tileObject.m_state.m_position.m_x, tileObject.m_state.m_position.m_y] != null && floor.m_roomTiles[tileObject.m_state.m_position.m_x, tileObject.m_state.m_position.m_y].m_roomPersistentData.m_roomType == roomType)
                     {
                         result++;
                     }

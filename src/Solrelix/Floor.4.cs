@@ -880,7 +880,7 @@ namespace Solrelix
                 {
                     this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject.m_state.m_department.GetEntity().RemoveObject(this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject);
                     
-                    if (refund)
+                    if (!this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject.m_state.m_gameDBObject.Entry.PartOfCompositeObject && refund)
                     {
                         int num = Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_BUILDING_REFUND_PERCENT").Value * this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject.m_state.m_gameDBObject.Entry.Cost / 100;
                         

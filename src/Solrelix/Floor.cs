@@ -546,9 +546,10 @@ namespace Solrelix
 					// report RequiresUpdate run every frame as well.
 					if ((i + j) % 4 == this.m_frame % 4 || this.m_tileObjects[i, j].RequiresUpdate())
 					{
-						// Delta is scaled by 4 to make up for the three frames a tile skips. Keep
-						// this factor equal to the modulus above if either changes.
-						this.m_tileObjects[i, j].UpdateAllObjects(updateCount, deltaTime * 4f);
+						// Delta is scaled by 4 to make up for the three frames a staggered tile
+						// skips; a tile that runs every frame takes the plain delta. Keep this
+						// factor equal to the modulus above if either changes.
+						this.m_tileObjects[i, j].UpdateAllObjects(updateCount, this.m_tileObjects[i, j].RequiresUpdate() ? deltaTime : (deltaTime * 4f));
 					}
 				}
 			}

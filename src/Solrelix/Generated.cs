@@ -382,6 +382,15 @@ namespace Solrelix
                 }
             }
 
+            if (m_stateData.m_procedureScene.m_janitor != null)
+            {
+                EntityIDPointer<Entity> janitor = m_stateData.m_procedureScene.m_janitor.GetEntity();
+                if (janitor.GetEntity() != null)
+                {
+                    janitor.GetEntity().GetComponent<EmployeeComponent>().SetReserved(string.Empty, null);
+                }
+            }
+
             foreach (EntityIDPointer<Entity> item in m_stateData.m_procedureScene.m_indistinctEmployees)
             {
                 if (item.GetEntity() != null && item.GetEntity().GetComponent<BehaviorDoctor>() != null)

@@ -52,8 +52,8 @@ namespace Solrelix
                 if (script.IsIdle())
                 {
                     // Idle scripts are queued and removed after the loop, since removing inside
-                    // the foreach would break the enumerator. The delete list is never cleared
-                    // here, so it keeps growing.
+                    // the foreach would break the enumerator. The delete list is cleared once
+                    // the removals are done.
                     m_scriptEntitiesToDelete.Add(script);
                 }
             }
@@ -63,6 +63,7 @@ namespace Solrelix
             {
                 m_scriptEntities.Remove(script);
             }
+            m_scriptEntitiesToDelete.Clear();
         }
 
         public void Reset()

@@ -117,8 +117,8 @@ namespace Solrelix
 		}
 
 		/// <summary>
-		/// The end bound is exclusive and capped at size - 1, so the square covers position - range
-		/// up to position + range - 1 and never scans the last row or column. Matching uses the
+		/// The end bound is inclusive and capped at size - 1, so the square covers position - range
+		/// up to position + range within the grid. Matching uses the
 		/// exact runtime type, so subclasses are not included.
 		/// </summary>
 		public List<GridObject> GetGridObjects(Type type, Vector2i position, int range)
@@ -126,9 +126,9 @@ namespace Solrelix
 			Vector2i start = new Vector2i(Math.Max(0, position.m_x - range), Math.Max(0, position.m_y - range));
 			Vector2i end = new Vector2i(Math.Min(m_size.m_x - 1, position.m_x + range), Math.Min(m_size.m_y - 1, position.m_y + range));
 			List<GridObject> list = new List<GridObject>();
-			for (int i = start.m_x; i < end.m_x; i++)
+			for (int i = start.m_x; i <= end.m_x; i++)
 			{
-				for (int j = start.m_y; j < end.m_y; j++)
+				for (int j = start.m_y; j <= end.m_y; j++)
 				{
 					foreach (GridObject item in m_objects[i, j])
 					{

@@ -1232,9 +1232,8 @@ namespace Solrelix
         {
             foreach(Department department in m_departments)
             {
-                // Requires immobile diagnoses but checks outpatient acceptance, not inpatient
-                // acceptance.
-                if(department.GetDepartmentType().DiagnosisRandomizerImmobile.Count > 0 && department.AcceptsOutpatients())
+                // Requires immobile diagnoses and inpatient acceptance.
+                if(department.GetDepartmentType().DiagnosisRandomizerImmobile.Count > 0 && department.AcceptsInpatients())
                 {
                     return true;
                 }

@@ -1357,7 +1357,7 @@ namespace Solrelix
 			{
 				// An idle stretcher means the patient was set down without waiting. Only a
 				// paramedic carrier is released.
-				if (this.m_entity.GetComponent<StretcherComponent>().m_state.m_movingCharacter != null && this.m_entity.GetComponent<StretcherComponent>().m_state.m_movingCharacter.GetEntity().GetComponent<BehaviorParamedic>() != null)
+				if (this.m_entity.GetComponent<StretcherComponent>().m_state.m_movingCharacter != null && this.m_entity.GetComponent<StretcherComponent>().m_state.m_movingCharacter.GetEntity() != null && this.m_entity.GetComponent<StretcherComponent>().m_state.m_movingCharacter.GetEntity().GetComponent<BehaviorParamedic>() != null)
 				{
 					this.m_entity.GetComponent<StretcherComponent>().ReleaseMovingCharacter();
 				}

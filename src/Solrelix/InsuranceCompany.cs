@@ -1088,8 +1088,8 @@ namespace Solrelix
         }
 
         /// <summary>
-        /// Every history day adds 1 on top of its count. For example 3 history days with counts
-        /// 2,0,1 plus 4 today gives 3+3+4 = 10.
+        /// History counts are added to today's. For example 3 history days with counts
+        /// 2,0,1 plus 4 today gives 3+4 = 7.
         /// </summary>
         private static int GetDoctorControlledPatientsOnDepartment(Department department)
         {
@@ -1100,7 +1100,6 @@ namespace Solrelix
                 {
                     controlledPatients += department.m_departmentPersistentData.m_statistics[i].m_controlledDoctorPatients;
                 }
-                controlledPatients++;
             }
             return controlledPatients + department.m_departmentPersistentData.m_todaysStatistics.m_controlledDoctorPatients;
         }
@@ -2043,12 +2042,16 @@ namespace Solrelix
             if (mobility == PatientMobility.IMOBILE)
             {
                 // Without ambulances or any inpatient department, an immobile spawn becomes mobile
-                // and goes into the outpatient list at the same index. That list's length comes
-                // from the outpatient count.
+                // and goes into the outpatient list at the same index. That list is grown to
+                // reach the index when needed.
                 if (AmbulanceManager.Instance.GetAmbulanceCount() == 0 || !Hospital.Instance.HasAnyInpatientDepartment())
                 {
                     Debug.LogWarning("Newly spawned patient should be mobile!");
                     mobilityThatShouldBeHad = PatientMobility.MOBILE;
+                    while (m_patientsSpawnedOutpatients.Count <= index)
+                    {
+                        m_patientsSpawnedOutpatients.Add(new PatientSpawnSlot());
+                    }
                 }
             }
 

@@ -206,7 +206,7 @@ namespace Solrelix
 			if (
 				m_state.m_labProcedureState == LabProcedureState.SamplingFinished &&
 				m_state.m_timeInState > DayTime.Instance.IngameTimeHoursToRealTimeSeconds(0.1666f) &&
-				(m_state.m_usedEquipment.GetEntity() == null || ( m_state.m_usedEquipment.GetEntity().User == null && m_state.m_usedEquipment.GetEntity().Owner == null ))
+				(m_state.m_usedEquipment == null || m_state.m_usedEquipment.GetEntity() == null || ( m_state.m_usedEquipment.GetEntity().User == null && m_state.m_usedEquipment.GetEntity().Owner == null ))
 			) {
 				return true;
 			}
@@ -217,6 +217,9 @@ namespace Solrelix
 
 		public void ReserveEquipment()
 		{
+			if ( m_state.m_usedEquipment == null ) {
+				return;
+			}
 			m_state.m_usedEquipment.GetEntity().User = this;
 		}
 
@@ -228,7 +231,7 @@ namespace Solrelix
 
 		public void FreeEquipment()
 		{
-			if ( m_state.m_usedEquipment.GetEntity() == null ) {
+			if ( m_state.m_usedEquipment == null || m_state.m_usedEquipment.GetEntity() == null ) {
 				Debug.LogWarning( "Lab procedure, freeing deleted equipment." );
 				return;
 			}

@@ -135,7 +135,8 @@ public class TraumaTests
         SandboxTests.ExitToMenu();
     }
 
-    // J61: tutorial 04 from the Campaign tab, its welcome to its last step by Next: the emergency
+    // J61: tutorial 04 from the Campaign tab, its welcome to its last step by Next (its observation
+    // step by sending the patient its map holds to observation from his card): the emergency
     // department's observation room and trauma center on the ground floor, then floor 1 of its map
     // (reached by an elevator): general surgery's inpatient and high-priority wards, the ICU with its
     // on-call room and nurses' station; the last Next ends the tutorial on the title screen.
@@ -161,6 +162,8 @@ public class TraumaTests
                 floors[text] = Hospital.Instance.m_currentFloorIndex;
                 next.onClick.Invoke();
                 EngineLoop.RunFrame();
+                if (text == "HOSPITAL_OVERVIEW")
+                    SendToObservation();
             }
             Assert.Equal(0, floors["HOSPITAL_TRAUMA_CENTER_OVERVIEW"]);
             Assert.Equal(1, floors["NORMAL_HOSPITALIZATION"]);
@@ -168,6 +171,29 @@ public class TraumaTests
             Assert.Equal(1, floors["NURSES_CHECKUPS"]);
             Assert.Equal("title_screen", EngineLoop.CurrentScene);
         });
+    }
+
+    // Tutorial 04's observation step: no Next; the camera on the emergency department's doctor's
+    // office, where the patient the map holds waits for the player after his interview; a click on
+    // him opens his card, a click on the ER observation in its treatments sends him there.
+    static void SendToObservation()
+    {
+        Assert.Equal("TUTORIAL_TEXT_HOSPITAL_OBSERVATION_SEND", TutorialController.Instance.m_state.m_currentMessageLocID);
+        Assert.False(TutorialController.Instance.m_tutorialTextBoxNextButton.activeSelf);
+        BehaviorPatient patient = Hospital.Instance.m_characters.Select(c => c.GetComponent<BehaviorPatient>()).Single(p => p != null && p.m_state.m_waitingForPlayer);
+        Assert.Equal("ROOM_TYPE_DOCTORS_OFFICE", MapScriptInterface.Instance.GetRoomAt(patient.GetComponent<WalkComponent>().GetCurrentTile(), 0).m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString());
+        StaffingTests.ClickCharacter(patient.m_entity);
+        Assert.Equal(patient.m_entity, CharacterPanelController.Instance.Character);
+        CharacterPanelPatientPanelController card = CharacterPanelController.Instance.m_patientPanel.GetComponent<CharacterPanelPatientPanelController>();
+        EngineLoop.RunFrame();
+        FakeMap<GameDBTreatment, ProcedureSceneAvailability> treatments = patient.GetComponent<ProcedureComponent>().GetAllTreatmentsForMedicalCondition(patient.m_state.m_medicalCondition, TreatmentPlanningMode.ALL_SYMPTOMS);
+        int observation = treatments.m_keys.FindIndex(t => t.DatabaseID.ToString() == "TRT_HOSPITALIZATION_OBSERVATION");
+        Assert.True(ProcedureScene.IsProcedureAvailable(treatments.ValueAt(observation)));
+        Button item = card.m_availableTreatmentsStaticSegment.GetComponent<SegmentController>().GetItemComponent<Button>(observation);
+        Assert.True(item.gameObject.activeInHierarchy);
+        item.onClick.Invoke();
+        EngineLoop.RunFrame();
+        Assert.Equal("TRT_HOSPITALIZATION_OBSERVATION", patient.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_plannedTreatmentStates.Single().m_treatment.Entry.DatabaseID.ToString());
     }
 
     // The internal medicine ward (CareTests.StartWithWard) and, farther from the office, a

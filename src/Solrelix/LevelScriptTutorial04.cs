@@ -73,7 +73,7 @@ namespace Solrelix
             }
             else if(m_stateData.m_state == STATE_HOSPITAL_OVERVIEW)
             {
-                ObservationSent();
+                ObservationSend();
             }
             else if(m_stateData.m_state == STATE_OBSERVATION_SENT)
             {

@@ -572,10 +572,10 @@ namespace Solrelix
                 if (effectiveSymptom.m_symptom.Entry.RiskOfCollapseEndHours > 0.0f)
                 {
                     float collapsePercent = Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_COLLAPSE_TIME_PERCENT").Value / 100.0f;
-                    // The whole range, including the elapsed offset, is scaled by the percent. For
-                    // example, with elapsed 0, start 2, end 10 and a percent of 50, the trigger
-                    // falls between 1 and 5 hours.
-                    effectiveSymptom.m_collapseTriggerTimeHours = UnityEngine.Random.Range(elapsedTimeSinceSymptomSpawn + effectiveSymptom.m_symptom.Entry.RiskOfCollapseStartHours, elapsedTimeSinceSymptomSpawn + effectiveSymptom.m_symptom.Entry.RiskOfCollapseEndHours) * collapsePercent;
+                    // Only the offset within the window is scaled by the percent, not the elapsed
+                    // time. For example, with elapsed 4, start 2, end 10 and a percent of 50, the
+                    // trigger falls between 5 and 9 hours.
+                    effectiveSymptom.m_collapseTriggerTimeHours = elapsedTimeSinceSymptomSpawn + UnityEngine.Random.Range(effectiveSymptom.m_symptom.Entry.RiskOfCollapseStartHours, effectiveSymptom.m_symptom.Entry.RiskOfCollapseEndHours) * collapsePercent;
                 }
                 m_state.m_medicalCondition.m_symptoms.Add(effectiveSymptom);
             }

@@ -1304,11 +1304,10 @@ namespace Solrelix
                 if (symptom.m_symptom.Entry.RiskOfCollapseEndHours > 0)
                 {
                     float collapseTimeMultiplier = Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_COLLAPSE_TIME_PERCENT").Value / 100.0f;
-                    // The whole random point is scaled by the percentage multiplier, including the
-                    // symptom's current age. Because of that, the trigger can land before the
-                    // current age. Example: age 10 h, window 2 to 6 h and 50 % give a trigger
-                    // between 6 and 8 h, which fires on the next pass.
-                    symptom.m_collapseTriggerTimeHours = UnityEngine.Random.Range(symptomAge + symptom.m_symptom.Entry.RiskOfCollapseStartHours, symptomAge + symptom.m_symptom.Entry.RiskOfCollapseEndHours) * collapseTimeMultiplier;
+                    // Only the random offset within the window is scaled by the percentage
+                    // multiplier, not the symptom's current age. Example: age 10 h, window 2 to
+                    // 6 h and 50 % give a trigger between 11 and 13 h.
+                    symptom.m_collapseTriggerTimeHours = symptomAge + UnityEngine.Random.Range(symptom.m_symptom.Entry.RiskOfCollapseStartHours, symptom.m_symptom.Entry.RiskOfCollapseEndHours) * collapseTimeMultiplier;
                 }
 
                 if (symptom.m_symptom.Entry.CollapseProcedureRef != null)

@@ -53,7 +53,7 @@ namespace Solrelix
 			}
 			
 			// Compensates for skipped frames: two frames of 0.02 s apply as one step of 0.04 s.
-			var deltaTime = deltaTimeGame * 2f;
+			var deltaTime = SettingsManager.Instance.m_gameSettings.m_scatteredUpdate ? deltaTimeGame * 2f : deltaTimeGame;
 			var changeMultiplier = 1f;
 
 			var restNeed = Database.Instance.GetEntry<GameDBNeed>("NEED_REST");
@@ -77,11 +77,13 @@ namespace Solrelix
 				changeMultiplier = 0.1f;
 			}
 
-			// changeMultiplier is not reset per need, so a value set for one need (rest or hunger)
-			// carries into every need that follows in the list.
+			var baseMultiplier = changeMultiplier;
+			// changeMultiplier is reset to the base value per need, so a value set for one need
+			// (rest or hunger) does not carry into the needs that follow in the list.
 			foreach (var need in m_state.m_needs)
 			{
 				float originalvalue = need.m_currentValue;
+				changeMultiplier = baseMultiplier;
 				if (perkRestzistance && need.m_gameDBNeed.Entry == restNeed)
 				{
 					changeMultiplier = 0.5f;
@@ -331,7 +333,7 @@ namespace Solrelix
 		public void ResetSatisfaction()
 		{
 			// The infection modifier survives the clear and is added again, which also refreshes
-			// the total; the else branch leaves the total stale.
+			// the total; the else branch refreshes the total directly.
 			if (HasSatisfactionModifier("DLC_INFECTED"))
 			{
 				m_state.m_satisfactionModifiers.Clear();
@@ -340,6 +342,7 @@ namespace Solrelix
 			else
 			{
 				m_state.m_satisfactionModifiers.Clear();
+				UpdateTotalSatisfaction();
 			}
 		}
 

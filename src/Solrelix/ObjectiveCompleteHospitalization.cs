@@ -29,13 +29,22 @@ namespace Solrelix
 
         public override int GetProgressPercent()
         {
-            // Only negative results are clamped. Going past the target gives over 100, and needed
-            // equal to functional divides by zero.
-            m_hospitalizationPercentage = 100 * Hospital.Instance.CheckDepartmentHospitalization(m_fucntionalHospitalization) / (m_neededHospitalization - m_fucntionalHospitalization);
+            // Results are clamped to the 0 to 100 range; a zero target counts as complete.
+            int nTarget = m_neededHospitalization - m_fucntionalHospitalization;
+            if(nTarget == 0)
+            {
+                m_hospitalizationPercentage = 100;
+                return 100;
+            }
+            m_hospitalizationPercentage = 100 * Hospital.Instance.CheckDepartmentHospitalization(m_fucntionalHospitalization) / nTarget;
 
             if(m_hospitalizationPercentage < 0)
             {
                 return 0;
+            }
+            else if(m_hospitalizationPercentage > 100)
+            {
+                return 100;
             }
             else
             {

@@ -17,10 +17,14 @@ namespace Solrelix
 
         /// <summary>
         /// Stable means the worst current hazard is below SymptomHazard.High. Unlike
-        /// GetText, this does not guard against a despawned patient.
+        /// GetText, this reports a despawned patient as not stable.
         /// </summary>
         public override bool IsCompleted()
         {
+            if (m_patient.GetEntity() == null)
+            {
+                return false;
+            }
             MedicalCondition med = m_patient.GetEntity().GetComponent<BehaviorPatient>().m_state.m_medicalCondition;
             return (med.GetWorstCurrentHazard() < SymptomHazard.High);
         }

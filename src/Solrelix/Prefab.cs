@@ -381,7 +381,7 @@ namespace Solrelix
 							return PlacementValidationResult.NOT_ALLOWED_BLOCKED;
 						}
 					}
-					else if (tileWall.m_wallSW.IsValid)
+					else if (tileWall.m_doorSW.IsValid)
 					{
 						//  check current door position
 						if (MapEditorController.sm_instance.CanPlaceDoor(rotatedMousePos + tileWall.m_position, Direction.SW, floor) == PlacementValidationResult.NOT_ALLOWED_BLOCKED ||
@@ -1375,8 +1375,8 @@ namespace Solrelix
 				PrefabRoom tempPrefabRoom = new PrefabRoom()
 				{
 					m_roomType = prefabRoom.m_roomType.Entry,
-					m_positionBottom = new Vector2i(rotatedData.m_size.m_x - 2 - prefabRoom.m_positionBottom.m_y, prefabRoom.m_positionBottom.m_x),
-					m_positionTop = new Vector2i(rotatedData.m_size.m_x - 2 - prefabRoom.m_positionTop.m_y, prefabRoom.m_positionTop.m_x),
+					m_positionBottom = new Vector2i(rotatedData.m_size.m_x - 2 - prefabRoom.m_positionTop.m_y, prefabRoom.m_positionBottom.m_x),
+					m_positionTop = new Vector2i(rotatedData.m_size.m_x - 2 - prefabRoom.m_positionBottom.m_y, prefabRoom.m_positionTop.m_x),
 				};
 				rotatedData.m_rooms.Add(tempPrefabRoom);
 			}

@@ -1118,6 +1118,11 @@ namespace Solrelix
                     : MapScriptInterface.Instance.GetDepartmentOfType(examination.Procedure
                         .FallbackLabDepartmentRef.Entry);
 
+                if (department == null)
+                {
+                    department = fallbackDepartment;
+                }
+
                 // The && binds tighter than ||. This reads as: (no usable primary department and
                 // no fallback) or (a fallback exists but is closed). A closed primary with an open
                 // fallback passes through to the checks below.
@@ -2267,7 +2272,7 @@ namespace Solrelix
                     }
 
 
-                    if (!department.m_departmentPersistentData.m_departmentValidity.m_surgeryStaff)
+                    if (department == null || !department.m_departmentPersistentData.m_departmentValidity.m_surgeryStaff)
                     {
                         m_treatmentAvailability.Put(availableTreatment,
                             ProcedureSceneAvailability.STAFF_UNAVAILABLE);

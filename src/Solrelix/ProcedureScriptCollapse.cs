@@ -795,14 +795,8 @@ namespace Solrelix
 
         private void UpdateStateTransporedAway()
         {
-            GLib.Entity patient = GetPatient();
-
-            Ambulance ambulance = AmbulanceManager.Instance.GetFreeExternalAmbulance();
-            if (ambulance != null)
-            {
-                ambulance.m_state.m_patient = patient;
-                SwitchState(STATE_TRANSPORTED_AWAY);
-            }
+            // The ambulance was already claimed; arrival is handled by the
+            // STRETCHER_MOVE_TO_STRETCHER message.
         }
 
         public void UpdateStateBeingTransported()

@@ -75,12 +75,24 @@ namespace Solrelix
 						this.SwitchState( STATE_WAITING_FOR_FOOD);
 					}
 				}
-				else if ( this.m_stateData.m_procedureScene.m_room.GetEntity() != null )
+				else
 				{
-					this.m_stateData.m_procedureScene.m_room.GetEntity().m_roomPersistentData.m_reservedByCharacter = null;
+					if ( this.m_stateData.m_procedureScene.m_room.GetEntity() != null )
+					{
+						this.m_stateData.m_procedureScene.m_room.GetEntity().m_roomPersistentData.m_reservedByCharacter = null;
+					}
 					this.SendMessage(mainCharacter, new Message( Messages.CANCEL_OVERRIDE_BY_PROCEDURE_SCRIPT));
 					this.SwitchState( STATE_IDLE);
 				}
+			}
+			else
+			{
+				if ( this.m_stateData.m_procedureScene.m_room.GetEntity() != null )
+				{
+					this.m_stateData.m_procedureScene.m_room.GetEntity().m_roomPersistentData.m_reservedByCharacter = null;
+				}
+				this.SendMessage(mainCharacter, new Message( Messages.CANCEL_OVERRIDE_BY_PROCEDURE_SCRIPT));
+				this.SwitchState( STATE_IDLE);
 			}
 		}
 

@@ -342,7 +342,7 @@ namespace Solrelix
 			{
 				if (character.GetComponent<PerkComponent>().m_perkSet.HasHiddenPerk("PERK_COMFORTING"))
 				{
-					character.GetComponent<PerkComponent>().RevealPerk("PERK_COMFORTING", character.GetComponent<BehaviorLabSpecialist>().m_state.m_bookmarked);
+					character.GetComponent<PerkComponent>().RevealPerk("PERK_COMFORTING", character.GetComponent<BehaviorLabSpecialist>() != null && character.GetComponent<BehaviorLabSpecialist>().m_state.m_bookmarked);
 				}
 			} 
 			else

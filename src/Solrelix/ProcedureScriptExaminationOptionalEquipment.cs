@@ -817,7 +817,7 @@ namespace Solrelix
 			{
 				if (doctor.GetComponent<PerkComponent>().m_perkSet.HasHiddenPerk("PERK_COMFORTING"))
 				{
-					doctor.GetComponent<PerkComponent>().RevealPerk("PERK_COMFORTING", doctor.GetComponent<BehaviorDoctor>().m_state.m_bookmarked);
+					doctor.GetComponent<PerkComponent>().RevealPerk("PERK_COMFORTING", doctor.GetComponent<BehaviorDoctor>() != null && doctor.GetComponent<BehaviorDoctor>().m_state.m_bookmarked);
 				}
 			}
 			else

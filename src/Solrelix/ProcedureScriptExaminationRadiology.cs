@@ -243,9 +243,11 @@ namespace Solrelix {
             Entity employee = m_stateData.m_procedureScene.EmployeeCharacter;
             TileObject employeeChair = employee.GetComponent<EmployeeComponent>().GetWorkChair();
             
-            // Without a work chair this state never advances, and the procedure stalls here.
-            if (employee.GetComponent<AnimModelComponent>().IsIdle() && employeeChair != null ) {
-                employee.GetComponent<WalkComponent>().GoSit(employeeChair, MovementType.WALKING);
+            // Without a work chair the employee stays in place and the state still advances.
+            if (employee.GetComponent<AnimModelComponent>().IsIdle()) {
+                if (employeeChair != null) {
+                    employee.GetComponent<WalkComponent>().GoSit(employeeChair, MovementType.WALKING);
+                }
                 SwitchState(STATE_EMPLOYEE_GOING_TO_PC);
             }
         }
@@ -490,7 +492,7 @@ namespace Solrelix {
             Entity employee = m_stateData.m_procedureScene.EmployeeCharacter;
             if (employee.GetComponent<PerkComponent>().m_perkSet.HasPerk("PERK_COMFORTING")) {
                 if (employee.GetComponent<PerkComponent>().m_perkSet.HasHiddenPerk("PERK_COMFORTING")) {
-                    employee.GetComponent<PerkComponent>().RevealPerk("PERK_COMFORTING", employee.GetComponent<BehaviorLabSpecialist>().m_state.m_bookmarked);
+                    employee.GetComponent<PerkComponent>().RevealPerk("PERK_COMFORTING", employee.GetComponent<BehaviorLabSpecialist>() != null && employee.GetComponent<BehaviorLabSpecialist>().m_state.m_bookmarked);
                 }
 
             } else {

@@ -23,8 +23,8 @@ namespace Solrelix
 			
 			if (m_stateData.m_timeInState > 5f)
 			{
-				// The bubble is hidden on EmployeeCharacter, while Activate speaks through Doctor.
-				m_stateData.m_procedureScene.EmployeeCharacter.GetComponent<SpeechComponent>().HideBubble();
+				// The bubble is hidden on Doctor, the entity Activate speaks through.
+				m_stateData.m_procedureScene.Doctor.GetEntity().GetComponent<SpeechComponent>().HideBubble();
 
 				SwitchState(STATE_IDLE);
 			}

@@ -704,12 +704,13 @@ namespace Solrelix
 
         private void UpdateStateWaitForWc()
         {
-            // The lookup below still runs after this switch once more than 3 seconds have passed
-            // in the state.
+            // If the patient no longer exists, the doctor is released and the script goes idle.
             if (!m_stateData.m_procedureScene.m_patient.CheckEntity())
             {
                 LogError("Urine analysis - patient doesn't exist anymore!");
+                SendMessage(m_stateData.m_procedureScene.EmployeeCharacter, new Message(Messages.CANCEL_OVERRIDE_BY_PROCEDURE_SCRIPT));
                 SwitchState(STATE_IDLE);
+                return;
             }
 
             // Retries the search every 3 seconds. Entering WAIT_FOR_WC again resets the timer.

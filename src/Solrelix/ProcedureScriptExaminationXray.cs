@@ -627,11 +627,12 @@ namespace Solrelix
             {
                 if(employeeEntity.GetComponent<PerkComponent>().m_perkSet.HasHiddenPerk("PERK_COMFORTING"))
                 {
-                    // This reads m_bookmarked from BehaviorLabSpecialist, so it assumes any
-                    // employee with this perk here has that component.
+                    // This reads m_bookmarked from BehaviorLabSpecialist when the employee has
+                    // that component, and treats the employee as not bookmarked otherwise.
                     employeeEntity.GetComponent<PerkComponent>().RevealPerk(
                         "PERK_COMFORTING", 
-                        employeeEntity.GetComponent<BehaviorLabSpecialist>().m_state.m_bookmarked);
+                        employeeEntity.GetComponent<BehaviorLabSpecialist>() != null
+                            && employeeEntity.GetComponent<BehaviorLabSpecialist>().m_state.m_bookmarked);
                 }
             } 
             else

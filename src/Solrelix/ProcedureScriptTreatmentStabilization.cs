@@ -355,6 +355,8 @@ namespace Solrelix
 			else
 			{
 				GetNurse();
+				if (m_stateData.m_procedureScene.Nurse.GetEntity() != null)
+					SendNurseToStabilization();
 			}
 		}
 

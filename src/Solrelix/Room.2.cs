@@ -872,7 +872,10 @@ namespace Solrelix
                             if (obj.m_state.m_department.GetEntity() != m_roomPersistentData.m_department.GetEntity())
                             {
                                 UnityEngine.Debug.LogWarning("Object in a room detached from department!" + obj + " at " + obj.m_state.m_position);
-                                obj.m_state.m_department.GetEntity().RemoveObject(obj);
+                                if (obj.m_state.m_department.GetEntity() != null)
+                                {
+                                    obj.m_state.m_department.GetEntity().RemoveObject(obj);
+                                }
                                 obj.m_state.m_department = m_roomPersistentData.m_department.GetEntity();
                                 if (!obj.m_state.m_department.GetEntity().m_departmentPersistentData.m_objects.Contains(obj))
                                 {

@@ -50,10 +50,10 @@ namespace Solrelix
 				m_state.m_displayTime -= deltaTime;
 				if (m_state.m_displayTime < 0.0f)
 				{
-					// On expiry the icon index and asset ID are left as they are, so an asset-ID
-					// bubble still reports active.
+					// On expiry the icon index is left as it is.
 					m_state.m_speechBubble = null;
 					m_state.m_bubbleTextureIndex = -1;
+					m_state.m_bubbleIconAssetID = null;
 				}
 			}
 		}

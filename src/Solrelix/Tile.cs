@@ -154,23 +154,23 @@ namespace Solrelix
 
 			}
 
-			// Zero channels are skipped, but ReadXml restores colour only when R, G and B are all
-			// present, so a colour with any zero channel is not reloaded.
-			if ( m_color.r > 0.0f ) {
+			// An all-zero colour is skipped; otherwise R, G and B are all written, since ReadXml
+			// restores colour only when all three are present.
+			if ( m_color.r > 0.0f || m_color.g > 0.0f || m_color.b > 0.0f ) {
 
 				writer.WriteAttributeString(
 					"R",
 					m_color.r.ToString( CultureInfo.InvariantCulture ) );
 			}
 
-			if ( m_color.g > 0.0f ) {
+			if ( m_color.r > 0.0f || m_color.g > 0.0f || m_color.b > 0.0f ) {
 
 				writer.WriteAttributeString(
 					"G",
 					m_color.g.ToString( CultureInfo.InvariantCulture ) );
 			}
 
-			if ( m_color.b > 0.0f ) {
+			if ( m_color.r > 0.0f || m_color.g > 0.0f || m_color.b > 0.0f ) {
 
 				writer.WriteAttributeString(
 					"B",

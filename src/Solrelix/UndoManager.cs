@@ -73,6 +73,7 @@ namespace Solrelix
 			m_snapshotTime = new DateTime();
 			m_snapshotFrame = MapEditorUIController.Instance.m_frameCounter;
 			m_snapshotMoney = Hospital.Instance.m_state.m_budget.m_currentBalance;
+			m_frameSnapshotBlocked = false;
 		}
 
 		public void SetSnapshot()
@@ -94,6 +95,7 @@ namespace Solrelix
 			if (!m_snapshotTime.HasValue)
 			{
 				Debug.LogError("Snapshot time is null???");
+				return;
 			}
 			// Both values are built from the parameterless DateTime constructor, so the difference
 			// is always zero and this warning never fires.

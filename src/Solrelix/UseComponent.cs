@@ -83,6 +83,13 @@ namespace Solrelix
 
 		void UpdateStateStarting()
 		{
+			if (m_state.m_object.GetEntity() == null)
+			{
+				m_entity.LogError("Currently used object got deleted!");
+				SwitchState(UseComponentState.IDLE);
+				return;
+			}
+
 			// Start animation is treated as done 0.033s before its reported duration (about one
 			// frame at 30fps), so the first loop animation begins without a visible idle frame.
 			if (m_state.m_object.GetEntity().m_state.m_gameDBObject.Entry.DefaultUseAnimations != null &&
@@ -159,10 +166,9 @@ namespace Solrelix
 						m_state.m_currentAnimationIndex = 0;
 						m_state.m_currentAnimationTime = 0.0f;
 																
-						// The check is on the end-animation list but the first use animation is
-						// played, so objects with no end animation loop "stand_idle" instead.
-						if (m_state.m_object.GetEntity().m_state.m_gameDBObject.Entry.DefaultUseEndAnimations != null
-							&& m_state.m_object.GetEntity().m_state.m_gameDBObject.Entry.DefaultUseEndAnimations.Length > 0) {
+						// Objects with no use animation loop "stand_idle" instead.
+						if (m_state.m_object.GetEntity().m_state.m_gameDBObject.Entry.DefaultUseAnimations != null
+							&& m_state.m_object.GetEntity().m_state.m_gameDBObject.Entry.DefaultUseAnimations.Length > 0) {
 
 							PlayAnimation(m_state.m_object.GetEntity().m_state.m_gameDBObject.Entry.DefaultUseAnimations[
 								m_state.m_currentAnimationIndex]);
@@ -281,9 +287,8 @@ namespace Solrelix
 					SwitchState(UseComponentState.STARTING);
 
 				} else {
-					// Only a null list is checked here, so an empty DefaultUseAnimations array
-					// would throw on index 0.
-					if (gameDBObject.DefaultUseAnimations != null) {
+					// A null or empty DefaultUseAnimations list falls back to "stand_idle".
+					if (gameDBObject.DefaultUseAnimations != null && gameDBObject.DefaultUseAnimations.Length > 0) {
 
 						PlayAnimation(m_state.m_object.GetEntity().m_state.m_gameDBObject.Entry.DefaultUseAnimations[0]);
 

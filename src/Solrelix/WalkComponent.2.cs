@@ -205,6 +205,9 @@ namespace Solrelix
 
 			m_state.m_destination = new Vector2f(destinationTile.m_x, destinationTile.m_y);
 			m_state.m_destinationFloor = floorIndex;
+			if (m_state.m_objectToSitOn != null) {
+				m_state.m_objectToSitOn.GetEntity().User = null;
+			}
 			m_state.m_objectToSitOn = null;
 			m_state.m_lying = false;
 			m_state.m_movementType = movementType;
@@ -966,7 +969,7 @@ namespace Solrelix
 								}
 							}
 							
-							if (m_state.m_objectToSitOn == null) {
+							if (m_state.m_objectToSitOn == null && !m_state.m_lying) {
 								m_entity.GetComponent<AnimModelComponent>().PlayAnimation("stand_idle", true);
 							}
 							return MovementResult.DESTINATION;

@@ -38,9 +38,8 @@ public class SteamCloudSaveManager : MonoBehaviour {
                     needsDownloading = true;
                 } else {
                     // Converts local write time to Unix seconds for comparison with the cloud
-                    // timestamp; LastWriteTime is local time, so the value is shifted by the
-                    // time-zone offset.
-                    long timestampLocal = (long)((TimeSpan)(fileInfo.LastWriteTime - new DateTime(1970, 1, 1))).TotalSeconds;
+                    // timestamp; both sides are taken in UTC.
+                    long timestampLocal = (long)((TimeSpan)(fileInfo.LastWriteTimeUtc - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc))).TotalSeconds;
                     // Equal sizes and a newer cloud timestamp still trigger a download; a newer
                     // local file is kept.
                     if (timestampLocal < timestamp) {
@@ -54,8 +53,8 @@ public class SteamCloudSaveManager : MonoBehaviour {
                 try {
                     byte[] fileBytes = new byte[fileSize];
                     int readCount = SteamRemoteStorage.FileRead(fileName, fileBytes, fileSize);
-                    // A partial read still writes the whole buffer, with zeros past readCount.
-                    if (readCount > 0) {
+                    // Only a complete read is written to the local save.
+                    if (readCount > 0 && readCount == fileSize) {
                         File.WriteAllBytes(savePath, fileBytes);
                         Debug.Log("Downloaded save from Steam Cloud: " + fileName);
                     } else {

@@ -11,15 +11,17 @@ public class SteamManager : MonoBehaviour {
 	// Stores the current instance of the SteamManager for internal purposes.
 	private static SteamManager sm_instance;
 	/// <summary>
-	/// Creates a manager on demand so Initialized never hits null; Awake is called directly because
-	/// the new component would otherwise not yet have set sm_instance.
+	/// Creates a manager on demand so Initialized never hits null; Awake is called directly only if
+	/// the new component has not already set sm_instance.
 	/// </summary>
 	private static SteamManager Instance {
 		get {
 			if (sm_instance == null) {
 				Debug.LogError("SteamManager: had to create a new instance!");
 				SteamManager steamManager = new GameObject("SteamManager").AddComponent<SteamManager>();
-				steamManager.Awake();
+				if (sm_instance == null) {
+					steamManager.Awake();
+				}
 			}
 			return sm_instance; 
 		}
@@ -128,7 +130,8 @@ public class SteamManager : MonoBehaviour {
         s_EverInialized = true;
 
 
-        SteamUtils.SetWarningMessageHook(WarningHook);
+        s_SteamAPIWarningMessageHook = new SteamAPIWarningMessageHook_t(WarningHook);
+        SteamUtils.SetWarningMessageHook(s_SteamAPIWarningMessageHook);
     }
 
     void WarningHook(int severity, StringBuilder debugText) {

@@ -96,9 +96,9 @@ public class SteamWorkshopManager : MonoBehaviour
         SteamUGC.GetSubscribedItems(list, subscribedItems);
 
         int numLoadedMods = 0;
-        // The tweakable holds whitespace-separated folder fragments; Split(null) splits on any
-        // whitespace. Null when the entry is absent, which disables the check.
-        string[] incompatibleMods = Database.Instance.GetEntry<GameDBTweakableString>("TWEAKABLE_INCOMPATIBLE_WORKSHOP_MODS") == null ? null : Database.Instance.GetEntry<GameDBTweakableString>("TWEAKABLE_INCOMPATIBLE_WORKSHOP_MODS").Value.Split(null);
+        // The tweakable holds whitespace-separated folder fragments; split on any whitespace,
+        // empty entries dropped. Null when the entry is absent, which disables the check.
+        string[] incompatibleMods = Database.Instance.GetEntry<GameDBTweakableString>("TWEAKABLE_INCOMPATIBLE_WORKSHOP_MODS") == null ? null : Database.Instance.GetEntry<GameDBTweakableString>("TWEAKABLE_INCOMPATIBLE_WORKSHOP_MODS").Value.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
 
         for (int i = 0; i < subscribedItems; ++i)
         {
@@ -181,9 +181,9 @@ public class SteamWorkshopManager : MonoBehaviour
     {
         Debug.LogWarning("OnRemoteStorageEnumerateUserSubscribedFilesResult");
 
-        // Indexes up to m_nTotalResultCount; the fixed-size result array bounds how many IDs are
-        // actually present.
-        for (int i = 0; i < pCallback.m_nTotalResultCount; ++i)
+        // Indexes up to m_nResultsReturned, the number of IDs actually present in this result
+        // page.
+        for (int i = 0; i < pCallback.m_nResultsReturned; ++i)
         {
             var id = pCallback.m_rgPublishedFileId[i];
 

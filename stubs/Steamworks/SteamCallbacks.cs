@@ -40,7 +40,7 @@ namespace Steamworks
 
     public struct RemoteStorageEnumerateUserSubscribedFilesResult_t
     {
-        public int m_nTotalResultCount;
+        public int m_nResultsReturned;
         public PublishedFileId_t[] m_rgPublishedFileId;
     }
 

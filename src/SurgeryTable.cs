@@ -93,8 +93,12 @@ public class SurgeryTable : MonoBehaviour, TableSelectionListener {
         
         foreach(Department currentDepartment in departments)
         {
-            // This loop assumes the ICU department exists; GetDepartmentOfType returning null
-            // would throw here.
+            // GetDepartmentOfType returns null when the hospital has no ICU, so that entry is
+            // skipped.
+            if (currentDepartment == null)
+            {
+                continue;
+            }
             foreach (GLib.EntityIDPointer<GLib.Entity> patientPointer in currentDepartment.m_departmentPersistentData.m_patients)
             {
                 GLib.Entity patientEntity = patientPointer.GetEntity();

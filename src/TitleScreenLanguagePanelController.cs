@@ -71,8 +71,11 @@ public class TitleScreenLanguagePanelController : MonoBehaviour
 
         int j = 0;
 
-        // Assumes at least one frame has run initialization; before the database loads,
+        // Nothing to show until initialization has run; before the database loads,
         // m_languageButtons is still null.
+        if (m_languageButtons == null)
+            return;
+
         foreach (var lb in m_languageButtons)
         {
             if(lb.Value.GetComponent<HoverTooltipDelay>().ShouldShowToolTip())

@@ -58,10 +58,19 @@ public class TooltipPrestige : TooltipBase
 		int i = 0;
 		int departmentCount = Hospital.Instance.m_departments.Count;
 		
-		// The rows are built once, sized by the department count at first use. A later call with
-		// more departments than rows would index past the array.
-		if (m_departmentPrestigeNameGaugeList == null)
+		// The rows are built at first use and rebuilt whenever the department count no longer
+		// matches the number of rows.
+		if (m_departmentPrestigeNameGaugeList == null || m_departmentPrestigeNameGaugeList.Length != departmentCount)
 		{
+			if (m_departmentPrestigeNameGaugeList != null)
+			{
+				foreach (GameObject row in m_departmentPrestigeNameGaugeList)
+				{
+					Destroy(row);
+				}
+				RectTransform panelRect = m_departmentsPanel.GetComponent<RectTransform>();
+				panelRect.sizeDelta = new Vector2(panelRect.sizeDelta.x, panelRect.sizeDelta.y - m_departmentPrestigeNameGaugeList.Length * ROWS);
+			}
 			CreateDepartmentList(departmentCount);
 		}
 		

@@ -1123,7 +1123,7 @@ public class TutorialController : MonoBehaviour
 		{
 			foreach (Department department in Hospital.Instance.m_departments)
 			{
-				if (department.EventFunctionalDepartment() != null)
+				if (department != null && department.EventFunctionalDepartment() != null)
 				{
 					GameDBDepartment dep;
 					foreach (DatabaseEntryRef<GameDBDepartment> depRef in eventType.m_variations[j].RequiredDepartmentTypeList)
@@ -1148,7 +1148,7 @@ public class TutorialController : MonoBehaviour
 
 		foreach (Department department in Hospital.Instance.m_departments)
 		{
-			if (department.EventFunctionalDepartment() != null)
+			if (department != null && department.EventFunctionalDepartment() != null)
 			{
 				foreach (GameDBMedicalCondition medicalCondition in availableMedicalConditions)
 				{

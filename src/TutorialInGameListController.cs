@@ -22,9 +22,9 @@ public class TutorialInGameListController : MonoBehaviour
         
         int numEntries = Database.Instance.GetEntries<GameDBIngameTutorial>().Length;
         
-        // Height allows one SPACING per tutorial plus 20; it does not add a slot for the
+        // Height allows one SPACING per tutorial plus 20, with one more slot for the
         // keyboard-controls entry added first.
-        GetComponent<RectTransform>().sizeDelta = new Vector2(GetComponent<RectTransform>().sizeDelta.x, numEntries * SPACING + 20);
+        GetComponent<RectTransform>().sizeDelta = new Vector2(GetComponent<RectTransform>().sizeDelta.x, (numEntries + 1) * SPACING + 20);
         
         // Added before the tutorials so that it takes slot 0; the tutorial buttons follow its
         // position.

@@ -133,6 +133,9 @@ public class UISoundManager : MonoBehaviour{
         if(m_musicSoundSourceNight != null){
             m_musicSoundSourceNight.SoundEngineUpdate(Time.deltaTime);
         }
+        if(m_musicSoundSourceEvents != null){
+            m_musicSoundSourceEvents.SoundEngineUpdate(Time.deltaTime);
+        }
 
         // check state change in music
 
@@ -149,7 +152,7 @@ public class UISoundManager : MonoBehaviour{
                 m_musicSoundSourceNight.PlaySoundEvent("MUS_GAMEPLAY_NIGHT", GLib.SoundEventCategory.MUSIC, 1, 0, false, true);
             }
             
-            m_titleScreenMusicState = MenuMusicState.INGAME_MUSIC_PLAYING;
+            m_titleScreenMusicState = DayTime.Instance.GetShift() == Shift.DAY ? MenuMusicState.INGAME_MUSIC_PLAYING : MenuMusicState.NIGHT_MUSIC_PLAYING;
             m_timeInState = 0;
         }
         // ingame to night (also handles menu to night, in case we're in the night shift and start an emergency script from the main menu. )

@@ -22,7 +22,7 @@ namespace UnityHeapEx
                 }
             }
             
-            foreach(var fieldInfo in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            foreach(var fieldInfo in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
                 yield return fieldInfo;
             }

@@ -120,7 +120,7 @@ public class WallRenderer
 				// screen diagonal i + j. Rotating the camera therefore regroups tiles into
 				// different chunks.
 				Vector2i rotatedPos = IsometricCameraUtils.GetRotatedPosition(i, j);
-				if (floor.m_mapPersistentData.m_tileWalls[rotatedPos.m_x, rotatedPos.m_y].IsDirty() && CanBeChunked(rotatedPos.m_x, rotatedPos.m_y, floor))
+				if (floor.m_mapPersistentData.m_tileWalls[rotatedPos.m_x, rotatedPos.m_y].IsDirty() && CanBeChunked(i, j, floor))
 				{
 					m_wallChunksDirty[i + j] = true;
 				}

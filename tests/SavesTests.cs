@@ -194,6 +194,11 @@ public class SavesTests
         panel.m_buttonSortName.GetComponentInChildren<Button>().onClick.Invoke();
         Assert.Equal(new[] { "b-newer.zip", "older.zip" }.OrderBy(n => n, StringComparer.Ordinal), Listed(panel));
 
+        // Closed and opened again, the panel deletes the chosen save once.
+        panel.m_buttonClose.GetComponent<Button>().onClick.Invoke();
+        menu.m_loadButton.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal("b-newer.zip", panel.m_limitedTextField.GetComponent<InputField>().text);
+
         // Delete the newer one, after the question.
         panel.m_buttonDelete.GetComponent<Button>().onClick.Invoke();
         Assert.True(panel.m_panelDelete.activeSelf);

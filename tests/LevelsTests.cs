@@ -213,6 +213,8 @@ public class LevelsTests
             Assert.True(list.gameObject.activeSelf);
             EngineLoop.RunFrame();
             Assert.Equal(2, list.m_tutorialButtons.Count);
+            // The list reaches below its last entry, so that entry can be scrolled to.
+            Assert.True(list.GetComponent<RectTransform>().sizeDelta.y > -list.m_tutorialButtons[1].transform.localPosition.y);
 
             list.m_tutorialButtons[1].GetComponentInChildren<Button>().onClick.Invoke();
             EngineLoop.RunFrames(2);

@@ -56,6 +56,9 @@ public class StaffDayTests
         Assert.True(Until(() => doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState == DoctorState.AtHome
             && night.GetComponent<BehaviorDoctor>().IsAtWorkplace(night.GetComponent<EmployeeComponent>()), 300));
         Assert.Equal(doctor.GetComponent<EmployeeComponent>().m_state.m_workDesk.GetEntity(), night.GetComponent<EmployeeComponent>().m_state.m_workDesk.GetEntity());
+        // Going home counts no diagnosis into the shift to come.
+        DoctorsStatistics today = doctor.GetComponent<BehaviorDoctor>().m_state.m_todaysStatistics;
+        Assert.Equal(0, today.m_correctlyDiagnosed + today.m_misdiagnosed);
         EngineLoop.RunFrames(20);
         Assert.Equal(DoctorState.Idle, night.GetComponent<BehaviorDoctor>().m_state.m_doctorState);
         SandboxTests.ExitToMenu();

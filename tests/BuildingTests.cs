@@ -381,6 +381,34 @@ public class BuildingTests
         });
     }
 
+    // A chair row moved, then a second one placed: Ctrl+Z takes the second one away again.
+    [Fact]
+    public void PlacingIsUndoneAfterAChairRowIsMoved()
+    {
+        SandboxTests.RunLogged(() =>
+        {
+            StartWithFoundations();
+            Click(Panel.m_buttonObjects);
+            ObjectButton("COMPOSITE_CHAIR_ROW");
+            Press(44, 45);
+            Click(Panel.m_buttonObjects);
+            Press(44, 45);
+            Assert.Equal(MapEditorState.MovingCompositeObject, MapEditorController.sm_instance.m_mapEditorState);
+            Press(44, 43);
+            Assert.NotNull(ObjectAt(44, 43));
+
+            ObjectButton("COMPOSITE_CHAIR_ROW");
+            Press(47, 45);
+            Assert.NotNull(ObjectAt(47, 45));
+            Input.SetKey(KeyCode.LeftControl, true);
+            Key(KeyCode.Z);
+            Input.SetKey(KeyCode.LeftControl, false);
+            Assert.Null(ObjectAt(47, 45));
+            Assert.NotNull(ObjectAt(44, 43));
+            SandboxTests.ExitToMenu();
+        });
+    }
+
     // Without money the tools refuse to build: no foundations, no chair, nothing spent; under the
     // free-building rule they build at any balance, for nothing.
     [Fact]

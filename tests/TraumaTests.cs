@@ -242,7 +242,7 @@ public class TraumaTests
         Department emergency = StartWithTraumaCenter(out surgeon, "ROOM_TYPE_ER_OBSERVATION_ROOM");
         var states = new HashSet<HospitalizationState>();
         string room, treatment;
-        Entity patient = StayUntilLeft("DIA_ALLERGIC_REACTION", 1, 600, states, out room, out treatment);
+        Entity patient = StayUntilLeft("DIA_ALLERGIC_REACTION", 3, 600, states, out room, out treatment);
         Assert.Equal("ROOM_TYPE_ER_OBSERVATION_ROOM", room);
         Assert.Equal("TRT_HOSPITALIZATION_OBSERVATION", treatment);
         Assert.Subset(states, new HashSet<HospitalizationState> { HospitalizationState.GoingToBed, HospitalizationState.InBed, HospitalizationState.BeingTreated, HospitalizationState.Leaving });

@@ -91,7 +91,7 @@ public class EmergencyTests
         }));
     }
 
-    // Issue 41: the ICU's key pressed twice opens its department card, which shows the hospital's
+    // The ICU's key pressed twice opens its department card, which shows the hospital's
     // ICU anesthesiologists (averaged over the departments that need them) frame after frame.
     [Fact]
     public void TheIcuCardOpensOnItsKeyPressedTwice()

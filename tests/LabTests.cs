@@ -168,7 +168,7 @@ public class LabTests
         SandboxTests.ExitToMenu();
     }
 
-    // Issue 44: SurgeryVariantsTests' ward patient, with a second staffed office (no blood draw chair)
+    // SurgeryVariantsTests' ward patient, with a second staffed office (no blood draw chair)
     // built after the on-call room: at an equal workload it is tried first and fails, and the on-call
     // room that supplies the blood test clears its EQUIPMENT_UNAVAILABLE.
     [Fact]

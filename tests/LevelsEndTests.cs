@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 34: the levels played to their ends; the sandbox's random events unlocked by play.
+// The levels played to their ends; the sandbox's random events unlocked by play.
 public class LevelsEndTests
 {
     // A sandbox game's clinic run at the fastest speed until its first patient is treated: the

@@ -402,7 +402,7 @@ public class StaffingTests
         return BuildingTests.ObjectAt(x, y).m_state.m_workspaceOwnerDay.GetEntity();
     }
 
-    // Issue 41: the reception desk's workspace offers receptionists; its first card is hired to the desk.
+    // The reception desk's workspace offers receptionists; its first card is hired to the desk.
     [Fact]
     public void AReceptionistIsHiredAtTheReceptionDesksWorkspace()
     {
@@ -417,7 +417,7 @@ public class StaffingTests
         });
     }
 
-    // Issue 41: internal medicine's nurses' station's desk offers the ward's nurses (its key picks the
+    // Internal medicine's nurses' station's desk offers the ward's nurses (its key picks the
     // department); the specialist nurses' filter shown on the hiring panel, its first card is hired.
     [Fact]
     public void ASpecialistNurseIsHiredAtTheNursesStationThroughItsFilter()

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 34: tutorials 02 and 03 played from the Campaign tab to their ends.
+// Tutorials 02 and 03 played from the Campaign tab to their ends.
 public class TutorialsEndTests
 {
     static string State(GlobalScript script) { return script.m_stateData.m_state; }

@@ -28,33 +28,33 @@ public class HospitalManagementAmbulancesController : MonoBehaviour
 	{
 		// DestroyImmediate removes old rows at once, so childCount below already reflects only the
 		// new rows.
-		foreach (GameObject obj in this.m_panels)
+		foreach (GameObject panel in this.m_panels)
 		{
-			UnityEngine.Object.DestroyImmediate(obj);
+			UnityEngine.Object.DestroyImmediate(panel);
 		}
 		this.m_panels.Clear();
-		int num = 0;
-		int num2 = 0;
-		// num counts rows placed on screen; num2 is the index into the full list, so external
+		int shownCount = 0;
+		int ambulanceIndex = 0;
+		// shownCount counts rows placed on screen; ambulanceIndex is the index into the full list, so external
 		// vehicles leave gaps that rows must skip.
 		foreach (Solrelix.Ambulance ambulance in Solrelix.AmbulanceManager.Instance.m_ambulances)
 		{
 			if (!ambulance.m_state.m_external)
 			{
-				GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.m_prefabPanel);
-				gameObject.transform.SetParent(base.transform);
+				GameObject panel = UnityEngine.Object.Instantiate<GameObject>(this.m_prefabPanel);
+				panel.transform.SetParent(base.transform);
 				// Rows sit 90 units apart starting 60 below the top: the third shown row is at -60
 				// - 180 = -240.
-				gameObject.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, (float)(-60 - 90 * num));
-				gameObject.GetComponent<RectTransform>().localScale = Vector3.one;
-				gameObject.GetComponent<HospitalManagementAmbulanceController>().Init(num2);
-				this.m_panels.Add(gameObject);
-				num++;
+				panel.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, -60 - 90 * shownCount);
+				panel.GetComponent<RectTransform>().localScale = Vector3.one;
+				panel.GetComponent<HospitalManagementAmbulanceController>().Init(ambulanceIndex);
+				this.m_panels.Add(panel);
+				shownCount++;
 			}
-			num2++;
+			ambulanceIndex++;
 		}
 		// Height is 70 plus 90 per row, so two rows give 250.
-		base.GetComponent<RectTransform>().sizeDelta = new Vector2(base.GetComponent<RectTransform>().sizeDelta.x, (float)(70 + 90 * num));
+		base.GetComponent<RectTransform>().sizeDelta = new Vector2(base.GetComponent<RectTransform>().sizeDelta.x, 70 + 90 * shownCount);
 		// Both tutorial covers move last so they draw above the freshly created rows.
 		this.m_tutorialCoverForAmbulances.GetComponent<RectTransform>().SetSiblingIndex(base.transform.childCount - 1);
 		this.m_tutorialCoverForChallengeAmbulances.GetComponent<RectTransform>().SetSiblingIndex(base.transform.childCount - 1);

@@ -19,28 +19,28 @@ public class HospitalManagementDepartmentsController : MonoBehaviour
 
 	public void UpdateDepartmentPanels()
 	{
-		foreach (GameObject obj in this.m_panels)
+		foreach (GameObject panel in this.m_panels)
 		{
-			UnityEngine.Object.DestroyImmediate(obj);
+			UnityEngine.Object.DestroyImmediate(panel);
 		}
 		this.m_panels.Clear();
-		int num = 0;
-		// flag is never set, so the separator always stays hidden.
-		bool flag = false;
+		int rowCount = 0;
+		// showSeparator is never set, so the separator always stays hidden.
+		bool showSeparator = false;
 		foreach (Solrelix.Department department in Solrelix.Hospital.Instance.m_departments)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.m_prefabDepartmentPanel);
-			gameObject.transform.SetParent(base.transform);
-			gameObject.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, (float)(-UISettings.Instance.HOSPITAL_MANAGEMENT_DEPARTMENT_BORDER - UISettings.Instance.HOSPITAL_MANAGEMENT_DEPARTMENT_SPACING * num));
-			gameObject.GetComponent<RectTransform>().localScale = Vector3.one;
-			gameObject.GetComponent<HospitalManagementDepartmentInfoController>().Init(department);
-			this.m_panels.Add(gameObject);
-			num++;
+			GameObject panel = UnityEngine.Object.Instantiate<GameObject>(this.m_prefabDepartmentPanel);
+			panel.transform.SetParent(base.transform);
+			panel.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, -UISettings.Instance.HOSPITAL_MANAGEMENT_DEPARTMENT_BORDER - UISettings.Instance.HOSPITAL_MANAGEMENT_DEPARTMENT_SPACING * rowCount);
+			panel.GetComponent<RectTransform>().localScale = Vector3.one;
+			panel.GetComponent<HospitalManagementDepartmentInfoController>().Init(department);
+			this.m_panels.Add(panel);
+			rowCount++;
 		}
 		// The separator sits 6 units below the last row slot.
-		this.m_separator.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, (float)(-UISettings.Instance.HOSPITAL_MANAGEMENT_DEPARTMENT_SPACING * num - 6));
-		this.m_separator.SetActive(flag);
-		base.GetComponent<RectTransform>().sizeDelta = new Vector2(base.GetComponent<RectTransform>().sizeDelta.x, (float)(UISettings.Instance.HOSPITAL_MANAGEMENT_DEPARTMENT_BORDER + UISettings.Instance.HOSPITAL_MANAGEMENT_DEPARTMENT_SPACING * num));
+		this.m_separator.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, -UISettings.Instance.HOSPITAL_MANAGEMENT_DEPARTMENT_SPACING * rowCount - 6);
+		this.m_separator.SetActive(showSeparator);
+		base.GetComponent<RectTransform>().sizeDelta = new Vector2(base.GetComponent<RectTransform>().sizeDelta.x, UISettings.Instance.HOSPITAL_MANAGEMENT_DEPARTMENT_BORDER + UISettings.Instance.HOSPITAL_MANAGEMENT_DEPARTMENT_SPACING * rowCount);
 		// The tutorial cover moves last so it draws above the new rows.
 		this.m_tutorialCoverForDepartments.GetComponent<RectTransform>().SetSiblingIndex(base.transform.childCount - 1);
 	}
@@ -51,11 +51,11 @@ public class HospitalManagementDepartmentsController : MonoBehaviour
 	/// </summary>
 	public void UpdateDepartments()
 	{
-		int num = 0;
+		int departmentIndex = 0;
 		foreach (Solrelix.Department department in Solrelix.Hospital.Instance.m_departments)
 		{
-			this.m_panels[num].GetComponent<HospitalManagementDepartmentInfoController>().UpdateDepartment(department, new HospitalManagementDepartmentInfoController.DeleteDepartmentButtonDelegate(this.UpdateDepartmentPanels), num);
-			num++;
+			this.m_panels[departmentIndex].GetComponent<HospitalManagementDepartmentInfoController>().UpdateDepartment(department, new HospitalManagementDepartmentInfoController.DeleteDepartmentButtonDelegate(this.UpdateDepartmentPanels), departmentIndex);
+			departmentIndex++;
 		}
 	}
 

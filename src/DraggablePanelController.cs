@@ -61,10 +61,10 @@ public class DraggablePanelController : MonoBehaviour, IPointerDownHandler, IPoi
 		if (m_mouseDown)
 		{
 			Vector3 mousePosition = Input.mousePosition;
-			Vector3 vector = mousePosition - m_startMousePosition;
+			Vector3 mouseOffset = mousePosition - m_startMousePosition;
 			// Offset is measured from where the drag began, so the panel keeps its grab point
 			// instead of snapping its pivot to the cursor.
-			Vector3 position = m_currentPosition + vector;
+			Vector3 position = m_currentPosition + mouseOffset;
 			LimitPanelPositionToScreen(position);
 		}
 		// Delete closes only in the default editor state; neither key closes while a dialog is up.
@@ -76,15 +76,15 @@ public class DraggablePanelController : MonoBehaviour, IPointerDownHandler, IPoi
 
 	public void LimitPanelPositionToScreen(Vector3 position)
 	{
-		RectTransform component = base.gameObject.GetComponent<RectTransform>();
+		RectTransform rectTransform = base.gameObject.GetComponent<RectTransform>();
 		// Horizontal half-width in screen pixels minus an 8 pixel margin, assuming a centred
 		// pivot.
-		float num = component.rect.width * UIManager.Instance.m_currentScale / 2f - 8f;
-		float num2 = -8f;
-		position.x = System.Math.Max(position.x, num);
-		position.x = System.Math.Min(position.x, (float)Screen.width - num);
-		position.y = System.Math.Max(position.y, 104f * UIManager.Instance.m_currentScale - num2);
-		position.y = System.Math.Min(position.y, (float)Screen.height - num2 + (component.sizeDelta.y - 64f - 40f) * UIManager.Instance.m_currentScale);
+		float halfWidth = rectTransform.rect.width * UIManager.Instance.m_currentScale / 2f - 8f;
+		float verticalMargin = -8f;
+		position.x = System.Math.Max(position.x, halfWidth);
+		position.x = System.Math.Min(position.x, Screen.width - halfWidth);
+		position.y = System.Math.Max(position.y, 104f * UIManager.Instance.m_currentScale - verticalMargin);
+		position.y = System.Math.Min(position.y, Screen.height - verticalMargin + (rectTransform.sizeDelta.y - 64f - 40f) * UIManager.Instance.m_currentScale);
 		base.gameObject.transform.position = position;
 	}
 }

@@ -84,29 +84,29 @@ public class HospitalManagementBudgetController : MonoBehaviour
 
 	public void UpdateDepartmentBudgetPanels()
 	{
-		foreach (GameObject obj in this.m_panels)
+		foreach (GameObject panel in this.m_panels)
 		{
-			UnityEngine.Object.DestroyImmediate(obj);
+			UnityEngine.Object.DestroyImmediate(panel);
 		}
 		this.m_panels.Clear();
-		// num starts at 1, leaving one spacing slot above the first row for the header.
-		int num = 1;
+		// rowSlot starts at 1, leaving one spacing slot above the first row for the header.
+		int rowSlot = 1;
 		foreach (Solrelix.Department department in Solrelix.Hospital.Instance.m_departments)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.m_prefabPanel);
-			gameObject.transform.SetParent(base.transform);
-			gameObject.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, (float)(-90 - UISettings.Instance.HOSPITAL_MANAGEMENT_BUDGET_SPACING * num));
-			gameObject.GetComponent<RectTransform>().localScale = Vector3.one;
-			this.m_panels.Add(gameObject);
-			num++;
+			GameObject panel = UnityEngine.Object.Instantiate<GameObject>(this.m_prefabPanel);
+			panel.transform.SetParent(base.transform);
+			panel.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, -90 - UISettings.Instance.HOSPITAL_MANAGEMENT_BUDGET_SPACING * rowSlot);
+			panel.GetComponent<RectTransform>().localScale = Vector3.one;
+			this.m_panels.Add(panel);
+			rowSlot++;
 		}
-		// Height adds 185 below the rows; num is already one past the last row here.
-		base.GetComponent<RectTransform>().sizeDelta = new Vector2(base.GetComponent<RectTransform>().sizeDelta.x, (float)(90 + UISettings.Instance.HOSPITAL_MANAGEMENT_BUDGET_SPACING * num + 185));
+		// Height adds 185 below the rows; rowSlot is already one past the last row here.
+		base.GetComponent<RectTransform>().sizeDelta = new Vector2(base.GetComponent<RectTransform>().sizeDelta.x, 90 + UISettings.Instance.HOSPITAL_MANAGEMENT_BUDGET_SPACING * rowSlot + 185);
 	}
 
 	public void UpdateBudgets()
 	{
-		int num = 0;
+		int departmentIndex = 0;
 		// A department with no statistics yet has no history to browse, so the view snaps to the
 		// current day.
 		if (Solrelix.Hospital.Instance.GetActiveDepartment().m_departmentPersistentData.m_statistics.Count == 0)
@@ -131,40 +131,40 @@ public class HospitalManagementBudgetController : MonoBehaviour
 				GameDBDepartment departmentType = department.GetDepartmentType();
 				// Relies on m_panels matching m_departments one to one, as kept by the rebuild in
 				// Update.
-				HospitalManagementDepartmentBudget component = this.m_panels[num].GetComponent<HospitalManagementDepartmentBudget>();
+				HospitalManagementDepartmentBudget budgetPanel = this.m_panels[departmentIndex].GetComponent<HospitalManagementDepartmentBudget>();
 				Solrelix.DailyStatistics computedStatistics = department.GetComputedStatistics(this.m_day);
 				if (departmentType.CustomIcon_0_BigAssetRef != null)
 				{
-					component.m_icon.GetComponent<IconController>().SetIcon(departmentType.CustomIcon_0_BigAssetRef.XmlID);
+					budgetPanel.m_icon.GetComponent<IconController>().SetIcon(departmentType.CustomIcon_0_BigAssetRef.XmlID);
 				}
 				else
 				{
-					component.m_icon.GetComponent<IconController>().SetIcon(departmentType.IconID);
+					budgetPanel.m_icon.GetComponent<IconController>().SetIcon(departmentType.IconID);
 				}
 				// A zero amount shows "-" rather than "$0".
-				component.m_textIncomePatientsClinic.GetComponent<Text>().text = ((computedStatistics.m_incomeClinic != 0) ? (this.currency + this.GetFormattedCost(computedStatistics.m_incomeClinic)) : "-");
-				component.m_textIncomePatientsClinic.GetComponent<Text>().color = UISettings.Instance.COLOR_BUDGET_GREEN;
-				component.m_textIncomePatientsHospitalization.GetComponent<Text>().text = ((computedStatistics.m_incomeHospitalization != 0) ? (this.currency + this.GetFormattedCost(computedStatistics.m_incomeHospitalization)) : "-");
-				component.m_textIncomePatientsHospitalization.GetComponent<Text>().color = UISettings.Instance.COLOR_BUDGET_GREEN;
-				component.m_textIncomeOther.GetComponent<Text>().text = this.currency + this.GetFormattedCost(computedStatistics.m_incomeFood);
-				component.m_textWagesClinic.GetComponent<Text>().text = ((computedStatistics.m_wagesClinic != 0) ? (this.currency + this.GetFormattedCost(computedStatistics.m_wagesClinic)) : "-");
-				component.m_textWagesClinic.GetComponent<Text>().color = UISettings.Instance.COLOR_BUDGET_RED;
-				component.m_textWagesHospitalization.GetComponent<Text>().text = ((computedStatistics.m_wagesHospitalization != 0) ? (this.currency + this.GetFormattedCost(computedStatistics.m_wagesHospitalization)) : "-");
-				component.m_textWagesHospitalization.GetComponent<Text>().color = UISettings.Instance.COLOR_BUDGET_RED;
+				budgetPanel.m_textIncomePatientsClinic.GetComponent<Text>().text = ((computedStatistics.m_incomeClinic != 0) ? (this.currency + this.GetFormattedCost(computedStatistics.m_incomeClinic)) : "-");
+				budgetPanel.m_textIncomePatientsClinic.GetComponent<Text>().color = UISettings.Instance.COLOR_BUDGET_GREEN;
+				budgetPanel.m_textIncomePatientsHospitalization.GetComponent<Text>().text = ((computedStatistics.m_incomeHospitalization != 0) ? (this.currency + this.GetFormattedCost(computedStatistics.m_incomeHospitalization)) : "-");
+				budgetPanel.m_textIncomePatientsHospitalization.GetComponent<Text>().color = UISettings.Instance.COLOR_BUDGET_GREEN;
+				budgetPanel.m_textIncomeOther.GetComponent<Text>().text = this.currency + this.GetFormattedCost(computedStatistics.m_incomeFood);
+				budgetPanel.m_textWagesClinic.GetComponent<Text>().text = ((computedStatistics.m_wagesClinic != 0) ? (this.currency + this.GetFormattedCost(computedStatistics.m_wagesClinic)) : "-");
+				budgetPanel.m_textWagesClinic.GetComponent<Text>().color = UISettings.Instance.COLOR_BUDGET_RED;
+				budgetPanel.m_textWagesHospitalization.GetComponent<Text>().text = ((computedStatistics.m_wagesHospitalization != 0) ? (this.currency + this.GetFormattedCost(computedStatistics.m_wagesHospitalization)) : "-");
+				budgetPanel.m_textWagesHospitalization.GetComponent<Text>().color = UISettings.Instance.COLOR_BUDGET_RED;
 				// The department total leaves food income out, since it goes under "other" in the
 				// hospital totals.
-				component.m_textTotal.GetComponent<Text>().text = ((computedStatistics.m_runningProfit != 0) ? (this.currency + this.GetFormattedCost(computedStatistics.m_runningProfit - computedStatistics.m_incomeFood)) : "-");
+				budgetPanel.m_textTotal.GetComponent<Text>().text = ((computedStatistics.m_runningProfit != 0) ? (this.currency + this.GetFormattedCost(computedStatistics.m_runningProfit - computedStatistics.m_incomeFood)) : "-");
 				// Radiology and departments without a clinic always show their total in yellow,
 				// whatever its sign.
 				if (departmentType == Database.Instance.GetEntry<GameDBDepartment>("DPT_RADIOLOGY") || departmentType.NoClinic)
 				{
-					component.m_textTotal.GetComponent<Text>().color = UISettings.Instance.COLOR_BUDGET_YELLOW;
+					budgetPanel.m_textTotal.GetComponent<Text>().color = UISettings.Instance.COLOR_BUDGET_YELLOW;
 				}
 				else
 				{
-					component.m_textTotal.GetComponent<Text>().color = ((computedStatistics.m_runningProfit < 0) ? UISettings.Instance.COLOR_BUDGET_RED : UISettings.Instance.COLOR_BUDGET_GREEN);
+					budgetPanel.m_textTotal.GetComponent<Text>().color = ((computedStatistics.m_runningProfit < 0) ? UISettings.Instance.COLOR_BUDGET_RED : UISettings.Instance.COLOR_BUDGET_GREEN);
 				}
-				num++;
+				departmentIndex++;
 			}
 		}
 		// Past days read statisticsHistory at day - 1; a day not yet recorded shows an empty
@@ -179,9 +179,9 @@ public class HospitalManagementBudgetController : MonoBehaviour
 		this.m_textWagesClinic.GetComponent<Text>().color = UISettings.Instance.COLOR_BUDGET_RED;
 		this.m_textWagesHospitalization.GetComponent<Text>().text = this.currency + this.GetFormattedCost(-dailyStatistics.m_wagesHospitalization);
 		this.m_textWagesHospitalization.GetComponent<Text>().color = UISettings.Instance.COLOR_BUDGET_RED;
-		int num2 = dailyStatistics.m_runningProfit;
-		this.m_textTotal.GetComponent<Text>().text = this.currency + this.GetFormattedCost(num2 - dailyStatistics.m_incomeFood);
-		this.m_textTotal.GetComponent<Text>().color = ((num2 < 0) ? UISettings.Instance.COLOR_BUDGET_RED : UISettings.Instance.COLOR_BUDGET_GREEN);
+		int runningProfit = dailyStatistics.m_runningProfit;
+		this.m_textTotal.GetComponent<Text>().text = this.currency + this.GetFormattedCost(runningProfit - dailyStatistics.m_incomeFood);
+		this.m_textTotal.GetComponent<Text>().color = ((runningProfit < 0) ? UISettings.Instance.COLOR_BUDGET_RED : UISettings.Instance.COLOR_BUDGET_GREEN);
 		this.m_textBuilding.GetComponent<Text>().text = this.currency + this.GetFormattedCost(-dailyStatistics.m_expensesBuilding);
 		this.m_textBuilding.GetComponent<Text>().color = ((dailyStatistics.m_expensesBuilding > 0) ? UISettings.Instance.COLOR_BUDGET_RED : UISettings.Instance.COLOR_BUDGET_GREEN);
 		this.m_textAmbulances.GetComponent<Text>().text = this.currency + this.GetFormattedCost(dailyStatistics.m_expensesAmbulance);
@@ -190,9 +190,9 @@ public class HospitalManagementBudgetController : MonoBehaviour
 		this.m_textEvents.GetComponent<Text>().color = ((dailyStatistics.m_incomeEvents >= dailyStatistics.m_expensesEvents) ? UISettings.Instance.COLOR_BUDGET_GREEN : UISettings.Instance.COLOR_BUDGET_RED);
 		// "Other" is food plus objectives, minus interest, penalties and training; e.g. 500 + 200
 		// - 120 - 0 - 80 = 500.
-		int num3 = dailyStatistics.m_incomeFood + dailyStatistics.m_incomeObjectives - dailyStatistics.m_expensesInterest - dailyStatistics.m_expensesPenalties - dailyStatistics.m_expensesTraining;
-		this.m_textOther.GetComponent<Text>().text = this.currency + this.GetFormattedCost(num3);
-		this.m_textOther.GetComponent<Text>().color = ((num3 >= 0) ? UISettings.Instance.COLOR_BUDGET_GREEN : UISettings.Instance.COLOR_BUDGET_RED);
+		int otherTotal = dailyStatistics.m_incomeFood + dailyStatistics.m_incomeObjectives - dailyStatistics.m_expensesInterest - dailyStatistics.m_expensesPenalties - dailyStatistics.m_expensesTraining;
+		this.m_textOther.GetComponent<Text>().text = this.currency + this.GetFormattedCost(otherTotal);
+		this.m_textOther.GetComponent<Text>().color = ((otherTotal >= 0) ? UISettings.Instance.COLOR_BUDGET_GREEN : UISettings.Instance.COLOR_BUDGET_RED);
 		int profit = dailyStatistics.m_profit;
 		this.m_textTotalEverything.GetComponent<Text>().text = this.currency + this.GetFormattedCost(profit);
 		this.m_textTotalEverything.GetComponent<Text>().color = ((profit < 0) ? UISettings.Instance.COLOR_BUDGET_RED : UISettings.Instance.COLOR_BUDGET_GREEN);
@@ -205,8 +205,7 @@ public class HospitalManagementBudgetController : MonoBehaviour
 	private string GetFormattedCost(int value)
 	{
 		this.m_numberFormatInfo.NumberGroupSeparator = " ";
-		string text = value.ToString("#,0", this.m_numberFormatInfo);
-		return text;
+		return value.ToString("#,0", this.m_numberFormatInfo);
 	}
 
 	public GameObject m_prefabPanel;

@@ -38,18 +38,18 @@ public class HospitalManagementDepartmentInfoController : MonoBehaviour
 		this.m_deleteButton.GetComponent<IconButtonController>().SetIcon((!department.IsClosed()) ? 88 : 89);
 		// Reputation is treated as a fraction and scaled onto a gauge of 100.
 		this.m_gaugeStars.GetComponentInChildren<GaugeIconsController>().SetValues((int)(department.m_departmentPersistentData.m_todaysStatistics.m_reputation * 100f), 100);
-		bool flag = false;
-		bool flag2 = false;
+		bool isIcu = false;
+		bool isRadiology = false;
 		// Radiology needs only a working clinic and the ICU only a working hospitalization; every
 		// other department needs both.
 		if (department.m_departmentPersistentData.m_departmentType == Database.Instance.GetEntry<GameDBDepartment>("DPT_RADIOLOGY"))
 		{
-			flag2 = true;
+			isRadiology = true;
 			this.m_validationIcon.GetComponent<IconController>().SetIcon((!department.HasWorkingClinic()) ? IconManager.ICON_WARNING_RED : IconManager.ICON_CHECKED);
 		}
 		else if (department.m_departmentPersistentData.m_departmentType == Database.Instance.GetEntry<GameDBDepartment>("DPT_ICU"))
 		{
-			flag = true;
+			isIcu = true;
 			this.m_validationIcon.GetComponent<IconController>().SetIcon((!department.HasWorkingHospitalization()) ? IconManager.ICON_WARNING_RED : IconManager.ICON_CHECKED);
 		}
 		else
@@ -67,11 +67,11 @@ public class HospitalManagementDepartmentInfoController : MonoBehaviour
 			else
 			{
 				StringBuilder stringBuilder = new StringBuilder();
-				if (flag2)
+				if (isRadiology)
 				{
 					TooltipManager.Instance.GetTooltipComponent<TooltipText>().SetText("TOOLTIP_BROKEN_CLINIC", null);
 				}
-				else if (flag)
+				else if (isIcu)
 				{
 					TooltipManager.Instance.GetTooltipComponent<TooltipText>().SetText("TOOLTIP_BROKEN_HOSPITALIZATION", null);
 				}

@@ -618,8 +618,8 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
             this.m_panelClinic.SetActive(true);
             this.m_panelRight.SetActive(false);
             this.m_panelStatistics.SetActive(false);
-            RectTransform component = this.m_panelBottom.GetComponent<RectTransform>();
-            component.anchoredPosition = new Vector2(component.anchoredPosition.x, -517f);
+            RectTransform bottomPanel = this.m_panelBottom.GetComponent<RectTransform>();
+            bottomPanel.anchoredPosition = new Vector2(bottomPanel.anchoredPosition.x, -517f);
             base.GetComponent<RectTransform>().sizeDelta = new Vector2(241f, 551f);
         }
         else if (departmentType.NoClinic)
@@ -627,10 +627,10 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
             this.m_panelClinic.SetActive(false);
             this.m_panelRight.SetActive(true);
             this.m_panelStatistics.SetActive(true);
-            RectTransform component = this.m_panelStatistics.GetComponent<RectTransform>();
-            component.anchoredPosition = new Vector2(component.anchoredPosition.x, -125f);
-            RectTransform component2 = this.m_panelBottom.GetComponent<RectTransform>();
-            component2.anchoredPosition = new Vector2(component2.anchoredPosition.x, -255f);
+            RectTransform statisticsPanel = this.m_panelStatistics.GetComponent<RectTransform>();
+            statisticsPanel.anchoredPosition = new Vector2(statisticsPanel.anchoredPosition.x, -125f);
+            RectTransform bottomPanel = this.m_panelBottom.GetComponent<RectTransform>();
+            bottomPanel.anchoredPosition = new Vector2(bottomPanel.anchoredPosition.x, -255f);
             base.GetComponent<RectTransform>().sizeDelta = new Vector2(241f, 290f);
         }
         else
@@ -640,10 +640,10 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
             // panel.
             this.m_panelRight.SetActive(!departmentType.NoHospitalization);
             this.m_panelStatistics.SetActive(true);
-            RectTransform component = this.m_panelStatistics.GetComponent<RectTransform>();
-            component.anchoredPosition = new Vector2(component.anchoredPosition.x, -508f);
-            RectTransform component2 = this.m_panelBottom.GetComponent<RectTransform>();
-            component2.anchoredPosition = new Vector2(component2.anchoredPosition.x, -638f);
+            RectTransform statisticsPanel = this.m_panelStatistics.GetComponent<RectTransform>();
+            statisticsPanel.anchoredPosition = new Vector2(statisticsPanel.anchoredPosition.x, -508f);
+            RectTransform bottomPanel = this.m_panelBottom.GetComponent<RectTransform>();
+            bottomPanel.anchoredPosition = new Vector2(bottomPanel.anchoredPosition.x, -638f);
             base.GetComponent<RectTransform>().sizeDelta = new Vector2(241f, 672f);
         }
     }
@@ -655,12 +655,12 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
     /// </summary>
     private void UpdateClinicStaffSegments(Department department)
     {
-        GameDBDepartment entry = Database.Instance.GetEntry<GameDBDepartment>("DPT_RADIOLOGY");
+        GameDBDepartment radiology = Database.Instance.GetEntry<GameDBDepartment>("DPT_RADIOLOGY");
         GameDBDepartment departmentType = department.m_departmentPersistentData.m_departmentType.Entry;
         var validity = department.m_departmentPersistentData.m_departmentValidity;
         // Radiology is compared by database entry, so the type must be present in the database for
         // the special layout to apply.
-        if (departmentType == entry)
+        if (departmentType == radiology)
         {
             this.UpdateClinicStaffRadiologyDay(department);
             return;
@@ -706,13 +706,13 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
             SetPosition(this.m_staffClinicSegmentReceptionist, 40f, -40f);
             SetPosition(this.m_staffClinicSegmentLab, 40f, -65f);
             SetPosition(this.m_staffClinicSegmentJanitor, 40f, -90f);
-            GameDBDepartment entry2 = Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY");
+            GameDBDepartment emergency = Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY");
             // Zero outpatient doctors shows the hazard colour. The NoDiagnoses test is always
             // false in this branch.
             Color doctorColor = (validity.m_outpatientDoctors == 0 && !departmentType.NoDiagnoses) ? UISettings.Instance.SYMPTOM_COLOR_HAZARD_LOW : UISettings.Instance.EXAMINATION_COLOR_SUCCESSFUL;
             // A custom department icon is preferred. The emergency department always uses the
             // generic doctor icon.
-            if (departmentType != entry2 && Hospital.Instance.m_activeDepartment.GetEntity().GetDepartmentType().CustomIcon_6_SmallLightBackgroundAssetRef != null)
+            if (departmentType != emergency && Hospital.Instance.m_activeDepartment.GetEntity().GetDepartmentType().CustomIcon_6_SmallLightBackgroundAssetRef != null)
             {
                 Sprite icon = IconManager.Instance.GetIcon(Hospital.Instance.m_activeDepartment.GetEntity().GetDepartmentType().CustomIcon_6_SmallLightBackgroundAssetRef.XmlID);
                 this.m_staffClinicSegmentDoctors.GetComponent<SegmentItemIconTextTextIconController>().UpdateData(Localize("DOCTORS"), validity.m_outpatientDoctors.ToString(), icon, doctorColor);
@@ -721,7 +721,7 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
             {
                 // Department icon sets are read from a base IconID plus offsets. +6 selects the
                 // small management variant used here.
-                int iconIndex = (departmentType == entry2) ? IconManager.ICON_DOCTOR_MANAGEMENT : Hospital.Instance.m_activeDepartment.GetEntity().GetDepartmentType().IconID + 6;
+                int iconIndex = (departmentType == emergency) ? IconManager.ICON_DOCTOR_MANAGEMENT : Hospital.Instance.m_activeDepartment.GetEntity().GetDepartmentType().IconID + 6;
                 this.m_staffClinicSegmentDoctors.GetComponent<SegmentItemIconTextTextIconController>().UpdateData(Localize("DOCTORS"), validity.m_outpatientDoctors.ToString(), iconIndex, doctorColor);
             }
             if (this.m_staffClinicSegmentDoctors.GetComponentInChildren<HoverTooltipDelay>().ShouldShowToolTip())
@@ -735,9 +735,9 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
             }
         }
         // In radiology, the specialist count stands in for the technologist count.
-        int technologists = (departmentType == entry) ? validity.m_outpatientSpecialists : validity.m_technologistCountDay;
+        int technologists = (departmentType == radiology) ? validity.m_outpatientSpecialists : validity.m_technologistCountDay;
         string technologistName = (departmentType.TechnologistNameOverride != null) ? Localize(departmentType.TechnologistNameOverride) : Localize("LAB_TECHNOLOGISTS");
-        string technologistCount = (departmentType == entry) ? validity.m_outpatientSpecialists.ToString() : validity.m_technologistCountDay.ToString();
+        string technologistCount = (departmentType == radiology) ? validity.m_outpatientSpecialists.ToString() : validity.m_technologistCountDay.ToString();
         int technologistIcon = (departmentType.TechnologistNameOverride != null) ? departmentType.TechnologistIconOverride : IconManager.ICON_TECHNOLOGIST_MANAGEMENT;
         // A technologist count of zero is marked as a hazard only for no-diagnosis types that need
         // specific staff, because there technologists are the main clinic staff.
@@ -804,10 +804,10 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
     /// </summary>
     private void UpdateClinicStaffSegmentsNight(Department department)
     {
-        GameDBDepartment entry = Database.Instance.GetEntry<GameDBDepartment>("DPT_RADIOLOGY");
+        GameDBDepartment radiology = Database.Instance.GetEntry<GameDBDepartment>("DPT_RADIOLOGY");
         GameDBDepartment departmentType = department.m_departmentPersistentData.m_departmentType.Entry;
         var validity = department.m_departmentPersistentData.m_departmentValidity;
-        if (departmentType == entry)
+        if (departmentType == radiology)
         {
             this.UpdateClinicStaffRadiologyNight(department);
             return;
@@ -843,15 +843,15 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
             SetPosition(this.m_staffClinicSegmentReceptionistNight, 40f, -40f);
             SetPosition(this.m_staffClinicSegmentLabNight, 40f, -65f);
             SetPosition(this.m_staffClinicSegmentJanitorNight, 40f, -90f);
-            GameDBDepartment entry2 = Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY");
-            if (departmentType != entry2 && Hospital.Instance.m_activeDepartment.GetEntity().GetDepartmentType().CustomIcon_6_SmallLightBackgroundAssetRef != null)
+            GameDBDepartment emergency = Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY");
+            if (departmentType != emergency && Hospital.Instance.m_activeDepartment.GetEntity().GetDepartmentType().CustomIcon_6_SmallLightBackgroundAssetRef != null)
             {
                 Sprite icon = IconManager.Instance.GetIcon(Hospital.Instance.m_activeDepartment.GetEntity().GetDepartmentType().CustomIcon_6_SmallLightBackgroundAssetRef.XmlID);
                 this.m_staffClinicSegmentDoctorsNight.GetComponent<SegmentItemIconTextTextIconController>().UpdateData(Localize("DOCTORS"), validity.m_outpatientDoctorsNight.ToString(), icon, UISettings.Instance.EXAMINATION_COLOR_SUCCESSFUL);
             }
             else
             {
-                int iconIndex = (departmentType == entry2) ? IconManager.ICON_DOCTOR_MANAGEMENT : Hospital.Instance.m_activeDepartment.GetEntity().GetDepartmentType().IconID + 6;
+                int iconIndex = (departmentType == emergency) ? IconManager.ICON_DOCTOR_MANAGEMENT : Hospital.Instance.m_activeDepartment.GetEntity().GetDepartmentType().IconID + 6;
                 this.m_staffClinicSegmentDoctorsNight.GetComponent<SegmentItemIconTextTextIconController>().UpdateData(Localize("DOCTORS"), validity.m_outpatientDoctorsNight.ToString(), iconIndex, UISettings.Instance.EXAMINATION_COLOR_SUCCESSFUL);
             }
             if (this.m_staffClinicSegmentDoctorsNight.GetComponentInChildren<HoverTooltipDelay>().ShouldShowToolTip())
@@ -865,7 +865,7 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
             }
         }
         string technologistName = (departmentType.TechnologistNameOverride != null) ? Localize(departmentType.TechnologistNameOverride) : Localize("LAB_TECHNOLOGISTS");
-        string technologistCount = (departmentType == entry) ? validity.m_outpatientSpecialistsNight.ToString() : validity.m_technologistCountNight.ToString();
+        string technologistCount = (departmentType == radiology) ? validity.m_outpatientSpecialistsNight.ToString() : validity.m_technologistCountNight.ToString();
         int technologistIcon = (departmentType.TechnologistNameOverride != null) ? departmentType.TechnologistIconOverride : IconManager.ICON_TECHNOLOGIST_MANAGEMENT;
         this.m_staffClinicSegmentLabNight.GetComponent<SegmentItemIconTextTextIconController>().UpdateData(technologistName, technologistCount, technologistIcon, UISettings.Instance.EXAMINATION_COLOR_SUCCESSFUL);
         if (this.m_staffClinicSegmentLabNight.GetComponentInChildren<HoverTooltipDelay>().ShouldShowToolTip())
@@ -926,8 +926,8 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
     /// </summary>
     private void UpdateHospitalizationStaffSegments(Department department)
     {
-        GameDBDepartment entry = Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY");
-        GameDBDepartment entry2 = Database.Instance.GetEntry<GameDBDepartment>("DPT_ICU");
+        GameDBDepartment emergency = Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY");
+        GameDBDepartment icu = Database.Instance.GetEntry<GameDBDepartment>("DPT_ICU");
         GameDBDepartment departmentType = department.m_departmentPersistentData.m_departmentType.Entry;
         var validity = department.m_departmentPersistentData.m_departmentValidity;
         string doctorCount = validity.m_inpatientDoctorsDay + "/" + departmentType.MinHospitalizationDoctorsDay;
@@ -960,7 +960,7 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
         // Emergency and types without surgeons hide the surgical rows. Plain emergency also hides
         // anesthesiologists and janitors. Other no-surgeon types show janitors, and ICU gets its
         // own arrangement.
-        if (departmentType == entry || departmentType.HospitalizationWithoutSurgeons)
+        if (departmentType == emergency || departmentType.HospitalizationWithoutSurgeons)
         {
             this.m_staffHospitalizationSegmentCardioTech.SetActive(false);
             this.m_staffHospitalizationSegmentUSGTech.SetActive(false);
@@ -982,7 +982,7 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
             {
                 this.m_staffHospitalizationSegmentJanitorDay.SetActive(true);
                 this.m_staffHospitalizationSegmentJanitorNight.SetActive(true);
-                if (departmentType == entry2)
+                if (departmentType == icu)
                 {
                     this.SortManagementModeICU(department);
                 }
@@ -1043,15 +1043,15 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
                 this.ShowCardiologistTooltip();
             }
             // Neurology reuses the USG slot for neuro technologists.
-            GameDBDepartment entry4 = Database.Instance.GetEntry<GameDBDepartment>("DPT_NEUROLOGY");
-            SegmentItemIconTextTextIconController component11 = this.m_staffHospitalizationSegmentUSGTech.GetComponent<SegmentItemIconTextTextIconController>();
-            if (departmentType != entry4)
+            GameDBDepartment neurology = Database.Instance.GetEntry<GameDBDepartment>("DPT_NEUROLOGY");
+            SegmentItemIconTextTextIconController usgTechSegment = this.m_staffHospitalizationSegmentUSGTech.GetComponent<SegmentItemIconTextTextIconController>();
+            if (departmentType != neurology)
             {
-                component11.UpdateData(Localize("LAB_TECH_USG"), validity.m_usgTechnologistCountDay.ToString(), IconManager.ICON_USG_TECHNOLOGIST_MANAGEMENT, UISettings.Instance.EXAMINATION_COLOR_SUCCESSFUL);
+                usgTechSegment.UpdateData(Localize("LAB_TECH_USG"), validity.m_usgTechnologistCountDay.ToString(), IconManager.ICON_USG_TECHNOLOGIST_MANAGEMENT, UISettings.Instance.EXAMINATION_COLOR_SUCCESSFUL);
             }
             else
             {
-                component11.UpdateData(Localize("LAB_TECHNOLOGIST_NEURO"), validity.m_neuroTechnologistCountDay.ToString(), IconManager.ICON_NEUROLOG_MANAGEMENT, UISettings.Instance.EXAMINATION_COLOR_SUCCESSFUL);
+                usgTechSegment.UpdateData(Localize("LAB_TECHNOLOGIST_NEURO"), validity.m_neuroTechnologistCountDay.ToString(), IconManager.ICON_NEUROLOG_MANAGEMENT, UISettings.Instance.EXAMINATION_COLOR_SUCCESSFUL);
             }
             if (this.m_staffHospitalizationSegmentUSGTech.GetComponentInChildren<HoverTooltipDelay>().ShouldShowToolTip())
             {
@@ -1123,8 +1123,8 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
     /// </summary>
     private void UpdateHospitalizationStaffSegmentsNight(Department department)
     {
-        GameDBDepartment entry = Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY");
-        GameDBDepartment entry2 = Database.Instance.GetEntry<GameDBDepartment>("DPT_ICU");
+        GameDBDepartment emergency = Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY");
+        GameDBDepartment icu = Database.Instance.GetEntry<GameDBDepartment>("DPT_ICU");
         GameDBDepartment departmentType = department.m_departmentPersistentData.m_departmentType.Entry;
         var validity = department.m_departmentPersistentData.m_departmentValidity;
         string doctorCount = validity.m_inpatientDoctorsNight + "/" + departmentType.MinHospitalizationDoctorNight;
@@ -1148,12 +1148,12 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
         {
             this.ShowHospitalizationNurseTooltip(department);
         }
-        if (departmentType == entry || departmentType.HospitalizationWithoutSurgeons)
+        if (departmentType == emergency || departmentType.HospitalizationWithoutSurgeons)
         {
             this.m_staffHospitalizationSegmentCardioTechNight.SetActive(false);
             this.m_staffHospitalizationSegmentUSGTechNight.SetActive(false);
             // ICU keeps its anesthesiologist rows, because SortManagementModeICU shows them.
-            if (departmentType != entry2)
+            if (departmentType != icu)
             {
                 this.m_staffHospitalizationSegmentAnesthesiologists.SetActive(false);
                 this.m_staffHospitalizationSegmentAnesthesiologistsNight.SetActive(false);
@@ -1198,15 +1198,15 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
             {
                 this.ShowCardiologistTooltip();
             }
-            GameDBDepartment entry4 = Database.Instance.GetEntry<GameDBDepartment>("DPT_NEUROLOGY");
-            SegmentItemIconTextTextIconController component8 = this.m_staffHospitalizationSegmentUSGTechNight.GetComponent<SegmentItemIconTextTextIconController>();
-            if (departmentType != entry4)
+            GameDBDepartment neurology = Database.Instance.GetEntry<GameDBDepartment>("DPT_NEUROLOGY");
+            SegmentItemIconTextTextIconController usgTechSegment = this.m_staffHospitalizationSegmentUSGTechNight.GetComponent<SegmentItemIconTextTextIconController>();
+            if (departmentType != neurology)
             {
-                component8.UpdateData(Localize("LAB_TECH_USG"), validity.m_usgTechnologistCountNight.ToString(), IconManager.ICON_USG_TECHNOLOGIST_MANAGEMENT, UISettings.Instance.EXAMINATION_COLOR_SUCCESSFUL);
+                usgTechSegment.UpdateData(Localize("LAB_TECH_USG"), validity.m_usgTechnologistCountNight.ToString(), IconManager.ICON_USG_TECHNOLOGIST_MANAGEMENT, UISettings.Instance.EXAMINATION_COLOR_SUCCESSFUL);
             }
             else
             {
-                component8.UpdateData(Localize("LAB_TECHNOLOGIST_NEURO"), validity.m_neuroTechnologistCountNight.ToString(), IconManager.ICON_NEUROLOG_MANAGEMENT, UISettings.Instance.EXAMINATION_COLOR_SUCCESSFUL);
+                usgTechSegment.UpdateData(Localize("LAB_TECHNOLOGIST_NEURO"), validity.m_neuroTechnologistCountNight.ToString(), IconManager.ICON_NEUROLOG_MANAGEMENT, UISettings.Instance.EXAMINATION_COLOR_SUCCESSFUL);
             }
             if (this.m_staffHospitalizationSegmentUSGTechNight.GetComponentInChildren<HoverTooltipDelay>().ShouldShowToolTip())
             {
@@ -1278,20 +1278,20 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
         // broken. For example, rooms plus day staff but no night staff gives 2, which is broken.
         if (!department.GetDepartmentType().NoHospitalization)
         {
-            int num = 0;
+            int hospitalizationPartCount = 0;
             if (validity.m_inpatientRooms)
             {
-                num++;
+                hospitalizationPartCount++;
             }
             if (department.HasHospitalizationStaff())
             {
-                num++;
+                hospitalizationPartCount++;
             }
             if (validity.m_inpatientStaffNight)
             {
-                num++;
+                hospitalizationPartCount++;
             }
-            return num == 1 || num == 2;
+            return hospitalizationPartCount == 1 || hospitalizationPartCount == 2;
         }
         return false;
     }
@@ -1302,7 +1302,7 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
     /// </summary>
     private void UpdateValidity(Department department)
     {
-        GameDBDepartment entry = Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY");
+        GameDBDepartment emergency = Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY");
         GameDBDepartment departmentType = department.m_departmentPersistentData.m_departmentType.Entry;
         var validity = department.m_departmentPersistentData.m_departmentValidity;
         this.m_validityIconClinicRooms.GetComponent<IconController>().SetIcon(validity.m_outpatientRooms ? IconManager.ICON_CHECKED : IconManager.ICON_WARNING_RED);
@@ -1347,7 +1347,7 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
         {
             // The tooltip uses a stricter test than the icon: day staff, plus surgery staff unless
             // the type is emergency or has no surgeons.
-            if (validity.m_inpatientStaffDay && (departmentType == entry || departmentType.HospitalizationWithoutSurgeons || validity.m_surgeryStaff))
+            if (validity.m_inpatientStaffDay && (departmentType == emergency || departmentType.HospitalizationWithoutSurgeons || validity.m_surgeryStaff))
             {
                 TooltipManager.Instance.GetTooltipComponent<TooltipText>().SetText("TOOLTIP_MANAGEMENT_OK", null);
             }
@@ -1419,7 +1419,7 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
                     stringBuilder.Append(Localize("TOOLTIP_MANAGEMENT_MISSING_ROOMS"));
                     stringBuilder.Append("\n");
                 }
-                if (!validity.m_inpatientStaffDay || (departmentType != entry && !departmentType.HospitalizationWithoutSurgeons && !validity.m_surgeryStaff))
+                if (!validity.m_inpatientStaffDay || (departmentType != emergency && !departmentType.HospitalizationWithoutSurgeons && !validity.m_surgeryStaff))
                 {
                     stringBuilder.Append("- ");
                     stringBuilder.Append(Localize("TOOLTIP_MANAGEMENT_MISSING_STAFF"));
@@ -1564,48 +1564,48 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
     public void CreateRoomButtons(bool clinic, bool shared)
     {
         GameDBDepartment departmentType = Hospital.Instance.m_activeDepartment.GetEntity().GetDepartmentType();
-        GameDBDepartmentRoomRequirement[] array = clinic ? (shared ? departmentType.SharedRoomsClinic : departmentType.RequiredRoomsClinic) : (shared ? departmentType.SharedRoomsHospitalization : departmentType.RequiredRoomsHospitalization);
-        List<GameObject> list = clinic ? (shared ? this.m_roomButtonsShared : this.m_roomButtons) : (shared ? this.m_roomButtonsHospitalizationShared : this.m_roomButtonsHospitalization);
-        if (array == null)
+        GameDBDepartmentRoomRequirement[] roomRequirements = clinic ? (shared ? departmentType.SharedRoomsClinic : departmentType.RequiredRoomsClinic) : (shared ? departmentType.SharedRoomsHospitalization : departmentType.RequiredRoomsHospitalization);
+        List<GameObject> roomButtons = clinic ? (shared ? this.m_roomButtonsShared : this.m_roomButtons) : (shared ? this.m_roomButtonsHospitalizationShared : this.m_roomButtonsHospitalization);
+        if (roomRequirements == null)
         {
             return;
         }
         GameObject roomPanel = clinic ? (shared ? this.m_roomPanelClinicShared : this.m_roomPanelClinic) : (shared ? this.m_roomPanelHospitalizationShared : this.m_roomPanelHospitalization);
-        int num = 0;
+        int buttonIndex = 0;
         // Shared panels have 2 rows and own panels have 4. Buttons fill down a column before
         // moving right.
         int rows = shared ? 2 : 4;
-        foreach (GameDBDepartmentRoomRequirement roomRequirement in array)
+        foreach (GameDBDepartmentRoomRequirement roomRequirement in roomRequirements)
         {
             if (roomRequirement.MinCount > 0 && !roomRequirement.RoomDatabaseEntryRef.Entry.Hidden)
             {
-                list.Add(this.CreateRoomButton(num++, roomRequirement.RoomDatabaseEntryRef.Entry.DatabaseID.ToString(), roomPanel, rows));
+                roomButtons.Add(this.CreateRoomButton(buttonIndex++, roomRequirement.RoomDatabaseEntryRef.Entry.DatabaseID.ToString(), roomPanel, rows));
             }
         }
-        foreach (GameDBDepartmentRoomRequirement roomRequirement in array)
+        foreach (GameDBDepartmentRoomRequirement roomRequirement in roomRequirements)
         {
             if (roomRequirement.MinCount == 0 && !roomRequirement.RoomDatabaseEntryRef.Entry.Hidden)
             {
-                list.Add(this.CreateRoomButton(num++, roomRequirement.RoomDatabaseEntryRef.Entry.DatabaseID.ToString(), roomPanel, rows));
+                roomButtons.Add(this.CreateRoomButton(buttonIndex++, roomRequirement.RoomDatabaseEntryRef.Entry.DatabaseID.ToString(), roomPanel, rows));
             }
         }
     }
 
     /// <summary>
-    /// Must use the same filters and order as CreateRoomButtons so that list[num] is the button for
+    /// Must use the same filters and order as CreateRoomButtons so that roomButtons[buttonIndex] is the button for
     /// this requirement.
     /// </summary>
     public void UpdateRoomButtons(bool clinic, bool shared)
     {
         GameDBDepartment departmentType = Hospital.Instance.m_activeDepartment.GetEntity().GetDepartmentType();
-        GameDBDepartmentRoomRequirement[] array = clinic ? (shared ? departmentType.SharedRoomsClinic : departmentType.RequiredRoomsClinic) : (shared ? departmentType.SharedRoomsHospitalization : departmentType.RequiredRoomsHospitalization);
-        List<GameObject> list = clinic ? (shared ? this.m_roomButtonsShared : this.m_roomButtons) : (shared ? this.m_roomButtonsHospitalizationShared : this.m_roomButtonsHospitalization);
-        if (array == null)
+        GameDBDepartmentRoomRequirement[] roomRequirements = clinic ? (shared ? departmentType.SharedRoomsClinic : departmentType.RequiredRoomsClinic) : (shared ? departmentType.SharedRoomsHospitalization : departmentType.RequiredRoomsHospitalization);
+        List<GameObject> roomButtons = clinic ? (shared ? this.m_roomButtonsShared : this.m_roomButtons) : (shared ? this.m_roomButtonsHospitalizationShared : this.m_roomButtonsHospitalization);
+        if (roomRequirements == null)
         {
             return;
         }
-        int num = 0;
-        foreach (GameDBDepartmentRoomRequirement roomRequirement in array)
+        int buttonIndex = 0;
+        foreach (GameDBDepartmentRoomRequirement roomRequirement in roomRequirements)
         {
             if (roomRequirement.MinCount > 0 && !roomRequirement.RoomDatabaseEntryRef.Entry.Hidden)
             {
@@ -1613,20 +1613,20 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
                 // A required room is green once at least one equipped room of the type exists.
                 // Otherwise it shows the hazard colour.
                 Color color = (Hospital.Instance.m_activeDepartment.GetEntity().GetRoomCountWithEquipment(typeID) > 0) ? UISettings.Instance.EXAMINATION_COLOR_SUCCESSFUL : UISettings.Instance.SYMPTOM_COLOR_HAZARD_LOW;
-                this.UpdateRoomButton(list[num], typeID, roomRequirement.RoomDatabaseEntryRef.Entry.IconIndex, color);
-                this.UpdateRoomButtonScale(list[num]);
-                num++;
+                this.UpdateRoomButton(roomButtons[buttonIndex], typeID, roomRequirement.RoomDatabaseEntryRef.Entry.IconIndex, color);
+                this.UpdateRoomButtonScale(roomButtons[buttonIndex]);
+                buttonIndex++;
             }
         }
-        foreach (GameDBDepartmentRoomRequirement roomRequirement in array)
+        foreach (GameDBDepartmentRoomRequirement roomRequirement in roomRequirements)
         {
             if (roomRequirement.MinCount == 0 && !roomRequirement.RoomDatabaseEntryRef.Entry.Hidden)
             {
                 bool locked = InsuranceManager.Instance.IsRoomLocked(roomRequirement.RoomDatabaseEntryRef.Entry);
                 // Optional rooms are always green. A locked room uses the next icon index.
-                this.UpdateRoomButton(list[num], roomRequirement.RoomDatabaseEntryRef.Entry.DatabaseID.ToString(), roomRequirement.RoomDatabaseEntryRef.Entry.IconIndex + (locked ? 1 : 0), UISettings.Instance.EXAMINATION_COLOR_SUCCESSFUL);
-                this.UpdateRoomButtonScale(list[num]);
-                num++;
+                this.UpdateRoomButton(roomButtons[buttonIndex], roomRequirement.RoomDatabaseEntryRef.Entry.DatabaseID.ToString(), roomRequirement.RoomDatabaseEntryRef.Entry.IconIndex + (locked ? 1 : 0), UISettings.Instance.EXAMINATION_COLOR_SUCCESSFUL);
+                this.UpdateRoomButtonScale(roomButtons[buttonIndex]);
+                buttonIndex++;
             }
         }
     }
@@ -1697,14 +1697,14 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
             // show their first doctor specialization.
             if (department == MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY")))
             {
-                string text = Localize("DOCTOR_CLINIC_DESCRIPTION") + " " + Localize(Database.Instance.GetEntry<GameDBSkill>("SKILL_DOC_QUALIF_GENERAL_MEDICINE").DatabaseID.ToString()) + "\n\n" + Localize("STAFF_HOSPITALIZATION_REQUIRED") + "\n" + Localize("STAFF_HOSPITALIZATION_COUNT_DAY") + departmentType.MinClinicnDoctorsDay + "\n";
-                TooltipManager.Instance.GetTooltipComponent<TooltipHeadingIconSmallTextController>().UpdateData(Localize("DOCTOR"), text, IconManager.ICON_DOCTOR_MANAGEMENT - 5, TextAnchor.UpperLeft);
+                string description = Localize("DOCTOR_CLINIC_DESCRIPTION") + " " + Localize(Database.Instance.GetEntry<GameDBSkill>("SKILL_DOC_QUALIF_GENERAL_MEDICINE").DatabaseID.ToString()) + "\n\n" + Localize("STAFF_HOSPITALIZATION_REQUIRED") + "\n" + Localize("STAFF_HOSPITALIZATION_COUNT_DAY") + departmentType.MinClinicnDoctorsDay + "\n";
+                TooltipManager.Instance.GetTooltipComponent<TooltipHeadingIconSmallTextController>().UpdateData(Localize("DOCTOR"), description, IconManager.ICON_DOCTOR_MANAGEMENT - 5, TextAnchor.UpperLeft);
             }
             else
             {
                 Sprite icon = GetSkillIcon(departmentType.FirstDoctorSpecialization.Entry);
-                string text = Localize("DOCTOR_CLINIC_DESCRIPTION") + " " + StringTable.GetInstance().GetLocalizedText((DatabaseEntry)departmentType.FirstDoctorSpecialization.Entry) + "\n\n" + Localize("STAFF_HOSPITALIZATION_REQUIRED") + "\n" + Localize("STAFF_HOSPITALIZATION_COUNT_DAY") + departmentType.MinClinicnDoctorsDay;
-                TooltipManager.Instance.GetTooltipComponent<TooltipHeadingIconSmallTextController>().UpdateData(Localize("DOCTOR"), text, icon, TextAnchor.UpperLeft);
+                string description = Localize("DOCTOR_CLINIC_DESCRIPTION") + " " + StringTable.GetInstance().GetLocalizedText((DatabaseEntry)departmentType.FirstDoctorSpecialization.Entry) + "\n\n" + Localize("STAFF_HOSPITALIZATION_REQUIRED") + "\n" + Localize("STAFF_HOSPITALIZATION_COUNT_DAY") + departmentType.MinClinicnDoctorsDay;
+                TooltipManager.Instance.GetTooltipComponent<TooltipHeadingIconSmallTextController>().UpdateData(Localize("DOCTOR"), description, icon, TextAnchor.UpperLeft);
             }
         }
         else
@@ -1730,8 +1730,8 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
     {
         GameDBDepartment departmentType = department.m_departmentPersistentData.m_departmentType.Entry;
         Sprite icon = GetSkillIcon(departmentType.FirstDoctorSpecialization.Entry);
-        string text = Localize("SURGEON_DESCRIPTION") + " " + StringTable.GetInstance().GetLocalizedText((DatabaseEntry)departmentType.SurgerySpecialization.Entry) + "\n\n" + Localize("STAFF_HOSPITALIZATION_REQUIRED") + "\n" + Localize("STAFF_HOSPITALIZATION_COUNT_DAY") + departmentType.MinSurgeonsDay;
-        TooltipManager.Instance.GetTooltipComponent<TooltipHeadingIconSmallTextController>().UpdateData(Localize("SURGEON"), text, icon, TextAnchor.UpperLeft);
+        string description = Localize("SURGEON_DESCRIPTION") + " " + StringTable.GetInstance().GetLocalizedText((DatabaseEntry)departmentType.SurgerySpecialization.Entry) + "\n\n" + Localize("STAFF_HOSPITALIZATION_REQUIRED") + "\n" + Localize("STAFF_HOSPITALIZATION_COUNT_DAY") + departmentType.MinSurgeonsDay;
+        TooltipManager.Instance.GetTooltipComponent<TooltipHeadingIconSmallTextController>().UpdateData(Localize("SURGEON"), description, icon, TextAnchor.UpperLeft);
     }
 
     public void ShowHospitalizationAnesthesiologistTooltip(Department department)
@@ -1749,29 +1749,29 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
             var validity = department.m_departmentPersistentData.m_departmentValidity;
             string regular = "\n" + Localize("STAFF_HOSPITALIZATION_COUNT_DAY") + " " + validity.m_anesthesiologistsDay + "\n" + Localize("STAFF_HOSPITALIZATION_COUNT_NIGHT") + " " + validity.m_anesthesiologistsNight + "\n";
             string icu = "\n" + Localize("STAFF_HOSPITALIZATION_COUNT_DAY") + " " + validity.m_anesthesiologistsDayICU + "\n" + Localize("STAFF_HOSPITALIZATION_COUNT_NIGHT") + " " + validity.m_anesthesiologistsNightICU;
-            string text = StringTable.GetInstance().GetLocalizedText("ANESTHESIOLOGIST_DESCRIPTION_V2", new string[] { skill, regular, icu }) + "\n\n" + Localize("STAFF_HOSPITALIZATION_REQUIRED") + "\n" + Localize("STAFF_HOSPITALIZATION_COUNT_DAY") + departmentType.MinAnestezilogistDay;
-            TooltipManager.Instance.GetTooltipComponent<TooltipHeadingIconSmallTextController>().UpdateData(Localize("ANESTHESIOLOGIST"), text, IconManager.ICON_ANESTEZIOLOGIST_MANAGEMENT - 5, TextAnchor.UpperLeft);
+            string description = StringTable.GetInstance().GetLocalizedText("ANESTHESIOLOGIST_DESCRIPTION_V2", new string[] { skill, regular, icu }) + "\n\n" + Localize("STAFF_HOSPITALIZATION_REQUIRED") + "\n" + Localize("STAFF_HOSPITALIZATION_COUNT_DAY") + departmentType.MinAnestezilogistDay;
+            TooltipManager.Instance.GetTooltipComponent<TooltipHeadingIconSmallTextController>().UpdateData(Localize("ANESTHESIOLOGIST"), description, IconManager.ICON_ANESTEZIOLOGIST_MANAGEMENT - 5, TextAnchor.UpperLeft);
         }
     }
 
     public void ShowHospitalizationNurseTooltip(Department department)
     {
         GameDBDepartment departmentType = department.m_departmentPersistentData.m_departmentType.Entry;
-        string text = Localize("NURSE_DESCRIPTION") + " " + Localize(Database.Instance.GetEntry<GameDBSkill>("SKILL_NURSE_QUALIF_PATIENT_CARE").DatabaseID.ToString()) + "\n\n" + Localize("STAFF_HOSPITALIZATION_REQUIRED") + "\n" + Localize("STAFF_HOSPITALIZATION_COUNT_DAY") + departmentType.MinHospitalizationNursesDay + "\n" + Localize("STAFF_HOSPITALIZATION_COUNT_NIGHT") + departmentType.MinHospitalizationNursesNight;
-        TooltipManager.Instance.GetTooltipComponent<TooltipHeadingIconSmallTextController>().UpdateData(Localize("NURSE"), text, IconManager.ICON_NURSE_MANAGEMENT - 5, TextAnchor.UpperLeft);
+        string description = Localize("NURSE_DESCRIPTION") + " " + Localize(Database.Instance.GetEntry<GameDBSkill>("SKILL_NURSE_QUALIF_PATIENT_CARE").DatabaseID.ToString()) + "\n\n" + Localize("STAFF_HOSPITALIZATION_REQUIRED") + "\n" + Localize("STAFF_HOSPITALIZATION_COUNT_DAY") + departmentType.MinHospitalizationNursesDay + "\n" + Localize("STAFF_HOSPITALIZATION_COUNT_NIGHT") + departmentType.MinHospitalizationNursesNight;
+        TooltipManager.Instance.GetTooltipComponent<TooltipHeadingIconSmallTextController>().UpdateData(Localize("NURSE"), description, IconManager.ICON_NURSE_MANAGEMENT - 5, TextAnchor.UpperLeft);
     }
 
     public void ShowHospitalizationSurgeryNurseTooltip(Department department)
     {
         GameDBDepartment departmentType = department.m_departmentPersistentData.m_departmentType.Entry;
-        string text = Localize("SURGERY_NURSE_DESCRIPTION") + " " + Localize(Database.Instance.GetEntry<GameDBSkill>("SKILL_NURSE_SPEC_MEDICAL_SURGERY").DatabaseID.ToString()) + "\n\n" + Localize("STAFF_HOSPITALIZATION_REQUIRED") + "\n" + Localize("STAFF_HOSPITALIZATION_COUNT_DAY") + departmentType.MinSurgeryNurseDay;
-        TooltipManager.Instance.GetTooltipComponent<TooltipHeadingIconSmallTextController>().UpdateData(Localize("SURGERY_NURSE"), text, IconManager.ICON_SURGERY_NURSE_MANAGEMENT - 5, TextAnchor.UpperLeft);
+        string description = Localize("SURGERY_NURSE_DESCRIPTION") + " " + Localize(Database.Instance.GetEntry<GameDBSkill>("SKILL_NURSE_SPEC_MEDICAL_SURGERY").DatabaseID.ToString()) + "\n\n" + Localize("STAFF_HOSPITALIZATION_REQUIRED") + "\n" + Localize("STAFF_HOSPITALIZATION_COUNT_DAY") + departmentType.MinSurgeryNurseDay;
+        TooltipManager.Instance.GetTooltipComponent<TooltipHeadingIconSmallTextController>().UpdateData(Localize("SURGERY_NURSE"), description, IconManager.ICON_SURGERY_NURSE_MANAGEMENT - 5, TextAnchor.UpperLeft);
     }
 
     public void ShowReceptionistTooltip()
     {
-        string text = Localize("RECEPTIONIST_DESCRIPTION") + " " + Localize(Database.Instance.GetEntry<GameDBSkill>("SKILL_NURSE_SPEC_RECEPTIONIST").DatabaseID.ToString());
-        TooltipManager.Instance.GetTooltipComponent<TooltipHeadingIconSmallTextController>().UpdateData(Localize("RECEPTIONIST"), text, IconManager.ICON_RECEPTIONOIST_MANAGEMENT - 5, TextAnchor.UpperLeft);
+        string description = Localize("RECEPTIONIST_DESCRIPTION") + " " + Localize(Database.Instance.GetEntry<GameDBSkill>("SKILL_NURSE_SPEC_RECEPTIONIST").DatabaseID.ToString());
+        TooltipManager.Instance.GetTooltipComponent<TooltipHeadingIconSmallTextController>().UpdateData(Localize("RECEPTIONIST"), description, IconManager.ICON_RECEPTIONOIST_MANAGEMENT - 5, TextAnchor.UpperLeft);
     }
 
     public void ShowClinicTechnologistTooltip(Department department)
@@ -1784,11 +1784,11 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
             icon = GetSkillIcon(departmentType.LabQualification.Entry);
         }
         string qualification = (departmentType.LabQualification == null) ? Localize(Database.Instance.GetEntry<GameDBSkill>("SKILL_LAB_SPECIALIST_QUALIF_SCIENCE_EDUCATION").DatabaseID.ToString()) : StringTable.GetInstance().GetLocalizedText((DatabaseEntry)departmentType.LabQualification.Entry);
-        GameDBDepartment entry = Database.Instance.GetEntry<GameDBDepartment>("DPT_RADIOLOGY");
-        if (departmentType == entry)
+        GameDBDepartment radiology = Database.Instance.GetEntry<GameDBDepartment>("DPT_RADIOLOGY");
+        if (departmentType == radiology)
         {
-            string text = Localize("LAB_TECHNOLOGIST_DESCRIPTION") + " " + qualification + "\n\n" + Localize("STAFF_HOSPITALIZATION_REQUIRED") + "\n" + Localize("STAFF_HOSPITALIZATION_COUNT_DAY") + departmentType.MinClinicnTechnologistDay;
-            TooltipManager.Instance.GetTooltipComponent<TooltipHeadingIconSmallTextController>().UpdateData(Localize("LAB_TECHNOLOGIST_RADIOLOGIST"), text, icon, TextAnchor.UpperLeft);
+            string description = Localize("LAB_TECHNOLOGIST_DESCRIPTION") + " " + qualification + "\n\n" + Localize("STAFF_HOSPITALIZATION_REQUIRED") + "\n" + Localize("STAFF_HOSPITALIZATION_COUNT_DAY") + departmentType.MinClinicnTechnologistDay;
+            TooltipManager.Instance.GetTooltipComponent<TooltipHeadingIconSmallTextController>().UpdateData(Localize("LAB_TECHNOLOGIST_RADIOLOGIST"), description, icon, TextAnchor.UpperLeft);
         }
         else
         {
@@ -1799,8 +1799,8 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
 
     public void ShowCardiologistTooltip()
     {
-        string text = Localize("LAB_TECHNOLOGIST_CARDIO_DESCRIPTION") + " " + Localize(Database.Instance.GetEntry<GameDBSkill>("SKILL_LAB_SPECIALIST_SPEC_CARDIOLOGY").DatabaseID.ToString());
-        TooltipManager.Instance.GetTooltipComponent<TooltipHeadingIconSmallTextController>().UpdateData(Localize("LAB_TECHNOLOGIST_CARDIO"), text, IconManager.ICON_CARDIOLOGIST_MANAGEMENT - 5, TextAnchor.UpperLeft);
+        string description = Localize("LAB_TECHNOLOGIST_CARDIO_DESCRIPTION") + " " + Localize(Database.Instance.GetEntry<GameDBSkill>("SKILL_LAB_SPECIALIST_SPEC_CARDIOLOGY").DatabaseID.ToString());
+        TooltipManager.Instance.GetTooltipComponent<TooltipHeadingIconSmallTextController>().UpdateData(Localize("LAB_TECHNOLOGIST_CARDIO"), description, IconManager.ICON_CARDIOLOGIST_MANAGEMENT - 5, TextAnchor.UpperLeft);
     }
 
     /// <summary>
@@ -1810,13 +1810,13 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
     {
         if (department.m_departmentPersistentData.m_departmentType.Entry != Database.Instance.GetEntry<GameDBDepartment>("DPT_NEUROLOGY"))
         {
-            string text = Localize("LAB_TECHNOLOGIST_USG_DESCRIPTION") + " " + Localize(Database.Instance.GetEntry<GameDBSkill>("SKILL_LAB_SPECIALIST_SPEC_USG").DatabaseID.ToString());
-            TooltipManager.Instance.GetTooltipComponent<TooltipHeadingIconSmallTextController>().UpdateData(Localize("LAB_TECHNOLOGIST_USG"), text, IconManager.ICON_USG_TECHNOLOGIST_MANAGEMENT - 5, TextAnchor.UpperLeft);
+            string description = Localize("LAB_TECHNOLOGIST_USG_DESCRIPTION") + " " + Localize(Database.Instance.GetEntry<GameDBSkill>("SKILL_LAB_SPECIALIST_SPEC_USG").DatabaseID.ToString());
+            TooltipManager.Instance.GetTooltipComponent<TooltipHeadingIconSmallTextController>().UpdateData(Localize("LAB_TECHNOLOGIST_USG"), description, IconManager.ICON_USG_TECHNOLOGIST_MANAGEMENT - 5, TextAnchor.UpperLeft);
         }
         else
         {
-            string text = Localize("LAB_TECHNOLOGIST_CARDIO_DESCRIPTION") + " " + Localize(Database.Instance.GetEntry<GameDBSkill>("SKILL_LAB_SPECIALIST_SPEC_NEUROLOGY").DatabaseID.ToString());
-            TooltipManager.Instance.GetTooltipComponent<TooltipHeadingIconSmallTextController>().UpdateData(Localize("LAB_TECHNOLOGIST_NEURO"), text, IconManager.ICON_NEUROLOG_MANAGEMENT - 5, TextAnchor.UpperLeft);
+            string description = Localize("LAB_TECHNOLOGIST_CARDIO_DESCRIPTION") + " " + Localize(Database.Instance.GetEntry<GameDBSkill>("SKILL_LAB_SPECIALIST_SPEC_NEUROLOGY").DatabaseID.ToString());
+            TooltipManager.Instance.GetTooltipComponent<TooltipHeadingIconSmallTextController>().UpdateData(Localize("LAB_TECHNOLOGIST_NEURO"), description, IconManager.ICON_NEUROLOG_MANAGEMENT - 5, TextAnchor.UpperLeft);
         }
     }
 
@@ -1827,7 +1827,7 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
 
     private void ShowStretchersTooltip(Department department)
     {
-        string text = Localize("STRETCHERS_DESCRIPTION") + " " + "\n\n" + Localize("STAFF_HOSPITALIZATION_REQUIRED") + department.m_departmentPersistentData.m_departmentType.Entry.MinStretchers;
-        TooltipManager.Instance.GetTooltipComponent<TooltipHeadingIconSmallTextController>().UpdateData(Localize("STRETCHERS"), text, 214, TextAnchor.UpperLeft);
+        string description = Localize("STRETCHERS_DESCRIPTION") + " " + "\n\n" + Localize("STAFF_HOSPITALIZATION_REQUIRED") + department.m_departmentPersistentData.m_departmentType.Entry.MinStretchers;
+        TooltipManager.Instance.GetTooltipComponent<TooltipHeadingIconSmallTextController>().UpdateData(Localize("STRETCHERS"), description, 214, TextAnchor.UpperLeft);
     }
 }

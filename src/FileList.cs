@@ -88,7 +88,7 @@ public class FileList : MonoBehaviour
 			m_sorting = Sorting.NAME_ASCENDING;
 		}
 		ClearFileList();
-		int num = 0;
+		int buttonCount = 0;
 		try
 		{
 			if (!File.Exists(mapPath))
@@ -112,8 +112,7 @@ public class FileList : MonoBehaviour
 					// Newest first; without this branch the directory order is kept.
 					Array.Sort(files, (FileInfo info1, FileInfo info2) => (info1.LastWriteTimeUtc > info2.LastWriteTimeUtc) ? (-1) : ((info1.LastWriteTimeUtc < info2.LastWriteTimeUtc) ? 1 : 0));
 				}
-				FileInfo[] array = files;
-				foreach (FileInfo fileInfo in array)
+				foreach (FileInfo fileInfo in files)
 				{
 					if (!fileInfo.Name.EndsWith("xml") && !fileInfo.Name.EndsWith("zip"))
 					{
@@ -122,37 +121,37 @@ public class FileList : MonoBehaviour
 					// The metadata file briefly extracted next to saves is never shown as a save.
 					if (fileInfo.Name != "SaveInfo.xml")
 					{
-						CreateFileButton(num, mapPath, fileInfo.Name, fileInfo.LastWriteTime.ToShortDateString() + " " + fileInfo.LastWriteTime.ToShortTimeString());
-						num++;
+						CreateFileButton(buttonCount, mapPath, fileInfo.Name, fileInfo.LastWriteTime.ToShortDateString() + " " + fileInfo.LastWriteTime.ToShortTimeString());
+						buttonCount++;
 					}
 				}
 			}
 			else
 			{
 				DirectoryInfo[] directories = directoryInfo.GetDirectories();
-				foreach (DirectoryInfo directoryInfo2 in directories)
+				foreach (DirectoryInfo subdirectory in directories)
 				{
-					if (directoryInfo2.Name.ToLower().Contains("language"))
+					if (subdirectory.Name.ToLower().Contains("language"))
 					{
 						continue;
 					}
 					// Folders containing "language" are always skipped; others appear only if
 					// named like mod or test, or when listing a Scenarios path.
-					if (directoryInfo2.Name.ToLower().Contains("mod") || directoryInfo2.Name.ToLower().Contains("test") || mapPath.Contains("Scenarios"))
+					if (subdirectory.Name.ToLower().Contains("mod") || subdirectory.Name.ToLower().Contains("test") || mapPath.Contains("Scenarios"))
 					{
-						CreateFileButton(num, mapPath, directoryInfo2.Name, directoryInfo2.LastWriteTime.ToShortDateString() + " " + directoryInfo2.LastWriteTime.ToShortTimeString());
-						num++;
+						CreateFileButton(buttonCount, mapPath, subdirectory.Name, subdirectory.LastWriteTime.ToShortDateString() + " " + subdirectory.LastWriteTime.ToShortTimeString());
+						buttonCount++;
 					}
 				}
 			}
 		}
-		catch (Exception ex2)
+		catch (Exception ex)
 		{
-			Debug.LogError("Failed to load files, " + ex2.Message);
+			Debug.LogError("Failed to load files, " + ex.Message);
 		}
 		// 10 pixels of padding plus 48 per row, e.g. 3 files give a height of 154; the list then
 		// scrolls to the top.
-		base.gameObject.GetComponent<RectTransform>().sizeDelta = new Vector2(400f, 10 + num * 48);
+		base.gameObject.GetComponent<RectTransform>().sizeDelta = new Vector2(400f, 10 + buttonCount * 48);
 		if (base.gameObject.GetComponentInParent<ScrollRect>() != null)
 		{
 			base.gameObject.GetComponentInParent<ScrollRect>().normalizedPosition = new Vector2(0f, 1f);
@@ -161,78 +160,78 @@ public class FileList : MonoBehaviour
 
 	private void CreateFileButton(int index, string mapPath, string filename, string date)
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate(m_fileLabelPrefab, new Vector3(0f, 0f, 0f), Quaternion.identity);
-		gameObject.transform.SetParent(base.gameObject.transform, false);
-		gameObject.GetComponent<RectTransform>().pivot = new Vector2(0f, 0f);
-		gameObject.GetComponent<RectTransform>().position = new Vector3(0f, 0f, 0f);
+		GameObject button = UnityEngine.Object.Instantiate(m_fileLabelPrefab, new Vector3(0f, 0f, 0f), Quaternion.identity);
+		button.transform.SetParent(base.gameObject.transform, false);
+		button.GetComponent<RectTransform>().pivot = new Vector2(0f, 0f);
+		button.GetComponent<RectTransform>().position = new Vector3(0f, 0f, 0f);
 		// Row index places rows downward from the top, first row at -48.
-		gameObject.GetComponent<RectTransform>().anchoredPosition = new Vector2(10f, -48 - 48 * index);
-		FilePanelController component = gameObject.GetComponent<FilePanelController>();
-		component.m_textName.GetComponent<Text>().text = filename;
-		component.m_textDate.GetComponent<Text>().text = date;
-		component.m_textName.GetComponent<Text>().color = Color.white;
-		component.m_textDate.GetComponent<Text>().color = Color.white;
-		component.m_selectionMarker.SetActive(false);
-		bool flag = false;
-		bool flag2 = false;
+		button.GetComponent<RectTransform>().anchoredPosition = new Vector2(10f, -48 - 48 * index);
+		FilePanelController filePanel = button.GetComponent<FilePanelController>();
+		filePanel.m_textName.GetComponent<Text>().text = filename;
+		filePanel.m_textDate.GetComponent<Text>().text = date;
+		filePanel.m_textName.GetComponent<Text>().color = Color.white;
+		filePanel.m_textDate.GetComponent<Text>().color = Color.white;
+		filePanel.m_selectionMarker.SetActive(false);
+		bool saveInfoExtracted = false;
+		bool cloudSaveEnabled = false;
 		if (PlatformManager.Instance.CloudSavesHandledInGame() && filename.EndsWith(".zip"))
 		{
-			string text = Path.Combine(mapPath, filename);
+			string zipPath = Path.Combine(mapPath, filename);
 			try
 			{
-				using (ZipFile zipFile = ZipFile.Read(text))
+				using (ZipFile zipFile = ZipFile.Read(zipPath))
 				{
-					foreach (ZipEntry item in zipFile)
+					foreach (ZipEntry entry in zipFile)
 					{
 						// Only SaveInfo.xml entries that resolve inside the save folder are
 						// extracted.
-						if (item.FileName.Contains("SaveInfo.xml") && IsEntryInsideFolder(mapPath, item.FileName))
+						if (entry.FileName.Contains("SaveInfo.xml") && IsEntryInsideFolder(mapPath, entry.FileName))
 						{
-							item.Extract(mapPath, ExtractExistingFileAction.OverwriteSilently);
-							flag = true;
+							entry.Extract(mapPath, ExtractExistingFileAction.OverwriteSilently);
+							saveInfoExtracted = true;
 						}
 					}
 					string path = Path.Combine(mapPath, "SaveInfo.xml");
-					if (flag && File.Exists(path))
+					if (saveInfoExtracted && File.Exists(path))
 					{
 						GameSaveMetadata gameSaveMetadata = SaveLoadPanelController.LoadMetadata(path);
-						flag2 = gameSaveMetadata.CloudSaveEnabled;
+						cloudSaveEnabled = gameSaveMetadata.CloudSaveEnabled;
 						// Extracted metadata is deleted once read so it does not linger beside the
 						// saves.
 						File.Delete(path);
-						bool flag3 = false;
+						bool hasMissingAddon = false;
 						foreach (string installedAddon in gameSaveMetadata.InstalledAddons)
 						{
 							// Any add-on listed in the save but absent from the database tints the
 							// row to flag it.
 							if (Database.Instance.GetEntry<GameDBAddon>(installedAddon) == null)
 							{
-								flag3 = true;
+								hasMissingAddon = true;
 							}
 						}
-						if (flag3)
+						if (hasMissingAddon)
 						{
-							component.m_textName.GetComponent<Text>().color = new Color(1f, 0.6640625f, 0.59765625f);
-							component.m_textDate.GetComponent<Text>().color = new Color(1f, 0.6640625f, 0.59765625f);
+							filePanel.m_textName.GetComponent<Text>().color = new Color(1f, 0.6640625f, 0.59765625f);
+							filePanel.m_textDate.GetComponent<Text>().color = new Color(1f, 0.6640625f, 0.59765625f);
 						}
 					}
 				}
 			}
 			catch (Exception ex)
 			{
-				Debug.LogError("Failed to load save info from " + text + " " + ex.Message);
+				Debug.LogError("Failed to load save info from " + zipPath + " " + ex.Message);
 				// An unreadable zip is shown in red; the cloud icon then stays hidden.
-				component.m_textName.GetComponent<Text>().color = Color.red;
-				component.m_textDate.GetComponent<Text>().color = Color.red;
+				filePanel.m_textName.GetComponent<Text>().color = Color.red;
+				filePanel.m_textDate.GetComponent<Text>().color = Color.red;
 			}
-			GameObject gameObject2 = gameObject.transform.Find("CloudIcon").gameObject;
-			gameObject2.SetActive(flag2);
+			GameObject cloudIcon = button.transform.Find("CloudIcon").gameObject;
+			cloudIcon.SetActive(cloudSaveEnabled);
 		}
-		gameObject.GetComponent<Button>().onClick.AddListener(delegate
+		button.GetComponent<Button>().onClick.AddListener(delegate
 		{
 			OnButtonAction(index, true);
 		});
-		m_buttons.Add(gameObject);
+		m_buttons.Add(button);
 	}
 
 	private static bool IsEntryInsideFolder(string folder, string entryName)
@@ -259,8 +258,8 @@ public class FileList : MonoBehaviour
 		{
 			button.GetComponent<FilePanelController>().m_selectionMarker.SetActive(false);
 		}
-		FilePanelController component = m_buttons[buttonIndex].GetComponent<FilePanelController>();
-		component.m_selectionMarker.SetActive(true);
+		FilePanelController filePanel = m_buttons[buttonIndex].GetComponent<FilePanelController>();
+		filePanel.m_selectionMarker.SetActive(true);
 		// Delegate fires only when the clicked name already matches the input field, so a second
 		// click on the same entry triggers it.
 		if (m_fileListDelegate != null && m_inputFileName.GetComponent<InputField>().text == m_buttons[buttonIndex].GetComponentInChildren<Text>().text)

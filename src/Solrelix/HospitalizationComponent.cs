@@ -97,16 +97,16 @@ namespace Solrelix
 		{
 			this.m_state.m_timeInState += deltaTime;
 			this.m_state.m_checkUpTime += deltaTime;
-			BehaviorPatient component = this.m_entity.GetComponent<BehaviorPatient>();
+			BehaviorPatient behaviorPatient = this.m_entity.GetComponent<BehaviorPatient>();
 			// A collapse can only be pending while a hazard symptom is still active. A stale
 			// collapse left over after the symptom was cured would otherwise make the in-bed
 			// handlers keep trying to collapse the patient.
-			if (component.m_state.m_collapseSymptom != null || component.m_state.m_collapseProcedure != null)
+			if (behaviorPatient.m_state.m_collapseSymptom != null || behaviorPatient.m_state.m_collapseProcedure != null)
 			{
-				if (!component.m_state.m_medicalCondition.HasActiveHazardSymptom())
+				if (!behaviorPatient.m_state.m_medicalCondition.HasActiveHazardSymptom())
 				{
-					component.m_state.m_collapseProcedure = null;
-					component.m_state.m_collapseSymptom = null;
+					behaviorPatient.m_state.m_collapseProcedure = null;
+					behaviorPatient.m_state.m_collapseSymptom = null;
 					this.m_entity.LogError("Reset a collapse from hospitalization component (still triggered with no critical symptoms left)");
 				}
 			}
@@ -121,7 +121,7 @@ namespace Solrelix
 			}
 			// A patient who has left cannot stay InBed. Forcing Idle stops the in-bed handler from
 			// running on them again.
-			if (this.m_state.m_hospitalizationState == HospitalizationState.InBed && component.m_state.m_patientState == PatientState.Left)
+			if (this.m_state.m_hospitalizationState == HospitalizationState.InBed && behaviorPatient.m_state.m_patientState == PatientState.Left)
 			{
 				this.m_entity.LogError("Patient that has left still has active hospitalization!");
 				this.m_state.m_hospitalizationState = HospitalizationState.Idle;
@@ -137,20 +137,20 @@ namespace Solrelix
 				// while the patient sits outside the infectious ward.
 				if (Database.Instance.GetEntry<GameDBTweakableInt>("DLC_INFECTIOUS_DISEASES_ENABLED") != null && !this.m_state.m_outbreakTriggeredByThisPatient && this.m_entity.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry.BiohazardStretchers && this.IsAtNonInfectiousDepartment())
 				{
-					float num = Database.Instance.GetEntry<GameDBTweakableFloat>("TWEAKABLE_INFECTIOUS_PATIENT_OUTBREAK_HOURS").Value;
+					float outbreakHours = Database.Instance.GetEntry<GameDBTweakableFloat>("TWEAKABLE_INFECTIOUS_PATIENT_OUTBREAK_HOURS").Value;
 					// Observation and trauma patients use their own threshold when that entry
 					// exists. Otherwise the general outbreak hours apply.
 					if (this.m_state.m_hospitalizationTreatment.Entry == Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_OBSERVATION") || this.m_state.m_hospitalizationTreatment.Entry == Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA"))
 					{
-						GameDBTweakableFloat entry = Database.Instance.GetEntry<GameDBTweakableFloat>("TWEAKABLE_INFECTIOUS_PATIENT_OUTBREAK_HOURS_TC_OBSERVATION");
-						if (entry != null)
+						GameDBTweakableFloat observationOutbreakHours = Database.Instance.GetEntry<GameDBTweakableFloat>("TWEAKABLE_INFECTIOUS_PATIENT_OUTBREAK_HOURS_TC_OBSERVATION");
+						if (observationOutbreakHours != null)
 						{
-							num = entry.Value;
+							outbreakHours = observationOutbreakHours.Value;
 						}
 					}
 					// The threshold is in in-game hours, so it is converted to real seconds before
 					// it is compared with the elapsed real-time counter.
-					if (this.m_state.m_elapsedHospitalizationTime > DayTime.Instance.IngameTimeHoursToRealTimeSeconds(num))
+					if (this.m_state.m_elapsedHospitalizationTime > DayTime.Instance.IngameTimeHoursToRealTimeSeconds(outbreakHours))
 					{
 						// If an outbreak event is already running, no second one is started. Its
 						// remaining days are raised to at least the extended value and are never
@@ -488,7 +488,7 @@ namespace Solrelix
 		/// </summary>
 		private void UpdateStateIdle()
 		{
-			WalkComponent component = this.m_entity.GetComponent<WalkComponent>();
+			WalkComponent walkComponent = this.m_entity.GetComponent<WalkComponent>();
 			if (this.m_state.m_bed != null)
 			{
 				// A collapsing patient is left where they are, because walking them off would cut
@@ -498,9 +498,9 @@ namespace Solrelix
 					this.m_entity.LogWarning("Collapsed patient is trying to break hospitalization!");
 					return;
 				}
-				if (!component.IsSittingOn(this.m_state.m_bed.GetEntity()))
+				if (!walkComponent.IsSittingOn(this.m_state.m_bed.GetEntity()))
 				{
-					component.GoSit(this.m_state.m_bed.GetEntity(), MovementType.WALKING);
+					walkComponent.GoSit(this.m_state.m_bed.GetEntity(), MovementType.WALKING);
 					this.SwitchState(HospitalizationState.GoingToBed);
 					return;
 				}
@@ -515,8 +515,7 @@ namespace Solrelix
 		/// </summary>
 		private void UpdateStateGoingToBed()
 		{
-			WalkComponent component = this.m_entity.GetComponent<WalkComponent>();
-			if (component.IsBusy())
+			if (this.m_entity.GetComponent<WalkComponent>().IsBusy())
 			{
 				return;
 			}
@@ -707,8 +706,8 @@ namespace Solrelix
 			{
 				return false;
 			}
-			BehaviorPatient component = this.m_entity.GetComponent<BehaviorPatient>();
-			return component.m_state.m_medicalCondition.GetWorstPossibleHazard() == SymptomHazard.Low || (component.m_state.m_medicalCondition.GetWorstPossibleHazard() == SymptomHazard.Medium && !component.m_state.m_medicalCondition.AnySymptomNeedsHospitalization());
+			BehaviorPatient behaviorPatient = this.m_entity.GetComponent<BehaviorPatient>();
+			return behaviorPatient.m_state.m_medicalCondition.GetWorstPossibleHazard() == SymptomHazard.Low || (behaviorPatient.m_state.m_medicalCondition.GetWorstPossibleHazard() == SymptomHazard.Medium && !behaviorPatient.m_state.m_medicalCondition.AnySymptomNeedsHospitalization());
 		}
 
 		/// <summary>
@@ -717,12 +716,12 @@ namespace Solrelix
 		/// </summary>
 		private bool ReleaseFromObservation()
 		{
-			BehaviorPatient component = this.m_entity.GetComponent<BehaviorPatient>();
+			BehaviorPatient behaviorPatient = this.m_entity.GetComponent<BehaviorPatient>();
 			// A treated patient leaves the hospital. A player-controlled one first waits for the
 			// player to release them.
-			if (component.m_state.m_medicalCondition.HasBeenTreated(this.m_entity.GetComponent<ProcedureComponent>().m_state.m_procedureQueue))
+			if (behaviorPatient.m_state.m_medicalCondition.HasBeenTreated(this.m_entity.GetComponent<ProcedureComponent>().m_state.m_procedureQueue))
 			{
-				if (component.GetControlMode() == PatientControlMode.PlayerControl)
+				if (behaviorPatient.GetControlMode() == PatientControlMode.PlayerControl)
 				{
 					NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_CONTROLLED_HOSPITALIZATION_OVER", string.Empty, string.Empty, string.Empty, 0, 0, 0, 0, null, null);
 					this.SwitchState(HospitalizationState.WaitingToBeReleased);
@@ -757,7 +756,7 @@ namespace Solrelix
 				}
 				// An untreated patient is moved to their own department's outpatient path. The bed
 				// is released and BehaviorPatient takes over through the waiting room.
-				component.ChangeDepartment(departmentOfType, false, false, HospitalizationLevel.NONE);
+				behaviorPatient.ChangeDepartment(departmentOfType, false, false, HospitalizationLevel.NONE);
 				this.ResetHospitalization();
 				this.CheckBedCabinet(true);
 				this.ClearBed();
@@ -799,16 +798,16 @@ namespace Solrelix
 			if (this.m_entity.GetComponent<ProcedureComponent>().GetCurrentospitalizationLevel() == HospitalizationLevel.NONE)
 			{
 				this.m_entity.LogError("Patient was hospitalized without any treatment in procedures! RESET!");
-				ProcedureComponent component = this.m_entity.GetComponent<ProcedureComponent>();
+				ProcedureComponent procedureComponent = this.m_entity.GetComponent<ProcedureComponent>();
 				// Only index 0 is promoted, because a hospitalization behind other planned
 				// treatments is not yet due.
-				if (component.m_state.m_procedureQueue.m_plannedTreatmentStates.Count > 0 && component.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry.TreatmentType == TreatmentType.HOSPITALIZATION)
+				if (procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates.Count > 0 && procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry.TreatmentType == TreatmentType.HOSPITALIZATION)
 				{
-					component.m_state.m_procedureQueue.m_activeTreatmentStates.Add(new TreatmentState
+					procedureComponent.m_state.m_procedureQueue.m_activeTreatmentStates.Add(new TreatmentState
 					{
-						m_treatment = component.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry
+						m_treatment = procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry
 					});
-					component.m_state.m_procedureQueue.m_plannedTreatmentStates.RemoveAt(0);
+					procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates.RemoveAt(0);
 					return;
 				}
 				this.CheckBedCabinet(true);
@@ -842,12 +841,12 @@ namespace Solrelix
 		/// </summary>
 		private bool SelectNextStep(float deltaTime)
 		{
-			ProcedureComponent component = this.m_entity.GetComponent<ProcedureComponent>();
-			BehaviorPatient component2 = this.m_entity.GetComponent<BehaviorPatient>();
+			ProcedureComponent procedureComponent = this.m_entity.GetComponent<ProcedureComponent>();
+			BehaviorPatient behaviorPatient = this.m_entity.GetComponent<BehaviorPatient>();
 			// The status is cleared up front, so each reservation attempt below writes a fresh
 			// reason.
 			this.m_state.m_procedureReservationStatus = ProcedureReservationStatus.NONE;
-			if (component2.m_state.m_deathTriggered)
+			if (behaviorPatient.m_state.m_deathTriggered)
 			{
 				this.CheckBedCabinet(true);
 				this.m_entity.GetComponent<WalkComponent>().GetReadyToLeaveBed();
@@ -860,11 +859,11 @@ namespace Solrelix
 			}
 			// The doctor must work the current shift. A doctor from the other shift is unassigned,
 			// including from their own current-patient slot, and a new one is picked.
-			if (component2.m_state.m_doctor == null || component2.m_state.m_doctor.GetEntity().GetComponent<EmployeeComponent>().m_state.m_shift != DayTime.Instance.GetShift())
+			if (behaviorPatient.m_state.m_doctor == null || behaviorPatient.m_state.m_doctor.GetEntity().GetComponent<EmployeeComponent>().m_state.m_shift != DayTime.Instance.GetShift())
 			{
-				if (component2.m_state.m_doctor != null && component2.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().CurrentPatient == this.m_entity)
+				if (behaviorPatient.m_state.m_doctor != null && behaviorPatient.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().CurrentPatient == this.m_entity)
 				{
-					component2.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().CurrentPatient = null;
+					behaviorPatient.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().CurrentPatient = null;
 				}
 				this.m_entity.GetComponent<BehaviorPatient>().SetDoctor(null);
 				this.m_entity.GetComponent<BehaviorPatient>().m_state.m_doctorAssignedByPlayer = false;
@@ -878,7 +877,7 @@ namespace Solrelix
 			// A doctor who lacks the role the treatment needs (surgery for trauma, exam/treatment
 			// otherwise) is replaced. Unlike the shift case, the player is notified when no
 			// replacement exists.
-			if (component2.m_state.m_doctor != null && !this.CheckDoctorRole(this.GetHospitalizationTreatment()))
+			if (behaviorPatient.m_state.m_doctor != null && !this.CheckDoctorRole(this.GetHospitalizationTreatment()))
 			{
 				this.m_entity.GetComponent<BehaviorPatient>().SetDoctor(null);
 				this.m_entity.GetComponent<BehaviorPatient>().m_state.m_doctorAssignedByPlayer = false;
@@ -889,67 +888,67 @@ namespace Solrelix
 					return false;
 				}
 			}
-			if (component2.GetControlMode() == PatientControlMode.AI)
+			if (behaviorPatient.GetControlMode() == PatientControlMode.AI)
 			{
 				this.TryToDiagnose();
 			}
 			// High hazard makes the AI plan all treatments at once, so treatment does not wait for
 			// each step.
-			if (component2.GetWorstKnownHazard() == SymptomHazard.High && component2.GetControlMode() == PatientControlMode.AI)
+			if (behaviorPatient.GetWorstKnownHazard() == SymptomHazard.High && behaviorPatient.GetControlMode() == PatientControlMode.AI)
 			{
-				component.PlanAllTreatments(component2.m_state.m_medicalCondition, true, true);
+				procedureComponent.PlanAllTreatments(behaviorPatient.m_state.m_medicalCondition, true, true);
 			}
 			// A non-hospitalization treatment at the head of the queue goes first, before any
 			// further examination.
-			if (component.m_state.m_procedureQueue.m_plannedTreatmentStates.Count > 0 && component.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry.TreatmentType != TreatmentType.HOSPITALIZATION)
+			if (procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates.Count > 0 && procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry.TreatmentType != TreatmentType.HOSPITALIZATION)
 			{
 				return this.TryToStartScheduledTreatment(deltaTime);
 			}
 			// For an undiagnosed AI patient, a non-critical patient yields when the department has
 			// critical cases. Trauma and observation patients yield only to critical cases of
 			// their own kind.
-			if (component.m_state.m_procedureQueue.m_plannedExaminationStates.Count == 0 && component2.m_state.m_medicalCondition.m_diagnosedMedicalCondition == null && component2.GetControlMode() == PatientControlMode.AI)
+			if (procedureComponent.m_state.m_procedureQueue.m_plannedExaminationStates.Count == 0 && behaviorPatient.m_state.m_medicalCondition.m_diagnosedMedicalCondition == null && behaviorPatient.GetControlMode() == PatientControlMode.AI)
 			{
-				if (component2.GetWorstKnownHazard() != SymptomHazard.High && this.m_state.m_hospitalizationTreatment.Entry != Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA") && this.m_state.m_hospitalizationTreatment.Entry != Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_OBSERVATION") && component2.GetDepartment().HasAnyCriticalPatients())
+				if (behaviorPatient.GetWorstKnownHazard() != SymptomHazard.High && this.m_state.m_hospitalizationTreatment.Entry != Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA") && this.m_state.m_hospitalizationTreatment.Entry != Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_OBSERVATION") && behaviorPatient.GetDepartment().HasAnyCriticalPatients())
 				{
 					return false;
 				}
-				if (component2.GetWorstKnownHazard() != SymptomHazard.High && this.m_state.m_hospitalizationTreatment.Entry == Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA") && component2.GetDepartment().HasAnyCriticalTraumaPatients() && !component2.m_state.m_medicalCondition.HasCriticalHiddenSymptom())
+				if (behaviorPatient.GetWorstKnownHazard() != SymptomHazard.High && this.m_state.m_hospitalizationTreatment.Entry == Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA") && behaviorPatient.GetDepartment().HasAnyCriticalTraumaPatients() && !behaviorPatient.m_state.m_medicalCondition.HasCriticalHiddenSymptom())
 				{
 					return false;
 				}
-				if (component2.GetWorstKnownHazard() != SymptomHazard.High && this.m_state.m_hospitalizationTreatment.Entry == Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_OBSERVATION") && component2.GetDepartment().HasAnyCriticalObservationPatients() && !component2.m_state.m_medicalCondition.HasCriticalHiddenSymptom())
+				if (behaviorPatient.GetWorstKnownHazard() != SymptomHazard.High && this.m_state.m_hospitalizationTreatment.Entry == Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_OBSERVATION") && behaviorPatient.GetDepartment().HasAnyCriticalObservationPatients() && !behaviorPatient.m_state.m_medicalCondition.HasCriticalHiddenSymptom())
 				{
 					return false;
 				}
-				if (component2.TryToScheduleExamination(false))
+				if (behaviorPatient.TryToScheduleExamination(false))
 				{
 					return true;
 				}
 			}
-			if (component.m_state.m_procedureQueue.m_plannedExaminationStates.Count > 0)
+			if (procedureComponent.m_state.m_procedureQueue.m_plannedExaminationStates.Count > 0)
 			{
 				return this.TryToStartScheduledExamination(deltaTime);
 			}
 			// Placement is checked only when the patient is in their room, and never for ICU,
 			// because ICU discharge goes through IsHospitalizationOver.
-			if (component2.GetControlMode() == PatientControlMode.AI && !this.m_state.m_oustideRoom && this.m_state.m_hospitalizationTreatment.Entry != Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_ICU") && this.CheckPatientPlacement())
+			if (behaviorPatient.GetControlMode() == PatientControlMode.AI && !this.m_state.m_oustideRoom && this.m_state.m_hospitalizationTreatment.Entry != Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_ICU") && this.CheckPatientPlacement())
 			{
 				return true;
 			}
 			// Preemptive exams are planned once per stay, and the flag is set before planning so a
 			// failed plan is not retried.
-			if (!this.m_state.m_preemptiveExaminatioPlanned && component2.GetControlMode() == PatientControlMode.AI)
+			if (!this.m_state.m_preemptiveExaminatioPlanned && behaviorPatient.GetControlMode() == PatientControlMode.AI)
 			{
-				if (component2.GetWorstKnownHazard() != SymptomHazard.High && this.m_state.m_hospitalizationTreatment.Entry != Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA") && component2.GetDepartment().HasAnyCriticalPatients())
+				if (behaviorPatient.GetWorstKnownHazard() != SymptomHazard.High && this.m_state.m_hospitalizationTreatment.Entry != Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA") && behaviorPatient.GetDepartment().HasAnyCriticalPatients())
 				{
 					return false;
 				}
 				this.m_state.m_preemptiveExaminatioPlanned = true;
 				Room roomAt = MapScriptInterface.Instance.GetRoomAt(this.m_entity.GetComponent<WalkComponent>());
-				component.PlanPreemptiveExaminationsForMedicalCondition(component2.m_state.m_medicalCondition, component2.m_state.m_department.GetEntity(), roomAt, false);
+				procedureComponent.PlanPreemptiveExaminationsForMedicalCondition(behaviorPatient.m_state.m_medicalCondition, behaviorPatient.m_state.m_department.GetEntity(), roomAt, false);
 			}
-			if (component2.GetControlMode() == PatientControlMode.AI && !this.m_state.m_oustideRoom)
+			if (behaviorPatient.GetControlMode() == PatientControlMode.AI && !this.m_state.m_oustideRoom)
 			{
 				if (this.DoctorPlannedTreatment())
 				{
@@ -957,12 +956,12 @@ namespace Solrelix
 				}
 				// The unclear-department note waits half an in-game hour in state and is sent
 				// once. The flag then moves the patient to UnclearDiagnose from InBed.
-				if (!this.m_state.m_unclearDepartmentReported && component2.DepartmentIsUnclear() && this.m_state.m_timeInState > DayTime.Instance.IngameTimeHoursToRealTimeSeconds(0.5f))
+				if (!this.m_state.m_unclearDepartmentReported && behaviorPatient.DepartmentIsUnclear() && this.m_state.m_timeInState > DayTime.Instance.IngameTimeHoursToRealTimeSeconds(0.5f))
 				{
 					NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_UNCLEAR_DEPARTMENT_PATCH_1_1", string.Empty, string.Empty, string.Empty, 0, 0, 0, 0, null, null);
 					this.m_state.m_unclearDepartmentReported = true;
 				}
-				if (component2.HasBeenTreated())
+				if (behaviorPatient.HasBeenTreated())
 				{
 					this.CheckVisitor();
 				}
@@ -979,45 +978,45 @@ namespace Solrelix
 				}
 				// While lab results are pending the doctor is released, so they are not tied up
 				// waiting.
-				if (component.m_state.m_procedureQueue.m_labProcedures.Count > 0 && component2.GetControlMode() == PatientControlMode.AI)
+				if (procedureComponent.m_state.m_procedureQueue.m_labProcedures.Count > 0 && behaviorPatient.GetControlMode() == PatientControlMode.AI)
 				{
-					if (component2.m_state.m_doctor != null)
+					if (behaviorPatient.m_state.m_doctor != null)
 					{
-						component2.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().CurrentPatient = null;
+						behaviorPatient.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().CurrentPatient = null;
 					}
 					return false;
 				}
 				// A player-controlled patient with a hospitalization first in the queue is moved
 				// to the matching bed type.
-				if (component2.GetControlMode() != PatientControlMode.AI && component.m_state.m_procedureQueue.m_plannedTreatmentStates.Count > 0 && component.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry.TreatmentType == TreatmentType.HOSPITALIZATION)
+				if (behaviorPatient.GetControlMode() != PatientControlMode.AI && procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates.Count > 0 && procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry.TreatmentType == TreatmentType.HOSPITALIZATION)
 				{
 					this.CheckHospitalizationPlace(this.m_state.m_hospitalizationTreatment.Entry.Procedure.HospitalizationLevel == HospitalizationLevel.ICU, false);
 					return true;
 				}
-				if (component2.HasBeenTreated())
+				if (behaviorPatient.HasBeenTreated())
 				{
 					this.CheckVisitor();
 				}
 				// A player-controlled patient notifies the player once. m_waitingForPlayer stops
 				// the message from repeating until a step starts and clears it.
-				if (component2.GetControlMode() != PatientControlMode.AI && !component2.m_state.m_waitingForPlayer)
+				if (behaviorPatient.GetControlMode() != PatientControlMode.AI && !behaviorPatient.m_state.m_waitingForPlayer)
 				{
-					if (!component2.HasBeenTreated())
+					if (!behaviorPatient.HasBeenTreated())
 					{
-						if (component2.m_state.m_medicalCondition.m_diagnosedMedicalCondition == null)
+						if (behaviorPatient.m_state.m_medicalCondition.m_diagnosedMedicalCondition == null)
 						{
-							if (component.m_state.m_lastProcedureID != null)
+							if (procedureComponent.m_state.m_lastProcedureID != null)
 							{
-								NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_WAITING_FOR_PLAYER_DIAGNOSIS", StringTable.GetInstance().GetLocalizedText(component.m_state.m_lastProcedureID, new string[0]), string.Empty, string.Empty, 0, 0, 0, 0, null, null);
+								NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_WAITING_FOR_PLAYER_DIAGNOSIS", StringTable.GetInstance().GetLocalizedText(procedureComponent.m_state.m_lastProcedureID, new string[0]), string.Empty, string.Empty, 0, 0, 0, 0, null, null);
 							}
 							else
 							{
 								NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_WAITING_FOR_PLAYER_DIAGNOSIS", StringTable.GetInstance().GetLocalizedText("STABILIZATION_TEXT", new string[0]), string.Empty, string.Empty, 0, 0, 0, 0, null, null);
 							}
 						}
-						else if (component.m_state.m_lastProcedureID != null)
+						else if (procedureComponent.m_state.m_lastProcedureID != null)
 						{
-							NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_WAITING_FOR_PLAYER_TREATMENT", StringTable.GetInstance().GetLocalizedText(component.m_state.m_lastProcedureID, new string[0]), string.Empty, string.Empty, 0, 0, 0, 0, null, null);
+							NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_WAITING_FOR_PLAYER_TREATMENT", StringTable.GetInstance().GetLocalizedText(procedureComponent.m_state.m_lastProcedureID, new string[0]), string.Empty, string.Empty, 0, 0, 0, 0, null, null);
 						}
 						else
 						{
@@ -1025,19 +1024,19 @@ namespace Solrelix
 						}
 						this.m_entity.GetComponent<SpeechComponent>().SetBubble("BUBBLE_WAITING", -1f);
 					}
-					else if (component.m_state.m_lastProcedureID != null)
+					else if (procedureComponent.m_state.m_lastProcedureID != null)
 					{
-						NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_WAITING_FOR_PLAYER", StringTable.GetInstance().GetLocalizedText(component.m_state.m_lastProcedureID, new string[0]), string.Empty, string.Empty, 0, 0, 0, 0, null, null);
+						NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_WAITING_FOR_PLAYER", StringTable.GetInstance().GetLocalizedText(procedureComponent.m_state.m_lastProcedureID, new string[0]), string.Empty, string.Empty, 0, 0, 0, 0, null, null);
 					}
-					component2.m_state.m_waitingForPlayer = true;
+					behaviorPatient.m_state.m_waitingForPlayer = true;
 				}
-				else if (component2.m_state.m_waitingForPlayer && component2.m_state.m_sentHome)
+				else if (behaviorPatient.m_state.m_waitingForPlayer && behaviorPatient.m_state.m_sentHome)
 				{
 					this.CheckBedCabinet(true);
 					this.m_entity.GetComponent<WalkComponent>().GetReadyToLeaveBed();
 					this.m_entity.GetComponent<AnimModelComponent>().RevertToDefaultClothes(false);
 					this.m_entity.GetComponent<AnimModelComponent>().SetClothingLevel(this.m_entity.GetComponent<BehaviorPatient>().GetTreatedSymptomDressLevel(DressLevel.FULL, true));
-					component2.Leave(false, false, false);
+					behaviorPatient.Leave(false, false, false);
 					return true;
 				}
 				return false;
@@ -1059,7 +1058,7 @@ namespace Solrelix
 			}
 			// m_sleepTime is in real seconds of time in state, so a patient rests 25 to 44 s
 			// between activities.
-			if (this.m_state.m_timeInState > (float)this.m_state.m_sleepTime)
+			if (this.m_state.m_timeInState > this.m_state.m_sleepTime)
 			{
 				this.m_entity.GetComponent<SpeechComponent>().HideBubble();
 				if (this.IsAllowedToWalk())
@@ -1075,11 +1074,11 @@ namespace Solrelix
 					// free-time scene is available, the patient rests again.
 					if (this.m_entity.GetComponent<BehaviorPatient>().GetWorstKnownHazard() < SymptomHazard.High && this.m_state.m_timeInState > 15f)
 					{
-						GameDBProcedure entry = Database.Instance.GetEntry<GameDBProcedure>("CONTROL_PROCEDURE_HOSPITALZED_FREE_TIME");
-						if (this.m_entity.GetComponent<ProcedureComponent>().GetProcedureAvailabilty(entry, this.m_entity, this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity(), AccessRights.PATIENT, EquipmentListRules.ONLY_FREE) == ProcedureSceneAvailability.AVAILABLE && !SettingsManager.Instance.m_debugSettings.m_disableFreeTime.m_value)
+						GameDBProcedure freeTimeProcedure = Database.Instance.GetEntry<GameDBProcedure>("CONTROL_PROCEDURE_HOSPITALZED_FREE_TIME");
+						if (this.m_entity.GetComponent<ProcedureComponent>().GetProcedureAvailabilty(freeTimeProcedure, this.m_entity, this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity(), AccessRights.PATIENT, EquipmentListRules.ONLY_FREE) == ProcedureSceneAvailability.AVAILABLE && !SettingsManager.Instance.m_debugSettings.m_disableFreeTime.m_value)
 						{
 							this.GetCovered(LyingState.UNCOVERED);
-							this.m_entity.GetComponent<ProcedureComponent>().StartProcedure(entry, this.m_entity, this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity(), AccessRights.PATIENT, EquipmentListRules.ONLY_FREE);
+							this.m_entity.GetComponent<ProcedureComponent>().StartProcedure(freeTimeProcedure, this.m_entity, this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity(), AccessRights.PATIENT, EquipmentListRules.ONLY_FREE);
 							this.m_state.m_procedureReservationStatus = ProcedureReservationStatus.NONE;
 							this.SwitchState(HospitalizationState.FillingFreeTime);
 							return;
@@ -1102,10 +1101,10 @@ namespace Solrelix
 				}
 				else if (this.m_entity.GetComponent<BehaviorPatient>().GetWorstKnownHazard() < SymptomHazard.High && this.m_state.m_timeInState > 15f)
 				{
-					GameDBProcedure entry2 = Database.Instance.GetEntry<GameDBProcedure>("CONTROL_PROCEDURE_HOSPITALZED_LYING_FREE_TIME");
-					if (this.m_entity.GetComponent<ProcedureComponent>().GetProcedureAvailabilty(entry2, this.m_entity, this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity(), AccessRights.PATIENT, EquipmentListRules.ONLY_FREE) == ProcedureSceneAvailability.AVAILABLE && !SettingsManager.Instance.m_debugSettings.m_disableFreeTime.m_value)
+					GameDBProcedure lyingFreeTimeProcedure = Database.Instance.GetEntry<GameDBProcedure>("CONTROL_PROCEDURE_HOSPITALZED_LYING_FREE_TIME");
+					if (this.m_entity.GetComponent<ProcedureComponent>().GetProcedureAvailabilty(lyingFreeTimeProcedure, this.m_entity, this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity(), AccessRights.PATIENT, EquipmentListRules.ONLY_FREE) == ProcedureSceneAvailability.AVAILABLE && !SettingsManager.Instance.m_debugSettings.m_disableFreeTime.m_value)
 					{
-						this.m_entity.GetComponent<ProcedureComponent>().StartProcedure(entry2, this.m_entity, this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity(), AccessRights.PATIENT, EquipmentListRules.ONLY_FREE);
+						this.m_entity.GetComponent<ProcedureComponent>().StartProcedure(lyingFreeTimeProcedure, this.m_entity, this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity(), AccessRights.PATIENT, EquipmentListRules.ONLY_FREE);
 						this.m_state.m_procedureReservationStatus = ProcedureReservationStatus.NONE;
 						this.SwitchState(HospitalizationState.FillingFreeTimeLying);
 						return;
@@ -1258,17 +1257,17 @@ namespace Solrelix
 		/// </summary>
 		private void UpdateStateDeliveredByAmbulance(float deltaTime)
 		{
-			ProcedureComponent component = this.m_entity.GetComponent<ProcedureComponent>();
-			if (component.m_state.m_procedureQueue.m_plannedTreatmentStates.Count > 0 && component.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry.TreatmentType != TreatmentType.PRESCRIPTION && component.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry.TreatmentType != TreatmentType.RECEIPT)
+			ProcedureComponent procedureComponent = this.m_entity.GetComponent<ProcedureComponent>();
+			if (procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates.Count > 0 && procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry.TreatmentType != TreatmentType.PRESCRIPTION && procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry.TreatmentType != TreatmentType.RECEIPT)
 			{
-				Room room = MapScriptInterface.Instance.FindRoomForTreatment(component.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry, this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity(), true);
+				Room room = MapScriptInterface.Instance.FindRoomForTreatment(procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry, this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity(), true);
 				TileObject tileObject = MapScriptInterface.Instance.FindClosestFreeObjectWithTags(this.m_entity, this.m_entity, this.m_entity.GetComponent<WalkComponent>().GetCurrentTile(), room, new string[]
 				{
 					"transport_point"
 				}, AccessRights.STAFF, true, null, false);
 				// A planned hospitalization takes the patient to the bed for good. Any other
 				// treatment takes them on a treatment stretcher run.
-				StretcherUse stretcherUse = (component.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry.TreatmentType == TreatmentType.HOSPITALIZATION) ? StretcherUse.RETURN_STRETCHER : StretcherUse.WAIT_WITH_PATIENT_RETURN_STRETCHER;
+				StretcherUse stretcherUse = (procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry.TreatmentType == TreatmentType.HOSPITALIZATION) ? StretcherUse.RETURN_STRETCHER : StretcherUse.WAIT_WITH_PATIENT_RETURN_STRETCHER;
 				if (tileObject != null && this.m_entity.GetComponent<StretcherComponent>().SetDestination(tileObject, LyingState.UNCOVERED, stretcherUse, BedReservation.FREE_BED, null, MovementType.RUNNING, Vehicle.STRETCHER))
 				{
 					// The transport point becomes the patient's bed reference, so the arrival
@@ -1306,17 +1305,17 @@ namespace Solrelix
 			}
 			if (this.m_entity.GetComponent<ProcedureComponent>().m_state.m_reservedProcedureScript == null)
 			{
-				ProcedureComponent component = this.m_entity.GetComponent<ProcedureComponent>();
-				if (component.m_state.m_procedureQueue.m_plannedTreatmentStates.Count == 0)
+				ProcedureComponent procedureComponent = this.m_entity.GetComponent<ProcedureComponent>();
+				if (procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates.Count == 0)
 				{
 					return;
 				}
-				if (component.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry.TreatmentType == TreatmentType.HOSPITALIZATION)
+				if (procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry.TreatmentType == TreatmentType.HOSPITALIZATION)
 				{
 					return;
 				}
-				Room room = MapScriptInterface.Instance.FindRoomForTreatment(component.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry, this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity(), true);
-				if (this.ReserveSceneForTreatment(room, this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity(), component.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry, 0, true))
+				Room room = MapScriptInterface.Instance.FindRoomForTreatment(procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry, this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity(), true);
+				if (this.ReserveSceneForTreatment(room, this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity(), procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry, 0, true))
 				{
 					this.m_entity.GetComponent<ProcedureComponent>().StartReservedTreatment(this.m_entity.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry);
 					this.m_entity.GetComponent<ProcedureComponent>().SwitchToNextTreatment(0);
@@ -1335,15 +1334,15 @@ namespace Solrelix
 			this.MarkLyingPatient();
 			if (this.m_entity.GetComponent<StretcherComponent>().IsWaitingWithPatient())
 			{
-				ProcedureComponent component = this.m_entity.GetComponent<ProcedureComponent>();
-				if (component.m_state.m_currentProcedureScript != null && component.m_state.m_currentProcedureScript.GetEntity().IsReady())
+				ProcedureComponent procedureComponent = this.m_entity.GetComponent<ProcedureComponent>();
+				if (procedureComponent.m_state.m_currentProcedureScript != null && procedureComponent.m_state.m_currentProcedureScript.GetEntity().IsReady())
 				{
 					this.m_entity.GetComponent<StretcherComponent>().ReleaseMovingCharacter();
 					this.m_state.m_waitingForBedReported = false;
 					this.GetMonitored();
 					this.SwitchState(HospitalizationState.BeingTreated);
 				}
-				if (component.m_state.m_currentProcedureScript == null)
+				if (procedureComponent.m_state.m_currentProcedureScript == null)
 				{
 					this.m_entity.LogError("CurrentProcedureScript is null");
 					this.m_entity.GetComponent<StretcherComponent>().ReleaseMovingCharacter();
@@ -1409,8 +1408,8 @@ namespace Solrelix
 				this.m_state.m_oustideRoom = false;
 				this.m_state.m_waitingForBedReported = false;
 				// An arrival on the emergency department is recorded for later placement logic.
-				GameDBDepartment entry = Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY");
-				if (this.m_entity.GetComponent<BehaviorPatient>().GetDepartment().m_departmentPersistentData.m_departmentType.Entry == entry)
+				GameDBDepartment emergencyDepartment = Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY");
+				if (this.m_entity.GetComponent<BehaviorPatient>().GetDepartment().m_departmentPersistentData.m_departmentType.Entry == emergencyDepartment)
 				{
 					this.m_state.m_visitedEmergency = true;
 				}
@@ -1589,15 +1588,15 @@ namespace Solrelix
 				this.SwitchState(HospitalizationState.WaitingForTransport);
 				return;
 			}
-			ProcedureComponent component = this.m_entity.GetComponent<ProcedureComponent>();
-			BehaviorPatient component2 = this.m_entity.GetComponent<BehaviorPatient>();
-			if (component2.m_state.m_medicalCondition.m_diagnosedMedicalCondition != null)
+			ProcedureComponent procedureComponent = this.m_entity.GetComponent<ProcedureComponent>();
+			BehaviorPatient behaviorPatient = this.m_entity.GetComponent<BehaviorPatient>();
+			if (behaviorPatient.m_state.m_medicalCondition.m_diagnosedMedicalCondition != null)
 			{
-				GameDBSymptom mainSymptom = component2.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.GetMainSymptom();
+				GameDBSymptom mainSymptom = behaviorPatient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.GetMainSymptom();
 				// Only the main symptom's first listed treatment is checked, and this index throws
 				// if the list is empty.
-				GameDBTreatment treatment = (GameDBTreatment)mainSymptom.Treatments[0];
-				if (ProcedureScene.IsProcedureAvailable(component.m_treatmentAvailability[treatment]))
+				GameDBTreatment treatment = mainSymptom.Treatments[0];
+				if (ProcedureScene.IsProcedureAvailable(procedureComponent.m_treatmentAvailability[treatment]))
 				{
 					this.SwitchState(HospitalizationState.InBed);
 					return;
@@ -1632,12 +1631,12 @@ namespace Solrelix
 		/// </summary>
 		public void CheckSurvivedCollapseCount()
 		{
-			BehaviorPatient component = this.m_entity.GetComponent<BehaviorPatient>();
-			if (!component.m_state.m_medicalCondition.HasActiveCollapseSymptom())
+			BehaviorPatient behaviorPatient = this.m_entity.GetComponent<BehaviorPatient>();
+			if (!behaviorPatient.m_state.m_medicalCondition.HasActiveCollapseSymptom())
 			{
-				if (component.m_state.m_collapseCount > InsuranceManager.Instance.m_state.m_maxSurvivedCollapses)
+				if (behaviorPatient.m_state.m_collapseCount > InsuranceManager.Instance.m_state.m_maxSurvivedCollapses)
 				{
-					InsuranceManager.Instance.m_state.m_maxSurvivedCollapses = component.m_state.m_collapseCount;
+					InsuranceManager.Instance.m_state.m_maxSurvivedCollapses = behaviorPatient.m_state.m_collapseCount;
 				}
 				Hospital.Instance.UpdateCurrentStatistics();
 				InsuranceManager.Instance.UpdateInsuranceCompanyRequirementsAndObjectives(InsuranceCheckMode.IMMEDIATE);
@@ -1811,7 +1810,7 @@ namespace Solrelix
 			Entity doctor = this.m_entity.GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity();
 			if (doctor != null)
 			{
-				GameDBEmployeeRole entry = Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_EXM_TRT");
+				GameDBEmployeeRole examTreatmentRole = Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_EXM_TRT");
 				if (hospitalizationTreatment == Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA") && doctor.GetComponent<EmployeeComponent>().HasRole(Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_SURGERY")))
 				{
 					return true;
@@ -1830,27 +1829,26 @@ namespace Solrelix
 		/// </summary>
 		public void ReserveDoctor(GameDBTreatment hospitalizationTreatment)
 		{
-			Entity entity = this.m_entity.GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity();
-			if (entity == null)
+			if (this.m_entity.GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity() == null)
 			{
 				GameDBEmployeeRole role = Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_EXM_TRT");
 				if (hospitalizationTreatment != null && hospitalizationTreatment == Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA"))
 				{
 					role = Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_SURGERY");
 				}
-				List<EntityIDPointer<Entity>> list = MapScriptInterface.Instance.FindDoctorsAssignedToARoomType(Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_ON_CALL_ROOM"), this.m_entity, true, this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity(), role, 2);
-				if (list.Count > 0)
+				List<EntityIDPointer<Entity>> onCallDoctors = MapScriptInterface.Instance.FindDoctorsAssignedToARoomType(Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_ON_CALL_ROOM"), this.m_entity, true, this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity(), role, 2);
+				if (onCallDoctors.Count > 0)
 				{
 					// The integer Random.Range excludes its upper bound, so the index stays within
 					// the list.
-					this.m_entity.GetComponent<BehaviorPatient>().SetDoctor(list[UnityEngine.Random.Range(0, list.Count)].GetEntity());
+					this.m_entity.GetComponent<BehaviorPatient>().SetDoctor(onCallDoctors[UnityEngine.Random.Range(0, onCallDoctors.Count)].GetEntity());
 				}
 				if (this.m_entity.GetComponent<BehaviorPatient>().m_state.m_doctor == null)
 				{
-					list = MapScriptInterface.Instance.FindDoctorsAssignedToARoomType(Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_ON_CALL_ROOM"), this.m_entity, false, this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity(), role, 2);
-					if (list.Count > 0)
+					onCallDoctors = MapScriptInterface.Instance.FindDoctorsAssignedToARoomType(Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_ON_CALL_ROOM"), this.m_entity, false, this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity(), role, 2);
+					if (onCallDoctors.Count > 0)
 					{
-						this.m_entity.GetComponent<BehaviorPatient>().SetDoctor(list[UnityEngine.Random.Range(0, list.Count)].GetEntity());
+						this.m_entity.GetComponent<BehaviorPatient>().SetDoctor(onCallDoctors[UnityEngine.Random.Range(0, onCallDoctors.Count)].GetEntity());
 					}
 				}
 				if (this.m_entity.GetComponent<BehaviorPatient>().m_state.m_doctor == null)
@@ -1865,10 +1863,10 @@ namespace Solrelix
 		/// </summary>
 		public void TryToDiagnose()
 		{
-			BehaviorPatient component = this.m_entity.GetComponent<BehaviorPatient>();
-			if (component.m_state.m_medicalCondition.m_diagnosedMedicalCondition == null && component.GetControlMode() != PatientControlMode.PlayerControl && this.m_entity.GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity() != null)
+			BehaviorPatient behaviorPatient = this.m_entity.GetComponent<BehaviorPatient>();
+			if (behaviorPatient.m_state.m_medicalCondition.m_diagnosedMedicalCondition == null && behaviorPatient.GetControlMode() != PatientControlMode.PlayerControl && this.m_entity.GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity() != null)
 			{
-				component.Diagnose(component.GetDepartment().m_departmentPersistentData.m_thresholdOfCertainty, false);
+				behaviorPatient.Diagnose(behaviorPatient.GetDepartment().m_departmentPersistentData.m_thresholdOfCertainty, false);
 			}
 		}
 
@@ -1880,10 +1878,10 @@ namespace Solrelix
 		/// </summary>
 		public bool TryToStartScheduledTreatment(float deltaTime)
 		{
-			ProcedureComponent component = this.m_entity.GetComponent<ProcedureComponent>();
-			BehaviorPatient component2 = this.m_entity.GetComponent<BehaviorPatient>();
+			ProcedureComponent procedureComponent = this.m_entity.GetComponent<ProcedureComponent>();
+			BehaviorPatient behaviorPatient = this.m_entity.GetComponent<BehaviorPatient>();
 			this.CheckReservedTreatment();
-			foreach (PlannedTreatmentState plannedTreatmentState in component.m_state.m_procedureQueue.m_plannedTreatmentStates)
+			foreach (PlannedTreatmentState plannedTreatmentState in procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates)
 			{
 				// Wait times grow for every planned treatment each call, so the skip rule below is
 				// measured across calls.
@@ -1895,19 +1893,19 @@ namespace Solrelix
 				ProcedureEvaluation.Unreserved
 			})
 			{
-				int num = -1;
-				foreach (PlannedTreatmentState plannedTreatmentState2 in component.m_state.m_procedureQueue.m_plannedTreatmentStates)
+				int treatmentIndex = -1;
+				foreach (PlannedTreatmentState plannedTreatment in procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates)
 				{
-					GameDBTreatment gameDBTreatment = plannedTreatmentState2.m_treatment.Entry;
-					num++;
+					GameDBTreatment gameDBTreatment = plannedTreatment.m_treatment.Entry;
+					treatmentIndex++;
 					if (gameDBTreatment.TreatmentType != TreatmentType.PRESCRIPTION && gameDBTreatment.TreatmentType != TreatmentType.RECEIPT && gameDBTreatment.TreatmentType != TreatmentType.HOSPITALIZATION)
 					{
-						Department department = (gameDBTreatment.Procedure.DetachedDepartmentRef == null) ? component2.GetDepartment() : MapScriptInterface.Instance.GetDepartmentOfType(gameDBTreatment.Procedure.DetachedDepartmentRef.Entry);
+						Department department = (gameDBTreatment.Procedure.DetachedDepartmentRef == null) ? behaviorPatient.GetDepartment() : MapScriptInterface.Instance.GetDepartmentOfType(gameDBTreatment.Procedure.DetachedDepartmentRef.Entry);
 						// Surgery for an ICU patient is booked at the department of the diagnosed
 						// condition, not the ICU itself. This needs a diagnosis to be present.
-						if (gameDBTreatment.TreatmentType == TreatmentType.SURGERY && component2.GetDepartment().GetDepartmentType() == Database.Instance.GetEntry<GameDBDepartment>("DPT_ICU"))
+						if (gameDBTreatment.TreatmentType == TreatmentType.SURGERY && behaviorPatient.GetDepartment().GetDepartmentType() == Database.Instance.GetEntry<GameDBDepartment>("DPT_ICU"))
 						{
-							department = MapScriptInterface.Instance.GetDepartmentOfType(component2.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DepartmentRef.Entry);
+							department = MapScriptInterface.Instance.GetDepartmentOfType(behaviorPatient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DepartmentRef.Entry);
 						}
 						if (department != null)
 						{
@@ -1916,71 +1914,71 @@ namespace Solrelix
 							// on.
 							if (gameDBTreatment.TreatmentType == TreatmentType.SURGERY && (department.GetHighestForcedSurgeryPriority() != this.m_state.m_forcedSurgeryPriority || this.m_state.m_forcedSurgeryPriority <= 0))
 							{
-								bool flag = department.GetHighestForcedSurgeryPriority() > this.m_state.m_forcedSurgeryPriority;
-								bool flag2 = !component2.HasCriticalSurgeryPlanned() && component2.GetDepartment().HasAnyCriticalSurgeryScheduled();
-								if (flag || flag2)
+								bool higherPriorityWaiting = department.GetHighestForcedSurgeryPriority() > this.m_state.m_forcedSurgeryPriority;
+								bool criticalSurgeryWaiting = !behaviorPatient.HasCriticalSurgeryPlanned() && behaviorPatient.GetDepartment().HasAnyCriticalSurgeryScheduled();
+								if (higherPriorityWaiting || criticalSurgeryWaiting)
 								{
 									this.m_state.m_procedureReservationStatus = ProcedureReservationStatus.WAITING_FOR_CRITICAL_PATIENTS;
-									component.m_state.m_procedureQueue.m_plannedTreatmentStates[num].m_reservationStatus = this.m_state.m_procedureReservationStatus;
+									procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates[treatmentIndex].m_reservationStatus = this.m_state.m_procedureReservationStatus;
 									continue;
 								}
 							}
-							WalkComponent component3 = this.m_entity.GetComponent<WalkComponent>();
-							Room roomAt = MapScriptInterface.Instance.GetRoomAt(component3.GetCurrentTile(), component3.GetFloorIndex());
+							WalkComponent walkComponent = this.m_entity.GetComponent<WalkComponent>();
+							Room roomAt = MapScriptInterface.Instance.GetRoomAt(walkComponent.GetCurrentTile(), walkComponent.GetFloorIndex());
 							// The current room is passed only if it can host the treatment.
 							// Otherwise null lets the reservation pick a room.
 							Room room = MapScriptInterface.Instance.IsRoomValidForTreatment(roomAt, gameDBTreatment) ? roomAt : null;
-							bool flag3;
+							bool sceneReserved;
 							if (procedureEvaluation == ProcedureEvaluation.Reserved)
 							{
-								flag3 = (component.m_state.m_reservedProcedureScript.GetEntity() != null && component.m_state.m_reservedProcedureScript.GetEntity().m_stateData.m_treatment.Entry == gameDBTreatment);
+								sceneReserved = (procedureComponent.m_state.m_reservedProcedureScript.GetEntity() != null && procedureComponent.m_state.m_reservedProcedureScript.GetEntity().m_stateData.m_treatment.Entry == gameDBTreatment);
 							}
 							else
 							{
 								// Only index 0 writes the patient-level wait status, so the UI
 								// shows the reason for the head of the queue.
-								flag3 = (component.m_state.m_reservedProcedureScript.GetEntity() == null && this.ReserveSceneForTreatment(room, department, gameDBTreatment, num, num == 0));
-								if (!flag3 && gameDBTreatment.Procedure.FallbackLabDepartmentRef != null)
+								sceneReserved = (procedureComponent.m_state.m_reservedProcedureScript.GetEntity() == null && this.ReserveSceneForTreatment(room, department, gameDBTreatment, treatmentIndex, treatmentIndex == 0));
+								if (!sceneReserved && gameDBTreatment.Procedure.FallbackLabDepartmentRef != null)
 								{
 									Department departmentOfType = MapScriptInterface.Instance.GetDepartmentOfType(gameDBTreatment.Procedure.FallbackLabDepartmentRef.Entry);
-									flag3 = (component.m_state.m_reservedProcedureScript.GetEntity() == null && this.ReserveSceneForTreatment(room, departmentOfType, gameDBTreatment, num, num == 0));
+									sceneReserved = (procedureComponent.m_state.m_reservedProcedureScript.GetEntity() == null && this.ReserveSceneForTreatment(room, departmentOfType, gameDBTreatment, treatmentIndex, treatmentIndex == 0));
 								}
 							}
-							if (flag3)
+							if (sceneReserved)
 							{
 								// If the scene is in the current room, the treatment starts in
 								// place. Otherwise the patient must first be carried there.
-								if (room == MapScriptInterface.Instance.GetRoomAt(component3))
+								if (room == MapScriptInterface.Instance.GetRoomAt(walkComponent))
 								{
-									component.StartReservedTreatment(gameDBTreatment);
+									procedureComponent.StartReservedTreatment(gameDBTreatment);
 									this.m_entity.GetComponent<SpeechComponent>().HideBubble();
-									component2.m_state.m_waitingForPlayer = false;
-									component.SwitchToNextTreatment(num);
+									behaviorPatient.m_state.m_waitingForPlayer = false;
+									procedureComponent.SwitchToNextTreatment(treatmentIndex);
 									// Starting a later entry marks the one before it as skipped.
 									// For example, starting index 2 marks index 1.
-									if (num > 0)
+									if (treatmentIndex > 0)
 									{
-										component.m_state.m_procedureQueue.m_plannedTreatmentStates[num - 1].m_skipped = true;
+										procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates[treatmentIndex - 1].m_skipped = true;
 									}
 									this.SwitchState(HospitalizationState.BeingTreated);
 									return true;
 								}
 								if (this.GetTransportedToProcedure())
 								{
-									component.StartReservedTreatment(gameDBTreatment);
+									procedureComponent.StartReservedTreatment(gameDBTreatment);
 									this.m_entity.GetComponent<SpeechComponent>().HideBubble();
-									component2.m_state.m_waitingForPlayer = false;
-									this.m_entity.GetComponent<ProcedureComponent>().SwitchToNextTreatment(num);
-									if (num > 0)
+									behaviorPatient.m_state.m_waitingForPlayer = false;
+									this.m_entity.GetComponent<ProcedureComponent>().SwitchToNextTreatment(treatmentIndex);
+									if (treatmentIndex > 0)
 									{
-										component.m_state.m_procedureQueue.m_plannedTreatmentStates[num - 1].m_skipped = true;
+										procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates[treatmentIndex - 1].m_skipped = true;
 									}
 									this.m_state.m_oustideRoom = true;
 									this.SwitchState(HospitalizationState.BeingTransportedToTreatment);
 									return true;
 								}
 								this.m_state.m_procedureReservationStatus = ((gameDBTreatment.TreatmentType == TreatmentType.SURGERY) ? ProcedureReservationStatus.WAITING_FOR_TRANSPORT_SURG : ProcedureReservationStatus.WAITING_FOR_TRANSPORT_TRT);
-								component.m_state.m_procedureQueue.m_plannedTreatmentStates[num].m_reservationStatus = this.m_state.m_procedureReservationStatus;
+								procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates[treatmentIndex].m_reservationStatus = this.m_state.m_procedureReservationStatus;
 								if (this.m_state.m_timeInState > DayTime.Instance.IngameTimeHoursToRealTimeSeconds(2f))
 								{
 									this.m_state.m_timeInState = 0f;
@@ -2003,38 +2001,38 @@ namespace Solrelix
 					{
 						// Prescriptions, receipts and hospitalization go through the doctor, and
 						// only while the patient is in their room.
-						if (component2.m_state.m_doctor == null)
+						if (behaviorPatient.m_state.m_doctor == null)
 						{
 							this.ReserveDoctor(this.GetHospitalizationTreatment());
 						}
-						if (component2.m_state.m_doctor == null)
+						if (behaviorPatient.m_state.m_doctor == null)
 						{
 							return false;
 						}
-						if (!this.m_state.m_oustideRoom && component2.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().IsFree())
+						if (!this.m_state.m_oustideRoom && behaviorPatient.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().IsFree())
 						{
 							// Observation patients use only free equipment, so they do not take
 							// equipment from other patients.
 							EquipmentListRules equipmentRules = (this.m_state.m_hospitalizationTreatment.Entry == Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_OBSERVATION")) ? EquipmentListRules.ONLY_FREE : EquipmentListRules.ANY;
-							if (component2.TryToStartScheduledTreatment(equipmentRules, num))
+							if (behaviorPatient.TryToStartScheduledTreatment(equipmentRules, treatmentIndex))
 							{
-								if (num > 0)
+								if (treatmentIndex > 0)
 								{
-									component.m_state.m_procedureQueue.m_plannedTreatmentStates[num - 1].m_skipped = true;
+									procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates[treatmentIndex - 1].m_skipped = true;
 								}
-								component2.m_state.m_waitingForPlayer = false;
+								behaviorPatient.m_state.m_waitingForPlayer = false;
 								this.SwitchState(HospitalizationState.BeingTreated);
 								return true;
 							}
 						}
 						else
 						{
-							component.m_state.m_procedureQueue.m_plannedTreatmentStates[num].m_reservationStatus = ProcedureReservationStatus.WAITING_FOR_STAFF_TRT;
+							procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates[treatmentIndex].m_reservationStatus = ProcedureReservationStatus.WAITING_FOR_STAFF_TRT;
 						}
 					}
 					// The loop stops at the first entry that has not yet waited long enough. Later
 					// entries are reached only once every earlier one is overdue.
-					if (plannedTreatmentState2.m_waitTime < DayTime.Instance.IngameTimeHoursToRealTimeSeconds(Database.Instance.GetEntry<GameDBTweakableFloat>("PROCEDURE_SKIP_TIME_HOURS").Value))
+					if (plannedTreatment.m_waitTime < DayTime.Instance.IngameTimeHoursToRealTimeSeconds(Database.Instance.GetEntry<GameDBTweakableFloat>("PROCEDURE_SKIP_TIME_HOURS").Value))
 					{
 						break;
 					}
@@ -2049,10 +2047,10 @@ namespace Solrelix
 		/// </summary>
 		public bool TryToStartScheduledExamination(float deltaTime)
 		{
-			ProcedureComponent component = this.m_entity.GetComponent<ProcedureComponent>();
-			BehaviorPatient component2 = this.m_entity.GetComponent<BehaviorPatient>();
+			ProcedureComponent procedureComponent = this.m_entity.GetComponent<ProcedureComponent>();
+			BehaviorPatient behaviorPatient = this.m_entity.GetComponent<BehaviorPatient>();
 			this.CheckReservedExamination();
-			foreach (PlannedExaminationState plannedExaminationState in component.m_state.m_procedureQueue.m_plannedExaminationStates)
+			foreach (PlannedExaminationState plannedExaminationState in procedureComponent.m_state.m_procedureQueue.m_plannedExaminationStates)
 			{
 				plannedExaminationState.m_waitTime += deltaTime;
 			}
@@ -2062,28 +2060,28 @@ namespace Solrelix
 				ProcedureEvaluation.Unreserved
 			})
 			{
-				int num = -1;
-				foreach (PlannedExaminationState plannedExaminationState2 in component.m_state.m_procedureQueue.m_plannedExaminationStates)
+				int examinationIndex = -1;
+				foreach (PlannedExaminationState plannedExamination in procedureComponent.m_state.m_procedureQueue.m_plannedExaminationStates)
 				{
-					num++;
-					GameDBExamination gameDBExamination = plannedExaminationState2.m_examination.Entry;
+					examinationIndex++;
+					GameDBExamination gameDBExamination = plannedExamination.m_examination.Entry;
 					if (gameDBExamination.ExaminationType != ExaminationType.OBSERVATION)
 					{
-						WalkComponent component3 = this.m_entity.GetComponent<WalkComponent>();
-						bool flag = procedureEvaluation == ProcedureEvaluation.Reserved && component.m_state.m_reservedProcedureScript.GetEntity() != null && component.m_state.m_reservedProcedureScript.GetEntity().m_stateData.m_examination.Entry == gameDBExamination;
-						Room roomAt = MapScriptInterface.Instance.GetRoomAt(component3.GetCurrentTile(), component3.GetFloorIndex());
+						WalkComponent walkComponent = this.m_entity.GetComponent<WalkComponent>();
+						bool sceneReserved = procedureEvaluation == ProcedureEvaluation.Reserved && procedureComponent.m_state.m_reservedProcedureScript.GetEntity() != null && procedureComponent.m_state.m_reservedProcedureScript.GetEntity().m_stateData.m_examination.Entry == gameDBExamination;
+						Room roomAt = MapScriptInterface.Instance.GetRoomAt(walkComponent.GetCurrentTile(), walkComponent.GetFloorIndex());
 						Room room = MapScriptInterface.Instance.IsRoomValidForExamination(roomAt, gameDBExamination) ? roomAt : null;
-						if (!flag && procedureEvaluation == ProcedureEvaluation.Unreserved)
+						if (!sceneReserved && procedureEvaluation == ProcedureEvaluation.Unreserved)
 						{
-							Department department = (gameDBExamination.Procedure.DetachedDepartmentRef == null) ? component2.m_state.m_department.GetEntity() : MapScriptInterface.Instance.GetDepartmentOfType(gameDBExamination.Procedure.DetachedDepartmentRef.Entry);
-							flag = (component.m_state.m_reservedProcedureScript.GetEntity() == null && this.ReserveSceneForExamination(room, department, gameDBExamination, num == 0, num));
-							if (!flag && gameDBExamination.Procedure.FallbackLabDepartmentRef != null)
+							Department department = (gameDBExamination.Procedure.DetachedDepartmentRef == null) ? behaviorPatient.m_state.m_department.GetEntity() : MapScriptInterface.Instance.GetDepartmentOfType(gameDBExamination.Procedure.DetachedDepartmentRef.Entry);
+							sceneReserved = (procedureComponent.m_state.m_reservedProcedureScript.GetEntity() == null && this.ReserveSceneForExamination(room, department, gameDBExamination, examinationIndex == 0, examinationIndex));
+							if (!sceneReserved && gameDBExamination.Procedure.FallbackLabDepartmentRef != null)
 							{
 								Department departmentOfType = MapScriptInterface.Instance.GetDepartmentOfType(gameDBExamination.Procedure.FallbackLabDepartmentRef.Entry);
-								flag = (component.m_state.m_reservedProcedureScript.GetEntity() == null && this.ReserveSceneForExamination(room, departmentOfType, gameDBExamination, num == 0, num));
+								sceneReserved = (procedureComponent.m_state.m_reservedProcedureScript.GetEntity() == null && this.ReserveSceneForExamination(room, departmentOfType, gameDBExamination, examinationIndex == 0, examinationIndex));
 							}
 						}
-						if (!flag)
+						if (!sceneReserved)
 						{
 							if (this.m_state.m_timeInState > DayTime.Instance.IngameTimeHoursToRealTimeSeconds(2f) && !this.m_state.m_waitingForBedReported)
 							{
@@ -2094,17 +2092,17 @@ namespace Solrelix
 						}
 						else
 						{
-							if (room == MapScriptInterface.Instance.GetRoomAt(component3))
+							if (room == MapScriptInterface.Instance.GetRoomAt(walkComponent))
 							{
-								component.StartReservedExamination(gameDBExamination, this.m_entity);
+								procedureComponent.StartReservedExamination(gameDBExamination, this.m_entity);
 								this.m_entity.GetComponent<SpeechComponent>().HideBubble();
-								component2.m_state.m_waitingForPlayer = false;
+								behaviorPatient.m_state.m_waitingForPlayer = false;
 								// The started exam is removed from the queue, and the entry that
-								// was before it is now at num - 1 and is marked as skipped.
-								component.m_state.m_procedureQueue.m_plannedExaminationStates.RemoveAt(num);
-								if (num > 0)
+								// was before it is now at examinationIndex - 1 and is marked as skipped.
+								procedureComponent.m_state.m_procedureQueue.m_plannedExaminationStates.RemoveAt(examinationIndex);
+								if (examinationIndex > 0)
 								{
-									component.m_state.m_procedureQueue.m_plannedExaminationStates[num - 1].m_skipped = true;
+									procedureComponent.m_state.m_procedureQueue.m_plannedExaminationStates[examinationIndex - 1].m_skipped = true;
 								}
 								this.ReleaseWatchingNurse();
 								this.SwitchState(HospitalizationState.BeingExamined);
@@ -2113,16 +2111,16 @@ namespace Solrelix
 							if (this.GetTransportedToProcedure())
 							{
 								TileObject tileObject = this.m_entity.GetComponent<ProcedureComponent>().m_state.m_reservedProcedureScript.GetEntity() != null ? this.m_entity.GetComponent<ProcedureComponent>().m_state.m_reservedProcedureScript.GetEntity().GetEquipment(0).GetPartWithTag("transport_point") : null;
-								component.StartReservedExamination(gameDBExamination, this.m_entity);
+								procedureComponent.StartReservedExamination(gameDBExamination, this.m_entity);
 								// If the exam's transport point is the patient's own bed, the
 								// patient counts as still in the room.
 								this.m_state.m_oustideRoom = (EntityIDPointer<TileObject>)tileObject != this.m_state.m_bed;
 								this.m_entity.GetComponent<SpeechComponent>().HideBubble();
-								component2.m_state.m_waitingForPlayer = false;
-								component.m_state.m_procedureQueue.m_plannedExaminationStates.RemoveAt(num);
-								if (num > 0)
+								behaviorPatient.m_state.m_waitingForPlayer = false;
+								procedureComponent.m_state.m_procedureQueue.m_plannedExaminationStates.RemoveAt(examinationIndex);
+								if (examinationIndex > 0)
 								{
-									component.m_state.m_procedureQueue.m_plannedExaminationStates[num - 1].m_skipped = true;
+									procedureComponent.m_state.m_procedureQueue.m_plannedExaminationStates[examinationIndex - 1].m_skipped = true;
 								}
 								this.ReleaseWatchingNurse();
 								this.StopMonitoring();
@@ -2139,7 +2137,7 @@ namespace Solrelix
 								return true;
 							}
 							this.m_state.m_procedureReservationStatus = ProcedureReservationStatus.WAITING_FOR_TRANSPORT_EXM;
-							component.m_state.m_procedureQueue.m_plannedExaminationStates[num].m_reservationStatus = ProcedureReservationStatus.WAITING_FOR_TRANSPORT_EXM;
+							procedureComponent.m_state.m_procedureQueue.m_plannedExaminationStates[examinationIndex].m_reservationStatus = ProcedureReservationStatus.WAITING_FOR_TRANSPORT_EXM;
 							if (this.m_state.m_timeInState > DayTime.Instance.IngameTimeHoursToRealTimeSeconds(2f) && !this.m_state.m_waitingForBedReported)
 							{
 								this.m_state.m_timeInState = 0f;
@@ -2151,7 +2149,7 @@ namespace Solrelix
 							return false;
 						}
 					}
-					if (plannedExaminationState2.m_waitTime < DayTime.Instance.IngameTimeHoursToRealTimeSeconds(Database.Instance.GetEntry<GameDBTweakableFloat>("PROCEDURE_SKIP_TIME_HOURS").Value))
+					if (plannedExamination.m_waitTime < DayTime.Instance.IngameTimeHoursToRealTimeSeconds(Database.Instance.GetEntry<GameDBTweakableFloat>("PROCEDURE_SKIP_TIME_HOURS").Value))
 					{
 						break;
 					}
@@ -2166,11 +2164,11 @@ namespace Solrelix
 
 		private void ReleaseWatchingNurse()
 		{
-			BehaviorPatient component = this.m_entity.GetComponent<BehaviorPatient>();
-			if (component.m_state.m_watchingNurse != null)
+			BehaviorPatient behaviorPatient = this.m_entity.GetComponent<BehaviorPatient>();
+			if (behaviorPatient.m_state.m_watchingNurse != null)
 			{
-				component.m_state.m_watchingNurse.GetEntity().GetComponent<BehaviorNurse>().ReceiveMessage(new Message(Messages.NURSE_FINISHED_PROCEDURE));
-				component.m_state.m_watchingNurse = null;
+				behaviorPatient.m_state.m_watchingNurse.GetEntity().GetComponent<BehaviorNurse>().ReceiveMessage(new Message(Messages.NURSE_FINISHED_PROCEDURE));
+				behaviorPatient.m_state.m_watchingNurse = null;
 			}
 		}
 
@@ -2181,19 +2179,19 @@ namespace Solrelix
 		/// </summary>
 		public bool DoctorPlannedTreatment()
 		{
-			ProcedureComponent component = this.m_entity.GetComponent<ProcedureComponent>();
-			BehaviorPatient component2 = this.m_entity.GetComponent<BehaviorPatient>();
-			if (component2.m_state.m_medicalCondition.m_diagnosedMedicalCondition != null && component.m_state.m_procedureQueue.m_plannedExaminationStates.Count == 0)
+			ProcedureComponent procedureComponent = this.m_entity.GetComponent<ProcedureComponent>();
+			BehaviorPatient behaviorPatient = this.m_entity.GetComponent<BehaviorPatient>();
+			if (behaviorPatient.m_state.m_medicalCondition.m_diagnosedMedicalCondition != null && procedureComponent.m_state.m_procedureQueue.m_plannedExaminationStates.Count == 0)
 			{
-				component2.TryToScheduleTreatments(false);
-				if (component2.m_state.m_medicalCondition.HasBeenTreated(component.m_state.m_procedureQueue))
+				behaviorPatient.TryToScheduleTreatments(false);
+				if (behaviorPatient.m_state.m_medicalCondition.HasBeenTreated(procedureComponent.m_state.m_procedureQueue))
 				{
 					return false;
 				}
-				if (component.m_state.m_procedureQueue.m_plannedTreatmentStates.Count == 0)
+				if (procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates.Count == 0)
 				{
-					GameDBSymptom mainSymptom = component2.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.GetMainSymptom();
-					if (!component.HasTreatmentForSymptom(mainSymptom) && !component.HasPlannedTreatmentForSymptom(mainSymptom))
+					GameDBSymptom mainSymptom = behaviorPatient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.GetMainSymptom();
+					if (!procedureComponent.HasTreatmentForSymptom(mainSymptom) && !procedureComponent.HasPlannedTreatmentForSymptom(mainSymptom))
 					{
 						NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_NO_TREATMENT", StringTable.GetInstance().GetLocalizedText(mainSymptom.Treatments[0].Entry.DatabaseID.ToString(), new string[0]), string.Empty, string.Empty, 0, 0, 0, 0, null, null);
 						this.SwitchState(HospitalizationState.BlockedByNoTreatment);
@@ -2211,9 +2209,9 @@ namespace Solrelix
 		/// </summary>
 		public bool IsHospitalizationOver()
 		{
-			ProcedureComponent component = this.m_entity.GetComponent<ProcedureComponent>();
-			BehaviorPatient component2 = this.m_entity.GetComponent<BehaviorPatient>();
-			if (component2.m_state.m_medicalCondition.HasBeenTreated(component.m_state.m_procedureQueue) && component2.m_state.m_medicalCondition.GetWorstKnownHazard(component.m_state.m_procedureQueue) != SymptomHazard.High && this.IsHospitalizationTimeOver() && !this.m_state.m_oustideRoom && this.IsNothingPlanned() && (DayTime.Instance.IsOpenForReleasingPatients() || this.m_state.m_hospitalizationTreatment.Entry == Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA")))
+			ProcedureComponent procedureComponent = this.m_entity.GetComponent<ProcedureComponent>();
+			BehaviorPatient behaviorPatient = this.m_entity.GetComponent<BehaviorPatient>();
+			if (behaviorPatient.m_state.m_medicalCondition.HasBeenTreated(procedureComponent.m_state.m_procedureQueue) && behaviorPatient.m_state.m_medicalCondition.GetWorstKnownHazard(procedureComponent.m_state.m_procedureQueue) != SymptomHazard.High && this.IsHospitalizationTimeOver() && !this.m_state.m_oustideRoom && this.IsNothingPlanned() && (DayTime.Instance.IsOpenForReleasingPatients() || this.m_state.m_hospitalizationTreatment.Entry == Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA")))
 			{
 				this.m_entity.GetComponent<SpeechComponent>().HideBubble();
 				// An ICU discharge is a transfer, not a release, so it is re-placed on a ward.
@@ -2226,7 +2224,7 @@ namespace Solrelix
 					}
 					return this.CheckPatientPlacement();
 				}
-				if (component2.GetControlMode() == PatientControlMode.PlayerControl)
+				if (behaviorPatient.GetControlMode() == PatientControlMode.PlayerControl)
 				{
 					NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_CONTROLLED_HOSPITALIZATION_OVER", string.Empty, string.Empty, string.Empty, 0, 0, 0, 0, null, null);
 					this.SwitchState(HospitalizationState.WaitingToBeReleased);
@@ -2280,43 +2278,43 @@ namespace Solrelix
 		/// </summary>
 		private void SendHome()
 		{
-			BehaviorPatient component = this.m_entity.GetComponent<BehaviorPatient>();
+			BehaviorPatient behaviorPatient = this.m_entity.GetComponent<BehaviorPatient>();
 			this.ResetHospitalization();
-			if (component.ShouldPatientPay())
+			if (behaviorPatient.ShouldPatientPay())
 			{
-				component.GetDepartment().Pay(component.GetInsurancePayment(true), PaymentCategory.INSURANCE_HOSPITALIZED, this.m_entity);
+				behaviorPatient.GetDepartment().Pay(behaviorPatient.GetInsurancePayment(true), PaymentCategory.INSURANCE_HOSPITALIZED, this.m_entity);
 				this.m_entity.GetComponent<SoundSourceComponent>().PlaySoundEvent("SFX_ENV_PATIENT_PAYS", SoundEventCategory.SFX, 1f, 0f, true, false);
 				if (SettingsManager.Instance.m_gameSettings.m_showPaymentsInGame.m_value)
 				{
-					NotificationManager.GetInstance().AddFloatingIngameNotification(this.m_entity, "$" + component.GetInsurancePayment(false), new Color(0.5f, 1f, 0.5f));
+					NotificationManager.GetInstance().AddFloatingIngameNotification(this.m_entity, "$" + behaviorPatient.GetInsurancePayment(false), new Color(0.5f, 1f, 0.5f));
 				}
 			}
 			// A patient sent home by request is not counted as treated, but still counts as
 			// released from hospitalization.
 			if (!this.m_entity.GetComponent<BehaviorPatient>().m_state.m_sentHome)
 			{
-				component.m_state.m_department.GetEntity().m_departmentPersistentData.m_todaysStatistics.m_treatedPatients++;
+				behaviorPatient.m_state.m_department.GetEntity().m_departmentPersistentData.m_todaysStatistics.m_treatedPatients++;
 			}
 			this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity().m_departmentPersistentData.m_todaysStatistics.m_hospitalizationReleased++;
 			if (this.m_entity.GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity() != null)
 			{
-				BehaviorDoctor component2 = this.m_entity.GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>();
-				component2.m_state.m_todaysStatistics.m_treated++;
-				component2.m_state.m_allTimeStatisics.m_treated++;
+				BehaviorDoctor behaviorDoctor = this.m_entity.GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>();
+				behaviorDoctor.m_state.m_todaysStatistics.m_treated++;
+				behaviorDoctor.m_state.m_allTimeStatisics.m_treated++;
 			}
 			PlayerStatistics.Instance.IncrementStatistic("STAT_TREATED", 1);
-			if (component.m_state.m_fromAmbulance)
+			if (behaviorPatient.m_state.m_fromAmbulance)
 			{
-				component.m_state.m_department.GetEntity().m_departmentPersistentData.m_todaysStatistics.m_treatedAmbulancePatients++;
+				behaviorPatient.m_state.m_department.GetEntity().m_departmentPersistentData.m_todaysStatistics.m_treatedAmbulancePatients++;
 			}
 			Hospital.Instance.UpdateCurrentStatistics();
 			InsuranceManager.Instance.UpdateInsuranceCompanyRequirementsAndObjectives(InsuranceCheckMode.IMMEDIATE);
 			this.m_entity.GetComponent<MoodComponent>().AddSatisfactionModifier("SAT_MOD_PATIENT_CURED");
-			if (component.m_state.m_doctor.GetEntity() != null)
+			if (behaviorPatient.m_state.m_doctor.GetEntity() != null)
 			{
-				component.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().ReceiveMessage(new Message(Messages.PATIENT_RELEASED));
+				behaviorPatient.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().ReceiveMessage(new Message(Messages.PATIENT_RELEASED));
 			}
-			if (component.m_state.m_bookmarked)
+			if (behaviorPatient.m_state.m_bookmarked)
 			{
 				NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_FAVORITE_PATIENT_TREATED", string.Empty, string.Empty, string.Empty, 0, 0, 0, 0, null, null);
 			}
@@ -2324,19 +2322,19 @@ namespace Solrelix
 			this.CheckBedCabinet(true);
 			this.m_entity.GetComponent<WalkComponent>().GetReadyToLeaveBed();
 			this.ClearBed();
-			if (component.m_state.m_visitor != null)
+			if (behaviorPatient.m_state.m_visitor != null)
 			{
-				if (component.m_state.m_visitor.GetEntity() != null)
+				if (behaviorPatient.m_state.m_visitor.GetEntity() != null)
 				{
-					component.m_state.m_visitor.GetEntity().GetComponent<BehaviorVisitor>().Finish();
+					behaviorPatient.m_state.m_visitor.GetEntity().GetComponent<BehaviorVisitor>().Finish();
 				}
-				component.m_state.m_visitor = null;
+				behaviorPatient.m_state.m_visitor = null;
 			}
-			component.m_state.m_requestedHospitalizationTreatment = null;
+			behaviorPatient.m_state.m_requestedHospitalizationTreatment = null;
 			this.m_entity.GetComponent<AnimModelComponent>().RevertToDefaultClothes(false);
 			this.m_entity.GetComponent<AnimModelComponent>().SetClothingLevel(this.m_entity.GetComponent<BehaviorPatient>().GetTreatedSymptomDressLevel(DressLevel.FULL, true));
 			this.StopMonitoring();
-			component.Leave(false, false, true);
+			behaviorPatient.Leave(false, false, true);
 		}
 
 		/// <summary>
@@ -2376,9 +2374,9 @@ namespace Solrelix
 			this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity().m_departmentPersistentData.m_todaysStatistics.m_hospitalizationUntreated++;
 			if (this.m_entity.GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity() != null)
 			{
-				BehaviorDoctor component = this.m_entity.GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>();
-				component.m_state.m_todaysStatistics.m_untreated++;
-				component.m_state.m_allTimeStatisics.m_untreated++;
+				BehaviorDoctor behaviorDoctor = this.m_entity.GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>();
+				behaviorDoctor.m_state.m_todaysStatistics.m_untreated++;
+				behaviorDoctor.m_state.m_allTimeStatisics.m_untreated++;
 			}
 			this.m_entity.GetComponent<BehaviorPatient>().m_state.m_untreated = true;
 			if (this.m_entity.GetComponent<BehaviorPatient>().m_state.m_visitor != null && this.m_entity.GetComponent<BehaviorPatient>().m_state.m_visitor.GetEntity() != null)
@@ -2397,25 +2395,25 @@ namespace Solrelix
 		/// </summary>
 		public bool CheckHospitalizationPlace(bool checkICUbed, bool playerControlledDepartmentChange = false)
 		{
-			ProcedureComponent component = this.m_entity.GetComponent<ProcedureComponent>();
-			WalkComponent component2 = this.m_entity.GetComponent<WalkComponent>();
-			BehaviorPatient component3 = this.m_entity.GetComponent<BehaviorPatient>();
-			bool flag = false;
-			GameDBTreatment entry;
+			ProcedureComponent procedureComponent = this.m_entity.GetComponent<ProcedureComponent>();
+			WalkComponent walkComponent = this.m_entity.GetComponent<WalkComponent>();
+			BehaviorPatient behaviorPatient = this.m_entity.GetComponent<BehaviorPatient>();
+			bool hospitalizationChanged = false;
+			GameDBTreatment chosenTreatment;
 			if (checkICUbed)
 			{
-				entry = Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_ICU");
-				this.SetHospitalized(entry, null);
-				component.PlanHospitalization(entry, false, false);
+				chosenTreatment = Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_ICU");
+				this.SetHospitalized(chosenTreatment, null);
+				procedureComponent.PlanHospitalization(chosenTreatment, false, false);
 				this.m_state.m_elapsedHospitalizationTime = 0f;
-				this.m_state.m_prescribedHospitalizationTime = entry.DurationHours;
-				component.ForcePlannedHospitalizationToFront();
-				flag = true;
+				this.m_state.m_prescribedHospitalizationTime = chosenTreatment.DurationHours;
+				procedureComponent.ForcePlannedHospitalizationToFront();
+				hospitalizationChanged = true;
 			}
 			else
 			{
-				GameDBTreatment entry2 = Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_OBSERVATION");
-				if (this.m_state.m_hospitalizationTreatment.Entry == entry2 && this.m_entity.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.GetWorstPossibleHazard() == SymptomHazard.Low)
+				GameDBTreatment observationTreatment = Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_OBSERVATION");
+				if (this.m_state.m_hospitalizationTreatment.Entry == observationTreatment && this.m_entity.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.GetWorstPossibleHazard() == SymptomHazard.Low)
 				{
 					this.ResetHospitalization();
 					this.CheckBedCabinet(true);
@@ -2427,84 +2425,84 @@ namespace Solrelix
 					this.m_entity.GetComponent<BehaviorPatient>().m_state.m_patientState = PatientState.Idle;
 					return true;
 				}
-				GameDBTreatment entry3 = Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_HIGH_PRIORITY");
-				GameDBTreatment entry4 = Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_NORMAL");
-				GameDBDepartment entry5 = Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY");
+				GameDBTreatment highPriorityTreatment = Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_HIGH_PRIORITY");
+				GameDBTreatment normalTreatment = Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_NORMAL");
+				GameDBDepartment emergencyDepartment = Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY");
 				// On the emergency department, a calm patient gets observation and one who is high
 				// hazard, immobile or in an event gets trauma. Elsewhere, high hazard or
 				// immobility means high priority unless the condition opts out of HDU.
-				bool flag2 = this.m_entity.GetComponent<BehaviorPatient>().GetDepartment().GetDepartmentType() == entry5;
+				bool isOnEmergencyDepartment = this.m_entity.GetComponent<BehaviorPatient>().GetDepartment().GetDepartmentType() == emergencyDepartment;
 				bool dontSendToHDU = this.m_entity.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry.DontSendToHDU;
-				if (flag2)
+				if (isOnEmergencyDepartment)
 				{
 					if (this.m_entity.GetComponent<BehaviorPatient>().m_state.m_eventState == PatientEventState.NONE && this.m_entity.GetComponent<BehaviorPatient>().GetWorstKnownHazard() < SymptomHazard.High && !this.m_entity.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.HasImmobileSymptom())
 					{
-						entry = entry2;
+						chosenTreatment = observationTreatment;
 					}
 					else
 					{
-						entry = Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA");
+						chosenTreatment = Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA");
 					}
 				}
 				else if ((this.m_entity.GetComponent<BehaviorPatient>().GetWorstKnownHazard() >= SymptomHazard.High || this.m_entity.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.HasImmobileSymptom()) && !dontSendToHDU)
 				{
-					entry = entry3;
+					chosenTreatment = highPriorityTreatment;
 				}
 				else
 				{
-					entry = entry4;
+					chosenTreatment = normalTreatment;
 				}
 				// Infectious patients are never placed on a normal ward, and are raised to high
 				// priority.
-				if (entry == entry4 && component3.m_state.m_medicalCondition.IsInfectious())
+				if (chosenTreatment == normalTreatment && behaviorPatient.m_state.m_medicalCondition.IsInfectious())
 				{
-					entry = entry3;
-					if (this.m_state.m_hospitalizationTreatment != entry3)
+					chosenTreatment = highPriorityTreatment;
+					if (this.m_state.m_hospitalizationTreatment != highPriorityTreatment)
 					{
-						this.m_entity.LogWarning("Patient with " + component3.m_state.m_medicalCondition.m_diagnosedMedicalCondition.m_id + " forced to isolation");
+						this.m_entity.LogWarning("Patient with " + behaviorPatient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.m_id + " forced to isolation");
 					}
 				}
-				if (flag2 && this.IsPatientOnWrongDepartment())
+				if (isOnEmergencyDepartment && this.IsPatientOnWrongDepartment())
 				{
-					this.SetHospitalized(entry2, null);
-					component.PlanHospitalization(entry2, false, false);
+					this.SetHospitalized(observationTreatment, null);
+					procedureComponent.PlanHospitalization(observationTreatment, false, false);
 					this.m_state.m_elapsedHospitalizationTime = 0f;
-					this.m_state.m_prescribedHospitalizationTime = entry2.DurationHours;
-					component.ForcePlannedHospitalizationToFront();
-					flag = true;
+					this.m_state.m_prescribedHospitalizationTime = observationTreatment.DurationHours;
+					procedureComponent.ForcePlannedHospitalizationToFront();
+					hospitalizationChanged = true;
 				}
-				GameDBTreatment surgeryHospitalizationTreatment = component.GetSurgeryHospitalizationTreatment();
+				GameDBTreatment surgeryHospitalizationTreatment = procedureComponent.GetSurgeryHospitalizationTreatment();
 				// Upgrades only: the new level must be above both the current level and any
 				// surgery-required level. Otherwise the surgery level is used when it is higher
 				// than the current one.
-				if (this.m_state.m_hospitalizationTreatment == null || (entry.Procedure.HospitalizationLevel > this.m_state.m_hospitalizationTreatment.Entry.Procedure.HospitalizationLevel && (surgeryHospitalizationTreatment == null || entry.Procedure.HospitalizationLevel > surgeryHospitalizationTreatment.Procedure.HospitalizationLevel)))
+				if (this.m_state.m_hospitalizationTreatment == null || (chosenTreatment.Procedure.HospitalizationLevel > this.m_state.m_hospitalizationTreatment.Entry.Procedure.HospitalizationLevel && (surgeryHospitalizationTreatment == null || chosenTreatment.Procedure.HospitalizationLevel > surgeryHospitalizationTreatment.Procedure.HospitalizationLevel)))
 				{
-					this.SetHospitalized(entry, null);
-					component.PlanHospitalization(entry, false, false);
+					this.SetHospitalized(chosenTreatment, null);
+					procedureComponent.PlanHospitalization(chosenTreatment, false, false);
 					this.m_state.m_elapsedHospitalizationTime = 0f;
-					this.m_state.m_prescribedHospitalizationTime = entry.DurationHours;
-					component.ForcePlannedHospitalizationToFront();
-					flag = true;
+					this.m_state.m_prescribedHospitalizationTime = chosenTreatment.DurationHours;
+					procedureComponent.ForcePlannedHospitalizationToFront();
+					hospitalizationChanged = true;
 				}
 				else if (this.m_state.m_hospitalizationTreatment == null || (surgeryHospitalizationTreatment != null && surgeryHospitalizationTreatment.Procedure.HospitalizationLevel > this.m_state.m_hospitalizationTreatment.Entry.Procedure.HospitalizationLevel))
 				{
 					this.SetHospitalized(surgeryHospitalizationTreatment, null);
-					component.PlanHospitalization(surgeryHospitalizationTreatment, false, false);
+					procedureComponent.PlanHospitalization(surgeryHospitalizationTreatment, false, false);
 					this.m_state.m_elapsedHospitalizationTime = 0f;
-					this.m_state.m_prescribedHospitalizationTime = entry.DurationHours;
-					component.ForcePlannedHospitalizationToFront();
-					flag = true;
+					this.m_state.m_prescribedHospitalizationTime = chosenTreatment.DurationHours;
+					procedureComponent.ForcePlannedHospitalizationToFront();
+					hospitalizationChanged = true;
 				}
 			}
 			// Whatever hospitalization is now first in the queue becomes the active one, with its
 			// own duration.
-			if (component.m_state.m_procedureQueue.m_plannedTreatmentStates.Count > 0 && component.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry.TreatmentType == TreatmentType.HOSPITALIZATION)
+			if (procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates.Count > 0 && procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry.TreatmentType == TreatmentType.HOSPITALIZATION)
 			{
-				GameDBTreatment gameDBTreatment = component.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry;
+				GameDBTreatment gameDBTreatment = procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates[0].m_treatment.Entry;
 				this.SetHospitalized(gameDBTreatment, null);
 				this.m_state.m_elapsedHospitalizationTime = 0f;
 				this.m_state.m_prescribedHospitalizationTime = gameDBTreatment.DurationHours;
-				flag = true;
+				hospitalizationChanged = true;
 			}
 			if (this.m_entity.GetComponent<BehaviorPatient>().m_state.m_doctor == null)
 			{
@@ -2513,16 +2511,16 @@ namespace Solrelix
 			if (playerControlledDepartmentChange && this.m_entity.GetComponent<BehaviorPatient>().GetControlMode() == PatientControlMode.PlayerControl)
 			{
 				this.m_state.m_elapsedHospitalizationTime = 0f;
-				this.m_state.m_prescribedHospitalizationTime = entry.DurationHours;
-				flag = true;
+				this.m_state.m_prescribedHospitalizationTime = chosenTreatment.DurationHours;
+				hospitalizationChanged = true;
 			}
 			if (!playerControlledDepartmentChange && this.IsPatientOnWrongDepartment() && this.m_entity.GetComponent<BehaviorPatient>().GetControlMode() != PatientControlMode.PlayerControl)
 			{
 				this.m_state.m_elapsedHospitalizationTime = 0f;
-				this.m_state.m_prescribedHospitalizationTime = entry.DurationHours;
-				flag = true;
+				this.m_state.m_prescribedHospitalizationTime = chosenTreatment.DurationHours;
+				hospitalizationChanged = true;
 			}
-			if (flag)
+			if (hospitalizationChanged)
 			{
 				// Any change starts bed placement, either carried now or waiting in WaitingForBed.
 				if (this.CheckForBed() == CheckForBedResult.TRANSPORTED_TO_BED)
@@ -2545,14 +2543,14 @@ namespace Solrelix
 		/// </summary>
 		private CheckForBedResult CheckForBed()
 		{
-			ProcedureComponent component = this.m_entity.GetComponent<ProcedureComponent>();
-			if (component.m_state.m_procedureQueue.m_plannedTreatmentStates.Count == 0 && this.m_state.m_hospitalizationTreatment == null)
+			ProcedureComponent procedureComponent = this.m_entity.GetComponent<ProcedureComponent>();
+			if (procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates.Count == 0 && this.m_state.m_hospitalizationTreatment == null)
 			{
 				this.m_state.m_bedWaitingStatus = BedWaitingStatus.WAITING_FOR_BED;
 				return CheckForBedResult.NO_BED;
 			}
-			WalkComponent component2 = this.m_entity.GetComponent<WalkComponent>();
-			BehaviorPatient component3 = this.m_entity.GetComponent<BehaviorPatient>();
+			WalkComponent walkComponent = this.m_entity.GetComponent<WalkComponent>();
+			BehaviorPatient behaviorPatient = this.m_entity.GetComponent<BehaviorPatient>();
 			TileObject tileObject = null;
 			if (this.m_state.m_roomBedCheck == RoomBedCheck.CURRENT_ROOM)
 			{
@@ -2563,7 +2561,7 @@ namespace Solrelix
 			}
 			if (tileObject == null)
 			{
-				tileObject = MapScriptInterface.Instance.FindClosestFreeObjectWithTagsAndRoomTags(component2.GetCurrentTile(), component2.GetFloorIndex(), component3.GetDepartment(), new string[]
+				tileObject = MapScriptInterface.Instance.FindClosestFreeObjectWithTagsAndRoomTags(walkComponent.GetCurrentTile(), walkComponent.GetFloorIndex(), behaviorPatient.GetDepartment(), new string[]
 				{
 					"hospitalization"
 				}, AccessRights.STAFF, this.m_state.m_hospitalizationTreatment.Entry.Procedure.RequiredRoomTags);
@@ -2596,17 +2594,16 @@ namespace Solrelix
 		/// </summary>
 		private Vehicle GetTransportVehicle()
 		{
-			BehaviorPatient component = this.m_entity.GetComponent<BehaviorPatient>();
-			if (component.m_state.m_codeBlue)
+			BehaviorPatient behaviorPatient = this.m_entity.GetComponent<BehaviorPatient>();
+			if (behaviorPatient.m_state.m_codeBlue)
 			{
 				return Vehicle.STRETCHER;
 			}
-			bool flag = Database.Instance.GetEntry<GameDBTweakableInt>("DLC_INFECTIOUS_DISEASES_ENABLED") != null;
-			if (flag && this.m_state.m_hospitalizationTreatment == Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_HIGH_PRIORITY") && component.GetDepartment().GetDepartmentType() == Database.Instance.GetEntry<GameDBDepartment>("DPT_INFECTIOUS_DISEASES_DEPARTMENT"))
+			if (Database.Instance.GetEntry<GameDBTweakableInt>("DLC_INFECTIOUS_DISEASES_ENABLED") != null && this.m_state.m_hospitalizationTreatment == Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_HIGH_PRIORITY") && behaviorPatient.GetDepartment().GetDepartmentType() == Database.Instance.GetEntry<GameDBDepartment>("DPT_INFECTIOUS_DISEASES_DEPARTMENT"))
 			{
 				return Vehicle.STRETCHER;
 			}
-			if (component.m_state.m_medicalCondition.IsInfectious())
+			if (behaviorPatient.m_state.m_medicalCondition.IsInfectious())
 			{
 				return Vehicle.STRETCHER;
 			}
@@ -2614,7 +2611,7 @@ namespace Solrelix
 			{
 				return Vehicle.STRETCHER;
 			}
-			if (!component.m_state.m_medicalCondition.HasImmobileSymptom() && component.GetWorstKnownHazard() < SymptomHazard.High && component.GetDepartment().GetDepartmentType() != Database.Instance.GetEntry<GameDBDepartment>("DPT_ICU") && this.GetHospitalizationTreatment() != Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA"))
+			if (!behaviorPatient.m_state.m_medicalCondition.HasImmobileSymptom() && behaviorPatient.GetWorstKnownHazard() < SymptomHazard.High && behaviorPatient.GetDepartment().GetDepartmentType() != Database.Instance.GetEntry<GameDBDepartment>("DPT_ICU") && this.GetHospitalizationTreatment() != Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA"))
 			{
 				return Vehicle.WHEELCHAIR;
 			}
@@ -2672,28 +2669,28 @@ namespace Solrelix
 				this.SwitchState(HospitalizationState.WaitingForTransport);
 				return;
 			}
-			WalkComponent component = this.m_entity.GetComponent<WalkComponent>();
-			BehaviorPatient component2 = this.m_entity.GetComponent<BehaviorPatient>();
+			WalkComponent walkComponent = this.m_entity.GetComponent<WalkComponent>();
+			BehaviorPatient behaviorPatient = this.m_entity.GetComponent<BehaviorPatient>();
 			GameDBRoomType roomType;
-			GameDBTreatment entry;
+			GameDBTreatment wardTreatment;
 			if (this.m_entity.GetComponent<BehaviorPatient>().GetWorstKnownHazard() < SymptomHazard.High && !this.m_entity.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.HasImmobileSymptom())
 			{
 				roomType = Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_INPATIENT_WARD");
-				entry = Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_NORMAL");
+				wardTreatment = Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_NORMAL");
 			}
 			else
 			{
 				roomType = Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_HIGH_PRIORITY_INPATIENT_WARD");
-				entry = Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_HIGH_PRIORITY");
+				wardTreatment = Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_HIGH_PRIORITY");
 			}
-			TileObject tileObject = MapScriptInterface.Instance.FindClosestFreeObjectWithTags(component.GetCurrentTile(), component.GetFloorIndex(), component2.GetDepartment(), new string[]
+			TileObject tileObject = MapScriptInterface.Instance.FindClosestFreeObjectWithTags(walkComponent.GetCurrentTile(), walkComponent.GetFloorIndex(), behaviorPatient.GetDepartment(), new string[]
 			{
 				"hospitalization"
 			}, AccessRights.STAFF, roomType);
 			if (tileObject != null && this.m_entity.GetComponent<StretcherComponent>().SetDestination(tileObject, LyingState.COVERED, StretcherUse.RETURN_STRETCHER, BedReservation.FREE_BED, null, this.m_entity.GetComponent<BehaviorPatient>().m_state.m_codeBlue ? MovementType.RUNNING : MovementType.WALKING, this.GetTransportVehicle()))
 			{
 				this.SwitchBed(tileObject);
-				this.SetHospitalized(entry, tileObject);
+				this.SetHospitalized(wardTreatment, tileObject);
 				this.SwitchState(HospitalizationState.BeingTransportedBackToRoom);
 			}
 			if (this.m_state.m_timeInState > DayTime.Instance.IngameTimeHoursToRealTimeSeconds(2f) && !this.m_state.m_waitingForBedReported)
@@ -2732,9 +2729,9 @@ namespace Solrelix
 			TileObject tileObject = this.m_entity.GetComponent<ProcedureComponent>().m_state.m_reservedProcedureScript.GetEntity().GetEquipment(0).GetPartWithTag("transport_point");
 			if (tileObject != null)
 			{
-				Room roomAt = MapScriptInterface.Instance.GetRoomAt(this.m_state.m_bed.GetEntity().m_state.m_position, this.m_state.m_bed.GetEntity().GetFloorIndex());
-				Room roomAt2 = MapScriptInterface.Instance.GetRoomAt(tileObject.m_state.m_position, tileObject.GetFloorIndex());
-				if (this.m_state.m_oustideRoom && roomAt == roomAt2 && (EntityIDPointer<TileObject>)tileObject != this.m_state.m_bed)
+				Room bedRoom = MapScriptInterface.Instance.GetRoomAt(this.m_state.m_bed.GetEntity().m_state.m_position, this.m_state.m_bed.GetEntity().GetFloorIndex());
+				Room transportPointRoom = MapScriptInterface.Instance.GetRoomAt(tileObject.m_state.m_position, tileObject.GetFloorIndex());
+				if (this.m_state.m_oustideRoom && bedRoom == transportPointRoom && (EntityIDPointer<TileObject>)tileObject != this.m_state.m_bed)
 				{
 					tileObject.Owner = null;
 					this.m_entity.GetComponent<ProcedureComponent>().m_state.m_reservedProcedureScript.GetEntity().m_stateData.m_procedureScene.m_equipment[0] = this.m_state.m_bed;
@@ -2758,9 +2755,9 @@ namespace Solrelix
 			BedReservation result = BedReservation.KEEP_BED_RESERVED;
 			if (this.m_state.m_bed.GetEntity() != null)
 			{
-				Room roomAt = MapScriptInterface.Instance.GetRoomAt(this.m_entity.GetComponent<WalkComponent>());
-				Room roomAt2 = MapScriptInterface.Instance.GetRoomAt(this.m_state.m_bed.GetEntity().m_state.m_position, this.m_state.m_bed.GetEntity().GetFloorIndex());
-				if (roomAt == roomAt2)
+				Room patientRoom = MapScriptInterface.Instance.GetRoomAt(this.m_entity.GetComponent<WalkComponent>());
+				Room bedRoom = MapScriptInterface.Instance.GetRoomAt(this.m_state.m_bed.GetEntity().m_state.m_position, this.m_state.m_bed.GetEntity().GetFloorIndex());
+				if (patientRoom == bedRoom)
 				{
 					result = BedReservation.KEEP_BED_RESERVED;
 				}
@@ -2829,21 +2826,21 @@ namespace Solrelix
 			}
 			if (((int)procedureSceneAvailability & 64) > 0 || ((int)procedureSceneAvailability & 128) > 0)
 			{
-				ProcedureReservationStatus procedureReservationStatus = (treatment.TreatmentType == TreatmentType.SURGERY) ? ProcedureReservationStatus.WAITING_FOR_ROOM_SURG : ProcedureReservationStatus.WAITING_FOR_ROOM_TRT;
+				ProcedureReservationStatus roomWaitStatus = (treatment.TreatmentType == TreatmentType.SURGERY) ? ProcedureReservationStatus.WAITING_FOR_ROOM_SURG : ProcedureReservationStatus.WAITING_FOR_ROOM_TRT;
 				if (fillReservationState)
 				{
-					this.m_state.m_procedureReservationStatus = procedureReservationStatus;
+					this.m_state.m_procedureReservationStatus = roomWaitStatus;
 				}
-				this.m_entity.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_plannedTreatmentStates[treatmentIndex].m_reservationStatus = procedureReservationStatus;
+				this.m_entity.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_plannedTreatmentStates[treatmentIndex].m_reservationStatus = roomWaitStatus;
 			}
 			else if (((int)procedureSceneAvailability & 4) > 0)
 			{
-				ProcedureReservationStatus procedureReservationStatus2 = (treatment.TreatmentType == TreatmentType.SURGERY) ? ProcedureReservationStatus.WAITING_FOR_STAFF_SURG : ProcedureReservationStatus.WAITING_FOR_STAFF_TRT;
+				ProcedureReservationStatus staffWaitStatus = (treatment.TreatmentType == TreatmentType.SURGERY) ? ProcedureReservationStatus.WAITING_FOR_STAFF_SURG : ProcedureReservationStatus.WAITING_FOR_STAFF_TRT;
 				if (fillReservationState)
 				{
-					this.m_state.m_procedureReservationStatus = procedureReservationStatus2;
+					this.m_state.m_procedureReservationStatus = staffWaitStatus;
 				}
-				this.m_entity.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_plannedTreatmentStates[treatmentIndex].m_reservationStatus = procedureReservationStatus2;
+				this.m_entity.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_plannedTreatmentStates[treatmentIndex].m_reservationStatus = staffWaitStatus;
 			}
 			return false;
 		}
@@ -2863,10 +2860,10 @@ namespace Solrelix
 
 		private void MarkLyingPatient()
 		{
-			ProcedureScript entity = this.m_entity.GetComponent<ProcedureComponent>().m_state.m_currentProcedureScript.GetEntity();
-			if (entity != null)
+			ProcedureScript currentScript = this.m_entity.GetComponent<ProcedureComponent>().m_state.m_currentProcedureScript.GetEntity();
+			if (currentScript != null)
 			{
-				Room room = entity.m_stateData.m_procedureScene.m_room.GetEntity();
+				Room room = currentScript.m_stateData.m_procedureScene.m_room.GetEntity();
 				if (room != null)
 				{
 					room.m_roomPersistentData.m_currentLyingPatient = this.m_entity;
@@ -2886,17 +2883,17 @@ namespace Solrelix
 		public bool CheckPatientPlacement()
 		{
 			GameDBDepartment gameDBDepartment = this.m_entity.GetComponent<BehaviorPatient>().BelongsToDepartment();
-			ProcedureComponent component = this.m_entity.GetComponent<ProcedureComponent>();
-			BehaviorPatient component2 = this.m_entity.GetComponent<BehaviorPatient>();
-			GameDBTreatment surgeryHospitalizationTreatment = component.GetSurgeryHospitalizationTreatment();
-			GameDBTreatment entry = Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_HIGH_PRIORITY");
-			GameDBTreatment entry2 = Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_NORMAL");
-			if (surgeryHospitalizationTreatment == entry2 && component2.m_state.m_medicalCondition.IsInfectious())
+			ProcedureComponent procedureComponent = this.m_entity.GetComponent<ProcedureComponent>();
+			BehaviorPatient behaviorPatient = this.m_entity.GetComponent<BehaviorPatient>();
+			GameDBTreatment surgeryHospitalizationTreatment = procedureComponent.GetSurgeryHospitalizationTreatment();
+			GameDBTreatment highPriorityTreatment = Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_HIGH_PRIORITY");
+			GameDBTreatment normalTreatment = Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_NORMAL");
+			if (surgeryHospitalizationTreatment == normalTreatment && behaviorPatient.m_state.m_medicalCondition.IsInfectious())
 			{
-				surgeryHospitalizationTreatment = entry;
-				this.m_entity.LogWarning("Patient with " + component2.m_state.m_medicalCondition.m_diagnosedMedicalCondition.m_id + " doesn't have a treatment that forces high priority hospitalization (CheckPatientPlacement)");
+				surgeryHospitalizationTreatment = highPriorityTreatment;
+				this.m_entity.LogWarning("Patient with " + behaviorPatient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.m_id + " doesn't have a treatment that forces high priority hospitalization (CheckPatientPlacement)");
 			}
-			bool flag = false;
+			bool needsICUBed = false;
 			Department department = null;
 			// An ICU patient stays on the ICU until the prescribed time has passed.
 			if (this.m_state.m_hospitalizationTreatment.Entry != Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_ICU") || DayTime.Instance.RealTimeSecondsToIngameTimeHours(this.m_state.m_elapsedHospitalizationTime) > this.m_state.m_prescribedHospitalizationTime)
@@ -2910,14 +2907,14 @@ namespace Solrelix
 			if (surgeryHospitalizationTreatment != null && this.m_state.m_hospitalizationTreatment.Entry != Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_ICU") && surgeryHospitalizationTreatment == Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_ICU"))
 			{
 				department = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_ICU"));
-				flag = true;
+				needsICUBed = true;
 			}
 			if (department != null)
 			{
 				if (department.HasWorkingHospitalization())
 				{
 					this.m_entity.Log("Department changed to " + department.GetDepartmentType().DatabaseID);
-					component2.ChangeDepartment(department, true, false, HospitalizationLevel.NONE);
+					behaviorPatient.ChangeDepartment(department, true, false, HospitalizationLevel.NONE);
 					return true;
 				}
 				// The missing-hospitalization notice is sent once, on entering NoHospitalization.
@@ -2930,7 +2927,7 @@ namespace Solrelix
 			}
 			else
 			{
-				if (this.CheckHospitalizationPlace(flag, false))
+				if (this.CheckHospitalizationPlace(needsICUBed, false))
 				{
 					return true;
 				}
@@ -3016,8 +3013,7 @@ namespace Solrelix
 		/// </summary>
 		public bool CheckPathologyDepartment()
 		{
-			bool flag = Database.Instance.GetEntry<GameDBTweakableInt>("DLC_ADMIN_PATHOLOGY_ENABLED") != null;
-			if (flag)
+			if (Database.Instance.GetEntry<GameDBTweakableInt>("DLC_ADMIN_PATHOLOGY_ENABLED") != null)
 			{
 				Department departmentOfType = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DLC_DPT_PATHOLOGY"));
 				if (departmentOfType != null && !departmentOfType.IsClosed() && departmentOfType.HasWorkingHospitalization())
@@ -3051,11 +3047,11 @@ namespace Solrelix
 		/// </summary>
 		private CheckForBedResult CheckForMorgueBed()
 		{
-			GameDBRoomType entry = Database.Instance.GetEntry<GameDBRoomType>("DLC_ROOM_TYPE_PATHOLOGY_WARD");
+			GameDBRoomType pathologyWardType = Database.Instance.GetEntry<GameDBRoomType>("DLC_ROOM_TYPE_PATHOLOGY_WARD");
 			TileObject tileObject = MapScriptInterface.Instance.FindClosestFreeObjectWithTags(this.m_entity.GetComponent<WalkComponent>().GetCurrentTile(), this.m_entity.GetComponent<WalkComponent>().GetFloorIndex(), this.m_entity.GetComponent<BehaviorPatient>().GetDepartment(), new string[]
 			{
 				"morgue_table"
-			}, AccessRights.STAFF, entry);
+			}, AccessRights.STAFF, pathologyWardType);
 			if (tileObject == null)
 			{
 				this.m_state.m_bedWaitingStatus = BedWaitingStatus.WAITING_FOR_BED;
@@ -3111,8 +3107,7 @@ namespace Solrelix
 			{
 				if (this.m_state.m_hadAutopsy)
 				{
-					BehaviorPatient component = this.m_entity.GetComponent<BehaviorPatient>();
-					foreach (EntityIDPointer<Entity> entityIDPointer in component.m_state.m_pastDoctors)
+					foreach (EntityIDPointer<Entity> entityIDPointer in this.m_entity.GetComponent<BehaviorPatient>().m_state.m_pastDoctors)
 					{
 						if (entityIDPointer.GetEntity() != null)
 						{
@@ -3147,12 +3142,12 @@ namespace Solrelix
 				this.ActuallyDie();
 				return;
 			}
-			ProcedureComponent component = this.m_entity.GetComponent<ProcedureComponent>();
-			if (component.m_state.m_procedureQueue.m_plannedExaminationStates.Count == 0)
+			ProcedureComponent procedureComponent = this.m_entity.GetComponent<ProcedureComponent>();
+			if (procedureComponent.m_state.m_procedureQueue.m_plannedExaminationStates.Count == 0)
 			{
 				this.m_state.m_timeInState = 0f;
 			}
-			if (component.m_state.m_procedureQueue.m_plannedExaminationStates.Count > 0)
+			if (procedureComponent.m_state.m_procedureQueue.m_plannedExaminationStates.Count > 0)
 			{
 				this.TryToStartScheduledExamination(deltaTime);
 			}
@@ -3262,20 +3257,19 @@ namespace Solrelix
 
 		private void CheckVisitor()
 		{
-			bool flag = Database.Instance.GetEntry<GameDBTweakableInt>("DLC_ADMIN_PATHOLOGY_ENABLED") != null;
-			if (flag && Database.Instance.GetEntry<GameDBTweakableFloat>("DLC_VISITORS_ENABLED") != null && !this.m_entity.GetComponent<BehaviorPatient>().m_state.m_hadVisitor && this.m_entity.GetComponent<BehaviorPatient>().m_state.m_visitor == null && !this.m_entity.GetComponent<BehaviorPatient>().GetDepartment().GetDepartmentType().NoVisitors && this.CheckVisitorLounge())
+			if (Database.Instance.GetEntry<GameDBTweakableInt>("DLC_ADMIN_PATHOLOGY_ENABLED") != null && Database.Instance.GetEntry<GameDBTweakableFloat>("DLC_VISITORS_ENABLED") != null && !this.m_entity.GetComponent<BehaviorPatient>().m_state.m_hadVisitor && this.m_entity.GetComponent<BehaviorPatient>().m_state.m_visitor == null && !this.m_entity.GetComponent<BehaviorPatient>().GetDepartment().GetDepartmentType().NoVisitors && this.CheckVisitorLounge())
 			{
-				Entity entity = SolrelixEntityFactory.CreateVisitorForPatient(this.m_entity, Hospital.Instance.GetGroundFloor(), MapScriptInterface.Instance.GetRandomSpawnPosition());
-				Hospital.Instance.GetGroundFloor().AddCharacter(entity);
-				this.m_entity.GetComponent<BehaviorPatient>().m_state.m_visitor = entity;
+				Entity visitor = SolrelixEntityFactory.CreateVisitorForPatient(this.m_entity, Hospital.Instance.GetGroundFloor(), MapScriptInterface.Instance.GetRandomSpawnPosition());
+				Hospital.Instance.GetGroundFloor().AddCharacter(visitor);
+				this.m_entity.GetComponent<BehaviorPatient>().m_state.m_visitor = visitor;
 				this.m_entity.LogWarning("Visitor spawned!");
 			}
 		}
 
 		public bool CheckVisitorLounge()
 		{
-			GameDBRoomType entry = Database.Instance.GetEntry<GameDBRoomType>("DLC_ROOM_TYPE_LOUNGE");
-			Room room = MapScriptInterface.Instance.FindValidRoomWithType(entry, this.m_entity.GetComponent<BehaviorPatient>().GetDepartment());
+			GameDBRoomType loungeType = Database.Instance.GetEntry<GameDBRoomType>("DLC_ROOM_TYPE_LOUNGE");
+			Room room = MapScriptInterface.Instance.FindValidRoomWithType(loungeType, this.m_entity.GetComponent<BehaviorPatient>().GetDepartment());
 			return room != null;
 		}
 
@@ -3376,14 +3370,14 @@ namespace Solrelix
 
 		public bool TryToCollapseInBed()
 		{
-			ProcedureComponent component = this.m_entity.GetComponent<ProcedureComponent>();
-			BehaviorPatient component2 = this.m_entity.GetComponent<BehaviorPatient>();
-			ProcedureScene procedureScene = ProcedureSceneFactory.CreateProcedureScene(component2.m_state.m_collapseProcedure.Entry, this.m_entity, component2.GetDepartment(), null, AccessRights.PATIENT_PROCEDURE, ProcedureSceneType.QUERY, EquipmentListRules.ONLY_FREE, StaffSelectionRules.IGNORE);
+			ProcedureComponent procedureComponent = this.m_entity.GetComponent<ProcedureComponent>();
+			BehaviorPatient behaviorPatient = this.m_entity.GetComponent<BehaviorPatient>();
+			ProcedureScene procedureScene = ProcedureSceneFactory.CreateProcedureScene(behaviorPatient.m_state.m_collapseProcedure.Entry, this.m_entity, behaviorPatient.GetDepartment(), null, AccessRights.PATIENT_PROCEDURE, ProcedureSceneType.QUERY, EquipmentListRules.ONLY_FREE, StaffSelectionRules.IGNORE);
 			if (procedureScene.m_availability == ProcedureSceneAvailability.AVAILABLE)
 			{
-				component.CancelReservation();
+				procedureComponent.CancelReservation();
 			}
-			if (component.ReserveProcedure(component2.m_state.m_collapseProcedure.Entry, this.m_entity, component2.GetDepartment(), null, AccessRights.PATIENT_PROCEDURE, component2.m_state.m_collapseProcedure.Entry.DatabaseID.ToString(), true) == ProcedureSceneAvailability.AVAILABLE)
+			if (procedureComponent.ReserveProcedure(behaviorPatient.m_state.m_collapseProcedure.Entry, this.m_entity, behaviorPatient.GetDepartment(), null, AccessRights.PATIENT_PROCEDURE, behaviorPatient.m_state.m_collapseProcedure.Entry.DatabaseID.ToString(), true) == ProcedureSceneAvailability.AVAILABLE)
 			{
 				this.m_entity.GetComponent<SpeechComponent>().SetBubble("BUBBLE_COLLAPSE", 5f);
 				if (this.m_entity.GetComponent<BehaviorPatient>().m_state.m_bookmarked)
@@ -3402,7 +3396,7 @@ namespace Solrelix
 				{
 					this.m_entity.GetComponent<SoundSourceComponent>().PlaySoundEvent("SFX_ENV_COLLAPSING_PATIENT", SoundEventCategory.SFX, 1f, 0f, true, false);
 				}
-				component.StartReservedProcedure(this.m_entity.GetComponent<BehaviorPatient>().m_state.m_collapseProcedure.Entry, this.m_entity);
+				procedureComponent.StartReservedProcedure(this.m_entity.GetComponent<BehaviorPatient>().m_state.m_collapseProcedure.Entry, this.m_entity);
 				this.m_state.m_procedureReservationStatus = ProcedureReservationStatus.NONE;
 				this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity().m_departmentPersistentData.m_todaysStatistics.m_hospitalizationCollapsed++;
 				this.m_entity.GetComponent<BehaviorPatient>().m_state.m_collapseCount++;
@@ -3445,9 +3439,9 @@ namespace Solrelix
 				this.SelectNextStep(deltaTime);
 				return;
 			}
-			ProcedureComponent component = this.m_entity.GetComponent<ProcedureComponent>();
+			ProcedureComponent procedureComponent = this.m_entity.GetComponent<ProcedureComponent>();
 			Room roomAt = MapScriptInterface.Instance.GetRoomAt(this.m_entity.GetComponent<WalkComponent>());
-			component.PlanPreemptiveExaminationsForMedicalCondition(this.m_entity.GetComponent<BehaviorPatient>().m_state.m_medicalCondition, this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity(), roomAt, true);
+			procedureComponent.PlanPreemptiveExaminationsForMedicalCondition(this.m_entity.GetComponent<BehaviorPatient>().m_state.m_medicalCondition, this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity(), roomAt, true);
 			this.m_entity.GetComponent<ProcedureComponent>().PlanAllTreatments(this.m_entity.GetComponent<BehaviorPatient>().m_state.m_medicalCondition, true, false);
 		}
 
@@ -3503,32 +3497,32 @@ namespace Solrelix
 			this.m_entity.GetComponent<ProcedureComponent>().CancelReservation();
 			if (this.m_entity.GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity() != null)
 			{
-				BehaviorDoctor component = this.m_entity.GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>();
-				if (component != null && component.CurrentPatient == this.m_entity)
+				BehaviorDoctor behaviorDoctor = this.m_entity.GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>();
+				if (behaviorDoctor != null && behaviorDoctor.CurrentPatient == this.m_entity)
 				{
-					component.CurrentPatient = null;
+					behaviorDoctor.CurrentPatient = null;
 					this.m_entity.GetComponent<BehaviorPatient>().SetDoctor(null);
 					this.m_entity.GetComponent<BehaviorPatient>().m_state.m_doctorAssignedByPlayer = false;
 				}
 			}
 			if (this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department != null)
 			{
-				Department entity = this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity();
-				entity.RemovePatient(this.m_entity);
-				entity.m_departmentPersistentData.m_todaysStatistics.m_untreatedPatients++;
+				Department department = this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity();
+				department.RemovePatient(this.m_entity);
+				department.m_departmentPersistentData.m_todaysStatistics.m_untreatedPatients++;
 				this.m_entity.GetComponent<BehaviorPatient>().CountDeadPatient();
 				this.m_entity.GetComponent<BehaviorPatient>().m_state.m_untreated = true;
 			}
 			this.m_entity.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.GetLastCollapseSymptom().m_killedPatient = true;
 			this.m_entity.GetComponent<SpeechComponent>().HideBubble();
 			InsuranceManager.Instance.UpdateInsuranceCompanyRequirementsAndObjectives(InsuranceCheckMode.IMMEDIATE);
-			BehaviorPatient component2 = this.m_entity.GetComponent<BehaviorPatient>();
-			foreach (EntityIDPointer<Entity> entityIDPointer in component2.m_state.m_pastDoctors)
+			BehaviorPatient behaviorPatient = this.m_entity.GetComponent<BehaviorPatient>();
+			foreach (EntityIDPointer<Entity> entityIDPointer in behaviorPatient.m_state.m_pastDoctors)
 			{
 				if (entityIDPointer.GetEntity() != null)
 				{
 					// Scores are capped at 100 before being credited to each past doctor.
-					entityIDPointer.GetEntity().GetComponent<BehaviorDoctor>().AddPatientScore(Math.Min(100, this.m_entity.GetComponent<MoodComponent>().GetTotalSatisfaction()), Math.Min(100, this.m_entity.GetComponent<MoodComponent>().GetTotalDiscomfort()), component2.m_state.m_collapseCount, (component2.m_state.m_medicalCondition.m_wrongDiagnoses == null) ? 0 : component2.m_state.m_medicalCondition.m_wrongDiagnoses.Count, true);
+					entityIDPointer.GetEntity().GetComponent<BehaviorDoctor>().AddPatientScore(Math.Min(100, this.m_entity.GetComponent<MoodComponent>().GetTotalSatisfaction()), Math.Min(100, this.m_entity.GetComponent<MoodComponent>().GetTotalDiscomfort()), behaviorPatient.m_state.m_collapseCount, (behaviorPatient.m_state.m_medicalCondition.m_wrongDiagnoses == null) ? 0 : behaviorPatient.m_state.m_medicalCondition.m_wrongDiagnoses.Count, true);
 				}
 			}
 			if (Hospital.Instance.m_state.m_hospitalConfiguration.m_deathEnabled)
@@ -3591,18 +3585,17 @@ namespace Solrelix
 		/// </summary>
 		public void GetCovered(LyingState lyingState)
 		{
-			bool flag = this.m_entity.GetComponent<BehaviorPatient>().MainSymptomTreated() && this.m_entity.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry.FullyBandaged;
-			int num = 0;
+			bool isFullyBandaged = this.m_entity.GetComponent<BehaviorPatient>().MainSymptomTreated() && this.m_entity.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry.FullyBandaged;
+			int partIndex = 0;
 			foreach (EntityIDPointer<TileObject> entityIDPointer in this.m_state.m_bed.GetEntity().m_state.m_compositeParent.GetEntity().m_compositeObjectPersistentData.m_parts)
 			{
-				if (num < 2)
+				if (partIndex < 2)
 				{
-					TileObject entity = entityIDPointer.GetEntity();
-					entity.GetComponent<AnimatedObjectComponent>().ForceFrame((lyingState == LyingState.COVERED) ? (flag ? 2 : 1) : 0);
+					entityIDPointer.GetEntity().GetComponent<AnimatedObjectComponent>().ForceFrame((lyingState == LyingState.COVERED) ? (isFullyBandaged ? 2 : 1) : 0);
 				}
-				num++;
+				partIndex++;
 			}
-			if (flag)
+			if (isFullyBandaged)
 			{
 				this.m_entity.GetComponent<AnimModelComponent>().SetClothingLevel(DressLevel.HEAD_BANDAGE);
 			}
@@ -3637,8 +3630,7 @@ namespace Solrelix
 
 		private LyingState CheckLyingstate()
 		{
-			LyingState result = (this.m_state.m_hospitalizationTreatment.Entry != Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA")) ? LyingState.COVERED : LyingState.UNCOVERED;
-			return result;
+			return (this.m_state.m_hospitalizationTreatment.Entry != Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA")) ? LyingState.COVERED : LyingState.UNCOVERED;
 		}
 
 		private bool IsHospitalizationTimeOver()
@@ -3648,8 +3640,8 @@ namespace Solrelix
 
 		private bool IsNothingPlanned()
 		{
-			ProcedureComponent component = this.m_entity.GetComponent<ProcedureComponent>();
-			return component.m_state.m_procedureQueue.m_plannedTreatmentStates.Count == 0 && component.m_state.m_procedureQueue.m_plannedExaminationStates.Count == 0;
+			ProcedureComponent procedureComponent = this.m_entity.GetComponent<ProcedureComponent>();
+			return procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates.Count == 0 && procedureComponent.m_state.m_procedureQueue.m_plannedExaminationStates.Count == 0;
 		}
 
 		private bool IsOnObservation()
@@ -3724,8 +3716,7 @@ namespace Solrelix
 			if (this.GetHospitalizationTreatment() != Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA"))
 			{
 				DressLevel treatedSymptomDressLevel = this.m_entity.GetComponent<BehaviorPatient>().GetTreatedSymptomDressLevel(DressLevel.FULL, false);
-				bool flag = this.m_entity.GetComponent<BehaviorPatient>().MainSymptomTreated() && this.m_entity.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry.FullyBandaged && this.m_entity.GetComponent<HospitalizationComponent>().IsInOwnBed();
-				if (flag)
+				if (this.m_entity.GetComponent<BehaviorPatient>().MainSymptomTreated() && this.m_entity.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry.FullyBandaged && this.m_entity.GetComponent<HospitalizationComponent>().IsInOwnBed())
 				{
 					treatedSymptomDressLevel = DressLevel.HEAD_BANDAGE;
 				}
@@ -3756,45 +3747,42 @@ namespace Solrelix
 					this.m_entity.LogWarning("Patient is not in a room when checking for heart monitors");
 					return;
 				}
-				TileObject tileObject = MapScriptInterface.Instance.FindClosestObjectWithTags(currentTile, roomAt, new string[]
+				TileObject heartMonitor = MapScriptInterface.Instance.FindClosestObjectWithTags(currentTile, roomAt, new string[]
 				{
 					"heart_monitoring"
 				});
-				if (tileObject != null)
+				if (heartMonitor != null)
 				{
-					int num = Math.Abs(currentTile.m_x - tileObject.m_state.m_position.m_x) + Math.Abs(currentTile.m_y - tileObject.m_state.m_position.m_y);
-					if (num <= 3)
+					if (Math.Abs(currentTile.m_x - heartMonitor.m_state.m_position.m_x) + Math.Abs(currentTile.m_y - heartMonitor.m_state.m_position.m_y) <= 3)
 					{
-						tileObject.GetComponent<AnimatedObjectComponent>().ForceFrame(1);
+						heartMonitor.GetComponent<AnimatedObjectComponent>().ForceFrame(1);
 						this.m_state.m_monitoringObjects.Clear();
-						this.m_state.m_monitoringObjects.Add(tileObject);
+						this.m_state.m_monitoringObjects.Add(heartMonitor);
 					}
 					if (roomAt.m_roomPersistentData.m_roomType.Entry == Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_INTENSIVE_CARE_UNIT"))
 					{
-						TileObject tileObject2 = MapScriptInterface.Instance.FindClosestObjectWithTags(currentTile, roomAt, new string[]
+						TileObject lifeSupport = MapScriptInterface.Instance.FindClosestObjectWithTags(currentTile, roomAt, new string[]
 						{
 							"life_support"
 						});
-						if (tileObject2 != null)
+						if (lifeSupport != null)
 						{
-							int num2 = Math.Abs(currentTile.m_x - tileObject2.m_state.m_position.m_x) + Math.Abs(currentTile.m_y - tileObject2.m_state.m_position.m_y);
-							if (num2 <= 3)
+							if (Math.Abs(currentTile.m_x - lifeSupport.m_state.m_position.m_x) + Math.Abs(currentTile.m_y - lifeSupport.m_state.m_position.m_y) <= 3)
 							{
-								tileObject2.GetComponent<AnimatedObjectComponent>().ForceFrame(1);
-								this.m_state.m_monitoringObjects.Add(tileObject2);
+								lifeSupport.GetComponent<AnimatedObjectComponent>().ForceFrame(1);
+								this.m_state.m_monitoringObjects.Add(lifeSupport);
 							}
 						}
-						TileObject tileObject3 = MapScriptInterface.Instance.FindClosestObjectWithTags(currentTile, roomAt, new string[]
+						TileObject ventilator = MapScriptInterface.Instance.FindClosestObjectWithTags(currentTile, roomAt, new string[]
 						{
 							"mechanical_ventilator"
 						});
-						if (tileObject3 != null)
+						if (ventilator != null)
 						{
-							int num3 = Math.Abs(currentTile.m_x - tileObject3.m_state.m_position.m_x) + Math.Abs(currentTile.m_y - tileObject3.m_state.m_position.m_y);
-							if (num3 <= 3)
+							if (Math.Abs(currentTile.m_x - ventilator.m_state.m_position.m_x) + Math.Abs(currentTile.m_y - ventilator.m_state.m_position.m_y) <= 3)
 							{
-								tileObject3.GetComponent<AnimatedObjectComponent>().ForceFrame(1);
-								this.m_state.m_monitoringObjects.Add(tileObject3);
+								ventilator.GetComponent<AnimatedObjectComponent>().ForceFrame(1);
+								this.m_state.m_monitoringObjects.Add(ventilator);
 							}
 						}
 					}
@@ -3905,8 +3893,7 @@ namespace Solrelix
 
 		public bool IsDeadOnPathology()
 		{
-			bool flag = Database.Instance.GetEntry<GameDBTweakableInt>("DLC_ADMIN_PATHOLOGY_ENABLED") != null;
-			return flag && this.m_entity.GetComponent<BehaviorPatient>().GetDepartment().GetDepartmentType() == Database.Instance.GetEntry<GameDBDepartment>("DLC_DPT_PATHOLOGY");
+			return Database.Instance.GetEntry<GameDBTweakableInt>("DLC_ADMIN_PATHOLOGY_ENABLED") != null && this.m_entity.GetComponent<BehaviorPatient>().GetDepartment().GetDepartmentType() == Database.Instance.GetEntry<GameDBDepartment>("DLC_DPT_PATHOLOGY");
 		}
 
 		/// <summary>
@@ -3915,18 +3902,18 @@ namespace Solrelix
 		/// </summary>
 		public void CheckReservedExamination()
 		{
-			ProcedureComponent component = this.m_entity.GetComponent<ProcedureComponent>();
-			if (component.m_state.m_reservedProcedureScript != null && !component.m_state.m_reservedProcedureScript.GetEntity().HasAnyFiredEmployees())
+			ProcedureComponent procedureComponent = this.m_entity.GetComponent<ProcedureComponent>();
+			if (procedureComponent.m_state.m_reservedProcedureScript != null && !procedureComponent.m_state.m_reservedProcedureScript.GetEntity().HasAnyFiredEmployees())
 			{
-				bool flag = false;
-				foreach (PlannedExaminationState plannedExaminationState in component.m_state.m_procedureQueue.m_plannedExaminationStates)
+				bool reservationPlanned = false;
+				foreach (PlannedExaminationState plannedExaminationState in procedureComponent.m_state.m_procedureQueue.m_plannedExaminationStates)
 				{
 					if (this.m_entity.GetComponent<ProcedureComponent>().m_state.m_reservedProcedureScript != null && this.m_entity.GetComponent<ProcedureComponent>().m_state.m_reservedProcedureScript.GetEntity().m_stateData.m_examination == plannedExaminationState.m_examination.Entry)
 					{
-						flag = true;
+						reservationPlanned = true;
 					}
 				}
-				if (!flag)
+				if (!reservationPlanned)
 				{
 					this.m_entity.LogWarning("Reserved script was invalid, releasing " + this.m_entity.GetComponent<ProcedureComponent>().m_state.m_reservedProcedureScript);
 					this.m_entity.GetComponent<ProcedureComponent>().CancelReservation();
@@ -3940,29 +3927,29 @@ namespace Solrelix
 		/// </summary>
 		public void CheckReservedTreatment()
 		{
-			ProcedureComponent component = this.m_entity.GetComponent<ProcedureComponent>();
-			BehaviorPatient component2 = this.m_entity.GetComponent<BehaviorPatient>();
-			if (component.m_state.m_reservedProcedureScript != null)
+			ProcedureComponent procedureComponent = this.m_entity.GetComponent<ProcedureComponent>();
+			BehaviorPatient behaviorPatient = this.m_entity.GetComponent<BehaviorPatient>();
+			if (procedureComponent.m_state.m_reservedProcedureScript != null)
 			{
-				bool flag = false;
-				if (!component.m_state.m_reservedProcedureScript.GetEntity().HasAnyFiredEmployees())
+				bool reservationValid = false;
+				if (!procedureComponent.m_state.m_reservedProcedureScript.GetEntity().HasAnyFiredEmployees())
 				{
-					foreach (PlannedTreatmentState plannedTreatmentState in component.m_state.m_procedureQueue.m_plannedTreatmentStates)
+					foreach (PlannedTreatmentState plannedTreatmentState in procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates)
 					{
 						if (this.m_entity.GetComponent<ProcedureComponent>().m_state.m_reservedProcedureScript != null && this.m_entity.GetComponent<ProcedureComponent>().m_state.m_reservedProcedureScript.GetEntity().m_stateData.m_treatment == plannedTreatmentState.m_treatment.Entry)
 						{
-							if (plannedTreatmentState.m_treatment.Entry.TreatmentType == TreatmentType.SURGERY && !component2.HasCriticalSurgeryPlanned() && component2.GetDepartment().HasAnyCriticalSurgeryScheduled())
+							if (plannedTreatmentState.m_treatment.Entry.TreatmentType == TreatmentType.SURGERY && !behaviorPatient.HasCriticalSurgeryPlanned() && behaviorPatient.GetDepartment().HasAnyCriticalSurgeryScheduled())
 							{
 								this.m_entity.LogWarning("Reserved surgery will be cancelled because of more critical patients.");
 							}
 							else
 							{
-								flag = true;
+								reservationValid = true;
 							}
 						}
 					}
 				}
-				if (!flag)
+				if (!reservationValid)
 				{
 					this.m_entity.LogWarning("Reserved script was invalid, releasing " + this.m_entity.GetComponent<ProcedureComponent>().m_state.m_reservedProcedureScript);
 					this.m_entity.GetComponent<ProcedureComponent>().CancelReservation();
@@ -4028,17 +4015,17 @@ namespace Solrelix
 		/// </summary>
 		private bool IsPatientOnWrongDepartment()
 		{
-			BehaviorPatient component = this.m_entity.GetComponent<BehaviorPatient>();
-			Department department = component.GetDepartment();
+			BehaviorPatient behaviorPatient = this.m_entity.GetComponent<BehaviorPatient>();
+			Department department = behaviorPatient.GetDepartment();
 			Room roomAt = MapScriptInterface.Instance.GetRoomAt(this.m_entity.GetComponent<WalkComponent>());
 			if (roomAt != null)
 			{
-				EntityIDPointer<Department> department2 = roomAt.m_roomPersistentData.m_department;
-				GameDBPointer<GameDBMedicalCondition> diagnosedMedicalCondition = component.m_state.m_medicalCondition.m_diagnosedMedicalCondition;
+				EntityIDPointer<Department> roomDepartment = roomAt.m_roomPersistentData.m_department;
+				GameDBPointer<GameDBMedicalCondition> diagnosedMedicalCondition = behaviorPatient.m_state.m_medicalCondition.m_diagnosedMedicalCondition;
 				GameDBDepartment departmentType = this.m_entity.GetComponent<BehaviorPatient>().BelongsToDepartment();
 				if (this.m_state.m_hospitalizationState == HospitalizationState.InBed || this.m_state.m_hospitalizationState == HospitalizationState.Sleeping)
 				{
-					if ((EntityIDPointer<Department>)department != department2 && (diagnosedMedicalCondition == null || departmentType != department.GetDepartmentType() || departmentType != department2.GetEntity().GetDepartmentType()))
+					if ((EntityIDPointer<Department>)department != roomDepartment && (diagnosedMedicalCondition == null || departmentType != department.GetDepartmentType() || departmentType != roomDepartment.GetEntity().GetDepartmentType()))
 					{
 						return true;
 					}
@@ -4078,11 +4065,11 @@ namespace Solrelix
 						if (entityIDPointer.GetEntity().Owner == this.m_entity && entityIDPointer.GetEntity().HasTag("hospitalization"))
 						{
 							entityIDPointer.GetEntity().Owner = null;
-							foreach (EntityIDPointer<TileObject> entityIDPointer2 in entityIDPointer.GetEntity().m_state.m_compositeParent.GetEntity().m_compositeObjectPersistentData.m_parts)
+							foreach (EntityIDPointer<TileObject> partPointer in entityIDPointer.GetEntity().m_state.m_compositeParent.GetEntity().m_compositeObjectPersistentData.m_parts)
 							{
-								if (entityIDPointer2.GetEntity() != null)
+								if (partPointer.GetEntity() != null)
 								{
-									entityIDPointer2.GetEntity().GetComponent<AnimatedObjectComponent>().ForceFrame(0);
+									partPointer.GetEntity().GetComponent<AnimatedObjectComponent>().ForceFrame(0);
 								}
 							}
 							this.m_entity.LogError("Fixed headless bed?");

@@ -15,64 +15,64 @@ namespace Solrelix
 		{
 			// The outer loop repeats whole passes until one pass reaches no new tile. A run can
 			// add tiles behind the scan position, so a single pass is not enough.
-			bool flag = true;
+			bool reachedNew = true;
 			// Tiles with this floor type are never entered, whatever their walls or access rights.
-			GameDBFloorType @entry = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_NONE");
-			while (flag)
+			GameDBFloorType noFloorType = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_NONE");
+			while (reachedNew)
 			{
-				flag = false;
-				int num = 1;
-				while (num < Size.m_x - 1)
+				reachedNew = false;
+				int x = 1;
+				while (x < Size.m_x - 1)
 				{
-					int num2 = 1;
-					while (num2 < Size.m_y - 1)
+					int y = 1;
+					while (y < Size.m_y - 1)
 					{
-						int num3 = num;
-						int num4 = num2;
+						int runX = x;
+						int runY = y;
 						// A step to x+1 is allowed if there is no SE wall on the target tile, or
 						// the SE wall holds a passable door. The logistics access layer must be at
 						// or below accessRights, or be BIOHAZARD, which never blocks here. Any
 						// room on the target tile must also require no more than accessRights.
-						while (num3 < Size.m_x - 1 && result[num3, num2] == 1 && ((m_mapPersistentData.m_tileWalls[num3 + 1, num2].m_wallSE == null || (m_mapPersistentData.m_tileWalls[num3 + 1, num2].m_doorSE != null && m_mapPersistentData.m_tileWalls[num3 + 1, num2].m_doorSE.m_state.m_gameDBDoor.Entry.Passable)) && result[num3 + 1, num2] == 2 && (accessRights >= m_mapPersistentData.m_mapLogisticsLayer.m_accessRights[num3 + 1, num2] || m_mapPersistentData.m_mapLogisticsLayer.m_accessRights[num3 + 1, num2] == AccessRights.BIOHAZARD) && m_mapPersistentData.m_tiles[num3 + 1, num2].FloorType != @entry && (m_roomTiles[num3 + 1, num2] == null || m_roomTiles[num3 + 1, num2].m_roomPersistentData.m_roomType.Entry.AccessRights <= accessRights)))
+						while (runX < Size.m_x - 1 && result[runX, y] == 1 && ((m_mapPersistentData.m_tileWalls[runX + 1, y].m_wallSE == null || (m_mapPersistentData.m_tileWalls[runX + 1, y].m_doorSE != null && m_mapPersistentData.m_tileWalls[runX + 1, y].m_doorSE.m_state.m_gameDBDoor.Entry.Passable)) && result[runX + 1, y] == 2 && (accessRights >= m_mapPersistentData.m_mapLogisticsLayer.m_accessRights[runX + 1, y] || m_mapPersistentData.m_mapLogisticsLayer.m_accessRights[runX + 1, y] == AccessRights.BIOHAZARD) && m_mapPersistentData.m_tiles[runX + 1, y].FloorType != noFloorType && (m_roomTiles[runX + 1, y] == null || m_roomTiles[runX + 1, y].m_roomPersistentData.m_roomType.Entry.AccessRights <= accessRights)))
 						{
-							result[num3 + 1, num2] = 1;
-							flag = true;
-							num3++;
+							result[runX + 1, y] = 1;
+							reachedNew = true;
+							runX++;
 						}
 						// For +y the SW wall of the target tile separates the two tiles, so its
 						// door decides the step.
-						while (num4 < Size.m_y - 1 && result[num, num4] == 1 && ((m_mapPersistentData.m_tileWalls[num, num4 + 1].m_wallSW == null || (m_mapPersistentData.m_tileWalls[num, num4 + 1].m_doorSW != null && m_mapPersistentData.m_tileWalls[num, num4 + 1].m_doorSW.m_state.m_gameDBDoor.Entry.Passable)) && result[num, num4 + 1] == 2 && (accessRights >= m_mapPersistentData.m_mapLogisticsLayer.m_accessRights[num, num4 + 1] || m_mapPersistentData.m_mapLogisticsLayer.m_accessRights[num, num4 + 1] == AccessRights.BIOHAZARD) && m_mapPersistentData.m_tiles[num, num4 + 1].FloorType != @entry && (m_roomTiles[num, num4 + 1] == null || m_roomTiles[num, num4 + 1].m_roomPersistentData.m_roomType.Entry.AccessRights <= accessRights)))
+						while (runY < Size.m_y - 1 && result[x, runY] == 1 && ((m_mapPersistentData.m_tileWalls[x, runY + 1].m_wallSW == null || (m_mapPersistentData.m_tileWalls[x, runY + 1].m_doorSW != null && m_mapPersistentData.m_tileWalls[x, runY + 1].m_doorSW.m_state.m_gameDBDoor.Entry.Passable)) && result[x, runY + 1] == 2 && (accessRights >= m_mapPersistentData.m_mapLogisticsLayer.m_accessRights[x, runY + 1] || m_mapPersistentData.m_mapLogisticsLayer.m_accessRights[x, runY + 1] == AccessRights.BIOHAZARD) && m_mapPersistentData.m_tiles[x, runY + 1].FloorType != noFloorType && (m_roomTiles[x, runY + 1] == null || m_roomTiles[x, runY + 1].m_roomPersistentData.m_roomType.Entry.AccessRights <= accessRights)))
 						{
-							result[num, num4 + 1] = 1;
-							flag = true;
-							num4++;
+							result[x, runY + 1] = 1;
+							reachedNew = true;
+							runY++;
 						}
 						// The runs in the negative directions restart from the scan tile. The
 						// separating wall belongs to the current tile, not to the target tile.
-						num3 = num;
-						num4 = num2;
-						while (num3 > 0 && result[num3, num2] == 1 && ((m_mapPersistentData.m_tileWalls[num3, num2].m_wallSE == null || (m_mapPersistentData.m_tileWalls[num3, num2].m_doorSE != null && m_mapPersistentData.m_tileWalls[num3, num2].m_doorSE.m_state.m_gameDBDoor.Entry.Passable)) && result[num3 - 1, num2] == 2 && (accessRights >= m_mapPersistentData.m_mapLogisticsLayer.m_accessRights[num3 - 1, num2] || m_mapPersistentData.m_mapLogisticsLayer.m_accessRights[num3 - 1, num2] == AccessRights.BIOHAZARD) && m_mapPersistentData.m_tiles[num3 - 1, num2].FloorType != @entry && (m_roomTiles[num3 - 1, num2] == null || m_roomTiles[num3 - 1, num2].m_roomPersistentData.m_roomType.Entry.AccessRights <= accessRights)))
+						runX = x;
+						runY = y;
+						while (runX > 0 && result[runX, y] == 1 && ((m_mapPersistentData.m_tileWalls[runX, y].m_wallSE == null || (m_mapPersistentData.m_tileWalls[runX, y].m_doorSE != null && m_mapPersistentData.m_tileWalls[runX, y].m_doorSE.m_state.m_gameDBDoor.Entry.Passable)) && result[runX - 1, y] == 2 && (accessRights >= m_mapPersistentData.m_mapLogisticsLayer.m_accessRights[runX - 1, y] || m_mapPersistentData.m_mapLogisticsLayer.m_accessRights[runX - 1, y] == AccessRights.BIOHAZARD) && m_mapPersistentData.m_tiles[runX - 1, y].FloorType != noFloorType && (m_roomTiles[runX - 1, y] == null || m_roomTiles[runX - 1, y].m_roomPersistentData.m_roomType.Entry.AccessRights <= accessRights)))
 						{
-							result[num3 - 1, num2] = 1;
-							flag = true;
-							num3--;
+							result[runX - 1, y] = 1;
+							reachedNew = true;
+							runX--;
 						}
-						while (num4 > 0 && result[num, num4] == 1 && ((m_mapPersistentData.m_tileWalls[num, num4].m_wallSW == null || (m_mapPersistentData.m_tileWalls[num, num4].m_doorSW != null && m_mapPersistentData.m_tileWalls[num, num4].m_doorSW.m_state.m_gameDBDoor.Entry.Passable)) && result[num, num4 - 1] == 2 && (accessRights >= m_mapPersistentData.m_mapLogisticsLayer.m_accessRights[num, num4 - 1] || m_mapPersistentData.m_mapLogisticsLayer.m_accessRights[num, num4 - 1] == AccessRights.BIOHAZARD) && m_mapPersistentData.m_tiles[num, num4 - 1].FloorType != @entry && (m_roomTiles[num, num4 - 1] == null || m_roomTiles[num, num4 - 1].m_roomPersistentData.m_roomType.Entry.AccessRights <= accessRights)))
+						while (runY > 0 && result[x, runY] == 1 && ((m_mapPersistentData.m_tileWalls[x, runY].m_wallSW == null || (m_mapPersistentData.m_tileWalls[x, runY].m_doorSW != null && m_mapPersistentData.m_tileWalls[x, runY].m_doorSW.m_state.m_gameDBDoor.Entry.Passable)) && result[x, runY - 1] == 2 && (accessRights >= m_mapPersistentData.m_mapLogisticsLayer.m_accessRights[x, runY - 1] || m_mapPersistentData.m_mapLogisticsLayer.m_accessRights[x, runY - 1] == AccessRights.BIOHAZARD) && m_mapPersistentData.m_tiles[x, runY - 1].FloorType != noFloorType && (m_roomTiles[x, runY - 1] == null || m_roomTiles[x, runY - 1].m_roomPersistentData.m_roomType.Entry.AccessRights <= accessRights)))
 						{
-							result[num, num4 - 1] = 1;
-							flag = true;
-							num4--;
+							result[x, runY - 1] = 1;
+							reachedNew = true;
+							runY--;
 						}
 						// A tile that has spread is set to 0, so at the end 0 means reached and 2
 						// means unreachable. The last tile of each run stays 1 and spreads when
 						// the scan reaches it, in this pass or the next.
-						if (result[num, num2] == 1)
+						if (result[x, y] == 1)
 						{
-							result[num, num2] = 0;
+							result[x, y] = 0;
 						}
-						num2++;
+						y++;
 					}
-					num++;
+					x++;
 				}
 			}
 		}
@@ -84,61 +84,61 @@ namespace Solrelix
 		/// </summary>
 		public void ConnectDoors()
 		{
-			int num = 1;
-			while (num < Size.m_x - 1)
+			int x = 1;
+			while (x < Size.m_x - 1)
 			{
-				int num2 = 1;
-				while (num2 < Size.m_y - 1)
+				int y = 1;
+				while (y < Size.m_y - 1)
 				{
 					// SW doors run along x, so -1 looks at x+1 and 1 looks at x-1. SE doors run
 					// along y with the sign the other way round: 1 looks at y+1 and -1 at y-1.
-					if (m_mapPersistentData.m_tileWalls[num, num2].m_doorSW != null && m_mapPersistentData.m_tileWalls[num, num2].m_doorSW.m_state.m_gameDBDoor.Entry.SlideDirection == -1)
+					if (m_mapPersistentData.m_tileWalls[x, y].m_doorSW != null && m_mapPersistentData.m_tileWalls[x, y].m_doorSW.m_state.m_gameDBDoor.Entry.SlideDirection == -1)
 					{
-						if (m_mapPersistentData.m_tileWalls[num + 1, num2].m_doorSW != null)
+						if (m_mapPersistentData.m_tileWalls[x + 1, y].m_doorSW != null)
 						{
-							m_mapPersistentData.m_tileWalls[num, num2].m_doorSW.m_state.m_neighbourDoor = m_mapPersistentData.m_tileWalls[num + 1, num2].m_doorSW;
+							m_mapPersistentData.m_tileWalls[x, y].m_doorSW.m_state.m_neighbourDoor = m_mapPersistentData.m_tileWalls[x + 1, y].m_doorSW;
 						}
 						else
 						{
-							m_mapPersistentData.m_tileWalls[num, num2].m_doorSW.m_state.m_neighbourDoor = (Door)null;
+							m_mapPersistentData.m_tileWalls[x, y].m_doorSW.m_state.m_neighbourDoor = (Door)null;
 						}
 					}
-					if (m_mapPersistentData.m_tileWalls[num, num2].m_doorSW != null && m_mapPersistentData.m_tileWalls[num, num2].m_doorSW.m_state.m_gameDBDoor.Entry.SlideDirection == 1)
+					if (m_mapPersistentData.m_tileWalls[x, y].m_doorSW != null && m_mapPersistentData.m_tileWalls[x, y].m_doorSW.m_state.m_gameDBDoor.Entry.SlideDirection == 1)
 					{
-						if (m_mapPersistentData.m_tileWalls[num - 1, num2].m_doorSW != null)
+						if (m_mapPersistentData.m_tileWalls[x - 1, y].m_doorSW != null)
 						{
-							m_mapPersistentData.m_tileWalls[num, num2].m_doorSW.m_state.m_neighbourDoor = m_mapPersistentData.m_tileWalls[num - 1, num2].m_doorSW;
+							m_mapPersistentData.m_tileWalls[x, y].m_doorSW.m_state.m_neighbourDoor = m_mapPersistentData.m_tileWalls[x - 1, y].m_doorSW;
 						}
 						else
 						{
-							m_mapPersistentData.m_tileWalls[num, num2].m_doorSW.m_state.m_neighbourDoor = (Door)null;
+							m_mapPersistentData.m_tileWalls[x, y].m_doorSW.m_state.m_neighbourDoor = (Door)null;
 						}
 					}
-					if (m_mapPersistentData.m_tileWalls[num, num2].m_doorSE != null && m_mapPersistentData.m_tileWalls[num, num2].m_doorSE.m_state.m_gameDBDoor.Entry.SlideDirection == 1)
+					if (m_mapPersistentData.m_tileWalls[x, y].m_doorSE != null && m_mapPersistentData.m_tileWalls[x, y].m_doorSE.m_state.m_gameDBDoor.Entry.SlideDirection == 1)
 					{
-						if (m_mapPersistentData.m_tileWalls[num, num2 + 1].m_doorSE != null)
+						if (m_mapPersistentData.m_tileWalls[x, y + 1].m_doorSE != null)
 						{
-							m_mapPersistentData.m_tileWalls[num, num2].m_doorSE.m_state.m_neighbourDoor = m_mapPersistentData.m_tileWalls[num, num2 + 1].m_doorSE;
+							m_mapPersistentData.m_tileWalls[x, y].m_doorSE.m_state.m_neighbourDoor = m_mapPersistentData.m_tileWalls[x, y + 1].m_doorSE;
 						}
 						else
 						{
-							m_mapPersistentData.m_tileWalls[num, num2].m_doorSE.m_state.m_neighbourDoor = (Door)null;
+							m_mapPersistentData.m_tileWalls[x, y].m_doorSE.m_state.m_neighbourDoor = (Door)null;
 						}
 					}
-					if (m_mapPersistentData.m_tileWalls[num, num2].m_doorSE != null && m_mapPersistentData.m_tileWalls[num, num2].m_doorSE.m_state.m_gameDBDoor.Entry.SlideDirection == -1)
+					if (m_mapPersistentData.m_tileWalls[x, y].m_doorSE != null && m_mapPersistentData.m_tileWalls[x, y].m_doorSE.m_state.m_gameDBDoor.Entry.SlideDirection == -1)
 					{
-						if (m_mapPersistentData.m_tileWalls[num, num2 - 1].m_doorSE != null)
+						if (m_mapPersistentData.m_tileWalls[x, y - 1].m_doorSE != null)
 						{
-							m_mapPersistentData.m_tileWalls[num, num2].m_doorSE.m_state.m_neighbourDoor = m_mapPersistentData.m_tileWalls[num, num2 - 1].m_doorSE;
+							m_mapPersistentData.m_tileWalls[x, y].m_doorSE.m_state.m_neighbourDoor = m_mapPersistentData.m_tileWalls[x, y - 1].m_doorSE;
 						}
 						else
 						{
-							m_mapPersistentData.m_tileWalls[num, num2].m_doorSE.m_state.m_neighbourDoor = (Door)null;
+							m_mapPersistentData.m_tileWalls[x, y].m_doorSE.m_state.m_neighbourDoor = (Door)null;
 						}
 					}
-					num2++;
+					y++;
 				}
-				num++;
+				x++;
 			}
 		}
 
@@ -152,8 +152,7 @@ namespace Solrelix
 			{
 				for (int j = 0; j < m_size.m_y; j++)
 				{
-					TileObject[] array = m_tileObjects[i, j].GetAllObjects().ToArray();
-					foreach (TileObject tileObject in array)
+					foreach (TileObject tileObject in m_tileObjects[i, j].GetAllObjects().ToArray())
 					{
 						if (tileObject.HasTag("queue_next"))
 						{
@@ -175,8 +174,7 @@ namespace Solrelix
 			{
 				for (int j = 0; j < m_size.m_y; j++)
 				{
-					TileObject[] array = m_tileObjects[i, j].GetAllObjects().ToArray();
-					foreach (TileObject tileObject in array)
+					foreach (TileObject tileObject in m_tileObjects[i, j].GetAllObjects().ToArray())
 					{
 						if (tileObject.HasTag("tv"))
 						{
@@ -198,8 +196,7 @@ namespace Solrelix
 			{
 				for (int j = 0; j < m_size.m_y; j++)
 				{
-					TileObject[] array = m_tileObjects[i, j].GetAllObjects().ToArray();
-					foreach (TileObject tileObject in array)
+					foreach (TileObject tileObject in m_tileObjects[i, j].GetAllObjects().ToArray())
 					{
 						if (tileObject.HasTag("queue_next"))
 						{
@@ -219,28 +216,28 @@ namespace Solrelix
 		/// </summary>
 		public void UpdateWaitingRoomData()
 		{
-			GameDBRoomType @entry = Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_WAITING");
+			GameDBRoomType waitingRoomType = Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_WAITING");
 			foreach (Room room in m_rooms)
 			{
 				room.m_roomPersistentData.m_nearbyRooms.Clear();
 				room.m_roomPersistentData.m_nearbyRoomTypeCount.Clear();
-				if (!(room.m_roomPersistentData.m_roomType != @entry))
+				if (!(room.m_roomPersistentData.m_roomType != waitingRoomType))
 				{
 					Range2i range = room.GetRange().Expand(7);
 					// The widened range is clamped to the map. The end is exclusive, so it is
 					// capped at the size itself, not at size - 1.
-					Range2i range2 = new Range2i(new Vector2i(System.Math.Max(0, range.m_start.m_x), System.Math.Max(0, range.m_start.m_y)), new Vector2i(System.Math.Min(m_mapPersistentData.m_size.m_x, range.m_end.m_x), System.Math.Min(m_mapPersistentData.m_size.m_y, range.m_end.m_y)));
-					for (int i = range2.m_start.m_x; i < range2.m_end.m_x; i++)
+					Range2i clampedRange = new Range2i(new Vector2i(System.Math.Max(0, range.m_start.m_x), System.Math.Max(0, range.m_start.m_y)), new Vector2i(System.Math.Min(m_mapPersistentData.m_size.m_x, range.m_end.m_x), System.Math.Min(m_mapPersistentData.m_size.m_y, range.m_end.m_y)));
+					for (int i = clampedRange.m_start.m_x; i < clampedRange.m_end.m_x; i++)
 					{
-						for (int j = range2.m_start.m_y; j < range2.m_end.m_y; j++)
+						for (int j = clampedRange.m_start.m_y; j < clampedRange.m_end.m_y; j++)
 						{
-							Room room2 = m_roomTiles[i, j];
+							Room nearbyRoom = m_roomTiles[i, j];
 							// The Contains check stops a room that covers many tiles in the range
 							// from being added or counted more than once.
-							if (room2 != null && !(room2 == room) && room2.GetFloorIndex() == room.GetFloorIndex() && (room2.m_roomPersistentData.m_roomType.Entry.AcceptsOutpatients || room2.m_roomPersistentData.m_roomType.Entry.HasTag("lab_specialist_workspace")) && !room.m_roomPersistentData.m_nearbyRooms.Contains(room2))
+							if (nearbyRoom != null && !(nearbyRoom == room) && nearbyRoom.GetFloorIndex() == room.GetFloorIndex() && (nearbyRoom.m_roomPersistentData.m_roomType.Entry.AcceptsOutpatients || nearbyRoom.m_roomPersistentData.m_roomType.Entry.HasTag("lab_specialist_workspace")) && !room.m_roomPersistentData.m_nearbyRooms.Contains(nearbyRoom))
 							{
-								room.m_roomPersistentData.m_nearbyRooms.Add(room2);
-								room.CountNearbyRoomType(room2.m_roomPersistentData.m_roomType.Entry);
+								room.m_roomPersistentData.m_nearbyRooms.Add(nearbyRoom);
+								room.CountNearbyRoomType(nearbyRoom.m_roomPersistentData.m_roomType.Entry);
 							}
 						}
 					}
@@ -251,15 +248,15 @@ namespace Solrelix
 			// Second pass: every outpatient room is also attached to the waiting room closest to
 			// it in its department, even when that room is beyond the 7-tile radius. This runs
 			// after the first loop, because the first loop clears every list.
-			foreach (Room room3 in m_rooms)
+			foreach (Room outpatientRoom in m_rooms)
 			{
-				if (room3.m_roomPersistentData.m_roomType.Entry.AcceptsOutpatients)
+				if (outpatientRoom.m_roomPersistentData.m_roomType.Entry.AcceptsOutpatients)
 				{
-					Room room4 = MapScriptInterface.Instance.FindRoomClosestToOtherRoom(@entry, room3.m_roomPersistentData.m_department.GetEntity(), room3);
-					if (room4 != null && !room4.m_roomPersistentData.m_nearbyRooms.Contains(room3))
+					Room closestWaitingRoom = MapScriptInterface.Instance.FindRoomClosestToOtherRoom(waitingRoomType, outpatientRoom.m_roomPersistentData.m_department.GetEntity(), outpatientRoom);
+					if (closestWaitingRoom != null && !closestWaitingRoom.m_roomPersistentData.m_nearbyRooms.Contains(outpatientRoom))
 					{
-						room4.m_roomPersistentData.m_nearbyRooms.Add(room3);
-						room4.CountNearbyRoomType(room3.m_roomPersistentData.m_roomType.Entry);
+						closestWaitingRoom.m_roomPersistentData.m_nearbyRooms.Add(outpatientRoom);
+						closestWaitingRoom.CountNearbyRoomType(outpatientRoom.m_roomPersistentData.m_roomType.Entry);
 					}
 				}
 			}
@@ -304,29 +301,29 @@ namespace Solrelix
 		/// </summary>
 		public float GetIndoorOutdoorRatio(Vector2i position)
 		{
-			int num = 0;
-			int num2 = 0;
+			int indoorCount = 0;
+			int outdoorCount = 0;
 			for (int i = position.m_x - 10; i <= position.m_x + 10; i += 5)
 			{
 				for (int j = position.m_y - 10; j <= position.m_y + 10; j += 5)
 				{
-					Vector2i vector = new Vector2i(i, j);
-					if (IsInBounds(vector))
+					Vector2i samplePosition = new Vector2i(i, j);
+					if (IsInBounds(samplePosition))
 					{
-						if (IsOutdoors(vector))
+						if (IsOutdoors(samplePosition))
 						{
-							num2++;
+							outdoorCount++;
 						}
 						else
 						{
-							num++;
+							indoorCount++;
 						}
 						continue;
 					}
-					num2++;
+					outdoorCount++;
 				}
 			}
-			return (float)num / (float)(num + num2);
+			return (float)indoorCount / (float)(indoorCount + outdoorCount);
 		}
 
 		/// <summary>
@@ -339,18 +336,18 @@ namespace Solrelix
 
 		public int CountFoundations()
 		{
-			int num = 0;
+			int foundationCount = 0;
 			for (int i = 0; i < m_size.m_x; i++)
 			{
 				for (int j = 0; j < m_size.m_y; j++)
 				{
 					if (m_mapPersistentData.m_foundationsLayer.m_foundations[i, j] == 2)
 					{
-						num++;
+						foundationCount++;
 					}
 				}
 			}
-			return num;
+			return foundationCount;
 		}
 
 		public void FindSpawners()
@@ -368,48 +365,48 @@ namespace Solrelix
 		{
 			for (int i = 1; i < distance; i++)
 			{
-				Vector2i vector = new Vector2i((int)worldPosition.m_x + i, (int)worldPosition.m_y + i);
-				if (vector.m_x >= floor.Size.m_x || vector.m_y >= floor.Size.m_y)
+				Vector2i diagonalTile = new Vector2i((int)worldPosition.m_x + i, (int)worldPosition.m_y + i);
+				if (diagonalTile.m_x >= floor.Size.m_x || diagonalTile.m_y >= floor.Size.m_y)
 				{
 					continue;
 				}
-				if (objects && floor.IsAnyObjectAt(vector))
+				if (objects && floor.IsAnyObjectAt(diagonalTile))
 				{
 					return true;
 				}
-				if (floor.m_mapPersistentData.m_tileWalls[vector.m_x, vector.m_y].m_wallSE != null || floor.m_mapPersistentData.m_tileWalls[vector.m_x, vector.m_y].m_wallSW != null)
+				if (floor.m_mapPersistentData.m_tileWalls[diagonalTile.m_x, diagonalTile.m_y].m_wallSE != null || floor.m_mapPersistentData.m_tileWalls[diagonalTile.m_x, diagonalTile.m_y].m_wallSW != null)
 				{
 					return true;
 				}
 			}
 			for (int j = 1; j < distance - 1; j++)
 			{
-				Vector2i vector2 = new Vector2i((int)worldPosition.m_x + j + 1, (int)worldPosition.m_y + j);
-				if (vector2.m_x >= floor.Size.m_x || vector2.m_y >= floor.Size.m_y)
+				Vector2i shiftedXTile = new Vector2i((int)worldPosition.m_x + j + 1, (int)worldPosition.m_y + j);
+				if (shiftedXTile.m_x >= floor.Size.m_x || shiftedXTile.m_y >= floor.Size.m_y)
 				{
 					continue;
 				}
-				if (objects && floor.IsAnyObjectAt(vector2))
+				if (objects && floor.IsAnyObjectAt(shiftedXTile))
 				{
 					return true;
 				}
-				if (floor.m_mapPersistentData.m_tileWalls[vector2.m_x, vector2.m_y].m_wallSE != null || floor.m_mapPersistentData.m_tileWalls[vector2.m_x, vector2.m_y].m_wallSW != null)
+				if (floor.m_mapPersistentData.m_tileWalls[shiftedXTile.m_x, shiftedXTile.m_y].m_wallSE != null || floor.m_mapPersistentData.m_tileWalls[shiftedXTile.m_x, shiftedXTile.m_y].m_wallSW != null)
 				{
 					return true;
 				}
 			}
 			for (int k = 1; k < distance - 1; k++)
 			{
-				Vector2i vector3 = new Vector2i((int)worldPosition.m_x + k, (int)worldPosition.m_y + k + 1);
-				if (vector3.m_x >= floor.Size.m_x || vector3.m_y >= floor.Size.m_y)
+				Vector2i shiftedYTile = new Vector2i((int)worldPosition.m_x + k, (int)worldPosition.m_y + k + 1);
+				if (shiftedYTile.m_x >= floor.Size.m_x || shiftedYTile.m_y >= floor.Size.m_y)
 				{
 					continue;
 				}
-				if (objects && floor.IsAnyObjectAt(vector3))
+				if (objects && floor.IsAnyObjectAt(shiftedYTile))
 				{
 					return true;
 				}
-				if (floor.m_mapPersistentData.m_tileWalls[vector3.m_x, vector3.m_y].m_wallSE != null || floor.m_mapPersistentData.m_tileWalls[vector3.m_x, vector3.m_y].m_wallSW != null)
+				if (floor.m_mapPersistentData.m_tileWalls[shiftedYTile.m_x, shiftedYTile.m_y].m_wallSE != null || floor.m_mapPersistentData.m_tileWalls[shiftedYTile.m_x, shiftedYTile.m_y].m_wallSW != null)
 				{
 					return true;
 				}
@@ -430,18 +427,18 @@ namespace Solrelix
 					if (m_tileObjects[i, j].m_centerObject != null && m_tileObjects[i, j].m_centerObject.m_state.m_error > 0)
 					{
 						m_tileObjects[i, j].LogError("Destroyed a broken object at " + i + ", " + j);
-						foreach (Department item in Hospital.Instance.m_departments)
+						foreach (Department department in Hospital.Instance.m_departments)
 						{
-							item.RemoveObject(m_tileObjects[i, j].m_centerObject);
+							department.RemoveObject(m_tileObjects[i, j].m_centerObject);
 						}
 						m_tileObjects[i, j].m_centerObject.Destroy();
 						m_tileObjects[i, j].m_centerObject = null;
 						if (m_tileObjects[i, j].m_attachmentObject != null && m_tileObjects[i, j].m_attachmentObject.User == null && m_tileObjects[i, j].m_attachmentObject.Owner == null)
 						{
 							m_tileObjects[i, j].LogError("Destroyed attachment on a broken object at " + i + ", " + j);
-							foreach (Department item2 in Hospital.Instance.m_departments)
+							foreach (Department department in Hospital.Instance.m_departments)
 							{
-								item2.RemoveObject(m_tileObjects[i, j].m_attachmentObject);
+								department.RemoveObject(m_tileObjects[i, j].m_attachmentObject);
 							}
 							m_tileObjects[i, j].m_attachmentObject.Destroy();
 							m_tileObjects[i, j].m_attachmentObject = null;
@@ -457,9 +454,9 @@ namespace Solrelix
 				if (m_movingObjects[k].m_state.m_error > 0)
 				{
 					m_movingObjects[k].LogError("Destroyed a broken moving object");
-					foreach (Department item3 in Hospital.Instance.m_departments)
+					foreach (Department department in Hospital.Instance.m_departments)
 					{
-						item3.RemoveObject(m_movingObjects[k]);
+						department.RemoveObject(m_movingObjects[k]);
 					}
 					m_movingObjects[k].Destroy();
 					m_movingObjects.RemoveAt(k);
@@ -477,7 +474,7 @@ namespace Solrelix
 		/// </summary>
 		public void CleanupOppositeWalls()
 		{
-			GameDBWall @entry = Database.Instance.GetEntry<GameDBWall>("WALL_TYPE_CONCRETE_TILES");
+			GameDBWall concreteTilesWall = Database.Instance.GetEntry<GameDBWall>("WALL_TYPE_CONCRETE_TILES");
 			for (int i = 0; i < m_size.m_x; i++)
 			{
 				for (int j = 0; j < m_size.m_y; j++)
@@ -494,11 +491,11 @@ namespace Solrelix
 					}
 					if (m_mapPersistentData.m_tileWalls[i, j].m_wallSEOpposite != null && m_mapPersistentData.m_tileWalls[i, j].m_wallColorSEOpposite.r < 0.1f && m_mapPersistentData.m_tileWalls[i, j].m_wallColorSEOpposite.g < 0.1f && m_mapPersistentData.m_tileWalls[i, j].m_wallColorSEOpposite.b < 0.1f)
 					{
-						SetWallSEOpposite(new Vector2i(i, j), @entry, Color.white);
+						SetWallSEOpposite(new Vector2i(i, j), concreteTilesWall, Color.white);
 					}
 					if (m_mapPersistentData.m_tileWalls[i, j].m_wallSWOpposite != null && m_mapPersistentData.m_tileWalls[i, j].m_wallColorSWOpposite.r < 0.1f && m_mapPersistentData.m_tileWalls[i, j].m_wallColorSWOpposite.g < 0.1f && m_mapPersistentData.m_tileWalls[i, j].m_wallColorSWOpposite.b < 0.1f)
 					{
-						SetWallSWOpposite(new Vector2i(i, j), @entry, Color.white);
+						SetWallSWOpposite(new Vector2i(i, j), concreteTilesWall, Color.white);
 					}
 				}
 			}

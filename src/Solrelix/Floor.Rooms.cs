@@ -17,33 +17,33 @@ namespace Solrelix
 		/// </summary>
 		public void ComputeTileTextures()
 		{
-			int num = 1;
-			int num2 = 2;
-			int num3 = 4;
-			int num4 = 8;
+			int nextYWeight = 1;
+			int prevXWeight = 2;
+			int prevYWeight = 4;
+			int nextXWeight = 8;
 
 			// Each rotation shifts the weights one place round the four sides. The sums always
 			// stay in 0..15, so every mask still fits the sixteen-slot block after the base ID.
 			if (Hospital.Instance.m_state.m_rotation == Direction.SW)
 			{
-				num = 8;
-				num2 = 1;
-				num3 = 2;
-				num4 = 4;
+				nextYWeight = 8;
+				prevXWeight = 1;
+				prevYWeight = 2;
+				nextXWeight = 4;
 			}
 			else if (Hospital.Instance.m_state.m_rotation == Direction.SE)
 			{
-				num = 4;
-				num2 = 8;
-				num3 = 1;
-				num4 = 2;
+				nextYWeight = 4;
+				prevXWeight = 8;
+				prevYWeight = 1;
+				nextXWeight = 2;
 			}
 			else if (Hospital.Instance.m_state.m_rotation == Direction.NE)
 			{
-				num = 2;
-				num2 = 4;
-				num3 = 8;
-				num4 = 1;
+				nextYWeight = 2;
+				prevXWeight = 4;
+				prevYWeight = 8;
+				nextXWeight = 1;
 			}
 
 			for (int i = 0; i < this.m_size.m_x; i++)
@@ -52,18 +52,18 @@ namespace Solrelix
 				{
 					// A per-rotation texture ID replaces the base ID only when it is greater than
 					// zero. Zero means the floor type shares one texture set across all rotations.
-					int num5 = this.m_mapPersistentData.m_tiles[i, j].FloorType.TextureID;
+					int textureIndex = this.m_mapPersistentData.m_tiles[i, j].FloorType.TextureID;
 					if (Hospital.Instance.m_state.m_rotation == Direction.SW && this.m_mapPersistentData.m_tiles[i, j].FloorType.TextureIDSW > 0)
 					{
-						num5 = this.m_mapPersistentData.m_tiles[i, j].FloorType.TextureIDSW;
+						textureIndex = this.m_mapPersistentData.m_tiles[i, j].FloorType.TextureIDSW;
 					}
 					else if (Hospital.Instance.m_state.m_rotation == Direction.SE && this.m_mapPersistentData.m_tiles[i, j].FloorType.TextureIDSE > 0)
 					{
-						num5 = this.m_mapPersistentData.m_tiles[i, j].FloorType.TextureIDSE;
+						textureIndex = this.m_mapPersistentData.m_tiles[i, j].FloorType.TextureIDSE;
 					}
 					else if (Hospital.Instance.m_state.m_rotation == Direction.NE && this.m_mapPersistentData.m_tiles[i, j].FloorType.TextureIDNE > 0)
 					{
-						num5 = this.m_mapPersistentData.m_tiles[i, j].FloorType.TextureIDNE;
+						textureIndex = this.m_mapPersistentData.m_tiles[i, j].FloorType.TextureIDNE;
 					}
 
 					// Only floor types flagged as connected get a join mask. Other types keep
@@ -78,55 +78,55 @@ namespace Solrelix
 						// toward the outside.
 						if (i == 0)
 						{
-							num5 += num2;
+							textureIndex += prevXWeight;
 						}
 						else if (this.m_mapPersistentData.m_tiles[i - 1, j].FloorType == this.m_mapPersistentData.m_tiles[i, j].FloorType)
 						{
 							if (!connectedTilesByColor || SameHue(this.m_mapPersistentData.m_tiles[i - 1, j].m_colorHSV, this.m_mapPersistentData.m_tiles[i, j].m_colorHSV))
 							{
-								num5 += num2;
+								textureIndex += prevXWeight;
 							}
 						}
 
 						if (j == 0)
 						{
-							num5 += num3;
+							textureIndex += prevYWeight;
 						}
 						else if (this.m_mapPersistentData.m_tiles[i, j - 1].FloorType == this.m_mapPersistentData.m_tiles[i, j].FloorType)
 						{
 							if (!connectedTilesByColor || SameHue(this.m_mapPersistentData.m_tiles[i, j - 1].m_colorHSV, this.m_mapPersistentData.m_tiles[i, j].m_colorHSV))
 							{
-								num5 += num3;
+								textureIndex += prevYWeight;
 							}
 						}
 
 						if (i == this.m_size.m_x - 1)
 						{
-							num5 += num4;
+							textureIndex += nextXWeight;
 						}
 						else if (this.m_mapPersistentData.m_tiles[i + 1, j].FloorType == this.m_mapPersistentData.m_tiles[i, j].FloorType)
 						{
 							if (!connectedTilesByColor || SameHue(this.m_mapPersistentData.m_tiles[i + 1, j].m_colorHSV, this.m_mapPersistentData.m_tiles[i, j].m_colorHSV))
 							{
-								num5 += num4;
+								textureIndex += nextXWeight;
 							}
 						}
 
 						if (j == this.m_size.m_y - 1)
 						{
-							num5 += num;
+							textureIndex += nextYWeight;
 						}
 						else if (this.m_mapPersistentData.m_tiles[i, j + 1].FloorType == this.m_mapPersistentData.m_tiles[i, j].FloorType)
 						{
 							if (!connectedTilesByColor || SameHue(this.m_mapPersistentData.m_tiles[i, j + 1].m_colorHSV, this.m_mapPersistentData.m_tiles[i, j].m_colorHSV))
 							{
-								num5 += num;
+								textureIndex += nextYWeight;
 							}
 						}
 					}
 					// The variation is added after the mask, so the texture index depends on the
 					// variation being kept clear of the mask steps in the texture layout.
-					this.m_tileTextures[i, j] = num5 + this.m_mapPersistentData.m_tiles[i, j].m_textureVariation;
+					this.m_tileTextures[i, j] = textureIndex + this.m_mapPersistentData.m_tiles[i, j].m_textureVariation;
 				}
 			}
 		}
@@ -148,58 +148,58 @@ namespace Solrelix
 		/// </summary>
 		public void ComputeRoomTextures()
 		{
-			int num = 1;
-			int num2 = 2;
-			int num3 = 4;
-			int num4 = 8;
+			int nextYWeight = 1;
+			int prevXWeight = 2;
+			int prevYWeight = 4;
+			int nextXWeight = 8;
 
 			if (Hospital.Instance.m_state.m_rotation == Direction.SW)
 			{
-				num = 8;
-				num2 = 1;
-				num3 = 2;
-				num4 = 4;
+				nextYWeight = 8;
+				prevXWeight = 1;
+				prevYWeight = 2;
+				nextXWeight = 4;
 			}
 			else if (Hospital.Instance.m_state.m_rotation == Direction.SE)
 			{
-				num = 4;
-				num2 = 8;
-				num3 = 1;
-				num4 = 2;
+				nextYWeight = 4;
+				prevXWeight = 8;
+				prevYWeight = 1;
+				nextXWeight = 2;
 			}
 			else if (Hospital.Instance.m_state.m_rotation == Direction.NE)
 			{
-				num = 2;
-				num2 = 4;
-				num3 = 8;
-				num4 = 1;
+				nextYWeight = 2;
+				prevXWeight = 4;
+				prevYWeight = 8;
+				nextXWeight = 1;
 			}
 
 			for (int i = 0; i < this.m_size.m_x; i++)
 			{
 				for (int j = 0; j < this.m_size.m_y; j++)
 				{
-					int num5 = 0;
+					int textureIndex = 0;
 					// A tile in a room joins a side when the neighbour is the same room object.
 					// Two adjacent rooms of the same type still get a border between them.
 					if (this.m_roomTiles[i, j] != null)
 					{
-						num5 = 400;
+						textureIndex = 400;
 						if (i == 0 || this.m_roomTiles[i - 1, j] == this.m_roomTiles[i, j])
 						{
-							num5 += num2;
+							textureIndex += prevXWeight;
 						}
 						if (j == 0 || this.m_roomTiles[i, j - 1] == this.m_roomTiles[i, j])
 						{
-							num5 += num3;
+							textureIndex += prevYWeight;
 						}
 						if (i == this.m_size.m_x - 1 || this.m_roomTiles[i + 1, j] == this.m_roomTiles[i, j])
 						{
-							num5 += num4;
+							textureIndex += nextXWeight;
 						}
 						if (j == this.m_size.m_y - 1 || this.m_roomTiles[i, j + 1] == this.m_roomTiles[i, j])
 						{
-							num5 += num;
+							textureIndex += nextYWeight;
 						}
 					}
 
@@ -207,26 +207,26 @@ namespace Solrelix
 					// but not rooms or outdoor tiles.
 					if (this.m_roomTiles[i, j] == null && !IsOutdoors(new Vector2i(i, j)))
 					{
-						num5 = 400;
+						textureIndex = 400;
 						if (i == 0 || (this.m_roomTiles[i - 1, j] == null && !IsOutdoors(new Vector2i(i - 1, j))))
 						{
-							num5 += num2;
+							textureIndex += prevXWeight;
 						}
 						if (j == 0 || (this.m_roomTiles[i, j - 1] == null && !IsOutdoors(new Vector2i(i, j - 1))))
 						{
-							num5 += num3;
+							textureIndex += prevYWeight;
 						}
 						if (i == this.m_size.m_x - 1 || (this.m_roomTiles[i + 1, j] == null && !IsOutdoors(new Vector2i(i + 1, j))))
 						{
-							num5 += num4;
+							textureIndex += nextXWeight;
 						}
 						if (j == this.m_size.m_y - 1 || (this.m_roomTiles[i, j + 1] == null && !IsOutdoors(new Vector2i(i, j + 1))))
 						{
-							num5 += num;
+							textureIndex += nextYWeight;
 						}
 					}
 
-					this.m_tileRoomTextures[i, j] = num5;
+					this.m_tileRoomTextures[i, j] = textureIndex;
 				}
 			}
 		}

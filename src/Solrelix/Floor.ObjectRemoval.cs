@@ -25,7 +25,7 @@ namespace Solrelix
                 return result;
             }
 
-            int num = 0;
+            int matchingSlotCount = 0;
 
             // Slot owners are searched within 3 tiles each way, so a slot offset farther than 3
             // from its object's position is never found here. The safe range keeps the 7x7 window
@@ -54,9 +54,7 @@ namespace Solrelix
                     {
                         Room room = this.m_roomTiles[rotatedPosition.m_x, rotatedPosition.m_y];
 
-                        GameDBConnectedSlot[] connectedSlots = tileObject.m_state.m_gameDBObject.Entry.ConnectedSlots;
-                        
-                        foreach (GameDBConnectedSlot connectedSlot in connectedSlots)
+                        foreach (GameDBConnectedSlot connectedSlot in tileObject.m_state.m_gameDBObject.Entry.ConnectedSlots)
                         {
                             // A slot with no RoomTag applies everywhere. A tagged slot applies
                             // only when the target tile lies in a room of that type, and never on
@@ -69,17 +67,16 @@ namespace Solrelix
                                 
                                 if (tileObject.m_state.m_position + positionOffset == rotatedPosition && connectedSlot.ForcedDirection != null && objectType.HasAnyTag(connectedSlot.AllowedTags))
                                 {
-                                    num++;
+                                    matchingSlotCount++;
                                     
-                                    if (num == 1)
+                                    if (matchingSlotCount == 1)
                                     {
                                         // Only the first matching slot sets the direction;
                                         // ForcedDirection must spell a Direction member exactly,
                                         // or Enum.Parse throws.
-                                        Direction direction = (Direction)Enum.Parse(typeof(Direction), connectedSlot.ForcedDirection);
-                                        result = tileObject.TransformOrientation(direction);
+                                        result = tileObject.TransformOrientation((Direction)Enum.Parse(typeof(Direction), connectedSlot.ForcedDirection));
                                     }
-                                    else if (num > 1)
+                                    else if (matchingSlotCount > 1)
                                     {
                                         result = Direction.None;
                                     }
@@ -127,7 +124,7 @@ namespace Solrelix
         /// </summary>
         private void ValidateObjectsInARoom(Room room, List<TileObject> allObjects)
         {
-            List<CompositeObject> list = new List<CompositeObject>();
+            List<CompositeObject> compositeParents = new List<CompositeObject>();
             
             foreach (TileObject tileObject in allObjects)
             {
@@ -139,44 +136,44 @@ namespace Solrelix
                 
                 Direction orientation = tileObject.Orientation;
                 
-                bool flag = false;
+                bool isAccessible = false;
                 
-                bool flag2 = false;
+                bool missingRequirement = false;
                 
-                // Reachability: flag is set when the object can be used from a free, reachable
+                // Reachability: isAccessible is set when the object can be used from a free, reachable
                 // tile. With AccessPositionsHaveToBeFree, every access tile must pass; otherwise
                 // one tile is enough.
                 if (entry.AccessPositions != null && entry.AccessPositions.Length > 0 && !entry.NotInteractable)
                 {
                     if (entry.AccessPositionsHaveToBeFree)
                     {
-                        bool flag3 = true;
+                        bool allAccessFree = true;
                         
-                        foreach (Vector2i vector2i in entry.AccessPositions)
+                        foreach (Vector2i accessPosition in entry.AccessPositions)
                         {
-                            Vector2i vector2i2 = position + TileObject.TransformUsePositionForDirection(vector2i, orientation);
+                            Vector2i accessTile = position + TileObject.TransformUsePositionForDirection(accessPosition, orientation);
                             
                             // Reachability is measured from the object's own tile, with doors
                             // ignored.
-                            if (this.IsAnyBlockingObjectAt(vector2i2, null) || !this.IsAccessibleIgnoreDoors(vector2i2, position))
+                            if (this.IsAnyBlockingObjectAt(accessTile, null) || !this.IsAccessibleIgnoreDoors(accessTile, position))
                             {
-                                flag3 = false;
+                                allAccessFree = false;
                                 
                                 break;
                             }
                         }
                         
-                        flag = flag3;
+                        isAccessible = allAccessFree;
                     }
                     else
                     {
-                        foreach (Vector2i vector2i3 in entry.AccessPositions)
+                        foreach (Vector2i accessPosition in entry.AccessPositions)
                         {
-                            Vector2i vector2i4 = position + TileObject.TransformUsePositionForDirection(vector2i3, orientation);
+                            Vector2i accessTile = position + TileObject.TransformUsePositionForDirection(accessPosition, orientation);
                             
-                            if (!this.IsAnyBlockingObjectAt(vector2i4, null) && this.IsAccessibleIgnoreDoors(vector2i4, position))
+                            if (!this.IsAnyBlockingObjectAt(accessTile, null) && this.IsAccessibleIgnoreDoors(accessTile, position))
                             {
-                                flag = true;
+                                isAccessible = true;
                                 
                                 break;
                             }
@@ -191,13 +188,13 @@ namespace Solrelix
                     {
                         if (this.IsAccessibleIgnoreDoors(defaultUsePositionForDirection, position))
                         {
-                            flag = true;
+                            isAccessible = true;
                         }
                     }
                 }
                 else if ((entry.AccessPositions != null && entry.AccessPositions.Length == 0) || entry.NotInteractable)
                 {
-                    flag = true;
+                    isAccessible = true;
                 }
                 
                 tileObject.ClearMissingRequirements();
@@ -227,7 +224,7 @@ namespace Solrelix
                                 {
                                     tileObject.m_state.m_placementValidity = PlacementValidationResult.MISSING_REQUIREMENT;
                                     
-                                    flag2 = true;
+                                    missingRequirement = true;
                                     
                                     // All allowed tags of the slot are listed as missing, because
                                     // any one of them would satisfy it.
@@ -237,7 +234,7 @@ namespace Solrelix
                                     // loop, so every part shows the missing requirement.
                                     if (tileObject.m_state.m_compositeParent != null)
                                     {
-                                        list.Add(tileObject.m_state.m_compositeParent.GetEntity());
+                                        compositeParents.Add(tileObject.m_state.m_compositeParent.GetEntity());
                                     }
                                 }
                             }
@@ -246,17 +243,17 @@ namespace Solrelix
                     
                     // When no required slot is missing, an occupied slot counts as access. This
                     // lets slot-connected objects pass even with blocked use tiles.
-                    if (!flag2)
+                    if (!missingRequirement)
                     {
-                        foreach (GameDBConnectedSlot slot2 in entry.ConnectedSlots)
+                        foreach (GameDBConnectedSlot slot in entry.ConnectedSlots)
                         {
-                            if (slot2.RoomTag == null || (room != null && room.m_roomPersistentData.m_roomType.Entry.HasTag(slot2.RoomTag)))
+                            if (slot.RoomTag == null || (room != null && room.m_roomPersistentData.m_roomType.Entry.HasTag(slot.RoomTag)))
                             {
-                                Vector2i slotUsePosition = TileObject.TransformUsePositionForDirection(new Vector2i(slot2.PositionX, slot2.PositionY), orientation);
+                                Vector2i slotUsePosition = TileObject.TransformUsePositionForDirection(new Vector2i(slot.PositionX, slot.PositionY), orientation);
                                 
                                 if (this.IsAnyObjectAt(position + slotUsePosition))
                                 {
-                                    flag = true;
+                                    isAccessible = true;
                                     
                                     break;
                                 }
@@ -267,7 +264,7 @@ namespace Solrelix
                 
                 // Unreachable objects are marked blocked only when no requirement is missing, so
                 // MISSING_REQUIREMENT wins and stays visible.
-                if (!flag && !flag2)
+                if (!isAccessible && !missingRequirement)
                 {
                     tileObject.m_state.m_placementValidity = PlacementValidationResult.NOT_ALLOWED_BLOCKED_ALREADY_PLACED;
                 }
@@ -286,7 +283,7 @@ namespace Solrelix
                                 
                                 if (tileObject.m_state.m_compositeParent != null)
                                 {
-                                    list.Add(tileObject.m_state.m_compositeParent.GetEntity());
+                                    compositeParents.Add(tileObject.m_state.m_compositeParent.GetEntity());
                                 }
                             }
                         }
@@ -295,15 +292,15 @@ namespace Solrelix
                         }
                         else
                         {
-                            TileObject tileObject2 = MapScriptInterface.Instance.FindClosestObjectWithTags(tileObject.m_state.m_position, room, new string[] { requirement.Tag });
+                            TileObject closestObject = MapScriptInterface.Instance.FindClosestObjectWithTags(tileObject.m_state.m_position, room, new string[] { requirement.Tag });
                             
-                            if (tileObject2 == null)
+                            if (closestObject == null)
                             {
                                 tileObject.m_state.m_placementValidity = PlacementValidationResult.MISSING_REQUIREMENT;
                                 
                                 if (tileObject.m_state.m_compositeParent != null)
                                 {
-                                    list.Add(tileObject.m_state.m_compositeParent.GetEntity());
+                                    compositeParents.Add(tileObject.m_state.m_compositeParent.GetEntity());
                                 }
                                 
                                 tileObject.GetMissingRequirements().Add(requirement.Tag);
@@ -313,15 +310,15 @@ namespace Solrelix
                                 // Squared distances are compared to avoid a square root. For
                                 // example, MaxDistance 3 allows an offset of (2,2), which gives 8,
                                 // but not (3,1), which gives 10.
-                                int num = (tileObject2.m_state.m_position - tileObject.m_state.m_position).LengthSquared();
+                                int distanceSquared = (closestObject.m_state.m_position - tileObject.m_state.m_position).LengthSquared();
                                 
-                                if (num > requirement.MaxDistance * requirement.MaxDistance)
+                                if (distanceSquared > requirement.MaxDistance * requirement.MaxDistance)
                                 {
                                     tileObject.m_state.m_placementValidity = PlacementValidationResult.MISSING_REQUIREMENT;
                                     
                                     if (tileObject.m_state.m_compositeParent != null)
                                     {
-                                        list.Add(tileObject.m_state.m_compositeParent.GetEntity());
+                                        compositeParents.Add(tileObject.m_state.m_compositeParent.GetEntity());
                                     }
                                     
                                     tileObject.GetMissingRequirements().Add(requirement.Tag);
@@ -342,9 +339,7 @@ namespace Solrelix
                 {
                     // A transport point needs its stretcher tile to be empty and in the same room,
                     // or it is marked not accessible.
-                    TileObject containingObjectAt = MapScriptInterface.Instance.GetCenterObjectAt(tileObject.GetDefaultStretcherTile(), tileObject.GetFloorIndex());
-                    
-                    if (containingObjectAt != null)
+                    if (MapScriptInterface.Instance.GetCenterObjectAt(tileObject.GetDefaultStretcherTile(), tileObject.GetFloorIndex()) != null)
                     {
                         tileObject.m_state.m_placementValidity = PlacementValidationResult.ALLOWED_NOT_ACCESSIBLE;
                     }
@@ -360,10 +355,10 @@ namespace Solrelix
                 tileObject.SetDirty(true);
                 
                 // The tile holding the object is redrawn along with the object.
-                this.m_tileObjects[(int)tileObject.m_state.m_position.m_x, (int)tileObject.m_state.m_position.m_y].SetDirty(true);
+                this.m_tileObjects[tileObject.m_state.m_position.m_x, tileObject.m_state.m_position.m_y].SetDirty(true);
             }
             
-            foreach (CompositeObject compositeObject in list)
+            foreach (CompositeObject compositeObject in compositeParents)
             {
                 compositeObject.SetMissingRequirementToAllParts();
             }
@@ -379,22 +374,22 @@ namespace Solrelix
             {
                 Vector2i position = tileObject.m_state.m_position;
                 
-                if (position.m_x > 0 && !this.CanDeleteWallObject(this.m_tileObjects[(int)(position.m_x - 1), (int)position.m_y].m_ObjectNW))
+                if (position.m_x > 0 && !this.CanDeleteWallObject(this.m_tileObjects[position.m_x - 1, position.m_y].m_ObjectNW))
                 {
                     return false;
                 }
                 
-                if (position.m_x < this.m_size.m_x - 1 && !this.CanDeleteWallObject(this.m_tileObjects[(int)(position.m_x + 1), (int)position.m_y].m_ObjectSE))
+                if (position.m_x < this.m_size.m_x - 1 && !this.CanDeleteWallObject(this.m_tileObjects[position.m_x + 1, position.m_y].m_ObjectSE))
                 {
                     return false;
                 }
                 
-                if (position.m_y > 0 && !this.CanDeleteWallObject(this.m_tileObjects[(int)position.m_x, (int)(position.m_y - 1)].m_ObjectNE))
+                if (position.m_y > 0 && !this.CanDeleteWallObject(this.m_tileObjects[position.m_x, position.m_y - 1].m_ObjectNE))
                 {
                     return false;
                 }
                 
-                if (position.m_y < this.m_size.m_y - 1 && !this.CanDeleteWallObject(this.m_tileObjects[(int)position.m_x, (int)(position.m_y + 1)].m_ObjectSW))
+                if (position.m_y < this.m_size.m_y - 1 && !this.CanDeleteWallObject(this.m_tileObjects[position.m_x, position.m_y + 1].m_ObjectSW))
                 {
                     return false;
                 }
@@ -410,52 +405,52 @@ namespace Solrelix
         {
             if (position.m_x > 0)
             {
-                TileObject objectNW = this.m_tileObjects[(int)(position.m_x - 1), (int)position.m_y].m_ObjectNW;
+                TileObject objectNW = this.m_tileObjects[position.m_x - 1, position.m_y].m_ObjectNW;
                 
                 if (objectNW != null && objectNW.m_state.m_gameDBObject.Entry.AttachedToWall)
                 {
                     objectNW.m_state.m_department.GetEntity().RemoveObject(objectNW);
                     
-                    this.m_tileObjects[(int)(position.m_x - 1), (int)position.m_y].m_ObjectNW = null;
+                    this.m_tileObjects[position.m_x - 1, position.m_y].m_ObjectNW = null;
 
                     ValidateObjectsInARoom(objectNW.m_state.m_position);
                 }
             }
             if (position.m_x < this.m_size.m_x - 1)
             {
-                TileObject objectSE = this.m_tileObjects[(int)(position.m_x + 1), (int)position.m_y].m_ObjectSE;
+                TileObject objectSE = this.m_tileObjects[position.m_x + 1, position.m_y].m_ObjectSE;
                 
                 if (objectSE != null && objectSE.m_state.m_gameDBObject.Entry.AttachedToWall)
                 {
                     objectSE.m_state.m_department.GetEntity().RemoveObject(objectSE);
                     
-                    this.m_tileObjects[(int)(position.m_x + 1), (int)position.m_y].m_ObjectSE = null;
+                    this.m_tileObjects[position.m_x + 1, position.m_y].m_ObjectSE = null;
 
                     ValidateObjectsInARoom(objectSE.m_state.m_position);
                 }
             }
             if (position.m_y > 0)
             {
-                TileObject objectNE = this.m_tileObjects[(int)position.m_x, (int)(position.m_y - 1)].m_ObjectNE;
+                TileObject objectNE = this.m_tileObjects[position.m_x, position.m_y - 1].m_ObjectNE;
                 
                 if (objectNE != null && objectNE.m_state.m_gameDBObject.Entry.AttachedToWall)
                 {
                     objectNE.m_state.m_department.GetEntity().RemoveObject(objectNE);
                     
-                    this.m_tileObjects[(int)position.m_x, (int)(position.m_y - 1)].m_ObjectNE = null;
+                    this.m_tileObjects[position.m_x, position.m_y - 1].m_ObjectNE = null;
 
                     ValidateObjectsInARoom(objectNE.m_state.m_position);
                 }
             }
             if (position.m_y < this.m_size.m_y - 1)
             {
-                TileObject objectSW = this.m_tileObjects[(int)position.m_x, (int)(position.m_y + 1)].m_ObjectSW;
+                TileObject objectSW = this.m_tileObjects[position.m_x, position.m_y + 1].m_ObjectSW;
                 
                 if (objectSW != null && objectSW.m_state.m_gameDBObject.Entry.AttachedToWall)
                 {
                     objectSW.m_state.m_department.GetEntity().RemoveObject(objectSW);
                     
-                    this.m_tileObjects[(int)position.m_x, (int)(position.m_y + 1)].m_ObjectSW = null;
+                    this.m_tileObjects[position.m_x, position.m_y + 1].m_ObjectSW = null;
 
                     ValidateObjectsInARoom(objectSW.m_state.m_position);
                 }
@@ -468,13 +463,13 @@ namespace Solrelix
         public void RemoveObjectsGradually(Vector2i position, bool deleteElevatorsOnOtherFloors, bool doRefund)
         {
             // Ground-floor tiles with foundation value 3 are never touched by removal here.
-            if (this.m_floorIndex == 0 && this.m_mapPersistentData.m_foundationsLayer.m_foundations[(int)position.m_x, (int)position.m_y] == 3)
+            if (this.m_floorIndex == 0 && this.m_mapPersistentData.m_foundationsLayer.m_foundations[position.m_x, position.m_y] == 3)
             {
                 return;
             }
             // The object picker modifier from the editor UI decides which stacked object counts as
             // the top one.
-            TileObject topObject = this.m_tileObjects[(int)position.m_x, (int)position.m_y].GetTopObject(MapEditorUIController.Instance.m_objectPickerModifier, true, false);
+            TileObject topObject = this.m_tileObjects[position.m_x, position.m_y].GetTopObject(MapEditorUIController.Instance.m_objectPickerModifier, true, false);
             this.RemoveObject(position, deleteElevatorsOnOtherFloors, doRefund, topObject);
         }
 
@@ -505,18 +500,18 @@ namespace Solrelix
                 {
                     // Integer maths truncates. For example, 50% of a cost of 333 gives 166. The
                     // money is paid even in free-building mode; only the popup is hidden there.
-                    int num = Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_BUILDING_REFUND_PERCENT").Value * topObject.m_state.m_gameDBObject.Entry.Cost / 100;
-                    Hospital.Instance.Pay(num, PaymentCategory.BUILDING_REFUNDS);
+                    int refundAmount = Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_BUILDING_REFUND_PERCENT").Value * topObject.m_state.m_gameDBObject.Entry.Cost / 100;
+                    Hospital.Instance.Pay(refundAmount, PaymentCategory.BUILDING_REFUNDS);
                     if (!Hospital.Instance.m_state.m_hospitalConfiguration.m_freeBuilding)
                     {
-                        NotificationManager.GetInstance().AddFloatingIngameNotification(IsometricCameraUtils.GetRotatedPositionInverse(position.m_x, position.m_y), "$" + num, UISettings.Instance.COLOR_BUDGET_GREEN);
+                        NotificationManager.GetInstance().AddFloatingIngameNotification(IsometricCameraUtils.GetRotatedPositionInverse(position.m_x, position.m_y), "$" + refundAmount, UISettings.Instance.COLOR_BUDGET_GREEN);
                     }
                 }
                 if (topObject.m_state.m_gameDBObject.Entry.IsWall)
                 {
                     this.DeletePillar(topObject.m_state.m_position);
                 }
-                this.m_tileObjects[(int)position.m_x, (int)position.m_y].RemoveObject(topObject);
+                this.m_tileObjects[position.m_x, position.m_y].RemoveObject(topObject);
                 // The parent's attachment link is cleared so the parent does not keep a reference
                 // to a removed object.
                 if (topObject.m_state.m_attachmentParent != null)
@@ -525,12 +520,12 @@ namespace Solrelix
                 }
                 this.ValidateObjectsInARoom(position);
             }
-            else if (this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject != null && this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject.m_state.m_prefabParent != null)
+            else if (this.m_tileObjects[position.m_x, position.m_y].m_centerObject != null && this.m_tileObjects[position.m_x, position.m_y].m_centerObject.m_state.m_prefabParent != null)
             {
                 // This repeats the outer condition, so it is always true here.
-                if (this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject != null && this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject.m_state.m_prefabParent != null)
+                if (this.m_tileObjects[position.m_x, position.m_y].m_centerObject != null && this.m_tileObjects[position.m_x, position.m_y].m_centerObject.m_state.m_prefabParent != null)
                 {
-                    PrefabInstance prefabInstance = this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject.m_state.m_prefabParent.GetEntity();
+                    PrefabInstance prefabInstance = this.m_tileObjects[position.m_x, position.m_y].m_centerObject.m_state.m_prefabParent.GetEntity();
                     if (prefabInstance.CanBeDeleted())
                     {
                         prefabInstance.Delete();
@@ -551,11 +546,11 @@ namespace Solrelix
                     }
                 }
             }
-            else if (this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject != null)
+            else if (this.m_tileObjects[position.m_x, position.m_y].m_centerObject != null)
             {
-                if (this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_attachmentObject == null || this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_attachmentObject.m_state.m_compositeParent != null)
+                if (this.m_tileObjects[position.m_x, position.m_y].m_attachmentObject == null || this.m_tileObjects[position.m_x, position.m_y].m_attachmentObject.m_state.m_compositeParent != null)
                 {
-                    if (this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject.m_state.m_compositeParent != null && this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject.m_state.m_compositeParent.GetEntity().GetFirstUser() == null && this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject.m_state.m_compositeParent.GetEntity().GetFirstOwner() == null)
+                    if (this.m_tileObjects[position.m_x, position.m_y].m_centerObject.m_state.m_compositeParent != null && this.m_tileObjects[position.m_x, position.m_y].m_centerObject.m_state.m_compositeParent.GetEntity().GetFirstUser() == null && this.m_tileObjects[position.m_x, position.m_y].m_centerObject.m_state.m_compositeParent.GetEntity().GetFirstOwner() == null)
                     {
                         this.RemoveCompositeObjects(position, false, true);
                     }
@@ -583,7 +578,7 @@ namespace Solrelix
             
             tileObject.m_state.m_attachmentParent = null;
             
-            this.m_tileObjects[(int)tileObject.m_state.m_position.m_x, (int)tileObject.m_state.m_position.m_y].m_attachmentObject = null;
+            this.m_tileObjects[tileObject.m_state.m_position.m_x, tileObject.m_state.m_position.m_y].m_attachmentObject = null;
         }
 
         /// <summary>
@@ -593,10 +588,10 @@ namespace Solrelix
         /// </summary>
         public void RemoveCompositeObjects(Vector2i position, bool force, bool doRefund)
         {
-            List<Vector2i> list = new List<Vector2i>();
-            if (this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject != null && this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject.m_state.m_compositeParent != null)
+            List<Vector2i> partPositions = new List<Vector2i>();
+            if (this.m_tileObjects[position.m_x, position.m_y].m_centerObject != null && this.m_tileObjects[position.m_x, position.m_y].m_centerObject.m_state.m_compositeParent != null)
             {
-                CompositeObject compositeObject = this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject.m_state.m_compositeParent.GetEntity();
+                CompositeObject compositeObject = this.m_tileObjects[position.m_x, position.m_y].m_centerObject.m_state.m_compositeParent.GetEntity();
                 
                 if (compositeObject.CanBeDeleted())
                 {
@@ -604,20 +599,20 @@ namespace Solrelix
                     
                     if (doRefund)
                     {
-                        int num = Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_BUILDING_REFUND_PERCENT").Value * compositeObject.m_compositeObjectPersistentData.m_compositeObject.Entry.Cost / 100;
+                        int refundAmount = Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_BUILDING_REFUND_PERCENT").Value * compositeObject.m_compositeObjectPersistentData.m_compositeObject.Entry.Cost / 100;
                         
                         // A positive ForceRefundPercent replaces the global refund percent for
                         // this composite.
                         if (compositeObject.m_compositeObjectPersistentData.m_compositeObject.Entry.ForceRefundPercent > 0)
                         {
-                            num = compositeObject.m_compositeObjectPersistentData.m_compositeObject.Entry.ForceRefundPercent * compositeObject.m_compositeObjectPersistentData.m_compositeObject.Entry.Cost / 100;
+                            refundAmount = compositeObject.m_compositeObjectPersistentData.m_compositeObject.Entry.ForceRefundPercent * compositeObject.m_compositeObjectPersistentData.m_compositeObject.Entry.Cost / 100;
                         }
                         
-                        Hospital.Instance.Pay(num, PaymentCategory.BUILDING_REFUNDS);
+                        Hospital.Instance.Pay(refundAmount, PaymentCategory.BUILDING_REFUNDS);
                         
                         if (!Hospital.Instance.m_state.m_hospitalConfiguration.m_freeBuilding)
                         {
-                            NotificationManager.GetInstance().AddFloatingIngameNotification(IsometricCameraUtils.GetRotatedPositionInverse(position.m_x, position.m_y), "$" + num, UISettings.Instance.COLOR_BUDGET_GREEN);
+                            NotificationManager.GetInstance().AddFloatingIngameNotification(IsometricCameraUtils.GetRotatedPositionInverse(position.m_x, position.m_y), "$" + refundAmount, UISettings.Instance.COLOR_BUDGET_GREEN);
                         }
                     }
                     
@@ -635,16 +630,16 @@ namespace Solrelix
                     
                     foreach (EntityIDPointer<TileObject> entityIDPointer in compositeObject.m_compositeObjectPersistentData.m_parts)
                     {
-                        list.Add(entityIDPointer.GetEntity().m_state.m_position);
+                        partPositions.Add(entityIDPointer.GetEntity().m_state.m_position);
                     }
                 }
             }
             
-            foreach (Vector2i position2 in list)
+            foreach (Vector2i partPosition in partPositions)
             {
-                this.RemoveAllObjectsInternal(position2, force, false, doRefund);
+                this.RemoveAllObjectsInternal(partPosition, force, false, doRefund);
                 
-                this.ValidateObjectsInARoom(position2);
+                this.ValidateObjectsInARoom(partPosition);
             }
         }
 
@@ -653,7 +648,7 @@ namespace Solrelix
         /// </summary>
         public void RemoveCompositeObject(CompositeObject compositeObject)
         {
-            List<Vector2i> list = new List<Vector2i>();
+            List<Vector2i> partPositions = new List<Vector2i>();
             
             if (compositeObject.CanBeDeleted())
             {
@@ -671,11 +666,11 @@ namespace Solrelix
                 
                 foreach (EntityIDPointer<TileObject> entityIDPointer in compositeObject.m_compositeObjectPersistentData.m_parts)
                 {
-                    list.Add(entityIDPointer.GetEntity().m_state.m_position);
+                    partPositions.Add(entityIDPointer.GetEntity().m_state.m_position);
                 }
             }
             
-            foreach (Vector2i position in list)
+            foreach (Vector2i position in partPositions)
             {
                 this.RemoveAllObjectsInternal(position, true, false, false);
                 
@@ -685,7 +680,7 @@ namespace Solrelix
 
         public void RemovePrefabInstanceObjects(PrefabInstance prefabInstance)
         {
-            List<Vector2i> list = new List<Vector2i>();
+            List<Vector2i> objectPositions = new List<Vector2i>();
             
             foreach (EntityIDPointer<TileObject> entityIDPointer in prefabInstance.m_persistentData.m_tileObjects)
             {
@@ -696,13 +691,11 @@ namespace Solrelix
                 }
                 else
                 {
-                    TileObject tileObject = entityIDPointer.GetEntity();
-                    
-                    list.Add(tileObject.m_state.m_position);
+                    objectPositions.Add(entityIDPointer.GetEntity().m_state.m_position);
                 }
             }
             
-            foreach (Vector2i position in list)
+            foreach (Vector2i position in objectPositions)
             {
                 // Objects on walls are cleared too, and no refund is paid.
                 this.RemoveAllObjectsInternal(position, false, true, false);
@@ -723,19 +716,19 @@ namespace Solrelix
                 
                 if (door != null)
                 {
-                    TileWalls m_parent = door.m_parent;
+                    TileWalls parentWalls = door.m_parent;
                     
-                    if (m_parent.m_doorSE == entityIDPointer)
+                    if (parentWalls.m_doorSE == entityIDPointer)
                     {
-                        m_parent.m_doorSE.Destroy();
+                        parentWalls.m_doorSE.Destroy();
                         
-                        m_parent.m_doorSE = null;
+                        parentWalls.m_doorSE = null;
                     }
-                    else if (m_parent.m_doorSW == entityIDPointer)
+                    else if (parentWalls.m_doorSW == entityIDPointer)
                     {
-                        m_parent.m_doorSW.Destroy();
+                        parentWalls.m_doorSW.Destroy();
                         
-                        m_parent.m_doorSW = null;
+                        parentWalls.m_doorSW = null;
                     }
                 }
                 else
@@ -754,27 +747,27 @@ namespace Solrelix
         /// </summary>
         public void RemoveAllObjects(Vector2i position, bool noRefund)
         {
-            int num = 0;
+            int passCount = 0;
             
-            while (this.m_tileObjects[(int)position.m_x, (int)position.m_y].GetTopObject(MapEditorUIController.ObjectPickerModifier.None, true, false) != null && this.m_tileObjects[(int)position.m_x, (int)position.m_y].GetTopObject(MapEditorUIController.ObjectPickerModifier.None, true, false).m_state.m_compositeParent == null)
+            while (this.m_tileObjects[position.m_x, position.m_y].GetTopObject(MapEditorUIController.ObjectPickerModifier.None, true, false) != null && this.m_tileObjects[position.m_x, position.m_y].GetTopObject(MapEditorUIController.ObjectPickerModifier.None, true, false).m_state.m_compositeParent == null)
             {
                 this.RemoveObjectsGradually(position, true, !noRefund);
                 
-                num++;
+                passCount++;
                 
-                if (num > 100)
+                if (passCount > 100)
                 {
-                    this.m_tileObjects[(int)position.m_x, (int)position.m_y].GetTopObject(MapEditorUIController.ObjectPickerModifier.None, true, false).LogWarning("Failed to delete top object");
+                    this.m_tileObjects[position.m_x, position.m_y].GetTopObject(MapEditorUIController.ObjectPickerModifier.None, true, false).LogWarning("Failed to delete top object");
                     
                     break;
                 }
             }
             
-            List<Vector2i> list = new List<Vector2i>();
+            List<Vector2i> partPositions = new List<Vector2i>();
             
-            if (this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject != null && this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject.m_state.m_compositeParent != null)
+            if (this.m_tileObjects[position.m_x, position.m_y].m_centerObject != null && this.m_tileObjects[position.m_x, position.m_y].m_centerObject.m_state.m_compositeParent != null)
             {
-                CompositeObject compositeObject = this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject.m_state.m_compositeParent.GetEntity();
+                CompositeObject compositeObject = this.m_tileObjects[position.m_x, position.m_y].m_centerObject.m_state.m_compositeParent.GetEntity();
                 
                 if (compositeObject.CanBeDeleted())
                 {
@@ -792,37 +785,37 @@ namespace Solrelix
                     
                     foreach (EntityIDPointer<TileObject> entityIDPointer in compositeObject.m_compositeObjectPersistentData.m_parts)
                     {
-                        list.Add(entityIDPointer.GetEntity().m_state.m_position);
+                        partPositions.Add(entityIDPointer.GetEntity().m_state.m_position);
                     }
                     
                     if (!noRefund)
                     {
-                        int num2 = Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_BUILDING_REFUND_PERCENT").Value * compositeObject.m_compositeObjectPersistentData.m_compositeObject.Entry.Cost / 100;
+                        int refundAmount = Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_BUILDING_REFUND_PERCENT").Value * compositeObject.m_compositeObjectPersistentData.m_compositeObject.Entry.Cost / 100;
                         
                         if (compositeObject.m_compositeObjectPersistentData.m_compositeObject.Entry.ForceRefundPercent > 0)
                         {
-                            num2 = compositeObject.m_compositeObjectPersistentData.m_compositeObject.Entry.ForceRefundPercent * compositeObject.m_compositeObjectPersistentData.m_compositeObject.Entry.Cost / 100;
+                            refundAmount = compositeObject.m_compositeObjectPersistentData.m_compositeObject.Entry.ForceRefundPercent * compositeObject.m_compositeObjectPersistentData.m_compositeObject.Entry.Cost / 100;
                         }
                         
                         // Refunds of zero are skipped here, but not in RemoveCompositeObjects.
-                        if (num2 > 0)
+                        if (refundAmount > 0)
                         {
-                            Hospital.Instance.Pay(num2, PaymentCategory.BUILDING_REFUNDS);
+                            Hospital.Instance.Pay(refundAmount, PaymentCategory.BUILDING_REFUNDS);
                             
                             if (!Hospital.Instance.m_state.m_hospitalConfiguration.m_freeBuilding)
                             {
-                                NotificationManager.GetInstance().AddFloatingIngameNotification(IsometricCameraUtils.GetRotatedPositionInverse(position.m_x, position.m_y), "$" + num2, UISettings.Instance.COLOR_BUDGET_GREEN);
+                                NotificationManager.GetInstance().AddFloatingIngameNotification(IsometricCameraUtils.GetRotatedPositionInverse(position.m_x, position.m_y), "$" + refundAmount, UISettings.Instance.COLOR_BUDGET_GREEN);
                             }
                         }
                     }
                 }
             }
             
-            foreach (Vector2i position2 in list)
+            foreach (Vector2i partPosition in partPositions)
             {
-                this.RemoveAllObjectsInternal(position2, false, false, !noRefund);
+                this.RemoveAllObjectsInternal(partPosition, false, false, !noRefund);
                 
-                this.ValidateObjectsInARoom(position2);
+                this.ValidateObjectsInARoom(partPosition);
             }
         }
 
@@ -861,48 +854,48 @@ namespace Solrelix
         /// </summary>
         public void RemoveAllObjectsInternal(Vector2i position, bool force, bool clearObjectsOnWalls = true, bool refund = false)
         {
-            if (!force && this.m_floorIndex == 0 && this.m_mapPersistentData.m_foundationsLayer.m_foundations[(int)position.m_x, (int)position.m_y] == 3)
+            if (!force && this.m_floorIndex == 0 && this.m_mapPersistentData.m_foundationsLayer.m_foundations[position.m_x, position.m_y] == 3)
             {
                 return;
             }
             
             // The center object is removed only when it is free and any attachment on the tile is
             // free too.
-            bool flag = this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_attachmentObject == null || (this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_attachmentObject.User == null && this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_attachmentObject.Owner == null);
+            bool isAttachmentFree = this.m_tileObjects[position.m_x, position.m_y].m_attachmentObject == null || (this.m_tileObjects[position.m_x, position.m_y].m_attachmentObject.User == null && this.m_tileObjects[position.m_x, position.m_y].m_attachmentObject.Owner == null);
             
-            bool flag2 = this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject != null && this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject.User == null && this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject.Owner == null;
+            bool isCenterObjectFree = this.m_tileObjects[position.m_x, position.m_y].m_centerObject != null && this.m_tileObjects[position.m_x, position.m_y].m_centerObject.User == null && this.m_tileObjects[position.m_x, position.m_y].m_centerObject.Owner == null;
             
-            if (flag && flag2)
+            if (isAttachmentFree && isCenterObjectFree)
             {
-                this.ResetSitting(this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject);
+                this.ResetSitting(this.m_tileObjects[position.m_x, position.m_y].m_centerObject);
 
-                if (this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject.m_state.m_department != null && this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject.m_state.m_department.GetEntity() != null)
+                if (this.m_tileObjects[position.m_x, position.m_y].m_centerObject.m_state.m_department != null && this.m_tileObjects[position.m_x, position.m_y].m_centerObject.m_state.m_department.GetEntity() != null)
                 {
-                    this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject.m_state.m_department.GetEntity().RemoveObject(this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject);
+                    this.m_tileObjects[position.m_x, position.m_y].m_centerObject.m_state.m_department.GetEntity().RemoveObject(this.m_tileObjects[position.m_x, position.m_y].m_centerObject);
                     
-                    if (!this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject.m_state.m_gameDBObject.Entry.PartOfCompositeObject && refund)
+                    if (!this.m_tileObjects[position.m_x, position.m_y].m_centerObject.m_state.m_gameDBObject.Entry.PartOfCompositeObject && refund)
                     {
-                        int num = Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_BUILDING_REFUND_PERCENT").Value * this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject.m_state.m_gameDBObject.Entry.Cost / 100;
+                        int refundAmount = Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_BUILDING_REFUND_PERCENT").Value * this.m_tileObjects[position.m_x, position.m_y].m_centerObject.m_state.m_gameDBObject.Entry.Cost / 100;
                         
-                        if (num > 0)
+                        if (refundAmount > 0)
                         {
-                            Hospital.Instance.Pay(num, PaymentCategory.BUILDING_REFUNDS);
+                            Hospital.Instance.Pay(refundAmount, PaymentCategory.BUILDING_REFUNDS);
                             
                             if (!Hospital.Instance.m_state.m_hospitalConfiguration.m_freeBuilding)
                             {
-                                NotificationManager.GetInstance().AddFloatingIngameNotification(IsometricCameraUtils.GetRotatedPositionInverse(position.m_x, position.m_y), "$" + num, UISettings.Instance.COLOR_BUDGET_GREEN);
+                                NotificationManager.GetInstance().AddFloatingIngameNotification(IsometricCameraUtils.GetRotatedPositionInverse(position.m_x, position.m_y), "$" + refundAmount, UISettings.Instance.COLOR_BUDGET_GREEN);
                             }
                         }
                     }
                 }
                 else
                 {
-                    this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject.LogWarning("Object with no department!");
+                    this.m_tileObjects[position.m_x, position.m_y].m_centerObject.LogWarning("Object with no department!");
                 }
                 
-                this.m_tileObjects[(int)position.m_x, (int)position.m_y].m_centerObject = null;
+                this.m_tileObjects[position.m_x, position.m_y].m_centerObject = null;
             }
-            foreach (TileObject tileObject in this.m_tileObjects[(int)position.m_x, (int)position.m_y].GetAllNonCenterObjects())
+            foreach (TileObject tileObject in this.m_tileObjects[position.m_x, position.m_y].GetAllNonCenterObjects())
             {
                 // This keeps wall, ceiling and fence pieces when clearObjectsOnWalls is false.
                 if (clearObjectsOnWalls || (!tileObject.m_state.m_gameDBObject.Entry.AttachedToWall && !tileObject.m_state.m_gameDBObject.Entry.AttachedToCeiling && !tileObject.m_state.m_gameDBObject.Entry.HasTag("fence")))
@@ -911,20 +904,20 @@ namespace Solrelix
                     {
                         tileObject.m_state.m_department.GetEntity().RemoveObject(tileObject);
                         
-                        this.m_tileObjects[(int)position.m_x, (int)position.m_y].RemoveObject(tileObject);
+                        this.m_tileObjects[position.m_x, position.m_y].RemoveObject(tileObject);
                         
                         // Composite parts are refunded once by their composite, not one by one.
                         if (!tileObject.m_state.m_gameDBObject.Entry.PartOfCompositeObject && refund)
                         {
-                            int num2 = Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_BUILDING_REFUND_PERCENT").Value * tileObject.m_state.m_gameDBObject.Entry.Cost / 100;
+                            int refundAmount = Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_BUILDING_REFUND_PERCENT").Value * tileObject.m_state.m_gameDBObject.Entry.Cost / 100;
                             
-                            if (num2 > 0)
+                            if (refundAmount > 0)
                             {
-                                Hospital.Instance.Pay(num2, PaymentCategory.BUILDING_REFUNDS);
+                                Hospital.Instance.Pay(refundAmount, PaymentCategory.BUILDING_REFUNDS);
                                 
                                 if (!Hospital.Instance.m_state.m_hospitalConfiguration.m_freeBuilding)
                                 {
-                                    NotificationManager.GetInstance().AddFloatingIngameNotification(IsometricCameraUtils.GetRotatedPositionInverse(position.m_x, position.m_y), "$" + num2, UISettings.Instance.COLOR_BUDGET_GREEN);
+                                    NotificationManager.GetInstance().AddFloatingIngameNotification(IsometricCameraUtils.GetRotatedPositionInverse(position.m_x, position.m_y), "$" + refundAmount, UISettings.Instance.COLOR_BUDGET_GREEN);
                                 }
                             }
                         }
@@ -932,7 +925,7 @@ namespace Solrelix
                 }
             }
             // The tile is marked dirty even when nothing was removed.
-            this.m_tileObjects[(int)position.m_x, (int)position.m_y].SetDirty(true);
+            this.m_tileObjects[position.m_x, position.m_y].SetDirty(true);
         }
     }
 }

@@ -188,25 +188,25 @@ namespace Solrelix
           List<string> roomTags = roomAt == null || !(roomAt.m_roomPersistentData.m_roomType != (GameDBRoomType) null) || roomAt.m_roomPersistentData.m_roomType.Entry.Tags == null ? new List<string>() : roomAt.m_roomPersistentData.m_roomType.Entry.Tags.ToList<string>();
           foreach (Vector2i usePosition in objectType.AccessPositions)
           {
-            Vector2i position1 = rotatedPosition + TileObject.TransformUsePositionForDirection(usePosition, rotatedDirectionInverse);
-            List<string> list = objectType.ConnectedSlots == null ? new List<string>() : objectType.ConnectedSlots.Where<GameDBConnectedSlot>(slot => slot.PositionX == usePosition.m_x && slot.PositionY == usePosition.m_y).Where<GameDBConnectedSlot>(slot => string.IsNullOrEmpty(slot.RoomTag) || roomTags.Contains(slot.RoomTag)).SelectMany<GameDBConnectedSlot, string>(slot => (IEnumerable<string>) slot.AllowedTags).ToList<string>();
-            if (IsAnyBlockingObjectAt(position1, list) || !IsAccessibleIgnoreDoors(position1, rotatedPosition))
+            Vector2i useTile = rotatedPosition + TileObject.TransformUsePositionForDirection(usePosition, rotatedDirectionInverse);
+            List<string> slotAllowedTags = objectType.ConnectedSlots == null ? new List<string>() : objectType.ConnectedSlots.Where<GameDBConnectedSlot>(slot => slot.PositionX == usePosition.m_x && slot.PositionY == usePosition.m_y).Where<GameDBConnectedSlot>(slot => string.IsNullOrEmpty(slot.RoomTag) || roomTags.Contains(slot.RoomTag)).SelectMany<GameDBConnectedSlot, string>(slot => slot.AllowedTags).ToList<string>();
+            if (IsAnyBlockingObjectAt(useTile, slotAllowedTags) || !IsAccessibleIgnoreDoors(useTile, rotatedPosition))
               return PlacementValidationResult.NOT_ALLOWED_NO_ACCESS;
           }
         }
         else
         {
-          bool flag1 = false;
+          bool hasFreeAccess = false;
           foreach (Vector2i accessPosition in objectType.AccessPositions)
           {
-            Vector2i position2 = rotatedPosition + TileObject.TransformUsePositionForDirection(accessPosition, rotatedDirectionInverse);
-            if (!IsAnyBlockingObjectAt(position2, null) && IsAccessibleIgnoreDoors(position2, rotatedPosition))
+            Vector2i accessTile = rotatedPosition + TileObject.TransformUsePositionForDirection(accessPosition, rotatedDirectionInverse);
+            if (!IsAnyBlockingObjectAt(accessTile, null) && IsAccessibleIgnoreDoors(accessTile, rotatedPosition))
             {
-              flag1 = true;
+              hasFreeAccess = true;
               break;
             }
           }
-          if (!flag1)
+          if (!hasFreeAccess)
             return PlacementValidationResult.NOT_ALLOWED_NO_ACCESS;
         }
       }
@@ -229,10 +229,10 @@ namespace Solrelix
           // carrying an allowed tag.
           if (roomAt != null && roomAt.m_roomPersistentData.m_roomType != (GameDBRoomType) null && roomAt.m_roomPersistentData.m_roomType.Entry.HasTag(connectedSlot.RoomTag))
           {
-            Vector2i position3 = rotatedPosition + TileObject.TransformUsePositionForDirection(new Vector2i(connectedSlot.PositionX, connectedSlot.PositionY), rotatedDirectionInverse);
-            if (roomAt != MapScriptInterface.Instance.GetRoomAt(position3, m_floorIndex))
+            Vector2i slotTile = rotatedPosition + TileObject.TransformUsePositionForDirection(new Vector2i(connectedSlot.PositionX, connectedSlot.PositionY), rotatedDirectionInverse);
+            if (roomAt != MapScriptInterface.Instance.GetRoomAt(slotTile, m_floorIndex))
               return PlacementValidationResult.NOT_ALLOWED_NO_ACCESS;
-            TileObject centerTileObjectSafe = GetCenterTileObjectSafe(position3.m_x, position3.m_y);
+            TileObject centerTileObjectSafe = GetCenterTileObjectSafe(slotTile.m_x, slotTile.m_y);
             if (connectedSlot.CheckFreeCenterObject && centerTileObjectSafe != null && !centerTileObjectSafe.HasAnyTag(connectedSlot.AllowedTags))
               return PlacementValidationResult.NOT_ALLOWED_NO_ACCESS;
           }
@@ -242,27 +242,27 @@ namespace Solrelix
       // accessible, and the neighbour checks are skipped.
       if (objectType.BlockedAboveOtherObjects && m_tileObjects[rotatedPosition.m_x, rotatedPosition.m_y].m_centerObject != null)
         return PlacementValidationResult.ALLOWED_NOT_ACCESSIBLE;
-      // flag2 becomes true once the object lands on any nearby connected slot whose allowed tags
+      // onConnectedSlot becomes true once the object lands on any nearby connected slot whose allowed tags
       // it carries; that approval also skips the neighbour-access checks further down and changes
       // the final result.
-      bool flag2 = false;
+      bool onConnectedSlot = false;
       // Only objects within 3 tiles can own a connected slot or stretcher tile reaching this
       // position, so the scan covers at most a 7x7 block, clipped to the map by GetSafeRange.
       Range2i safeRange = MapEditorController.sm_instance.GetSafeRange(rotatedPosition + new Vector2i(-3, -3), rotatedPosition + new Vector2i(3, 3));
-      for (int index1 = safeRange.m_start.m_x; index1 <= safeRange.m_end.m_x; ++index1)
+      for (int x = safeRange.m_start.m_x; x <= safeRange.m_end.m_x; ++x)
       {
-        for (int index2 = safeRange.m_start.m_y; index2 <= safeRange.m_end.m_y; ++index2)
+        for (int y = safeRange.m_start.m_y; y <= safeRange.m_end.m_y; ++y)
         {
           // Connected slots only count when RoomTag is null or the neighbour's tile lies in a room
           // carrying that tag; a tile outside any room matches only untagged slots.
-          Room mRoomTile = m_roomTiles[index1, index2];
+          Room neighbourRoom = m_roomTiles[x, y];
           TileObject tileObject = (TileObject) null;
           // When a tile holds both, the attachment's connected slots take precedence over the
           // center object's.
-          if (m_tileObjects[index1, index2].m_attachmentObject != null && m_tileObjects[index1, index2].m_attachmentObject.m_state.m_gameDBObject.Entry.ConnectedSlots != null)
-            tileObject = m_tileObjects[index1, index2].m_attachmentObject;
-          else if (m_tileObjects[index1, index2].m_centerObject != null && m_tileObjects[index1, index2].m_centerObject.m_state.m_gameDBObject.Entry.ConnectedSlots != null)
-            tileObject = m_tileObjects[index1, index2].m_centerObject;
+          if (m_tileObjects[x, y].m_attachmentObject != null && m_tileObjects[x, y].m_attachmentObject.m_state.m_gameDBObject.Entry.ConnectedSlots != null)
+            tileObject = m_tileObjects[x, y].m_attachmentObject;
+          else if (m_tileObjects[x, y].m_centerObject != null && m_tileObjects[x, y].m_centerObject.m_state.m_gameDBObject.Entry.ConnectedSlots != null)
+            tileObject = m_tileObjects[x, y].m_centerObject;
           if (tileObject != null)
           {
             if (tileObject.HasTag("transport_point"))
@@ -273,10 +273,10 @@ namespace Solrelix
               if (rotatedPosition == defaultStretcherTile)
                 return PlacementValidationResult.NOT_ALLOWED_BLOCKING_NEIGHBOURS;
             }
-            bool flag3 = false;
+            bool blocksReservedSlot = false;
             foreach (GameDBConnectedSlot connectedSlot in tileObject.m_state.m_gameDBObject.Entry.ConnectedSlots)
             {
-              if (connectedSlot.RoomTag == null || mRoomTile != null && mRoomTile.m_roomPersistentData.m_roomType.Entry.HasTag(connectedSlot.RoomTag))
+              if (connectedSlot.RoomTag == null || neighbourRoom != null && neighbourRoom.m_roomPersistentData.m_roomType.Entry.HasTag(connectedSlot.RoomTag))
               {
                 Vector2i slotPosition = TileObject.TransformUsePositionForDirection(new Vector2i(connectedSlot.PositionX, connectedSlot.PositionY), tileObject.Orientation);
                 if (tileObject.m_state.m_position + slotPosition == rotatedPosition)
@@ -285,28 +285,28 @@ namespace Solrelix
                   {
                     if (objectType.HasTag(allowedTag))
                     {
-                      flag2 = true;
+                      onConnectedSlot = true;
                       break;
                     }
                   }
                   // The placed object sits on a neighbour's connected slot without any allowed
                   // tag, so it would occupy a spot that neighbour reserves; attachments are exempt
                   // because they ride on an existing parent.
-                  if (!flag2 && !objectType.AttachedToObject)
-                    flag3 = true;
+                  if (!onConnectedSlot && !objectType.AttachedToObject)
+                    blocksReservedSlot = true;
                 }
               }
             }
-            // A later matching slot can still set flag2, so the rejection waits until every slot
+            // A later matching slot can still set onConnectedSlot, so the rejection waits until every slot
             // of this neighbour has been checked.
-            if (flag3 && !flag2)
+            if (blocksReservedSlot && !onConnectedSlot)
               return PlacementValidationResult.NOT_ALLOWED_BLOCKING_NEIGHBOURS;
           }
         }
       }
       // Objects that were approved onto a slot, or that never block, cannot cut off a neighbour;
       // everything else must leave each of the four side neighbours still usable.
-      if (!flag2 && !objectType.NonBlocking)
+      if (!onConnectedSlot && !objectType.NonBlocking)
       {
         if (AreObjectsOnlyAccessibleFrom(new Vector2i(rotatedPosition.m_x - 1, rotatedPosition.m_y), rotatedPosition))
           return PlacementValidationResult.NOT_ALLOWED_BLOCKING_NEIGHBOURS;
@@ -318,7 +318,7 @@ namespace Solrelix
           return PlacementValidationResult.NOT_ALLOWED_BLOCKING_NEIGHBOURS;
       }
       // CONNECTED tells the caller the object sits on an approved connected slot.
-      return flag2 ? PlacementValidationResult.CONNECTED : PlacementValidationResult.ALLOWED;
+      return onConnectedSlot ? PlacementValidationResult.CONNECTED : PlacementValidationResult.ALLOWED;
     }
 
     /// <summary>
@@ -337,26 +337,26 @@ namespace Solrelix
           {
             if (!entry.AccessPositionsHaveToBeFree)
             {
-              bool flag = false;
+              bool hasOtherAccess = false;
               foreach (Vector2i accessPosition in entry.AccessPositions)
               {
-                Vector2i testedPosition1 = testedPosition + TileObject.TransformUsePositionForDirection(accessPosition, tileObject.Orientation);
+                Vector2i accessTile = testedPosition + TileObject.TransformUsePositionForDirection(accessPosition, tileObject.Orientation);
                 // The placement tile is excluded because it is about to become blocked.
-                if (testedPosition1 != placementPosition && !IsAnyBlockingObjectAt(testedPosition1, null))
+                if (accessTile != placementPosition && !IsAnyBlockingObjectAt(accessTile, null))
                 {
-                  flag = true;
+                  hasOtherAccess = true;
                   break;
                 }
               }
-              if (!flag)
+              if (!hasOtherAccess)
                 return true;
             }
             else
             {
               foreach (Vector2i accessPosition in entry.AccessPositions)
               {
-                Vector2i testedPosition2 = testedPosition + TileObject.TransformUsePositionForDirection(accessPosition, tileObject.Orientation);
-                if (testedPosition2 == placementPosition)
+                Vector2i accessTile = testedPosition + TileObject.TransformUsePositionForDirection(accessPosition, tileObject.Orientation);
+                if (accessTile == placementPosition)
                   return true;
               }
               // The first object with must-be-free access positions ends the scan, so objects
@@ -388,20 +388,20 @@ namespace Solrelix
       bool silent = false,
       bool noRotation = false)
     {
-      List<TileObject> list = new List<TileObject>();
+      List<TileObject> parts = new List<TileObject>();
       foreach (GameDBCompositeObjectPart compositeObjectPart in compositeObjectType.CompositeObjectParts)
       {
-        Vector2i position1 = position + TileObject.TransformUsePositionForDirection(compositeObjectPart.TileOffset, orientation);
-        Direction orientation1 = compositeObjectPart.Orientation == default(Direction) ? orientation : TileObject.TransformOrientation(compositeObjectPart.Orientation, orientation);
-        TileObject tileObject = AddObject(compositeObjectPart.ObjectRef.Entry, position1, orientation1, materialColor, null, noRotation);
+        Vector2i partPosition = position + TileObject.TransformUsePositionForDirection(compositeObjectPart.TileOffset, orientation);
+        Direction partOrientation = compositeObjectPart.Orientation == default(Direction) ? orientation : TileObject.TransformOrientation(compositeObjectPart.Orientation, orientation);
+        TileObject tileObject = AddObject(compositeObjectPart.ObjectRef.Entry, partPosition, partOrientation, materialColor, null, noRotation);
         if (tileObject == null)
         {
-          Debug.LogError((object) ("Failed to add a composite object at " + (object) position));
+          Debug.LogError("Failed to add a composite object at " + position);
           return null;
         }
-        list.Add(tileObject);
+        parts.Add(tileObject);
         // Dirt is cleared under every part tile.
-        m_mapPersistentData.m_tiles[position1.m_x, position1.m_y].m_dirtLevel = 0.0f;
+        m_mapPersistentData.m_tiles[partPosition.m_x, partPosition.m_y].m_dirtLevel = 0.0f;
         if (prefabParent != null)
           tileObject.m_state.m_prefabParent = prefabParent;
       }
@@ -409,7 +409,7 @@ namespace Solrelix
       // facing on its own, rotating them here unless noRotation is set.
       CompositeObject compositeObject = new CompositeObject(compositeObjectType, noRotation ? position : IsometricCameraUtils.GetRotatedPosition(position.m_x, position.m_y), noRotation ? orientation : IsometricCameraUtils.GetRotatedDirectionInverse(orientation), materialColor);
       compositeObject.Init(73u);
-      foreach (TileObject tileObject in list)
+      foreach (TileObject tileObject in parts)
       {
         tileObject.m_state.m_compositeParent = compositeObject;
         compositeObject.AddPart(tileObject);
@@ -462,86 +462,86 @@ namespace Solrelix
       Department department = null,
       bool noRotation = false)
     {
-      Vector2i vector2i = noRotation ? position : IsometricCameraUtils.GetRotatedPosition(position.m_x, position.m_y);
-      Direction orientation1 = noRotation ? orientation : IsometricCameraUtils.GetRotatedDirectionInverse(orientation);
+      Vector2i mapPosition = noRotation ? position : IsometricCameraUtils.GetRotatedPosition(position.m_x, position.m_y);
+      Direction mapOrientation = noRotation ? orientation : IsometricCameraUtils.GetRotatedDirectionInverse(orientation);
       if (department == null)
       {
-        if (m_roomTiles[vector2i.m_x, vector2i.m_y] == null)
+        if (m_roomTiles[mapPosition.m_x, mapPosition.m_y] == null)
           department = Hospital.Instance.m_activeDepartment.GetEntity();
         else
-          department = m_roomTiles[vector2i.m_x, vector2i.m_y].m_roomPersistentData.m_department.GetEntity();
+          department = m_roomTiles[mapPosition.m_x, mapPosition.m_y].m_roomPersistentData.m_department.GetEntity();
       }
-      m_tileObjects[vector2i.m_x, vector2i.m_y].SetDirty(true);
+      m_tileObjects[mapPosition.m_x, mapPosition.m_y].SetDirty(true);
       if (!objectType.PlacedToEdge)
       {
         // When the tile has no center object, an attachment is not placed and null is returned.
         if (objectType.AttachedToObject)
         {
-          if (m_tileObjects[vector2i.m_x, vector2i.m_y].m_centerObject != null)
+          if (m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_centerObject != null)
           {
             // This assumes the parent has an attachment slot, which CanPlaceObject checks unless
             // ignoreAttachmentParent was set.
-            if (m_tileObjects[vector2i.m_x, vector2i.m_y].m_centerObject.m_state.m_gameDBObject.Entry.AttachmentSlot.ForcesAttachmentOrientation)
-              orientation1 = m_tileObjects[vector2i.m_x, vector2i.m_y].m_centerObject.Orientation;
-            m_tileObjects[vector2i.m_x, vector2i.m_y].m_attachmentObject = new TileObject(vector2i, department, objectType, orientation1, materialColor, this);
-            m_tileObjects[vector2i.m_x, vector2i.m_y].m_attachmentObject.m_state.m_attachmentParent = m_tileObjects[vector2i.m_x, vector2i.m_y].m_centerObject;
-            m_tileObjects[vector2i.m_x, vector2i.m_y].m_centerObject.m_state.m_attachment = m_tileObjects[vector2i.m_x, vector2i.m_y].m_attachmentObject;
-            department.AddObject(m_tileObjects[vector2i.m_x, vector2i.m_y].m_attachmentObject);
-            ValidateObjectsInARoom(vector2i);
+            if (m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_centerObject.m_state.m_gameDBObject.Entry.AttachmentSlot.ForcesAttachmentOrientation)
+              mapOrientation = m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_centerObject.Orientation;
+            m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_attachmentObject = new TileObject(mapPosition, department, objectType, mapOrientation, materialColor, this);
+            m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_attachmentObject.m_state.m_attachmentParent = m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_centerObject;
+            m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_centerObject.m_state.m_attachment = m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_attachmentObject;
+            department.AddObject(m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_attachmentObject);
+            ValidateObjectsInARoom(mapPosition);
             if (objectType.LightAutomatic)
-              m_tileObjects[vector2i.m_x, vector2i.m_y].UpdateAllObjects(0, 0.0f);
-            return m_tileObjects[vector2i.m_x, vector2i.m_y].m_attachmentObject;
+              m_tileObjects[mapPosition.m_x, mapPosition.m_y].UpdateAllObjects(0, 0.0f);
+            return m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_attachmentObject;
           }
         }
         else
         {
-          if (m_tileObjects[vector2i.m_x, vector2i.m_y].m_centerObject == null)
+          if (m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_centerObject == null)
           {
-            m_tileObjects[vector2i.m_x, vector2i.m_y].m_centerObject = new TileObject(vector2i, department, objectType, orientation1, materialColor, this);
-            m_mapPersistentData.m_tiles[vector2i.m_x, vector2i.m_y].m_user = (Entity) null;
+            m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_centerObject = new TileObject(mapPosition, department, objectType, mapOrientation, materialColor, this);
+            m_mapPersistentData.m_tiles[mapPosition.m_x, mapPosition.m_y].m_user = (Entity) null;
           }
           // The forced orientation is looked up with the unrotated position, as in CanPlaceObject.
           Direction buildingObjectOrientation = GetForcedOrientation(position, objectType);
           if (buildingObjectOrientation != default(Direction))
-            m_tileObjects[vector2i.m_x, vector2i.m_y].m_centerObject.Orientation = buildingObjectOrientation;
-          department.AddObject(m_tileObjects[vector2i.m_x, vector2i.m_y].m_centerObject);
-          ValidateObjectsInARoom(vector2i);
+            m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_centerObject.Orientation = buildingObjectOrientation;
+          department.AddObject(m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_centerObject);
+          ValidateObjectsInARoom(mapPosition);
           if (objectType.LightAutomatic)
-            m_tileObjects[vector2i.m_x, vector2i.m_y].UpdateAllObjects(0, 0.0f);
-          return m_tileObjects[vector2i.m_x, vector2i.m_y].m_centerObject;
+            m_tileObjects[mapPosition.m_x, mapPosition.m_y].UpdateAllObjects(0, 0.0f);
+          return m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_centerObject;
         }
       }
       else
       {
         Direction buildingObjectOrientation = GetForcedOrientation(position, objectType);
         if (buildingObjectOrientation != default(Direction))
-          orientation1 = buildingObjectOrientation;
-        switch (orientation1)
+          mapOrientation = buildingObjectOrientation;
+        switch (mapOrientation)
         {
           case Direction.NW:
-            if (m_tileObjects[vector2i.m_x, vector2i.m_y].m_ObjectNW == null)
-              m_tileObjects[vector2i.m_x, vector2i.m_y].m_ObjectNW = new TileObject(vector2i, department, objectType, orientation1, materialColor, this);
-            department.AddObject(m_tileObjects[vector2i.m_x, vector2i.m_y].m_ObjectNW);
-            ValidateObjectsInARoom(vector2i);
-            return m_tileObjects[vector2i.m_x, vector2i.m_y].m_ObjectNW;
+            if (m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_ObjectNW == null)
+              m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_ObjectNW = new TileObject(mapPosition, department, objectType, mapOrientation, materialColor, this);
+            department.AddObject(m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_ObjectNW);
+            ValidateObjectsInARoom(mapPosition);
+            return m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_ObjectNW;
           case Direction.NE:
-            if (m_tileObjects[vector2i.m_x, vector2i.m_y].m_ObjectNE == null)
-              m_tileObjects[vector2i.m_x, vector2i.m_y].m_ObjectNE = new TileObject(vector2i, department, objectType, orientation1, materialColor, this);
-            department.AddObject(m_tileObjects[vector2i.m_x, vector2i.m_y].m_ObjectNE);
-            ValidateObjectsInARoom(vector2i);
-            return m_tileObjects[vector2i.m_x, vector2i.m_y].m_ObjectNE;
+            if (m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_ObjectNE == null)
+              m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_ObjectNE = new TileObject(mapPosition, department, objectType, mapOrientation, materialColor, this);
+            department.AddObject(m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_ObjectNE);
+            ValidateObjectsInARoom(mapPosition);
+            return m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_ObjectNE;
           case Direction.SE:
-            if (m_tileObjects[vector2i.m_x, vector2i.m_y].m_ObjectSE == null)
-              m_tileObjects[vector2i.m_x, vector2i.m_y].m_ObjectSE = new TileObject(vector2i, department, objectType, orientation1, materialColor, this);
-            department.AddObject(m_tileObjects[vector2i.m_x, vector2i.m_y].m_ObjectSE);
-            ValidateObjectsInARoom(vector2i);
-            return m_tileObjects[vector2i.m_x, vector2i.m_y].m_ObjectSE;
+            if (m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_ObjectSE == null)
+              m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_ObjectSE = new TileObject(mapPosition, department, objectType, mapOrientation, materialColor, this);
+            department.AddObject(m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_ObjectSE);
+            ValidateObjectsInARoom(mapPosition);
+            return m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_ObjectSE;
           case Direction.SW:
-            if (m_tileObjects[vector2i.m_x, vector2i.m_y].m_ObjectSW == null)
-              m_tileObjects[vector2i.m_x, vector2i.m_y].m_ObjectSW = new TileObject(vector2i, department, objectType, orientation1, materialColor, this);
-            department.AddObject(m_tileObjects[vector2i.m_x, vector2i.m_y].m_ObjectSW);
-            ValidateObjectsInARoom(vector2i);
-            return m_tileObjects[vector2i.m_x, vector2i.m_y].m_ObjectSW;
+            if (m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_ObjectSW == null)
+              m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_ObjectSW = new TileObject(mapPosition, department, objectType, mapOrientation, materialColor, this);
+            department.AddObject(m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_ObjectSW);
+            ValidateObjectsInARoom(mapPosition);
+            return m_tileObjects[mapPosition.m_x, mapPosition.m_y].m_ObjectSW;
         }
       }
       return null;

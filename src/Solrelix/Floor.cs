@@ -158,8 +158,8 @@ namespace Solrelix
 
 		public void CreateOnTopOf(Floor floor, bool tiles = true, bool walls = true)
 		{
-			GameDBFloorType entry = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_NONE");
-			GameDBFloorType entry2 = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_CONSTRUCTION");
+			GameDBFloorType noneFloorType = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_NONE");
+			GameDBFloorType constructionFloorType = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_CONSTRUCTION");
 			for (int i = 0; i < this.m_size.m_x; i++)
 			{
 				for (int j = 0; j < this.m_size.m_y; j++)
@@ -171,7 +171,7 @@ namespace Solrelix
 			{
 				for (int l = 0; l < this.m_size.m_y; l++)
 				{
-					this.m_mapPersistentData.m_tiles[k, l].FloorType = entry;
+					this.m_mapPersistentData.m_tiles[k, l].FloorType = noneFloorType;
 				}
 			}
 			// Starts at 1 and stops one short of the edge, because the checks below read the
@@ -224,7 +224,7 @@ namespace Solrelix
 						}
 						else
 						{
-							this.m_mapPersistentData.m_tiles[m, n].FloorType = entry2;
+							this.m_mapPersistentData.m_tiles[m, n].FloorType = constructionFloorType;
 						}
 						if (walls)
 						{
@@ -306,8 +306,8 @@ namespace Solrelix
 
 		public void CreateRoofOnTopOf(Floor floor)
 		{
-			GameDBFloorType entry = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_ROOF");
-			GameDBFloorType entry2 = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_NONE");
+			GameDBFloorType roofFloorType = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_ROOF");
+			GameDBFloorType noneFloorType = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_NONE");
 			for (int i = 0; i < this.m_size.m_x; i++)
 			{
 				for (int j = 0; j < this.m_size.m_y; j++)
@@ -317,11 +317,11 @@ namespace Solrelix
 					// tile becomes NONE.
 					if (!floor.IsOutdoors(new Vector2i(i, j)))
 					{
-						this.m_mapPersistentData.m_tiles[i, j].FloorType = entry;
+						this.m_mapPersistentData.m_tiles[i, j].FloorType = roofFloorType;
 					}
 					else
 					{
-						this.m_mapPersistentData.m_tiles[i, j].FloorType = entry2;
+						this.m_mapPersistentData.m_tiles[i, j].FloorType = noneFloorType;
 					}
 				}
 			}
@@ -332,8 +332,8 @@ namespace Solrelix
 
 		public void UpdateRoofOnTopOf(Floor floor)
 		{
-			GameDBFloorType entry = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_ROOF");
-			GameDBFloorType entry2 = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_NONE");
+			GameDBFloorType roofFloorType = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_ROOF");
+			GameDBFloorType noneFloorType = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_NONE");
 			for (int i = 0; i < this.m_size.m_x; i++)
 			{
 				for (int j = 0; j < this.m_size.m_y; j++)
@@ -341,7 +341,7 @@ namespace Solrelix
 					// Map border tiles are always reset to NONE.
 					if (i == 0 || j == 0 || i == this.m_size.m_x - 1 || j == this.m_size.m_y - 1)
 					{
-						this.m_mapPersistentData.m_tiles[i, j].FloorType = entry2;
+						this.m_mapPersistentData.m_tiles[i, j].FloorType = noneFloorType;
 					}
 					// Only tiles whose foundation differs from the storey below are retyped, so
 					// roof tiles whose foundation did not change keep their current type.
@@ -350,11 +350,11 @@ namespace Solrelix
 						this.m_mapPersistentData.m_foundationsLayer.m_foundations[i, j] = floor.m_mapPersistentData.m_foundationsLayer.m_foundations[i, j];
 						if (!floor.IsOutdoors(new Vector2i(i, j)))
 						{
-							this.m_mapPersistentData.m_tiles[i, j].FloorType = entry;
+							this.m_mapPersistentData.m_tiles[i, j].FloorType = roofFloorType;
 						}
 						else
 						{
-							this.m_mapPersistentData.m_tiles[i, j].FloorType = entry2;
+							this.m_mapPersistentData.m_tiles[i, j].FloorType = noneFloorType;
 						}
 					}
 				}
@@ -366,22 +366,22 @@ namespace Solrelix
 
 		public void UpdateFloorOnTopOf(Floor floor)
 		{
-			GameDBFloorType entry = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_ROAD");
-			GameDBFloorType entry2 = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_NONE");
+			GameDBFloorType roadFloorType = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_ROAD");
+			GameDBFloorType noneFloorType = Database.Instance.GetEntry<GameDBFloorType>("FLOOR_TYPE_NONE");
 			for (int i = 0; i < this.m_size.m_x; i++)
 			{
 				for (int j = 0; j < this.m_size.m_y; j++)
 				{
 					if (i == 0 || j == 0 || i == this.m_size.m_x - 1 || j == this.m_size.m_y - 1)
 					{
-						this.m_mapPersistentData.m_tiles[i, j].FloorType = entry2;
+						this.m_mapPersistentData.m_tiles[i, j].FloorType = noneFloorType;
 					}
 					// A tile becomes road only if its own foundation is 0 or 1, the storey below
 					// has foundation 2, and the tile is still NONE. Tiles that already have a type
 					// are never overwritten.
-					if ((this.m_mapPersistentData.m_foundationsLayer.m_foundations[i, j] == 0 || this.m_mapPersistentData.m_foundationsLayer.m_foundations[i, j] == 1) && floor.m_mapPersistentData.m_foundationsLayer.m_foundations[i, j] == 2 && this.m_mapPersistentData.m_tiles[i, j].FloorType == entry2)
+					if ((this.m_mapPersistentData.m_foundationsLayer.m_foundations[i, j] == 0 || this.m_mapPersistentData.m_foundationsLayer.m_foundations[i, j] == 1) && floor.m_mapPersistentData.m_foundationsLayer.m_foundations[i, j] == 2 && this.m_mapPersistentData.m_tiles[i, j].FloorType == noneFloorType)
 					{
-						this.m_mapPersistentData.m_tiles[i, j].FloorType = entry;
+						this.m_mapPersistentData.m_tiles[i, j].FloorType = roadFloorType;
 					}
 				}
 			}
@@ -557,22 +557,22 @@ namespace Solrelix
 
 		public void OnDayStart()
 		{
-			int num = 0;
+			int pedestrianCount = 0;
 			foreach (Entity entity in Hospital.Instance.m_characters)
 			{
-				EmployeeComponent component = entity.GetComponent<EmployeeComponent>();
-				if (component != null)
+				EmployeeComponent employeeComponent = entity.GetComponent<EmployeeComponent>();
+				if (employeeComponent != null)
 				{
-					component.OnDayStart();
+					employeeComponent.OnDayStart();
 				}
 				if (entity.GetComponent<BehaviorPedestrian>() != null)
 				{
-					num++;
+					pedestrianCount++;
 				}
 			}
 			// Pedestrians are topped up only on the ground storey, and only when no pedestrian
 			// exists anywhere in the hospital. In that case exactly 5 spawn at tile (0,2).
-			if (num == 0 && this.m_floorIndex == 0)
+			if (pedestrianCount == 0 && this.m_floorIndex == 0)
 			{
 				for (int i = 0; i < 5; i++)
 				{
@@ -650,20 +650,20 @@ namespace Solrelix
 		{
 			// Toggle keyed on tile (0,0). If that tile is clean, every tile gets dirt; otherwise
 			// every tile is cleaned.
-			bool flag = this.m_mapPersistentData.m_tiles[0, 0].m_dirtLevel == 0f;
+			bool addDirt = this.m_mapPersistentData.m_tiles[0, 0].m_dirtLevel == 0f;
 			for (int i = 0; i < this.m_size.m_x; i++)
 			{
 				for (int j = 0; j < this.m_size.m_y; j++)
 				{
 					// Random.Range with ints excludes the maximum, so dirt levels are 150 to 199.
-					this.m_mapPersistentData.m_tiles[i, j].m_dirtLevel = ((!flag) ? 0 : UnityEngine.Random.Range(150, 200));
+					this.m_mapPersistentData.m_tiles[i, j].m_dirtLevel = ((!addDirt) ? 0 : UnityEngine.Random.Range(150, 200));
 					if (this.m_mapPersistentData.m_tiles[i, j].m_dirtLevel > 0f)
 					{
 						// Range(0,100) <= 90 covers 91 of 100 values, so about 91% of dirty tiles
 						// get DIRT and the rest get BLOOD.
 						this.m_mapPersistentData.m_tiles[i, j].m_dirtType = ((UnityEngine.Random.Range(0, 100) <= 90) ? DirtType.DIRT : DirtType.BLOOD);
 					}
-					if (!flag)
+					if (!addDirt)
 					{
 						this.m_mapPersistentData.m_tiles[i, j].m_dirtType = DirtType.DIRT;
 					}
@@ -679,8 +679,7 @@ namespace Solrelix
 				// A wall can be removed only if y > 0 and the wall-attached objects on both faces,
 				// here and at (x, y-1), are free of user and owner. If not, the wall stays as it
 				// is and is only marked dirty.
-				bool flag = position.m_y > 0 && this.CanDeleteWallObject(this.m_tileObjects[position.m_x, position.m_y].m_ObjectSW) && this.CanDeleteWallObject(this.m_tileObjects[position.m_x, position.m_y - 1].m_ObjectNE);
-				if (flag)
+				if (position.m_y > 0 && this.CanDeleteWallObject(this.m_tileObjects[position.m_x, position.m_y].m_ObjectSW) && this.CanDeleteWallObject(this.m_tileObjects[position.m_x, position.m_y - 1].m_ObjectNE))
 				{
 					TileObject objectNE = this.m_tileObjects[position.m_x, position.m_y - 1].m_ObjectNE;
 					if (objectNE != null && objectNE.m_state.m_gameDBObject.Entry.AttachedToWall)
@@ -720,8 +719,7 @@ namespace Solrelix
 			{
 				// Same rule as SetWallSW, mirrored: the neighbouring face is the NW slot at (x-1,
 				// y).
-				bool flag = position.m_x > 0 && this.CanDeleteWallObject(this.m_tileObjects[position.m_x, position.m_y].m_ObjectSE) && this.CanDeleteWallObject(this.m_tileObjects[position.m_x - 1, position.m_y].m_ObjectNW);
-				if (flag)
+				if (position.m_x > 0 && this.CanDeleteWallObject(this.m_tileObjects[position.m_x, position.m_y].m_ObjectSE) && this.CanDeleteWallObject(this.m_tileObjects[position.m_x - 1, position.m_y].m_ObjectNW))
 				{
 					TileObject objectNW = this.m_tileObjects[position.m_x - 1, position.m_y].m_ObjectNW;
 					if (objectNW != null && objectNW.m_state.m_gameDBObject.Entry.AttachedToWall)

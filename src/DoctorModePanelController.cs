@@ -102,33 +102,33 @@ public class DoctorModePanelController : MonoBehaviour
 	{
 		// Page numbers are 1-based. With 17 patients the total is 1 + 16/8 = 3 pages; with 0
 		// patients it is 1 + (-1)/8 = 1, since integer division truncates toward zero.
-		int num = 1 + m_doctorPatientsStartIndex / 8;
-		int num2 = 1 + (m_doctorPatientCount - 1) / 8;
+		int currentPage = 1 + m_doctorPatientsStartIndex / 8;
+		int pageCount = 1 + (m_doctorPatientCount - 1) / 8;
 		if (m_doctorsPatientsPanel.GetComponent<CursorTracker>().m_isCursorOver)
 		{
 			float scroll = MapEditorUIController.Instance.m_scroll;
 			// Positive scroll pages back and negative pages forward; each moves the start index by
 			// one whole page, so it stays a multiple of 8.
-			if (scroll > 0f && num > 1)
+			if (scroll > 0f && currentPage > 1)
 			{
 				m_doctorPatientsStartIndex -= 8;
 				UISoundManager.sm_instance.PlaySoundEvent("SFX_UI_SCROLL_DOWN", 1f);
 			}
-			if (scroll < 0f && num < num2)
+			if (scroll < 0f && currentPage < pageCount)
 			{
 				m_doctorPatientsStartIndex += 8;
 				UISoundManager.sm_instance.PlaySoundEvent("SFX_UI_SCROLL_UP", 1f);
 			}
 		}
 		// The "n/m" page suffix is shown only when there is more than one page.
-		if (num2 > 1)
+		if (pageCount > 1)
 		{
 			m_cachedStringBuilder.Length = 0;
 			m_cachedStringBuilder.Append(StringTable.GetInstance().GetLocalizedText("SEGMENT_HEADING_DOCTORS_PATIENTS"));
 			m_cachedStringBuilder.Append(" ");
-			m_cachedStringBuilder.Append(num);
+			m_cachedStringBuilder.Append(currentPage);
 			m_cachedStringBuilder.Append("/");
-			m_cachedStringBuilder.Append(num2);
+			m_cachedStringBuilder.Append(pageCount);
 			m_doctorsPatientsHeadingText.GetComponent<Text>().text = m_cachedStringBuilder.ToString();
 		}
 		else
@@ -140,30 +140,30 @@ public class DoctorModePanelController : MonoBehaviour
 
 	private void UpdateScrollingControlled()
 	{
-		int num = 1 + m_controlledPatientsStartIndex / 8;
-		int num2 = 1 + (m_controlledPatientCount - 1) / 8;
+		int currentPage = 1 + m_controlledPatientsStartIndex / 8;
+		int pageCount = 1 + (m_controlledPatientCount - 1) / 8;
 		if (m_controlledPatientsPanel.GetComponent<CursorTracker>().m_isCursorOver)
 		{
 			float scroll = MapEditorUIController.Instance.m_scroll;
-			if (scroll > 0f && num > 1)
+			if (scroll > 0f && currentPage > 1)
 			{
 				m_controlledPatientsStartIndex -= 8;
 				UISoundManager.sm_instance.PlaySoundEvent("SFX_UI_SCROLL_DOWN", 1f);
 			}
-			if (scroll < 0f && num < num2)
+			if (scroll < 0f && currentPage < pageCount)
 			{
 				m_controlledPatientsStartIndex += 8;
 				UISoundManager.sm_instance.PlaySoundEvent("SFX_UI_SCROLL_UP", 1f);
 			}
 		}
-		if (num2 > 1)
+		if (pageCount > 1)
 		{
 			m_cachedStringBuilder.Length = 0;
 			m_cachedStringBuilder.Append(StringTable.GetInstance().GetLocalizedText("SEGMENT_HEADING_CONTROLLED_PATIENTS"));
 			m_cachedStringBuilder.Append(" ");
-			m_cachedStringBuilder.Append(num);
+			m_cachedStringBuilder.Append(currentPage);
 			m_cachedStringBuilder.Append("/");
-			m_cachedStringBuilder.Append(num2);
+			m_cachedStringBuilder.Append(pageCount);
 			m_controlledPatientsHeadingText.GetComponent<Text>().text = m_cachedStringBuilder.ToString();
 		}
 		else
@@ -205,21 +205,21 @@ public class DoctorModePanelController : MonoBehaviour
 		// starting 35 below the anchor: slot 5 sits at (60, -120).
 		for (int i = 0; i < 8; i++)
 		{
-			GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(StreamingAssetManager.GetInstance().m_segmentItemControlledPatientPortraitPrefab, m_doctorsPatientsPanel.transform);
-			gameObject.transform.GetComponent<RectTransform>().localScale = Vector3.one;
-			int num = i % 4;
-			int num2 = i / 4;
-			gameObject.GetComponent<RectTransform>().anchoredPosition = new Vector2(60 * num, (float)(-35 - 85 * num2));
-			m_doctorsPatientSegments.Add(gameObject);
+			GameObject doctorsPatientSegment = (GameObject)UnityEngine.Object.Instantiate(StreamingAssetManager.GetInstance().m_segmentItemControlledPatientPortraitPrefab, m_doctorsPatientsPanel.transform);
+			doctorsPatientSegment.transform.GetComponent<RectTransform>().localScale = Vector3.one;
+			int column = i % 4;
+			int row = i / 4;
+			doctorsPatientSegment.GetComponent<RectTransform>().anchoredPosition = new Vector2(60 * column, -35 - 85 * row);
+			m_doctorsPatientSegments.Add(doctorsPatientSegment);
 		}
 		for (int j = 0; j < 8; j++)
 		{
-			GameObject gameObject2 = (GameObject)UnityEngine.Object.Instantiate(StreamingAssetManager.GetInstance().m_segmentItemControlledPatientPortraitPrefab, m_controlledPatientsPanel.transform);
-			gameObject2.transform.GetComponent<RectTransform>().localScale = Vector3.one;
-			int num = j % 4;
-			int num3 = j / 4;
-			gameObject2.GetComponent<RectTransform>().anchoredPosition = new Vector2(60 * num, (float)(-35 - 85 * num3));
-			m_controlledPatientSegments.Add(gameObject2);
+			GameObject controlledPatientSegment = (GameObject)UnityEngine.Object.Instantiate(StreamingAssetManager.GetInstance().m_segmentItemControlledPatientPortraitPrefab, m_controlledPatientsPanel.transform);
+			controlledPatientSegment.transform.GetComponent<RectTransform>().localScale = Vector3.one;
+			int column = j % 4;
+			int row = j / 4;
+			controlledPatientSegment.GetComponent<RectTransform>().anchoredPosition = new Vector2(60 * column, -35 - 85 * row);
+			m_controlledPatientSegments.Add(controlledPatientSegment);
 		}
 	}
 
@@ -230,64 +230,64 @@ public class DoctorModePanelController : MonoBehaviour
 			// The list can include patients owned by another doctor; those are passed to the
 			// segment as otherDoctor and drawn dimmed.
 			PatientsOfADoctor patientsOfADoctor = Hospital.Instance.GetPatientsOfADoctor(Hospital.Instance.m_state.m_selectedControlledDoctor.GetEntity(), false, true, true);
-			int num = 0;
-			bool flag = false;
-			bool flag2 = false;
+			int patientCount = 0;
+			bool anyCritical = false;
+			bool anyWaitingForPlayer = false;
 			foreach (GLib.Entity currentPatient in patientsOfADoctor.m_currentPatients)
 			{
-				BehaviorPatient component = currentPatient.GetComponent<BehaviorPatient>();
-				ProcedureComponent component2 = currentPatient.GetComponent<ProcedureComponent>();
-				HospitalizationComponent component3 = currentPatient.GetComponent<HospitalizationComponent>();
-				component.m_state.m_shownInControlledUITime += Time.deltaTime;
+				BehaviorPatient behaviorPatient = currentPatient.GetComponent<BehaviorPatient>();
+				ProcedureComponent procedureComponent = currentPatient.GetComponent<ProcedureComponent>();
+				HospitalizationComponent hospitalizationComponent = currentPatient.GetComponent<HospitalizationComponent>();
+				behaviorPatient.m_state.m_shownInControlledUITime += Time.deltaTime;
 				// Patients already in a treatment or examination queue do not raise the heading
 				// warning, matching how the portrait colours them by queue state first.
-				bool flag3 = component2.m_state.m_procedureQueue.m_plannedTreatmentStates.Count > 0 || component2.m_state.m_procedureQueue.m_plannedExaminationStates.Count > 0 || component2.m_state.m_procedureQueue.m_activeExamination != null;
-				if (!flag && !flag3 && ControlledPatientPortraitSegmentController.ShowAsCritical(currentPatient))
+				bool hasQueuedProcedure = procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates.Count > 0 || procedureComponent.m_state.m_procedureQueue.m_plannedExaminationStates.Count > 0 || procedureComponent.m_state.m_procedureQueue.m_activeExamination != null;
+				if (!anyCritical && !hasQueuedProcedure && ControlledPatientPortraitSegmentController.ShowAsCritical(currentPatient))
 				{
-					flag = true;
+					anyCritical = true;
 				}
-				if (!flag2 && !flag3 && ControlledPatientPortraitSegmentController.IsWaitingForPlayer(currentPatient))
+				if (!anyWaitingForPlayer && !hasQueuedProcedure && ControlledPatientPortraitSegmentController.IsWaitingForPlayer(currentPatient))
 				{
-					flag2 = true;
+					anyWaitingForPlayer = true;
 				}
-				bool flag4 = component.m_state.m_doctor != Hospital.Instance.m_state.m_selectedControlledDoctor.GetEntity();
+				bool isOtherDoctorsPatient = behaviorPatient.m_state.m_doctor != Hospital.Instance.m_state.m_selectedControlledDoctor.GetEntity();
 				// Every patient is counted, but only those inside the current page's eight slots
 				// are drawn.
-				if (num - m_doctorPatientsStartIndex >= 0 && num - m_doctorPatientsStartIndex < 8)
+				if (patientCount - m_doctorPatientsStartIndex >= 0 && patientCount - m_doctorPatientsStartIndex < 8)
 				{
-					m_doctorsPatientSegments[num - m_doctorPatientsStartIndex].SetActive(true);
-					m_doctorsPatientSegments[num - m_doctorPatientsStartIndex].GetComponent<ControlledPatientPortraitSegmentController>().UpdatePatient(currentPatient, m_doctorsPatientsShowDiagnoses, flag4);
+					m_doctorsPatientSegments[patientCount - m_doctorPatientsStartIndex].SetActive(true);
+					m_doctorsPatientSegments[patientCount - m_doctorPatientsStartIndex].GetComponent<ControlledPatientPortraitSegmentController>().UpdatePatient(currentPatient, m_doctorsPatientsShowDiagnoses, isOtherDoctorsPatient);
 				}
-				num++;
+				patientCount++;
 			}
-			m_doctorPatientCount = num;
+			m_doctorPatientCount = patientCount;
 			// If the list shrank below the current page, step back whole pages until the page is
 			// no longer past the end or the first page is reached.
-			while (num - m_doctorPatientsStartIndex <= 0 && m_doctorPatientsStartIndex > 0)
+			while (patientCount - m_doctorPatientsStartIndex <= 0 && m_doctorPatientsStartIndex > 0)
 			{
 				m_doctorPatientsStartIndex -= 8;
 			}
 			// Clears slots past the last patient on this page; when the page is full the start
 			// value is at least 8 and the loop does nothing.
-			for (int i = num - m_doctorPatientsStartIndex; i < m_doctorsPatientSegments.Count; i++)
+			for (int i = patientCount - m_doctorPatientsStartIndex; i < m_doctorsPatientSegments.Count; i++)
 			{
 				m_doctorsPatientSegments[i].SetActive(false);
 			}
-			m_doctorsPatientsHeadingWarningIcon.SetActive(flag || flag2);
+			m_doctorsPatientsHeadingWarningIcon.SetActive(anyCritical || anyWaitingForPlayer);
 			// The critical icon wins over the waiting icon when both apply.
-			if (flag)
+			if (anyCritical)
 			{
 				m_doctorsPatientsHeadingWarningIcon.GetComponent<IconController>().SetIcon(170);
 			}
-			else if (flag2)
+			else if (anyWaitingForPlayer)
 			{
 				m_doctorsPatientsHeadingWarningIcon.GetComponent<IconController>().SetIcon(169);
 			}
 			// Pulse offset is truncated then rounded toward zero to an even number, so the 30-unit
 			// icon grows or shrinks by an even amount each side.
-			int num2 = (int)(UISettings.Instance.ICON_PULSE_SCALE * (float)Math.Sin(m_animationTime * UISettings.Instance.ICON_PULSE_FREQUENCY)) / 2 * 2;
-			int num3 = 30;
-			m_doctorsPatientsHeadingWarningIcon.GetComponentInChildren<Image>().rectTransform.sizeDelta = new Vector3(num3 + num2, num3 + num2, 1f);
+			int pulseOffset = (int)(UISettings.Instance.ICON_PULSE_SCALE * (float)Math.Sin(m_animationTime * UISettings.Instance.ICON_PULSE_FREQUENCY)) / 2 * 2;
+			int iconSize = 30;
+			m_doctorsPatientsHeadingWarningIcon.GetComponentInChildren<Image>().rectTransform.sizeDelta = new Vector3(iconSize + pulseOffset, iconSize + pulseOffset, 1f);
 		}
 		else
 		{
@@ -301,60 +301,60 @@ public class DoctorModePanelController : MonoBehaviour
 
 	private void UpdateControlledPatients()
 	{
-		int num = 0;
-		bool flag = false;
-		bool flag2 = false;
+		int patientCount = 0;
+		bool anyCritical = false;
+		bool anyWaitingForPlayer = false;
 		foreach (GLib.Entity character in Hospital.Instance.m_characters)
 		{
-			BehaviorPatient component = character.GetComponent<BehaviorPatient>();
+			BehaviorPatient behaviorPatient = character.GetComponent<BehaviorPatient>();
 			// Only player-controlled patients past the spawned or insurance-spawn states are
 			// listed, in the order of the hospital character list.
-			if (component != null && component.m_state.m_controlMode == PatientControlMode.PlayerControl && component.m_state.m_patientState != PatientState.Spawned && component.m_state.m_patientState != PatientState.SpawnedFromDisabledInsurance)
+			if (behaviorPatient != null && behaviorPatient.m_state.m_controlMode == PatientControlMode.PlayerControl && behaviorPatient.m_state.m_patientState != PatientState.Spawned && behaviorPatient.m_state.m_patientState != PatientState.SpawnedFromDisabledInsurance)
 			{
-				component.m_state.m_shownInControlledUITime += Time.deltaTime;
+				behaviorPatient.m_state.m_shownInControlledUITime += Time.deltaTime;
 				// Unlike the doctor's list, pending lab procedures also suppress the warning here.
-				bool flag3 = character.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_plannedTreatmentStates.Count > 0 || character.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_plannedExaminationStates.Count > 0 || character.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_activeExamination != null || character.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_labProcedures.Count > 0;
-				if (!flag && !flag3 && ControlledPatientPortraitSegmentController.ShowAsCritical(character))
+				bool hasQueuedProcedure = character.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_plannedTreatmentStates.Count > 0 || character.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_plannedExaminationStates.Count > 0 || character.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_activeExamination != null || character.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_labProcedures.Count > 0;
+				if (!anyCritical && !hasQueuedProcedure && ControlledPatientPortraitSegmentController.ShowAsCritical(character))
 				{
-					flag = true;
+					anyCritical = true;
 				}
-				if (!flag2 && !flag3 && ControlledPatientPortraitSegmentController.IsWaitingForPlayer(character))
+				if (!anyWaitingForPlayer && !hasQueuedProcedure && ControlledPatientPortraitSegmentController.IsWaitingForPlayer(character))
 				{
-					flag2 = true;
+					anyWaitingForPlayer = true;
 				}
-				if (num - m_controlledPatientsStartIndex >= 0 && num - m_controlledPatientsStartIndex < 8)
+				if (patientCount - m_controlledPatientsStartIndex >= 0 && patientCount - m_controlledPatientsStartIndex < 8)
 				{
-					m_controlledPatientSegments[num - m_controlledPatientsStartIndex].SetActive(true);
-					m_controlledPatientSegments[num - m_controlledPatientsStartIndex].GetComponent<ControlledPatientPortraitSegmentController>().UpdatePatient(character, m_controlledPatientsShowDiagnoses, false);
+					m_controlledPatientSegments[patientCount - m_controlledPatientsStartIndex].SetActive(true);
+					m_controlledPatientSegments[patientCount - m_controlledPatientsStartIndex].GetComponent<ControlledPatientPortraitSegmentController>().UpdatePatient(character, m_controlledPatientsShowDiagnoses, false);
 				}
-				num++;
+				patientCount++;
 			}
 		}
-		m_controlledPatientCount = num;
-		while (num - m_controlledPatientsStartIndex <= 0 && m_controlledPatientsStartIndex > 0)
+		m_controlledPatientCount = patientCount;
+		while (patientCount - m_controlledPatientsStartIndex <= 0 && m_controlledPatientsStartIndex > 0)
 		{
 			m_controlledPatientsStartIndex -= 8;
 		}
 		// If the list shrank to or below the current page, the page is stepped back above; the
 		// i >= 0 guard keeps a negative start from indexing out of range.
-		for (int i = num - m_controlledPatientsStartIndex; i < m_controlledPatientSegments.Count; i++)
+		for (int i = patientCount - m_controlledPatientsStartIndex; i < m_controlledPatientSegments.Count; i++)
 		{
 			if (i >= 0)
 			{
 				m_controlledPatientSegments[i].SetActive(false);
 			}
 		}
-		m_controlledPatientsHeadingWarningIcon.SetActive(flag || flag2);
-		if (flag)
+		m_controlledPatientsHeadingWarningIcon.SetActive(anyCritical || anyWaitingForPlayer);
+		if (anyCritical)
 		{
 			m_controlledPatientsHeadingWarningIcon.GetComponent<IconController>().SetIcon(170);
 		}
-		else if (flag2)
+		else if (anyWaitingForPlayer)
 		{
 			m_controlledPatientsHeadingWarningIcon.GetComponent<IconController>().SetIcon(169);
 		}
-		int num2 = (int)(UISettings.Instance.ICON_PULSE_SCALE * (float)Math.Sin(m_animationTime * UISettings.Instance.ICON_PULSE_FREQUENCY)) / 2 * 2;
-		int num3 = 30;
-		m_controlledPatientsHeadingWarningIcon.GetComponentInChildren<Image>().rectTransform.sizeDelta = new Vector3(num3 + num2, num3 + num2, 1f);
+		int pulseOffset = (int)(UISettings.Instance.ICON_PULSE_SCALE * (float)Math.Sin(m_animationTime * UISettings.Instance.ICON_PULSE_FREQUENCY)) / 2 * 2;
+		int iconSize = 30;
+		m_controlledPatientsHeadingWarningIcon.GetComponentInChildren<Image>().rectTransform.sizeDelta = new Vector3(iconSize + pulseOffset, iconSize + pulseOffset, 1f);
 	}
 }

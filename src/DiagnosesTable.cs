@@ -76,26 +76,26 @@ public class DiagnosesTable : MonoBehaviour, TableSelectionListener
 		// With no patient assigned the table is left as it is.
 		if (this.m_patient != null)
 		{
-			TableController component = base.gameObject.GetComponent<TableController>();
+			TableController tableController = base.gameObject.GetComponent<TableController>();
 			int count = this.m_patient.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.m_possibleDiagnoses.Count;
 			// Visible rows are capped at the controller's maximum; DataCount keeps the full count
 			// so the rest can be reached by scrolling.
-			int num = global::System.Math.Min(count, base.gameObject.GetComponent<TableController>().MaxRowCount);
+			int visibleRowCount = global::System.Math.Min(count, base.gameObject.GetComponent<TableController>().MaxRowCount);
 			// Rows are torn down and rebuilt only when the visible count changes, not every frame.
-			if (num != component.RowCount)
+			if (visibleRowCount != tableController.RowCount)
 			{
-				component.Destroy();
-				component.RowCount = num;
-				component.CreateRows();
+				tableController.Destroy();
+				tableController.RowCount = visibleRowCount;
+				tableController.CreateRows();
 			}
-			component.DataCount = count;
+			tableController.DataCount = count;
 			this.FillData();
 		}
 	}
 
 	private void FillData()
 	{
-		TableController component = base.GetComponent<TableController>();
+		TableController tableController = base.GetComponent<TableController>();
 		MedicalCondition medicalCondition = this.m_patient.GetComponent<BehaviorPatient>().m_state.m_medicalCondition;
 		List<PossibleDiagnosis> possibleDiagnoses = medicalCondition.m_possibleDiagnoses;
 		// The list is reused across frames to avoid allocating a new one on every Update.
@@ -110,95 +110,92 @@ public class DiagnosesTable : MonoBehaviour, TableSelectionListener
 		// Works on a copy so sorting never reorders the patient's own list of possible diagnoses.
 		this.m_diagnosesToSort.AddRange(possibleDiagnoses);
 		this.SortTableRows();
-		int num = 0;
+		int dataIndex = 0;
 		foreach (PossibleDiagnosis diagnose in this.m_diagnosesToSort)
 		{
 			// Data rows can outnumber visible rows (the table scrolls), so a data index with no
 			// visible row gives -1 and is skipped while still advancing the data index.
-			int rowIndexForDataRow = component.GetRowIndexForDataRow(num);
+			int rowIndexForDataRow = tableController.GetRowIndexForDataRow(dataIndex);
 			if (rowIndexForDataRow == -1)
 			{
-				num++;
+				dataIndex++;
 			}
 			else
 			{
 				GameDBMedicalCondition entry = diagnose.m_diagnosis.Entry;
-				component.GetItem(rowIndexForDataRow, 0).m_gameObject.GetComponentInChildren<Text>().text = StringTable.GetInstance().GetLocalizedText(diagnose.m_diagnosis.Entry);
+				tableController.GetItem(rowIndexForDataRow, 0).m_gameObject.GetComponentInChildren<Text>().text = StringTable.GetInstance().GetLocalizedText(diagnose.m_diagnosis.Entry);
 				if (entry.CustomIconBigAssetRef != null)
 				{
-					component.GetItem(rowIndexForDataRow, 0).m_gameObject.GetComponentInChildren<Image>().sprite = IconManager.Instance.GetIcon(entry.CustomIconBigAssetRef.XmlID);
+					tableController.GetItem(rowIndexForDataRow, 0).m_gameObject.GetComponentInChildren<Image>().sprite = IconManager.Instance.GetIcon(entry.CustomIconBigAssetRef.XmlID);
 				}
 				else
 				{
-					component.GetItem(rowIndexForDataRow, 0).m_gameObject.GetComponentInChildren<Image>().sprite = IconManager.Instance.GetIcon(entry.IconIndex);
+					tableController.GetItem(rowIndexForDataRow, 0).m_gameObject.GetComponentInChildren<Image>().sprite = IconManager.Instance.GetIcon(entry.IconIndex);
 				}
-				component.GetItem(rowIndexForDataRow, 0).m_gameObject.GetComponentInChildren<Image>().color = this.GetColor(entry);
-				bool flag = SymptomsPanelController.DLCHardCoreModeCheck(Hospital.Instance.m_state.m_diagnosePercentageAll, Hospital.Instance.m_state.m_diagnosePercentageControlled, this.m_patient.GetComponent<BehaviorPatient>().GetControlMode() == PatientControlMode.PlayerControl, this.m_patient.GetComponent<BehaviorPatient>().m_state.m_doctor);
+				tableController.GetItem(rowIndexForDataRow, 0).m_gameObject.GetComponentInChildren<Image>().color = this.GetColor(entry);
 				// In the hard mode only a certain (100%) diagnosis shows a number; anything less
 				// shows "?".
-				if (flag && diagnose.m_probability < 100f)
+				if (SymptomsPanelController.DLCHardCoreModeCheck(Hospital.Instance.m_state.m_diagnosePercentageAll, Hospital.Instance.m_state.m_diagnosePercentageControlled, this.m_patient.GetComponent<BehaviorPatient>().GetControlMode() == PatientControlMode.PlayerControl, this.m_patient.GetComponent<BehaviorPatient>().m_state.m_doctor) && diagnose.m_probability < 100f)
 				{
-					component.GetItem(rowIndexForDataRow, 1).m_gameObject.GetComponentInChildren<Text>().text = "?";
+					tableController.GetItem(rowIndexForDataRow, 1).m_gameObject.GetComponentInChildren<Text>().text = "?";
 				}
 				else
 				{
 					// Adding 0.5 before the int cast rounds to nearest, e.g. 42.6 becomes 43.1 and
 					// shows 43%; the cap keeps 99.7 from showing 100.2 truncated as 100 only by
 					// luck, clamping any overshoot to 100.
-					float num2 = diagnose.m_probabilityWeighted + 0.5f;
-					if (num2 > 100f)
+					float shownProbability = diagnose.m_probabilityWeighted + 0.5f;
+					if (shownProbability > 100f)
 					{
-						num2 = 100f;
+						shownProbability = 100f;
 					}
-					component.GetItem(rowIndexForDataRow, 1).m_gameObject.GetComponentInChildren<Text>().text = (int)num2 + "%";
+					tableController.GetItem(rowIndexForDataRow, 1).m_gameObject.GetComponentInChildren<Text>().text = (int)shownProbability + "%";
 				}
-				component.GetItem(rowIndexForDataRow, 2).m_gameObject.GetComponentInChildren<Text>().text = StringTable.GetInstance().GetLocalizedText(entry.DepartmentRef.Entry);
+				tableController.GetItem(rowIndexForDataRow, 2).m_gameObject.GetComponentInChildren<Text>().text = StringTable.GetInstance().GetLocalizedText(entry.DepartmentRef.Entry);
 				if (entry.DepartmentRef.Entry.CustomIcon_2_LightBackgroundAssetRef != null)
 				{
-					component.GetItem(rowIndexForDataRow, 2).m_gameObject.GetComponentInChildren<Image>().sprite = IconManager.Instance.GetIcon(entry.DepartmentRef.Entry.CustomIcon_2_LightBackgroundAssetRef.XmlID);
+					tableController.GetItem(rowIndexForDataRow, 2).m_gameObject.GetComponentInChildren<Image>().sprite = IconManager.Instance.GetIcon(entry.DepartmentRef.Entry.CustomIcon_2_LightBackgroundAssetRef.XmlID);
 				}
 				else
 				{
 					// Without a custom icon the department's light-background icon is taken as
 					// IconID plus 2.
-					component.GetItem(rowIndexForDataRow, 2).m_gameObject.GetComponentInChildren<Image>().sprite = IconManager.Instance.GetIcon(entry.DepartmentRef.Entry.IconID + 2);
+					tableController.GetItem(rowIndexForDataRow, 2).m_gameObject.GetComponentInChildren<Image>().sprite = IconManager.Instance.GetIcon(entry.DepartmentRef.Entry.IconID + 2);
 				}
-				component.GetItem(rowIndexForDataRow, 3).m_gameObject.GetComponentInChildren<Text>().text = "$" + entry.InsurancePayment;
-				component.GetItem(rowIndexForDataRow, 3).m_gameObject.GetComponentInChildren<Image>().sprite = IconManager.Instance.GetIcon(207);
-				component.GetItem(rowIndexForDataRow, 4).m_gameObject.GetComponentInChildren<Text>().text = StringTable.GetInstance().GetLocalizedText(entry.GetMainSymptom().Treatments[0].Entry);
+				tableController.GetItem(rowIndexForDataRow, 3).m_gameObject.GetComponentInChildren<Text>().text = "$" + entry.InsurancePayment;
+				tableController.GetItem(rowIndexForDataRow, 3).m_gameObject.GetComponentInChildren<Image>().sprite = IconManager.Instance.GetIcon(207);
+				tableController.GetItem(rowIndexForDataRow, 4).m_gameObject.GetComponentInChildren<Text>().text = StringTable.GetInstance().GetLocalizedText(entry.GetMainSymptom().Treatments[0].Entry);
 				if (entry.GetMainSymptom().Treatments[0].Entry.CustomIconBigAssetRef != null)
 				{
-					component.GetItem(rowIndexForDataRow, 4).m_gameObject.GetComponentInChildren<Image>().sprite = IconManager.Instance.GetIcon(entry.GetMainSymptom().Treatments[0].Entry.CustomIconBigAssetRef.XmlID);
+					tableController.GetItem(rowIndexForDataRow, 4).m_gameObject.GetComponentInChildren<Image>().sprite = IconManager.Instance.GetIcon(entry.GetMainSymptom().Treatments[0].Entry.CustomIconBigAssetRef.XmlID);
 				}
 				else
 				{
-					component.GetItem(rowIndexForDataRow, 4).m_gameObject.GetComponentInChildren<Image>().sprite = IconManager.Instance.GetIcon(entry.GetMainSymptom().Treatments[0].Entry.IconIndex);
+					tableController.GetItem(rowIndexForDataRow, 4).m_gameObject.GetComponentInChildren<Image>().sprite = IconManager.Instance.GetIcon(entry.GetMainSymptom().Treatments[0].Entry.IconIndex);
 				}
-				component.GetItem(rowIndexForDataRow, 4).m_gameObject.GetComponentInChildren<Image>().color = UISettings.Instance.SYMPTOM_COLOR_DARK_GRAY;
-				TableItemIconList tableItemIconList = (TableItemIconList)component.GetItem(rowIndexForDataRow, 5);
-				int num3 = 0;
+				tableController.GetItem(rowIndexForDataRow, 4).m_gameObject.GetComponentInChildren<Image>().color = UISettings.Instance.SYMPTOM_COLOR_DARK_GRAY;
+				TableItemIconList tableItemIconList = (TableItemIconList)tableController.GetItem(rowIndexForDataRow, 5);
+				int iconSlot = 0;
 				// First pass draws only the symptoms the patient visibly shows, in their own
 				// symptom colour, starting at slot 0.
 				for (int i = 0; i < entry.Symptoms.Length; i++)
 				{
-					bool flag2 = medicalCondition.HasVisibleSymptom(entry.Symptoms[i].GameDBSymptomRef.Entry);
-					if (flag2)
+					if (medicalCondition.HasVisibleSymptom(entry.Symptoms[i].GameDBSymptomRef.Entry))
 					{
 						Color symptomColor = Symptom.GetSymptomColor(entry.Symptoms[i].GameDBSymptomRef.Entry);
 						if (entry.Symptoms[i].GameDBSymptomRef.Entry.CustomIconSmallAssetRef != null)
 						{
-							tableItemIconList.SetIcon(num3, entry.Symptoms[i].GameDBSymptomRef.Entry.CustomIconSmallAssetRef.XmlID, symptomColor);
+							tableItemIconList.SetIcon(iconSlot, entry.Symptoms[i].GameDBSymptomRef.Entry.CustomIconSmallAssetRef.XmlID, symptomColor);
 						}
 						else
 						{
-							tableItemIconList.SetIcon(num3, entry.Symptoms[i].GameDBSymptomRef.Entry.IconIndex, symptomColor);
+							tableItemIconList.SetIcon(iconSlot, entry.Symptoms[i].GameDBSymptomRef.Entry.IconIndex, symptomColor);
 						}
-						tableItemIconList.m_icons[num3].GetComponent<IconController>().Update();
-						tableItemIconList.SetHoverTooltip(num3);
-						if (tableItemIconList.m_icons[num3].GetComponent<HoverTooltipDelay>() != null)
+						tableItemIconList.m_icons[iconSlot].GetComponent<IconController>().Update();
+						tableItemIconList.SetHoverTooltip(iconSlot);
+						if (tableItemIconList.m_icons[iconSlot].GetComponent<HoverTooltipDelay>() != null)
 						{
-							HoverTooltipDelay component2 = tableItemIconList.m_icons[num3].GetComponent<HoverTooltipDelay>();
-							if (component2.ShouldShowToolTip())
+							if (tableItemIconList.m_icons[iconSlot].GetComponent<HoverTooltipDelay>().ShouldShowToolTip())
 							{
 								// Refreshes the shared symptom tooltip each frame while the cursor
 								// rests on this icon, so its content follows the icon under it
@@ -206,7 +203,7 @@ public class DiagnosesTable : MonoBehaviour, TableSelectionListener
 								TooltipManager.Instance.GetTooltipComponent<TooltipSymptom>().UpdateData(entry.Symptoms[i].GameDBSymptomRef.Entry, this.GetHazardIcon(entry.Symptoms[i].GameDBSymptomRef.Entry), this.GetHazardLocalizationID(entry.Symptoms[i].GameDBSymptomRef.Entry), this.GetMobilityLocalizationID(entry.Symptoms[i].GameDBSymptomRef.Entry), false, false, Color.white);
 							}
 						}
-						num3++;
+						iconSlot++;
 					}
 				}
 				// Second pass places the not-yet-visible symptoms after the visible ones, in gray,
@@ -214,39 +211,37 @@ public class DiagnosesTable : MonoBehaviour, TableSelectionListener
 				// list.
 				for (int j = 0; j < entry.Symptoms.Length; j++)
 				{
-					bool flag3 = medicalCondition.HasVisibleSymptom(entry.Symptoms[j].GameDBSymptomRef.Entry);
-					if (!flag3)
+					if (!medicalCondition.HasVisibleSymptom(entry.Symptoms[j].GameDBSymptomRef.Entry))
 					{
-						Color uilightGray = UISettings.Instance.SYMPTOM_COLOR_DARK_GRAY;
+						Color hiddenSymptomColor = UISettings.Instance.SYMPTOM_COLOR_DARK_GRAY;
 						if (entry.Symptoms[j].GameDBSymptomRef.Entry.CustomIconSmallAssetRef != null)
 						{
-							tableItemIconList.SetIcon(num3, entry.Symptoms[j].GameDBSymptomRef.Entry.CustomIconSmallAssetRef.XmlID, uilightGray);
+							tableItemIconList.SetIcon(iconSlot, entry.Symptoms[j].GameDBSymptomRef.Entry.CustomIconSmallAssetRef.XmlID, hiddenSymptomColor);
 						}
 						else
 						{
-							tableItemIconList.SetIcon(num3, entry.Symptoms[j].GameDBSymptomRef.Entry.IconIndex, uilightGray);
+							tableItemIconList.SetIcon(iconSlot, entry.Symptoms[j].GameDBSymptomRef.Entry.IconIndex, hiddenSymptomColor);
 						}
 						// The bounds check comes after SetIcon, so SetIcon is already called with
 						// an index past the icon array when a diagnosis has too many symptoms.
 						// Only the icon update and tooltip wiring are skipped.
-						if (num3 >= tableItemIconList.m_icons.Length)
+						if (iconSlot >= tableItemIconList.m_icons.Length)
 						{
 							Debug.LogError("Diagnosis has more symptoms than what can fit to diagnosis table!");
 						}
 						else
 						{
-							tableItemIconList.m_icons[num3].GetComponent<IconController>().Update();
-							tableItemIconList.SetHoverTooltip(num3);
-							if (tableItemIconList.m_icons[num3].GetComponent<HoverTooltipDelay>() != null)
+							tableItemIconList.m_icons[iconSlot].GetComponent<IconController>().Update();
+							tableItemIconList.SetHoverTooltip(iconSlot);
+							if (tableItemIconList.m_icons[iconSlot].GetComponent<HoverTooltipDelay>() != null)
 							{
-								HoverTooltipDelay component3 = tableItemIconList.m_icons[num3].GetComponent<HoverTooltipDelay>();
-								if (component3.ShouldShowToolTip())
+								if (tableItemIconList.m_icons[iconSlot].GetComponent<HoverTooltipDelay>().ShouldShowToolTip())
 								{
 									TooltipManager.Instance.GetTooltipComponent<TooltipSymptom>().UpdateData(entry.Symptoms[j].GameDBSymptomRef.Entry, this.GetHazardIcon(entry.Symptoms[j].GameDBSymptomRef.Entry), this.GetHazardLocalizationID(entry.Symptoms[j].GameDBSymptomRef.Entry), this.GetMobilityLocalizationID(entry.Symptoms[j].GameDBSymptomRef.Entry), false, false, Color.white);
 								}
 							}
 						}
-						num3++;
+						iconSlot++;
 					}
 				}
 				// Slots from the diagnosis's symptom count up to 22 are cleared and hidden so
@@ -258,7 +253,7 @@ public class DiagnosesTable : MonoBehaviour, TableSelectionListener
 					tableItemIconList.SetIcon(k, -1, Color.black);
 					tableItemIconList.m_icons[k].SetActive(false);
 				}
-				num++;
+				dataIndex++;
 			}
 		}
 	}
@@ -301,8 +296,7 @@ public class DiagnosesTable : MonoBehaviour, TableSelectionListener
 
 	private void SortNames()
 	{
-		TableController component = base.GetComponent<TableController>();
-		TableController.SortingOrder sortingOrder = component.m_sortingOrder;
+		TableController.SortingOrder sortingOrder = base.GetComponent<TableController>().m_sortingOrder;
 		if (sortingOrder != TableController.SortingOrder.ASCENDING)
 		{
 			if (sortingOrder == TableController.SortingOrder.DESCENDING)
@@ -320,8 +314,7 @@ public class DiagnosesTable : MonoBehaviour, TableSelectionListener
 
 	private void SortProbability()
 	{
-		TableController component = base.GetComponent<TableController>();
-		TableController.SortingOrder sortingOrder = component.m_sortingOrder;
+		TableController.SortingOrder sortingOrder = base.GetComponent<TableController>().m_sortingOrder;
 		if (sortingOrder != TableController.SortingOrder.ASCENDING)
 		{
 			if (sortingOrder == TableController.SortingOrder.DESCENDING)
@@ -339,8 +332,7 @@ public class DiagnosesTable : MonoBehaviour, TableSelectionListener
 
 	private void SortDepartment()
 	{
-		TableController component = base.GetComponent<TableController>();
-		TableController.SortingOrder sortingOrder = component.m_sortingOrder;
+		TableController.SortingOrder sortingOrder = base.GetComponent<TableController>().m_sortingOrder;
 		if (sortingOrder != TableController.SortingOrder.ASCENDING)
 		{
 			if (sortingOrder == TableController.SortingOrder.DESCENDING)
@@ -356,8 +348,7 @@ public class DiagnosesTable : MonoBehaviour, TableSelectionListener
 
 	private void SortInsurance()
 	{
-		TableController component = base.GetComponent<TableController>();
-		TableController.SortingOrder sortingOrder = component.m_sortingOrder;
+		TableController.SortingOrder sortingOrder = base.GetComponent<TableController>().m_sortingOrder;
 		if (sortingOrder != TableController.SortingOrder.ASCENDING)
 		{
 			if (sortingOrder == TableController.SortingOrder.DESCENDING)
@@ -373,8 +364,7 @@ public class DiagnosesTable : MonoBehaviour, TableSelectionListener
 
 	private void SortTreatment()
 	{
-		TableController component = base.GetComponent<TableController>();
-		TableController.SortingOrder sortingOrder = component.m_sortingOrder;
+		TableController.SortingOrder sortingOrder = base.GetComponent<TableController>().m_sortingOrder;
 		if (sortingOrder != TableController.SortingOrder.ASCENDING)
 		{
 			if (sortingOrder == TableController.SortingOrder.DESCENDING)
@@ -392,8 +382,7 @@ public class DiagnosesTable : MonoBehaviour, TableSelectionListener
 
 	private void SortSymptoms()
 	{
-		TableController component = base.GetComponent<TableController>();
-		TableController.SortingOrder sortingOrder = component.m_sortingOrder;
+		TableController.SortingOrder sortingOrder = base.GetComponent<TableController>().m_sortingOrder;
 		if (sortingOrder != TableController.SortingOrder.ASCENDING)
 		{
 			if (sortingOrder == TableController.SortingOrder.DESCENDING)

@@ -69,49 +69,49 @@ public partial class CharacterRenderer
 
 	public void Destroy()
 	{
-		foreach (RendererObject value in m_characterRendererObjects.Values)
+		foreach (RendererObject rendererObject in m_characterRendererObjects.Values)
 		{
-			if (value != null)
+			if (rendererObject != null)
 			{
-				value.Destroy();
+				rendererObject.Destroy();
 			}
 		}
 		m_characterRendererObjects.Clear();
-		foreach (RendererObject value2 in m_characterBackRendererObjects.Values)
+		foreach (RendererObject legsRendererObject in m_characterBackRendererObjects.Values)
 		{
-			if (value2 != null)
+			if (legsRendererObject != null)
 			{
-				value2.Destroy();
+				legsRendererObject.Destroy();
 			}
 		}
 		m_characterBackRendererObjects.Clear();
-		foreach (PortraitBubble value3 in m_labProcedureBubbles.Values)
+		foreach (PortraitBubble labProcedureBubble in m_labProcedureBubbles.Values)
 		{
-			if (value3.m_bubble != null)
+			if (labProcedureBubble.m_bubble != null)
 			{
-				value3.m_bubble.Destroy();
+				labProcedureBubble.m_bubble.Destroy();
 			}
-			if (value3.m_portrait != null)
+			if (labProcedureBubble.m_portrait != null)
 			{
-				value3.m_portrait.Destroy();
+				labProcedureBubble.m_portrait.Destroy();
 			}
 		}
 		m_labProcedureBubbles.Clear();
-		foreach (PortraitBubble value4 in m_reservationBubbles.Values)
+		foreach (PortraitBubble reservationBubble in m_reservationBubbles.Values)
 		{
-			if (value4.m_bubble != null)
+			if (reservationBubble.m_bubble != null)
 			{
-				value4.m_bubble.Destroy();
+				reservationBubble.m_bubble.Destroy();
 			}
-			if (value4.m_portrait != null)
+			if (reservationBubble.m_portrait != null)
 			{
-				value4.m_portrait.Destroy();
+				reservationBubble.m_portrait.Destroy();
 			}
 		}
 		m_reservationBubbles.Clear();
-		foreach (GameObject value5 in m_DEBUG_connectionHighlights.Values)
+		foreach (GameObject connectionHighlight in m_DEBUG_connectionHighlights.Values)
 		{
-			UnityEngine.Object.DestroyImmediate(value5);
+			UnityEngine.Object.DestroyImmediate(connectionHighlight);
 		}
 		m_DEBUG_connectionHighlights.Clear();
 	}
@@ -124,8 +124,8 @@ public partial class CharacterRenderer
 		m_renderedCharacters = 0;
 		// The filter states are read from the database once per frame here, rather than once per
 		// character, and only when this entry exists.
-		bool flag = Database.Instance.GetEntry<GameDBTweakableInt>("DLC_DOC_MODE_MODE_ENABLED") != null;
-		if (flag)
+		bool enableHighlighting = Database.Instance.GetEntry<GameDBTweakableInt>("DLC_DOC_MODE_MODE_ENABLED") != null;
+		if (enableHighlighting)
 		{
 			CacheCharacterFilters();
 		}
@@ -135,7 +135,7 @@ public partial class CharacterRenderer
 			// the floor is still drawn and the reservation bubble step below still runs.
 			try
 			{
-				RenderCharacter(character, floorRenderData, floor, lightMap, flag);
+				RenderCharacter(character, floorRenderData, floor, lightMap, enableHighlighting);
 			}
 			catch (Exception exception)
 			{
@@ -153,7 +153,7 @@ public partial class CharacterRenderer
 		// The character being hired follows the mouse tile on the current floor. It is drawn with
 		// force so it shows even when it is hidden or not dirty, and it is lifted by the floor's
 		// height.
-		if (HiringManager.Instance.HiredCharacter != null && (object)floor == Hospital.Instance.GetCurrentFloor())
+		if (HiringManager.Instance.HiredCharacter != null && floor == Hospital.Instance.GetCurrentFloor())
 		{
 			HiringManager.Instance.HiredCharacter.GetComponent<WalkComponent>().ForceWorldPosition(MapEditorUIController.Instance.m_mouseTilePosition.m_x, MapEditorUIController.Instance.m_mouseTilePosition.m_y);
 			HiringManager.Instance.HiredCharacter.GetComponent<AnimModelComponent>().SetDirection(Direction.SW);
@@ -189,19 +189,19 @@ public partial class CharacterRenderer
 			return;
 		}
 		// In the other modes, any bubble that would show on this floor is torn down.
-		foreach (LabProcedure labProcedure2 in LabProcedureManager.Instance.m_labProcedures)
+		foreach (LabProcedure labProcedure in LabProcedureManager.Instance.m_labProcedures)
 		{
-			if (labProcedure2.ShouldShowBubble(floorRenderData.m_floorIndex) && m_labProcedureBubbles.ContainsKey(labProcedure2))
+			if (labProcedure.ShouldShowBubble(floorRenderData.m_floorIndex) && m_labProcedureBubbles.ContainsKey(labProcedure))
 			{
-				if (m_labProcedureBubbles[labProcedure2].m_bubble != null)
+				if (m_labProcedureBubbles[labProcedure].m_bubble != null)
 				{
-					m_labProcedureBubbles[labProcedure2].m_bubble.Destroy();
+					m_labProcedureBubbles[labProcedure].m_bubble.Destroy();
 				}
-				if (m_labProcedureBubbles[labProcedure2].m_portrait != null)
+				if (m_labProcedureBubbles[labProcedure].m_portrait != null)
 				{
-					m_labProcedureBubbles[labProcedure2].m_portrait.Destroy();
+					m_labProcedureBubbles[labProcedure].m_portrait.Destroy();
 				}
-				m_labProcedureBubbles.Remove(labProcedure2);
+				m_labProcedureBubbles.Remove(labProcedure);
 			}
 		}
 	}
@@ -284,29 +284,28 @@ public partial class CharacterRenderer
 	private void RenderCharacter(Entity character, FloorRenderData floorRenderData, Floor floor, LightMap2DUnity lightMap, bool enableHighlighting, bool force = false, float yOffset = 0f)
 	{
 		// Hidden characters still get their objects in the editor. There they are drawn at the
-		// minimum opacity num instead of their fade opacity.
-		bool flag = !force && character.GetComponent<Behavior>().IsHidden();
-		bool flag2 = IsInViewForFloor(character, floorRenderData, floor);
+		// minimum opacity (minOpacity) instead of their fade opacity.
+		bool isHidden = !force && character.GetComponent<Behavior>().IsHidden();
+		bool isOnVisibleFloor = IsInViewForFloor(character, floorRenderData, floor);
 		if (character.IsDirty() || force)
 		{
-			Vector3 vector = new Vector3(1f, 1f, 1f);
-			bool flag3 = false;
-			WalkComponent component = character.GetComponent<WalkComponent>();
+			Vector3 highlightColor = new Vector3(1f, 1f, 1f);
+			bool desaturated = false;
+			WalkComponent walkComponent = character.GetComponent<WalkComponent>();
 			RendererObject objectForCharacter = GetObjectForCharacter(character, lightMap);
-			objectForCharacter.m_gameObject.SetActive((!flag || Application.isEditor) && flag2);
+			objectForCharacter.m_gameObject.SetActive((!isHidden || Application.isEditor) && isOnVisibleFloor);
 			RendererObject legsObjectForCharacter = GetLegsObjectForCharacter(character, lightMap);
 			// The legs object is only active while lying, because only then are the body and legs
 			// drawn as two meshes with their own depth.
-			legsObjectForCharacter.m_gameObject.SetActive((!flag || Application.isEditor) && flag2 && component.m_state.m_lying);
-			if ((flag && !Application.isEditor) || !flag2)
+			legsObjectForCharacter.m_gameObject.SetActive((!isHidden || Application.isEditor) && isOnVisibleFloor && walkComponent.m_state.m_lying);
+			if ((isHidden && !Application.isEditor) || !isOnVisibleFloor)
 			{
 				return;
 			}
 			// This is the minimum opacity: 0.1 in the editor so hidden characters stay faintly
 			// visible, and 0 in builds.
-			float num = ((!Application.isEditor) ? 0f : 0.1f);
-			int num2 = ((character == HiringManager.Instance.HiredCharacter) ? 1 : 0);
-			if (num2 != 0)
+			float minOpacity = ((!Application.isEditor) ? 0f : 0.1f);
+			if (character == HiringManager.Instance.HiredCharacter)
 			{
 				// The hired character is taken out of the characters folder so it can follow the
 				// mouse across floors. Every other character is put back under the folder.
@@ -317,30 +316,30 @@ public partial class CharacterRenderer
 				objectForCharacter.m_gameObject.transform.SetParent(m_sceneCharactersFolder.transform);
 			}
 			UpdateSpeechBubble(character, lightMap);
-			AnimModelComponent component2 = character.GetComponent<AnimModelComponent>();
-			UseComponent component3 = character.GetComponent<UseComponent>();
+			AnimModelComponent animModelComponent = character.GetComponent<AnimModelComponent>();
+			UseComponent useComponent = character.GetComponent<UseComponent>();
 			// The animation and mesh are rebuilt only when the character is on screen, but the
 			// position below is set either way.
 			if (IsInView(objectForCharacter.m_gameObject, character) || force)
 			{
 				m_renderedCharacters++;
-				if (!flag)
+				if (!isHidden)
 				{
-					component2.UpdateAnim();
+					animModelComponent.UpdateAnim();
 				}
-				bool flag4 = false;
-				bool flag5 = false;
+				bool isUnderProcedure = false;
+				bool isInvalidPlacement = false;
 				if (SettingsManager.Instance.m_debugSettings.m_highlightCharactersUnderProcedures.m_value)
 				{
-					BehaviorNurse component4 = character.GetComponent<BehaviorNurse>();
-					BehaviorPatient component5 = character.GetComponent<BehaviorPatient>();
-					if (component4 != null && component4.m_state.m_nurseState == NurseState.OverridenByProcedureScript)
+					BehaviorNurse nurse = character.GetComponent<BehaviorNurse>();
+					BehaviorPatient patient = character.GetComponent<BehaviorPatient>();
+					if (nurse != null && nurse.m_state.m_nurseState == NurseState.OverridenByProcedureScript)
 					{
-						flag4 = true;
+						isUnderProcedure = true;
 					}
-					else if (component5 != null && character.GetComponent<ProcedureComponent>().IsBusy())
+					else if (patient != null && character.GetComponent<ProcedureComponent>().IsBusy())
 					{
-						flag4 = true;
+						isUnderProcedure = true;
 					}
 				}
 				// The forced, hired character is tinted red when the mouse tile is blocked,
@@ -353,151 +352,148 @@ public partial class CharacterRenderer
 					{
 						if (floor.IsAnyBlockingObjectAt(currentTile) || floor.IsOutdoors(currentTile) || (floor.m_roomTiles[currentTile.m_x, currentTile.m_y] != null && !floor.m_roomTiles[currentTile.m_x, currentTile.m_y].GetEquipmentOk()))
 						{
-							flag5 = true;
+							isInvalidPlacement = true;
 						}
 					}
 				}
 				// The position is normalised to 0..1 across the floor. For example, (32, 16) on a
 				// 64x64 floor gives (0.5, 0.25).
-				Vector2 lightmapTexCoord = new Vector2(component.m_state.m_currentPosition.m_x / (float)floor.Size.m_x, component.m_state.m_currentPosition.m_y / (float)floor.Size.m_y);
+				Vector2 lightmapTexCoord = new Vector2(walkComponent.m_state.m_currentPosition.m_x / floor.Size.m_x, walkComponent.m_state.m_currentPosition.m_y / floor.Size.m_y);
 				// Lying SE or SW needs double-sided geometry.
-				bool doubleSided = component2.GetRotatedDirection() == Direction.LyingSE || component2.GetRotatedDirection() == Direction.LyingSW;
+				bool doubleSided = animModelComponent.GetRotatedDirection() == Direction.LyingSE || animModelComponent.GetRotatedDirection() == Direction.LyingSW;
 				if (enableHighlighting)
 				{
-					UpdateHighlighting(character, out vector, out flag3);
+					UpdateHighlighting(character, out highlightColor, out desaturated);
 				}
 				if (MapEditorUIController.Instance != null && MapEditorUIController.Instance.m_hoverOverObject == character)
 				{
 					// The hovered character is brightened by 25% on each channel. For example, a
 					// colour of 1 becomes 1.25.
-					vector = new Vector3(vector.x * 1.25f, vector.y * 1.25f, vector.z * 1.25f);
+					highlightColor = new Vector3(highlightColor.x * 1.25f, highlightColor.y * 1.25f, highlightColor.z * 1.25f);
 				}
 				// Leg-wound animations are detected by the "_wound_leg" substring in the animation
 				// ID.
-				bool isWoundLeg = !string.IsNullOrEmpty(component2.m_state.m_currentAnimationID) && component2.m_state.m_currentAnimationID.Contains("_wound_leg");
+				bool isWoundLeg = !string.IsNullOrEmpty(animModelComponent.m_state.m_currentAnimationID) && animModelComponent.m_state.m_currentAnimationID.Contains("_wound_leg");
 				// The procedure highlight takes priority over the validation highlight, and both
 				// replace the normal highlight colour.
-				if (flag4)
+				if (isUnderProcedure)
 				{
-					AnimatedModelRenderer.Instance.CreateGeometry(portrait: false, component2, objectForCharacter, 2f, sm_procedureHighlightColor, flag ? num : Math.Max(num, component2.m_state.m_fadeOpacity), component2.IsMirrored(), lightMap.m_texture, lightmapTexCoord, component.m_state.m_lying ? (doubleSided ? AnimatedModelRendererFilter.NO_LEGS_HEAD_TO_CAMERA : AnimatedModelRendererFilter.NO_LEGS) : AnimatedModelRendererFilter.ALL, flag3, isWoundLeg);
+					AnimatedModelRenderer.Instance.CreateGeometry(portrait: false, animModelComponent, objectForCharacter, 2f, sm_procedureHighlightColor, isHidden ? minOpacity : Math.Max(minOpacity, animModelComponent.m_state.m_fadeOpacity), animModelComponent.IsMirrored(), lightMap.m_texture, lightmapTexCoord, walkComponent.m_state.m_lying ? (doubleSided ? AnimatedModelRendererFilter.NO_LEGS_HEAD_TO_CAMERA : AnimatedModelRendererFilter.NO_LEGS) : AnimatedModelRendererFilter.ALL, desaturated, isWoundLeg);
 				}
-				else if (flag5)
+				else if (isInvalidPlacement)
 				{
-					AnimatedModelRenderer.Instance.CreateGeometry(portrait: false, component2, objectForCharacter, 2f, sm_validationHighlightColor, flag ? num : Math.Max(num, component2.m_state.m_fadeOpacity), component2.IsMirrored(), lightMap.m_texture, lightmapTexCoord, component.m_state.m_lying ? (doubleSided ? AnimatedModelRendererFilter.NO_LEGS_HEAD_TO_CAMERA : AnimatedModelRendererFilter.NO_LEGS) : AnimatedModelRendererFilter.ALL, flag3, isWoundLeg);
+					AnimatedModelRenderer.Instance.CreateGeometry(portrait: false, animModelComponent, objectForCharacter, 2f, sm_validationHighlightColor, isHidden ? minOpacity : Math.Max(minOpacity, animModelComponent.m_state.m_fadeOpacity), animModelComponent.IsMirrored(), lightMap.m_texture, lightmapTexCoord, walkComponent.m_state.m_lying ? (doubleSided ? AnimatedModelRendererFilter.NO_LEGS_HEAD_TO_CAMERA : AnimatedModelRendererFilter.NO_LEGS) : AnimatedModelRendererFilter.ALL, desaturated, isWoundLeg);
 				}
 				else
 				{
-					AnimatedModelRenderer.Instance.CreateGeometry(portrait: false, component2, objectForCharacter, 2f, vector, flag ? num : Math.Max(num, component2.m_state.m_fadeOpacity), component2.IsMirrored(), lightMap.m_texture, lightmapTexCoord, component.m_state.m_lying ? (doubleSided ? AnimatedModelRendererFilter.NO_LEGS_HEAD_TO_CAMERA : AnimatedModelRendererFilter.NO_LEGS) : AnimatedModelRendererFilter.ALL, flag3, isWoundLeg);
+					AnimatedModelRenderer.Instance.CreateGeometry(portrait: false, animModelComponent, objectForCharacter, 2f, highlightColor, isHidden ? minOpacity : Math.Max(minOpacity, animModelComponent.m_state.m_fadeOpacity), animModelComponent.IsMirrored(), lightMap.m_texture, lightmapTexCoord, walkComponent.m_state.m_lying ? (doubleSided ? AnimatedModelRendererFilter.NO_LEGS_HEAD_TO_CAMERA : AnimatedModelRendererFilter.NO_LEGS) : AnimatedModelRendererFilter.ALL, desaturated, isWoundLeg);
 				}
 			}
 			// Sitting, sitting down, and lying characters are placed relative to what they sit on
 			// rather than by their walk position alone.
-			if (component.m_state.m_objectSittingOn != null || (component.m_state.m_objectToSitOn != null && component.m_state.m_walkState == WalkState.SittingDown) || component.m_state.m_lying)
+			if (walkComponent.m_state.m_objectSittingOn != null || (walkComponent.m_state.m_objectToSitOn != null && walkComponent.m_state.m_walkState == WalkState.SittingDown) || walkComponent.m_state.m_lying)
 			{
-				if (!component.m_state.m_lying)
+				if (!walkComponent.m_state.m_lying)
 				{
 					// A seated character takes its x and y from its own position and its depth
 					// from the seat.
-					objectForCharacter.m_gameObject.transform.localPosition = GetAttachedPositionFixedZ(component, floor);
+					objectForCharacter.m_gameObject.transform.localPosition = GetAttachedPositionFixedZ(walkComponent, floor);
 				}
 				else
 				{
-					Vector2 lightmapTexCoord2 = new Vector2(component.m_state.m_currentPosition.m_x / (float)floor.Size.m_x, component.m_state.m_currentPosition.m_y / (float)floor.Size.m_y);
-					bool doubleSided2 = component2.GetRotatedDirection() == Direction.LyingSE || component2.GetRotatedDirection() == Direction.LyingSW;
-					bool flag6 = component2.m_state.m_currentAnimationID.Contains("_wound_leg");
+					Vector2 lightmapTexCoord = new Vector2(walkComponent.m_state.m_currentPosition.m_x / floor.Size.m_x, walkComponent.m_state.m_currentPosition.m_y / floor.Size.m_y);
+					bool doubleSided = animModelComponent.GetRotatedDirection() == Direction.LyingSE || animModelComponent.GetRotatedDirection() == Direction.LyingSW;
+					bool isWoundLeg = animModelComponent.m_state.m_currentAnimationID.Contains("_wound_leg");
 					// When lying, the legs are drawn as a separate mesh so they can be given a
 					// different depth from the body.
-					AnimatedModelRenderer.Instance.CreateGeometry(portrait: false, component2, legsObjectForCharacter, 2f, vector, flag ? num : Math.Max(num, component2.m_state.m_fadeOpacity), component2.IsMirrored(), lightMap.m_texture, lightmapTexCoord2, doubleSided2 ? AnimatedModelRendererFilter.LEGS_ONLY_HEAD_TO_CAMERA : AnimatedModelRendererFilter.LEGS_ONLY, flag3, flag6);
-					if (component.m_state.m_objectSittingOn != null)
+					AnimatedModelRenderer.Instance.CreateGeometry(portrait: false, animModelComponent, legsObjectForCharacter, 2f, highlightColor, isHidden ? minOpacity : Math.Max(minOpacity, animModelComponent.m_state.m_fadeOpacity), animModelComponent.IsMirrored(), lightMap.m_texture, lightmapTexCoord, doubleSided ? AnimatedModelRendererFilter.LEGS_ONLY_HEAD_TO_CAMERA : AnimatedModelRendererFilter.LEGS_ONLY, desaturated, isWoundLeg);
+					if (walkComponent.m_state.m_objectSittingOn != null)
 					{
-						legsObjectForCharacter.m_gameObject.transform.localPosition = GetAttachedPositionFixedZ(component, floor);
+						legsObjectForCharacter.m_gameObject.transform.localPosition = GetAttachedPositionFixedZ(walkComponent, floor);
 					}
 					else
 					{
-						GLib.Vector2f rotatedPositionInverse = IsometricCameraUtils.GetRotatedPositionInverse(component.m_state.m_worldPosition.x, component.m_state.m_worldPosition.y);
+						GLib.Vector2f rotatedPositionInverse = IsometricCameraUtils.GetRotatedPositionInverse(walkComponent.m_state.m_worldPosition.x, walkComponent.m_state.m_worldPosition.y);
 						legsObjectForCharacter.m_gameObject.transform.localPosition = IsometricUtils.WorldToIsometric(new Vector3(rotatedPositionInverse.m_x, rotatedPositionInverse.m_y, 0f));
 					}
 					// The legs' depth offset depends on whether the bed is attached to a character
 					// or sliding, and on whether the body lies SE or SW. The body offset at 346
 					// uses the opposite signs for the same cases.
-					float num3 = ((component.m_state.m_objectSittingOn != null && (component.m_state.m_objectSittingOn.GetEntity().m_state.m_attachedToCharacter || component.m_state.m_objectSittingOn.GetEntity().m_state.m_gameDBObject.Entry.Sliding)) ? ((component2.GetRotatedDirection() == Direction.LyingSE || component2.GetRotatedDirection() == Direction.LyingSW) ? 0.25f : (-0.25f)) : ((component2.GetRotatedDirection() == Direction.LyingSE || component2.GetRotatedDirection() == Direction.LyingSW) ? 0.5f : (-0.01f)));
-					if (component.m_state.m_objectSittingOn != null)
+					float legsDepthOffset = ((walkComponent.m_state.m_objectSittingOn != null && (walkComponent.m_state.m_objectSittingOn.GetEntity().m_state.m_attachedToCharacter || walkComponent.m_state.m_objectSittingOn.GetEntity().m_state.m_gameDBObject.Entry.Sliding)) ? ((animModelComponent.GetRotatedDirection() == Direction.LyingSE || animModelComponent.GetRotatedDirection() == Direction.LyingSW) ? 0.25f : (-0.25f)) : ((animModelComponent.GetRotatedDirection() == Direction.LyingSE || animModelComponent.GetRotatedDirection() == Direction.LyingSW) ? 0.5f : (-0.01f)));
+					if (walkComponent.m_state.m_objectSittingOn != null)
 					{
-						GameDBPointer<GameDBObject> gameDBObject = component.m_state.m_objectSittingOn.GetEntity().m_state.m_gameDBObject;
 						// Sliding beds push both parts further back. For a LyingSE patient on a
 						// sliding bed, the legs get 0.25 - 0.135 - 0.3 = -0.185 and the body gets
 						// -0.25 - 0.3 = -0.55.
-						if (gameDBObject.Entry.Sliding)
+						if (walkComponent.m_state.m_objectSittingOn.GetEntity().m_state.m_gameDBObject.Entry.Sliding)
 						{
-							if (doubleSided2)
+							if (doubleSided)
 							{
-								num3 -= 0.135f;
+								legsDepthOffset -= 0.135f;
 							}
-							num3 -= 0.3f;
+							legsDepthOffset -= 0.3f;
 						}
 					}
 					// On a stretcher that is waiting to be covered or moving to a bed, both parts
 					// are pulled back a further 0.1.
-					StretcherComponent component6 = character.GetComponent<StretcherComponent>();
-					if (component6 != null && (component6.m_state.m_stretcherState == StretcherComponentState.WaitingOnStretcherToBeCovered || component6.m_state.m_stretcherState == StretcherComponentState.MovingToBed))
+					StretcherComponent stretcherComponent = character.GetComponent<StretcherComponent>();
+					if (stretcherComponent != null && (stretcherComponent.m_state.m_stretcherState == StretcherComponentState.WaitingOnStretcherToBeCovered || stretcherComponent.m_state.m_stretcherState == StretcherComponentState.MovingToBed))
 					{
-						num3 -= 0.1f;
+						legsDepthOffset -= 0.1f;
 					}
-					legsObjectForCharacter.m_gameObject.transform.localPosition = legsObjectForCharacter.m_gameObject.transform.localPosition + new Vector3(0f, 0f, num3);
-					if (component.m_state.m_objectSittingOn != null)
+					legsObjectForCharacter.m_gameObject.transform.localPosition = legsObjectForCharacter.m_gameObject.transform.localPosition + new Vector3(0f, 0f, legsDepthOffset);
+					if (walkComponent.m_state.m_objectSittingOn != null)
 					{
-						objectForCharacter.m_gameObject.transform.localPosition = GetAttachedPositionFixedZ(component, floor);
+						objectForCharacter.m_gameObject.transform.localPosition = GetAttachedPositionFixedZ(walkComponent, floor);
 					}
 					else
 					{
-						GLib.Vector2f rotatedPositionInverse2 = IsometricCameraUtils.GetRotatedPositionInverse(component.m_state.m_worldPosition.x, component.m_state.m_worldPosition.y);
-						objectForCharacter.m_gameObject.transform.localPosition = IsometricUtils.WorldToIsometric(rotatedPositionInverse2);
+						objectForCharacter.m_gameObject.transform.localPosition = IsometricUtils.WorldToIsometric(IsometricCameraUtils.GetRotatedPositionInverse(walkComponent.m_state.m_worldPosition.x, walkComponent.m_state.m_worldPosition.y));
 					}
-					float age = ((component.m_state.m_objectSittingOn == null) ? 0f : ((component.m_state.m_objectSittingOn.GetEntity().m_state.m_attachedToCharacter || component.m_state.m_objectSittingOn.GetEntity().m_state.m_gameDBObject.Entry.Sliding) ? ((component2.GetRotatedDirection() == Direction.LyingSE || component2.GetRotatedDirection() == Direction.LyingSW) ? (-0.25f) : 0.25f) : ((component2.GetRotatedDirection() == Direction.LyingSE || component2.GetRotatedDirection() == Direction.LyingSW) ? 0f : 0.5f)));
-					if (component.m_state.m_objectSittingOn != null)
+					float bodyDepthOffset = ((walkComponent.m_state.m_objectSittingOn == null) ? 0f : ((walkComponent.m_state.m_objectSittingOn.GetEntity().m_state.m_attachedToCharacter || walkComponent.m_state.m_objectSittingOn.GetEntity().m_state.m_gameDBObject.Entry.Sliding) ? ((animModelComponent.GetRotatedDirection() == Direction.LyingSE || animModelComponent.GetRotatedDirection() == Direction.LyingSW) ? (-0.25f) : 0.25f) : ((animModelComponent.GetRotatedDirection() == Direction.LyingSE || animModelComponent.GetRotatedDirection() == Direction.LyingSW) ? 0f : 0.5f)));
+					if (walkComponent.m_state.m_objectSittingOn != null)
 					{
-						GameDBPointer<GameDBObject> gameDBObject2 = component.m_state.m_objectSittingOn.GetEntity().m_state.m_gameDBObject;
-						if (gameDBObject2.Entry.Sliding)
+						if (walkComponent.m_state.m_objectSittingOn.GetEntity().m_state.m_gameDBObject.Entry.Sliding)
 						{
-							if (!doubleSided2)
+							if (!doubleSided)
 							{
-								age -= 0.135f;
+								bodyDepthOffset -= 0.135f;
 							}
-							age -= 0.3f;
+							bodyDepthOffset -= 0.3f;
 						}
 					}
-					if (component6 != null && (component6.m_state.m_stretcherState == StretcherComponentState.WaitingOnStretcherToBeCovered || component6.m_state.m_stretcherState == StretcherComponentState.MovingToBed))
+					if (stretcherComponent != null && (stretcherComponent.m_state.m_stretcherState == StretcherComponentState.WaitingOnStretcherToBeCovered || stretcherComponent.m_state.m_stretcherState == StretcherComponentState.MovingToBed))
 					{
-						age -= 0.1f;
+						bodyDepthOffset -= 0.1f;
 					}
 					// On angio beds, when the hospital is rotated SE or NE, the body is pulled
 					// back another 0.34.
-					if (component.m_state.m_objectSittingOn != null && component.m_state.m_objectSittingOn.GetEntity().m_state.m_gameDBObject.Entry.HasTag("angio_bed") && (Hospital.Instance.m_state.m_rotation == Direction.SE || Hospital.Instance.m_state.m_rotation == Direction.NE))
+					if (walkComponent.m_state.m_objectSittingOn != null && walkComponent.m_state.m_objectSittingOn.GetEntity().m_state.m_gameDBObject.Entry.HasTag("angio_bed") && (Hospital.Instance.m_state.m_rotation == Direction.SE || Hospital.Instance.m_state.m_rotation == Direction.NE))
 					{
-						age -= 0.34f;
+						bodyDepthOffset -= 0.34f;
 					}
-					objectForCharacter.m_gameObject.transform.localPosition = objectForCharacter.m_gameObject.transform.localPosition + new Vector3(0f, 0f, age);
+					objectForCharacter.m_gameObject.transform.localPosition = objectForCharacter.m_gameObject.transform.localPosition + new Vector3(0f, 0f, bodyDepthOffset);
 				}
 			}
-			else if (component3 != null && (component3.m_state.m_useComponentState == UseComponentState.USING || component3.m_state.m_useComponentState == UseComponentState.STARTING || component3.m_state.m_useComponentState == UseComponentState.FINISHING))
+			else if (useComponent != null && (useComponent.m_state.m_useComponentState == UseComponentState.USING || useComponent.m_state.m_useComponentState == UseComponentState.STARTING || useComponent.m_state.m_useComponentState == UseComponentState.FINISHING))
 			{
 				// A character using equipment takes x and y from its own position and depth from
 				// the object. It sits 0.26 in front when the use side faces NW or NE, and 0.24 in
 				// front otherwise.
-				Vector2i position = component3.m_state.m_object.GetEntity().m_state.m_position;
-				GLib.Vector2f rotatedPositionInverse3 = IsometricCameraUtils.GetRotatedPositionInverse(position.m_x, position.m_y);
-				Vector3 vector2 = IsometricUtils.WorldToIsometric(new Vector3(rotatedPositionInverse3.m_x, rotatedPositionInverse3.m_y, 0f));
-				GLib.Vector2f rotatedPositionInverse4 = IsometricCameraUtils.GetRotatedPositionInverse(component.m_state.m_worldPosition.x, component.m_state.m_worldPosition.y);
-				Vector3 vector3 = IsometricUtils.WorldToIsometric(new Vector3(rotatedPositionInverse4.m_x, rotatedPositionInverse4.m_y, -0.15f));
-				GLib.Direction rotatedDirection = IsometricCameraUtils.GetRotatedDirection(component3.m_state.m_object.GetEntity().GetUseOrientation());
-				vector3.z = ((rotatedDirection == GLib.Direction.NW || rotatedDirection == GLib.Direction.NE) ? (vector2.z - 0.26f) : (vector2.z - 0.24f));
-				objectForCharacter.m_gameObject.transform.localPosition = vector3;
+				Vector2i position = useComponent.m_state.m_object.GetEntity().m_state.m_position;
+				GLib.Vector2f rotatedObjectPosition = IsometricCameraUtils.GetRotatedPositionInverse(position.m_x, position.m_y);
+				Vector3 objectIsometricPosition = IsometricUtils.WorldToIsometric(new Vector3(rotatedObjectPosition.m_x, rotatedObjectPosition.m_y, 0f));
+				GLib.Vector2f rotatedCharacterPosition = IsometricCameraUtils.GetRotatedPositionInverse(walkComponent.m_state.m_worldPosition.x, walkComponent.m_state.m_worldPosition.y);
+				Vector3 characterPosition = IsometricUtils.WorldToIsometric(new Vector3(rotatedCharacterPosition.m_x, rotatedCharacterPosition.m_y, -0.15f));
+				GLib.Direction rotatedDirection = IsometricCameraUtils.GetRotatedDirection(useComponent.m_state.m_object.GetEntity().GetUseOrientation());
+				characterPosition.z = ((rotatedDirection == GLib.Direction.NW || rotatedDirection == GLib.Direction.NE) ? (objectIsometricPosition.z - 0.26f) : (objectIsometricPosition.z - 0.24f));
+				objectForCharacter.m_gameObject.transform.localPosition = characterPosition;
 			}
 			else
 			{
-				GLib.Vector2f rotatedPositionInverse5 = IsometricCameraUtils.GetRotatedPositionInverse(component.m_state.m_worldPosition.x, component.m_state.m_worldPosition.y);
+				GLib.Vector2f rotatedPositionInverse = IsometricCameraUtils.GetRotatedPositionInverse(walkComponent.m_state.m_worldPosition.x, walkComponent.m_state.m_worldPosition.y);
 				// yOffset is non-zero only for the hired character, to lift it to its floor.
-				objectForCharacter.m_gameObject.transform.localPosition = IsometricUtils.WorldToIsometric(new Vector3(rotatedPositionInverse5.m_x, rotatedPositionInverse5.m_y, component.m_state.m_worldPosition.z)) + new Vector3(0f, yOffset, 0f);
+				objectForCharacter.m_gameObject.transform.localPosition = IsometricUtils.WorldToIsometric(new Vector3(rotatedPositionInverse.m_x, rotatedPositionInverse.m_y, walkComponent.m_state.m_worldPosition.z)) + new Vector3(0f, yOffset, 0f);
 			}
 			character.SetDirty(false);
 		}
@@ -523,28 +519,27 @@ public partial class CharacterRenderer
 	{
 		// While sitting down, the seat is still held in m_objectToSitOn.
 		TileObject tileObject = ((walkComponent.m_state.m_walkState == WalkState.SittingDown) ? walkComponent.m_state.m_objectToSitOn : walkComponent.m_state.m_objectSittingOn).GetEntity();
-		GLib.Vector2f vector2f = ((tileObject.m_state.m_movePosition.lengthSquared() > 0f) ? tileObject.m_state.m_movePosition : new GLib.Vector2f(tileObject.m_state.m_position.m_x, tileObject.m_state.m_position.m_y));
-		GLib.Vector2f rotatedPositionInverse = IsometricCameraUtils.GetRotatedPositionInverse(vector2f.m_x, vector2f.m_y);
-		Vector3 vector = IsometricUtils.WorldToIsometric(new Vector3(rotatedPositionInverse.m_x, rotatedPositionInverse.m_y, walkComponent.m_state.m_lying ? (-0.15f) : 0f));
-		GLib.Vector2f rotatedPositionInverse2 = IsometricCameraUtils.GetRotatedPositionInverse(walkComponent.m_state.m_worldPosition.x, walkComponent.m_state.m_worldPosition.y);
-		Vector3 vector2 = IsometricUtils.WorldToIsometric(rotatedPositionInverse2);
-		vector2.z += -0.15f;
+		GLib.Vector2f objectPosition = ((tileObject.m_state.m_movePosition.lengthSquared() > 0f) ? tileObject.m_state.m_movePosition : new GLib.Vector2f(tileObject.m_state.m_position.m_x, tileObject.m_state.m_position.m_y));
+		GLib.Vector2f rotatedPositionInverse = IsometricCameraUtils.GetRotatedPositionInverse(objectPosition.m_x, objectPosition.m_y);
+		Vector3 objectIsometricPosition = IsometricUtils.WorldToIsometric(new Vector3(rotatedPositionInverse.m_x, rotatedPositionInverse.m_y, walkComponent.m_state.m_lying ? (-0.15f) : 0f));
+		Vector3 attachedPosition = IsometricUtils.WorldToIsometric(IsometricCameraUtils.GetRotatedPositionInverse(walkComponent.m_state.m_worldPosition.x, walkComponent.m_state.m_worldPosition.y));
+		attachedPosition.z += -0.15f;
 		if (walkComponent.m_state.m_lying)
 		{
 			if (tileObject.m_state.m_gameDBObject.Entry.AttachedToObject)
 			{
-				vector2.z -= 0.47f;
+				attachedPosition.z -= 0.47f;
 			}
 			else
 			{
-				vector2.z -= 0.37f;
+				attachedPosition.z -= 0.37f;
 			}
 		}
 		else
 		{
-			vector2.z = vector.z - 0.25f + 0.01f;
+			attachedPosition.z = objectIsometricPosition.z - 0.25f + 0.01f;
 		}
-		return vector2;
+		return attachedPosition;
 	}
 
 	/// <summary>
@@ -585,9 +580,9 @@ public partial class CharacterRenderer
 	/// </summary>
 	private static bool IsInView(GameObject characterObject, Entity character)
 	{
-		Vector2 vector = Camera.main.WorldToViewportPoint(characterObject.transform.position + Vector3.left + 2f * Vector3.up);
-		Vector2 vector2 = Camera.main.WorldToViewportPoint(characterObject.transform.position + Vector3.right + 1f * Vector3.down);
-		if (vector2.x > 0f && vector.y > 0f && vector.x < 1f && vector2.y < 1f)
+		Vector2 topLeft = Camera.main.WorldToViewportPoint(characterObject.transform.position + Vector3.left + 2f * Vector3.up);
+		Vector2 bottomRight = Camera.main.WorldToViewportPoint(characterObject.transform.position + Vector3.right + 1f * Vector3.down);
+		if (bottomRight.x > 0f && topLeft.y > 0f && topLeft.x < 1f && bottomRight.y < 1f)
 		{
 			return true;
 		}
@@ -644,11 +639,11 @@ public partial class CharacterRenderer
 		}
 		// Lab bubbles are dropped once the manager no longer lists their procedure.
 		m_abandonedLabProcedures.Clear();
-		foreach (LabProcedure key2 in m_labProcedureBubbles.Keys)
+		foreach (LabProcedure labProcedure in m_labProcedureBubbles.Keys)
 		{
-			if (!LabProcedureManager.Instance.m_labProcedures.Contains(key2))
+			if (!LabProcedureManager.Instance.m_labProcedures.Contains(labProcedure))
 			{
-				m_abandonedLabProcedures.Add(key2);
+				m_abandonedLabProcedures.Add(labProcedure);
 			}
 		}
 		foreach (LabProcedure abandonedLabProcedure in m_abandonedLabProcedures)
@@ -672,41 +667,41 @@ public partial class CharacterRenderer
 	/// </summary>
 	private void UpdateSpeechBubble(Entity character, LightMap2DUnity lightMap)
 	{
-		int iconIndex = -1;
-		int iconIndex2 = -1;
+		int bubbleTextureIndex = -1;
+		int bubbleIconIndex = -1;
 		string iconID = null;
-		AnimModelComponent component = character.GetComponent<AnimModelComponent>();
-		GLib.Vector2f bonePosition = component.GetBonePosition("head");
-		bonePosition = ((!component.IsMirrored()) ? new GLib.Vector2f(bonePosition.m_x, bonePosition.m_y + 0.45f) : new GLib.Vector2f(0f - bonePosition.m_x, bonePosition.m_y + 0.45f));
+		AnimModelComponent animModelComponent = character.GetComponent<AnimModelComponent>();
+		GLib.Vector2f bonePosition = animModelComponent.GetBonePosition("head");
+		bonePosition = ((!animModelComponent.IsMirrored()) ? new GLib.Vector2f(bonePosition.m_x, bonePosition.m_y + 0.45f) : new GLib.Vector2f(0f - bonePosition.m_x, bonePosition.m_y + 0.45f));
 		if (character.GetComponent<SpeechComponent>() != null)
 		{
-			iconIndex = character.GetComponent<SpeechComponent>().GetBubbleTextureIndex();
-			iconIndex2 = character.GetComponent<SpeechComponent>().GetBubbleIconIndex();
+			bubbleTextureIndex = character.GetComponent<SpeechComponent>().GetBubbleTextureIndex();
+			bubbleIconIndex = character.GetComponent<SpeechComponent>().GetBubbleIconIndex();
 			iconID = character.GetComponent<SpeechComponent>().GetBubbleIconAssetID();
 		}
-		RendererObject value;
+		RendererObject bubble;
 		if (!m_characterSpeechBubbles.ContainsKey(character))
 		{
 			// The bubble and icon are parented to the body object, so they move with it and are
 			// destroyed along with it.
-			value = new RendererObject(character.Name + "bubble", "Materials/walls", "ASSET_TEX_SPEECHBUBBLES", 1, GetObjectForCharacter(character, lightMap).m_gameObject);
-			m_characterSpeechBubbles[character] = value;
+			bubble = new RendererObject(character.Name + "bubble", "Materials/walls", "ASSET_TEX_SPEECHBUBBLES", 1, GetObjectForCharacter(character, lightMap).m_gameObject);
+			m_characterSpeechBubbles[character] = bubble;
 		}
 		else
 		{
-			value = m_characterSpeechBubbles[character];
+			bubble = m_characterSpeechBubbles[character];
 		}
-		RendererObject value2;
+		RendererObject bubbleIcon;
 		if (!m_characterSpeechBubbleIcons.ContainsKey(character))
 		{
-			value2 = new RendererObject(character.Name + "bubble", "Materials/walls", "ASSET_TEX_UI_ICONS", 1, GetObjectForCharacter(character, lightMap).m_gameObject);
-			m_characterSpeechBubbleIcons[character] = value2;
+			bubbleIcon = new RendererObject(character.Name + "bubble", "Materials/walls", "ASSET_TEX_UI_ICONS", 1, GetObjectForCharacter(character, lightMap).m_gameObject);
+			m_characterSpeechBubbleIcons[character] = bubbleIcon;
 		}
 		else
 		{
-			value2 = m_characterSpeechBubbleIcons[character];
+			bubbleIcon = m_characterSpeechBubbleIcons[character];
 		}
-		if (iconIndex >= 0)
+		if (bubbleTextureIndex >= 0)
 		{
 			if (!bonePosition.isValid())
 			{
@@ -714,19 +709,19 @@ public partial class CharacterRenderer
 			}
 			if (!string.IsNullOrEmpty(iconID))
 			{
-				UpdateSpeechBubble(GLib.Vector2f.ZERO_VECTOR, iconIndex, iconID, bonePosition, -5f, value, value2);
+				UpdateSpeechBubble(GLib.Vector2f.ZERO_VECTOR, bubbleTextureIndex, iconID, bonePosition, -5f, bubble, bubbleIcon);
 			}
 			else
 			{
-				UpdateSpeechBubble(GLib.Vector2f.ZERO_VECTOR, iconIndex, iconIndex2, bonePosition, -5f, value, value2);
+				UpdateSpeechBubble(GLib.Vector2f.ZERO_VECTOR, bubbleTextureIndex, bubbleIconIndex, bonePosition, -5f, bubble, bubbleIcon);
 			}
-			value.m_gameObject.SetActive(true);
-			value2.m_gameObject.SetActive(iconIndex2 > -1 || !string.IsNullOrEmpty(iconID));
+			bubble.m_gameObject.SetActive(true);
+			bubbleIcon.m_gameObject.SetActive(bubbleIconIndex > -1 || !string.IsNullOrEmpty(iconID));
 		}
 		else
 		{
-			value.m_gameObject.SetActive(false);
-			value2.m_gameObject.SetActive(false);
+			bubble.m_gameObject.SetActive(false);
+			bubbleIcon.m_gameObject.SetActive(false);
 		}
 	}
 
@@ -738,9 +733,9 @@ public partial class CharacterRenderer
 	private void UpdateSpeechBubble(GLib.Vector2f worldPosition, int textureID, int iconID, GLib.Vector2f offset, float zOffset, RendererObject rendererObject, RendererObject rendererIconObject, float scale = 0.333f)
 	{
 		Vector2[] objectTextureCooridnates16x = TileTextureHelper.GetObjectTextureCooridnates16x16(textureID);
-		Vector3 vector = IsometricUtils.WorldToIsometric(new Vector3(worldPosition.m_x, worldPosition.m_y, zOffset));
-		vector.x += offset.m_x * 2f;
-		vector.y += offset.m_y * 2f;
+		Vector3 bubblePosition = IsometricUtils.WorldToIsometric(new Vector3(worldPosition.m_x, worldPosition.m_y, zOffset));
+		bubblePosition.x += offset.m_x * 2f;
+		bubblePosition.y += offset.m_y * 2f;
 		rendererObject.m_meshData.m_vertices[0] = (-Vector3.right + Vector3.up) * scale;
 		rendererObject.m_meshData.m_vertices[1] = (Vector3.right + Vector3.up) * scale;
 		rendererObject.m_meshData.m_vertices[2] = (-Vector3.right - Vector3.up) * scale;
@@ -755,15 +750,15 @@ public partial class CharacterRenderer
 		rendererObject.m_meshData.m_indices[3] = 2;
 		rendererObject.m_meshData.m_indices[4] = 1;
 		rendererObject.m_meshData.m_indices[5] = 3;
-		rendererObject.m_gameObject.transform.localPosition = vector;
+		rendererObject.m_gameObject.transform.localPosition = bubblePosition;
 		rendererObject.UpdateMesh();
 		if (rendererIconObject != null && iconID > -1)
 		{
 			// The icon is a cell of the shared UI icon atlas chosen by iconID.
 			Vector2[] iconTextureCooridnates32x = TileTextureHelper.GetIconTextureCooridnates32x96(iconID);
-			Vector3 vector2 = IsometricUtils.WorldToIsometric(new Vector3(worldPosition.m_x, worldPosition.m_y, zOffset - 0.05f));
-			vector2.x += offset.m_x * 2f;
-			vector2.y += offset.m_y * 2f + 0.07f;
+			Vector3 iconPosition = IsometricUtils.WorldToIsometric(new Vector3(worldPosition.m_x, worldPosition.m_y, zOffset - 0.05f));
+			iconPosition.x += offset.m_x * 2f;
+			iconPosition.y += offset.m_y * 2f + 0.07f;
 			rendererIconObject.m_meshData.m_vertices[0] = (-Vector3.right + Vector3.up) * scale * 0.66f;
 			rendererIconObject.m_meshData.m_vertices[1] = (Vector3.right + Vector3.up) * scale * 0.66f;
 			rendererIconObject.m_meshData.m_vertices[2] = (-Vector3.right - Vector3.up) * scale * 0.66f;
@@ -779,7 +774,7 @@ public partial class CharacterRenderer
 			rendererIconObject.m_meshData.m_indices[4] = 1;
 			rendererIconObject.m_meshData.m_indices[5] = 3;
 			rendererIconObject.m_gameObject.GetComponent<Renderer>().material.SetColor("_TintColor", UISettings.Instance.SYMPTOM_COLOR_DARK_GRAY);
-			rendererIconObject.m_gameObject.transform.localPosition = vector2;
+			rendererIconObject.m_gameObject.transform.localPosition = iconPosition;
 			rendererIconObject.UpdateMesh();
 		}
 	}
@@ -791,9 +786,9 @@ public partial class CharacterRenderer
 	private void UpdateSpeechBubble(GLib.Vector2f worldPosition, int textureID, string iconAssetID, GLib.Vector2f offset, float zOffset, RendererObject rendererObject, RendererObject rendererIconObject, float scale = 0.333f)
 	{
 		Vector2[] objectTextureCooridnates16x = TileTextureHelper.GetObjectTextureCooridnates16x16(textureID);
-		Vector3 vector = IsometricUtils.WorldToIsometric(new Vector3(worldPosition.m_x, worldPosition.m_y, zOffset));
-		vector.x += offset.m_x * 2f;
-		vector.y += offset.m_y * 2f;
+		Vector3 bubblePosition = IsometricUtils.WorldToIsometric(new Vector3(worldPosition.m_x, worldPosition.m_y, zOffset));
+		bubblePosition.x += offset.m_x * 2f;
+		bubblePosition.y += offset.m_y * 2f;
 		rendererObject.m_meshData.m_vertices[0] = (-Vector3.right + Vector3.up) * scale;
 		rendererObject.m_meshData.m_vertices[1] = (Vector3.right + Vector3.up) * scale;
 		rendererObject.m_meshData.m_vertices[2] = (-Vector3.right - Vector3.up) * scale;
@@ -808,13 +803,13 @@ public partial class CharacterRenderer
 		rendererObject.m_meshData.m_indices[3] = 2;
 		rendererObject.m_meshData.m_indices[4] = 1;
 		rendererObject.m_meshData.m_indices[5] = 3;
-		rendererObject.m_gameObject.transform.localPosition = vector;
+		rendererObject.m_gameObject.transform.localPosition = bubblePosition;
 		rendererObject.UpdateMesh();
 		if (rendererIconObject != null && iconAssetID != null)
 		{
-			Vector3 vector2 = IsometricUtils.WorldToIsometric(new Vector3(worldPosition.m_x, worldPosition.m_y, zOffset - 0.05f));
-			vector2.x += offset.m_x * 2f;
-			vector2.y += offset.m_y * 2f + 0.07f;
+			Vector3 iconPosition = IsometricUtils.WorldToIsometric(new Vector3(worldPosition.m_x, worldPosition.m_y, zOffset - 0.05f));
+			iconPosition.x += offset.m_x * 2f;
+			iconPosition.y += offset.m_y * 2f + 0.07f;
 			rendererIconObject.m_meshData.m_vertices[0] = (-Vector3.right + Vector3.up) * scale * 0.55f;
 			rendererIconObject.m_meshData.m_vertices[1] = (Vector3.right + Vector3.up) * scale * 0.55f;
 			rendererIconObject.m_meshData.m_vertices[2] = (-Vector3.right - Vector3.up) * scale * 0.55f;
@@ -834,7 +829,7 @@ public partial class CharacterRenderer
 			// The sprite's full texture is used with 0..1 coordinates, so this assumes the sprite
 			// fills its texture.
 			rendererIconObject.m_gameObject.GetComponent<Renderer>().material.mainTexture = icon.texture;
-			rendererIconObject.m_gameObject.transform.localPosition = vector2;
+			rendererIconObject.m_gameObject.transform.localPosition = iconPosition;
 			rendererIconObject.UpdateMesh();
 		}
 	}
@@ -846,38 +841,38 @@ public partial class CharacterRenderer
 	{
 		if (!m_DEBUG_connectionHighlights.ContainsKey(character))
 		{
-			GameObject gameObject = new GameObject("DEBUG_TileObjectUserHighlight");
-			gameObject.AddComponent<LineRenderer>();
-			LineRenderer component = gameObject.GetComponent<LineRenderer>();
-			component.material = new Material(Shader.Find("Particles/Alpha Blended Premultiply"));
+			GameObject newHighlight = new GameObject("DEBUG_TileObjectUserHighlight");
+			newHighlight.AddComponent<LineRenderer>();
+			LineRenderer newLineRenderer = newHighlight.GetComponent<LineRenderer>();
+			newLineRenderer.material = new Material(Shader.Find("Particles/Alpha Blended Premultiply"));
 			Color color = ((character.GetComponent<BehaviorDoctor>() != null) ? Color.cyan : ((character.GetComponent<BehaviorNurse>() != null) ? Color.magenta : Color.yellow));
-			component.startColor = color;
-			component.endColor = color;
-			component.startWidth = 0.05f;
-			component.endWidth = 0.05f;
-			m_DEBUG_connectionHighlights[character] = gameObject;
+			newLineRenderer.startColor = color;
+			newLineRenderer.endColor = color;
+			newLineRenderer.startWidth = 0.05f;
+			newLineRenderer.endWidth = 0.05f;
+			m_DEBUG_connectionHighlights[character] = newHighlight;
 		}
-		GameObject gameObject2 = m_DEBUG_connectionHighlights[character];
-		gameObject2.transform.position = IsometricUtils.WorldToIsometric(character.GetComponent<WalkComponent>().m_state.m_currentPosition);
-		GLib.Vector2f vector2f = GLib.Vector2f.ZERO_VECTOR;
+		GameObject highlight = m_DEBUG_connectionHighlights[character];
+		highlight.transform.position = IsometricUtils.WorldToIsometric(character.GetComponent<WalkComponent>().m_state.m_currentPosition);
+		GLib.Vector2f targetPosition = GLib.Vector2f.ZERO_VECTOR;
 		if (character.GetComponent<BehaviorDoctor>() != null && character.GetComponent<BehaviorDoctor>().CurrentPatient != null)
 		{
-			gameObject2.SetActive(!(character.GetComponent<BehaviorDoctor>().CurrentPatient == null));
-			vector2f = character.GetComponent<BehaviorDoctor>().CurrentPatient.GetComponent<WalkComponent>().m_state.m_currentPosition;
+			highlight.SetActive(!(character.GetComponent<BehaviorDoctor>().CurrentPatient == null));
+			targetPosition = character.GetComponent<BehaviorDoctor>().CurrentPatient.GetComponent<WalkComponent>().m_state.m_currentPosition;
 		}
 		if (character.GetComponent<BehaviorNurse>() != null && character.GetComponent<BehaviorNurse>().CurrentPatient != null)
 		{
-			gameObject2.SetActive(!(character.GetComponent<BehaviorNurse>().CurrentPatient == null));
-			vector2f = character.GetComponent<BehaviorNurse>().CurrentPatient.GetComponent<WalkComponent>().m_state.m_currentPosition;
+			highlight.SetActive(!(character.GetComponent<BehaviorNurse>().CurrentPatient == null));
+			targetPosition = character.GetComponent<BehaviorNurse>().CurrentPatient.GetComponent<WalkComponent>().m_state.m_currentPosition;
 		}
 		if (character.GetComponent<BehaviorLabSpecialist>() != null && character.GetComponent<BehaviorLabSpecialist>().CurrentPatient != null)
 		{
-			gameObject2.SetActive(!(character.GetComponent<BehaviorLabSpecialist>().CurrentPatient == null));
-			vector2f = character.GetComponent<BehaviorLabSpecialist>().CurrentPatient.GetComponent<WalkComponent>().m_state.m_currentPosition;
+			highlight.SetActive(!(character.GetComponent<BehaviorLabSpecialist>().CurrentPatient == null));
+			targetPosition = character.GetComponent<BehaviorLabSpecialist>().CurrentPatient.GetComponent<WalkComponent>().m_state.m_currentPosition;
 		}
-		LineRenderer component2 = gameObject2.GetComponent<LineRenderer>();
-		component2.SetPosition(0, IsometricUtils.WorldToIsometric(character.GetComponent<WalkComponent>().m_state.m_currentPosition));
-		component2.SetPosition(1, IsometricUtils.WorldToIsometric(vector2f));
+		LineRenderer lineRenderer = highlight.GetComponent<LineRenderer>();
+		lineRenderer.SetPosition(0, IsometricUtils.WorldToIsometric(character.GetComponent<WalkComponent>().m_state.m_currentPosition));
+		lineRenderer.SetPosition(1, IsometricUtils.WorldToIsometric(targetPosition));
 	}
 
 	private void DEBUG_UnhighlightUser(Entity character)
@@ -905,22 +900,22 @@ public partial class CharacterRenderer
 		}
 		if (tileObject != null && tileObject.GetFloorIndex() == character.GetComponent<WalkComponent>().GetFloorIndex() && (tileObject.m_state.m_gameDBObject.Entry.HasAnyTag("wc", "fridge", "food", "ui_visitor_seat")))
 		{
-			PortraitBubble value;
+			PortraitBubble portraitBubble;
 			if (!m_reservationBubbles.ContainsKey(character))
 			{
-				value = new PortraitBubble();
-				m_reservationBubbles[character] = value;
+				portraitBubble = new PortraitBubble();
+				m_reservationBubbles[character] = portraitBubble;
 			}
 			else
 			{
-				value = m_reservationBubbles[character];
+				portraitBubble = m_reservationBubbles[character];
 			}
-			if (value.m_bubble == null)
+			if (portraitBubble.m_bubble == null)
 			{
-				value.m_bubble = new RendererObject(character.Name + "_reservation_bubble", "Materials/bubbles", "ASSET_TEX_SPEECHBUBBLES", 1, m_sceneCharactersFolder);
+				portraitBubble.m_bubble = new RendererObject(character.Name + "_reservation_bubble", "Materials/bubbles", "ASSET_TEX_SPEECHBUBBLES", 1, m_sceneCharactersFolder);
 			}
-			value.m_bubble.m_gameObject.SetActive(true);
-			CreatePortraitBubble(character, tileObject, value, 1.05f, -0.24f, 253);
+			portraitBubble.m_bubble.m_gameObject.SetActive(true);
+			CreatePortraitBubble(character, tileObject, portraitBubble, 1.05f, -0.24f, 253);
 		}
 		else if (m_reservationBubbles.ContainsKey(character))
 		{
@@ -953,10 +948,10 @@ public partial class CharacterRenderer
 		{
 			return;
 		}
-		float value = Database.Instance.GetEntry<GameDBTweakableFloat>("TWEAKABLE_RESERVATION_BUBBLE_SCALE").Value;
+		float bubbleScale = Database.Instance.GetEntry<GameDBTweakableFloat>("TWEAKABLE_RESERVATION_BUBBLE_SCALE").Value;
 		GLib.Vector2f rotatedPositionInverse = IsometricCameraUtils.GetRotatedPositionInverse(tileObject.m_state.m_position.m_x, tileObject.m_state.m_position.m_y);
-		GLib.Vector2f vector2f = new GLib.Vector2f(rotatedPositionInverse.m_x, rotatedPositionInverse.m_y);
-		UpdateSpeechBubble(vector2f, bubbleIndex, -1, new GLib.Vector2f(0f, yOffset + tileObject.m_state.m_gameDBObject.Entry.BubbleHeightOffset), zOffset, portraitBubble.m_bubble, null, value * 3.25f);
+		GLib.Vector2f objectPosition = new GLib.Vector2f(rotatedPositionInverse.m_x, rotatedPositionInverse.m_y);
+		UpdateSpeechBubble(objectPosition, bubbleIndex, -1, new GLib.Vector2f(0f, yOffset + tileObject.m_state.m_gameDBObject.Entry.BubbleHeightOffset), zOffset, portraitBubble.m_bubble, null, bubbleScale * 3.25f);
 		// The portrait mesh is built only once. After that, it follows the bubble through its
 		// parent.
 		if (portraitBubble.m_portrait == null)
@@ -970,14 +965,14 @@ public partial class CharacterRenderer
 			texCoords[1] = Vector2.one;
 			texCoords[2] = Vector2.zero;
 			texCoords[3] = Vector2.right;
-			vertices[0] = (-Vector3.right + Vector3.up * 1.25f) * value;
-			vertices[1] = (Vector3.right + Vector3.up * 1.25f) * value;
-			vertices[2] = (-Vector3.right - Vector3.up * 1.25f) * value;
-			vertices[3] = (Vector3.right - Vector3.up * 1.25f) * value;
+			vertices[0] = (-Vector3.right + Vector3.up * 1.25f) * bubbleScale;
+			vertices[1] = (Vector3.right + Vector3.up * 1.25f) * bubbleScale;
+			vertices[2] = (-Vector3.right - Vector3.up * 1.25f) * bubbleScale;
+			vertices[3] = (Vector3.right - Vector3.up * 1.25f) * bubbleScale;
 			for (int i = 0; i < 4; i++)
 			{
 				// Lightmap coordinates are sampled at the object position divided by 64.
-				texCoordsLightmap[i] = new Vector2(vector2f.m_x / 64f, vector2f.m_y / 64f);
+				texCoordsLightmap[i] = new Vector2(objectPosition.m_x / 64f, objectPosition.m_y / 64f);
 			}
 			indices[0] = 0;
 			indices[1] = 1;
@@ -993,24 +988,24 @@ public partial class CharacterRenderer
 
 	public void CreateLabProcedurePortraitBubble(LabProcedure labProcedure)
 	{
-		Entity entity = labProcedure.m_state.m_patient.GetEntity();
-		TileObject entity2 = labProcedure.m_state.m_usedEquipment.GetEntity();
-		PortraitBubble value;
+		Entity patient = labProcedure.m_state.m_patient.GetEntity();
+		TileObject usedEquipment = labProcedure.m_state.m_usedEquipment.GetEntity();
+		PortraitBubble portraitBubble;
 		if (!m_labProcedureBubbles.ContainsKey(labProcedure))
 		{
-			value = new PortraitBubble();
-			m_labProcedureBubbles[labProcedure] = value;
+			portraitBubble = new PortraitBubble();
+			m_labProcedureBubbles[labProcedure] = portraitBubble;
 		}
 		else
 		{
-			value = m_labProcedureBubbles[labProcedure];
+			portraitBubble = m_labProcedureBubbles[labProcedure];
 		}
-		if (value.m_bubble == null)
+		if (portraitBubble.m_bubble == null)
 		{
-			value.m_bubble = new RendererObject(entity.Name + "bubble", "Materials/bubbles", "ASSET_TEX_SPEECHBUBBLES", 1, m_sceneCharactersFolder);
+			portraitBubble.m_bubble = new RendererObject(patient.Name + "bubble", "Materials/bubbles", "ASSET_TEX_SPEECHBUBBLES", 1, m_sceneCharactersFolder);
 		}
 		// Lab bubbles use texture 254 and sit lower and further back than reservation bubbles,
 		// which use 253.
-		CreatePortraitBubble(entity, entity2, value, 0.9f, -0.5f, 254);
+		CreatePortraitBubble(patient, usedEquipment, portraitBubble, 0.9f, -0.5f, 254);
 	}
 }

@@ -59,14 +59,12 @@ namespace Solrelix
 
         public override void Activate()
         {
-            Entity entity = m_stateData.m_procedureScene.Doctor.GetEntity();
             // The doctor's own behavior is overridden for the whole script until
             // DOCTOR_FINISHED_PROCEDURE is sent.
-            SendMessage(entity, new Message(Messages.OVERRIDE_BY_PROCEDURE_SCRIPT));
-            Entity entity2 = m_stateData.m_procedureScene.m_patient.GetEntity();
+            SendMessage(m_stateData.m_procedureScene.Doctor.GetEntity(), new Message(Messages.OVERRIDE_BY_PROCEDURE_SCRIPT));
             // Hospitalized patients are visited where they are. Everyone else is interviewed where
             // the doctor already stands.
-            if (entity2.GetComponent<HospitalizationComponent>().IsHospitalized())
+            if (m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<HospitalizationComponent>().IsHospitalized())
             {
                 SendDoctorToPatient();
                 return;
@@ -76,31 +74,31 @@ namespace Solrelix
 
         public void SendDoctorToPatient()
         {
-            Entity entity = m_stateData.m_procedureScene.Doctor.GetEntity();
-            Room roomAt = MapScriptInterface.Instance.GetRoomAt(entity.GetComponent<WalkComponent>().GetCurrentTile(), entity.GetComponent<WalkComponent>().GetFloorIndex());
+            Entity doctor = m_stateData.m_procedureScene.Doctor.GetEntity();
+            Room roomAt = MapScriptInterface.Instance.GetRoomAt(doctor.GetComponent<WalkComponent>().GetCurrentTile(), doctor.GetComponent<WalkComponent>().GetFloorIndex());
             Room room = m_stateData.m_procedureScene.m_room.GetEntity();
-            Entity entity2 = m_stateData.m_procedureScene.m_patient.GetEntity();
-            WalkComponent component = entity2.GetComponent<WalkComponent>();
+            Entity patient = m_stateData.m_procedureScene.m_patient.GetEntity();
+            WalkComponent patientWalk = patient.GetComponent<WalkComponent>();
             // If the doctor is already in the scene's room, the walk to the room and the wait for
             // the stretcher are skipped.
             if (roomAt != room)
             {
-                TileObject tileObject = MapScriptInterface.Instance.FindClosestFreeObjectWithTag(entity2, null, component.GetCurrentTile(), room, "mobile_workstation", AccessRights.STAFF, false, null, false);
+                TileObject tileObject = MapScriptInterface.Instance.FindClosestFreeObjectWithTag(patient, null, patientWalk.GetCurrentTile(), room, "mobile_workstation", AccessRights.STAFF, false, null, false);
                 if (tileObject != null)
                 {
                     // Equipment slot 0 (MOBILE_WORKSTATION) holds the reserved workstation. Later
                     // states check its tag, because the slot may be empty or hold something else.
                     m_stateData.m_procedureScene.m_equipment[0] = tileObject;
-                    entity.GetComponent<WalkComponent>().SetDestination(tileObject.GetDefaultUsePosition(), tileObject.GetFloorIndex(), MovementType.WALKING);
-                    entity.GetComponent<UseComponent>().ReserveObject(tileObject);
+                    doctor.GetComponent<WalkComponent>().SetDestination(tileObject.GetDefaultUsePosition(), tileObject.GetFloorIndex(), MovementType.WALKING);
+                    doctor.GetComponent<UseComponent>().ReserveObject(tileObject);
                 }
-                else if (entity2.GetComponent<HospitalizationComponent>().IsHospitalized() && entity2.GetComponent<HospitalizationComponent>().IsInOwnBed())
+                else if (patient.GetComponent<HospitalizationComponent>().IsHospitalized() && patient.GetComponent<HospitalizationComponent>().IsInOwnBed())
                 {
-                    entity.GetComponent<WalkComponent>().SetDestination(entity2.GetComponent<BehaviorPatient>().GetLyingInteractionPosition(LyingInteractionPositions.RIGHT), component.GetFloorIndex(), MovementType.WALKING);
+                    doctor.GetComponent<WalkComponent>().SetDestination(patient.GetComponent<BehaviorPatient>().GetLyingInteractionPosition(LyingInteractionPositions.RIGHT), patientWalk.GetFloorIndex(), MovementType.WALKING);
                 }
                 else
                 {
-                    entity.GetComponent<WalkComponent>().SetDestination(MapScriptInterface.Instance.GetRandomFreePosition(room, AccessRights.STAFF), room.GetFloorIndex(), MovementType.WALKING);
+                    doctor.GetComponent<WalkComponent>().SetDestination(MapScriptInterface.Instance.GetRandomFreePosition(room, AccessRights.STAFF), room.GetFloorIndex(), MovementType.WALKING);
                 }
                 SwitchState(STATE_DOCTOR_GOING_TO_ROOM);
                 return;
@@ -110,9 +108,7 @@ namespace Solrelix
 
         private void UpdateStateDoctorGoingToRoom()
         {
-            Entity entity = m_stateData.m_procedureScene.Doctor.GetEntity();
-            WalkComponent component = entity.GetComponent<WalkComponent>();
-            if (!component.IsBusy())
+            if (!m_stateData.m_procedureScene.Doctor.GetEntity().GetComponent<WalkComponent>().IsBusy())
             {
                 Entity employeeCharacter = m_stateData.m_procedureScene.EmployeeCharacter;
                 TileObject equipment = GetEquipment(0);
@@ -130,11 +126,9 @@ namespace Solrelix
 
         private void UpdateStateDoctorWaitingForPatient()
         {
-            Entity entity = m_stateData.m_procedureScene.m_patient.GetEntity();
-            StretcherComponent component = entity.GetComponent<StretcherComponent>();
             // The doctor keeps waiting until the patient's stretcher is idle, which means the
             // patient has arrived and can be approached.
-            if (component.IsIdle())
+            if (m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<StretcherComponent>().IsIdle())
             {
                 Entity employeeCharacter = m_stateData.m_procedureScene.EmployeeCharacter;
                 TileObject equipment = GetEquipment(0);
@@ -170,34 +164,33 @@ namespace Solrelix
 
         public void GotoPatient()
         {
-            Entity entity = m_stateData.m_procedureScene.Doctor.GetEntity();
-            Entity entity2 = m_stateData.m_procedureScene.m_patient.GetEntity();
-            WalkComponent component = entity.GetComponent<WalkComponent>();
-            BehaviorPatient component2 = m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<BehaviorPatient>();
+            Entity doctor = m_stateData.m_procedureScene.Doctor.GetEntity();
+            Entity patient = m_stateData.m_procedureScene.m_patient.GetEntity();
+            WalkComponent walkComponent = doctor.GetComponent<WalkComponent>();
+            BehaviorPatient behaviorPatient = m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<BehaviorPatient>();
             // The doctor always goes to the patient's right-side lying position, and the facing
             // set on arrival uses the same side.
-            component.SetDestination(component2.GetLyingInteractionPosition(LyingInteractionPositions.RIGHT), entity2.GetComponent<WalkComponent>().GetFloorIndex(), MovementType.WALKING);
+            walkComponent.SetDestination(behaviorPatient.GetLyingInteractionPosition(LyingInteractionPositions.RIGHT), patient.GetComponent<WalkComponent>().GetFloorIndex(), MovementType.WALKING);
             SwitchState(STATE_DOCTOR_GOING_TO_PATIENT);
         }
 
         public void UpdateStateDoctorGoingToPatient()
         {
-            Entity entity = m_stateData.m_procedureScene.Doctor.GetEntity();
-            WalkComponent component = entity.GetComponent<WalkComponent>();
-            if (!component.IsBusy())
+            Entity doctor = m_stateData.m_procedureScene.Doctor.GetEntity();
+            if (!doctor.GetComponent<WalkComponent>().IsBusy())
             {
-                BehaviorPatient component2 = m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<BehaviorPatient>();
-                AnimModelComponent component3 = entity.GetComponent<AnimModelComponent>();
-                component3.SetDirection(component2.GetLyingInteractionOrientation(LyingInteractionPositions.RIGHT));
-                component3.PlayAnimation("stand_idle", false);
+                BehaviorPatient behaviorPatient = m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<BehaviorPatient>();
+                AnimModelComponent animModel = doctor.GetComponent<AnimModelComponent>();
+                animModel.SetDirection(behaviorPatient.GetLyingInteractionOrientation(LyingInteractionPositions.RIGHT));
+                animModel.PlayAnimation("stand_idle", false);
                 StartInterview();
             }
         }
 
         public void StartInterview()
         {
-            Entity entity = m_stateData.m_procedureScene.m_patient.GetEntity();
-            Room roomAt = MapScriptInterface.Instance.GetRoomAt(entity.GetComponent<WalkComponent>());
+            Entity patient = m_stateData.m_procedureScene.m_patient.GetEntity();
+            Room roomAt = MapScriptInterface.Instance.GetRoomAt(patient.GetComponent<WalkComponent>());
             if (roomAt != null)
             {
                 m_stateData.m_procedureScene.m_room = roomAt;
@@ -206,12 +199,11 @@ namespace Solrelix
                 roomAt.m_roomPersistentData.m_currentProcedureOwner = this;
             }
             m_stateData.m_procedureScene.Doctor.GetEntity().GetComponent<SpeechComponent>().SetBubble("BUBBLE_QUESTION", -1.0f);
-            Entity entity2 = m_stateData.m_procedureScene.Doctor.GetEntity();
-            entity2.GetComponent<SpeechComponent>().PlayDialogue("DIALOGUE_STAFF_QUESTION");
-            entity.GetComponent<SpeechComponent>().HideBubble();
+            m_stateData.m_procedureScene.Doctor.GetEntity().GetComponent<SpeechComponent>().PlayDialogue("DIALOGUE_STAFF_QUESTION");
+            patient.GetComponent<SpeechComponent>().HideBubble();
             // The diagnoses are refreshed before the first question so the possible diagnoses are
             // current when the interview starts.
-            entity.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.UpdatePossibleDiagnoses(entity, true);
+            patient.GetComponent<BehaviorPatient>().m_state.m_medicalCondition.UpdatePossibleDiagnoses(patient, true);
             // Parameter 0 (PARAM_QUESTION_TIME) is set only here. It carries over between turns,
             // so perk changes made during one answer stay for the rest of the interview.
             SetParam(0, 3.0f);
@@ -225,103 +217,101 @@ namespace Solrelix
 
         private void UpdateStateDoctorTalking()
         {
-            Entity entity = m_stateData.m_procedureScene.Doctor.GetEntity();
-            float skillLevel = entity.GetComponent<EmployeeComponent>().GetSkillLevel("SKILL_DOC_QUALIF_GENERAL_MEDICINE");
+            Entity doctor = m_stateData.m_procedureScene.Doctor.GetEntity();
+            float skillLevel = doctor.GetComponent<EmployeeComponent>().GetSkillLevel("SKILL_DOC_QUALIF_GENERAL_MEDICINE");
             // The doctor's turn ends once time in state passes the answer time (parameter 0) minus
             // SURGERY_OFFSET_HEAD times the general medicine skill, so a more skilled doctor asks
             // faster. Starting from 3.0 seconds, every skill point removes SURGERY_OFFSET_HEAD
             // seconds.
             if (m_stateData.m_timeInState > GetParam(0) - SURGERY_OFFSET_HEAD * skillLevel)
             {
-                Entity entity2 = m_stateData.m_procedureScene.m_patient.GetEntity();
-                BehaviorPatient component = m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<BehaviorPatient>();
+                Entity patient = m_stateData.m_procedureScene.m_patient.GetEntity();
+                BehaviorPatient behaviorPatient = m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<BehaviorPatient>();
                 // When no complained-about symptom is unknown, the interview ends here, on the
                 // doctor's turn, instead of asking another question.
-                if (component.m_state.m_medicalCondition.GetNumberOfUnknownComplainedAboutSymptoms() == 0)
+                if (behaviorPatient.m_state.m_medicalCondition.GetNumberOfUnknownComplainedAboutSymptoms() == 0)
                 {
                     m_stateData.m_procedureScene.Doctor.GetEntity().GetComponent<SpeechComponent>().HideBubble();
-                    if (entity2.GetComponent<PerkComponent>().m_perkSet.HasHiddenPerk("PERK_SHY"))
+                    if (patient.GetComponent<PerkComponent>().m_perkSet.HasHiddenPerk("PERK_SHY"))
                     {
-                        entity2.GetComponent<PerkComponent>().RevealPerk("PERK_SHY", component.IsBookmarked());
+                        patient.GetComponent<PerkComponent>().RevealPerk("PERK_SHY", behaviorPatient.IsBookmarked());
                     }
-                    component.m_state.m_medicalCondition.UpdatePossibleDiagnoses(entity2, true);
+                    behaviorPatient.m_state.m_medicalCondition.UpdatePossibleDiagnoses(patient, true);
                     // Three or more possible diagnoses block only player-controlled patients, and
                     // only when the debug setting is on.
-                    if (SettingsManager.Instance.m_debugSettings.m_enableComplicatedDiagnosisPopup.m_value && component.m_state.m_medicalCondition.m_possibleDiagnoses.Count >= 3 && component.GetControlMode() == PatientControlMode.PlayerControl)
+                    if (SettingsManager.Instance.m_debugSettings.m_enableComplicatedDiagnosisPopup.m_value && behaviorPatient.m_state.m_medicalCondition.m_possibleDiagnoses.Count >= 3 && behaviorPatient.GetControlMode() == PatientControlMode.PlayerControl)
                     {
                         NotificationManager.GetInstance().AddMessage(m_stateData.m_procedureScene.m_patient.GetEntity(), "NOTIF_COMPLICATED_DIAGNOSIS", string.Empty, string.Empty, string.Empty, 0, 0, 0, 0, null, null);
-                        component.SwitchState(PatientState.BlockedByComplicatedDiagnosis);
+                        behaviorPatient.SwitchState(PatientState.BlockedByComplicatedDiagnosis);
                     }
-                    Entity entity3 = m_stateData.m_procedureScene.Doctor.GetEntity();
                     // The message goes to the doctor before the Doctor reference is cleared,
                     // because after that it can no longer be reached through the scene.
-                    SendMessage(entity3, new Message(Messages.DOCTOR_FINISHED_PROCEDURE));
+                    SendMessage(m_stateData.m_procedureScene.Doctor.GetEntity(), new Message(Messages.DOCTOR_FINISHED_PROCEDURE));
                     m_stateData.m_procedureScene.Doctor = (Entity)null;
                     SwitchState(STATE_IDLE);
                     return;
                 }
                 ShowSpeechBubble();
                 m_stateData.m_procedureScene.Doctor.GetEntity().GetComponent<SpeechComponent>().HideBubble();
-                float param = GetParam(1);
                 // Parameter 1 (PARAM_SYMPTOMS_UNCOVERED) grows by one for each question that gets
                 // an answer, whether or not a symptom was actually found.
-                SetParam(1, param + 1.0f);
+                SetParam(1, GetParam(1) + 1.0f);
                 SwitchState(STATE_PATIENT_TALKING);
             }
         }
 
         private void UpdateStatePatientTalking()
         {
-            Entity entity = m_stateData.m_procedureScene.m_patient.GetEntity();
+            Entity patient = m_stateData.m_procedureScene.m_patient.GetEntity();
             // The doubling happens only while the perk is hidden. The perk is revealed right
             // after, so a foreign patient doubles the answer time once: 3 becomes 6, and it stays
             // 6 for every later answer.
-            if (entity.GetComponent<PerkComponent>().m_perkSet.HasHiddenPerk("PERK_FOREIGNER"))
+            if (patient.GetComponent<PerkComponent>().m_perkSet.HasHiddenPerk("PERK_FOREIGNER"))
             {
                 SetParam(0, GetParam(0) * 2.0f);
-                entity.GetComponent<PerkComponent>().m_perkSet.RevealPerk("PERK_FOREIGNER");
+                patient.GetComponent<PerkComponent>().m_perkSet.RevealPerk("PERK_FOREIGNER");
             }
             // The exact comparison with 3 means the halving applies only while the answer time is
             // still the starting value. A cooperative patient answers in 1.5 seconds, and the
             // halving happens once because the value is no longer 3 on later turns. If a foreigner
             // has already doubled it to 6, cooperation has no effect.
-            if (entity.GetComponent<PerkComponent>().m_perkSet.HasPerk("PERK_COOPERATIVE") && GetParam(0) == 3f)
+            if (patient.GetComponent<PerkComponent>().m_perkSet.HasPerk("PERK_COOPERATIVE") && GetParam(0) == 3f)
             {
                 SetParam(0, GetParam(0) / 2.0f);
             }
             if (m_stateData.m_timeInState > GetParam(0))
             {
-                Entity entity2 = m_stateData.m_procedureScene.Doctor.GetEntity();
-                CheckPerkModifiers(entity, entity2);
+                Entity doctor = m_stateData.m_procedureScene.Doctor.GetEntity();
+                CheckPerkModifiers(patient, doctor);
                 // The symptom is resolved before the diagnoses are updated below, so the update
                 // already counts the symptom uncovered in this answer.
                 TryToResolveASymptom();
                 SwitchState(STATE_DOCTOR_TALKING);
-                BehaviorPatient component = m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<BehaviorPatient>();
-                component.m_state.m_medicalCondition.UpdatePossibleDiagnoses(entity, true);
-                float skillLevel = entity2.GetComponent<EmployeeComponent>().GetSkillLevel("SKILL_DOC_QUALIF_DIAGNOSIS");
+                BehaviorPatient behaviorPatient = m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<BehaviorPatient>();
+                behaviorPatient.m_state.m_medicalCondition.UpdatePossibleDiagnoses(patient, true);
+                float skillLevel = doctor.GetComponent<EmployeeComponent>().GetSkillLevel("SKILL_DOC_QUALIF_DIAGNOSIS");
                 // Skill points are awarded only on the answer that uncovers the last
                 // complained-about symptom, and only if the diagnosis is clear for this doctor's
                 // diagnosis skill and the department's certainty threshold.
-                if (component.m_state.m_medicalCondition.GetNumberOfUnknownComplainedAboutSymptoms() == 0)
+                if (behaviorPatient.m_state.m_medicalCondition.GetNumberOfUnknownComplainedAboutSymptoms() == 0)
                 {
-                    int thresholdOfCertainty = entity2.GetComponent<EmployeeComponent>().m_state.m_department.GetEntity().m_departmentPersistentData.m_thresholdOfCertainty;
-                    if (component.m_state.m_medicalCondition.IsClear(skillLevel, thresholdOfCertainty))
+                    int thresholdOfCertainty = doctor.GetComponent<EmployeeComponent>().m_state.m_department.GetEntity().m_departmentPersistentData.m_thresholdOfCertainty;
+                    if (behaviorPatient.m_state.m_medicalCondition.IsClear(skillLevel, thresholdOfCertainty))
                     {
-                        entity2.GetComponent<EmployeeComponent>().AddSkillPoints("SKILL_DOC_QUALIF_DIAGNOSIS", Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_EXAMINATION_SKILL_POINTS").Value, true);
-                        entity2.GetComponent<SpeechComponent>().SetBubble("BUBBLE_EXCLAMATION", -1.0f);
-                        entity2.GetComponent<SpeechComponent>().PlayDialogue("DIALOGUE_STAFF_STATEMENT");
+                        doctor.GetComponent<EmployeeComponent>().AddSkillPoints("SKILL_DOC_QUALIF_DIAGNOSIS", Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_EXAMINATION_SKILL_POINTS").Value, true);
+                        doctor.GetComponent<SpeechComponent>().SetBubble("BUBBLE_EXCLAMATION", -1.0f);
+                        doctor.GetComponent<SpeechComponent>().PlayDialogue("DIALOGUE_STAFF_STATEMENT");
                     }
                     else
                     {
                         m_stateData.m_procedureScene.Doctor.GetEntity().GetComponent<SpeechComponent>().SetBubble("BUBBLE_QUESTION", -1.0f);
-                        entity2.GetComponent<SpeechComponent>().PlayDialogue("DIALOGUE_STAFF_QUESTION");
+                        doctor.GetComponent<SpeechComponent>().PlayDialogue("DIALOGUE_STAFF_QUESTION");
                     }
                 }
                 else
                 {
-                    entity2.GetComponent<SpeechComponent>().SetBubble("BUBBLE_QUESTION", -1.0f);
-                    entity2.GetComponent<SpeechComponent>().PlayDialogue("DIALOGUE_STAFF_QUESTION");
+                    doctor.GetComponent<SpeechComponent>().SetBubble("BUBBLE_QUESTION", -1.0f);
+                    doctor.GetComponent<SpeechComponent>().PlayDialogue("DIALOGUE_STAFF_QUESTION");
                 }
                 m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<SpeechComponent>().HideBubble();
             }
@@ -329,25 +319,25 @@ namespace Solrelix
 
         public bool ShowSpeechBubble()
         {
-            Entity entity = m_stateData.m_procedureScene.m_patient.GetEntity();
-            BehaviorPatient component = entity.GetComponent<BehaviorPatient>();
+            Entity patient = m_stateData.m_procedureScene.m_patient.GetEntity();
+            BehaviorPatient behaviorPatient = patient.GetComponent<BehaviorPatient>();
             // This scan uses the same order and the same conditions as TryToResolveASymptom, so
             // the icon the patient shows belongs to the first symptom that method will uncover
             // when the answer ends. Changing the conditions in one place and not the other would
             // show one symptom and reveal another.
-            for (int i = 0; i < component.m_state.m_medicalCondition.GetSpawnedSymptomCount(); i++)
+            for (int i = 0; i < behaviorPatient.m_state.m_medicalCondition.GetSpawnedSymptomCount(); i++)
             {
-                Symptom symptom = component.m_state.m_medicalCondition.m_symptoms[i];
+                Symptom symptom = behaviorPatient.m_state.m_medicalCondition.m_symptoms[i];
                 if (symptom.m_hidden && symptom.m_patientKnowsAndComplains)
                 {
-                    entity.GetComponent<SpeechComponent>().PlayDialogue("DIALOGUE_PATIENT_STATEMENT");
+                    patient.GetComponent<SpeechComponent>().PlayDialogue("DIALOGUE_PATIENT_STATEMENT");
                     if (symptom.m_symptom.Entry.CustomIconBigAssetRef != null)
                     {
-                        entity.GetComponent<SpeechComponent>().SetBubble("BUBBLE_EMPTY", symptom.m_symptom.Entry.CustomIconBigAssetRef.XmlID, -1f);
+                        patient.GetComponent<SpeechComponent>().SetBubble("BUBBLE_EMPTY", symptom.m_symptom.Entry.CustomIconBigAssetRef.XmlID, -1f);
                     }
                     else
                     {
-                        entity.GetComponent<SpeechComponent>().SetBubble("BUBBLE_EMPTY", symptom.m_symptom.Entry.IconIndex, -1f);
+                        patient.GetComponent<SpeechComponent>().SetBubble("BUBBLE_EMPTY", symptom.m_symptom.Entry.IconIndex, -1f);
                     }
                     return true;
                 }
@@ -356,8 +346,8 @@ namespace Solrelix
                 // so this extra symptom can come up only once per patient.
                 if (m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<PerkComponent>().m_perkSet.HasHiddenPerk("PERK_MEDICAL_EDUCATION") && !symptom.m_patientKnowsAndComplains && !symptom.m_symptom.Entry.IsMainSymptom)
                 {
-                    entity.GetComponent<SpeechComponent>().PlayDialogue("DIALOGUE_PATIENT_STATEMENT");
-                    entity.GetComponent<SpeechComponent>().SetBubble("BUBBLE_EMPTY", component.m_state.m_medicalCondition.m_symptoms[i].m_symptom.Entry.IconIndex, -1f);
+                    patient.GetComponent<SpeechComponent>().PlayDialogue("DIALOGUE_PATIENT_STATEMENT");
+                    patient.GetComponent<SpeechComponent>().SetBubble("BUBBLE_EMPTY", behaviorPatient.m_state.m_medicalCondition.m_symptoms[i].m_symptom.Entry.IconIndex, -1f);
                     return true;
                 }
             }
@@ -366,16 +356,16 @@ namespace Solrelix
 
         public bool TryToResolveASymptom()
         {
-            BehaviorPatient component = m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<BehaviorPatient>();
+            BehaviorPatient behaviorPatient = m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<BehaviorPatient>();
             // This loop runs over all symptoms, not just the spawned ones, so every branch must
             // also check m_spawned. It stops at the first symptom it uncovers, which means exactly
             // one symptom per answer.
-            for (int i = 0; i < component.m_state.m_medicalCondition.GetSymptomCount(); i++)
+            for (int i = 0; i < behaviorPatient.m_state.m_medicalCondition.GetSymptomCount(); i++)
             {
-                Symptom symptom = component.m_state.m_medicalCondition.m_symptoms[i];
+                Symptom symptom = behaviorPatient.m_state.m_medicalCondition.m_symptoms[i];
                 if (symptom.m_hidden && symptom.m_patientKnowsAndComplains && symptom.m_spawned)
                 {
-                    component.m_state.m_medicalCondition.m_symptoms[i].m_hidden = false;
+                    behaviorPatient.m_state.m_medicalCondition.m_symptoms[i].m_hidden = false;
                     // Discomfort modifiers are recalculated right after a symptom becomes known,
                     // so mood reflects the newly revealed symptom.
                     m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<MoodComponent>().UpdateSymptomDiscomfortModifiers();
@@ -383,8 +373,8 @@ namespace Solrelix
                 }
                 if (m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<PerkComponent>().m_perkSet.HasHiddenPerk("PERK_MEDICAL_EDUCATION") && !symptom.m_patientKnowsAndComplains && !symptom.m_symptom.Entry.IsMainSymptom && symptom.m_spawned)
                 {
-                    m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<PerkComponent>().RevealPerk("PERK_MEDICAL_EDUCATION", component.IsBookmarked());
-                    component.m_state.m_medicalCondition.m_symptoms[i].m_hidden = false;
+                    m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<PerkComponent>().RevealPerk("PERK_MEDICAL_EDUCATION", behaviorPatient.IsBookmarked());
+                    behaviorPatient.m_state.m_medicalCondition.m_symptoms[i].m_hidden = false;
                     m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<MoodComponent>().UpdateSymptomDiscomfortModifiers();
                     return true;
                 }

@@ -64,9 +64,9 @@ namespace Solrelix
 				m_state.m_department.GetEntity().m_departmentPersistentData.m_todaysStatistics.m_clinicUntreated++;
 				if (m_state.m_doctor.GetEntity() != null)
 				{
-					BehaviorDoctor component = m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>();
-					component.m_state.m_todaysStatistics.m_untreated++;
-					component.m_state.m_allTimeStatisics.m_untreated++;
+					BehaviorDoctor behaviorDoctor = m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>();
+					behaviorDoctor.m_state.m_todaysStatistics.m_untreated++;
+					behaviorDoctor.m_state.m_allTimeStatisics.m_untreated++;
 				}
 				m_state.m_untreated = true;
 				if (!CheckHospitalization())
@@ -108,9 +108,9 @@ namespace Solrelix
 				m_state.m_department.GetEntity().m_departmentPersistentData.m_todaysStatistics.m_clinicUntreated++;
 				if (m_state.m_doctor.GetEntity() != null)
 				{
-					BehaviorDoctor component = m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>();
-					component.m_state.m_todaysStatistics.m_untreated++;
-					component.m_state.m_allTimeStatisics.m_untreated++;
+					BehaviorDoctor behaviorDoctor = m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>();
+					behaviorDoctor.m_state.m_todaysStatistics.m_untreated++;
+					behaviorDoctor.m_state.m_allTimeStatisics.m_untreated++;
 				}
 				m_state.m_untreated = true;
 				if (!CheckHospitalization())
@@ -137,7 +137,7 @@ namespace Solrelix
 			m_entity.GetComponent<WalkComponent>().m_state.m_lying = true;
 			// The collapse procedure runs on the patient itself. UpdateStateCollapsing waits for
 			// it to finish before handing the patient over to hospitalization.
-			GetComponent<ProcedureComponent>().StartReservedProcedure(m_state.m_collapseProcedure.Entry, (Entity)m_entity);
+			GetComponent<ProcedureComponent>().StartReservedProcedure(m_state.m_collapseProcedure.Entry, m_entity);
 			if (IsBookmarked())
 			{
 				NotificationManager.GetInstance().AddMessage(m_entity, "NOTIF_FAVORITE_PATIENT_COLLAPSING");
@@ -164,8 +164,7 @@ namespace Solrelix
 			// redirected this way.
 			if (m_state.m_fromReferral && departmentOfType != null && departmentOfType.GetDepartmentType() != Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY"))
 			{
-				GLib.Entity entity = MapScriptInterface.Instance.FindNurseAssignedToARoomType(Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_RECEPTION"), hasToBeFree: false, departmentOfType, Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_RECEPTIONIST"), Database.Instance.GetEntry<GameDBSkill>("SKILL_NURSE_SPEC_RECEPTIONIST"));
-				if (entity != null)
+				if (MapScriptInterface.Instance.FindNurseAssignedToARoomType(Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_RECEPTION"), hasToBeFree: false, departmentOfType, Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_RECEPTIONIST"), Database.Instance.GetEntry<GameDBSkill>("SKILL_NURSE_SPEC_RECEPTIONIST")) != null)
 				{
 					ChangeDepartment(departmentOfType);
 				}
@@ -181,49 +180,49 @@ namespace Solrelix
 			}
 			// An on-duty receptionist is preferred. An off-duty one is the fallback, so the
 			// patient can still queue at a reception that is staffed but temporarily unattended.
-			GLib.Entity entity2 = MapScriptInterface.Instance.FindNurseAssignedToARoomType(Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_RECEPTION"), hasToBeFree: true, m_state.m_department.GetEntity(), Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_RECEPTIONIST"), Database.Instance.GetEntry<GameDBSkill>("SKILL_NURSE_SPEC_RECEPTIONIST"));
-			if (entity2 == null)
+			GLib.Entity receptionist = MapScriptInterface.Instance.FindNurseAssignedToARoomType(Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_RECEPTION"), hasToBeFree: true, m_state.m_department.GetEntity(), Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_RECEPTIONIST"), Database.Instance.GetEntry<GameDBSkill>("SKILL_NURSE_SPEC_RECEPTIONIST"));
+			if (receptionist == null)
 			{
-				entity2 = MapScriptInterface.Instance.FindNurseAssignedToARoomType(Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_RECEPTION"), hasToBeFree: false, m_state.m_department.GetEntity(), Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_RECEPTIONIST"), Database.Instance.GetEntry<GameDBSkill>("SKILL_NURSE_SPEC_RECEPTIONIST"));
+				receptionist = MapScriptInterface.Instance.FindNurseAssignedToARoomType(Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_RECEPTION"), hasToBeFree: false, m_state.m_department.GetEntity(), Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_RECEPTIONIST"), Database.Instance.GetEntry<GameDBSkill>("SKILL_NURSE_SPEC_RECEPTIONIST"));
 			}
-			if (entity2 != null)
+			if (receptionist != null)
 			{
 				// The waiting room here is the receptionist's home room, so reception doubles as
 				// the queue. The patient is enqueued only once, the first time through.
 				if (m_state.m_waitingRoom == null || m_state.m_waitingRoom.GetEntity() == null)
 				{
-					m_state.m_waitingRoom = entity2.GetComponent<EmployeeComponent>().m_state.m_homeRoom;
+					m_state.m_waitingRoom = receptionist.GetComponent<EmployeeComponent>().m_state.m_homeRoom;
 					m_state.m_waitingRoom.GetEntity().EnqueueCharacter(m_entity);
 				}
 				// Called forward only when the nurse is free and this patient heads the reception
 				// queue. Otherwise the patient keeps waiting.
-				if (entity2.GetComponent<BehaviorNurse>().IsFree() && m_state.m_waitingRoom.GetEntity().IsCharactersTurn(m_entity))
+				if (receptionist.GetComponent<BehaviorNurse>().IsFree() && m_state.m_waitingRoom.GetEntity().IsCharactersTurn(m_entity))
 				{
-					Vector2i interactionPosition = entity2.GetComponent<BehaviorNurse>().GetInteractionPosition();
-					TileObject centerObjectAt = MapScriptInterface.Instance.GetCenterObjectAt(interactionPosition, entity2.GetComponent<WalkComponent>().GetFloorIndex());
+					Vector2i interactionPosition = receptionist.GetComponent<BehaviorNurse>().GetInteractionPosition();
+					TileObject centerObjectAt = MapScriptInterface.Instance.GetCenterObjectAt(interactionPosition, receptionist.GetComponent<WalkComponent>().GetFloorIndex());
 					if (centerObjectAt != null && centerObjectAt.HasTag("sitting"))
 					{
 						GetComponent<WalkComponent>().GoSit(centerObjectAt);
 						m_state.m_chair = centerObjectAt;
 					}
-					else if (entity2.GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity() != null)
+					else if (receptionist.GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity() != null)
 					{
-						GetComponent<WalkComponent>().SetDestination(interactionPosition, entity2.GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity().GetFloorIndex());
+						GetComponent<WalkComponent>().SetDestination(interactionPosition, receptionist.GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity().GetFloorIndex());
 					}
 					else
 					{
-						GetComponent<WalkComponent>().SetDestination(interactionPosition, entity2.GetComponent<WalkComponent>().GetFloorIndex());
+						GetComponent<WalkComponent>().SetDestination(interactionPosition, receptionist.GetComponent<WalkComponent>().GetFloorIndex());
 					}
 					// A standing spot reserved while waiting is released once called, so that tile
 					// goes back to the map. ZERO_VECTOR means no reservation.
 					if (m_state.m_reservedWaitingRoomTile != Vector2i.ZERO_VECTOR)
 					{
-						MapScriptInterface.Instance.FreeTile(m_state.m_reservedWaitingRoomTile, entity2.GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity().GetFloorIndex());
+						MapScriptInterface.Instance.FreeTile(m_state.m_reservedWaitingRoomTile, receptionist.GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity().GetFloorIndex());
 						m_state.m_reservedWaitingRoomTile = Vector2i.ZERO_VECTOR;
 					}
 					m_state.m_waitingRoom.GetEntity().DequeueCharacter(m_entity);
-					entity2.GetComponent<BehaviorNurse>().CurrentPatient = m_entity;
-					m_state.m_nurse = entity2;
+					receptionist.GetComponent<BehaviorNurse>().CurrentPatient = m_entity;
+					m_state.m_nurse = receptionist;
 					m_state.m_waitingRoom = null;
 					m_state.m_chair = null;
 					SwitchState(PatientState.GoingToReceptionist);
@@ -231,7 +230,7 @@ namespace Solrelix
 				else if (m_state.m_chair == null && m_state.m_reservedWaitingRoomTile == Vector2i.ZERO_VECTOR)
 				{
 					SwitchState(PatientState.GoingToReception);
-					TileObject tileObject = MapScriptInterface.Instance.FindClosestFreeObjectWithTag((Entity)m_entity, null, GetComponent<GridComponent>().GetGridPosition(), m_state.m_waitingRoom.GetEntity(), "sitting", AccessRights.PATIENT);
+					TileObject tileObject = MapScriptInterface.Instance.FindClosestFreeObjectWithTag(m_entity, null, GetComponent<GridComponent>().GetGridPosition(), m_state.m_waitingRoom.GetEntity(), "sitting", AccessRights.PATIENT);
 					// After an earlier failed attempt to sit, the chair search is skipped once and
 					// the patient stands; the flag is then cleared so sitting is tried again next
 					// time.
@@ -284,10 +283,10 @@ namespace Solrelix
 			{
 				return;
 			}
-			bool flag = GetComponent<ProcedureComponent>().HasAnyPlannedProcedures();
+			bool hasPlannedProcedures = GetComponent<ProcedureComponent>().HasAnyPlannedProcedures();
 			// If lab work is pending but nothing else is planned, the patient waits for the lab
 			// instead of looking for a doctor.
-			if ((firstLabSampleToDeliver != null || firstLabProcedureWithResultReady != null) && !flag)
+			if ((firstLabSampleToDeliver != null || firstLabProcedureWithResultReady != null) && !hasPlannedProcedures)
 			{
 				return;
 			}
@@ -322,17 +321,17 @@ namespace Solrelix
 				{
 					FindClinicDoctor();
 				}
-				if (m_state.m_doctor != null && m_state.m_labSpecialist == null && m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().IsFree((Entity)m_entity) && m_state.m_waitingRoom.GetEntity().IsCharactersTurn(m_entity))
+				if (m_state.m_doctor != null && m_state.m_labSpecialist == null && m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().IsFree(m_entity) && m_state.m_waitingRoom.GetEntity().IsCharactersTurn(m_entity))
 				{
-					GameDBRoomType entry = Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_COMMON_ROOM");
-					if (m_state.m_doctor.GetEntity().GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity().m_roomPersistentData.m_roomType == entry)
+					GameDBRoomType commonRoomType = Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_COMMON_ROOM");
+					if (m_state.m_doctor.GetEntity().GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity().m_roomPersistentData.m_roomType == commonRoomType)
 					{
 						UnityEngine.Debug.LogWarning("Wrong doctor seleced for walk-in patient (from common room)!");
 					}
 					GetCalled(m_state.m_doctor.GetEntity());
 					return;
 				}
-				else if (m_state.m_labSpecialist != null && m_state.m_labSpecialist.GetEntity().GetComponent<BehaviorLabSpecialist>().IsFree((Entity)m_entity) && m_state.m_labSpecialist.GetEntity().GetComponent<BehaviorLabSpecialist>().IsAtWorkplace(m_state.m_labSpecialist.GetEntity().GetComponent<BehaviorLabSpecialist>().GetComponent<EmployeeComponent>()) && GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_plannedExaminationStates.Count > 0)
+				else if (m_state.m_labSpecialist != null && m_state.m_labSpecialist.GetEntity().GetComponent<BehaviorLabSpecialist>().IsFree(m_entity) && m_state.m_labSpecialist.GetEntity().GetComponent<BehaviorLabSpecialist>().IsAtWorkplace(m_state.m_labSpecialist.GetEntity().GetComponent<BehaviorLabSpecialist>().GetComponent<EmployeeComponent>()) && GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_plannedExaminationStates.Count > 0)
 				{
 					// Radiology specialists call patients even when it is not their turn in the
 					// queue.
@@ -341,7 +340,7 @@ namespace Solrelix
 						Room roomEntity = m_state.m_labSpecialist.GetEntity().GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity();
 						if (roomEntity != null)
 						{
-							TileObject tileObject = MapScriptInterface.Instance.FindClosestFreeObjectWithTag((Entity)m_entity, null, GetComponent<GridComponent>().GetGridPosition(), roomEntity, "transport_point", AccessRights.PATIENT_PROCEDURE);
+							TileObject tileObject = MapScriptInterface.Instance.FindClosestFreeObjectWithTag(m_entity, null, GetComponent<GridComponent>().GetGridPosition(), roomEntity, "transport_point", AccessRights.PATIENT_PROCEDURE);
 							if (tileObject != null)
 							{
 								GetCalledToLabSpecialistExamination(m_state.m_labSpecialist.GetEntity());
@@ -365,12 +364,12 @@ namespace Solrelix
 				}
 				// Second attempt after FindClinicDoctor above may have assigned a doctor. Also
 				// checks that the waiting room still exists.
-				if (m_state.m_labSpecialist == null && m_state.m_doctor != null && m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().IsFree((Entity)m_entity) && m_state.m_waitingRoom.GetEntity() != null && m_state.m_waitingRoom.GetEntity().IsCharactersTurn(m_entity))
+				if (m_state.m_labSpecialist == null && m_state.m_doctor != null && m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().IsFree(m_entity) && m_state.m_waitingRoom.GetEntity() != null && m_state.m_waitingRoom.GetEntity().IsCharactersTurn(m_entity))
 				{
-					GameDBRoomType entry2 = Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_COMMON_ROOM");
-					if (m_state.m_doctor.GetEntity().GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity().m_roomPersistentData.m_roomType == entry2)
+					GameDBRoomType commonRoomType = Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_COMMON_ROOM");
+					if (m_state.m_doctor.GetEntity().GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity().m_roomPersistentData.m_roomType == commonRoomType)
 					{
-						((Entity)m_entity).LogWarning("Common room doctor selected for a walk-in patient!");
+						m_entity.LogWarning("Common room doctor selected for a walk-in patient!");
 					}
 					GetCalled(m_state.m_doctor.GetEntity());
 				}
@@ -386,8 +385,7 @@ namespace Solrelix
 			if (m_state.m_doctor == null)
 			{
 				Room roomToIgnoreWhenSearchingForWaitingRoom = null;
-				Entity entity = MapScriptInterface.Instance.FindClosestDoctorWithQualification(null, m_state.m_department.GetEntity(), (m_state.m_waitingRoom != null) ? m_state.m_waitingRoom.GetEntity() : roomToIgnoreWhenSearchingForWaitingRoom, GetComponent<WalkComponent>().GetCurrentTile(), GetComponent<WalkComponent>().GetFloorIndex(), null, hasToBeFree: false, m_entity, Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_EXM_TRT"));
-				if (entity == null)
+				if (MapScriptInterface.Instance.FindClosestDoctorWithQualification(null, m_state.m_department.GetEntity(), (m_state.m_waitingRoom != null) ? m_state.m_waitingRoom.GetEntity() : roomToIgnoreWhenSearchingForWaitingRoom, GetComponent<WalkComponent>().GetCurrentTile(), GetComponent<WalkComponent>().GetFloorIndex(), null, hasToBeFree: false, m_entity, Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_EXM_TRT")) == null)
 				{
 					SetDoctor(MapScriptInterface.Instance.FindClosestFreeDoctorWithQualification(null, m_state.m_department.GetEntity(), roomToIgnoreWhenSearchingForWaitingRoom, GetComponent<WalkComponent>().GetCurrentTile(), GetComponent<WalkComponent>().GetFloorIndex(), null, m_entity, Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_EXM_TRT")));
 				}
@@ -414,7 +412,7 @@ namespace Solrelix
 			}
 			else
 			{
-				TileObject tileObject = MapScriptInterface.Instance.FindClosestFreeObjectWithTag((Entity)m_entity, null, GetComponent<GridComponent>().GetGridPosition(), m_state.m_waitingRoom.GetEntity(), "queue", AccessRights.PATIENT);
+				TileObject tileObject = MapScriptInterface.Instance.FindClosestFreeObjectWithTag(m_entity, null, GetComponent<GridComponent>().GetGridPosition(), m_state.m_waitingRoom.GetEntity(), "queue", AccessRights.PATIENT);
 				if (tileObject != null)
 				{
 					// The patient joins the waiting-room queue before walking to the machine, so
@@ -458,8 +456,8 @@ namespace Solrelix
 				}
 				if (m_state.m_labSpecialist.GetEntity().GetComponent<EmployeeComponent>().m_state.m_homeRoom != null)
 				{
-					string localizedText = StringTable.GetInstance().GetLocalizedText(m_state.m_labSpecialist.GetEntity().GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity().m_roomPersistentData.m_roomType.Entry);
-					NotificationManager.GetInstance().AddMessage(m_entity, "NOTIF_NO_WAITING_ROOM_LAB", localizedText);
+					string labRoomName = StringTable.GetInstance().GetLocalizedText(m_state.m_labSpecialist.GetEntity().GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity().m_roomPersistentData.m_roomType.Entry);
+					NotificationManager.GetInstance().AddMessage(m_entity, "NOTIF_NO_WAITING_ROOM_LAB", labRoomName);
 				}
 				else
 				{
@@ -468,8 +466,8 @@ namespace Solrelix
 			}
 			else
 			{
-				string localizedText2 = StringTable.GetInstance().GetLocalizedText(m_state.m_department.GetEntity().m_departmentPersistentData.m_departmentType.Entry);
-				NotificationManager.GetInstance().AddMessage(m_entity, "NOTIF_NO_WAITING_ROOM", localizedText2);
+				string departmentName = StringTable.GetInstance().GetLocalizedText(m_state.m_department.GetEntity().m_departmentPersistentData.m_departmentType.Entry);
+				NotificationManager.GetInstance().AddMessage(m_entity, "NOTIF_NO_WAITING_ROOM", departmentName);
 			}
 		}
 		/// <summary>
@@ -526,7 +524,7 @@ namespace Solrelix
 				// Inside a room that needs more than patient rights, the chair search also allows
 				// employee access, so the patient can find a way out of the room.
 				AccessRights accessRights = ((roomAt != null && roomAt.m_roomPersistentData.m_roomType.Entry.AccessRights > AccessRights.PATIENT) ? AccessRights.STAFF : AccessRights.PATIENT);
-				TileObject tileObject = MapScriptInterface.Instance.FindClosestFreeObjectWithTag((Entity)m_entity, null, GetComponent<GridComponent>().GetGridPosition(), m_state.m_waitingRoom.GetEntity(), "sitting", accessRights);
+				TileObject tileObject = MapScriptInterface.Instance.FindClosestFreeObjectWithTag(m_entity, null, GetComponent<GridComponent>().GetGridPosition(), m_state.m_waitingRoom.GetEntity(), "sitting", accessRights);
 				if (m_state.m_triedToSitAndFailed || !TryToSit(tileObject, false))
 				{
 					if (TryToStand(false, false))
@@ -538,10 +536,10 @@ namespace Solrelix
 					{
 						// No chair and no standing spot: a tile with a free 3x3 area near the room
 						// centre is reserved and the patient wanders there.
-						Vector2i vector2i = MapScriptInterface.Instance.FindClosestTileWithFree3x3Area(m_state.m_waitingRoom.GetEntity().GetCenter().ToVector2i(), m_state.m_waitingRoom.GetEntity().GetFloorIndex());
-						GetComponent<WalkComponent>().SetDestination(vector2i, m_state.m_waitingRoom.GetEntity().GetFloorIndex());
-						m_state.m_reservedWaitingRoomTile = vector2i;
-						MapScriptInterface.Instance.ReserveTile(vector2i, m_entity, m_state.m_waitingRoom.GetEntity().GetFloorIndex());
+						Vector2i freeAreaTile = MapScriptInterface.Instance.FindClosestTileWithFree3x3Area(m_state.m_waitingRoom.GetEntity().GetCenter().ToVector2i(), m_state.m_waitingRoom.GetEntity().GetFloorIndex());
+						GetComponent<WalkComponent>().SetDestination(freeAreaTile, m_state.m_waitingRoom.GetEntity().GetFloorIndex());
+						m_state.m_reservedWaitingRoomTile = freeAreaTile;
+						MapScriptInterface.Instance.ReserveTile(freeAreaTile, m_entity, m_state.m_waitingRoom.GetEntity().GetFloorIndex());
 						SwitchState(PatientState.Wandering);
 					}
 				}
@@ -596,21 +594,21 @@ namespace Solrelix
 			CheckStaff();
 			if (m_state.m_waitingRoom == null)
 			{
-				GameDBRoomType entry = Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_WAITING");
+				GameDBRoomType waitingRoomType = Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_WAITING");
 				Room room = null;
 				if (m_state.m_labSpecialist != null)
 				{
-					EmployeeComponent component = m_state.m_labSpecialist.GetEntity().GetComponent<EmployeeComponent>();
+					EmployeeComponent labSpecialistEmployee = m_state.m_labSpecialist.GetEntity().GetComponent<EmployeeComponent>();
 					// A lab specialist without a home room gives no waiting room, so
 					// EnsureWaitingRoom returns false.
-					if (component.m_state.m_homeRoom != null)
+					if (labSpecialistEmployee.m_state.m_homeRoom != null)
 					{
-						room = MapScriptInterface.Instance.FindRoomClosestToOtherRoom(entry, component.m_state.m_department.GetEntity(), component.m_state.m_homeRoom.GetEntity());
+						room = MapScriptInterface.Instance.FindRoomClosestToOtherRoom(waitingRoomType, labSpecialistEmployee.m_state.m_department.GetEntity(), labSpecialistEmployee.m_state.m_homeRoom.GetEntity());
 					}
 				}
 				else
 				{
-					room = MapScriptInterface.Instance.FindLeastFullRoomAroundOutpatientOffice(entry, m_state.m_department.GetEntity());
+					room = MapScriptInterface.Instance.FindLeastFullRoomAroundOutpatientOffice(waitingRoomType, m_state.m_department.GetEntity());
 				}
 				if (room != null)
 				{

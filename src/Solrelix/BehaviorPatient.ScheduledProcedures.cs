@@ -7,18 +7,18 @@ namespace Solrelix
 
     public void TryToStartScheduledExamination()
     {
-      ProcedureComponent component = this.GetComponent<ProcedureComponent>();
+      ProcedureComponent procedureComponent = this.GetComponent<ProcedureComponent>();
       // Only the head of the planned examination queue is considered. Callers must ensure the
       // queue is non-empty, or indexing [0] throws.
-      GameDBExamination entry = component.m_state.m_procedureQueue.m_plannedExaminationStates[0].m_examination.Entry;
-      // flag1 means the examination needs a lab qualification, so it is run by a lab specialist
+      GameDBExamination examination = procedureComponent.m_state.m_procedureQueue.m_plannedExaminationStates[0].m_examination.Entry;
+      // needsLabQualification means the examination needs a lab qualification, so it is run by a lab specialist
       // instead of the assigned doctor.
-      bool flag1 = entry.Procedure.RequiredStatLabQualificationRef != null;
-      bool flag2 = this.m_state.m_doctor != GLib.EntityIDPointer<Entity>.Null && this.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().IsFree(this.m_entity);
+      bool needsLabQualification = examination.Procedure.RequiredStatLabQualificationRef != null;
+      bool isDoctorFree = this.m_state.m_doctor != GLib.EntityIDPointer<Entity>.Null && this.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().IsFree(this.m_entity);
       // A doctor-run exam needs the doctor to be serving this patient. If the doctor is serving
       // someone else, the link is dropped and the patient goes back to waiting. A doctor the
       // player assigned is kept.
-      if (!flag1 && this.m_state.m_doctor != GLib.EntityIDPointer<Entity>.Null && (object) this.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().CurrentPatient != (object) this.m_entity)
+      if (!needsLabQualification && this.m_state.m_doctor != GLib.EntityIDPointer<Entity>.Null && this.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().CurrentPatient != this.m_entity)
       {
         this.m_entity.LogError("NOT MY DOCTOR? " + this.m_state.m_doctor.GetEntity().Name + " " + (object) this.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().m_state.m_doctorState);
         if (!this.m_state.m_doctorAssignedByPlayer)
@@ -29,24 +29,24 @@ namespace Solrelix
       {
         // This availability is computed with the doctor even on the lab path. A null doctor entity
         // is passed through as is.
-        ProcedureSceneAvailability procedureAvailabilty = component.GetProcedureAvailabilty(entry.Procedure, this.m_entity, this.m_state.m_doctor.GetEntity(), (Entity) null, (Entity) null, AccessRights.PATIENT_PROCEDURE, (Room) null, EquipmentListRules.ONLY_FREE);
-        if (!flag1 && flag2)
+        ProcedureSceneAvailability procedureAvailabilty = procedureComponent.GetProcedureAvailabilty(examination.Procedure, this.m_entity, this.m_state.m_doctor.GetEntity(), (Entity) null, (Entity) null, AccessRights.PATIENT_PROCEDURE, (Room) null, EquipmentListRules.ONLY_FREE);
+        if (!needsLabQualification && isDoctorFree)
         {
           if (procedureAvailabilty == ProcedureSceneAvailability.AVAILABLE)
           {
             this.m_entity.GetComponent<SpeechComponent>().HideBubble();
-            component.StartExamination(entry, this.m_entity, this.m_state.m_doctor.GetEntity(), (Entity) null, (Entity) null, AccessRights.PATIENT_PROCEDURE, EquipmentListRules.ONLY_FREE);
-            this.m_state.m_doctor.GetEntity().GetComponent<EmployeeComponent>().SetReserved(entry.DatabaseID.ToString() ?? "", this.m_entity);
+            procedureComponent.StartExamination(examination, this.m_entity, this.m_state.m_doctor.GetEntity(), (Entity) null, (Entity) null, AccessRights.PATIENT_PROCEDURE, EquipmentListRules.ONLY_FREE);
+            this.m_state.m_doctor.GetEntity().GetComponent<EmployeeComponent>().SetReserved(examination.DatabaseID.ToString() ?? "", this.m_entity);
             this.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().CurrentPatient = this.m_entity;
             if (!this.GetComponent<WalkComponent>().IsSitting())
               this.GetComponent<AnimModelComponent>().PlayAnimation("stand_idle", true);
-            component.m_state.m_procedureQueue.m_plannedExaminationStates.RemoveAt(0);
+            procedureComponent.m_state.m_procedureQueue.m_plannedExaminationStates.RemoveAt(0);
             this.m_state.m_waitingForPlayer = false;
             if (!this.GetComponent<HospitalizationComponent>().IsHospitalized())
               this.SwitchState(PatientState.BeingExamined);
           }
           else if ((procedureAvailabilty & ProcedureSceneAvailability.PROCEDURE_FINISHED) > ProcedureSceneAvailability.AVAILABLE)
-            component.m_state.m_procedureQueue.m_plannedExaminationStates.RemoveAt(0);
+            procedureComponent.m_state.m_procedureQueue.m_plannedExaminationStates.RemoveAt(0);
           else if ((procedureAvailabilty & ProcedureSceneAvailability.EQUIPMENT_UNAVAILABLE) > ProcedureSceneAvailability.AVAILABLE)
           {
             // The doctor's room lacks the examination's equipment: the doctor is released and the
@@ -57,11 +57,11 @@ namespace Solrelix
             this.GoToWaitingRoom();
           }
         }
-        else if (flag1)
+        else if (needsLabQualification)
         {
-          if (entry.Procedure.RequiredRoomTypes == null && entry.Procedure.RequiredRoomTags == null)
+          if (examination.Procedure.RequiredRoomTypes == null && examination.Procedure.RequiredRoomTags == null)
           {
-            this.m_entity.LogWarning("Missing RequiredRoomTypes and RequiredRoomTags in " + entry.DatabaseID.ToString());
+            this.m_entity.LogWarning("Missing RequiredRoomTypes and RequiredRoomTags in " + examination.DatabaseID.ToString());
           }
           else
           {
@@ -71,12 +71,12 @@ namespace Solrelix
             
             if (specialist == null)
             {
-              specialist = this.FindLabSpecialist(entry, DayTime.Instance.GetShift());
+              specialist = this.FindLabSpecialist(examination, DayTime.Instance.GetShift());
               // At night, an emergency night clinic lets the search fall back to day-shift
               // specialists. This only happens when no specialist was linked beforehand. The day
               // result replaces the night result even when it is null.
               if (this.m_state.m_labSpecialist == GLib.EntityIDPointer<Entity>.Null && DayTime.Instance.GetShift() == Shift.NIGHT && Hospital.Instance.HasEmergencyNightClinic())
-                  specialist = this.FindLabSpecialist(entry, Shift.DAY);
+                  specialist = this.FindLabSpecialist(examination, Shift.DAY);
             }
             
             if (specialist == null)
@@ -96,13 +96,13 @@ namespace Solrelix
               this.FreeDoctor();
               // This uses m_labSpecialist, which FindLabSpecialist set to the specialist it found,
               // so it agrees with the local variable here.
-              if (component.GetProcedureAvailabilty(component.m_state.m_procedureQueue.m_plannedExaminationStates[0].m_examination.Entry.Procedure, this.m_entity, this.m_state.m_doctor.GetEntity(), (Entity) null, this.m_state.m_labSpecialist.GetEntity(), AccessRights.PATIENT_PROCEDURE, (Room) null, EquipmentListRules.ONLY_FREE) == ProcedureSceneAvailability.AVAILABLE && specialist.GetComponent<BehaviorLabSpecialist>().IsFree(this.m_entity))
+              if (procedureComponent.GetProcedureAvailabilty(procedureComponent.m_state.m_procedureQueue.m_plannedExaminationStates[0].m_examination.Entry.Procedure, this.m_entity, this.m_state.m_doctor.GetEntity(), (Entity) null, this.m_state.m_labSpecialist.GetEntity(), AccessRights.PATIENT_PROCEDURE, (Room) null, EquipmentListRules.ONLY_FREE) == ProcedureSceneAvailability.AVAILABLE && specialist.GetComponent<BehaviorLabSpecialist>().IsFree(this.m_entity))
               {
                 this.m_state.m_labSpecialist.GetEntity().GetComponent<BehaviorLabSpecialist>().CurrentPatient = this.m_entity;
-                this.m_state.m_labSpecialist.GetEntity().GetComponent<EmployeeComponent>().SetReserved(component.m_state.m_procedureQueue.m_plannedExaminationStates[0].m_examination.Entry.DatabaseID.ToString() ?? "", this.m_entity);
-                component.StartExamination(component.m_state.m_procedureQueue.m_plannedExaminationStates[0].m_examination.Entry, this.m_entity, (Entity) null, (Entity) null, this.m_state.m_labSpecialist.GetEntity(), AccessRights.PATIENT_PROCEDURE, EquipmentListRules.ONLY_FREE);
+                this.m_state.m_labSpecialist.GetEntity().GetComponent<EmployeeComponent>().SetReserved(procedureComponent.m_state.m_procedureQueue.m_plannedExaminationStates[0].m_examination.Entry.DatabaseID.ToString() ?? "", this.m_entity);
+                procedureComponent.StartExamination(procedureComponent.m_state.m_procedureQueue.m_plannedExaminationStates[0].m_examination.Entry, this.m_entity, (Entity) null, (Entity) null, this.m_state.m_labSpecialist.GetEntity(), AccessRights.PATIENT_PROCEDURE, EquipmentListRules.ONLY_FREE);
                 // The examination is dequeued only after it has started, matching the doctor path.
-                component.m_state.m_procedureQueue.m_plannedExaminationStates.RemoveAt(0);
+                procedureComponent.m_state.m_procedureQueue.m_plannedExaminationStates.RemoveAt(0);
                 this.m_entity.GetComponent<SpeechComponent>().HideBubble();
                 this.m_state.m_waitingForPlayer = false;
                 if (!this.GetComponent<HospitalizationComponent>().IsHospitalized())
@@ -124,29 +124,29 @@ namespace Solrelix
     /// </summary>
     private Entity FindLabSpecialist(GameDBExamination examination, Shift shift)
     {
-      Entity entity = (Entity) null;
-      foreach (string current in examination.Procedure.RequiredRoomTags)
+      Entity labSpecialist = (Entity) null;
+      foreach (string roomTag in examination.Procedure.RequiredRoomTags)
       {
-        GameDBSkill entry = examination.Procedure.RequiredStatLabQualificationRef.Entry;
+        GameDBSkill labQualification = examination.Procedure.RequiredStatLabQualificationRef.Entry;
         DatabaseEntryRef<GameDBDepartment> departmentRef = examination.Procedure.DetachedDepartmentRef;
         Department department = departmentRef == null ? this.m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity() : MapScriptInterface.Instance.GetDepartmentOfType(departmentRef.Entry);
         GameDBEmployeeRole labRole = Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_LAB");
-        entity = MapScriptInterface.Instance.FindLabSpecialistAssingedToARoomTag(this.m_entity, department, current, entry, labRole, false, shift);
-        if (entity == null && examination.Procedure.FallbackLabDepartmentRef != null)
+        labSpecialist = MapScriptInterface.Instance.FindLabSpecialistAssingedToARoomTag(this.m_entity, department, roomTag, labQualification, labRole, false, shift);
+        if (labSpecialist == null && examination.Procedure.FallbackLabDepartmentRef != null)
         {
           Department departmentOfType = MapScriptInterface.Instance.GetDepartmentOfType(examination.Procedure.FallbackLabDepartmentRef.Entry);
-          entity = MapScriptInterface.Instance.FindLabSpecialistAssingedToARoomTag(this.m_entity, departmentOfType, current, entry, labRole, false, shift);
+          labSpecialist = MapScriptInterface.Instance.FindLabSpecialistAssingedToARoomTag(this.m_entity, departmentOfType, roomTag, labQualification, labRole, false, shift);
         }
-        if (entity != null)
+        if (labSpecialist != null)
         {
           // The old specialist is freed before the pointer is overwritten, so that specialist is
           // not left reserved.
           this.FreeLabSpecialist();
-          this.m_state.m_labSpecialist = (GLib.EntityIDPointer<Entity>) entity;
+          this.m_state.m_labSpecialist = labSpecialist;
           break;
         }
       }
-      return entity;
+      return labSpecialist;
     }
 
 
@@ -185,12 +185,12 @@ namespace Solrelix
     /// </summary>
     private bool ObservationCheck(bool forceIfPossible = false)
     {
-      GameDBDepartment entry = Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY");
-      if ((object) this.GetComponent<HospitalizationComponent>().GetHospitalizationTreatment() == (object) Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA"))
+      GameDBDepartment emergencyDepartmentType = Database.Instance.GetEntry<GameDBDepartment>("DPT_EMERGENCY");
+      if (this.GetComponent<HospitalizationComponent>().GetHospitalizationTreatment() == Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA"))
         return false;
       if (!forceIfPossible)
       {
-        if ((object) this.GetDepartment().GetDepartmentType() != (object) entry)
+        if (this.GetDepartment().GetDepartmentType() != emergencyDepartmentType)
           return false;
         if (this.m_state.m_medicalCondition.GetWorstPossibleHazard() == SymptomHazard.Low)
           return false;
@@ -201,15 +201,15 @@ namespace Solrelix
       // hospitalization before it qualifies here.
       if (this.m_state.m_medicalCondition.GetWorstPossibleHazard() == SymptomHazard.High || this.m_state.m_medicalCondition.AnySymptomNeedsHospitalization() || forceIfPossible)
       {
-        GameDBTreatment entry1 = Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_OBSERVATION");
+        GameDBTreatment observationTreatment = Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_OBSERVATION");
         // Skips if the department cannot host observation, or if observation is already planned or
         // active, so repeated checks do not queue it twice.
-        if (ProcedureScene.IsProcedureAvailable(this.GetDepartment().CanHospitalize(entry1.Procedure)) && !this.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.HasPlannedTreatment(entry1) && !this.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.HasActiveTreatment(entry1))
+        if (ProcedureScene.IsProcedureAvailable(this.GetDepartment().CanHospitalize(observationTreatment.Procedure)) && !this.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.HasPlannedTreatment(observationTreatment) && !this.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.HasActiveTreatment(observationTreatment))
         {
-          if (this.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationTreatment == GameDBPointer<GameDBTreatment>.Null || (object) this.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationTreatment.Entry != (object) entry1)
+          if (this.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationTreatment == GameDBPointer<GameDBTreatment>.Null || this.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationTreatment.Entry != observationTreatment)
           {
-            this.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.AddPlannedTreatment(entry1);
-            this.RequestHospitalization(entry1, Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_ER_OBSERVATION_ROOM"));
+            this.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.AddPlannedTreatment(observationTreatment);
+            this.RequestHospitalization(observationTreatment, Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_ER_OBSERVATION_ROOM"));
             this.GetComponent<HospitalizationComponent>().m_state.m_visitedEmergency = true;
             // Counted once per observation request, because the guards above prevent a second
             // request while one is pending or active.
@@ -223,20 +223,20 @@ namespace Solrelix
 
     public void TryToScheduleTreatments(bool canFail)
     {
-      ProcedureComponent component = this.GetComponent<ProcedureComponent>();
+      ProcedureComponent procedureComponent = this.GetComponent<ProcedureComponent>();
       // Outpatients who were already treated, or who are not AI-controlled, are
       // skipped. Hospitalized patients are always replanned.
       if ((this.HasBeenTreated() || this.GetControlMode() != PatientControlMode.AI) && !this.GetComponent<HospitalizationComponent>().IsHospitalized())
         return;
       
-      TreatmentPlanningResult planningResult = component.PlanAllTreatments(this.m_state.m_medicalCondition, canFail, false);
+      TreatmentPlanningResult planningResult = procedureComponent.PlanAllTreatments(this.m_state.m_medicalCondition, canFail, false);
       // ICU patients keep their current plan; moving department or blocking is skipped for them.
       if (planningResult == TreatmentPlanningResult.PLANNED || this.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationTreatment == (GameDBPointer<GameDBTreatment>) Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_ICU"))
         return;
       
       // A diagnosis belonging to another department moves the patient to the least busy department
       // of that type. If no such department exists, the patient is blocked.
-      if (this.m_state.m_medicalCondition.m_diagnosedMedicalCondition != null && (object) this.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DepartmentRef.Entry != (object) this.GetDepartment().GetDepartmentType())
+      if (this.m_state.m_medicalCondition.m_diagnosedMedicalCondition != null && this.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DepartmentRef.Entry != this.GetDepartment().GetDepartmentType())
       {
         Department leastBusyDepartmentOfType = MapScriptInterface.Instance.GetLeastBusyDepartmentOfType(this.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DepartmentRef.Entry);
         if (leastBusyDepartmentOfType != null)
@@ -251,8 +251,8 @@ namespace Solrelix
           GameDBSymptom gameDbSymptom = this.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.GetMainSymptom();
           // Assumes the main symptom lists at least one treatment; the first one names the missing
           // treatment in the notification.
-          GameDBTreatment entry = (GameDBTreatment) gameDbSymptom.Treatments[0];
-          NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_NO_TREATMENT", StringTable.GetInstance().GetLocalizedText(entry.DatabaseID.ToString(), new string[0]), string.Empty, string.Empty, 0, 0, 0, 0, null, null);
+          GameDBTreatment treatment = (GameDBTreatment) gameDbSymptom.Treatments[0];
+          NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_NO_TREATMENT", StringTable.GetInstance().GetLocalizedText(treatment.DatabaseID.ToString(), new string[0]), string.Empty, string.Empty, 0, 0, 0, 0, null, null);
           this.SwitchState(PatientState.BlockedByNoTreatment);
         }
       }
@@ -264,10 +264,10 @@ namespace Solrelix
         this.m_state.m_medicalCondition.m_ambiguous = true;
         // Assumes a diagnosed condition exists here; the Entry dereference would fail without one.
         GameDBSymptom gameDbSymptom = this.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.GetMainSymptom();
-        GameDBTreatment entry = (GameDBTreatment) gameDbSymptom.Treatments[0];
+        GameDBTreatment treatment = (GameDBTreatment) gameDbSymptom.Treatments[0];
         // No notification is sent when planning failed only for lack of hospitalization.
         if (planningResult != TreatmentPlanningResult.NOT_PLANNED_NO_HOSPITALIZATION)
-          NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_NO_TREATMENT", StringTable.GetInstance().GetLocalizedText(entry.DatabaseID.ToString(), new string[0]), string.Empty, string.Empty, 0, 0, 0, 0, null, null);
+          NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_NO_TREATMENT", StringTable.GetInstance().GetLocalizedText(treatment.DatabaseID.ToString(), new string[0]), string.Empty, string.Empty, 0, 0, 0, 0, null, null);
         this.SwitchState(PatientState.BlockedByNoTreatment);
       }
     }
@@ -278,17 +278,17 @@ namespace Solrelix
       if (!this.GetComponent<WalkComponent>().IsSitting())
         this.GetComponent<AnimModelComponent>().PlayAnimation("stand_idle", true);
       Room roomAt = MapScriptInterface.Instance.GetRoomAt(this.GetComponent<WalkComponent>());
-      ProcedureComponent component = this.GetComponent<ProcedureComponent>();
+      ProcedureComponent procedureComponent = this.GetComponent<ProcedureComponent>();
       // An index past the end is logged and falls through to the untreated or already-treated exit
       // below, so the patient leaves.
-      if (component.m_state.m_procedureQueue.m_plannedTreatmentStates.Count <= treatmentIndex)
+      if (procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates.Count <= treatmentIndex)
       {
         this.m_entity.LogError("Treatment index out of range " + treatmentIndex.ToString());
       }
       else
       {
-        GameDBTreatment entry = component.m_state.m_procedureQueue.m_plannedTreatmentStates[treatmentIndex].m_treatment.Entry;
-        if (entry.TreatmentType == TreatmentType.RECEIPT || entry.TreatmentType == TreatmentType.PRESCRIPTION)
+        GameDBTreatment treatment = procedureComponent.m_state.m_procedureQueue.m_plannedTreatmentStates[treatmentIndex].m_treatment.Entry;
+        if (treatment.TreatmentType == TreatmentType.RECEIPT || treatment.TreatmentType == TreatmentType.PRESCRIPTION)
         {
           // An outpatient who is standing in a lab workspace is sent to wait instead of getting a
           // prescription there.
@@ -300,24 +300,24 @@ namespace Solrelix
         }
         // The && binds tighter than ||, so surgery is always blocked here. Other treatments are
         // blocked only if they need hospitalization and the patient is not hospitalized.
-        if (entry.TreatmentType == TreatmentType.SURGERY || entry.HospitalizationTreatmentRef != null && !this.GetComponent<HospitalizationComponent>().IsHospitalized())
+        if (treatment.TreatmentType == TreatmentType.SURGERY || treatment.HospitalizationTreatmentRef != null && !this.GetComponent<HospitalizationComponent>().IsHospitalized())
         {
           NotificationManager.GetInstance().AddMessage(this.m_entity, "NOTIF_SURGERY_ONLY_HOSPITALIZED", string.Empty, string.Empty, string.Empty, 0, 0, 0, 0, null, null);
           this.SwitchState(PatientState.BlockedByNoTreatment);
           return false;
         }
-        if (entry.Procedure.StaffSelectionRules == StaffSelectionRules.REQUIRED_ROOM || entry.Procedure.StaffSelectionRules == StaffSelectionRules.REQUIRED_ROOM_OR_DEFAULT_ROOM)
+        if (treatment.Procedure.StaffSelectionRules == StaffSelectionRules.REQUIRED_ROOM || treatment.Procedure.StaffSelectionRules == StaffSelectionRules.REQUIRED_ROOM_OR_DEFAULT_ROOM)
         {
-          if (this.GetComponent<ProcedureComponent>().GetProcedureAvailabilty(entry.Procedure, this.m_entity, this.m_state.m_doctor.GetEntity(), AccessRights.PATIENT_PROCEDURE, roomAt, EquipmentListRules.ONLY_FREE) == ProcedureSceneAvailability.AVAILABLE)
+          if (this.GetComponent<ProcedureComponent>().GetProcedureAvailabilty(treatment.Procedure, this.m_entity, this.m_state.m_doctor.GetEntity(), AccessRights.PATIENT_PROCEDURE, roomAt, EquipmentListRules.ONLY_FREE) == ProcedureSceneAvailability.AVAILABLE)
           {
             if (SettingsManager.Instance.m_debugSettings.m_printStateChangesInBehaviors.m_value)
-              this.m_entity.Log("Can be treated with: " + entry.DatabaseID.ToString());
+              this.m_entity.Log("Can be treated with: " + treatment.DatabaseID.ToString());
             // A hospitalization treatment is only moved to the front of the queue. Nothing starts
             // here, but the method still returns true.
-            component.SwitchToNextTreatment(treatmentIndex);
-            if (entry.TreatmentType != TreatmentType.HOSPITALIZATION)
+            procedureComponent.SwitchToNextTreatment(treatmentIndex);
+            if (treatment.TreatmentType != TreatmentType.HOSPITALIZATION)
             {
-              component.StartTreatment(entry, this.m_entity, this.m_state.m_doctor.GetEntity(), this.m_state.m_department.GetEntity(), roomAt, AccessRights.PATIENT_PROCEDURE, EquipmentListRules.ONLY_FREE);
+              procedureComponent.StartTreatment(treatment, this.m_entity, this.m_state.m_doctor.GetEntity(), this.m_state.m_department.GetEntity(), roomAt, AccessRights.PATIENT_PROCEDURE, EquipmentListRules.ONLY_FREE);
               if (!this.GetComponent<HospitalizationComponent>().IsHospitalized())
               {
                 this.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().CurrentPatient = this.m_entity;
@@ -325,23 +325,23 @@ namespace Solrelix
               }
               // The doctor is reserved after StartTreatment. For hospitalized patients
               // CurrentPatient is left unchanged.
-              this.m_state.m_doctor.GetEntity().GetComponent<EmployeeComponent>().SetReserved(entry.DatabaseID.ToString() ?? "", this.m_entity);
+              this.m_state.m_doctor.GetEntity().GetComponent<EmployeeComponent>().SetReserved(treatment.DatabaseID.ToString() ?? "", this.m_entity);
             }
             return true;
           }
         }
-        if (entry.Procedure.StaffSelectionRules == StaffSelectionRules.DEFAULT_ROOMS || entry.Procedure.StaffSelectionRules == StaffSelectionRules.REQUIRED_ROOM_OR_DEFAULT_ROOM)
+        if (treatment.Procedure.StaffSelectionRules == StaffSelectionRules.DEFAULT_ROOMS || treatment.Procedure.StaffSelectionRules == StaffSelectionRules.REQUIRED_ROOM_OR_DEFAULT_ROOM)
         {
           if (!this.GetComponent<HospitalizationComponent>().IsHospitalized())
           {
             // Default-room treatments are reserved only for outpatients, who then walk to the
             // reserved scene's first equipment.
-            ProcedureSceneAvailability sceneAvailability = this.GetComponent<ProcedureComponent>().ReserveTreatment(entry, this.m_entity, this.GetDepartment(), (Room) null, AccessRights.PATIENT_PROCEDURE);
+            ProcedureSceneAvailability sceneAvailability = this.GetComponent<ProcedureComponent>().ReserveTreatment(treatment, this.m_entity, this.GetDepartment(), (Room) null, AccessRights.PATIENT_PROCEDURE);
             if (sceneAvailability == ProcedureSceneAvailability.AVAILABLE)
             {
               this.GetComponent<WalkComponent>().GoSit(this.GetComponent<ProcedureComponent>().m_state.m_reservedProcedureScript.GetEntity().m_stateData.m_procedureScene.m_equipment[0].GetEntity(), MovementType.WALKING);
               this.FreeDoctor();
-              this.GetComponent<ProcedureComponent>().StartReservedTreatment(entry);
+              this.GetComponent<ProcedureComponent>().StartReservedTreatment(treatment);
               // The queue is advanced after StartReservedTreatment, the reverse of the order used
               // on the paths above.
               this.m_entity.GetComponent<ProcedureComponent>().SwitchToNextTreatment(treatmentIndex);
@@ -350,24 +350,24 @@ namespace Solrelix
             }
           }
         }
-        if (entry.TreatmentType == TreatmentType.RECEIPT)
+        if (treatment.TreatmentType == TreatmentType.RECEIPT)
         {
-          if (this.GetComponent<ProcedureComponent>().GetProcedureAvailabilty(entry.Procedure, this.m_entity, this.m_state.m_department.GetEntity(), roomAt, AccessRights.PATIENT_PROCEDURE, equipmentListRules) == ProcedureSceneAvailability.AVAILABLE)
+          if (this.GetComponent<ProcedureComponent>().GetProcedureAvailabilty(treatment.Procedure, this.m_entity, this.m_state.m_department.GetEntity(), roomAt, AccessRights.PATIENT_PROCEDURE, equipmentListRules) == ProcedureSceneAvailability.AVAILABLE)
           {
-            component.SwitchToNextTreatment(treatmentIndex);
-            if (entry.TreatmentType != TreatmentType.HOSPITALIZATION)
+            procedureComponent.SwitchToNextTreatment(treatmentIndex);
+            if (treatment.TreatmentType != TreatmentType.HOSPITALIZATION)
             {
-              component.StartTreatment(entry, this.m_entity, this.m_state.m_department.GetEntity(), roomAt, AccessRights.PATIENT_PROCEDURE, equipmentListRules);
+              procedureComponent.StartTreatment(treatment, this.m_entity, this.m_state.m_department.GetEntity(), roomAt, AccessRights.PATIENT_PROCEDURE, equipmentListRules);
               if (this.GetComponent<HospitalizationComponent>().IsHospitalized())
                 return true;
             }
           }
-          else if ((object) roomAt != (object) this.m_state.m_doctor.GetEntity().GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity() && this.GetComponent<ProcedureComponent>().GetProcedureAvailabilty(entry.Procedure, this.m_entity, this.m_state.m_department.GetEntity(), this.m_state.m_doctor.GetEntity().GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity(), AccessRights.PATIENT_PROCEDURE, equipmentListRules) == ProcedureSceneAvailability.AVAILABLE)
+          else if (roomAt != this.m_state.m_doctor.GetEntity().GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity() && this.GetComponent<ProcedureComponent>().GetProcedureAvailabilty(treatment.Procedure, this.m_entity, this.m_state.m_department.GetEntity(), this.m_state.m_doctor.GetEntity().GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity(), AccessRights.PATIENT_PROCEDURE, equipmentListRules) == ProcedureSceneAvailability.AVAILABLE)
           {
-            component.SwitchToNextTreatment(treatmentIndex);
-            if (entry.TreatmentType != TreatmentType.HOSPITALIZATION)
+            procedureComponent.SwitchToNextTreatment(treatmentIndex);
+            if (treatment.TreatmentType != TreatmentType.HOSPITALIZATION)
             {
-              component.StartTreatment(entry, this.m_entity, this.m_state.m_department.GetEntity(), this.m_state.m_doctor.GetEntity().GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity(), AccessRights.PATIENT_PROCEDURE, equipmentListRules);
+              procedureComponent.StartTreatment(treatment, this.m_entity, this.m_state.m_department.GetEntity(), this.m_state.m_doctor.GetEntity().GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity(), AccessRights.PATIENT_PROCEDURE, equipmentListRules);
               if (this.GetComponent<HospitalizationComponent>().IsHospitalized())
                 return true;
             }
@@ -386,16 +386,16 @@ namespace Solrelix
     {
       if (this.m_state.m_medicalCondition.m_diagnosedMedicalCondition != null)
         this.m_entity.LogWarning("No treatment for: " + this.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
-      else if (component.m_state.m_procedureQueue.m_plannedExaminationStates.Count > 0)
+      else if (procedureComponent.m_state.m_procedureQueue.m_plannedExaminationStates.Count > 0)
         return false;
       this.m_state.m_department.GetEntity().m_departmentPersistentData.m_todaysStatistics.m_untreatedPatients++;
       this.m_state.m_department.GetEntity().m_departmentPersistentData.m_todaysStatistics.m_clinicUntreated++;
-      Entity entity = this.m_state.m_doctor.GetEntity();
+      Entity doctor = this.m_state.m_doctor.GetEntity();
       BehaviorDoctor behaviorDoctor;
-      if (entity == null)
+      if (doctor == null)
         behaviorDoctor = (BehaviorDoctor) null;
       else
-        behaviorDoctor = entity.GetComponent<BehaviorDoctor>();
+        behaviorDoctor = doctor.GetComponent<BehaviorDoctor>();
 
       if (behaviorDoctor != null)
       {
@@ -430,9 +430,9 @@ namespace Solrelix
       }
       if (this.m_state.m_doctor.GetEntity() != null)
       {
-        BehaviorDoctor component = this.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>();
-        ++component.m_state.m_todaysStatistics.m_untreated;
-        ++component.m_state.m_allTimeStatisics.m_untreated;
+        BehaviorDoctor behaviorDoctor = this.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>();
+        ++behaviorDoctor.m_state.m_todaysStatistics.m_untreated;
+        ++behaviorDoctor.m_state.m_allTimeStatisics.m_untreated;
       }
     }
     this.m_state.m_untreated = true;
@@ -448,15 +448,15 @@ namespace Solrelix
     this.CheckDoctorValid(leavingHospitalizationPatient);
     if (this.GetComponent<HospitalizationComponent>().IsHospitalized())
       this.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationTreatment = GameDBPointer<GameDBTreatment>.Null;
-    Entity entity = this.m_state.m_doctor.GetEntity();
+    Entity doctor = this.m_state.m_doctor.GetEntity();
     BehaviorDoctor behaviorDoctor;
-    if (entity == null)
+    if (doctor == null)
       behaviorDoctor = (BehaviorDoctor) null;
     else
-      behaviorDoctor = entity.GetComponent<BehaviorDoctor>();
-    BehaviorDoctor m_scriptData = behaviorDoctor;
-    if (m_scriptData != null && m_scriptData.CurrentPatient == this.m_entity)
-      m_scriptData.CurrentPatient = null;
+      behaviorDoctor = doctor.GetComponent<BehaviorDoctor>();
+    BehaviorDoctor currentDoctor = behaviorDoctor;
+    if (currentDoctor != null && currentDoctor.CurrentPatient == this.m_entity)
+      currentDoctor.CurrentPatient = null;
     foreach (EntityIDPointer<Entity> pastDoctor in this.m_state.m_pastDoctors)
     {
       // Satisfaction and discomfort are capped at 100 before scoring, for example 130 is passed as
@@ -489,9 +489,9 @@ namespace Solrelix
         this.m_state.m_department.GetEntity().m_departmentPersistentData.m_todaysStatistics.m_clinicUntreated++;
         if (this.m_state.m_doctor.GetEntity() != null)
         {
-          BehaviorDoctor component = this.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>();
-          ++component.m_state.m_todaysStatistics.m_untreated;
-          ++component.m_state.m_allTimeStatisics.m_untreated;
+          BehaviorDoctor assignedDoctor = this.m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>();
+          ++assignedDoctor.m_state.m_todaysStatistics.m_untreated;
+          ++assignedDoctor.m_state.m_allTimeStatisics.m_untreated;
         }
         this.m_state.m_untreated = true;
       }
@@ -501,12 +501,12 @@ namespace Solrelix
       // Maps satisfaction to a bubble index: each 20 points is one step, capped at 4, so 0-19
       // gives 20, 40-59 gives 18, and 80 or more gives 16. The index counts down from 20, so the
       // bubble id falls as satisfaction rises.
-      int num = this.m_entity.GetComponent<MoodComponent>().GetTotalSatisfaction() / 20;
-      if (num > 4)
-        num = 4;
+      int satisfactionSteps = this.m_entity.GetComponent<MoodComponent>().GetTotalSatisfaction() / 20;
+      if (satisfactionSteps > 4)
+        satisfactionSteps = 4;
       // The int overload of SetBubble takes an index, not a bubble name; only values 16 to 20 can
       // reach it from here.
-      this.m_entity.GetComponent<SpeechComponent>().SetBubble(20 - num, 10f);
+      this.m_entity.GetComponent<SpeechComponent>().SetBubble(20 - satisfactionSteps, 10f);
     }
     else
       this.m_entity.GetComponent<SpeechComponent>().SetBubble("BUBBLE_UNHAPPY", 10f);
@@ -574,12 +574,12 @@ namespace Solrelix
       {
         // Needs above 50 are served in order of how critical they are, and the first procedure
         // that can start ends the loop.
-        if ((double) need.m_currentValue > 50.0)
+        if (need.m_currentValue > 50.0)
         {
-          GameDBNeed entry = Database.Instance.GetEntry<GameDBNeed>("NEED_BOREDOM");
+          GameDBNeed boredomNeed = Database.Instance.GetEntry<GameDBNeed>("NEED_BOREDOM");
 
           // Boredom is only handled while the patient is not busy walking.
-          if ((object) need.m_gameDBNeed.Entry != (object) entry || !this.GetComponent<WalkComponent>().IsBusy())
+          if (need.m_gameDBNeed.Entry != boredomNeed || !this.GetComponent<WalkComponent>().IsBusy())
           {
             if (this.GetComponent<ProcedureComponent>().GetProcedureAvailabilty(need.m_gameDBNeed.Entry.Procedure, this.m_entity, this.m_state.m_department.GetEntity(), accessRights, EquipmentListRules.ONLY_FREE_SAME_FLOOR) == ProcedureSceneAvailability.AVAILABLE)
             {
@@ -590,7 +590,7 @@ namespace Solrelix
           }
           if (need.m_gameDBNeed == (GameDBPointer<GameDBNeed>) Database.Instance.GetEntry<GameDBNeed>("NEED_HUNGER_PATIENT"))
             this.m_entity.GetComponent<MoodComponent>().AddSatisfactionModifier("SAT_MOD_WAITED_FOR_FOOD");
-          else if (need.m_gameDBNeed == (GameDBPointer<GameDBNeed>) entry && !this.m_entity.GetComponent<MoodComponent>().HasSatisfactionModifier("SAT_MOD_BORED"))
+          else if (need.m_gameDBNeed == (GameDBPointer<GameDBNeed>) boredomNeed && !this.m_entity.GetComponent<MoodComponent>().HasSatisfactionModifier("SAT_MOD_BORED"))
           {
             this.m_entity.GetComponent<SpeechComponent>().SetBubble("BUBBLE_BORED", 5f);
             this.m_entity.GetComponent<MoodComponent>().AddSatisfactionModifier("SAT_MOD_BORED");

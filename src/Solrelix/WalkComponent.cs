@@ -528,9 +528,9 @@ namespace Solrelix
 					}
 
 					List<TileObject> gurneyParts = new List<TileObject>(); //modifying enumeration bugfix
-					foreach (TileObject tileObject2 in this.m_floor.m_movingObjects) {
-						if (tileObject2.IsAttachedToCharacter() && tileObject2.User == this.m_entity) {
-							gurneyParts.Add(tileObject2);
+					foreach (TileObject movingObject in this.m_floor.m_movingObjects) {
+						if (movingObject.IsAttachedToCharacter() && movingObject.User == this.m_entity) {
+							gurneyParts.Add(movingObject);
 						}
 					}
 
@@ -1125,39 +1125,38 @@ namespace Solrelix
 		private void UpdatePushback(Floor floor)
 		{
 			GridComponent gridComponent = m_entity.GetComponent<GridComponent>();
-			List<GridObject> list = floor.m_grid.GetGridObjects(typeof(GridComponent), gridComponent.GetGridPosition(), 4);
-			foreach (GridObject gridObject in list)
+			foreach (GridObject gridObject in floor.m_grid.GetGridObjects(typeof(GridComponent), gridComponent.GetGridPosition(), 4))
 			{
 				if (gridObject != gridComponent && gridObject is GridComponent)
 				{
-					Entity entity = ((GridComponent) gridObject).m_entity;
-					if (entity == null)
+					Entity otherCharacter = ((GridComponent) gridObject).m_entity;
+					if (otherCharacter == null)
 					{
 						UnityEngine.Debug.LogWarning("Grid component without entity!");
 					}
 					else
 					{
-						WalkComponent walkComponent = entity.GetComponent<WalkComponent>();
+						WalkComponent walkComponent = otherCharacter.GetComponent<WalkComponent>();
 						if (walkComponent != null)
 						{
-							Vector2f vector = walkComponent.m_state.m_currentPosition.subtract(m_state.m_currentPosition);
-							float num = vector.length();
+							Vector2f offset = walkComponent.m_state.m_currentPosition.subtract(m_state.m_currentPosition);
+							float distance = offset.length();
 							// Within 3 tiles and moving the same way (velocity dot product above
 							// 0.75), the follower slows for 1 to 2 s. This happens only if the
 							// other character is ahead and is not slower.
-							if (num < 3f && Vector2f.dot(m_state.m_currentVelocity, walkComponent.m_state.m_currentVelocity) > 0.75f)
+							if (distance < 3f && Vector2f.dot(m_state.m_currentVelocity, walkComponent.m_state.m_currentVelocity) > 0.75f)
 							{
-								Vector2f vector2 = vector.normalize();
+								Vector2f direction = offset.normalize();
 								float speedModifier = m_entity.GetComponent<Behavior>().GetSpeedModifier();
-								float speedModifier2 = walkComponent.m_entity.GetComponent<Behavior>().GetSpeedModifier();
-								if (Vector2f.dot(m_state.m_currentVelocity.normalize(), vector2) > 0.75f && speedModifier <= speedModifier2)
+								float otherSpeedModifier = walkComponent.m_entity.GetComponent<Behavior>().GetSpeedModifier();
+								if (Vector2f.dot(m_state.m_currentVelocity.normalize(), direction) > 0.75f && speedModifier <= otherSpeedModifier)
 								{
 									m_state.m_slowTime = 1f + UnityEngine.Random.Range(0f, 1f);
 								}
 							}
 							// Characters at nearly the same point get a short random slowdown of
 							// up to 0.1 s, so they drift apart.
-							if (num < 0.001f)
+							if (distance < 0.001f)
 							{
 								m_state.m_slowTime = UnityEngine.Random.Range(0f, 0.1f);
 							}
@@ -1252,20 +1251,20 @@ namespace Solrelix
 			// from the caller's floor.
 			Floor floorHigher = Hospital.Instance.m_floors[m_state.m_walkMidpoint1.m_destinationFloor];
 			List<TileObject> gurneyParts = new List<TileObject>();
-			foreach (TileObject tileObject2 in m_floor.m_movingObjects)
+			foreach (TileObject movingObject in m_floor.m_movingObjects)
 			{
-				if (tileObject2.IsAttachedToCharacter() && tileObject2.User == m_entity)
+				if (movingObject.IsAttachedToCharacter() && movingObject.User == m_entity)
 				{
-					gurneyParts.Add(tileObject2);
+					gurneyParts.Add(movingObject);
 				}
 			}
 			// Objects are moved in a second loop, so m_movingObjects is not changed while it is
 			// being enumerated.
-			foreach (TileObject tileObject4 in gurneyParts)
+			foreach (TileObject gurneyPart in gurneyParts)
 			{
-				m_floor.m_movingObjects.Remove(tileObject4);
-				floorHigher.m_movingObjects.Add(tileObject4);
-				tileObject4.m_state.m_floorIndex = floorHigher.m_floorIndex;
+				m_floor.m_movingObjects.Remove(gurneyPart);
+				floorHigher.m_movingObjects.Add(gurneyPart);
+				gurneyPart.m_state.m_floorIndex = floorHigher.m_floorIndex;
 			}
 		}
 
@@ -1424,12 +1423,12 @@ namespace Solrelix
 			
 			int count = 0;
 			Entity attachedEntity = null;
-			foreach (Entity entity in Hospital.Instance.m_characters) {
-				StretcherComponent stretcherComponent = entity.GetComponent<StretcherComponent>();
+			foreach (Entity character in Hospital.Instance.m_characters) {
+				StretcherComponent stretcherComponent = character.GetComponent<StretcherComponent>();
 				if (stretcherComponent != null && stretcherComponent.m_state.m_stretcherState != StretcherComponentState.MovingCharacterBringingStretcher && stretcherComponent.m_state.m_stretcherState != StretcherComponentState.MovingCharacterWalkingToStretcher
 				    && stretcherComponent.m_state.m_movingCharacter == m_entity)
 				{
-					attachedEntity = entity;
+					attachedEntity = character;
 					count++;
 					// Outside the editor the first match is returned. Only the editor scans on to
 					// report a non-paramedic attached to several stretchers.

@@ -27,8 +27,8 @@ public class CameraController : MonoBehaviour
     private Vector2 m_velocity;
 
     /// <summary>
-    /// Last Awake wins: a second instance destroys its own GameObject, yet the unconditional
-    /// assignment after that still points sm_instance at it.
+    /// First Awake wins: a second instance destroys its own GameObject and leaves sm_instance on
+    /// the first.
     /// </summary>
     public void Awake()
     {
@@ -40,7 +40,6 @@ public class CameraController : MonoBehaviour
         {
             UnityEngine.Object.Destroy(gameObject);
         }
-        sm_instance = this;
     }
 
     // Update is called once per frame

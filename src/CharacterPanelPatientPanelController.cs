@@ -265,12 +265,12 @@ public class CharacterPanelPatientPanelController : MonoBehaviour
         m_buttonCodeBlue.GetComponent<IconButtonController>().SetOnClickedDelegate(() =>
         {
             Entity entity = m_character.GetEntity();
-            // Turning the emergency flag on forces priority to Positive. Turning it off recomputes
+            // Turning the emergency flag on forces priority to High. Turning it off recomputes
             // priority from the worst hazard known so far.
             entity.GetComponent<Solrelix.BehaviorPatient>().m_state.m_codeBlue = !entity.GetComponent<Solrelix.BehaviorPatient>().m_state.m_codeBlue;
             if (entity.GetComponent<Solrelix.BehaviorPatient>().m_state.m_codeBlue)
             {
-                entity.GetComponent<Solrelix.BehaviorPatient>().SetPriority(SymptomHazard.Positive);
+                entity.GetComponent<Solrelix.BehaviorPatient>().SetPriority(SymptomHazard.High);
             }
             else
             {
@@ -457,7 +457,7 @@ public class CharacterPanelPatientPanelController : MonoBehaviour
     }
     /// <summary>
     /// Priority cycles Low, Medium, High and back to Low. Unknown and None enter the cycle at Low.
-    /// Any other value, including the Positive priority that the emergency flag sets, throws.
+    /// Any other value throws.
     /// </summary>
     private void SpinPriority()
     {

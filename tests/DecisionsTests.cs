@@ -143,6 +143,11 @@ public class DecisionsTests
             Assert.Equal(SymptomHazard.High, patient.m_state.m_priority);
             Click(panel.m_buttonPriority);
             Assert.Equal(SymptomHazard.Low, patient.m_state.m_priority);
+            // The emergency flag raises the priority to High, and the cycle goes on from there.
+            Click(panel.m_buttonCodeBlue);
+            Assert.Equal(SymptomHazard.High, patient.m_state.m_priority);
+            Click(panel.m_buttonPriority);
+            Assert.Equal(SymptomHazard.Low, patient.m_state.m_priority);
 
             Click(panel.m_buttonPatientControlPlayer);
             Assert.Equal(PatientControlMode.PlayerControl, patient.GetControlMode());

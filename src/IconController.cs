@@ -27,7 +27,7 @@ public class IconController : MonoBehaviour
         {
             if (string.IsNullOrEmpty(m_customIconAssetID))
             {
-                GetComponentInChildren<Image>().sprite = IconManager.Instance.GetIcon(m_iconIndex);
+                GetComponentInChildren<Image>().sprite = IconManager.Instance.GetIcon(m_inactive ? m_iconIndexInactive : m_iconIndex);
             }
             else
             {

@@ -327,6 +327,12 @@ public class BuildingTests
             Assert.Equal(emergency, room.m_roomPersistentData.m_department.GetEntity());
             Assert.Equal(room, RoomAt(44, 44));
             Assert.Null(RoomAt(45, 44));
+            // Grown from inside over 42..45 x 40..42: its bounds' corner 41,40 is not its tile, nor
+            // is the biggest rectangle's start.
+            Drag(42, 42, 45, 40);
+            Range2i biggest = room.GetBiggestAreaSegment();
+            Assert.Equal(room, RoomAt(45, 40));
+            Assert.Equal(room, RoomAt(biggest.m_start.m_x, biggest.m_start.m_y));
             Assert.Equal(RoomValidity.MISSING_EQUIPMENT, room.m_roomPersistentData.m_valid & RoomValidity.MISSING_EQUIPMENT);
 
             Click(Panel.m_buttonObjects);

@@ -160,7 +160,7 @@ namespace Solrelix
                 {
                     Vector2i area = GetArea(xp, yp);
                     // A 5x1 strip scores 1 and a 3x3 square scores 3, so the square wins.
-                    int newSize = Math.Min(area.m_x, area.m_y);
+                    int newSize = m_data[xp, yp] ? Math.Min(area.m_x, area.m_y) : 0;
                     if (newSize > finalWidth)
                     {
                         finalWidth = newSize;

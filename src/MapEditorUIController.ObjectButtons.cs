@@ -370,7 +370,6 @@ public partial class MapEditorUIController : MonoBehaviour
 				{
 					if (prefabType.HasTag(optionalTag))
 					{
-						missingCount = this.m_roomToValidateObjects.GetEntity().m_roomPersistentData.m_missingTags[optionalTag];
 						optionalMissing = (this.m_roomToValidateObjects.GetEntity().m_roomPersistentData.m_missingOptionalTags[optionalTag] > 0);
 						break;
 					}

@@ -63,7 +63,7 @@ namespace Solrelix
 
             if (procedure.RequiredDoctorQualifications != null)
             {
-                if (staffSelectionRules == StaffSelectionRules.REQUIRED_ROOM || staffSelectionRules == StaffSelectionRules.REQUIRED_ROOM_RANDOM || staffSelectionRules == StaffSelectionRules.REQUIRED_ROOM_OR_DEFAULT_ROOM)
+                if (staffSelectionRules == StaffSelectionRules.REQUIRED_ROOM || staffSelectionRules == StaffSelectionRules.REQUIRED_ROOM_RANDOM)
                 {
                     // A hospitalized patient is always served from hospitalization workspaces,
                     // whatever room tags the procedure asks for.
@@ -93,8 +93,6 @@ namespace Solrelix
                     }
 
                     // In a waiting room the search is tied to that room rather than to room tags.
-                    // Under other rules, neither doctor is searched for, and the scene ends up
-                    // STAFF_UNAVAILABLE.
                     if (waitingRoom)
                     {
                         if (staffSelectionRules == StaffSelectionRules.REQUIRED_ROOM)

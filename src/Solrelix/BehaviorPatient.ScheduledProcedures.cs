@@ -59,9 +59,9 @@ namespace Solrelix
         }
         else if (needsLabQualification)
         {
-          if (examination.Procedure.RequiredRoomTypes == null && examination.Procedure.RequiredRoomTags == null)
+          if (examination.Procedure.RequiredRoomTags == null)
           {
-            this.m_entity.LogWarning("Missing RequiredRoomTypes and RequiredRoomTags in " + examination.DatabaseID.ToString());
+            this.m_entity.LogWarning("Missing RequiredRoomTags in " + examination.DatabaseID.ToString());
           }
           else
           {

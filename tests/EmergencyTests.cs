@@ -87,6 +87,9 @@ public class EmergencyTests
             Assert.False(stay.m_state.m_icuStabilization);
             Assert.Equal(1, icu.m_departmentPersistentData.m_todaysStatistics.m_stabilizations);
             Assert.True(stay.IsInOwnBed());
+            // The doctor's access tile at the bed is free again once the stabilization is done.
+            TileObject icuBed = stay.m_state.m_bed.GetEntity();
+            Assert.True(Hospital.Instance.m_floors[icuBed.GetFloorIndex()].m_mapPersistentData.m_tiles[icuBed.GetAccessTile(0).m_x, icuBed.GetAccessTile(0).m_y].m_user == null);
             SandboxTests.ExitToMenu();
         }));
     }

@@ -64,7 +64,7 @@ namespace Solrelix
 
 			TileObject bed = GetEquipment(BED);
 			employee.GetComponent<WalkComponent>().SetDestination(bed.GetAccessPosition(0, STABILIZATION_DISTANCE, STABILIZATION_OFFSET_CHEST), GetEquipment(BED).GetFloorIndex(), MovementType.RUNNING);
-			// Tile 0 is reserved here but not freed in UpdateStateProcedureFinished.
+			// Tile 0 is reserved here and freed in UpdateStateProcedureFinished.
 			MapScriptInterface.Instance.ReserveTile(bed.GetAccessTile(0), this, bed.GetFloorIndex());
 
 			SwitchState(STATE_WAIT_FOR_CHARACTERS);
@@ -159,6 +159,7 @@ namespace Solrelix
 				patient.GetComponent<HospitalizationComponent>().m_state.m_icuStabilization = false;
 
 				patient.GetComponent<BehaviorPatient>().m_state.m_waitingForPlayer = false;
+				MapScriptInterface.Instance.FreeTile(GetEquipment(BED).GetAccessTile(0), GetEquipment(BED).GetFloorIndex());
 				SwitchState(STATE_IDLE);
 			}
 		}

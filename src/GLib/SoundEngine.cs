@@ -272,7 +272,9 @@ namespace GLib
         }
         else
         {
-          if (!((UnityEngine.Object) this.m_soundSourceComponent.m_audioSourceForOneshotSounds != (UnityEngine.Object) null))
+          // A one-shot has no source of its own: the shared one is stopped only when no other
+          // event still plays on it.
+          if (!((UnityEngine.Object) this.m_soundSourceComponent.m_audioSourceForOneshotSounds != (UnityEngine.Object) null) || this.m_soundSourceComponent.m_soundEvents.Exists(soundEvent => soundEvent != this && soundEvent.IsPlaying()))
             return;
           this.m_soundSourceComponent.GetSoundSourceForOneshotSounds().Stop();
         }

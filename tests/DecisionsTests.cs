@@ -212,7 +212,7 @@ public class DecisionsTests
         SandboxTests.RunLogged(() =>
         {
             Entity doctor;
-            Start(out doctor);
+            Start(out doctor, 2);
             BehaviorPatient patient = WaitingPatient();
             CharacterPanelPatientPanelController panel = Select(patient.m_entity);
             MedicalCondition condition = patient.m_state.m_medicalCondition;
@@ -304,7 +304,7 @@ public class DecisionsTests
         SandboxTests.RunLogged(() =>
         {
             Entity doctor;
-            Start(out doctor);
+            Start(out doctor, 2);
             BehaviorPatient patient = WaitingPatient();
             // A click on the patient where he sits opens his panel.
             StaffingTests.Press(KeyCode.Escape);

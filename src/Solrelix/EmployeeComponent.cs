@@ -177,9 +177,9 @@ namespace Solrelix
                 m_state.m_workDesk.GetEntity().m_state.m_workspaceOwnerNight = null;
             }
 
-            m_state.m_workDesk = (TileObject) null;
-
             ResetWorkChair();
+
+            m_state.m_workDesk = (TileObject) null;
 
             m_state.m_workPlacePosition = Vector2i.ZERO_VECTOR;
 

@@ -28,7 +28,7 @@ public class CollapseTests
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 13, 12, Direction.SW);
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 15, 12, Direction.SW);
         MapEditorController.sm_instance.SetState(MapEditorState.None, string.Empty);
-        Entity patient = WalkIn("DIA_ARRHYTHMIA", 1, 3000);
+        Entity patient = WalkIn("DIA_ARRHYTHMIA", 4, 3000);
         BehaviorPatient behavior = patient.GetComponent<BehaviorPatient>();
         HospitalizationComponent hospitalization = patient.GetComponent<HospitalizationComponent>();
         var states = new HashSet<HospitalizationState>();

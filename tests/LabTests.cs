@@ -47,6 +47,9 @@ public class LabTests
     {
         Entity specialist = StartWithStatLab();
         Assert.Equal("ROOM_TYPE_STAT_LAB", specialist.GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity().m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString());
+        // His age comes from his level: 30, five years a level and up to four more.
+        int level = specialist.GetComponent<EmployeeComponent>().m_state.m_level;
+        Assert.InRange(specialist.GetComponent<CharacterPersonalInfoComponent>().m_personalInfo.m_age, 30 + level * 5, 34 + level * 5);
 
         // A patient complaining of fatigue may have either condition: the doctor takes a blood
         // sample, the patient hands it to the specialist, who stores it in the fridge, tests it on

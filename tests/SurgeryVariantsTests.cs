@@ -80,12 +80,12 @@ public class SurgeryVariantsTests
     // panel, builds the stat lab and hands him back to the doctors. In the ward his diagnosis is still
     // ambiguous: the player plans the blood test. A stretcher takes him to the chair (its transport
     // point), the on-call doctor takes the sample, the lab specialist fetches it there and tests it,
-    // and the result gives the ward doctor the diagnosis. Seed 22 brings the fatigue patient first.
+    // and the result gives the ward doctor the diagnosis. Seed 24 brings the fatigue patient first.
     // rooms (LabTests) builds more rooms before he goes back to the doctors.
     internal static void WardLabSample(Action<Department> rooms)
     {
         Entity nurse;
-        Department medicine = CareTests.StartWithWard(out nurse, seed: 22);
+        Department medicine = CareTests.StartWithWard(out nurse, seed: 24);
         PatientVisitTests.Object("COMPOSITE_OBJECT_HOSPITAL_BED", 16, 14, Direction.SW);
         PatientVisitTests.Object("OBJECT_BLOOD_DRAW_CHAIR", 26, 13, Direction.SW);
         PatientVisitTests.Object("OBJECT_SAMPLE_TRAY", 26, 15, Direction.SW);

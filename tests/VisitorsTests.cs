@@ -380,7 +380,7 @@ public class VisitorsTests
     static void Outbreak()
     {
         Entity nurse;
-        CareTests.StartWithWard(out nurse, seed: 40);
+        CareTests.StartWithWard(out nurse, seed: 41);
         int staff = Hospital.Instance.m_characters.Count(c => c.GetComponent<EmployeeComponent>() != null);
         var seen = new Dictionary<Entity, HashSet<HospitalizationState>>();
         Entity patient = CareTests.RunUntilPatient(seen, c =>

@@ -104,12 +104,13 @@ public class SolrelixEntityFactory
         entity.AddComponent(new CharacterPersonalInfoComponent(entity, "OCCUPATION_LAB_SPECIALIST", gender));
         entity.GetComponent<CharacterPersonalInfoComponent>().m_personalInfo.m_ageCategory = Database.Instance.GetEntry<GameDBAgeCategory>("AGE_MID");
 
-        entity.GetComponent<CharacterPersonalInfoComponent>().m_personalInfo.m_age = 30 +
-            (entity.GetComponent<EmployeeComponent>().m_state.m_level * 5) + UnityEngine.Random.Range(0,5);
+        entity.GetComponent<CharacterPersonalInfoComponent>().m_personalInfo.m_age = 30 + UnityEngine.Random.Range(0,5);
 
         AddDefaultCharacterComponents(entity, floor, position);
         EmployeeComponent employeeComponent = entity.GetComponent<EmployeeComponent>();
         employeeComponent.m_state.m_level = UnityEngine.Random.Range(minLevel, maxLevel);
+        // Five years a level, added once the level is drawn; the age's own draw stays first.
+        entity.GetComponent<CharacterPersonalInfoComponent>().m_personalInfo.m_age += employeeComponent.m_state.m_level * 5;
         // Uses the department so the specialist gets skills for that department's lab work.
         employeeComponent.m_state.m_skillSet = SkillSet.DEBUG_CreateLabSpecialistSkillSet(department, employeeComponent.m_state.m_level, requiredSkill);
         entity.AddComponent(new BehaviorLabSpecialist(entity));

@@ -171,29 +171,29 @@ namespace Solrelix
 		}
 
 		/// <summary>
-		/// An object also counts as not blocking when it has a tag in allowedTags, or when its Tags
-		/// list is null.
+		/// An object also counts as not blocking when it has a tag in allowedTags; one with a null
+		/// Tags list blocks as usual.
 		/// </summary>
 		public bool IsAnyObjectBlocking(List<string> allowedTags)
 		{
 			return !(
 				(m_centerObject == null || m_centerObject.m_state.m_gameDBObject.Entry.NonBlocking ||
-				m_centerObject.m_state.m_gameDBObject.Entry.Tags == null ||
+				m_centerObject.m_state.m_gameDBObject.Entry.Tags != null &&
 				m_centerObject.m_state.m_gameDBObject.Entry.Tags.Intersect(allowedTags).Any()) &&
 				(m_attachmentObject == null || m_attachmentObject.m_state.m_gameDBObject.Entry.NonBlocking ||
-				m_attachmentObject.m_state.m_gameDBObject.Entry.Tags == null ||
+				m_attachmentObject.m_state.m_gameDBObject.Entry.Tags != null &&
 				m_attachmentObject.m_state.m_gameDBObject.Entry.Tags.Intersect(allowedTags).Any()) &&
 				(m_ObjectNW == null || m_ObjectNW.m_state.m_gameDBObject.Entry.NonBlocking ||
-				m_ObjectNW.m_state.m_gameDBObject.Entry.Tags == null ||
+				m_ObjectNW.m_state.m_gameDBObject.Entry.Tags != null &&
 				m_ObjectNW.m_state.m_gameDBObject.Entry.Tags.Intersect(allowedTags).Any()) &&
 				(m_ObjectNE == null || m_ObjectNE.m_state.m_gameDBObject.Entry.NonBlocking ||
-				m_ObjectNE.m_state.m_gameDBObject.Entry.Tags == null ||
+				m_ObjectNE.m_state.m_gameDBObject.Entry.Tags != null &&
 				m_ObjectNE.m_state.m_gameDBObject.Entry.Tags.Intersect(allowedTags).Any()) &&
 				(m_ObjectSE == null || m_ObjectSE.m_state.m_gameDBObject.Entry.NonBlocking ||
-				m_ObjectSE.m_state.m_gameDBObject.Entry.Tags == null ||
+				m_ObjectSE.m_state.m_gameDBObject.Entry.Tags != null &&
 				m_ObjectSE.m_state.m_gameDBObject.Entry.Tags.Intersect(allowedTags).Any()) &&
 				(m_ObjectSW == null || m_ObjectSW.m_state.m_gameDBObject.Entry.NonBlocking ||
-				m_ObjectSW.m_state.m_gameDBObject.Entry.Tags == null ||
+				m_ObjectSW.m_state.m_gameDBObject.Entry.Tags != null &&
 				m_ObjectSW.m_state.m_gameDBObject.Entry.Tags.Intersect(allowedTags).Any()));
 		}
 

@@ -88,12 +88,12 @@ namespace Solrelix
 		}
 
 		/// <summary>
-		/// There is no bounds check. The object's current grid position must be in the grid and
-		/// must match the bucket it was stored in, otherwise the bucket keeps a stale entry.
+		/// The object is taken out of the bucket it was stored in, even if it moved since; one the
+		/// grid does not hold is looked for at its current grid position, with no bounds check.
 		/// </summary>
 		public void RemoveGridObject(GridObject gridObject)
 		{
-			Vector2i gridPosition = gridObject.GetGridPosition();
+			Vector2i gridPosition = m_objectPositions.ContainsKey(gridObject) ? m_objectPositions[gridObject] : gridObject.GetGridPosition();
 			m_objectPositions.Remove(gridObject);
 			m_objects[gridPosition.m_x, gridPosition.m_y].Remove(gridObject);
 		}

@@ -80,7 +80,7 @@ namespace Solrelix
 
                     // A living patient hospitalized for trauma needs a surgery-role doctor instead
                     // of the examination/treatment role.
-                    if (!patient.GetComponent<HospitalizationComponent>().m_state.m_dead && hospitalized && patient.GetComponent<HospitalizationComponent>().GetHospitalizationTreatment() == Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA"))
+                    if (hospitalized && !patient.GetComponent<HospitalizationComponent>().m_state.m_dead && patient.GetComponent<HospitalizationComponent>().GetHospitalizationTreatment() == Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA"))
                     {
                         requiredRole = Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_SURGERY");
                     }
@@ -185,7 +185,7 @@ namespace Solrelix
                 {
                     // Hospitalization workspaces are used when the rule is DEFAULT_ROOMS, when the
                     // procedure has no room tags, or when the patient is hospitalized.
-                    string[] roomTags = staffSelectionRules == StaffSelectionRules.DEFAULT_ROOMS || procedure.RequiredRoomTags == null || procedure.RequiredRoomTags.Length == 0 || patient.GetComponent<HospitalizationComponent>().IsHospitalized() ? new string[] { "hospitalization_workspace" } : procedure.RequiredRoomTags;
+                    string[] roomTags = staffSelectionRules == StaffSelectionRules.DEFAULT_ROOMS || procedure.RequiredRoomTags == null || procedure.RequiredRoomTags.Length == 0 || hospitalized ? new string[] { "hospitalization_workspace" } : procedure.RequiredRoomTags;
                     GameDBDepartment defaultDepartment = (GameDBDepartment)Database.Instance.GetEntry<GameDBDepartment>("DPT_DEFAULT");
 
                     // A room is looked up only when more than one doctor is required. It serves
@@ -367,14 +367,14 @@ namespace Solrelix
                 }
                 else
                 {
-                    requiredRole = patient.GetComponent<HospitalizationComponent>().IsHospitalized() ? Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_LAB_FOR_HOSPITALIZED") : Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_LAB");
+                    requiredRole = hospitalized ? Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_LAB_FOR_HOSPITALIZED") : Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_LAB");
                 }
 
                 if (!department.IsClosed())
                 {
                     // A hospitalized radiology patient who already stands in the scene room is
                     // given the specialist assigned to that room, and room tags are not searched.
-                    if (procedureScene.m_room != null && MapScriptInterface.Instance.GetRoomAt(patient.GetComponent<WalkComponent>()) == procedureScene.m_room.GetEntity() && patient.GetComponent<HospitalizationComponent>().IsHospitalized() && department.GetDepartmentType() == Database.Instance.GetEntry<GameDBDepartment>("DPT_RADIOLOGY"))
+                    if (procedureScene.m_room != null && MapScriptInterface.Instance.GetRoomAt(patient.GetComponent<WalkComponent>()) == procedureScene.m_room.GetEntity() && hospitalized && department.GetDepartmentType() == Database.Instance.GetEntry<GameDBDepartment>("DPT_RADIOLOGY"))
                     {
                         labSpecialist = MapScriptInterface.Instance.FindLabSpecialistAssingedToRoom(department, procedureScene.m_room.GetEntity(), true);
                     }
